@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using EldeTra.API.FxAPI;
+
+namespace EldeTra.Core
+{
+	/// <summary>
+	/// Returns the instruments this controller knows about.
+	/// </summary>
+	public interface IController
+	{
+		List<InstrumentInfo> GetInstruments();
+	}
+}

@@ -1,0 +1,34 @@
+using EldeTra.instruments;
+using EldeTra.instruments.Shinko.FCR;
+using EldeTra.MVVM.Profiler;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace EldeTra.MVVM.FCR
+{
+    /// <summary>
+    /// Interaction logic for VFCRAddContentControlPanel.xaml
+    /// </summary>
+    public partial class VFCRAddContentControlPanel : UserControl
+    {
+        private readonly VMProfiler _vmProfiler;
+
+        public VFCRAddContentControlPanel( VmFCRAddContentControlPanel vm )
+        {
+            InitializeComponent();
+
+            DataContext = vm;
+            // One profiler view model is created per panel and reused, so every profiler window
+            // opened from this panel shares the same state for this reader.
+            _vmProfiler = new VMProfiler( vm.VmFCRInstrument.FCRReader );
+        }
+
+        private void ButtonProfiler_Click( object sender, RoutedEventArgs e )
+        {
+            // Each click opens a new, non-modal window; repeated clicks give several windows.
+            VProfiler vpro = new VProfiler( _vmProfiler );
+            vpro.Show();
+        }
+
+    }
+}

@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using EldeTra.MVVM.LNISwissGasSonimix;
+using DRASATIX.WPF.Tools.Controls.DataGrid;
+using EldeTra.MVVM.Profiler;
+using EldeTra.Core;
+using EldeTra.MVVM.ProfilerNew;
+using static EldeTra.MVVM.ProfilerNew.VMProfiler;
+
+namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
+{
+    /// <summary>
+    /// Interaktionslogik für VLNISwissGasSonimixControl.xaml
+    /// </summary>
+    public partial class VLNISwissGasSonimixControl : UserControl
+    {
+        private readonly VMLNISwissGasSonimixControl _vm;
+
+        public VLNISwissGasSonimixControl(VMLNISwissGasSonimixControl vm)
+        {
+            InitializeComponent();
+            DataContext = vm;
+            _vm = vm;
+        }
+        /// <summary>
+        /// Each click opens a new, independent profiler window on the same reader and profile data.
+        /// </summary>
+        private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
+        {
+            VProfiler p = new VProfiler(new VMProfiler(
+                _vm.LNISwissGasSonimixreader,
+                _vm.PData,
+                SetupColumnsDictionary));
+            p.Show();
+        }
+
+        /// <summary>
+        /// Callback handed to VMProfiler to fill edit-mode and running-mode columns. Both
+        /// dictionary keys must exist, or the indexer throws.
+        /// </summary>
+        public void SetupColumnsDictionary(Dictionary<DataGridColumnsE, ObservableCollection<DataGridColumn>> dictionary)
+        {
+            ObservableCollection<DataGridColumn> columnsInEditMode = dictionary[DataGridColumnsE.ColumnsInEditMode];
+            // Index gaps keep duration, mix value and example columns at the same positions in
+            // both modes regardless of which optional columns are shown.
+            columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 2,
+                propertyName: PropertyKeysE.DurationInHours.ToString()));
+            // Feature flags are read on each call, so a changed setting takes effect for the next
+            // opened profiler.
+            if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
+            {
+                columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 3,
+                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+            }
+            if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
+            {
+                columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 4,
+                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+            }
+            // This device is driven by a single mix value per step, placed at index 7 where other
+            // instruments put flow.
+            columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 7,
+                propertyName: PropertyKeysE.MixValue.ToString()));
+            if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
+            {
+                columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 9,
+                    propertyName: "AddReadOnlyText2",
+                    converter: new ReadOnlyTextConverter(),
+                    isReadOnly: true));
+            }
+
+            // Running mode also shows start time and status text, which edit mode leaves out.
+            ObservableCollection<DataGridColumn> columnsInRunningMode = dictionary[DataGridColumnsE.ColumnsInRunningMode];
+            columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 1,
+                propertyName: PropertyKeysE.Start.ToString()));
+            columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 2,
+                propertyName: PropertyKeysE.DurationInHours.ToString()));
+            if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
+            {
+                columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 3,
+                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+            }
+            if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
+            {
+                columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 4,
+                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+            }
+            // Status combobox is example code only; the StatusString text column at index 6 is
+            // always added.
+            if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
+            {
+                columnsInRunningMode.Add(ColumnCreator.CreateComboboxColumns(
+                    columnIndex: 5,
+                    propertyName: PropertyKeysE.Status.ToString(),
+                    dataSourceType: typeof(StatusE)
+                ));
+            }
+            columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 6,
+                propertyName: "StatusString"));
+            columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                columnIndex: 7,
+                propertyName: PropertyKeysE.MixValue.ToString()));
+            if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
+            {
+                columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
+                    columnIndex: 9,
+                    propertyName: "AddReadOnlyText2",
+                    converter: new ReadOnlyTextConverter(),
+                    isReadOnly: true));
+            }
+        }
+    }
+}

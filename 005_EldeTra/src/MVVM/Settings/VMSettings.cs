@@ -1,0 +1,22 @@
+using GalaSoft.MvvmLight;
+using EldeTra.MVVM.Reaction;
+using DRASATIX.WPF.Tools.Singleton;
+using System.Windows;
+using EldeTra.View.UIControls.Settings;
+
+namespace EldeTra.MVVM.Settings
+{
+    public class VMSettings
+    {
+        private ISettingsNotification owner;
+        /// <summary>
+        /// Loads the saved settings into the shared instance each time a settings view model is
+        /// created.
+        /// </summary>
+        public VMSettings(ISettingsNotification owner) 
+        {
+            this.owner = owner;
+            MGeckoSettings.Instance.Deserialize();
+        }
+    }
+}

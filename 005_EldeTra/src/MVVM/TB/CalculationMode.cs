@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+using EldeTra.Configuration;
+using EldeTra.DataView;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Common;
+using EldeTra.Utils;
+
+namespace EldeTra.MVVM.TB
+{
+	/// <summary>
+	/// Values start at 1, so a default zero is not a valid mode.
+	/// </summary>
+	public enum CalculationMode
+	{
+		CVD = 1,
+		ITS90 = 2,
+	}
+}

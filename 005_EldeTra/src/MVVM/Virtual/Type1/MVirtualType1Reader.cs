@@ -1,0 +1,104 @@
+using EldeTra.MVVM.Basic;
+using DRASATIX.WPF.Tools.Physics.Physics;
+using TelegramEntry;
+using System.Linq.Expressions;
+using System.Windows.Controls;
+using NLog;
+using EldeTra.settings;
+using EldeTra.lib;
+
+namespace EldeTra.MVVM.Virtual.Type1
+{
+    /// <summary>
+    /// Virtual instrument that mirrors two pressure channels and one temperature channel from other
+    /// connected instruments into its own data, and registers two set points for the step profiler.
+    /// </summary>
+    public class MVirtualType1Reader : MBasicInstrumentReaderWithProfiler
+    {
+        public MVirtualType1Settings.Selection Pressure1 { get; set; }
+        public MVirtualType1Settings.Selection Pressure2 { get; set; }
+        public MVirtualType1Settings.Selection Temperature { get; set; }
+
+
+        /// <summary>
+        /// Returns null unless the instance ends up Ready; a reader still in
+        /// AnalyzingWorkbenchVersion is moved straight to Ready, since no version check is run
+        /// here.
+        /// </summary>
+        public static MVirtualType1Reader CreateObject(EldeTra.DataView.ConcreteCommunication iosp, EldeTra.MVVM.Basic.MBasicInstrumentData data, bool debugMode)
+        {
+            MVirtualType1Reader instance = new MVirtualType1Reader(iosp, data, debugMode);
+
+            if (instance.State == MBasicInstrumentReader.StateE.AnalyzingWorkbenchVersion)
+            {
+                instance.State = MBasicInstrumentReader.StateE.Ready;
+            }
+            if (instance.State != MBasicInstrumentReader.StateE.Ready)
+            {
+                return null;
+            }
+
+            return instance;
+        }
+
+
+        /// <summary>
+        /// The three selections start empty (no Owner), so nothing is mirrored until the settings
+        /// dialog assigns complete selections.
+        /// </summary>
+        private MVirtualType1Reader(EldeTra.DataView.ConcreteCommunication iosp, EldeTra.MVVM.Basic.MBasicInstrumentData data, bool debugMode)
+            : base(iosp, data, debugMode, false, false, false)
+        {
+            Pressure1 = new MVirtualType1Settings.Selection();
+            Pressure2 = new MVirtualType1Settings.Selection();
+            Temperature = new MVirtualType1Settings.Selection();
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentConfigurationView(UC, this));
+        }
+
+
+        /// <summary>
+        /// Runs each cycle and copies each source value in SI units under the same key; a selection
+        /// without an Owner is skipped, leaving that value untouched.
+        /// </summary>
+        protected override void DoAdditionalWork()
+        {
+            if (Pressure1 != null && Pressure1.Owner != null)
+            {
+                _data.SetValueInUnitSI(Pressure1.Key, Pressure1.Owner.Data.GetValueInUnitSI(Pressure1.Key));
+            }
+
+            if (Pressure2 != null && Pressure2.Owner != null)
+            {
+                _data.SetValueInUnitSI(Pressure2.Key, Pressure2.Owner.Data.GetValueInUnitSI(Pressure2.Key));
+            }
+
+            if (Temperature != null && Temperature.Owner != null)
+            {
+                _data.SetValueInUnitSI(Temperature.Key, Temperature.Owner.Data.GetValueInUnitSI(Temperature.Key));
+            }
+        }
+
+
+
+        /// <summary>
+        /// Both set points default to "0.0"; the last argument differs per set point ("e" and "f").
+        /// </summary>
+        protected override void Profiler_RegisterProperties()
+        {
+            TemplateRecord.AddProperty(new PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint1, ConfigLanguage.GetGeneratorControlText("SetPoint1"), "0.0", "e"));
+            TemplateRecord.AddProperty(new PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint2, ConfigLanguage.GetGeneratorControlText("SetPoint2"), "0.0", "f"));
+        }
+
+        /// <summary>
+        /// Reads both set points for the step but acts on neither, and always reports success.
+        /// </summary>
+        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>> setPoint, int index, EldeTra.MVVM.Profiler.Step step)
+        {
+            double setPoint1 = setPoint.GetDouble(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint1);
+            double setPoint2 = setPoint.GetDouble(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint2);
+
+            return true;
+        }
+
+    }
+}

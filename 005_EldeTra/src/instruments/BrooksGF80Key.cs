@@ -1,0 +1,17 @@
+using System.Windows.Threading;
+using EldeTra.DataView;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments.Brooks;
+using EldeTra.Utils.Log;
+namespace EldeTra.instruments
+{
+	/// <summary>
+	/// Members have implicit values starting at 0, so their order matters.
+	/// </summary>
+	public enum BrooksGF80Key
+	{
+		FlowRate,
+		Temperature,
+		SetPtFlow,
+	}
+}

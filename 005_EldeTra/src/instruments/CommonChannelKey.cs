@@ -1,0 +1,19 @@
+using System.Windows.Threading;
+using EldeTra.DataView;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Common;
+using EldeTra.MVVM.Instruments.DRASATIX.B51;
+using EldeTra.SetPoints;
+namespace EldeTra.instruments
+{
+	/// <summary>
+	/// Members have implicit values starting at 0, so their order matters.
+	/// </summary>
+	public enum CommonChannelKey
+	{
+		ReferenceFrostpoint,
+		ReferenceDewpoint,
+		UUTDisplay,
+		UUT2ndPRT,
+	}
+}

@@ -1,0 +1,18 @@
+using EldeTra.DataView;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments.DRASATIX.T12;
+using EldeTra.Utils.Log;
+namespace EldeTra.instruments
+{
+	/// <summary>
+	/// Members have implicit values starting at 0, so their order matters.
+	/// </summary>
+	public enum FensorHG101Key
+	{
+		ActualHumidity,
+		ActualTemperature,
+		ActualManualMode,
+		SetPtHumidity,
+		SetPtManualMode,
+	}
+}

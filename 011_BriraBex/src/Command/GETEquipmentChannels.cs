@@ -1,0 +1,123 @@
+using Newtonsoft.Json;
+using RestSharp;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace BriraBex.Command
+{
+    public class GETEquipmentChannels : GET
+    {
+        public GETEquipmentChannels(string apiServer) : base(apiServer, "api/equipmentchannel")
+        {
+
+        }
+
+        /// <summary>
+        /// req:    ExceptionS: none.
+        /// impl:   ExceptionS: see IRestResponseToString().
+        ///                     catch all and report.
+        /// clean:  ExceptionS: see GET.Send().
+        ///                     catch all and report.
+        /// </summary>
+        public DataResponse Send(GETEquipmentChannelsData filter, FilterTypeE filterType, ref List<string> errors)
+        {
+            // Exact selects the "exact[...]" query form; any other FilterTypeE value falls back to
+            // the "filter[...]" text form.
+            string filterStr = (filterType == FilterTypeE.Exact) ? filter.ToExactFilter() : filter.ToTextFilter();
+            // The built query string goes through the string overload, so errors are reported the
+            // same way for both overloads.
+            return Send(filterStr, ref errors);
+        }
+
+        /// <summary>
+        /// req:    ExceptionS: none.
+        /// impl:   ExceptionS: see IRestResponseToString().
+        /// 
+        ///                     catch all and report.
+        /// clean:  ExceptionS: see SendRequest().
+        ///                     catch all and report.
+        ///                     
+        /// a GetEquipmentChannels command returns a list ie data IS an array.
+        /// </summary>  
+        public DataResponse Send(string filter, ref List<string> errors)
+        {
+            // Stays null on any failure, so callers must check for null before reading Data.
+            DataResponse ret = null;
+            try
+            {
+                IRestResponse response = SendRequest(ApiServer, Command, filter, ref errors);
+                //  catch all and report.
+                ret = JsonConvert.DeserializeObject<DataResponse>(IRestResponseToString(response, ref errors));
+                // A null result with a response present means the body did not deserialize; the
+                // transport's ErrorMessage is recorded instead.
+                if ((ret == null) && (response != null))
+                {
+                    errors.Add(MethodBase.GetCurrentMethod().ReflectedType.FullName + "." + MethodBase.GetCurrentMethod().Name + "(): " + response.ErrorMessage);
+
+                    return ret;
+                }
+            }
+            catch (Exception e)
+            {
+                // Any exception from the request or deserialization is added to errors, not
+                // rethrown, and null is returned.
+                errors.Add(MethodBase.GetCurrentMethod().ReflectedType.FullName + "." + MethodBase.GetCurrentMethod().Name + "(): " + e.Message);
+            }
+
+            return ret;
+        }
+
+        public static void DoTest(string apiServer, ref List<string> errors)
+        {
+            string resource = @"api/equipment";
+            string filter = "";
+
+            GET command = new GET(apiServer, resource);
+            var r = command.SendRequest(apiServer, resource, filter, ref errors);
+
+            var data = RESTBase.IRestResponseToString(r, ref errors);
+            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
+            // The path "data|#0|LaborNr" uses '|' as separator and "#" as the array index marker,
+            // so "#0" selects the first element.
+            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|LaborNr", '|', "#", ref errors);
+            // deserialize data to Dto
+            GETEquipmentChannels filterCommand = new GETEquipmentChannels(apiServer);
+            // Data[0] throws if the response is null or the list is empty; this self-test does not
+            // guard against either.
+            var id1 = filterCommand.Send(filter, ref errors).Data[0].EquipmentChannelID;
+
+            // send filter
+            GETEquipmentChannelsData filter1 = new GETEquipmentChannelsData { EquipmentChannelID = (int?)4 };
+            string queryFilter = filter1.ToTextFilter();
+            var id2 = filterCommand.Send(queryFilter, ref errors).Data[0].EquipmentChannelID;
+
+            // send filter
+            queryFilter = filter1.ToExactFilter();
+            var id3 = filterCommand.Send(queryFilter, ref errors).Data[0].EquipmentChannelID;
+        }
+
+        public class DataResponse : DataResponseBase, IData
+        {
+            /// <summary>
+            /// list ie an array.
+            /// </summary>
+            [JsonProperty(PropertyName = "data")]
+            public GETEquipmentChannelsData[] Data { get; set; }
+
+            public void CreateDummyData()
+            {
+
+                // Sample rows for use without the server; both channels belong to equipment 66.
+                List<GETEquipmentChannelsData> equipments = new List<GETEquipmentChannelsData>
+                {
+                    new GETEquipmentChannelsData{ EquipmentChannelID= 15 , EquipmentChannelName = "Ohms (low)", EquipmentChannelTypeID = 1,EquipmentID = 66,IsMonitoredChannel = false, IsReferenceChannel = false, IsActive = false,EquipmentChannelNameAlias  = null },
+                    new GETEquipmentChannelsData{ EquipmentChannelID= 16 , EquipmentChannelName = "Ohms (high)", EquipmentChannelTypeID = 1,EquipmentID= 66,IsMonitoredChannel= false, IsReferenceChannel = false, IsActive= false,EquipmentChannelNameAlias= null },
+                };
+
+                Data = equipments.ToArray();
+            }
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using Newtonsoft.Json;
+using RestSharp;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace BriraBex.Command
+{
+    public class GETEquipmentModels : GET
+    {
+        public GETEquipmentModels(string apiServer) : base(apiServer, "api/equipmentmodels")
+        {
+
+        }
+
+        /// <summary>
+        /// req:    ExceptionS: none.
+        /// impl:   ExceptionS: see IRestResponseToString().
+        ///                     catch all and report.
+        /// clean:  ExceptionS: see GET.Send().
+        ///                     catch all and report.
+        /// </summary>
+        public DataResponse Send(GETEquipmentModelsData filter, FilterTypeE filterType, ref List<string> errors)
+        {
+            // Exact selects the "exact[...]" query form; any other FilterTypeE value falls back to
+            // the "filter[...]" text form.
+            string filterStr = (filterType == FilterTypeE.Exact) ? filter.ToExactFilter() : filter.ToTextFilter();
+            return Send(filterStr, ref errors);
+        }
+
+        /// <summary>
+        /// req:    ExceptionS: none.
+        /// impl:   ExceptionS: see IRestResponseToString().
+        /// 
+        ///                     catch all and report.
+        /// clean:  ExceptionS: see SendRequest().
+        ///                     catch all and report.
+        ///                     
+        /// a GetEquipmentModels command returns a list ie data IS an array.
+        /// </summary>  
+        public DataResponse Send(string filter, ref List<string> errors)
+        {
+            // Stays null on any failure, so callers must check for null before reading Data.
+            DataResponse ret = null;
+            try
+            {
+                IRestResponse response = SendRequest(ApiServer, Command, filter, ref errors);
+                //  catch all and report.
+                ret = JsonConvert.DeserializeObject<DataResponse>(IRestResponseToString(response, ref errors));
+                // A null result with a response present means the body did not deserialize; the
+                // transport's ErrorMessage is recorded instead.
+                if ((ret == null) && (response != null))
+                {
+                    errors.Add(MethodBase.GetCurrentMethod().ReflectedType.FullName + "." + MethodBase.GetCurrentMethod().Name + "(): " + response.ErrorMessage);
+
+                    return ret;
+                }
+            }
+            catch (Exception e)
+            {
+                // Any exception from the request or deserialization is added to errors, not
+                // rethrown, and null is returned.
+                errors.Add(MethodBase.GetCurrentMethod().ReflectedType.FullName + "." + MethodBase.GetCurrentMethod().Name + "(): " + e.Message);
+            }
+
+            return ret;
+        }
+
+        public static void DoTest(string apiServer, ref List<string> errors)
+        {
+            string resource = @"api/equipmentmodels";
+            string filter = "";
+
+            GET command = new GET(apiServer, resource);
+            var r = command.SendRequest(apiServer, resource, filter, ref errors);
+
+            var data = RESTBase.IRestResponseToString(r, ref errors);
+            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
+            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|EquipmentModelName", '|', "#", ref errors);
+            // deserialize data to Dto
+            GETEquipmentModels filterCommand = new GETEquipmentModels(apiServer);
+            // Data[0] throws if the response is null or the list is empty; this self-test does not
+            // guard against either.
+            var id1 = filterCommand.Send(filter, ref errors).Data[0].EquipmentModelName;
+
+            // send filter
+            EquipmentModel filter1 = new EquipmentModel { EquipmentModelID = (int?)1 };
+            string queryFilter = filter1.ToTextFilter();
+            var id2 = filterCommand.Send(queryFilter, ref errors).Data[0].EquipmentModelName;
+
+            // send filter
+            queryFilter = filter1.ToExactFilter();
+            var id3 = filterCommand.Send(queryFilter, ref errors).Data[0].EquipmentModelName;
+        }
+
+        public class DataResponse : DataResponseBase, IData
+        {
+            /// <summary>
+            /// list ie an array.
+            /// </summary>
+            [JsonProperty(PropertyName = "data")]
+            public EquipmentModel[] Data { get; set; }
+
+            public void CreateDummyData()
+            {
+
+                // Sample models; family IDs 1 and 2 match the sample equipment families.
+                List<EquipmentModel> equipmentModeld = new List<EquipmentModel>
+                {
+                    new EquipmentModel{ EquipmentModelID = 1 , EquipmentModelName = "373HX" , EquipmentFamilyID = 1 , ManufacturerID = null , ManufacturerName = null, EquipmentFamilyName = "Dew Point Mirror"},
+                    new EquipmentModel{ EquipmentModelID = 2 , EquipmentModelName = "473-SHX" , EquipmentFamilyID = 1 , ManufacturerID = null , ManufacturerName = null, EquipmentFamilyName = "Dew Point Mirror"},
+                    new EquipmentModel{ EquipmentModelID = 3 , EquipmentModelName = "G1 Standard" , EquipmentFamilyID = 2 , ManufacturerID = null , ManufacturerName = null, EquipmentFamilyName = "Humidity Generator"}
+                };
+
+                Data = equipmentModeld.ToArray();
+            }
+        }
+    }
+}
