@@ -29,7 +29,7 @@ namespace DRASATIX.PCL.Tools.Math
             return System.Math.Abs(first - second) <= units;
         }
 
-        public static bool HasMinimalDifferenceBySignDigits(double value1, double value2, int digits)
+        public static bool HasMinimalDifferenceBySignDigits(double value1, double value2, int digits = 6)
         {
             // Double.MaxValue is passed through unrounded. Rounding it would overflow to infinity.
             double first = value1 == Double.MaxValue ? value1 : RoundToSignificantDigits(value1, digits);

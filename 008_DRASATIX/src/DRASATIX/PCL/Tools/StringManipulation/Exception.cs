@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace DRASATIX.PCL.Tools.StringManipulation
 {
-    public class Exception
+    public static class Exception
     {
         /// <summary>
         /// The caller attributes make the compiler fill in the caller's file path, line and member
@@ -14,7 +14,7 @@ namespace DRASATIX.PCL.Tools.StringManipulation
             return "EXCEPTION: " + filePath + " (Line: " + lineNumber + "/ Method: " + member + ")";
         }
 
-        public static string LocationAndMessage(string message, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
+        public static string LocationAndMessage(this string message, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
         {
             return "EXCEPTION: " + filePath + " (Line: " + lineNumber + "/ Method: " + member + ")/ Message: " + message;
         }
@@ -22,7 +22,7 @@ namespace DRASATIX.PCL.Tools.StringManipulation
         /// <summary>
         /// Only exception.Message is used here, so a null exception throws NullReferenceException.
         /// </summary>
-        public static string LocationAndMessage(System.Exception exception, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
+        public static string LocationAndMessage(this System.Exception exception, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
         {
             return "EXCEPTION: " + filePath + " (Line: " + lineNumber + "/ Method: " + member + ")/ Message: " + exception.Message;
         }
@@ -31,7 +31,7 @@ namespace DRASATIX.PCL.Tools.StringManipulation
         /// Lines are joined with Environment.NewLine, so the line ending depends on the platform
         /// the app runs on.
         /// </summary>
-        public static string LocationAndDetails(System.Exception exception, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
+        public static string LocationAndDetails(this System.Exception exception, [CallerFilePath] string filePath = "", [CallerLineNumber]int lineNumber = 0, [CallerMemberName]  string member = "")
         {
             return "EXCEPTION" + Environment.NewLine +
                 "File      : " + filePath + Environment.NewLine +
