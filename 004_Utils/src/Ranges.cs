@@ -16,9 +16,9 @@ namespace Utils
 				if( ! ((cha >= 'A' && cha <= 'Z') || (cha >= 'a' && cha <= 'z') || (cha >= '0' && cha <= '9') ))
 				{ // Es ist nicht sicher, das wir was anzuhängen haben
 
+					bool removedBefore = ret;
 					ret = true;
-					// A non-alphanumeric character is dropped unless listed in spezChars; ret
-					// reports the last outcome.
+					// A non-alphanumeric character is dropped unless listed in spezChars.
 					if (spezChars != null)
 					{
 						foreach (char spez in spezChars)
@@ -26,9 +26,7 @@ namespace Utils
 							if (cha == spez)
 							{ // Ist doch sicher!
 								buffer.Append(cha);
-								// Resetting ret lets a later kept special char hide an earlier
-								// removal.
-								ret = false;
+								ret = removedBefore;
 								break;
 							}
 						}

@@ -444,7 +444,7 @@ namespace Utils
         }
         else
         {
-          str = string.Format("{0}{1} --:--:--", (sep == "") ? "" : date, sep);
+          str = string.Format("{0}{1}--:--:--", (sep == "") ? "" : date, sep);
         }
 
         return str;
