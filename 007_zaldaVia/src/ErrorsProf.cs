@@ -4,7 +4,7 @@ using AlsaRel;
 namespace zaldaVia
 {
     [Serializable] // Только для профиля
-    public class ErrorsProf : ErrorsNovax
+    public class ErrorsProf : ErrorsSelrero
     {
 		public enum ErrProfile
 		{
@@ -59,7 +59,7 @@ namespace zaldaVia
         /// Copies the code and last object info so that a base library error can be read with the
         /// profile's codes.
         /// </summary>
-        public ErrorsProf(ErrorsNovax errorsNovax)
+        public ErrorsProf(ErrorsSelrero errorsNovax)
         {
             ErrorCode = errorsNovax.ErrorCode;
             LastObjectInfo = errorsNovax.LastObjectInfo;

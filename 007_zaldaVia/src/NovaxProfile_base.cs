@@ -80,7 +80,7 @@ namespace zaldaVia
         /// <returns>The result of the command.</returns>
         private ErrorsProf GetNumeric<outType>(int opcode, int index, out outType val)
         {
-            ErrorsNovax err;
+            ErrorsSelrero err;
             Numeric<outType> bdt = new Numeric<outType>();
             // The out value starts at the type's zero so callers get a defined value when the
             // request fails.
@@ -92,7 +92,7 @@ namespace zaldaVia
             {
                 // The conversion result replaces the transport result, so a short or malformed
                 // reply is reported even though the send succeeded.
-                err = bdt.FromByteBuff(buffer, 0) as ErrorsNovax;
+                err = bdt.FromByteBuff(buffer, 0) as ErrorsSelrero;
                 val = bdt.Value;
             }
             return new ErrorsProf(err);
@@ -111,7 +111,7 @@ namespace zaldaVia
 
             rc = new ErrorsProf(base.SendRequest(opcode, index, null, out buffer, val.ByteBuffSize));
             if (rc.IsOk)
-                rc = new ErrorsProf((ErrorsNovax)val.FromByteBuff(buffer, 0));
+                rc = new ErrorsProf((ErrorsSelrero)val.FromByteBuff(buffer, 0));
             return rc;
         }
 
@@ -150,7 +150,7 @@ namespace zaldaVia
             // empty list no reply bytes are requested and none are read.
             if (readReturnDataEc.Contains(rc.ErrorCodeAsInt))
             {
-                rc1 = new ErrorsProf((ErrorsNovax)val.FromByteBuff(buffer, 0));
+                rc1 = new ErrorsProf((ErrorsSelrero)val.FromByteBuff(buffer, 0));
                 // A parse failure replaces the command result, otherwise the original code, such
                 // as 128, is kept so callers can test for it.
                 if (!rc1.IsOk) rc = rc1;
@@ -176,7 +176,7 @@ namespace zaldaVia
             rc = new ErrorsProf(base.SendRequest(opcode, index, null, out buffer, length));
             if (rc.IsOk)
             {
-                rc = new ErrorsProf(p_str.FromByteBuff(buffer, 0) as ErrorsNovax);
+                rc = new ErrorsProf(p_str.FromByteBuff(buffer, 0) as ErrorsSelrero);
             }
             // On any failure the string is empty, never null.
             if (rc.IsOk) str = p_str.Value;
@@ -349,7 +349,7 @@ namespace zaldaVia
             rc = new ErrorsProf(base.SendRequest(769, 4, null, out buffer, dateOfManufacture.ByteBuffSize));
             if (rc.IsOk)
             {
-                rc = new ErrorsProf(dateOfManufacture.FromByteBuff(buffer, 0) as ErrorsNovax);
+                rc = new ErrorsProf(dateOfManufacture.FromByteBuff(buffer, 0) as ErrorsSelrero);
             }
             return rc;
         }
@@ -491,7 +491,7 @@ namespace zaldaVia
             rc = new ErrorsProf(base.SendRequest(769, 5, null, out buffer, 8));
             if (rc.IsOk)
             {
-                rc = new ErrorsProf((ErrorsNovax)datim.FromByteBuff(buffer, 0));
+                rc = new ErrorsProf((ErrorsSelrero)datim.FromByteBuff(buffer, 0));
             }
             if (rc.IsOk) lastFactCal = datim.GetDateTime();
             return rc;
@@ -605,7 +605,7 @@ namespace zaldaVia
                 // The reply must be a whole number of entries; for example, with 12 byte entries a
                 // 36 byte reply gives 3 entries and 40 bytes is rejected.
                 if (buffer.Length % entrySize != 0)
-                    rc = new ErrorsProf(ErrorsNovax.ErrProt.WrongDataLength);
+                    rc = new ErrorsProf(ErrorsSelrero.ErrProt.recDataLengthWrong);
             }
             if (rc.IsOk)
             {
@@ -754,7 +754,7 @@ namespace zaldaVia
             byte[] buffer;
             BOOLEAN flag = new BOOLEAN();
             rc = new ErrorsProf(base.SendRequest(4, 0, null, out buffer, 1));
-            if (rc.IsOk) rc = new ErrorsProf((ErrorsNovax)flag.FromByteBuff(buffer, 0));
+            if (rc.IsOk) rc = new ErrorsProf((ErrorsSelrero)flag.FromByteBuff(buffer, 0));
             // Inverted to match SetToInitState, which writes false to mean initial.
             if (rc.IsOk) isInit = !flag.Value; else isInit = false;
             return rc;
@@ -911,7 +911,7 @@ namespace zaldaVia
     /// Helper for composing custom types out of registered converter properties.
     /// </summary>
     [Serializable]
-    public class CustomNovaxTypeHelper
+    public class CustomNovaxTypeHelper : INovaxConverter
     {
         /// <summary>
         /// The registration order sets the byte layout for size, serialisation and parsing.
@@ -959,7 +959,7 @@ namespace zaldaVia
                     rc = result as ErrorsProf;
                     // A property may return either error type; the other type is wrapped so that
                     // the results are handled the same way.
-                    if (ReferenceEquals(rc, null)) rc = new ErrorsProf((ErrorsNovax)result);
+                    if (ReferenceEquals(rc, null)) rc = new ErrorsProf((ErrorsSelrero)result);
                     // The offset advances by the declared size, not by the number of bytes
                     // actually consumed.
                     startIndex += property.ByteBuffSize;
