@@ -1,8 +1,30 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace TelegramLib
 {
+    /// <summary>
+    /// One telegram: who talks to whom (Control) and what is said (Payload). On the line it is one
+    /// JSON text without line breaks, ended by "\r\n".
+    /// </summary>
+    public class Telegram
+    {
+        [JsonProperty("control")]
+        public ControlV0_1 Control { get; set; }
+
+        [JsonProperty("payload")]
+        public MessageV1 Payload { get; set; }
+
+        /// <summary>
+        /// The JSON text of the telegram; Formatting.None gives the single line the transport sends.
+        /// </summary>
+        public static string ToJson(Telegram telegram, Formatting formatting)
+        {
+            return JsonConvert.SerializeObject(telegram, formatting);
+        }
+    }
+
     /// <summary>
     /// Callback for the GUI when the telegramm are in looping, i.e. during file saves
     /// </summary>
