@@ -190,7 +190,7 @@ namespace EldeTra.Core.Scanning
                     if (iosp.Communication.CommunicationType == InstrumentCommunicationType.Serial)
                     {
                         var ios = iosp;
-                        if (ios.Communication.AutoDiscover != AutoDiscoverStatus.None)
+                        if (ios.Communication.AutoDiscover != 0)
                         {
                             _scanOrder.Update(ios.Communication.Key, ios.PortName, true);
                         }
@@ -212,7 +212,7 @@ namespace EldeTra.Core.Scanning
             RaisePropertyChanged("UpdateList");
 
             InstrumentsConnected.Add(iosp);
-            if (iosp.Communication.AutoDiscover != AutoDiscoverStatus.None)
+            if (iosp.Communication.AutoDiscover != 0)
                 _scanOrder.Update(iosp.Communication.Key, iosp.PortName, true);
 
             Logger.Debug("InstrumentHasBeenConnected");
@@ -286,7 +286,7 @@ namespace EldeTra.Core.Scanning
             // three workers at 100, 50 and 0 give 150 of 300.
             var numMax = 100 * _workers.Count;
 
-            if (result.Reason == ScanResult.ReasonE.AddNew)
+            if (result.Reason == ScanResult.ReasonE.New)
             {
                 if (result.Instrument is EldeTra.DataView.ConcreteCommunication)
                 {

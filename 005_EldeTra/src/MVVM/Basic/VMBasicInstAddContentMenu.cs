@@ -104,7 +104,7 @@ namespace EldeTra.MVVM.Basic
             // model is still called afterwards, so the pre and post handlers also see it.
             if ((NaviItem.ReasonE)data.Reason == NaviItem.ReasonE.OnMiniTerm)
             {
-                ScriptNRunLib.Gecko4ScriptNRun ts = new ScriptNRunLib.Gecko4ScriptNRun(_model.Reader, Controller.Instance, MGeckoSettings.Instance);
+                ScriptNRunLib.Gecko4ScriptNRun ts = new ScriptNRunLib.Gecko4ScriptNRun(_model.Reader, Controller.Instance.Host, MGeckoSettings.Instance);
                 // Loads the command list for this instrument's communication key for the terminal.
                 List<EldeTra.MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command> pcl = InstrumentCommunications.GetCommands(_model.Reader.ConcreteComm.Communication.Key, true);
                 VMMiniTerm vmMiniterm = new VMMiniTerm(ts, pcl);

@@ -85,11 +85,11 @@ namespace EldeTra.MVVM.FensorHG201
         // CreateObject
         public static MFensorHG201Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode)
         {
-            // The constructor can leave State other than instantiating. In that case it is not
+            // The constructor can leave State other than Undefined. In that case it is not
             // promoted to Ready and the factory returns null, so callers must check for null.
             var obj = new MFensorHG201Reader(iosp, data, debugMode, profilerMode);
 
-            if (obj.State == StateE.instantiating)
+            if (obj.State == StateE.Undefined)
             {
                 obj.State = StateE.Ready;
             }
@@ -107,7 +107,7 @@ namespace EldeTra.MVVM.FensorHG201
         /// <param name="debugMode">true/false..generate debug output (switched off for productive mode)</param>
         /// <param name="profilerMode">number of channels used by the profiler</param>
         private MFensorHG201Reader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode)
-            : base(iosp, data, debugMode, isProfilerFunctionNeeded: true, isSelfTestEnabled: false, isAutomaticChannelMessageEnabled: false)
+            : base(iosp, data, debugMode, useNewProfiler: true, todoCleanSolution_WorkaroundForHGx01: false, suppressCommunication: false)
         {
             _profilerMode = profilerMode;
 

@@ -1,9 +1,8 @@
-using FeatureSettings.Common;
+using static EldeTra.Core.FeatureSettings.Common;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using DRASATIX.WPF.Tools.Communication;
-using FeatureSettings.ComSettings;
-using EldeTra.Services.Hub;
+using static EldeTra.Core.FeatureSettings.ComSettings;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Threading;
-using Auxiliary = FeatureSettings.Common.Auxiliary;
 using EldeTra.Core.Scannig;
 
 namespace EldeTra.Core.Scanning.SerialCom

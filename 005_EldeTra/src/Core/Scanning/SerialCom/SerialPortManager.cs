@@ -1,4 +1,4 @@
-using FeatureSettings.Common;
+using static EldeTra.Core.FeatureSettings.Common;
 using DRASATIX.WPF.Tools.Communication;
 using System;
 using System.Collections.Generic;
