@@ -47,7 +47,7 @@ namespace HG101Driver
     private static string _portName;
 
     private static readonly object _lockObject = new object();
-   #endregion
+    #endregion
 
     #region Private functies
 
