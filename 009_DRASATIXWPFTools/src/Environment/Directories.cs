@@ -29,7 +29,7 @@ namespace DRASATIX.WPF.Tools.Environment
         {
             get
             {
-                if (String.IsNullOrEmpty(_applicationDirectory))
+                if (string.IsNullOrEmpty(_applicationDirectory))
                     throw new Exception(
                         "Directories.ApplicationDirectory not set! Please initialize ApplicationDirectory at startup with CurrentDirectory (must be done at startup because CurrentDirectory can change at runtime!");
                 return _applicationDirectory;
@@ -53,10 +53,10 @@ namespace DRASATIX.WPF.Tools.Environment
         public static string GetBackupDirectory(string instrumentConfigBackupDirectory, string id, string sn,
             bool createIfNotExistent, bool withSeconds = true)
         {
-            if (String.IsNullOrEmpty(id))
+            if (string.IsNullOrEmpty(id))
                 id = "IdUnknown";
 
-            if (String.IsNullOrEmpty(sn))
+            if (string.IsNullOrEmpty(sn))
                 sn = "SnUnknown";
 
             string timestamp = DateTime.Now.ToString("yyyyMMdd HHmm");

@@ -73,6 +73,22 @@ namespace DRASATIX.WPF.Tools.File
             }
         }
 
+        /// <summary>
+        /// One row of the file sync dialog: a file, the party (location) holding it, its sync state
+        /// and how current it is.
+        /// </summary>
+        public class FileDialogResultInfo : FileInfoBase
+        {
+            public string Party { get; set; }
+            public FileSync.FileStateE State { get; set; }
+            public string Actuality { get; set; }
+        }
+
+        /// <summary>
+        /// The row the file sync dialog shows for this file handling.
+        /// </summary>
+        public FileDialogResultInfo FileDialogResult { get; set; }
+
         #endregion
 
         #region ReadFiles

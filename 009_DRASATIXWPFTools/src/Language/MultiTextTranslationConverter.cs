@@ -30,7 +30,7 @@ namespace DRASATIX.WPF.Tools.Language
             bool fallbackFirst = ((values.Length > 3) ? (bool)values[3] : true);
             // A null values[4] throws here, because ToString is called before the empty check.
             string buildCode = ((values.Length > 4) && !string.IsNullOrEmpty(values[4].ToString()) ? 
-                Environment.NewLine + "Code: " + values[4] : "");
+                System.Environment.NewLine + "Code: " + values[4] : "");
 
             // The fallback is returned only when fallbackFirst is false; the translated text is
             // never compared against a missing translation. The build code is appended in both

@@ -69,7 +69,7 @@ namespace DRASATIX.WPF.Tools.Scripting
         /// <param name="pythonPath">Insert path to pythin script</param>
         public static double ExecuteFile(string pythonPath, Dictionary<string, string> data)
         {
-            if (!File.Exists(pythonPath))
+            if (!System.IO.File.Exists(pythonPath))
             {
                 // Returned as a marker for a missing file instead of throwing; a script that
                 // really returns this value cannot be told apart from it.

@@ -136,7 +136,7 @@ namespace DRASATIX.WPF.Tools.Controls.FileSelector
 
         private void LoadFileList()
         {
-            Files = new ObservableCollection<string>(FileSystem.GetFiles(DirectoryPath, Filters));
+            Files = new ObservableCollection<string>(FileSystem.GetFiles(DirectoryPath, Filters, System.IO.SearchOption.TopDirectoryOnly));
             // Clears a selection that is not in the new list, so SelectedFilePath is always either
             // empty or one of Files.
             if (!Files.Contains(SelectedFilePath))

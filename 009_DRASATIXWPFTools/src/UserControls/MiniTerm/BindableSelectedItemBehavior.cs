@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
 {
-    using Microsoft.Xaml.Behaviors;
+    using System.Windows.Interactivity;
     using System.Windows;
     using System.Windows.Controls;
 

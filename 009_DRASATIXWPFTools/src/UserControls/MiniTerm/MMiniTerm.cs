@@ -67,7 +67,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
         public void CreateDefaultFile(bool withDummyData = false)
         {
             _filePath = GetDefaultPath();
-            if (!File.Exists(_filePath))
+            if (!System.IO.File.Exists(_filePath))
             {
                 // Passing false stops the nested instance from calling back into this method.
                 MMiniTerm cmds = new MMiniTerm(false, false);
@@ -125,7 +125,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
             MMiniTerm cmds = null;
             try
             {
-                if (!File.Exists(filePath))
+                if (!System.IO.File.Exists(filePath))
                 {
                     var newCmds = GetDummyData();
                     Serialize(newCmds, filePath);

@@ -1,5 +1,5 @@
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Controls.WindowUtil;
+using static DRASATIX.WPF.Tools.Controls.WindowUtil;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

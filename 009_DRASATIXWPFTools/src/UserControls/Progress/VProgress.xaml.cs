@@ -1,4 +1,4 @@
-using DRASATIX.WPF.Tools.Controls.WindowUtil;
+using static DRASATIX.WPF.Tools.Controls.WindowUtil;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -25,6 +25,13 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
             get => _mode.ToString();
         }
 
+        /// <summary>
+        /// Title with the mode, e.g. "Humidity (Manual)".
+        /// </summary>
+        public string Label {
+            get => Title + " (" + ModeAsTranslatedString + ")";
+        }
+
         public MControlSetPoint(string title, Func<Enum, double> GetValueInUnitSI, Enum setPtKey, Enum readSetPtKey, 
             Enum readActualValueKey, UnitE userUnit, Enum mode, double setPt = -999)
             : base(title, GetValueInUnitSI, setPtKey, readSetPtKey, readActualValueKey, userUnit)

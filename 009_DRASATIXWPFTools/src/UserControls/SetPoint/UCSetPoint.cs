@@ -2,7 +2,7 @@ using DRASATIX.PCL.Tools.Math;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
-using DRASATIX.WPF.Tools.UserControls.WindowLimitsInput;
+using DRASATIX.WPF.Tools.Converters;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using System;
 using System.Collections.ObjectModel;
@@ -241,7 +241,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
                     string _limitMin = LimitMin > double.MinValue ? LimitMin.ToString() : "-";
                     string _limitMax = LimitMax < double.MaxValue ? LimitMax.ToString() : "-";
 
-                    return "Min: " + _limitMin + Environment.NewLine +
+                    return "Min: " + _limitMin + System.Environment.NewLine +
                            "Max: " + _limitMax;
                 }
 
@@ -523,7 +523,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
             // Runs last in Update because the setters above each force Status to Valid. Machine
             // set point and compare value must agree within HasMinimalDifferenceBySignDigits; the
             // local set point plays no part here.
-            Status = Compare.HasMinimalDifferenceBySignDigits(ReadSetPtInUnitSI, LocalCompareSetPtInUnitSI) ? StateE.Valid : StateE.Invalid;
+            Status = Compare.HasMinimalDifferenceBySignDigits(ReadSetPtInUnitSI, LocalCompareSetPtInUnitSI, 4) ? StateE.Valid : StateE.Invalid;
 
             OnPropertyChanged("MappedSetPt");
             OnPropertyChanged("MappedActualValue");
@@ -540,7 +540,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
 
             // Unlike Update, this compares the given value with the local set point, not with the
             // compare key.
-            Status = Compare.HasMinimalDifferenceBySignDigits(readSetPointInSI, LocalSetPtInUnitSI) ? StateE.Valid : StateE.Invalid;
+            Status = Compare.HasMinimalDifferenceBySignDigits(readSetPointInSI, LocalSetPtInUnitSI, 4) ? StateE.Valid : StateE.Invalid;
         }
 
         public void UpdateStatus(IntToImageConverter.ReportRowImage status)
@@ -558,7 +558,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
                 foreach (Mapping map in Mappings)
                 {
                     if (!string.IsNullOrEmpty(ttp))
-                        ttp += Environment.NewLine;
+                        ttp += System.Environment.NewLine;
                     // Pads the value right-aligned to five characters. Label "On" with value 1
                     // gives "On     1".
                     ttp += string.Format("{0} {1,5}", map.Label, map.Value);
@@ -583,7 +583,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
 
         public RelayCommand SetPtCommand { get; set;  }
 
-        public ObservableProperty<String> LanguageChanged { get; set; } = new ObservableProperty<string> { Content = "" };
+        public ObservableProperty<string> LanguageChanged { get; set; } = new ObservableProperty<string> { Content = "" };
 
         bool _isSetPointEnabled = false;
         public bool IsSetPointEnabled

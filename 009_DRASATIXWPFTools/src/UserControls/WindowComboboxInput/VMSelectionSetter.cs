@@ -116,7 +116,7 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowComboboxInput
         public RelayCommand RelayCommandCancelled { get; private set; }
 
 
-        protected override bool DerivedExecuteSetter(VmSetPointBase vm)
+        protected override bool DerivedExecuteSetter(VMSetterBase vm)
         {
             return ExecuteSelectionSetter((VMSelectionSetter)vm);
         }

@@ -20,7 +20,7 @@ namespace DRASATIX.WPF.Tools.UserControls.Menu.Expanders
 		{
 			// The path is relative to this view model, so it must follow the name of the Model
 			// property.
-			return String.Format("Model.SelectedValue");
+			return string.Format("Model.SelectedValue");
 		}
 		public MMenuRadiobutton<T> Model
 		{

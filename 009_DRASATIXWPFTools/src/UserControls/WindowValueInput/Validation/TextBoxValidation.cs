@@ -65,7 +65,7 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowValueInput.Validation
         {
             // A line break goes in only when error already has text, so the first message has no
             // leading newline.
-            if (!string.IsNullOrEmpty(error)) error += Environment.NewLine;
+            if (!string.IsNullOrEmpty(error)) error += System.Environment.NewLine;
             error += message; ;
 
         }
