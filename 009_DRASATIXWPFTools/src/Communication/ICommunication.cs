@@ -1,4 +1,4 @@
-using LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Environment;
 using Newtonsoft.Json;
 using NLog;
@@ -402,7 +402,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 // be written as a new file instead of appended.
                 if (blockAddress > 1)
                 {
-                    mode = TelegramLib.DataFileWriteReqV1.ModeE.Update;
+                    mode = TelegramLib.DataFileWriteReqV1.ModeE.Append;
                 }
 
                 byte[] content = DRASATIX.WPF.Tools.File.Tools.ReadFile(filePath, filePositionCurrent, packetSizeInBytes);
@@ -430,7 +430,7 @@ namespace DRASATIX.WPF.Tools.Communication
                     md5Hash, contentStr);
 
                 MessageV1 m_1 = new MessageV1(
-                    MessageV1.MsgTypeE.Req,
+                    MessageV1.MsgTypeE.Request,
                     MessageV1.KeyE.FileWritePackageReq,
                     d);
                 tg.Payload = m_1;
@@ -547,7 +547,7 @@ namespace DRASATIX.WPF.Tools.Communication
                         numberOfBlocks, 
                         blockBaseAddressInBytes);
                     MessageV1 m_1 = new MessageV1(
-                        MessageV1.MsgTypeE.Req,
+                        MessageV1.MsgTypeE.Request,
                         MessageV1.KeyE.FileReadPackageReq,
                         d);
                     tg.Payload = m_1;
@@ -677,7 +677,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 fileNameDst);
 
             MessageV1 m_1 = new MessageV1(
-              MessageV1.MsgTypeE.Req,
+              MessageV1.MsgTypeE.Request,
               MessageV1.KeyE.FileManipulationReq,
               d);
             tg.Payload = m_1;
@@ -755,7 +755,7 @@ namespace DRASATIX.WPF.Tools.Communication
                     fileNameSrc,
                 md5Hash);
                 MessageV1 m_1 = new MessageV1(
-                    MessageV1.MsgTypeE.Req,
+                    MessageV1.MsgTypeE.Request,
                     MessageV1.KeyE.FileValidationReq,
                     d);
 
@@ -808,7 +808,7 @@ namespace DRASATIX.WPF.Tools.Communication
             DataBootReqV1 d = new DataBootReqV1(action);
 
             MessageV1 m_1 = new MessageV1(
-                MessageV1.MsgTypeE.Req,
+                MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.BootReq,
                 d);
             tg.Payload = m_1;
@@ -855,7 +855,7 @@ namespace DRASATIX.WPF.Tools.Communication
             DataSetDateTimeReqV1 d = new DataSetDateTimeReqV1(dateTime);
 
             MessageV1 m_1 = new MessageV1(
-                MessageV1.MsgTypeE.Req,
+                MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.SetDatetimeReq,
                 d);
             tg.Payload = m_1;
@@ -919,8 +919,8 @@ namespace DRASATIX.WPF.Tools.Communication
             DataSetParamsReqV1 d = new DataSetParamsReqV1(parameters);
 
             MessageV1 m_1 = new MessageV1(
-                MessageV1.MsgTypeE.Req,
-                MessageV1.KeyE.SetParamsReq,
+                MessageV1.MsgTypeE.Request,
+                MessageV1.KeyE.SetParams,
                 d);
             tg.Payload = m_1;
 
@@ -988,8 +988,8 @@ namespace DRASATIX.WPF.Tools.Communication
             DataGetErrorsReqV1 d = new DataGetErrorsReqV1();
 
             MessageV1 m_1 = new MessageV1(
-                MessageV1.MsgTypeE.Req,
-                MessageV1.KeyE.GetErrorsReq,
+                MessageV1.MsgTypeE.Request,
+                MessageV1.KeyE.GetErrors,
                 d);
             tg.Payload = m_1;
 

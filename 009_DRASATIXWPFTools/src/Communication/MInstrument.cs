@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Remoting.Contexts;
 using System.Windows.Controls;
 using DRASATIX.WPF.Tools.Communication.TelegramSequences;
-using DRASATIX.WPF.Tools.MainFunctions;
 
 namespace DRASATIX.WPF.Tools.Communication;
 

@@ -228,7 +228,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                               {
                                  Task.Delay( 1000 ).Wait();
                               }
-                              eventCallback( value, max, iteration, 0, msg: progress.Message, response: ret );
+                              eventCallback( value, max, iteration, 0, message: progress.Message, telegram: ret );
                               iteration++;
                            }
                            // The timed wait clears ret, so without streamed data the next read
@@ -239,7 +239,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                         {
                            // Without a timeout the device's own min, max and current value are
                            // passed through unchanged.
-                           eventCallback( progress.MinValue, progress.MaxValue, progress.Value, progress.TimeoutInMs, msg: progress.Message, response: ret );
+                           eventCallback( progress.MinValue, progress.MaxValue, progress.Value, progress.TimeoutInMs, message: progress.Message, telegram: ret );
                         }
                      }
                      else
@@ -255,7 +255,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                            while(DateTime.Now <= breaktime)
                            {
                               Task.Delay( 1000 ).Wait();
-                              eventCallback( value, max, iteration, 0, msg: "Working...", response: null );
+                              eventCallback( value, max, iteration, 0, message: "Working...", telegram: null );
                               iteration++;
 
                            }
@@ -265,7 +265,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                         }
                         else
                         {
-                           eventCallback( 0, 0, 0, 0, msg: null, response: ret );
+                           eventCallback( 0, 0, 0, 0, message: null, telegram: ret );
                         }
                      }
                   }
@@ -529,7 +529,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                      }
                      else
                      {
-                        return String.Empty;
+                        return string.Empty;
                      }
 
                   }
@@ -544,6 +544,94 @@ namespace DRASATIX.WPF.Tools.Communication.Network
       //---------------------------------------------------//
       public override void SetEncoding( System.Text.Encoding encoding )
       {
+      }
+
+      //---------------------------------------------------//
+      public override void Send( object parameter, string termination = "" )
+      {
+         Write( parameter + termination );
+      }
+
+      //---------------------------------------------------//
+      /// <summary>
+      /// Sends the request as it is and reads until numOfChars characters have arrived or
+      /// maxWriteReadDelayInMs has passed; a reply that stays short takes the exceptionHandling
+      /// path.
+      /// </summary>
+      public override string WriteAndRead( string request, int numOfChars, int maxWriteReadDelayInMs = 1000, LockableSerialPort.ExceptionHandlingE exceptionHandling = LockableSerialPort.ExceptionHandlingE.ThrowException, bool avoidDiscardBuffer = false )
+      {
+         string ret = "";
+         lock(_lockObj)
+         {
+            if(avoidDiscardBuffer == false)
+            {
+               ReadExisting();
+            }
+            Write( request );
+            DateTime endTime = DateTime.Now.AddMilliseconds( maxWriteReadDelayInMs );
+            while(ret.Length < numOfChars && DateTime.Now < endTime)
+            {
+               Read( ref ret, (int)Math.Max( 1, (endTime - DateTime.Now).TotalMilliseconds ) );
+            }
+         }
+         if(ret.Length >= numOfChars)
+         {
+            return ret;
+         }
+         switch(exceptionHandling)
+         {
+            case LockableSerialPort.ExceptionHandlingE.ThrowException:
+               throw new Exception( $"TCP WriteAndRead exception: Receive timeout reached!" );
+            case LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty:
+               return string.Empty;
+            case LockableSerialPort.ExceptionHandlingE.ReturnNegativeInt:
+               return "-999";
+            case LockableSerialPort.ExceptionHandlingE.ReturnNegativeDouble:
+               return "-999.999";
+            default:
+               return null;
+         }
+      }
+
+      //---------------------------------------------------//
+      /// <summary>
+      /// Sends the telegram once and collects every telegram line that arrives within waitInMs;
+      /// lines that are no valid telegram are skipped.
+      /// </summary>
+      public override List<Telegram> SendRequestMultipleResponses( Telegram request, int waitInMs, Action<Telegram> eventCallback = null )
+      {
+         List<Telegram> responses = new List<Telegram>();
+         string req = Telegram.ToJson( request, Formatting.None );
+         lock(_lockObj)
+         {
+            ReadExisting();
+            Write( req + "\r\n" );
+            string received = "";
+            DateTime endTime = DateTime.Now.AddMilliseconds( waitInMs );
+            while(DateTime.Now < endTime)
+            {
+               Read( ref received, (int)Math.Max( 1, (endTime - DateTime.Now).TotalMilliseconds ) );
+               int end;
+               while((end = received.IndexOf( "\r\n" )) >= 0)
+               {
+                  string line = received.Substring( 0, end );
+                  received = received.Substring( end + 2 );
+                  try
+                  {
+                     Telegram tg = JsonConvert.DeserializeObject<Telegram>( line );
+                     if(tg != null)
+                     {
+                        responses.Add( tg );
+                        eventCallback?.Invoke( tg );
+                     }
+                  }
+                  catch(Exception)
+                  {
+                  }
+               }
+            }
+         }
+         return responses;
       }
 
       //---------------------------------------------------//

@@ -52,6 +52,42 @@ namespace DRASATIX.WPF.Tools.Communication.Network
       }
 
       //---------------------------------------------------//
+      public override bool Connect(bool logOutput = true)
+      {
+         throw new Exception("Not implemented");
+      }
+
+      //---------------------------------------------------//
+      public override bool Disconnect(bool logOutput = true)
+      {
+         return Disconnect();
+      }
+
+      //---------------------------------------------------//
+      public override bool SendRequest(string request, ref string response, int receiveTimeout = 2000, bool logOutput = true, int logMaxLength = 600)
+      {
+         throw new Exception("Not implemented");
+      }
+
+      //---------------------------------------------------//
+      public override Telegram SendRequest(Telegram request, CallbackProgress eventCallback = null, int timeoutInMs = -1)
+      {
+         throw new Exception("Not implemented");
+      }
+
+      //---------------------------------------------------//
+      public override bool SendRequestLooping(Telegram request, CallbackLooping loopingCallback = null, int timeoutInMs = -1, Func<bool> IsCancelled = null)
+      {
+         throw new Exception("Not implemented");
+      }
+
+      //---------------------------------------------------//
+      public override System.Collections.Generic.List<Telegram> SendRequestMultipleResponses(Telegram request, int waitInMs, Action<Telegram> eventCallback = null)
+      {
+         throw new Exception("Not implemented");
+      }
+
+      //---------------------------------------------------//
       // Constructors
       //---------------------------------------------------//
       public TcpClient() : base( "Undefined" )
@@ -104,7 +140,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                if(val is double) str = ((double)val).ToString( InstrumentCulture );
                parameters[ i ] = str;
             }
-            string request = String.Format( requestFormat, parameters );
+            string request = string.Format( requestFormat, parameters );
             _client.SendSync( request + termination, 500 );
          }
          catch(Exception ex)
@@ -144,7 +180,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                      _client.ReceiveTimeout = receiveTimeout;
                      throw new Exception( $"TCP WriteAndRead exception: Receive timeout reached!" );
                   case LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty:
-                     ret = String.Empty;
+                     ret = string.Empty;
                      break;
                   case LockableSerialPort.ExceptionHandlingE.ReturnNegativeInt:
                      ret = "-999";
@@ -189,7 +225,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                   case LockableSerialPort.ExceptionHandlingE.ThrowException:
                      throw new Exception( $"TCP WriteAndRead exception: Receive timeout reached!" );
                   case LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty:
-                     ret = String.Empty;
+                     ret = string.Empty;
                      break;
                   case LockableSerialPort.ExceptionHandlingE.ReturnNegativeInt:
                      ret = "-999";

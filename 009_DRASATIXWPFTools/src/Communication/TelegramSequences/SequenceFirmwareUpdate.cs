@@ -584,7 +584,7 @@ namespace DRASATIX.WPF.Tools.Communication.TelegramSequences
 
                 foreach (var line in lines)
                 {
-                    if (String.IsNullOrEmpty(line))
+                    if (string.IsNullOrEmpty(line))
                         continue;
 
                     var tmpList = TelegramLib.DataSetParamsReqV1.StringToParams(line);

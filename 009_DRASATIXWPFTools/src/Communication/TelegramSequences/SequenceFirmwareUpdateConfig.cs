@@ -165,7 +165,7 @@ namespace DRASATIX.WPF.Tools.Communication.TelegramSequences
         /// </summary>
         public string FirmwareFilePathDstTmp => _firmwareFilePathDst+ ".tmp";
 
-        private ModeE _mode = ModeE.write;
+        private ModeE _mode = ModeE.Overwrite;
 
         public ModeE Mode
         {

@@ -100,7 +100,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             {
                 get
                 {
-                    if (!String.IsNullOrEmpty(_subAction))
+                    if (!string.IsNullOrEmpty(_subAction))
                         return _action + " (" + _subAction + ")";
 
                     return _action ?? "";
@@ -431,7 +431,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             if (skipHeadProgress == false)
                 ProgressInfo.Update(Progress.StatusE.Working, "Read", "", 0, 2, 0);
 
-            if (!String.IsNullOrEmpty(port))
+            if (!string.IsNullOrEmpty(port))
             {
                 // Ports are matched case-insensitively, so "UI1" and "ui1" refer to the same
                 // device.
@@ -534,15 +534,15 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 
                 // One semicolon-separated table per port, plus a Name=Value file. Boolean columns
                 // are written through ToString as True or False.
-                string export = "Name;Value;Attribute;DataType;IsMandatory;IsOptional;IsReadOnly;Description" + Environment.NewLine;
-                string keyValueExport = "Name=Value" + Environment.NewLine;
+                string export = "Name;Value;Attribute;DataType;IsMandatory;IsOptional;IsReadOnly;Description" + System.Environment.NewLine;
+                string keyValueExport = "Name=Value" + System.Environment.NewLine;
                 foreach (SmartDeviceInfo param in sd.Parameters)
                 {
-                    export += param.Name + ";" + param.Value + ";" + param.Attribute + ";" + param.DataType + ";" + param.IsMandatory + ";" + param.IsOptional + ";" + param.IsReadOnly + ";" + param.Description + Environment.NewLine;
-                    keyValueExport += param.Name + "=" + param.Value + Environment.NewLine;
+                    export += param.Name + ";" + param.Value + ";" + param.Attribute + ";" + param.DataType + ";" + param.IsMandatory + ";" + param.IsOptional + ";" + param.IsReadOnly + ";" + param.Description + System.Environment.NewLine;
+                    keyValueExport += param.Name + "=" + param.Value + System.Environment.NewLine;
                 }
-                File.WriteAllText(file, export);
-                File.WriteAllText(keyValueFile, keyValueExport);
+                System.IO.File.WriteAllText(file, export);
+                System.IO.File.WriteAllText(keyValueFile, keyValueExport);
             }
 
             if (skipHeadProgress == false)

@@ -1,7 +1,4 @@
-using DRASATIX.PCL.Tools.Export.CSV;
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Extensions;
-using DRASATIX.WPF.Tools.UserControls.Instruments;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -12,7 +9,7 @@ using System.Windows;
 using System.Windows.Input;
 using Syncfusion.Data.Extensions;
 using TelegramLib;
-using TelegramLib.TelegramCommunication;
+using static TelegramLib.TelegramCommunication;
 
 namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 {
@@ -248,7 +245,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 
             ProgressMessages messages = new ProgressMessages();
 
-            await Task.Run(() => { Model.Read(SelectedSmartDevice.Destination, SelectedSmartDevice.BoardLabel, SelectedSmartDevice.Port, messages); });
+            await Task.Run(() => { Model.Read(SelectedSmartDevice.Destination, SelectedSmartDevice.BoardLabel, SelectedSmartDevice.Port, messages, false, false); });
 
             if (!messages.HasErrors)
             {
@@ -278,7 +275,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             ProgressMessages messages = new ProgressMessages();
             IsReady = false;
 
-            await Task.Run(() => { Model.WriteAll(messages); });
+            await Task.Run(() => { Model.WriteAll(messages, true, false); });
 
             if (!messages.HasErrors)
             {
@@ -306,7 +303,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             IsReady = false;
             ProgressMessages messages = new ProgressMessages();
 
-            await Task.Run(() => { Model.Write(SelectedSmartDevice, messages); });
+            await Task.Run(() => { Model.Write(SelectedSmartDevice, messages, true, false); });
 
             if (!messages.HasErrors)
             {
@@ -347,7 +344,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
                     Version = 0
                 };
 
-                Model.Initialize(SelectedSmartDevice, emptyArchitecture, messages);
+                Model.Initialize(SelectedSmartDevice, emptyArchitecture, messages, true, false);
             });
 
             if (!messages.HasErrors)
@@ -381,7 +378,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 
             IsReady = false;
 
-            Model.Clear(messages);
+            Model.Clear(messages, false);
             // Rows are cleared even when the model reports errors.
             Parameters.Clear();
 
@@ -439,7 +436,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             // Rows are removed before the work starts, so a failed initialization leaves the
             // device with no rows.
             RemoveParameters(SelectedSmartDevice.Port);
-            await Task.Run(() => { Model.Initialize(SelectedSmartDevice, SelectedArchitecture, messages); });
+            await Task.Run(() => { Model.Initialize(SelectedSmartDevice, SelectedArchitecture, messages, true, false); });
 
             if (!messages.HasErrors)
             {
