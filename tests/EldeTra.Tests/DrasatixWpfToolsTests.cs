@@ -1,0 +1,424 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.Command;
+using DRASATIX.WPF.Tools.Communication;
+using DRASATIX.WPF.Tools.Communication.Network;
+using DRASATIX.WPF.Tools.File;
+using DRASATIX.WPF.Tools.Language;
+using Newtonsoft.Json;
+using TelegramLib;
+using Xunit;
+using static DRASATIX.WPF.Tools.Physics.Physics;
+
+namespace EldeTra.Tests
+{
+	public class DrasatixWpfToolsTests
+	{
+		#region Physics
+
+		[Theory]
+		[InlineData(UnitE.TemperatureInFahrenheit, 212.0, UnitE.TemperatureInKelvin, 373.15)]
+		[InlineData(UnitE.PressureInBar, 1.013, UnitE.PressureInHectoPascal, 1013.0)]
+		[InlineData(UnitE.FlowInLitersPerHour, 90.0, UnitE.FlowInLitersPerMinute, 1.5)]
+		[InlineData(UnitE.AbsHumidityInGrammPerLiter, 0.02, UnitE.AbsHumidityInMilliGrammPerMeters3, 20000.0)]
+		[InlineData(UnitE.DimensionlessInPercent, 0.5, UnitE.DimensionlessInPPM, 5000.0)]
+		public void UnitMan_ConvertsThroughTheSIUnitOfTheCategory(UnitE from, double value, UnitE to, double expected)
+		{
+			Assert.Equal(expected, UnitMan.Instance.FromTo(from, to, value), 6);
+		}
+
+		[Fact]
+		public void UnitMan_PlaceholderValuesAndUnknownUnit_GiveTheErrorValue_AndForeignUnitsFallBackToSI()
+		{
+			Assert.Equal(-999, UnitMan.Instance.ToSI(double.MinValue, UnitE.PressureInBar));
+			Assert.Equal(-999, UnitMan.Instance.FromSI(20, UnitE.Unknown));
+			Assert.Equal(UnitE.TemperatureInCelsius, UnitMan.Instance.Validate(UnitE.PressureInBar, CategoryE.Temperature));
+			Assert.Equal(CategoryE.Voltage, UnitMan.Instance.GetCategory(UnitE.VoltageInMilliVolts));
+		}
+
+		#endregion
+
+		#region Language
+
+		[Fact]
+		public void Language_PushesTheTranslationOfTheKeyToRegisteredTexts_AndMarksMissingKeys()
+		{
+			string dir = NewTempDir();
+			string file = Path.Combine(dir, "German.lng");
+			FileSerializerBase.Serialize(new DRASATIX.WPF.Tools.Language.Language("German", new ObservableCollection<Translation>
+			{
+				new Translation("Main/Title", "Hauptfenster"),
+				new Translation("Save", "Speichern")
+			}), file);
+			DRASATIX.WPF.Tools.Language.Language german = FileSerializerBase.Deserialize<DRASATIX.WPF.Tools.Language.Language>(file);
+
+			Property title = new Property("Main/Title", "Main window");
+			Property close = new Property("Close", "Close");
+			ObservableProperty<string> shownTitle = new ObservableProperty<string>() { Content = "" };
+			ObservableProperty<string> shownClose = new ObservableProperty<string>() { Content = "" };
+			title.Register(shownTitle);
+			close.Register(shownClose);
+
+			title.LanguageHasChanged(german);
+			close.LanguageHasChanged(german);
+
+			Assert.Equal("Hauptfenster", shownTitle.Content);
+			Assert.Equal("[*]Close", shownClose.Content);
+		}
+
+		#endregion
+
+		#region File sync
+
+		[Fact]
+		public void FileSync_ForceUpdate_BacksUpAChangedWorkingFileOnce_AndTakesTheSharedCopy()
+		{
+			string shared = NewTempDir(), working = NewTempDir(), backup = NewTempDir();
+			File.WriteAllText(Path.Combine(shared, "plan.xml"), "shared");
+			File.WriteAllText(Path.Combine(working, "plan.xml"), "mine");
+			File.WriteAllText(Path.Combine(backup, "plan.xml"), "mine");
+
+			// Same content as the plain backup: nothing new is backed up.
+			Assert.Equal(FileSync.ErrorE.Success, FileSync.ForceUpdate("plan.xml", shared, working, backup));
+			Assert.Equal("shared", File.ReadAllText(Path.Combine(working, "plan.xml")));
+			Assert.Single(Directory.GetFiles(backup));
+
+			// Changed content: the plain backup takes it and a time-stamped copy keeps it.
+			File.WriteAllText(Path.Combine(working, "plan.xml"), "edited");
+			Assert.Equal(FileSync.ErrorE.Success, FileSync.ForceUpdate("plan.xml", shared, working, backup));
+			Assert.Equal("shared", File.ReadAllText(Path.Combine(working, "plan.xml")));
+			Assert.Equal("edited", File.ReadAllText(Path.Combine(backup, "plan.xml")));
+			Assert.Equal(new[] { "edited", "edited" }, Directory.GetFiles(backup).Select(File.ReadAllText).ToArray());
+			Assert.Equal(FileSync.ErrorE.InvalidSharedFilePath, FileSync.ForceUpdate("other.xml", shared, working, backup));
+		}
+
+		#endregion
+
+		#region Serial
+
+		/// <summary>
+		/// Stand-in instrument on the far end of a socat pty pair: answers "sn?" with its serial
+		/// number, "add=a,b" with the sum, "echo=x" with x; "mute?" gets no answer.
+		/// </summary>
+		private sealed class SerialDevice : IDisposable
+		{
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+
+			public SerialDevice()
+			{
+				PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 100, NewLine = "\r\n" };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				while (!_stop)
+				{
+					string request;
+					try
+					{
+						request = _port.ReadTo("\r\n");
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					string answer = null;
+					if (request == "sn?")
+						answer = "12-3456";
+					else if (request.StartsWith("add="))
+						answer = request.Substring(4).Split(',').Select(int.Parse).Sum().ToString();
+					else if (request.StartsWith("echo="))
+						answer = request.Substring(5);
+					if (answer != null)
+						_port.Write(answer + "\r\n");
+				}
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Mono's SerialPort sets DTR/RTS through the modem-line ioctls, which a pty refuses, so it
+		/// cannot open one. This seccomp filter answers those ioctls (TIOCMGET..TIOCMSET) with
+		/// success for this test process only; everything else is untouched.
+		/// </summary>
+		private static class PtyShim
+		{
+			[StructLayout(LayoutKind.Sequential)]
+			private struct SockFilter { public ushort Code; public byte Jt; public byte Jf; public uint K; }
+
+			[StructLayout(LayoutKind.Sequential)]
+			private struct SockFprog { public ushort Len; public IntPtr Filter; }
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int prctl(int option, ulong arg2, ulong arg3, ulong arg4, ulong arg5);
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int syscall(long number, uint operation, uint flags, ref SockFprog prog);
+
+			private static bool _installed;
+
+			public static void Install()
+			{
+				lock (typeof(PtyShim))
+				{
+					if (_installed)
+						return;
+					bool arm64 = RuntimeInformation.ProcessArchitecture == Architecture.Arm64;
+					uint auditArch = arm64 ? 0xC00000B7u : 0xC000003Eu;
+					uint ioctlNr = arm64 ? 29u : 16u;
+					SockFilter[] filter =
+					{
+						new SockFilter { Code = 0x20, K = 4 },                       // load arch
+						new SockFilter { Code = 0x15, Jf = 6, K = auditArch },
+						new SockFilter { Code = 0x20, K = 0 },                       // load syscall number
+						new SockFilter { Code = 0x15, Jf = 4, K = ioctlNr },
+						new SockFilter { Code = 0x20, K = 24 },                      // load ioctl request
+						new SockFilter { Code = 0x35, Jf = 2, K = 0x5415 },          // >= TIOCMGET
+						new SockFilter { Code = 0x25, Jt = 1, K = 0x5418 },          // > TIOCMSET
+						new SockFilter { Code = 0x06, K = 0x00050000u },             // return 0
+						new SockFilter { Code = 0x06, K = 0x7fff0000u }              // allow
+					};
+					GCHandle handle = GCHandle.Alloc(filter, GCHandleType.Pinned);
+					SockFprog prog = new SockFprog { Len = (ushort)filter.Length, Filter = handle.AddrOfPinnedObject() };
+					Assert.Equal(0, prctl(38 /* PR_SET_NO_NEW_PRIVS */, 1, 0, 0, 0));
+					Assert.Equal(0, syscall(arm64 ? 277 : 317 /* seccomp */, 1 /* SET_MODE_FILTER */, 1 /* TSYNC */, ref prog));
+					handle.Free();
+					_installed = true;
+				}
+			}
+		}
+
+		private static LockableSerialPort OpenProgramEnd(SerialDevice device)
+		{
+			LockableSerialPort port = new LockableSerialPort(device.ProgramEnd, 9600, 300, 300);
+			Assert.True(port.Open("test"));
+			return port;
+		}
+
+		[Fact]
+		public void LockableSerialPort_WriteAndRead_GetsTheDevicesAnswer_AndKeepsConcurrentExchangesApart()
+		{
+			using (SerialDevice device = new SerialDevice())
+			{
+				LockableSerialPort port = OpenProgramEnd(device);
+				try
+				{
+					Assert.Equal("12-3456", port.WriteAndRead("sn?", "\r\n", "\r\n"));
+					Assert.Equal("7\r\n", port.WriteAndRead("add=3,4", "\r\n", "\r\n", 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, false));
+
+					string[] answers = new string[2];
+					Parallel.For(0, 2, t =>
+					{
+						for (int i = 0; i < 10; i++)
+						{
+							string text = $"t{t}n{i}";
+							if (port.WriteAndRead("echo=" + text, "\r\n", "\r\n") != text)
+								answers[t] = "mixed up at " + text;
+						}
+					});
+					Assert.Equal(new string[2], answers);
+
+					Assert.True(port.Lock("owner"));
+					bool otherGotIt = Task.Run(() => port.TryLock("other", 200)).Result;
+					port.Unlock("owner");
+					bool otherGotItLater = Task.Run(() => { bool l = port.TryLock("other", 200); port.Unlock("other"); return l; }).Result;
+					Assert.False(otherGotIt);
+					Assert.True(otherGotItLater);
+				}
+				finally
+				{
+					port.Dispose("test");
+				}
+			}
+		}
+
+		[Theory]
+		[InlineData(LockableSerialPort.ExceptionHandlingE.ReturnNullString, null)]
+		[InlineData(LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, "")]
+		[InlineData(LockableSerialPort.ExceptionHandlingE.ReturnNegativeDouble, "-999.999")]
+		public void LockableSerialPort_NoAnswer_TakesTheExceptionHandlingPath_AndTheNextExchangeWorks(LockableSerialPort.ExceptionHandlingE handling, string expected)
+		{
+			using (SerialDevice device = new SerialDevice())
+			{
+				LockableSerialPort port = OpenProgramEnd(device);
+				try
+				{
+					Stopwatch watch = Stopwatch.StartNew();
+					Assert.Equal(expected, port.WriteAndRead("mute?", "\r\n", "\r\n", 1, 10, handling));
+					Assert.InRange(watch.ElapsedMilliseconds, 500, 3000);
+					Assert.Throws<TimeoutException>(() => port.WriteAndRead("mute?", "\r\n", "\r\n"));
+					Assert.Equal("12-3456", port.WriteAndRead("sn?", "\r\n", "\r\n"));
+				}
+				finally
+				{
+					port.Dispose("test");
+				}
+			}
+		}
+
+		#endregion
+
+		#region Telegrams over TCP
+
+		/// <summary>
+		/// Stand-in instrument on loopback: reads one telegram per line, answers GetParams and
+		/// SetParams from its own parameter table (an unknown code gives an error telegram) and,
+		/// while Mute is set, answers nothing. Empty lines are skipped (Tcp ends a telegram with its
+		/// own "\r\n" and the configured request termination).
+		/// </summary>
+		private sealed class TelegramDevice : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			private readonly Dictionary<string, string> _params = new Dictionary<string, string> { { "sn", "4711" }, { "ch1.label", "Inlet" } };
+
+			public volatile bool Mute;
+
+			public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+			public TelegramDevice()
+			{
+				_listener.Start();
+				Task.Run(Serve);
+			}
+
+			private void Serve()
+			{
+				try
+				{
+					using (System.Net.Sockets.TcpClient client = _listener.AcceptTcpClient())
+					using (StreamReader reader = new StreamReader(client.GetStream()))
+					using (StreamWriter writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+					{
+						string line;
+						while ((line = reader.ReadLine()) != null)
+						{
+							if (Mute || line.Length == 0)
+								continue;
+							Telegram request = JsonConvert.DeserializeObject<Telegram>(line);
+							MessageV1 reply = new MessageV1(MessageV1.MsgTypeE.Response, request.Payload.Key, Answer(request.Payload.Data)) { Reference = request.Payload.Reference };
+							writer.WriteLine(Telegram.ToJson(new Telegram { Control = new ControlV0_1 { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = reply }, Formatting.None));
+						}
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+
+			private DataBase Answer(DataBase data)
+			{
+				IEnumerable<string> codes = data is DataSetParamsReqV1 set ? set.Params.Select(p => p.Code) : ((DataGetParamsReqV1)data).ParamIds;
+				List<string> unknown = codes.Where(c => !_params.ContainsKey(c)).ToList();
+				if (unknown.Count > 0)
+					return new DataCmnErrorV1 { Errors = unknown.Select(c => "Unknown parameter " + c).ToList() };
+				if (data is DataSetParamsReqV1 setReq)
+				{
+					foreach (DataSetParamsReqV1.CodeValue p in setReq.Params)
+						_params[p.Code] = p.Value;
+					return new DataCmnResultV1();
+				}
+				DataGetParamsReqV1 getReq = (DataGetParamsReqV1)data;
+				return new DataGetParamsResV1 { ParamIds = getReq.ParamIds, Result = new DataGetParamsResV1.DataGetParamsResResult { Result = getReq.ParamIds.Select(p => _params[p]).ToList() } };
+			}
+
+			public void Dispose()
+			{
+				_listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void Tcp_SetParameters_ThenGetParameters_ReadsBackTheDevicesNewState_AndAnUnknownCodeIsAFirmwareError()
+		{
+			using (TelegramDevice device = new TelegramDevice())
+			{
+				Tcp tcp = new Tcp(new TcpConfig("127.0.0.1", device.Port));
+				Assert.True(tcp.Connect());
+				try
+				{
+					TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();
+
+					Assert.True(TelegramCommunication.SetParameters("pc", "G1_1", "Main", "ch1.label=Outlet", tcp, messages));
+					List<TelegramCommunication.Parameter> values = TelegramCommunication.GetParameters("pc", "G1_1", "Main", "sn,ch1.label", tcp, messages);
+
+					Assert.Equal(new[] { "sn=4711", "ch1.label=Outlet" }, values.Select(v => v.Key + "=" + v.Value));
+					Assert.False(messages.HasEntries);
+
+					Assert.False(TelegramCommunication.SetParameters("pc", "G1_1", "Main", "ch9.label=x", tcp, messages));
+					Assert.Equal("SetParameters: G1_1 | Main: Unknown parameter ch9.label", messages.ErrorsAsString);
+				}
+				finally
+				{
+					tcp.Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void Tcp_GetParameters_DeviceSilent_ReportsNoResponse()
+		{
+			using (TelegramDevice device = new TelegramDevice() { Mute = true })
+			{
+				Tcp tcp = new Tcp(new TcpConfig("127.0.0.1", device.Port));
+				Assert.True(tcp.Connect());
+				try
+				{
+					TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();
+
+					List<TelegramCommunication.Parameter> values = TelegramCommunication.GetParameters("pc", "G1_1", "Main", "sn", tcp, messages);
+
+					Assert.Null(values);
+					Assert.True(messages.HasErrors);
+				}
+				finally
+				{
+					tcp.Disconnect();
+				}
+			}
+		}
+
+		#endregion
+
+		private static string NewTempDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "eldetra-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+	}
+}
