@@ -95,6 +95,14 @@ namespace DRASATIX.WPF.Tools.Physics
                 _categories.Add(Physics.CategoryE.Current, new CurrentUnit());
                 _categories.Add(Physics.CategoryE.Voltage, new VoltageUnit());
 
+                _categories.Add(Physics.CategoryE.Time, new FactorUnit(Physics.CategoryE.Time, (UnitE.TimeInSeconds, 1, "s")));
+                _categories.Add(Physics.CategoryE.Power, new FactorUnit(Physics.CategoryE.Power, (UnitE.PowerInWatts, 1, "W"), (UnitE.PowerInMilliWatts, 1e-3, "mW")));
+                _categories.Add(Physics.CategoryE.Energy, new FactorUnit(Physics.CategoryE.Energy, (UnitE.EnergyInJoules, 1, "J")));
+                _categories.Add(Physics.CategoryE.Frequency, new FactorUnit(Physics.CategoryE.Frequency, (UnitE.FrequencyInHertz, 1, "Hz")));
+                _categories.Add(Physics.CategoryE.Length, new FactorUnit(Physics.CategoryE.Length, (UnitE.LengthInMilliMeters, 1, "mm")));
+                _categories.Add(Physics.CategoryE.Density, new FactorUnit(Physics.CategoryE.Density, (UnitE.DensityInKilogramsPerCubicMeter, 1, "kg/m^3")));
+                _categories.Add(Physics.CategoryE.Volume, new FactorUnit(Physics.CategoryE.Volume, (UnitE.VolumeInLiters, 1, "l")));
+
                 // For Detecting the listed unit categories and assign them to the different
                 // unit types
                 foreach (Physics.UnitE unit in Enum.GetValues(typeof(Physics.UnitE)).Cast<UnitE>())
@@ -526,6 +534,8 @@ namespace DRASATIX.WPF.Tools.Physics
                 this.Units.Add(UnitE.PressureInPascal);
                 this.Units.Add(UnitE.PressureInHectoPascal);
                 this.Units.Add(UnitE.PressureInPsia);
+                this.Units.Add(UnitE.PressureInKiloPascal);
+                this.Units.Add(UnitE.PressureInTorr);
             }
 
             public override double ToSI(double value, Physics.UnitE unitIn)
@@ -550,6 +560,13 @@ namespace DRASATIX.WPF.Tools.Physics
                         // 0.0001450377 is the rounded reciprocal, so a round trip is close but not
                         // exact.
                         return value * 6894.757;
+
+                    case Physics.UnitE.PressureInKiloPascal:
+                        return value * 1000;
+
+                    // 760 Torr = 1 atm = 101325 Pa
+                    case Physics.UnitE.PressureInTorr:
+                        return value * 101325.0 / 760;
 
                     default:
                         return value;
@@ -581,6 +598,14 @@ namespace DRASATIX.WPF.Tools.Physics
                         result = value * 0.0001450377;
                         break;
 
+                    case Physics.UnitE.PressureInKiloPascal:
+                        result = value / 1000;
+                        break;
+
+                    case Physics.UnitE.PressureInTorr:
+                        result = value * 760 / 101325.0;
+                        break;
+
                     default:
                         result = value;
                         break;
@@ -602,6 +627,8 @@ namespace DRASATIX.WPF.Tools.Physics
                     case Physics.UnitE.PressureInMilliBar: return "mbar";
                     case Physics.UnitE.PressureInBar: return "bar";
                     case Physics.UnitE.PressureInPsia: return "Psia";
+                    case Physics.UnitE.PressureInKiloPascal: return "kPa";
+                    case Physics.UnitE.PressureInTorr: return "Torr";
                     default: return "";
                 }
             }
@@ -625,6 +652,8 @@ namespace DRASATIX.WPF.Tools.Physics
             {
                 this.Units.Add(UnitE.FlowInLitersPerHour);
                 this.Units.Add(UnitE.FlowInLitersPerMinute);
+                this.Units.Add(UnitE.FlowInMilliLitersPerMinute);
+                this.Units.Add(UnitE.FlowInCubicMetersPerHour);
             }
 
             public override double ToSI(double value, Physics.UnitE unitIn)
@@ -635,6 +664,13 @@ namespace DRASATIX.WPF.Tools.Physics
                     case Physics.UnitE.FlowInLitersPerHour:
                         // Example: 120 l/h / 60 = 2 l/min.
                         return value / 60;
+
+                    case Physics.UnitE.FlowInMilliLitersPerMinute:
+                        return value / 1000;
+
+                    // 1 m^3/h = 1000 l / 60 min
+                    case Physics.UnitE.FlowInCubicMetersPerHour:
+                        return value * 1000 / 60;
 
                     default:
                         return value;
@@ -649,6 +685,14 @@ namespace DRASATIX.WPF.Tools.Physics
                     // Need to convert from L/min to L/h
                     case Physics.UnitE.FlowInLitersPerHour:
                         result = value * 60;
+                        break;
+
+                    case Physics.UnitE.FlowInMilliLitersPerMinute:
+                        result = value * 1000;
+                        break;
+
+                    case Physics.UnitE.FlowInCubicMetersPerHour:
+                        result = value * 60 / 1000;
                         break;
 
                     default:
@@ -669,6 +713,8 @@ namespace DRASATIX.WPF.Tools.Physics
                 {
                     case Physics.UnitE.FlowInLitersPerMinute: return "l/min";
                     case Physics.UnitE.FlowInLitersPerHour: return "l/h";
+                    case Physics.UnitE.FlowInMilliLitersPerMinute: return "ml/min";
+                    case Physics.UnitE.FlowInCubicMetersPerHour: return "m^3/h";
                     default: return "";
                 }
             }
@@ -914,6 +960,7 @@ namespace DRASATIX.WPF.Tools.Physics
                 this.Units.Add(UnitE.DimensionlessInPPB);
                 // Ohms are placed in the dimensionless group and are passed through with factor 1.
                 this.Units.Add(UnitE.DimensionlessInOhms);
+                this.Units.Add(UnitE.DimensionlessInPerMille);
             }
 
             public override double ToSI(double value, Physics.UnitE unitIn)
@@ -931,6 +978,9 @@ namespace DRASATIX.WPF.Tools.Physics
                         // 1000000000 fits in an int, and the division is done in double because
                         // value is a double.
                         return value / 1000000000;
+
+                    case Physics.UnitE.DimensionlessInPerMille:
+                        return value / 1000;
 
                     default:
                         return value;
@@ -955,6 +1005,10 @@ namespace DRASATIX.WPF.Tools.Physics
                         result = value * 1E6;
                         break;
 
+                    case Physics.UnitE.DimensionlessInPerMille:
+                        result = value * 1000;
+                        break;
+
                     default:
                         result = value;
                         break;
@@ -976,6 +1030,7 @@ namespace DRASATIX.WPF.Tools.Physics
                     case Physics.UnitE.DimensionlessInPPM: return "ppm";
                     case Physics.UnitE.DimensionlessInPPB: return "ppb";
                     case Physics.UnitE.DimensionlessInOhms: return "Ω";
+                    case Physics.UnitE.DimensionlessInPerMille: return "‰";
                     default: return "";
                 }
             }
@@ -986,6 +1041,56 @@ namespace DRASATIX.WPF.Tools.Physics
             }
 
         } // DimensionlessUnit
+
+        /// <summary>
+        /// A category whose units differ from its SI unit (the first one given) by a factor only:
+        /// value in SI = value * factor.
+        /// </summary>
+        private class FactorUnit : AbstractUnit
+        {
+            private readonly Dictionary<Physics.UnitE, (double Factor, string Text)> _factors = new Dictionary<UnitE, (double, string)>();
+            private readonly Physics.UnitE _si;
+
+            public FactorUnit(Physics.CategoryE category, params (Physics.UnitE Unit, double Factor, string Text)[] units) : base(category)
+            {
+                _si = units[0].Unit;
+                foreach (var unit in units)
+                {
+                    this.Units.Add(unit.Unit);
+                    _factors.Add(unit.Unit, (unit.Factor, unit.Text));
+                }
+            }
+
+            protected override void SetupUnits()
+            {
+                // The units are added by the constructor.
+            }
+
+            public override double ToSI(double value, Physics.UnitE unitIn)
+            {
+                return _factors.TryGetValue(unitIn, out var f) ? value * f.Factor : value;
+            }
+
+            public override double FromSI(double value, Physics.UnitE unitOut, int numOfDecimals = -1)
+            {
+                double result = _factors.TryGetValue(unitOut, out var f) ? value / f.Factor : value;
+                if (numOfDecimals >= 0)
+                {
+                    result = Math.Round(result, numOfDecimals);
+                }
+                return result;
+            }
+
+            public override string GetUnitString(Physics.UnitE unit)
+            {
+                return _factors.TryGetValue(unit, out var f) ? f.Text : "";
+            }
+
+            public override Physics.UnitE GetSI()
+            {
+                return _si;
+            }
+        } // FactorUnit
 
         public enum CategoryE
         {
@@ -1000,6 +1105,14 @@ namespace DRASATIX.WPF.Tools.Physics
             Voltage,
 
             Dimensionless,
+
+            Time,
+            Power,
+            Energy,
+            Frequency,
+            Length,
+            Density,
+            Volume,
         }
 
         public interface IUnitConversion
@@ -1054,6 +1167,23 @@ namespace DRASATIX.WPF.Tools.Physics
             //-------- Voltage
             VoltageInMilliVolts,
             VoltageInVolts,
+
+            //-------- Pressure, flow and dimensionless units added later
+            PressureInKiloPascal,
+            PressureInTorr,
+            FlowInMilliLitersPerMinute,
+            FlowInCubicMetersPerHour,
+            DimensionlessInPerMille,
+
+            //-------- Time, power, energy, frequency, length, density, volume
+            TimeInSeconds,
+            PowerInWatts,
+            PowerInMilliWatts,
+            EnergyInJoules,
+            FrequencyInHertz,
+            LengthInMilliMeters,
+            DensityInKilogramsPerCubicMeter,
+            VolumeInLiters,
 
         } // UnitE
 
