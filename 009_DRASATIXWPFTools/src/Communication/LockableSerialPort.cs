@@ -149,8 +149,8 @@ namespace DRASATIX.WPF.Tools.Communication
         #region Port names
 
         /// <summary>
-        /// The serial port names of this machine. Simple cleaning drops characters that are no
-        /// letter or digit (some drivers report names like "COM3\0"); a regex keeps only its first
+        /// The serial port names of this machine. Simple cleaning drops control and non-ASCII
+        /// characters (some drivers report names like "COM3\0"); a regex keeps only its first
         /// group of each matching name, e.g. "(COM\d*)" turns "COM12ab" into "COM12".
         /// </summary>
         public static string[] GetPortNamesExtended(bool simpleCleaning, string regexCleaning)
@@ -158,7 +158,7 @@ namespace DRASATIX.WPF.Tools.Communication
             IEnumerable<string> names = SerialPort.GetPortNames();
             if (simpleCleaning)
             {
-                names = names.Select(n => new string(n.Where(char.IsLetterOrDigit).ToArray()));
+                names = names.Select(n => new string(n.Where(c => c > ' ' && c < 127).ToArray()));
             }
             if (!string.IsNullOrEmpty(regexCleaning))
             {
