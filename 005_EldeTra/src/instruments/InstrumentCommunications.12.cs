@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using EldeTra.MVVM.Models;
 using System.Windows;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments;
@@ -50,12 +49,12 @@ namespace EldeTra.instruments
                 string key = Keysight34461AKey.Voltage.ToString();
                 ic.SingleReadStrings[key] = "";
                 ic.SingleReadTypes[key] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[key] = Physics.UnitE.V;
+                ic.SingleReadUnits[key] = Physics.UnitE.VoltageInVolts;
 
                 key = Keysight34461AKey.Error.ToString();
                 ic.SingleReadStrings[key] = "";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
 
                 return new List<InstrumentCommunication> { ic };
             }
@@ -285,16 +284,16 @@ namespace EldeTra.instruments
                 // in.
                 string key = InstrumentFensorHG201Key.ActualControl.ToString();
                 ic.SingleReadStrings[key] = ":CTRL?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
                 // The control output and its set point have no factor, so they keep the default
                 // scaling.
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 key = InstrumentFensorHG201Key.ActualHumidity.ToString();
                 ic.SingleReadStrings[key] = ":RH?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.pctRH;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 // A factor of 10 is stored directly here. This is unlike the generic channels,
                 // which store the reciprocal of their configured factor.
                 ic.SingleReadFactor[key] = 10;
@@ -303,28 +302,28 @@ namespace EldeTra.instruments
                 key = InstrumentFensorHG201Key.ActualTemperature.ToString();
                 ic.SingleReadStrings[key] = ":T?";
                 ic.SingleReadTypes[key] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[key] = Physics.UnitE.degC;
+                ic.SingleReadUnits[key] = Physics.UnitE.TemperatureInCelsius;
                 // The temperature reading uses the same factor of 10 as humidity.
                 ic.SingleReadFactor[key] = 10;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 key = InstrumentFensorHG201Key.SetPtControl.ToString();
                 ic.SingleReadStrings[key] = ":CTRLSET?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 key = InstrumentFensorHG201Key.SetPtHumidity.ToString();
                 ic.SingleReadStrings[key] = ":RHSET?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.pctRH;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadFactor[key] = 10;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 key = InstrumentFensorHG201Key.SetPtTemperature.ToString();
                 ic.SingleReadStrings[key] = ":TSET?";
                 ic.SingleReadTypes[key] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[key] = Physics.UnitE.degC;
+                ic.SingleReadUnits[key] = Physics.UnitE.TemperatureInCelsius;
                 ic.SingleReadFactor[key] = 10;
                 ic.SingleReadIsHighlighted[key] = false;
 
@@ -802,28 +801,28 @@ namespace EldeTra.instruments
 
                 string key = InstrumentSrsBGA244Key.MSMD.ToString();
                 ic.SingleReadStrings[key] = "MSMD?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 key = InstrumentSrsBGA244Key.UNCT.ToString();
                 ic.SingleReadStrings[key] = "UNCT?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.pctRH;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
 
                 key = InstrumentSrsBGA244Key.SSOS.ToString();
                 ic.SingleReadStrings[key] = "SSOS?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
 
                 key = InstrumentSrsBGA244Key.NSOS.ToString();
                 ic.SingleReadStrings[key] = "NSOS?";
-                ic.SingleReadTypes[key] = Physics.CategoryE.Control;
-                ic.SingleReadUnits[key] = Physics.UnitE.Pc;
+                ic.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                ic.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPercent;
                 ic.SingleReadIsHighlighted[key] = false;
 
 
@@ -832,7 +831,7 @@ namespace EldeTra.instruments
                 ic.SingleReadTypes[key] = Physics.CategoryE.Pressure;
                 // PUSR is the only channel here read as a pressure, in hPa. The other channels are
                 // typed as Control.
-                ic.SingleReadUnits[key] = Physics.UnitE.hPa;
+                ic.SingleReadUnits[key] = Physics.UnitE.PressureInHectoPascal;
                 ic.SingleReadIsHighlighted[key] = false;
 
                 return new List<InstrumentCommunication> { ic };

@@ -685,7 +685,7 @@ namespace EldeTra.instruments
                 i1317.SingleReadTypes[tField] = Physics.CategoryE.Pressure;
                 // Pressure is tagged as absolute bar and temperature as degrees Celsius; a reading
                 // parsed from the reply is taken in these units.
-                i1317.SingleReadUnits[tField] = Physics.UnitE.bara;
+                i1317.SingleReadUnits[tField] = Physics.UnitE.PressureInBar;
                 // The value group allows any number of leading sign characters and uses an
                 // unescaped dot, so it matches any single character between the digit runs; a
                 // reply such as "*000114.6958" captures "14.6958".
@@ -694,7 +694,7 @@ namespace EldeTra.instruments
                 tField = "Temperature";
                 i1317.SingleReadStrings[tField] = "*0100Q3";
                 i1317.SingleReadTypes[tField] = Physics.CategoryE.Temperature;
-                i1317.SingleReadUnits[tField] = Physics.UnitE.degC;
+                i1317.SingleReadUnits[tField] = Physics.UnitE.TemperatureInCelsius;
                 // The temperature reply uses the same prefix and pattern as pressure, so the two
                 // fields differ only in the request string and the category and unit they are
                 // tagged with.

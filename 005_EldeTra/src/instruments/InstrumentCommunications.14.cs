@@ -1,19 +1,12 @@
-using EldeTra.instruments.generic.uidaq;
-using ExpressionEvaluator;
 using DRASATIX.WPF.Tools;
-using DRASATIX.WPF.Tools.Dialogues;
 using System.IO.Ports;
-using ExamplePelnedexDll;
 using NLog;
 using System.Windows.Media.Media3D;
 using Newtonsoft.Json;
-using EldeTra.instruments.generic.ComPortHelper;
 using System.Windows.Input;
 using AlsaRel;
 using DRASATIX.PCL.Tools;
-using Abt.Controls.SciChart.Model.DrawingEntities;
 using System.Runtime.Remoting.Channels;
-using Ivi.Visa;
 
 namespace EldeTra.instruments {
     public partial class InstrumentCommunications {

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Resources;
 using System.Xml.Serialization;
 using EldeTra.Core;
-using EldeTra.UtilsAA;
 using EldeTra.instruments;
-using EldeTra.Core.Actions;
-using DRASATIX.PCL.Tools.Text;
 using DRASATIX.WPF.Tools.Physics;
 // ReSharper disable IdentifierTypo
 
@@ -213,100 +210,100 @@ namespace EldeTra.instruments
                 // described.
                 result.SingleReadStrings[nameof(DPM373Key.FrostPoint)] = "fp?";
                 result.SingleReadTypes[nameof(DPM373Key.FrostPoint)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.FrostPoint)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.FrostPoint)] = Physics.UnitE.TemperatureInCelsius;
                 // FrostPoint is the only channel marked as highlighted for this instrument.
                 result.SingleReadIsHighlighted[nameof(DPM373Key.FrostPoint)] = true;
 
                 result.SingleReadStrings[nameof(DPM373Key.DewPoint)] = "dp?";
                 result.SingleReadTypes[nameof(DPM373Key.DewPoint)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.DewPoint)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.DewPoint)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.HeadPressure)] = "p?";
                 result.SingleReadTypes[nameof(DPM373Key.HeadPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.HeadPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.HeadPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 result.SingleReadStrings[nameof(DPM373Key.AmbientPressure)] = "pa?";
                 result.SingleReadTypes[nameof(DPM373Key.AmbientPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.AmbientPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.AmbientPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 result.SingleReadStrings[nameof(DPM373Key.MirrorTemp)] = "tm?";
                 result.SingleReadTypes[nameof(DPM373Key.MirrorTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.MirrorTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.MirrorTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.MirrorOhms)] = "om?";
                 // The resistance readings are filed under the Humidity category even though their
                 // unit is ohms.
-                result.SingleReadTypes[nameof(DPM373Key.MirrorOhms)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.MirrorOhms)] = Physics.UnitE.Ohms;
+                result.SingleReadTypes[nameof(DPM373Key.MirrorOhms)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.MirrorOhms)] = Physics.UnitE.DimensionlessInOhms;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.ExternalTemp)] = "tx?";
                 result.SingleReadTypes[nameof(DPM373Key.ExternalTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.ExternalTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.ExternalTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.ExternalOhms)] = "ox?";
-                result.SingleReadTypes[nameof(DPM373Key.ExternalOhms)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.ExternalOhms)] = Physics.UnitE.Ohms;
+                result.SingleReadTypes[nameof(DPM373Key.ExternalOhms)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.ExternalOhms)] = Physics.UnitE.DimensionlessInOhms;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.Flow)] = "flow?";
                 result.SingleReadTypes[nameof(DPM373Key.Flow)] = Physics.CategoryE.Flow;
-                result.SingleReadUnits[nameof(DPM373Key.Flow)] = Physics.UnitE.LiterPerMinute;
+                result.SingleReadUnits[nameof(DPM373Key.Flow)] = Physics.UnitE.FlowInLitersPerMinute;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.PreCoolerTemp)] = "tp?";
                 result.SingleReadTypes[nameof(DPM373Key.PreCoolerTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.PreCoolerTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.PreCoolerTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 // The query strings are mixed case, for example "RH?" and "RHw?" next to
                 // lower-case queries like "fp?". They are kept exactly as written.
                 result.SingleReadStrings[nameof(DPM373Key.RH)] = "RH?";
-                result.SingleReadTypes[nameof(DPM373Key.RH)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.RH)] = Physics.UnitE.Percent;
+                result.SingleReadTypes[nameof(DPM373Key.RH)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.RH)] = Physics.UnitE.DimensionlessInPercent;
 
                 result.SingleReadStrings[nameof(DPM373Key.RHw)] = "RHw?";
-                result.SingleReadTypes[nameof(DPM373Key.RHw)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.RHw)] = Physics.UnitE.Percent;
+                result.SingleReadTypes[nameof(DPM373Key.RHw)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.RHw)] = Physics.UnitE.DimensionlessInPercent;
 
                 result.SingleReadStrings[nameof(DPM373Key.PPMv)] = "ppmv?";
-                result.SingleReadTypes[nameof(DPM373Key.PPMv)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.PPMv)] = Physics.UnitE.PpmVol;
+                result.SingleReadTypes[nameof(DPM373Key.PPMv)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.PPMv)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.HeadTemp)] = "th?";
                 result.SingleReadTypes[nameof(DPM373Key.HeadTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.HeadTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.HeadTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 // The query name does not match the key name. The Photodiode channel reads
                 // "ldrpid.currentX?" and reports the result in millivolts.
                 result.SingleReadStrings[nameof(DPM373Key.Photodiode)] = "ldrpid.currentX?";
                 result.SingleReadTypes[nameof(DPM373Key.Photodiode)] = Physics.CategoryE.Voltage;
-                result.SingleReadUnits[nameof(DPM373Key.Photodiode)] = Physics.UnitE.Millivolt;
+                result.SingleReadUnits[nameof(DPM373Key.Photodiode)] = Physics.UnitE.VoltageInMilliVolts;
 
                 result.SingleReadStrings[nameof(DPM373Key.Lampvoltage)] = "lampvoltage?";
                 result.SingleReadTypes[nameof(DPM373Key.Lampvoltage)] = Physics.CategoryE.Voltage;
-                result.SingleReadUnits[nameof(DPM373Key.Lampvoltage)] = Physics.UnitE.Millivolt;
+                result.SingleReadUnits[nameof(DPM373Key.Lampvoltage)] = Physics.UnitE.VoltageInMilliVolts;
 
                 result.SingleReadStrings[nameof(DPM373Key.Stable)] = "stable?";
-                result.SingleReadTypes[nameof(DPM373Key.Stable)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.Stable)] = Physics.UnitE.Ppm;
+                result.SingleReadTypes[nameof(DPM373Key.Stable)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.Stable)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.PPMw)] = "ppmw?";
-                result.SingleReadTypes[nameof(DPM373Key.PPMw)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.Ppm;
+                result.SingleReadTypes[nameof(DPM373Key.PPMw)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.AbsoluteHumidity)] = "ah?";
-                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Concentration;
-                result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.GramPerCubicMeter;
+                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 // SpecificHumidity uses the same category and unit as AbsoluteHumidity, which is
                 // Concentration in grams per cubic metre.
                 result.SingleReadStrings[nameof(DPM373Key.SpecificHumidity)] = "sh?";
-                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Concentration;
-                result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.GramPerCubicMeter;
+                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.VaporPressure)] = "vp?";
                 result.SingleReadTypes[nameof(DPM373Key.VaporPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.VaporPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.VaporPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 // These three channels are registered only when ShowAdditionalChannels is set at
                 // the moment GetIC runs. A communication built while the flag is off never gets
@@ -314,16 +311,16 @@ namespace EldeTra.instruments
                 if (Core.Controller.Instance.FeatureSet.DebugSettings.InternalFeatures.ShowAdditionalChannels)
                 {
                     result.SingleReadStrings[nameof(DPM373Key.LDRPIDOutput)] = "LDRPID.output?";
-                    result.SingleReadTypes[nameof(DPM373Key.LDRPIDOutput)] = Physics.CategoryE.Humidity;
-                    result.SingleReadUnits[nameof(DPM373Key.LDRPIDOutput)] = Physics.UnitE.Ppm;
+                    result.SingleReadTypes[nameof(DPM373Key.LDRPIDOutput)] = Physics.CategoryE.Dimensionless;
+                    result.SingleReadUnits[nameof(DPM373Key.LDRPIDOutput)] = Physics.UnitE.DimensionlessInPPM;
 
                     result.SingleReadStrings[nameof(DPM373Key.MirrorTempPidOutput)] = "MirrorTempPid.output?";
-                    result.SingleReadTypes[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.CategoryE.Humidity;
-                    result.SingleReadUnits[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.UnitE.Ppm;
+                    result.SingleReadTypes[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.CategoryE.Dimensionless;
+                    result.SingleReadUnits[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.UnitE.DimensionlessInPPM;
 
                     result.SingleReadStrings[nameof(DPM373Key.PostEvapTemp)] = "tpe?";
                     result.SingleReadTypes[nameof(DPM373Key.PostEvapTemp)] = Physics.CategoryE.Temperature;
-                    result.SingleReadUnits[nameof(DPM373Key.PostEvapTemp)] = Physics.UnitE.Celsius;
+                    result.SingleReadUnits[nameof(DPM373Key.PostEvapTemp)] = Physics.UnitE.TemperatureInCelsius;
                 }
 
 
@@ -377,107 +374,107 @@ namespace EldeTra.instruments
                 // Highlighting is set on FrostPoint only, the same as in the 373.
                 result.SingleReadStrings[nameof(DPM373Key.FrostPoint)] = "fp?";
                 result.SingleReadTypes[nameof(DPM373Key.FrostPoint)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.FrostPoint)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.FrostPoint)] = Physics.UnitE.TemperatureInCelsius;
                 result.SingleReadIsHighlighted[nameof(DPM373Key.FrostPoint)] = true;
 
                 result.SingleReadStrings[nameof(DPM373Key.DewPoint)] = "dp?";
                 result.SingleReadTypes[nameof(DPM373Key.DewPoint)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.DewPoint)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.DewPoint)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.HeadPressure)] = "p?";
                 result.SingleReadTypes[nameof(DPM373Key.HeadPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.HeadPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.HeadPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 result.SingleReadStrings[nameof(DPM373Key.AmbientPressure)] = "pa?";
                 result.SingleReadTypes[nameof(DPM373Key.AmbientPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.AmbientPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.AmbientPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 result.SingleReadStrings[nameof(DPM373Key.MirrorTemp)] = "tm?";
                 result.SingleReadTypes[nameof(DPM373Key.MirrorTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.MirrorTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.MirrorTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.MirrorOhms)] = "om?";
-                result.SingleReadTypes[nameof(DPM373Key.MirrorOhms)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.MirrorOhms)] = Physics.UnitE.Ohms;
+                result.SingleReadTypes[nameof(DPM373Key.MirrorOhms)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.MirrorOhms)] = Physics.UnitE.DimensionlessInOhms;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.ExternalTemp)] = "tx?";
                 result.SingleReadTypes[nameof(DPM373Key.ExternalTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.ExternalTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.ExternalTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.ExternalOhms)] = "ox?";
-                result.SingleReadTypes[nameof(DPM373Key.ExternalOhms)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.ExternalOhms)] = Physics.UnitE.Ohms;
+                result.SingleReadTypes[nameof(DPM373Key.ExternalOhms)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.ExternalOhms)] = Physics.UnitE.DimensionlessInOhms;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.Flow)] = "flow?";
                 result.SingleReadTypes[nameof(DPM373Key.Flow)] = Physics.CategoryE.Flow;
-                result.SingleReadUnits[nameof(DPM373Key.Flow)] = Physics.UnitE.LiterPerMinute;
+                result.SingleReadUnits[nameof(DPM373Key.Flow)] = Physics.UnitE.FlowInLitersPerMinute;
 
 
                 result.SingleReadStrings[nameof(DPM373Key.PreCoolerTemp)] = "tp?";
                 result.SingleReadTypes[nameof(DPM373Key.PreCoolerTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.PreCoolerTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.PreCoolerTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.RH)] = "RH?";
-                result.SingleReadTypes[nameof(DPM373Key.RH)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.RH)] = Physics.UnitE.Percent;
+                result.SingleReadTypes[nameof(DPM373Key.RH)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.RH)] = Physics.UnitE.DimensionlessInPercent;
 
                 result.SingleReadStrings[nameof(DPM373Key.RHw)] = "RHw?";
-                result.SingleReadTypes[nameof(DPM373Key.RHw)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.RHw)] = Physics.UnitE.Percent;
+                result.SingleReadTypes[nameof(DPM373Key.RHw)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.RHw)] = Physics.UnitE.DimensionlessInPercent;
 
                 result.SingleReadStrings[nameof(DPM373Key.PPMv)] = "ppmv?";
-                result.SingleReadTypes[nameof(DPM373Key.PPMv)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.PPMv)] = Physics.UnitE.PpmVol;
+                result.SingleReadTypes[nameof(DPM373Key.PPMv)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.PPMv)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.HeadTemp)] = "th?";
                 result.SingleReadTypes[nameof(DPM373Key.HeadTemp)] = Physics.CategoryE.Temperature;
-                result.SingleReadUnits[nameof(DPM373Key.HeadTemp)] = Physics.UnitE.Celsius;
+                result.SingleReadUnits[nameof(DPM373Key.HeadTemp)] = Physics.UnitE.TemperatureInCelsius;
 
                 result.SingleReadStrings[nameof(DPM373Key.Photodiode)] = "ldrpid.currentX?";
                 result.SingleReadTypes[nameof(DPM373Key.Photodiode)] = Physics.CategoryE.Voltage;
-                result.SingleReadUnits[nameof(DPM373Key.Photodiode)] = Physics.UnitE.Millivolt;
+                result.SingleReadUnits[nameof(DPM373Key.Photodiode)] = Physics.UnitE.VoltageInMilliVolts;
 
                 result.SingleReadStrings[nameof(DPM373Key.Lampvoltage)] = "lampvoltage?";
                 result.SingleReadTypes[nameof(DPM373Key.Lampvoltage)] = Physics.CategoryE.Voltage;
-                result.SingleReadUnits[nameof(DPM373Key.Lampvoltage)] = Physics.UnitE.Millivolt;
+                result.SingleReadUnits[nameof(DPM373Key.Lampvoltage)] = Physics.UnitE.VoltageInMilliVolts;
 
                 result.SingleReadStrings[nameof(DPM373Key.Stable)] = "stable?";
-                result.SingleReadTypes[nameof(DPM373Key.Stable)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.Stable)] = Physics.UnitE.Ppm;
+                result.SingleReadTypes[nameof(DPM373Key.Stable)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.Stable)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.PPMw)] = "ppmw?";
-                result.SingleReadTypes[nameof(DPM373Key.PPMw)] = Physics.CategoryE.Humidity;
-                result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.Ppm;
+                result.SingleReadTypes[nameof(DPM373Key.PPMw)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.AbsoluteHumidity)] = "ah?";
-                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Concentration;
-                result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.GramPerCubicMeter;
+                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.SpecificHumidity)] = "sh?";
-                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Concentration;
-                result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.GramPerCubicMeter;
+                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.VaporPressure)] = "vp?";
                 result.SingleReadTypes[nameof(DPM373Key.VaporPressure)] = Physics.CategoryE.Pressure;
-                result.SingleReadUnits[nameof(DPM373Key.VaporPressure)] = Physics.UnitE.MbAbs;
+                result.SingleReadUnits[nameof(DPM373Key.VaporPressure)] = Physics.UnitE.PressureInMilliBar;
 
                 // The same condition as in the 373 applies here: the extra channels exist only if
                 // the flag is set when GetIC is called.
                 if (Core.Controller.Instance.FeatureSet.DebugSettings.InternalFeatures.ShowAdditionalChannels)
                 {
                     result.SingleReadStrings[nameof(DPM373Key.LDRPIDOutput)] = "LDRPID.output?";
-                    result.SingleReadTypes[nameof(DPM373Key.LDRPIDOutput)] = Physics.CategoryE.Humidity;
-                    result.SingleReadUnits[nameof(DPM373Key.LDRPIDOutput)] = Physics.UnitE.Ppm;
+                    result.SingleReadTypes[nameof(DPM373Key.LDRPIDOutput)] = Physics.CategoryE.Dimensionless;
+                    result.SingleReadUnits[nameof(DPM373Key.LDRPIDOutput)] = Physics.UnitE.DimensionlessInPPM;
 
                     result.SingleReadStrings[nameof(DPM373Key.MirrorTempPidOutput)] = "MirrorTempPid.output?";
-                    result.SingleReadTypes[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.CategoryE.Humidity;
-                    result.SingleReadUnits[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.UnitE.Ppm;
+                    result.SingleReadTypes[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.CategoryE.Dimensionless;
+                    result.SingleReadUnits[nameof(DPM373Key.MirrorTempPidOutput)] = Physics.UnitE.DimensionlessInPPM;
 
                     result.SingleReadStrings[nameof(DPM373Key.PostEvapTemp)] = "tpe?";
                     result.SingleReadTypes[nameof(DPM373Key.PostEvapTemp)] = Physics.CategoryE.Temperature;
-                    result.SingleReadUnits[nameof(DPM373Key.PostEvapTemp)] = Physics.UnitE.Celsius;
+                    result.SingleReadUnits[nameof(DPM373Key.PostEvapTemp)] = Physics.UnitE.TemperatureInCelsius;
                 }
 
                 return new List<InstrumentCommunication>() { result };

@@ -82,8 +82,8 @@ namespace EldeTra.instruments
                 // adding a second one.
                 tKey = "FrostPoint";
                 tIC.SingleReadStrings[tKey] = "fp?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
                 // Only the frost point is marked highlighted; channels without an entry here keep
                 // whatever default SingleReadIsHighlighted gives.
                 tIC.SingleReadIsHighlighted[tKey] = true;
@@ -91,152 +91,152 @@ namespace EldeTra.instruments
                 // Second frost point channel with its own query, fp1?, kept separate from fp?.
                 tKey = "FrostPoint1";
                 tIC.SingleReadStrings[tKey] = "fp1?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "DewPoint";
                 tIC.SingleReadStrings[tKey] = "dp?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 // Status and mode channels from Control to HumidityCalMode are read as plain
                 // integers in the Miscellaneous category.
                 tKey = "Control";
                 tIC.SingleReadStrings[tKey] = "Control?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "DoneWithDP";
                 tIC.SingleReadStrings[tKey] = "DoneWithDP?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "SF6VolHold";
                 tIC.SingleReadStrings[tKey] = "SF6VolHold?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "pump";
                 tIC.SingleReadStrings[tKey] = "pump?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "HumidityTest";
                 tIC.SingleReadStrings[tKey] = "HumidityTest?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "SF6PurityTest";
                 tIC.SingleReadStrings[tKey] = "SF6PurityTest?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "Recycle";
                 tIC.SingleReadStrings[tKey] = "Recycle?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "HumidityCalMode";
                 tIC.SingleReadStrings[tKey] = "HumidityCalMode?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 tKey = "SF6TempAt1013";
                 tIC.SingleReadStrings[tKey] = "SF6TempAt1013?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "SF6Vol";
                 tIC.SingleReadStrings[tKey] = "SF6Vol?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 // Device query names differ from channel names here: p? is read as HeadPressure,
                 // px? and pt? as the other two pressures, all in millibar.
                 tKey = "HeadPressure";
                 tIC.SingleReadStrings[tKey] = "p?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Pressure;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Millibar;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PressureInMilliBar;
 
                 tKey = "PressureExt";
                 tIC.SingleReadStrings[tKey] = "px?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Pressure;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Millibar;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PressureInMilliBar;
 
                 tKey = "PressureT";
                 tIC.SingleReadStrings[tKey] = "pt?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Pressure;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Millibar;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PressureInMilliBar;
 
                 tKey = "MirrorTemp";
                 tIC.SingleReadStrings[tKey] = "tm?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "MirrorOhms";
                 tIC.SingleReadStrings[tKey] = "om?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ohms;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInOhms;
 
                 tKey = "ExternalTemp";
                 tIC.SingleReadStrings[tKey] = "tx?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "ExternalOhms";
                 tIC.SingleReadStrings[tKey] = "ox?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ohms;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInOhms;
 
                 // Flow is declared as a volume in liters, not as a rate.
                 tKey = "Flow";
                 tIC.SingleReadStrings[tKey] = "flow?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Volume;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Liter;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.VolumeInLiters;
 
                 tKey = "RH";
                 tIC.SingleReadStrings[tKey] = "RH?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Percent;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPercent;
 
                 tKey = "RHw";
                 tIC.SingleReadStrings[tKey] = "RHw?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Percent;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPercent;
 
                 tKey = "PPMv";
                 tIC.SingleReadStrings[tKey] = "ppmv?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.PartsPerMillion;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPPM;
 
                 tKey = "HeadTemp";
                 tIC.SingleReadStrings[tKey] = "th?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "SO2";
                 tIC.SingleReadStrings[tKey] = "SO2?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.PartsPerMillion;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPPM;
 
                 // The photodiode channel queries the LDR PID current value and is reported in
                 // amperes.
                 tKey = "Photodiode";
                 tIC.SingleReadStrings[tKey] = "ldrpid.currentX?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ampere;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
                 // Lampvoltage is declared in the Current category with ampere units, matching the
                 // photodiode entry rather than a voltage unit.
                 tKey = "Lampvoltage";
                 tIC.SingleReadStrings[tKey] = "lampvoltage?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ampere;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
                 tKey = "Stable";
                 tIC.SingleReadStrings[tKey] = "stable?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 // The controller-side PID outputs are added only when the internal debug feature
                 // is on, so a normal feature set never lists or polls these two channels.
@@ -244,13 +244,13 @@ namespace EldeTra.instruments
                 {
                     tKey = "LDRPID.output";
                     tIC.SingleReadStrings[tKey] = "LDRPID.output?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "MirrorTempPidOutput";
                     tIC.SingleReadStrings[tKey] = "MirrorTempPid.output?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
                 #endregion
@@ -330,97 +330,97 @@ namespace EldeTra.instruments
                 // defined.
                 tKey = "FrostPoint";
                 tIC.SingleReadStrings[tKey] = "fp?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
                 tIC.SingleReadIsHighlighted[tKey] = true;
 
                 tKey = "DewPoint";
                 tIC.SingleReadStrings[tKey] = "dp?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "HeadPressure";
                 tIC.SingleReadStrings[tKey] = "p?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Pressure;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Millibar;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PressureInMilliBar;
 
                 // pa? is specific to this model and reports ambient pressure in millibar.
                 tKey = "AmbientPressure";
                 tIC.SingleReadStrings[tKey] = "pa?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Pressure;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Millibar;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PressureInMilliBar;
 
                 tKey = "MirrorTemp";
                 tIC.SingleReadStrings[tKey] = "tm?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "MirrorOhms";
                 tIC.SingleReadStrings[tKey] = "om?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ohms;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInOhms;
 
                 tKey = "ExternalTemp";
                 tIC.SingleReadStrings[tKey] = "tx?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "ExternalOhms";
                 tIC.SingleReadStrings[tKey] = "ox?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ohms;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInOhms;
 
                 tKey = "Flow";
                 tIC.SingleReadStrings[tKey] = "flow?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Volume;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Liter;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.VolumeInLiters;
 
                 // Pre-cooler temperature exists on this model only and uses tp?.
                 tKey = "PreCoolerTemp";
                 tIC.SingleReadStrings[tKey] = "tp?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "RH";
                 tIC.SingleReadStrings[tKey] = "RH?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Percent;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPercent;
 
                 tKey = "RHw";
                 tIC.SingleReadStrings[tKey] = "RHw?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Percent;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPercent;
 
                 tKey = "PPMv";
                 tIC.SingleReadStrings[tKey] = "ppmv?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.PartsPerMillion;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessInPPM;
 
                 tKey = "HeadTemp";
                 tIC.SingleReadStrings[tKey] = "th?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                 tKey = "Photodiode";
                 tIC.SingleReadStrings[tKey] = "ldrpid.currentX?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ampere;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
                 tKey = "Lampvoltage";
                 tIC.SingleReadStrings[tKey] = "lampvoltage?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Ampere;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
                 // PeltierCurrent is declared as power in watts despite the channel name.
                 tKey = "PeltierCurrent";
                 tIC.SingleReadStrings[tKey] = "pelti?";
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Power;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Watt;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.PowerInWatts;
 
                 tKey = "Stable";
                 tIC.SingleReadStrings[tKey] = "stable?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 // The LDR PID, contamination, auxiliary temperature, fast cooling and stability
                 // channels appear when either the per-instrument ShowLdrChannels option equals
@@ -430,117 +430,117 @@ namespace EldeTra.instruments
                 {
                     tKey = "LDRPID.setPt";
                     tIC.SingleReadStrings[tKey] = "LDRPID.setPt?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.P";
                     tIC.SingleReadStrings[tKey] = "LDRPID.P?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.I";
                     tIC.SingleReadStrings[tKey] = "LDRPID.I?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.D";
                     tIC.SingleReadStrings[tKey] = "LDRPID.D?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.outP";
                     tIC.SingleReadStrings[tKey] = "LDRPID.outP?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.outI";
                     tIC.SingleReadStrings[tKey] = "LDRPID.outI?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.outD";
                     tIC.SingleReadStrings[tKey] = "LDRPID.outD?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.output";
                     tIC.SingleReadStrings[tKey] = "LDRPID.output?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.gainP";
                     tIC.SingleReadStrings[tKey] = "LDRPID.gainP?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.gainI";
                     tIC.SingleReadStrings[tKey] = "LDRPID.gainI?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "LDRPID.gainD";
                     tIC.SingleReadStrings[tKey] = "LDRPID.gainD?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "MirrorTempPidOutput";
                     tIC.SingleReadStrings[tKey] = "MirrorTempPid.output?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "Contamination";
                     tIC.SingleReadStrings[tKey] = "contamination?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     // Temp1 to Temp3 are extra temperature sensors exposed only under the LDR or
                     // debug option.
                     tKey = "Temp1";
                     tIC.SingleReadStrings[tKey] = "Temp1?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                     tKey = "Temp2";
                     tIC.SingleReadStrings[tKey] = "Temp2?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                     tKey = "Temp3";
                     tIC.SingleReadStrings[tKey] = "Temp3?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.TemperatureC;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Celsius;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Temperature;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.TemperatureInCelsius;
 
                     tKey = "FastCoolingTarget";
                     tIC.SingleReadStrings[tKey] = "FastCoolingTarget?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "AllowFastCooling";
                     tIC.SingleReadStrings[tKey] = "AllowFastCooling?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "FastCoolingWaitTime";
                     tIC.SingleReadStrings[tKey] = "FastCoolingWaitTime?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     // Stability channels use dotted device paths such as Stability.val?, while
                     // their channel keys drop the dot.
                     tKey = "StabilityValue";
                     tIC.SingleReadStrings[tKey] = "Stability.val?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "StabilityAvgValue";
                     tIC.SingleReadStrings[tKey] = "Stability.avgVal?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     tKey = "StabilityAvgAbsVal";
                     tIC.SingleReadStrings[tKey] = "Stability.avgAbsVal?";
-                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Miscellaneous;
-                    tIC.SingleReadUnits[tKey] = Physics.UnitE.Integer;
+                    tIC.SingleReadTypes[tKey] = Physics.CategoryE.Dimensionless;
+                    tIC.SingleReadUnits[tKey] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
                 #endregion

@@ -438,7 +438,7 @@ namespace EldeTra.instruments
                 var reading = "FrostPoint";
                 communication.SingleReadStrings[reading] = "fp?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
                 // Only FrostPoint is marked as highlighted. The other channels never write this
                 // dictionary, so they keep whatever default the communication class gives.
                 communication.SingleReadIsHighlighted[reading] = true;
@@ -446,97 +446,97 @@ namespace EldeTra.instruments
                 reading = "DewPoint";
                 communication.SingleReadStrings[reading] = "dp?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "HeadPressure";
                 communication.SingleReadStrings[reading] = "p?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 reading = "AmbientPressure";
                 communication.SingleReadStrings[reading] = "pa?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 reading = "MirrorTemp";
                 communication.SingleReadStrings[reading] = "tm?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "MirrorOhms";
                 communication.SingleReadStrings[reading] = "om?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Ohm;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInOhms;
 
                 reading = "ExternalTemp";
                 communication.SingleReadStrings[reading] = "tx?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "ExternalOhms";
                 communication.SingleReadStrings[reading] = "ox?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Ohm;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInOhms;
 
                 reading = "RH";
                 communication.SingleReadStrings[reading] = "RH?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Percent;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInPercent;
 
                 reading = "RHw";
                 communication.SingleReadStrings[reading] = "RHw?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Percent;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInPercent;
 
                 reading = "HeadTemp";
                 communication.SingleReadStrings[reading] = "th?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "Photodiode";
                 // The photodiode channel reads the LDR PID current value rather than a dedicated
                 // photodiode command, and it is reported in millivolts.
                 communication.SingleReadStrings[reading] = "ldrpid.currentX?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Voltage;
-                communication.SingleReadUnits[reading] = Physics.UnitE.mV;
+                communication.SingleReadUnits[reading] = Physics.UnitE.VoltageInMilliVolts;
 
                 reading = "Lampvoltage";
                 communication.SingleReadStrings[reading] = "lampvoltage?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Voltage;
-                communication.SingleReadUnits[reading] = Physics.UnitE.mV;
+                communication.SingleReadUnits[reading] = Physics.UnitE.VoltageInMilliVolts;
 
                 reading = "474.T1";
                 communication.SingleReadStrings[reading] = "temp1?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "474.T2";
                 communication.SingleReadStrings[reading] = "temp2?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "474.T3";
                 communication.SingleReadStrings[reading] = "temp3?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 // "474.P1" sends the same "p?" request as HeadPressure. The device is asked twice
                 // per cycle, and the two channels carry identical values under different names.
                 reading = "474.P1";
                 communication.SingleReadStrings[reading] = "p?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 reading = "474.P2";
                 communication.SingleReadStrings[reading] = "P2?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 // "Stable" reports the device's stability state as an on/off flag.
                 reading = "Stable";
                 communication.SingleReadStrings[reading] = "stable?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 // These diagnostic channels are added only when the internal debug feature is on.
                 // Channel lists therefore differ between debug and normal installs, so nothing
@@ -545,13 +545,13 @@ namespace EldeTra.instruments
                 {
                     reading = "LDRPID.output";
                     communication.SingleReadStrings[reading] = "LDRPID.output?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "MirrorTempPidOutput";
                     communication.SingleReadStrings[reading] = "MirrorTempPid.output?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
                 // A new list holding one communication is returned, so each call yields a separate
@@ -625,97 +625,97 @@ namespace EldeTra.instruments
                 var reading = "FrostPoint";
                 communication.SingleReadStrings[reading] = "fp?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
                 // FrostPoint is the single highlighted channel for this model as well.
                 communication.SingleReadIsHighlighted[reading] = true;
 
                 reading = "DewPoint";
                 communication.SingleReadStrings[reading] = "dp?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "HeadPressure";
                 communication.SingleReadStrings[reading] = "p?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 reading = "AmbientPressure";
                 communication.SingleReadStrings[reading] = "pa?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Pressure;
-                communication.SingleReadUnits[reading] = Physics.UnitE.HPa;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PressureInHectoPascal;
 
                 reading = "MirrorTemp";
                 communication.SingleReadStrings[reading] = "tm?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "MirrorOhms";
                 communication.SingleReadStrings[reading] = "om?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Ohm;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInOhms;
 
                 reading = "ExternalTemp";
                 communication.SingleReadStrings[reading] = "tx?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "ExternalOhms";
                 communication.SingleReadStrings[reading] = "ox?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Ohm;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInOhms;
 
                 reading = "Flow";
                 communication.SingleReadStrings[reading] = "flow?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Current;
-                communication.SingleReadUnits[reading] = Physics.UnitE.mA;
+                communication.SingleReadUnits[reading] = Physics.UnitE.CurrentInMilliAmperes;
 
                 reading = "PreCoolerTemp";
                 communication.SingleReadStrings[reading] = "tp?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "RH";
                 communication.SingleReadStrings[reading] = "RH?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Percent;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInPercent;
 
                 reading = "RHw";
                 communication.SingleReadStrings[reading] = "RHw?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.Percent;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInPercent;
 
                 reading = "PPMv";
                 communication.SingleReadStrings[reading] = "ppmv?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.PPM;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessInPPM;
 
                 reading = "HeadTemp";
                 communication.SingleReadStrings[reading] = "th?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                 reading = "Photodiode";
                 // The same photodiode source and unit as on the 474, which keeps the channel
                 // comparable between the two models.
                 communication.SingleReadStrings[reading] = "ldrpid.currentX?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Voltage;
-                communication.SingleReadUnits[reading] = Physics.UnitE.mV;
+                communication.SingleReadUnits[reading] = Physics.UnitE.VoltageInMilliVolts;
 
                 reading = "Lampvoltage";
                 communication.SingleReadStrings[reading] = "lampvoltage?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Voltage;
-                communication.SingleReadUnits[reading] = Physics.UnitE.mV;
+                communication.SingleReadUnits[reading] = Physics.UnitE.VoltageInMilliVolts;
 
                 reading = "PeltierCurrent";
                 communication.SingleReadStrings[reading] = "pelti?";
                 communication.SingleReadTypes[reading] = Physics.CategoryE.Power;
-                communication.SingleReadUnits[reading] = Physics.UnitE.W;
+                communication.SingleReadUnits[reading] = Physics.UnitE.PowerInWatts;
 
                 // Same stability flag as on the 474, under the same channel name.
                 reading = "Stable";
                 communication.SingleReadStrings[reading] = "stable?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                 // The LDR and diagnostic block is added if either the per-instrument
                 // ShowLdrChannels option is true or the global debug feature is on. Both
@@ -725,117 +725,117 @@ namespace EldeTra.instruments
                 {
                     reading = "LDRPID.setPt";
                     communication.SingleReadStrings[reading] = "LDRPID.setPt?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.P";
                     communication.SingleReadStrings[reading] = "LDRPID.P?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.I";
                     communication.SingleReadStrings[reading] = "LDRPID.I?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.D";
                     communication.SingleReadStrings[reading] = "LDRPID.D?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.outP";
                     communication.SingleReadStrings[reading] = "LDRPID.outP?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.outI";
                     communication.SingleReadStrings[reading] = "LDRPID.outI?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.outD";
                     communication.SingleReadStrings[reading] = "LDRPID.outD?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.output";
                     communication.SingleReadStrings[reading] = "LDRPID.output?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.gainP";
                     communication.SingleReadStrings[reading] = "LDRPID.gainP?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.gainI";
                     communication.SingleReadStrings[reading] = "LDRPID.gainI?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "LDRPID.gainD";
                     communication.SingleReadStrings[reading] = "LDRPID.gainD?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "MirrorTempPidOutput";
                     communication.SingleReadStrings[reading] = "MirrorTempPid.output?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "Contamination";
                     communication.SingleReadStrings[reading] = "contamination?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     // These Temp1 to Temp3 channel names differ from the 474's "474.T1" to
                     // "474.T3", so the same sensor set appears under different names per model.
                     reading = "Temp1";
                     communication.SingleReadStrings[reading] = "Temp1?";
                     communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                     reading = "Temp2";
                     communication.SingleReadStrings[reading] = "Temp2?";
                     communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                     reading = "Temp3";
                     communication.SingleReadStrings[reading] = "Temp3?";
                     communication.SingleReadTypes[reading] = Physics.CategoryE.Temperature;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.DegC;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.TemperatureInCelsius;
 
                     reading = "FastCoolingTarget";
                     communication.SingleReadStrings[reading] = "FastCoolingTarget?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "AllowFastCooling";
                     communication.SingleReadStrings[reading] = "AllowFastCooling?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "FastCoolingWaitTime";
                     communication.SingleReadStrings[reading] = "FastCoolingWaitTime?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     // The stability internals are read through dotted sub-fields of "Stability",
                     // the same dotted form listed in the 473 command templates.
                     reading = "StabilityValue";
                     communication.SingleReadStrings[reading] = "Stability.val?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "StabilityAvgValue";
                     communication.SingleReadStrings[reading] = "Stability.avgVal?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     reading = "StabilityAvgAbsVal";
                     communication.SingleReadStrings[reading] = "Stability.avgAbsVal?";
-                    communication.SingleReadTypes[reading] = Physics.CategoryE.Flags;
-                    communication.SingleReadUnits[reading] = Physics.UnitE.OnOff;
+                    communication.SingleReadTypes[reading] = Physics.CategoryE.Dimensionless;
+                    communication.SingleReadUnits[reading] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
                 // As with the 474, a new single-item list is returned on each call, and the

@@ -11,7 +11,7 @@ namespace EldeTra.instruments
         /// Dew point mirror entry that supplies only a terminal command list. This class sets no
         /// connection parameters or read channels of its own.
         /// </summary>
-        class Instrument473SLX : InstrumentBase
+        partial class Instrument473SLX : InstrumentBase
         {
 
             /// <summary>
@@ -219,49 +219,49 @@ namespace EldeTra.instruments
                     // Voltage channels report in volts. Units are set per key so that conversion
                     // knows the source unit.
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U2.ToString();
                     ic.SingleReadStrings[key] = "U2?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U3.ToString();
                     ic.SingleReadStrings[key] = "U3?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U4.ToString();
                     ic.SingleReadStrings[key] = "U4?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U5.ToString();
                     ic.SingleReadStrings[key] = "U5?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U6.ToString();
                     ic.SingleReadStrings[key] = "U6?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U7.ToString();
                     ic.SingleReadStrings[key] = "U7?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
                 {
                     var key = UIDAQ8CHKey.U8.ToString();
                     ic.SingleReadStrings[key] = "U8?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Volt;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts;
                 }
 
 
@@ -639,16 +639,16 @@ namespace EldeTra.instruments
                     // The measured bath temperature is the only highlighted read for this device.
                     var key = "Temperature";
                     ic.SingleReadStrings[key] = "tb?";
-                    ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.ThermodynamicTemperature;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CelsiusTemperature;
+                    ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius;
                     ic.SingleReadIsHighlighted[key] = true;
                 }
                 {
                     // The set point is read with "sp?" and is not highlighted.
                     var key = "TemperatureNominal";
                     ic.SingleReadStrings[key] = "sp?";
-                    ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.ThermodynamicTemperature;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CelsiusTemperature;
+                    ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius;
                 }
 
                 return new List<InstrumentCommunication>() { ic };

@@ -273,14 +273,14 @@ namespace EldeTra.instruments
 
                 // Channels are fixed in code here rather than loaded from per-model configuration.
                 sc.SingleReadStrings[key] = "conc";
-                sc.SingleReadTypes[key] = Physics.CategoryE.Fraction;
-                sc.SingleReadUnits[key] = Physics.UnitE.Ppbv;
+                sc.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                sc.SingleReadUnits[key] = Physics.UnitE.DimensionlessInPPB;
                 sc.SingleReadIsHighlighted[key] = true;
 
                 key = "OpMode";
                 sc.SingleReadStrings[key] = "opmode";
-                sc.SingleReadTypes[key] = Physics.CategoryE.Fraction;
-                sc.SingleReadUnits[key] = Physics.UnitE.Joule;
+                sc.SingleReadTypes[key] = Physics.CategoryE.Dimensionless;
+                sc.SingleReadUnits[key] = Physics.UnitE.EnergyInJoules;
 
                 return new List<InstrumentCommunication>()
                 {

@@ -1,7 +1,5 @@
 using System.Windows;
-using NationalInstruments.Visa;
 using EldeTra;
-using EldeTra.utilities;
 
 namespace EldeTra.instruments
 {

@@ -1,11 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using EldeTra.Core;
 using EldeTra.MVVM.Instruments._Shared.MiniTerm;
-using EldeTra.MVVM.Instruments.Common.InfoPpt;
-using EldeTra.MVVM.Instruments.Common.InfoVaisala;
-using EldeTra.MVVM.Instruments.Common.PreviewDatalog;
 using DRASATIX.WPF.Tools.Physics;
-using NInstruments;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -103,87 +99,87 @@ namespace EldeTra.instruments
                 // readings, only FrostPoint sets a highlight entry.
                 vc.SingleReadStrings[name] = "fp?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
                 vc.SingleReadIsHighlighted[name] = true;
 
                 name = InstrumentVirtualKey.DewPoint.ToString();
                 vc.SingleReadStrings[name] = "dp?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 name = InstrumentVirtualKey.HeadPressure.ToString();
                 vc.SingleReadStrings[name] = "p?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Pressure;
-                vc.SingleReadUnits[name] = Physics.UnitE.mbar;
+                vc.SingleReadUnits[name] = Physics.UnitE.PressureInMilliBar;
 
                 name = InstrumentVirtualKey.AmbientPressure.ToString();
                 vc.SingleReadStrings[name] = "pa?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Pressure;
-                vc.SingleReadUnits[name] = Physics.UnitE.mbar;
+                vc.SingleReadUnits[name] = Physics.UnitE.PressureInMilliBar;
 
                 name = InstrumentVirtualKey.MirrorTemp.ToString();
                 vc.SingleReadStrings[name] = "tm?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 // Resistance readings use the Other category with an Ohm unit.
                 name = InstrumentVirtualKey.MirrorOhms.ToString();
                 vc.SingleReadStrings[name] = "om?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.Ohm;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInOhms;
 
                 name = InstrumentVirtualKey.ExternalTemp.ToString();
                 vc.SingleReadStrings[name] = "tx?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 name = InstrumentVirtualKey.ExternalOhms.ToString();
                 vc.SingleReadStrings[name] = "ox?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.Ohm;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInOhms;
 
                 name = InstrumentVirtualKey.Flow.ToString();
                 vc.SingleReadStrings[name] = "flow?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Flow;
-                vc.SingleReadUnits[name] = Physics.UnitE.l_min;
+                vc.SingleReadUnits[name] = Physics.UnitE.FlowInLitersPerMinute;
 
                 name = InstrumentVirtualKey.PreCoolerTemp.ToString();
                 vc.SingleReadStrings[name] = "tp?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 // The RH, RHw and PPMv readings also fall under Other, with humidity or ppmv
                 // units.
                 name = InstrumentVirtualKey.RH.ToString();
                 vc.SingleReadStrings[name] = "RH?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.percent_RH;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInPercent;
 
                 name = InstrumentVirtualKey.RHw.ToString();
                 vc.SingleReadStrings[name] = "RHw?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.percent_RH;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInPercent;
 
                 name = InstrumentVirtualKey.PPMv.ToString();
                 vc.SingleReadStrings[name] = "ppmv?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.ppmv;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInPPM;
 
                 name = InstrumentVirtualKey.HeadTemp.ToString();
                 vc.SingleReadStrings[name] = "th?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 // The photodiode and lamp readings are voltages in volts.
                 name = InstrumentVirtualKey.Photodiode.ToString();
                 vc.SingleReadStrings[name] = "ldrpid.currentX?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Voltage;
-                vc.SingleReadUnits[name] = Physics.UnitE.volt;
+                vc.SingleReadUnits[name] = Physics.UnitE.VoltageInVolts;
 
                 name = InstrumentVirtualKey.Lampvoltage.ToString();
                 vc.SingleReadStrings[name] = "lampvoltage?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Voltage;
-                vc.SingleReadUnits[name] = Physics.UnitE.volt;
+                vc.SingleReadUnits[name] = Physics.UnitE.VoltageInVolts;
 
                 return new List<InstrumentCommunication> { vc };
             }
@@ -218,13 +214,13 @@ namespace EldeTra.instruments
                 var name = "FrostPoint";
                 vc.SingleReadStrings[name] = "fp?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
                 vc.SingleReadIsHighlighted[name] = true;
 
                 name = "DewPoint";
                 vc.SingleReadStrings[name] = "dp?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
                 // Unlike the debug device, several readings here are highlighted: FrostPoint,
                 // DewPoint, HeadPressure and MirrorOhms.
                 vc.SingleReadIsHighlighted[name] = true;
@@ -232,23 +228,23 @@ namespace EldeTra.instruments
                 name = "HeadPressure";
                 vc.SingleReadStrings[name] = "p?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Pressure;
-                vc.SingleReadUnits[name] = Physics.UnitE.mbar;
+                vc.SingleReadUnits[name] = Physics.UnitE.PressureInMilliBar;
                 vc.SingleReadIsHighlighted[name] = true;
 
                 name = "AmbientPressure";
                 vc.SingleReadStrings[name] = "pa?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Pressure;
-                vc.SingleReadUnits[name] = Physics.UnitE.mbar;
+                vc.SingleReadUnits[name] = Physics.UnitE.PressureInMilliBar;
 
                 name = "MirrorTemp";
                 vc.SingleReadStrings[name] = "tm?";
                 vc.SingleReadTypes[name] = Physics.CategoryE.Temperature;
-                vc.SingleReadUnits[name] = Physics.UnitE.degC;
+                vc.SingleReadUnits[name] = Physics.UnitE.TemperatureInCelsius;
 
                 name = "MirrorOhms";
                 vc.SingleReadStrings[name] = "om?";
-                vc.SingleReadTypes[name] = Physics.CategoryE.Other;
-                vc.SingleReadUnits[name] = Physics.UnitE.Ohm;
+                vc.SingleReadTypes[name] = Physics.CategoryE.Dimensionless;
+                vc.SingleReadUnits[name] = Physics.UnitE.DimensionlessInOhms;
                 vc.SingleReadIsHighlighted[name] = true;
 
                 return new List<InstrumentCommunication> { vc };

@@ -5,34 +5,17 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 
-using BaseClasses;
-using BaseClasses.Emak;
-using BaseClasses.PID;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 
 using EldeTra;
-using EldeTra.MVVM.MessageHub;
-using EldeTra.MVVM.State.Goals;
 using EldeTra.Properties;
-using EldeTra.UserHelp;
-using EldeTra.ViewModels;
 
-using DRASATIX.Tools;
-using DRASATIX.Tools.IO;
-using DRASATIX.Tools.PCL;
-using DRASATIX.Tools.PCL.DataProcessor;
-using DRASATIX.Tools.PCL.Files;
-using DRASATIX.Tools.UnitsOfMeasure;
-using DRASATIX.Tools.WPF;
-using DRASATIX.Tools.WpfControls;
 
 using NLog;
 
-using UserControls;
 
-using static ScriptNRunLib.RecordKeeperLibrary.ScriptRecordKeeperLib;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using NMath = System.Math;
 using static System.Math;

@@ -49,31 +49,31 @@ namespace EldeTra.instruments
                 key = InstrumentCurveGeneratorKey.Sinus.ToString();
                 serial.SingleReadStrings[key] = "sinus?";
                 serial.SingleReadTypes[key] = Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.SinusFast.ToString();
                 serial.SingleReadStrings[key] =   "sinusFast?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.Cosinus.ToString();
                 serial.SingleReadStrings[key] =   "cosinus?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.Triangular.ToString();
                 serial.SingleReadStrings[key] =   "triangular?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.TriangularSteep.ToString();
                 serial.SingleReadStrings[key] =   "triangularSteep?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.Rectangle.ToString();
@@ -81,13 +81,13 @@ namespace EldeTra.instruments
                 // either side breaks the mapping.
                 serial.SingleReadStrings[key] =   "rectangular?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 key = InstrumentCurveGeneratorKey.Combination.ToString();
                 serial.SingleReadStrings[key] =   "combination?";
                 serial.SingleReadTypes[key] =  Physics.CategoryE.Time;
-                serial.SingleReadUnits[key] =  Physics.UnitE.s;
+                serial.SingleReadUnits[key] =  Physics.UnitE.TimeInSeconds;
                 serial.SingleReadIsHighlighted[key] = true;
 
                 return new List<InstrumentCommunication> {serial };

@@ -44,14 +44,14 @@ namespace EldeTra.instruments
                     if (key.ToString().Contains("FP")) 
                     {
                         serial.SingleReadStrings[keyString] = key + "?";
-                        serial.SingleReadTypes[keyString] = Physics.CategoryE.ExternalFrequency;
-                        serial.SingleReadUnits[keyString] = Physics.UnitE.Hz;
+                        serial.SingleReadTypes[keyString] = Physics.CategoryE.Frequency;
+                        serial.SingleReadUnits[keyString] = Physics.UnitE.FrequencyInHertz;
                         // Skips the length assignment so frequency channels are not overwritten.
                         continue;
                     } 
                     serial.SingleReadStrings[keyString] = key + "?";
-                    serial.SingleReadTypes[keyString] = Physics.CategoryE.LengthOrDistance;
-                    serial.SingleReadUnits[keyString] = Physics.UnitE.mm;
+                    serial.SingleReadTypes[keyString] = Physics.CategoryE.Length;
+                    serial.SingleReadUnits[keyString] = Physics.UnitE.LengthInMilliMeters;
                 }
                 return new List<InstrumentCommunication> {serial };
             }

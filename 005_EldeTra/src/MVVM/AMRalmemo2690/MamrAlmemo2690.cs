@@ -49,24 +49,24 @@ namespace EldeTra.MVVM.AMRalmemo2690
             data.Channels.Add(new MBasicInstrumentChannel(
                 instruments.InstrumentVaisalaHMT330Key.RH.ToString(),
                 new OwnerInfo(this),
-                DRASATIX.WPF.Tools.Physics.Physics.CategoryE.None,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.Percentage,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.Percentage,
+                DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             data.Channels.Add(new MBasicInstrumentChannel(
                 instruments.InstrumentVaisalaHMT330Key.TEMP.ToString(),
                 new OwnerInfo(this),
                 DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeCelsius,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeCelsius,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(
                 instruments.InstrumentVaisalaHMT330Key.FP_DP.ToString(),
                 new OwnerInfo(this),
                 DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeCelsius,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeCelsius,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             #region Set Menu Content
@@ -179,22 +179,22 @@ namespace EldeTra.MVVM.AMRalmemo2690
             var nodeUnits = nodeSettings.AddChild(new NaviItem("Units", mNodeActivation));
             var nodePressure = nodeUnits.AddChild(new NaviItem("Pressure", mNodeActivation));
             // Each unit item carries its UnitE, which comes back with the OnUnitChanged action.
-            nodePressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa));
-            nodePressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.hPa));
-            nodePressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mBar));
-            nodePressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Bar));
-            nodePressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PSI));
+            nodePressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+            nodePressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInHectoPascal));
+            nodePressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInMilliBar));
+            nodePressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
+            nodePressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPsia));
             var nodeFlow = nodeUnits.AddChild(new NaviItem("Flow", mNodeActivation));
-            nodeFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.liters_per_Min));
-            nodeFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.liters_per_Hour));
+            nodeFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
+            nodeFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerHour));
             var nodeTemperature = nodeUnits.AddChild(new NaviItem("Temperature", mNodeActivation));
-            nodeTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeCelsius));
-            nodeTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Kelvin));
-            nodeTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreeFahrenheit));
+            nodeTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            nodeTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInKelvin));
+            nodeTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInFahrenheit));
             var nodeAbsHumidity = nodeUnits.AddChild(new NaviItem("Absolute humidity", mNodeActivation));
-            nodeAbsHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.g_per_liters));
-            nodeAbsHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.g_per_m3));
-            nodeAbsHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mg_per_m3));
+            nodeAbsHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+            nodeAbsHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            nodeAbsHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, mNodeActivation, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             // language support
             var nodeLanguage = nodeSettings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? mNodeActivation : mNodeDevMode));
             nodeLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, mNodeActivation, "Development"));

@@ -6,7 +6,8 @@ using System.Windows.Input;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using DRASATIX.WPF.Tools.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 
 namespace EldeTra.MVVM.Basic
@@ -295,7 +296,7 @@ namespace EldeTra.MVVM.Basic
                     var category = UnitMan.Instance.GetCategory(line.Unit);
 
                     // ignore for none category
-                    if (category == Physics.CategoryE.None) 
+                    if (category == Physics.CategoryE.Dimensionless) 
                     { 
                         e.Handled = true; 
                         return; 

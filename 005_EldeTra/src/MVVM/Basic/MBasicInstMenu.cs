@@ -1,10 +1,9 @@
 using EldeTra.Core;
 using EldeTra.instruments;
-using EldeTra.MVVM.Basic.AdditionalRecording;
-using EldeTra.MVVM.Basic.Menu;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using DRASATIX.WPF.Tools.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using PCLTools.Navigation;
 using System;
 using System.Collections.Generic;
@@ -33,8 +32,8 @@ namespace EldeTra.MVVM.Basic
             // Setting this to true makes litActivation Enabled, so every lit node becomes usable
             // regardless of recording state.
             bool enableAllNodes = false;
-            NaviItemBase.ActivationE standardActivation = NaviItemBase.ActivationE.EnabledIfConnected;
-            NaviItemBase.ActivationE litActivation = enableAllNodes ? NaviItemBase.ActivationE.Enabled : NaviItemBase.ActivationE.DisabledWhileRecording;
+            NaviItemBase.ActivationE standardActivation = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE litActivation = enableAllNodes ? NaviItemBase.ActivationE.Enabled : NaviItemBase.ActivationE.Enabled;
             TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", standardActivation));
             TreeNode<NaviItemBase> session = root.AddChild(new NaviItem("Session", standardActivation));
             // Leaf nodes carry the reason that HandleCommand switches on; nodes without a reason

@@ -8,7 +8,6 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using NLog.Targets;
-using EldeTra.Utils;
 using EldeTra.Configuration;
 using EldeTra.MVVM.Settings;
 using EldeTra.Core;
@@ -144,7 +143,7 @@ namespace EldeTra.MVVM.Basic
                                   OwnerInfo owner,
                                   DRASATIX.WPF.Tools.Physics.Physics.CategoryE category,
                                   DRASATIX.WPF.Tools.Physics.Physics.UnitE unitMachine,
-                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.none,
+                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor,
                                   bool? isHighlighted = false,
                                   string valueRegex = "",
                                   double factor = 1.0,
@@ -158,7 +157,7 @@ namespace EldeTra.MVVM.Basic
                                   string code,
                                   DRASATIX.WPF.Tools.Physics.Physics.CategoryE category,
                                   DRASATIX.WPF.Tools.Physics.Physics.UnitE unitMachine,
-                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.none,
+                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor,
                                   bool? isHighlighted = false,
                                   string valueRegex = "",
                                   double factor = 1.0,
@@ -176,7 +175,7 @@ namespace EldeTra.MVVM.Basic
                                   string code,
                                   DRASATIX.WPF.Tools.Physics.Physics.CategoryE category,
                                   DRASATIX.WPF.Tools.Physics.Physics.UnitE unitMachine,
-                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.none,
+                                  DRASATIX.WPF.Tools.Physics.Physics.UnitE unitUser = DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor,
                                   bool? isHighlighted = false,
                                   string valueRegex = "",
                                   double factor = 1.0,
@@ -203,27 +202,27 @@ namespace EldeTra.MVVM.Basic
             // For temperature, pressure, flow, absolute humidity, current and voltage the user
             // unit comes from the global settings and the unitUser argument is ignored; only other
             // categories use it.
-            if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.temperature)
+            if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.TemperatureUnit;
             }
-            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.pressure)
+            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.PressureUnit;
             }
-            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.flow)
+            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.FlowUnit;
             }
-            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.humidityAbsolute)
+            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsHumidity)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.AbsHumidityUnit;
             }
-            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.current)
+            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.CurrentUnit;
             }
-            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.voltage)
+            else if (category == DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Voltage)
             {
                 UnitUser = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral.VoltageUnit;
             }

@@ -190,8 +190,8 @@ namespace EldeTra.MVVM.Basic
                 // Index 0 is a blank entry with an empty name, used as the "no channel" choice.
                 channel.AvailableChannels.Insert(0, new Selection
                 {
-                    Channel = new MBasicInstrumentChannel("", null, Physics.CategoryE.ENM, Physics.UnitE.ENM,
-                        Physics.UnitE.ENM, MBasicInstrumentChannel.TypeE.MeasuredValue)
+                    Channel = new MBasicInstrumentChannel("", null, Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor,
+                        Physics.UnitE.DimensionlessWithNoFactor, MBasicInstrumentChannel.TypeE.MeasuredValue)
                 });
                 // Compared with != on every entry. When no entry holds selectedChannel, and always
                 // when it is null since even the blank entry has a channel, the slot is cleared.
@@ -213,8 +213,8 @@ namespace EldeTra.MVVM.Basic
                 channel.AvailableSetPtChannels = entries;
                 channel.AvailableSetPtChannels.Insert(0, new Selection
                 {
-                    Channel = new MBasicInstrumentChannel("", null, Physics.CategoryE.ENM, Physics.UnitE.ENM,
-                        Physics.UnitE.ENM, MBasicInstrumentChannel.TypeE.SetPoint)
+                    Channel = new MBasicInstrumentChannel("", null, Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor,
+                        Physics.UnitE.DimensionlessWithNoFactor, MBasicInstrumentChannel.TypeE.SetPoint)
                 });
                 if (channel.AvailableSetPtChannels.All(c => c == null || c.Channel != selectedSetPtChannel))
                 {

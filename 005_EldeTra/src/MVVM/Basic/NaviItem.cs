@@ -63,7 +63,7 @@ namespace EldeTra.MVVM.Basic
             OnRangeUnlimited = 50
         }
 
-        public NaviItem(string item, ReasonE reason = ReasonE.Unknown, ActivationE activation = ActivationE.ActivationOptional, object data = null)
+        public NaviItem(string item, ReasonE reason = ReasonE.Unknown, ActivationE activation = ActivationE.Enabled, object data = null)
             : base(item, reason, activation, data)
         {
         }

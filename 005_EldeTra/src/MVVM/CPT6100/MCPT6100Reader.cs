@@ -7,10 +7,7 @@ using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using System.Windows;
 using EldeTra.MVVM.CPT6100;
-using static EldeTra.MVVM.Instruments._Shared.InstrumentDictionary;
 using System.Linq;
-using static EldeTra.MVVM.Instruments._Shared.ChannelDictionary;
-using EldeTra.ViewModel;
 using static EldeTra.MVVM.Basic.MBasicInstrumentChannel;
 
 namespace EldeTra.MVVM.CPT6100
@@ -18,7 +15,7 @@ namespace EldeTra.MVVM.CPT6100
     public class MCPT6100Reader : MBasicInstrumentReader
     {
 
-        private DRASATIX.WPF.Tools.Physics.Physics.UnitE _pressureMachineUnit = DRASATIX.WPF.Tools.Physics.Physics.UnitE.UNDEFINED;
+        private DRASATIX.WPF.Tools.Physics.Physics.UnitE _pressureMachineUnit = DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown;
 
         public double Offset = 0;
         private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
@@ -45,13 +42,13 @@ namespace EldeTra.MVVM.CPT6100
             SetIdentification();
             // Pressure channels exist only when the unit code was recognized; otherwise polling
             // writes nothing.
-            if (_pressureMachineUnit != Physics.UnitE.UNDEFINED)
+            if (_pressureMachineUnit != Physics.UnitE.Unknown)
             {
                 string key = "Pressure";
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.PRESSURE, _pressureMachineUnit, Physics.UnitE.PASCAL, false, "", factorToSI: 1.0));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, _pressureMachineUnit, Physics.UnitE.PressureInPascal, false, "", factorToSI: 1.0));
 
                 key = "Corrected Pressure";
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.PRESSURE, Physics.UnitE.PASCAL, Physics.UnitE.PASCAL, false, "", factorToSI: 1.0));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, "", factorToSI: 1.0));
 
             }
 
@@ -100,19 +97,19 @@ namespace EldeTra.MVVM.CPT6100
                         {
                             if (unit == 14)
                             {
-                                _pressureMachineUnit = Physics.UnitE.BAR;
+                                _pressureMachineUnit = Physics.UnitE.PressureInBar;
                             }
                             else if (unit == 15)
                             {
-                                _pressureMachineUnit = Physics.UnitE.MILLIBAR;
+                                _pressureMachineUnit = Physics.UnitE.PressureInMilliBar;
                             }
                             else if (unit == 23)
                             {
-                                _pressureMachineUnit = Physics.UnitE.PASCAL;
+                                _pressureMachineUnit = Physics.UnitE.PressureInPascal;
                             }
                         }
                     }
-                    if (_pressureMachineUnit == Physics.UnitE.UNDEFINED)
+                    if (_pressureMachineUnit == Physics.UnitE.Unknown)
                     {
                         MessageBox.Show("Unsupported unit code read from device (command \"#*U?\" -> " + result + "). Gecko software has to be modified!", "Error connecting Mensor CPT6100", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
@@ -140,7 +137,7 @@ namespace EldeTra.MVVM.CPT6100
                 string valueString = result.Substring(result.IndexOf(' '), result.Length - result.IndexOf(' '));
                 Console.WriteLine(result + "-->" + valueString);
 
-                if (_pressureMachineUnit != Physics.UnitE.UNDEFINED)
+                if (_pressureMachineUnit != Physics.UnitE.Unknown)
                 {
                     try
                     {

@@ -1,9 +1,9 @@
 using EldeTra.instruments;
-using EldeTra.instruments.Pelnedex;
 using InstrumentSimulator.Instruments.CTS;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using DRASATIX.WPF.Tools.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text;
 using EldeTra.DataView;
 using EldeTra.lib;
-using EldeTra.lib.Instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
@@ -209,8 +208,8 @@ namespace EldeTra.MVVM.CTSC65100
                 CTSC65100Key.ActualTemperature.ToString(),
                 new OwnerInfo(this),
                 Physics.CategoryE.Temperature,
-                Physics.UnitE.DegreesCelsius,
-                Physics.UnitE.DegreesCelsius,
+                Physics.UnitE.TemperatureInCelsius,
+                Physics.UnitE.TemperatureInCelsius,
                 false,
                 "",
                 1d,
@@ -220,16 +219,16 @@ namespace EldeTra.MVVM.CTSC65100
                 CTSC65100Key.SetPtTemperature.ToString(),
                 new OwnerInfo(this),
                 Physics.CategoryE.Temperature,
-                Physics.UnitE.DegreesCelsius,
-                Physics.UnitE.DegreesCelsius,
+                Physics.UnitE.TemperatureInCelsius,
+                Physics.UnitE.TemperatureInCelsius,
                 MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
             data.Channels.Add(new MBasicInstrumentChannel(
                 CTSC65100Key.ActualRH.ToString(),
                 new OwnerInfo(this),
-                Physics.CategoryE.RelativeHumidity,
-                Physics.UnitE.PercentRH,
-                Physics.UnitE.PercentRH,
+                Physics.CategoryE.Dimensionless,
+                Physics.UnitE.DimensionlessInPercent,
+                Physics.UnitE.DimensionlessInPercent,
                 false,
                 "",
                 1d,
@@ -238,9 +237,9 @@ namespace EldeTra.MVVM.CTSC65100
             data.Channels.Add(new MBasicInstrumentChannel(
                 CTSC65100Key.SetPtRH.ToString(),
                 new OwnerInfo(this),
-                Physics.CategoryE.RelativeHumidity,
-                Physics.UnitE.PercentRH,
-                Physics.UnitE.PercentRH,
+                Physics.CategoryE.Dimensionless,
+                Physics.UnitE.DimensionlessInPercent,
+                Physics.UnitE.DimensionlessInPercent,
                 MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
 
@@ -462,13 +461,13 @@ namespace EldeTra.MVVM.CTSC65100
         /// Called for each profiler step. Only steps that are not yet completed send their
         /// temperature, which is converted from °C to SI first.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             var keys = new List<Enum>() { PropertyKeysE.Temperature, PropertyKeysE.Status };
             var properties = step.Record.GetProperties(keys);
             if ((StatusE)properties[PropertyKeysE.Status].Value != StatusE.Completed)
             {
-                TemperatureSetPt = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Temperature].Value, Physics.UnitE.DegreesCelsius);
+                TemperatureSetPt = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius);
                 this.ExecuteCommand(CTSC65100Commands.SetTemperature);
                 // An immediate poll right after the write refreshes the actual and setpoint
                 // channels without waiting for the next cycle.
@@ -523,28 +522,28 @@ namespace EldeTra.MVVM.CTSC65100
             var submenus_Units = settings.AddChild(new NaviItem("Units", a_0));
             #region Units of pressure
             var submenus_UnitsOfPressure = submenus_Units.AddChild(new NaviItem("Pressure", a_0));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.Pascals));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.HectoPascals));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.MilliBars));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.Bars));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PSI));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInPascal));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInHectoPascal));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInMilliBar));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInBar));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInPsia));
             #endregion Units of pressure
             #region Units of volume flow
             var submenus_UnitsOfFlow = submenus_Units.AddChild(new NaviItem("Flow", a_0));
-            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.LiterPerMinute));
-            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.LiterPerHour));
+            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.FlowInLitersPerMinute));
+            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.FlowInLitersPerHour));
             #endregion Units of volume flow
             #region Units of temperature
             var submenus_UnitsOfTemperatureHumidity = submenus_Units.AddChild(new NaviItem("Temperature", a_0));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.DegreesCelsius));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.Kelvin));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.Fahrenheit));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInCelsius));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInKelvin));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInFahrenheit));
             #endregion Units of temperature
             #region Units of humidity
             var submenus_UnitsOfAbsoluteHumidity = submenus_Units.AddChild(new NaviItem("Absolute humidity", a_0));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.GramPerCubicLiter));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.GramPerCubicMeter));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.MilliGramPerCubicMeter));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             #endregion Units of humidity
 
             // The language menu is gated by language support in the same way.

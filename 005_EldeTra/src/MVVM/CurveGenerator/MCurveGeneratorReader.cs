@@ -7,9 +7,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
-using EldeTra.MVVM.MainApplication;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.UserNotifications;
 using EldeTra.lib;
 using Record = EldeTra.lib.PropertyCollection.Record<EldeTra.lib.PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>>;
 
@@ -333,35 +331,35 @@ namespace EldeTra.MVVM.CurveGenerator
             // Set Point
 
             key = "Random1OffsetSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "Random1DeviationSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "Random2OffsetSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "Random2DeviationSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "Random3OffsetSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "Random3DeviationSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "SinusAmplitudeSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "SinusPeriodSet";
             // Only the two time-based sinus set points carry a unit. The others are unitless.
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Time, Physics.UnitE.Second, Physics.UnitE.Second, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Time, Physics.UnitE.TimeInSeconds, Physics.UnitE.TimeInSeconds, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "SinusXOffsetSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Time, Physics.UnitE.Second, Physics.UnitE.Second, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Time, Physics.UnitE.TimeInSeconds, Physics.UnitE.TimeInSeconds, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             key = "SinusYOffsetSet";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
             // These three channels are filled in DoAdditionalWork from the Combination value plus
             // a fixed offset.
             key = "RandomTempChannelPlus00";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
             key = "RandomTempChannelPlus10";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
             key = "RandomTempChannelPlus20";
-            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Any, Physics.UnitE.Any, Physics.UnitE.Any, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            this.Data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(key, new EldeTra.MVVM.Basic.OwnerInfo((EldeTra.MVVM.Basic.MBasicInstrumentReader) this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, new bool?(false), "", 1.0, EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentConfigurationView(this.UC, this));
         }

@@ -37,8 +37,8 @@ namespace EldeTra.MVVM.DP30V1
                 InstrumentDP30V1Key.DewPoint.ToString(),
                 new OwnerInfo(this),
                 DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature,
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.degree_Celsius,            // Machine
-                DRASATIX.WPF.Tools.Physics.Physics.UnitE.degree_Celsius,            // User
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,            // Machine
+                DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius,            // User
                 false,
                 "",
                 1.0,

@@ -10,14 +10,9 @@ using EldeTra.DataView;
 using EldeTra.lib;
 using PCLTools.Navigation;
 using EldeTra.instruments;
-using EldeTra.guiExtensions;
-using EldeTra.guiExtensions.MessageBoxes;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
-using EldeTra.MVVM.Sequence;
-using EldeTra.MVVM.Settings.Old;
 using EldeTra.MVVM.Settings;
-using EldeTra.MVVM.UserEvents;
 
 namespace EldeTra.MVVM.DPM373
 {
@@ -92,10 +87,10 @@ namespace EldeTra.MVVM.DPM373
       if (!hasChannels)
       {
         // no fixed channels available, so we add the extension
-        channel = new MBasicInstrumentChannel(refTemperatureKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false);
+        channel = new MBasicInstrumentChannel(refTemperatureKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false);
         this.Data.Channels.Add(channel);
 
-        channel = new MBasicInstrumentChannel(refSecondMirrorPrtKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false);
+        channel = new MBasicInstrumentChannel(refSecondMirrorPrtKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false);
         this.Data.Channels.Add(channel);
       }
       // The dew and frost point channels depend on the reference temperature, so they are added
@@ -104,8 +99,8 @@ namespace EldeTra.MVVM.DPM373
       if (channel != null)
       {
         AddChannel(Physics.CategoryE.Temperature, refTemperatureKey, channel);
-        data.Channels.Add(new MBasicInstrumentChannel(calcDPatAmbientPKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false));
-        data.Channels.Add(new MBasicInstrumentChannel(calcFPatAmbientPKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false));
+        data.Channels.Add(new MBasicInstrumentChannel(calcDPatAmbientPKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false));
+        data.Channels.Add(new MBasicInstrumentChannel(calcFPatAmbientPKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false));
       }
       channel = data.Channels.FirstOrDefault(c => string.Compare(c.Key, refSecondMirrorPrtKey) == 0);
       if (channel != null)
@@ -228,25 +223,25 @@ namespace EldeTra.MVVM.DPM373
       TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", always));
 
       TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", always));
-      pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.Pa));
-      pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.hPa));
-      pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.mbar));
-      pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.bar));
-      pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PSI));
+      pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PressureInPascal));
+      pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PressureInHectoPascal));
+      pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PressureInMilliBar));
+      pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PressureInBar));
+      pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.PressureInPsia));
 
       TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", always));
-      flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.Lmin));
-      flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.Lhour));
+      flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.FlowInLitersPerMinute));
+      flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.FlowInLitersPerHour));
 
       TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", always));
-      temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.C));
-      temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.K));
-      temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.F));
+      temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.TemperatureInCelsius));
+      temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.TemperatureInKelvin));
+      temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.TemperatureInFahrenheit));
 
       TreeNode<NaviItemBase> humidity2 = units.AddChild(new NaviItem("Absolute humidity", always));
-      humidity2.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.M_gpl));
-      humidity2.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.M_gpm3));
-      humidity2.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.M_mgpm3));
+      humidity2.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.AbsHumidityInGrammPerLiter));
+      humidity2.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+      humidity2.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, always, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
       TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? always : betaMode));
       language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, always, "Development"));

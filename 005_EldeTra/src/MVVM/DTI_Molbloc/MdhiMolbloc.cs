@@ -76,9 +76,9 @@ namespace EldeTra.MVVM.DTI_Molbloc
             data.Channels.Add(new MBasicInstrumentChannel(
             DHI.Flow.ToString(),
             new OwnerInfo(this),
-            Physics.CategoryE.VolumeFlow,
-            Physics.UnitE.slm,            // Machine
-            Physics.UnitE.sccm,           // User
+            Physics.CategoryE.Flow,
+            Physics.UnitE.FlowInLitersPerMinute,            // Machine
+            Physics.UnitE.FlowInMilliLitersPerMinute,           // User
             false,
             "",
             1.0,
@@ -89,8 +89,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
             DHI.Temperature.ToString(),
             new OwnerInfo(this),
             Physics.CategoryE.Temperature,
-            Physics.UnitE.degree_Celsius,            // Machine
-            Physics.UnitE.degree_Celsius,            // User
+            Physics.UnitE.TemperatureInCelsius,            // Machine
+            Physics.UnitE.TemperatureInCelsius,            // User
             false,
             "",
             1.0,
@@ -101,8 +101,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
             DHI.Reynolds.ToString(),
             new OwnerInfo(this),
             Physics.CategoryE.Density,
-            Physics.UnitE.dimensionless,            // Machine
-            Physics.UnitE.dimensionless,          // User
+            Physics.UnitE.DimensionlessWithNoFactor,            // Machine
+            Physics.UnitE.DimensionlessWithNoFactor,          // User
             false,
             "",
             1.0,
@@ -113,8 +113,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
                 DHI.PressureAvg.ToString(),
                 new OwnerInfo(this),
                 Physics.CategoryE.Pressure,
-                Physics.UnitE.Pa,            // Machine
-                Physics.UnitE.Pa,            // User
+                Physics.UnitE.PressureInPascal,            // Machine
+                Physics.UnitE.PressureInPascal,            // User
                 false,
                 "",
                 1.0,
@@ -125,8 +125,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
             DHI.PressureUP.ToString(),
             new OwnerInfo(this),
             Physics.CategoryE.Pressure,
-            Physics.UnitE.Pa,            // Machine
-            Physics.UnitE.Pa,            // User
+            Physics.UnitE.PressureInPascal,            // Machine
+            Physics.UnitE.PressureInPascal,            // User
             false,
             "",
             1.0,
@@ -137,8 +137,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
                 DHI.PressureDOWN.ToString(),
                 new OwnerInfo(this),
                 Physics.CategoryE.Pressure,
-                Physics.UnitE.Pa,            // Machine
-                Physics.UnitE.Pa,            // User
+                Physics.UnitE.PressureInPascal,            // Machine
+                Physics.UnitE.PressureInPascal,            // User
                 false,
                 "",
                 1.0,

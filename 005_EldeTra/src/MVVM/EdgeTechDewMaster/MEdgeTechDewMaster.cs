@@ -42,21 +42,21 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
             // updates.
             string channelKey = InstrumentEdgeTechDewMasterKey.Dewpoint.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(channelKey, new OwnerInfo(this),
-                    Physics.CategoryE.Temperature, Physics.UnitE.Celcius, Physics.UnitE.Celcius,
+                    Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
                     false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             channelKey = InstrumentEdgeTechDewMasterKey.Frostpoint.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(channelKey, new OwnerInfo(this),
-                    Physics.CategoryE.Temperature, Physics.UnitE.Celcius, Physics.UnitE.Celcius,
+                    Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
                     false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             channelKey = InstrumentEdgeTechDewMasterKey.Temperature.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(channelKey, new OwnerInfo(this),
-                    Physics.CategoryE.Temperature, Physics.UnitE.Celcius, Physics.UnitE.Celcius,
+                    Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
                     false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             // Humidity is the only channel with a humidity category and unit. The other three are
             // temperatures in Celsius.
             channelKey = InstrumentEdgeTechDewMasterKey.Humidity.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(channelKey, new OwnerInfo(this),
-                    Physics.CategoryE.Humidity, Physics.UnitE.relHumidity4D, Physics.UnitE.relHumidity4D,
+                    Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
                     false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
        
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
@@ -243,22 +243,22 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
             tNodeSettings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, pathBeta));
             TreeNode<NaviItemBase> tNodeUnits = tNodeSettings.AddChild(new NaviItem("Units", allPath));
             TreeNode<NaviItemBase> tNodePressureUnits = tNodeUnits.AddChild(new NaviItem("Pressure", allPath));
-            tNodePressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.Pascal));
-            tNodePressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.HectoPascal));
-            tNodePressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.mbar));
-            tNodePressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.Bar));
-            tNodePressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.psi));
+            tNodePressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInPascal));
+            tNodePressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInHectoPascal));
+            tNodePressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInMilliBar));
+            tNodePressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInBar));
+            tNodePressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInPsia));
             TreeNode<NaviItemBase> tNodeFlowUnits = tNodeUnits.AddChild(new NaviItem("Flow", allPath));
-            tNodeFlowUnits.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.lpm));
-            tNodeFlowUnits.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.lph));
+            tNodeFlowUnits.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.FlowInLitersPerMinute));
+            tNodeFlowUnits.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.FlowInLitersPerHour));
             TreeNode<NaviItemBase> tNodeTemperatureUnits = tNodeUnits.AddChild(new NaviItem("Temperature", allPath));
-            tNodeTemperatureUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.Celcius));
-            tNodeTemperatureUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.Kelvin));
-            tNodeTemperatureUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.Fahrenheit));
+            tNodeTemperatureUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInCelsius));
+            tNodeTemperatureUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInKelvin));
+            tNodeTemperatureUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInFahrenheit));
             TreeNode<NaviItemBase> tNodeAbsoluteHumidityUnits = tNodeUnits.AddChild(new NaviItem("Absolute humidity", allPath));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.grad));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.gpm3));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.mgpm3));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInCelsius));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             TreeNode<NaviItemBase> tNodeLanguage = tNodeSettings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? allPath : pathBeta));
             tNodeLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, allPath, "Development"));
             tNodeLanguage.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, allPath, "English"));

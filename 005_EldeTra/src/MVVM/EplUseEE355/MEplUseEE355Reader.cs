@@ -1,6 +1,4 @@
-using EldeTra.MVVM.Inventory;
 using DRASATIX.WPF.Tools.Physics;
-using PCLTools.Storage;
 
 using System;
 using System.Collections.Generic;
@@ -9,7 +7,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using DRASATIX.WPF.Tools.Arbiter;
 using EldeTra.instruments;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
@@ -78,27 +75,27 @@ namespace EldeTra.MVVM.EplUseEE355
             // The channel name is the key's ToString(), and DoAdditionalWork writes values back
             // under that same name.
             data.Channels.Add(new MBasicInstrumentChannel(chName, new OwnerInfo(this),
-                Physics.CategoryE.Temperature, Physics.UnitE.Degc, Physics.UnitE.Degc, false, "", 1.0,
+                Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                 MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             chName = InstrumentEplUseEE355Key.Humidity.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(chName, new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.Percent, Physics.UnitE.Percent, false, "", 1.0,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0,
                 MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             chName = InstrumentEplUseEE355Key.Dewpoint.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(chName, new OwnerInfo(this),
-                Physics.CategoryE.Temperature, Physics.UnitE.Degc, Physics.UnitE.Degc, false, "", 1.0,
+                Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                 MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             chName = InstrumentEplUseEE355Key.Frostpoint.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(chName, new OwnerInfo(this),
-                Physics.CategoryE.Temperature, Physics.UnitE.Degc, Physics.UnitE.Degc, false, "", 1.0,
+                Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                 MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             chName = InstrumentEplUseEE355Key.Concentration.ToString();
             data.Channels.Add(new MBasicInstrumentChannel(chName, new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.Grampm, Physics.UnitE.Grampm, false, "", 1.0,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.AbsHumidityInGrammPerMeters3, Physics.UnitE.AbsHumidityInGrammPerMeters3, false, "", 1.0,
                 MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, this.CreateTree(), null, this.PostActionHandler));
@@ -340,28 +337,28 @@ namespace EldeTra.MVVM.EplUseEE355
             var units = settings.AddChild(new NaviItem("Units", active));
             // pressure
             var pressure = units.AddChild(new NaviItem("Pressure", active));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.mBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.psi));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInPsia));
 
             // flow
             var flow = units.AddChild(new NaviItem("Flow", active));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.litreperminute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.litreperhour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.FlowInLitersPerHour));
 
             //temperature
             var temperature = units.AddChild(new NaviItem("Temperature", active));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Degc));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Kelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Fahrenheit));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInFahrenheit));
 
             //humidity
             var humidity = units.AddChild(new NaviItem("Absolute humidity", active));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.gramperl));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.gramperm3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.mgrammperm3));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             //language
             var language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? active : debugActivation));

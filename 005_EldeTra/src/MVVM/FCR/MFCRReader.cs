@@ -143,11 +143,11 @@ namespace EldeTra.MVVM.FCR
 
             TemperatureSetPt = double.MinValue;
 
-            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.TemperatureSetRead.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.TemperatureSetRead.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             // The local set point is the only channel with remote access, so it is the one that
             // scripts and profiles write.
-            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.TemperatureSetLocal.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            _data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentFCRKey.TemperatureSetLocal.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
             // Gives the reopened port time to settle before the first poll.
             Thread.Sleep(500);

@@ -7,19 +7,17 @@ using System.Windows.Controls;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.lib;
-using EldeTra.lib.BasicSIDataNotifInfrastr;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Fensor.HG101;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Profiler;
 using HG101Wrapper;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
-using PCLTools.Extensions;
 using PCLTools.Navigation;
 
 namespace EldeTra.MVVM.FensorHG101
@@ -91,19 +89,19 @@ namespace EldeTra.MVVM.FensorHG101
             // manual-mode channels use percent, with a factor of 1.0 so that values are passed
             // through unscaled.
             data.Channels.Add(new MBasicInstrumentChannel(instruments.FensorHG101Key.ActualHumidity.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.MiliRelativeHumidity, Physics.UnitE.MiliRelativeHumidity,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPerMille, Physics.UnitE.DimensionlessInPerMille,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(instruments.FensorHG101Key.ActualTemperature.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+                Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(instruments.FensorHG101Key.ActualManualMode.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.PercentualHumidity, Physics.UnitE.PercentualHumidity,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(instruments.FensorHG101Key.SetPtHumidity.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.MiliRelativeHumidity, Physics.UnitE.MiliRelativeHumidity,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPerMille, Physics.UnitE.DimensionlessInPerMille,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(instruments.FensorHG101Key.SetPtManualMode.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Humidity, Physics.UnitE.PercentualHumidity, Physics.UnitE.PercentualHumidity,
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // The menu is added before PData is initialised. The control view is added after it,
@@ -297,9 +295,9 @@ namespace EldeTra.MVVM.FensorHG101
                 // Profile humidity values are taken as milli-relative-humidity and converted to
                 // SI. They are then stored in the user unit for display and sent to the device
                 // through the machine unit.
-                double valueInSI = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.MiliRelativeHumidity);
+                double valueInSI = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille);
                 HumiditySetPoint.SetValueInSI(valueInSI, unit);
-                SendSetPt(instruments.FensorHG101Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.MiliRelativeHumidity));
+                SendSetPt(instruments.FensorHG101Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille));
                 (SerialPort as ICommunication).Unlock("Profiler_NotificationReceived");
             }
 
@@ -340,25 +338,25 @@ namespace EldeTra.MVVM.FensorHG101
             var unit = settings.AddChild(new NaviItem("Units", v));
 
             var pressure = unit.AddChild(new NaviItem("Pressure", v));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.Pascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.Hektopascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.MilliBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PoundPerInchSquare));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInPsia));
 
             var flow = unit.AddChild(new NaviItem("Flow", v));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.LiterPerMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.LiterPerHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.FlowInLitersPerHour));
 
             var temperature = unit.AddChild(new NaviItem("Temperature", v));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.DegreeCelsius));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.Kelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.DegreeFahrenheit));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInFahrenheit));
 
             var humidity = unit.AddChild(new NaviItem("Absolute humidity", v));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.GramPerLiter));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.GramPerCubicMeter));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.MilliGramPerCubicMeter));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var language = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? v : a));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, v, "Development"));

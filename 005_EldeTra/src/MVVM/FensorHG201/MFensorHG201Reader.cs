@@ -16,11 +16,9 @@ using EldeTra.Core;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Tools;
 
 using PCLTools.Navigation;
 using EldeTra.lib;
-using EldeTra.Lib.Comm;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 
 namespace EldeTra.MVVM.FensorHG201
@@ -241,7 +239,7 @@ namespace EldeTra.MVVM.FensorHG201
         {
         }
 
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             List<Enum> sEnums = new List<Enum> { PropertyKeysE.Humidity, PropertyKeysE.Temperature, PropertyKeysE.Status };
             var dict = step.Record.GetProperties(sEnums);
@@ -259,8 +257,8 @@ namespace EldeTra.MVVM.FensorHG201
                 SerialPort.Lock("Profiler_NotificationReceived");
                 // Profiler values are stored in %RH and °C. They are converted to SI here, then
                 // SendSetPt converts them back to each channel's machine unit.
-                SendSetPt(FensorHG201Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Humidity].Value, Physics.UnitE.percentRH));
-                SendSetPt(FensorHG201Key.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Temperature].Value, Physics.UnitE.Celcius));
+                SendSetPt(FensorHG201Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPercent));
+                SendSetPt(FensorHG201Key.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius));
                 SerialPort.Unlock("Profiler_NotificationReceived");
             }
             return true;
@@ -272,9 +270,9 @@ namespace EldeTra.MVVM.FensorHG201
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var hidden = NaviItemBase.ActivationE.ReadOrWrite;
-            var activeReadOnly = NaviItemBase.ActivationE.ReadyButWriteProtected;
-            var inActive = NaviItemBase.ActivationE.NotReady;
+            var hidden = NaviItemBase.ActivationE.Enabled;
+            var activeReadOnly = NaviItemBase.ActivationE.Disabled;
+            var inActive = NaviItemBase.ActivationE.Hidden;
             // Beta menu entries become visible but write-protected when the full tree is enabled
             // in the debug settings; otherwise they are shown as not ready.
             var betaFeatureEnabled = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? activeReadOnly : inActive;
@@ -311,28 +309,28 @@ namespace EldeTra.MVVM.FensorHG201
                     {
                         TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", hidden));
                         {
-                            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Pa));
-                            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.hPa));
-                            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.mBar));
-                            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Bar));
-                            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Psi));
+                            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPascal));
+                            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInHectoPascal));
+                            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInMilliBar));
+                            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInBar));
+                            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPsia));
                         }
                         TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", hidden));
                         {
-                            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.LatSTP));
-                            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.LphSTP));
+                            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerMinute));
+                            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerHour));
                         }
                         TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", hidden));
                         {
-                            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Celcius));
-                            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Kelvin));
-                            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.Fahrenheit));
+                            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInCelsius));
+                            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInKelvin));
+                            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInFahrenheit));
                         }
                         TreeNode<NaviItemBase> humidity = units.AddChild(new NaviItem("Absolute humidity", hidden));
                         {
-                            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.gramPerLiter));
-                            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.gramPerCubickMeter));
-                            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.milligramPerCubickMeter));
+                            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerLiter));
+                            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                         }
                     }
 

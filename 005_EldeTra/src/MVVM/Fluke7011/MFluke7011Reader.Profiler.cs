@@ -32,7 +32,7 @@ namespace EldeTra.MVVM.Fluke7011
             {
                 // Profile temperatures are in Celsius and are converted to SI before they are
                 // stored.
-                TemperatureSetPt = Physics.UnitMan.Instance.ToSI((double)prop[PropertyKeysE.Temperature].Value, Physics.UnitE.Celsius);
+                TemperatureSetPt = Physics.UnitMan.Instance.ToSI((double)prop[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius);
                 ExecuteCommand(Fluke7011Commands.SetTemperature);
                 DoAdditionalWork();
             }

@@ -78,9 +78,9 @@ namespace EldeTra.MVVM.Fluke7011
             // The actual temperature is a measured value, and Celsius is used both for the machine
             // unit and for display. That matches "u=c", which Initialize sends to the bath.
             data.Channels.Add(new MBasicInstrumentChannel(Fluke7011Key.ActualTemperature.ToString(),
-                        new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius, false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
+                        new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(Fluke7011Key.SetPtTemperature.ToString(),
-                        new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+                        new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, (r, c, t) => PostActionHandler(r, c, t)));
             PData.Initialize();

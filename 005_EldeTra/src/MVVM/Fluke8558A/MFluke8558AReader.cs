@@ -52,9 +52,9 @@ namespace EldeTra.MVVM.Fluke8558A
             Write("*SRE 191");  // Enable status byte bits
 
             string key = "DC_Current";
-            data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.MICRO_AMPERE, Physics.UnitE.MICRO_AMPERE, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             key = "PD_Equiv";
-            data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Power, Physics.UnitE.MILLI_WATT, Physics.UnitE.MILLI_WATT, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Power, Physics.UnitE.PowerInMilliWatts, Physics.UnitE.PowerInMilliWatts, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
             // Add the content menu
@@ -278,25 +278,25 @@ namespace EldeTra.MVVM.Fluke8558A
             TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", activationReleased));
 
             TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", activationReleased));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PA));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.HPA));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.MBAR));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.BAR));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", activationReleased));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.LITER_PER_MIN));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.LITER_PER_HOUR));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> temp = units.AddChild(new NaviItem("Temperature", activationReleased));
-            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.DEGREE_CELSIUS));
-            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.KELVIN));
-            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.DEGREE_FAHRENHEIT));
+            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.TemperatureInCelsius));
+            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.TemperatureInKelvin));
+            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.TemperatureInFahrenheit));
 
             TreeNode<NaviItemBase> humidity = units.AddChild(new NaviItem("Absolute humidity", activationReleased));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.GRAM_PER_LITER));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.GRAM_PER_METER3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.MILLIGRAM_PER_METER3));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activationReleased, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 
             TreeNode<NaviItemBase> lang = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? activationReleased : toggleMenuVisibility));

@@ -459,7 +459,7 @@ namespace EldeTra.MVVM.G1
             TemplateRecord.AddProperty(new PropertyWithLanguage<PropertyKeysE>(PropertyKeysE.Flow, "Label Flow", "0.0", "AddParameter4"));
         }
 
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             var setPt = setPoint;
             // All three set points are taken from the step before any command is sent.

@@ -86,21 +86,21 @@ namespace EldeTra.MVVM.G1
         {
             SubType = subtype;
             _profilerMode = profilerMode;
-            new MBasicInstrumentChannel("ReferenceTemperature", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, presentationUnitHidden:false);
+            new MBasicInstrumentChannel("ReferenceTemperature", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, presentationUnitHidden:false);
 
             // Add some channels that are not included in the default instrument setup
             data.Channels.Insert(4, new MBasicInstrumentChannel(G1Key.MixingRatioSetPt.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Ratio, Physics.UnitE.Ppmv, Physics.UnitE.Ppmv, false));
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false));
             // The insert positions are applied in sequence, so each index counts the channels
             // inserted before it; reordering these inserts moves every later channel.
             data.Channels.Insert(13, new MBasicInstrumentChannel(G1Key.MixingRatio.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Ratio, Physics.UnitE.Ppmv, Physics.UnitE.Ppmv, false));
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false));
             data.Channels.Insert(5, new MBasicInstrumentChannel(G1Key.MixingRatioLimit.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Ratio, Physics.UnitE.Ppmv, Physics.UnitE.Ppmv, false));
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false));
             data.Channels.Insert(6, new MBasicInstrumentChannel(G1Key.PercentVolumeSetPt.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Ratio, Physics.UnitE.PercentByVolume, Physics.UnitE.PercentByVolume, false));
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false));
             data.Channels.Insert(16, new MBasicInstrumentChannel(G1Key.PercentVolume.ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Ratio, Physics.UnitE.PercentByVolume, Physics.UnitE.PercentByVolume, false));
+                Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false));
 
             // The reply decides which setpoint the polling loop resends; a reply outside the cases
             // below, including a timeout, falls back to frost-point mode.
@@ -260,7 +260,7 @@ namespace EldeTra.MVVM.G1
                 // replaced by -950 so the channel shows a recognisable out-of-range value instead
                 // of NaN.
                 var mixingRatio = HumidityCalc.ppmvWithEnh(SatTemp, SatPress);
-                var actMixingRatioPpmv = Physics.UnitMan.Instance.ToSI(mixingRatio, Physics.UnitE.Ppmv);
+                var actMixingRatioPpmv = Physics.UnitMan.Instance.ToSI(mixingRatio, Physics.UnitE.DimensionlessInPPM);
 
                 if (double.IsNaN(actMixingRatioPpmv))
                 {
@@ -272,7 +272,7 @@ namespace EldeTra.MVVM.G1
                 var SatTempSetPoint = Data.GetValueInUnitSI(G1Key.TSSET.ToString());
                 var SatPressSetPoint = Data.GetValueInUnitSI(G1Key.PSPIDSETPT.ToString());
                 var mixingRatioSetPoint = HumidityCalc.ppmvWithEnh(SatTempSetPoint, SatPressSetPoint);
-                var setMixingRatioPpmv = Physics.UnitMan.Instance.ToSI(mixingRatioSetPoint, Physics.UnitE.Ppmv);
+                var setMixingRatioPpmv = Physics.UnitMan.Instance.ToSI(mixingRatioSetPoint, Physics.UnitE.DimensionlessInPPM);
 
                 Data.SetValueInUnitSI(G1Key.MixingRatioSetPt.ToString(), setMixingRatioPpmv);
 
@@ -285,14 +285,14 @@ namespace EldeTra.MVVM.G1
                 var mixingRatioLimit =
                     HumidityCalc.ppmvWithEnh(SatTempSetPoint, satPressureInChamber * 0.95);
 
-                var mixingRatioLimitPpmv = Physics.UnitMan.Instance.ToSI(mixingRatioLimit, Physics.UnitE.Ppmv);
+                var mixingRatioLimitPpmv = Physics.UnitMan.Instance.ToSI(mixingRatioLimit, Physics.UnitE.DimensionlessInPPM);
 
                 Data.SetValueInUnitSI(G1Key.MixingRatioLimit.ToString(), mixingRatioLimitPpmv);
 
                 // This repeats the ppmv calculation used for the mixing ratio; only the unit
                 // passed to ToSI differs, so both channels come from the same physical quantity.
                 var percVol = HumidityCalc.ppmvWithEnh(SatTemp, SatPress);
-                var actPercVol = Physics.UnitMan.Instance.ToSI(percVol, Physics.UnitE.PercentByVolume);
+                var actPercVol = Physics.UnitMan.Instance.ToSI(percVol, Physics.UnitE.DimensionlessInPercent);
                 
                 if (double.IsNaN(actPercVol))
                 {
@@ -302,7 +302,7 @@ namespace EldeTra.MVVM.G1
                 Data.SetValueInUnitSI(G1Key.PercentVolume.ToString(), actPercVol);
 
                 var percVolSetPoint = HumidityCalc.ppmvWithEnh(SatTempSetPoint, SatPressSetPoint);
-                var setPercVolPerVol = Physics.UnitMan.Instance.ToSI(percVolSetPoint, Physics.UnitE.PercentByVolume);
+                var setPercVolPerVol = Physics.UnitMan.Instance.ToSI(percVolSetPoint, Physics.UnitE.DimensionlessInPercent);
                 
                 Data.SetValueInUnitSI(G1Key.PercentVolumeSetPt.ToString(), setPercVolPerVol);
                 
@@ -371,7 +371,7 @@ namespace EldeTra.MVVM.G1
                 return;
                 
             var SatTemp = Data.GetValueInUnitSI(G1Key.TSSET.ToString());
-            var newSatPresInPsia = HumidityCalc.MixingRatioToSatPressureWithEnh(Physics.UnitMan.Instance.ToSI((double)_mixingRatioInUnitMachine, Physics.UnitE.Ppmv), HumidityCalc.CtoK(SatTemp));
+            var newSatPresInPsia = HumidityCalc.MixingRatioToSatPressureWithEnh(Physics.UnitMan.Instance.ToSI((double)_mixingRatioInUnitMachine, Physics.UnitE.DimensionlessInPPM), HumidityCalc.CtoK(SatTemp));
 
             // maxSatPres is calculated but not used in the command that is sent.
             double maxSatPres = HumidityCalc.GetSatPressureForPPMV(SatTemp, (double)_mixingRatioInUnitMachine);
@@ -401,7 +401,7 @@ namespace EldeTra.MVVM.G1
                 return;
                 
             var SatTemp = Data.GetValueInUnitSI(G1Key.TSSET.ToString());
-            var pressure = Physics.UnitMan.Instance.ToSI((double)_percentVolumeInUnitMachine, Physics.UnitE.PercentByVolume);
+            var pressure = Physics.UnitMan.Instance.ToSI((double)_percentVolumeInUnitMachine, Physics.UnitE.DimensionlessInPercent);
             
             var newSatPresInPsia = HumidityCalc.GetSatPressureForPercentByVolume(Data.GetValueInUnitSI(G1Key.CHAMBERPRESSURE.ToString()),
                                                                                         (double)_percentVolumeInUnitMachine, SatTemp);
@@ -661,7 +661,7 @@ namespace EldeTra.MVVM.G1
         /// first so the mode setpoint, which may depend on them, is computed from the new values.
         /// Always returns true.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>> setPoint, int index, EldeTra.MVVM.Profiler.Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>> setPoint, int index, EldeTra.MVVM.Profiler.Step step)
         {
             if ((EldeTra.MVVM.Profiler.StatusE)step.Record.GetProperties(new List<Enum> {
                 EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode,
@@ -687,28 +687,28 @@ namespace EldeTra.MVVM.G1
                 switch ((G1ControlModes)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode].Value)
                 {
                     case G1ControlModes.ControlModeRH1:
-                        SendSetPt(G1Key.RH1SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value, Physics.UnitE.PercentByVolume));
+                        SendSetPt(G1Key.RH1SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value, Physics.UnitE.DimensionlessInPercent));
                         break;
                     case G1ControlModes.ControlModeRH2:
-                        SendSetPt(G1Key.RH2SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PercentByVolume));
+                        SendSetPt(G1Key.RH2SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
                         break;
                     case G1ControlModes.ControlModeRH3:
-                        SendSetPt(G1Key.RH3SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PercentByVolume));
+                        SendSetPt(G1Key.RH3SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
                         break;
                     case G1ControlModes.ControlModeSP:
-                        SendSetPt(G1Key.PSPIDSETPT, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.Pascal));
+                        SendSetPt(G1Key.PSPIDSETPT, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PressureInPascal));
                         break;
                     case G1ControlModes.ControlModeMixingRatio:
-                        SendSetPt(G1Key.MixingRatioSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.Ppmv));
+                        SendSetPt(G1Key.MixingRatioSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPPM));
                         break;
                     case G1ControlModes.ControlModePercentVolume:
-                        SendSetPt(G1Key.PercentVolumeSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PercentByVolume));
+                        SendSetPt(G1Key.PercentVolumeSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
                         break;
                     case G1ControlModes.ControlModeDP:
-                        SendSetPt(G1Key.DPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.C));
+                        SendSetPt(G1Key.DPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
                         break;
                     case G1ControlModes.ControlModeFP:
-                        SendSetPt(G1Key.FPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.C));
+                        SendSetPt(G1Key.FPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
                         break;
                 }
 
@@ -758,22 +758,22 @@ namespace EldeTra.MVVM.G1
             settingsNode.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, showTreeExtension));
             var unitsNode = settingsNode.AddChild(new NaviItem("Units", enabled));
             var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", enabled));
-            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Pascal));
-            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Hecto));
-            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Millibar));
-            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Bar));
-            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Psi));
+            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
             var flowNode = unitsNode.AddChild(new NaviItem("Flow", enabled));
-            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Lpm));
-            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Lph));
+            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
             var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", enabled));
-            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.C));
-            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.K));
-            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.F));
+            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
             var absoluteHumidityNode = unitsNode.AddChild(new NaviItem("Absolute humidity", enabled));
-            absoluteHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gPerL));
-            absoluteHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gPerm3));
-            absoluteHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mgPerm3));
+            absoluteHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absoluteHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absoluteHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             var languageNode = settingsNode.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : showTreeExtension));
             languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled,"Development"));
             languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled,"English"));

@@ -2,7 +2,7 @@ using EldeTra.instruments;
 using EldeTra.lib;
 using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using DRASATIX.PCL.Tools.Math;
 using DRASATIX.WPF.Tools.Command;
@@ -127,35 +127,35 @@ namespace EldeTra.MVVM.G1
                 {
                     case G1Key.RH3SET:
                         VariableSetPoint = RH3SetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH3SET.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH3SET.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.RH2SET:
                         VariableSetPoint = RH2SetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH2SET.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH2SET.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.RH1SET:
                         VariableSetPoint = RH1SetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH1SET.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.RH1SET.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.PSPIDSETPT:
                         VariableSetPoint = SatPressureSetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.PSPIDSETPT.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.PSPIDSETPT.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.MixingRatioSetPt:
                         VariableSetPoint = MixingRatioSetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.MixingRatioSetPt.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.MixingRatioSetPt.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.PercentVolumeSetPt:
                         VariableSetPoint = PercentVolumeSetPoint;
-                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.PercentVolumeSetPt.ToString()), Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(G1Reader.Data.GetValueInUnitSI(G1Key.PercentVolumeSetPt.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.DPSET:
                         VariableSetPoint = DewpointSetPoint;
-                        VariableSetPoint.SetValueInSI(dp, Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(dp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case G1Key.FPSET:
                         VariableSetPoint = FrostpointSetPoint;
-                        VariableSetPoint.SetValueInSI(fp, Physics.UnitE.None);
+                        VariableSetPoint.SetValueInSI(fp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     // MixingRatioLimit is not a control mode. VariableSetPoint keeps its previous
                     // set point.

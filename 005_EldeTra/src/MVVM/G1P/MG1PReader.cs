@@ -370,48 +370,48 @@ namespace EldeTra.MVVM.G1P
             // Arguments: label, value callback, local key, read key, measured key, unit, min, max.
             // The read key of each model is what SendSetPt receives when the user changes the
             // value.
-            MSetPointUse2Pressure = new MSetPoint("Use 2 pressure", GetValueInUnitSI, G1PKey.LocalSetPtUse2Pressure, G1PKey.SetPtUse2Pressure, G1PKey.SetPtUse2Pressure, Physics.UnitE.OnOff, 0, 1, true) { Mappings = offOnMappings };
+            MSetPointUse2Pressure = new MSetPoint("Use 2 pressure", GetValueInUnitSI, G1PKey.LocalSetPtUse2Pressure, G1PKey.SetPtUse2Pressure, G1PKey.SetPtUse2Pressure, Physics.UnitE.DimensionlessWithNoFactor, 0, 1, true) { Mappings = offOnMappings };
             MSetPointUse2Pressure.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
-            MSetPointFrostPoint = new MSetPoint("Frostpoint", GetValueInUnitSI, G1PKey.LocalSetPtFrostPoint, G1PKey.FPSET, G1PKey.FROSTPOINT, Physics.UnitE.degC, -150.0, 150.0, false);
+            MSetPointFrostPoint = new MSetPoint("Frostpoint", GetValueInUnitSI, G1PKey.LocalSetPtFrostPoint, G1PKey.FPSET, G1PKey.FROSTPOINT, Physics.UnitE.TemperatureInCelsius, -150.0, 150.0, false);
             MSetPointFrostPoint.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
             // The flow model takes LocalCompareSetPtFlowRate as an extra key, so it is compared
             // against the corrected flow when correction is on.
-            MSetPointFlowRate = new MSetPoint("Flowrate", GetValueInUnitSI, G1PKey.LocalSetPtFlowRate, G1PKey.LocalCompareSetPtFlowRate, G1PKey.FLOWSET, G1PKey.FLOWRATE, Physics.UnitE.LMin, 0, 20, false);
+            MSetPointFlowRate = new MSetPoint("Flowrate", GetValueInUnitSI, G1PKey.LocalSetPtFlowRate, G1PKey.LocalCompareSetPtFlowRate, G1PKey.FLOWSET, G1PKey.FLOWRATE, Physics.UnitE.FlowInLitersPerMinute, 0, 20, false);
             MSetPointFlowRate.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
-            MSetPointPreSaturationTemperature = new MSetPoint("Presaturation temperatre", GetValueInUnitSI, G1PKey.LocalSetPtPreSatTemperature, G1PKey.SetPtPreSatTemp, G1PKey.PRESATTEMP, Physics.UnitE.degC, 0, 100, false);
+            MSetPointPreSaturationTemperature = new MSetPoint("Presaturation temperatre", GetValueInUnitSI, G1PKey.LocalSetPtPreSatTemperature, G1PKey.SetPtPreSatTemp, G1PKey.PRESATTEMP, Physics.UnitE.TemperatureInCelsius, 0, 100, false);
             MSetPointPreSaturationTemperature.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
-            MSetPointHB1HeatersSetPoint = new MSetPoint("HB1 heaters", GetValueInUnitSI, G1PKey.LocalSetPtHB1HeatersSetPoint, G1PKey.SetPtHB1Heaters, G1PKey.HB1Heaters, Physics.UnitE.degC, -150.0, 150.0, false);
+            MSetPointHB1HeatersSetPoint = new MSetPoint("HB1 heaters", GetValueInUnitSI, G1PKey.LocalSetPtHB1HeatersSetPoint, G1PKey.SetPtHB1Heaters, G1PKey.HB1Heaters, Physics.UnitE.TemperatureInCelsius, -150.0, 150.0, false);
             MSetPointHB1HeatersSetPoint.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
             // Only this model gets the Validate callback, so enabling correction without a
             // reference temperature is refused in the UI.
-            MSetPointUseFlowCorrection = new MSetPoint("Use flow correction", GetValueInUnitSI, Validate, G1PKey.LocalSetPtUseFlowCorrection, G1PKey.SetPtUseFlowCorrection, G1PKey.SetPtUseFlowCorrection, Physics.UnitE.OnOff, 0, 1, true) { Mappings = offOnMappings };
+            MSetPointUseFlowCorrection = new MSetPoint("Use flow correction", GetValueInUnitSI, Validate, G1PKey.LocalSetPtUseFlowCorrection, G1PKey.SetPtUseFlowCorrection, G1PKey.SetPtUseFlowCorrection, Physics.UnitE.DimensionlessWithNoFactor, 0, 1, true) { Mappings = offOnMappings };
             MSetPointUseFlowCorrection.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
-            MSetPointSatPressureSetPoint = new MSetPoint("Saturation pressure", GetValueInUnitSI, G1PKey.LocalSetPtSatPressureSetPoint, G1PKey.SetPtPreSatTemp, G1PKey.SATPRESSURE, Physics.UnitE.Pressure, 0, 2000000, false);
+            MSetPointSatPressureSetPoint = new MSetPoint("Saturation pressure", GetValueInUnitSI, G1PKey.LocalSetPtSatPressureSetPoint, G1PKey.SetPtPreSatTemp, G1PKey.SATPRESSURE, Physics.UnitE.PressureInPascal, 0, 2000000, false);
             MSetPointSatPressureSetPoint.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
 
             _profilerMode = profilerMode;
 
             // The reference temperature channel is added to Data and also registered through
             // AddChannel, so the user can map it to another instrument's channel.
-            var channelReferenceTemperature = new MBasicInstrumentChannel(G1PKey.ReferenceTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.degC, Physics.UnitE.degC, false, "");
+            var channelReferenceTemperature = new MBasicInstrumentChannel(G1PKey.ReferenceTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "");
             Data.Channels.Add(channelReferenceTemperature);
             AddChannel(Physics.CategoryE.Temperature, G1PKey.ReferenceTemperature, "Reference temperature", channelReferenceTemperature);
 
             // Setpoint and derived channels are created here because DoAdditionalWork and the Set*
             // methods look them up by key. A missing channel makes their FirstOrDefault lookups
             // return null.
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.DPSET.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.degC, Physics.UnitE.degC, false, ""));
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FPSET.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.degC, Physics.UnitE.degC, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.DEWPOINT.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.degC, Physics.UnitE.degC, false, ""));
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FROSTPOINT.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.degC, Physics.UnitE.degC, false, ""));
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.SetPtUseFlowCorrection.ToString(), new OwnerInfo(this), Physics.CategoryE.BoolAsDouble, Physics.UnitE.OnOff, Physics.UnitE.OnOff, false, ""));
-            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FlowSetCorrected.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.LMin, Physics.UnitE.LMin, false, ""));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.DPSET.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, ""));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FPSET.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.DEWPOINT.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, ""));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FROSTPOINT.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, ""));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.SetPtUseFlowCorrection.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, ""));
+            data.Channels.Add(new MBasicInstrumentChannel(G1PKey.FlowSetCorrected.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute, false, ""));
 
             // The whole start-up sequence runs under one lock so no polling traffic interleaves
             // with it. Each failed step is collected and the sequence goes on, instead of stopping
@@ -701,7 +701,7 @@ namespace EldeTra.MVVM.G1P
             var satTemperature = Data.GetValueInUnitSI(G1PKey.TSSET.ToString());
             // The mixing ratio is converted from PPM to SI before the enhancement-corrected
             // pressure is computed. The temperature is converted from °C to K for that call.
-            var ip = UnitMan.Instance.ToSI((double)_mixingRatioInUnitMachine, Physics.UnitE.PPM);
+            var ip = UnitMan.Instance.ToSI((double)_mixingRatioInUnitMachine, Physics.UnitE.DimensionlessInPPM);
             var satPress = HumidityCalc.MixingRatioToSatPressureWithEnh(ip, HumidityCalc.CtoK(satTemperature));
             var frostPoint = HumidityCalc.GetSatPressureForPPMV(satTemperature, (double)_mixingRatioInUnitMachine);
 
@@ -728,7 +728,7 @@ namespace EldeTra.MVVM.G1P
                 return;
 
             var satTemperature = Data.GetValueInUnitSI(G1PKey.TSSET.ToString());
-            var percentVolume = UnitMan.Instance.ToSI((double)_percentVolumeInUnitMachine, Physics.UnitE.Percent);
+            var percentVolume = UnitMan.Instance.ToSI((double)_percentVolumeInUnitMachine, Physics.UnitE.DimensionlessInPercent);
             // Percent by volume depends on the chamber pressure as well as on the saturation
             // temperature.
             var satPress = HumidityCalc.GetSatPressureForPercentByVolume(Data.GetValueInUnitSI(G1PKey.CHAMBERPRESSURE.ToString()), (double)_percentVolumeInUnitMachine, satTemperature);
@@ -1143,7 +1143,7 @@ namespace EldeTra.MVVM.G1P
         /// Completed steps are skipped. Otherwise pressure mode, pre-saturation temperature,
         /// heaters and flow are always sent, in that order.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<EldeTra.lib.PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<EldeTra.lib.PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             var dictionaryKeysFilter = new List<Enum> { PropertyKeysE.ControlMode, PropertyKeysE.ControlValue, PropertyKeysE.Use2Pressure, PropertyKeysE.PreSatTemperature, PropertyKeysE.Heaters, PropertyKeysE.SatTemperature, PropertyKeysE.Flow, PropertyKeysE.Status };
             var values = step.Record.GetProperties(dictionaryKeysFilter);
@@ -1170,28 +1170,28 @@ namespace EldeTra.MVVM.G1P
                         case G1PControlModes.ControlModeRH1:
                             // Profiler values are converted from their display unit to SI here.
                             // SendSetPt then converts them to each channel's machine unit.
-                            SendSetPt(G1PKey.RH1SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                            SendSetPt(G1PKey.RH1SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeRH2:
-                            SendSetPt(G1PKey.RH2SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                            SendSetPt(G1PKey.RH2SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeRH3:
-                            SendSetPt(G1PKey.RH3SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                            SendSetPt(G1PKey.RH3SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeSP:
-                            SendSetPt(G1PKey.PSPIDSETPT, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Pressure));
+                            SendSetPt(G1PKey.PSPIDSETPT, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PressureInPascal));
                             break;
                         case G1PControlModes.ControlModeMixingRatio:
-                            SendSetPt(G1PKey.MixingRatioSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PPM));
+                            SendSetPt(G1PKey.MixingRatioSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPPM));
                             break;
                         case G1PControlModes.ControlModePercentVolume:
-                            SendSetPt(G1PKey.PercentVolumeSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                            SendSetPt(G1PKey.PercentVolumeSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeDP:
-                            SendSetPt(G1PKey.DPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.degC));
+                            SendSetPt(G1PKey.DPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
                             break;
                         case G1PControlModes.ControlModeFP:
-                            SendSetPt(G1PKey.FPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.degC));
+                            SendSetPt(G1PKey.FPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
                             break;
                     }
                 }
@@ -1242,25 +1242,25 @@ namespace EldeTra.MVVM.G1P
             var units = settings.AddChild(new NaviItem("Units", activeFlag));
 
             var pressure = units.AddChild(new NaviItem("Pressure", activeFlag));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.Pressure));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.mBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.PressureInPsia));
 
             var flow = units.AddChild(new NaviItem("Flow", activeFlag));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.LMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.LHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.FlowInLitersPerHour));
 
             var temperature = units.AddChild(new NaviItem("Temperature", activeFlag));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.degC));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.K));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.degF));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.TemperatureInFahrenheit));
 
             var absoluteHumidity = units.AddChild(new NaviItem("Absolute humidity", activeFlag));
-            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.ghum));
-            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.gcmm));
-            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.mgcmm));
+            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.DimensionlessWithNoFactor));
+            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? activeFlag : visible));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, activeFlag, "Development"));

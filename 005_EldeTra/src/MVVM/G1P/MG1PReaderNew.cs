@@ -11,7 +11,6 @@ using EldeTra.MVVM.Instruments._Shared;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Scripting;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;
@@ -267,15 +266,15 @@ namespace EldeTra.MVVM.G1P
             SubType = subtype;
 
             _profilerMode = profilerMode;
-            MBasicInstrumentChannel refTempChan = new MBasicInstrumentChannel(instruments.G1PKey.ReferenceTemperature.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C);
+            MBasicInstrumentChannel refTempChan = new MBasicInstrumentChannel(instruments.G1PKey.ReferenceTemperature.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius);
             Data.Channels.Add(refTempChan);
-            AddChannel(DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, instruments.G1PKey.ReferenceTemperature, "Reference temperature", refTempChan);
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.DPSET.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FPSET.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, channelType: MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.DEWPOINT.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FROSTPOINT.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.AbsoluteTemperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.SetPtUseFlowCorrection.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.ToggleSwitch, DRASATIX.WPF.Tools.Physics.Physics.UnitE.OnOffToggle, DRASATIX.WPF.Tools.Physics.Physics.UnitE.OnOffToggle));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FlowSetCorrected.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Lmin, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Lmin));
+            AddChannel(DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, instruments.G1PKey.ReferenceTemperature, "Reference temperature", refTempChan);
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.DPSET.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FPSET.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, channelType: MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.DEWPOINT.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FROSTPOINT.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.SetPtUseFlowCorrection.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.G1PKey.FlowSetCorrected.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
             // The port stays locked for the whole initialization sequence so that no other command
             // can be interleaved. Each command is written, then queried back, and the reply must
             // be exactly "1".
@@ -527,7 +526,7 @@ namespace EldeTra.MVVM.G1P
             // The saturation pressure that is actually sent is the enhancement-corrected one: the
             // mixing ratio is converted to SI via ppmv_w and the saturation temperature to kelvin.
             // The satPress value on the next line is computed but not sent.
-            double enhSatPress = HumidityCalc.MixingRatioToSatPressureWithEnh(DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(_mixingRatioInUnitMachine.Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.ppmv_w), HumidityCalc.CtoK(satT));
+            double enhSatPress = HumidityCalc.MixingRatioToSatPressureWithEnh(DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(_mixingRatioInUnitMachine.Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM), HumidityCalc.CtoK(satT));
             double satPress = HumidityCalc.GetSatPressureForPPMV(satT, _mixingRatioInUnitMachine.Value);
 
             lock (_lockObject)
@@ -555,7 +554,7 @@ namespace EldeTra.MVVM.G1P
             // The value computed here is not sent; the setpoint written below comes from
             // GetSatPressureForPercentByVolume using chamber pressure, percent volume and
             // saturation temperature.
-            double enhSatPress = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(_percentVolumeInUnitMachine.Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.RH);
+            double enhSatPress = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(_percentVolumeInUnitMachine.Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent);
             double satPress = HumidityCalc.GetSatPressureForPercentByVolume(Data.GetValueInUnitSI(instruments.G1PKey.CHAMBERPRESSURE.ToString()), _percentVolumeInUnitMachine.Value, satT);
 
             lock (_lockObject)
@@ -1034,28 +1033,28 @@ namespace EldeTra.MVVM.G1P
                             // The profiler stores values in the unit named here. They are
                             // converted to SI because SendSetPt converts them back into each
                             // channel's unit machine.
-                            SendSetPt(instruments.G1PKey.RH1SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.RH));
+                            SendSetPt(instruments.G1PKey.RH1SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeRH2:
-                            SendSetPt(instruments.G1PKey.RH2SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.RH));
+                            SendSetPt(instruments.G1PKey.RH2SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeRH3:
-                            SendSetPt(instruments.G1PKey.RH3SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.RH));
+                            SendSetPt(instruments.G1PKey.RH3SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeSP:
-                            SendSetPt(instruments.G1PKey.PSPIDSETPT, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa));
+                            SendSetPt(instruments.G1PKey.PSPIDSETPT, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
                             break;
                         case G1PControlModes.ControlModeMixingRatio:
-                            SendSetPt(instruments.G1PKey.MixingRatioSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.ppmv_w));
+                            SendSetPt(instruments.G1PKey.MixingRatioSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM));
                             break;
                         case G1PControlModes.ControlModePercentVolume:
-                            SendSetPt(instruments.G1PKey.PercentVolumeSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.RH));
+                            SendSetPt(instruments.G1PKey.PercentVolumeSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
                             break;
                         case G1PControlModes.ControlModeDP:
-                            SendSetPt(instruments.G1PKey.DPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
+                            SendSetPt(instruments.G1PKey.DPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
                             break;
                         case G1PControlModes.ControlModeFP:
-                            SendSetPt(instruments.G1PKey.FPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
+                            SendSetPt(instruments.G1PKey.FPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
                             break;
                     }
                 }
@@ -1102,25 +1101,25 @@ namespace EldeTra.MVVM.G1P
 
             TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", state));
             TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", state));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", state));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Lmin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Lhr));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", state));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.C));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.K));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.F));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInFahrenheit));
 
             TreeNode<NaviItemBase> ah = units.AddChild(new NaviItem("Absolute humidity", state));
-            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.gL));
-            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.gm3));
-            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mgm3));
+            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, state, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? state : allowFullTree));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, state, "Development"));

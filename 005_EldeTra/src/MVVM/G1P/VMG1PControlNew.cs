@@ -8,16 +8,13 @@ using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Generator;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
-using EldeTra.MVVM.Instruments.PID.PID_Tools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using Gecko.Lib; // FormatDouble
 using EldeTra.lib; // HumidityCalc
 using DRASATIX.PCL.Tools.Math; // Compare
-using DRASATIX.WPF.Tools.GenericUi;
-using EldeTra.MVVM.InstrumentsMeasure._Shared.Profile;
 
 
 namespace EldeTra.MVVM.G1P
@@ -91,21 +88,21 @@ namespace EldeTra.MVVM.G1P
                         {
                             VariableSetPoint = RH3SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH3SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH3SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.RH2SET:
                         {
                             VariableSetPoint = RH2SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH2SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH2SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.RH1SET:
                         {
                             VariableSetPoint = RH1SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH1SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH1SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.PSPIDSETPT:
@@ -113,7 +110,7 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = SatPressureSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.PSPIDSETPT.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.MixingRatioSetPt:
@@ -121,7 +118,7 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = MixingRatioSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.MixingRatioSetPt.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.PercentVolumeSetPt:
@@ -129,19 +126,19 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = PercentVolumeSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.PercentVolumeSetPt.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.DPSET:
                         {
                             VariableSetPoint = DewpointSetPoint;
-                            VariableSetPoint.SetValueInSI(dp, Physics.UnitE.percent);
+                            VariableSetPoint.SetValueInSI(dp, Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.FPSET:
                         {
                             VariableSetPoint = FrostpointSetPoint;
-                            VariableSetPoint.SetValueInSI(fp, Physics.UnitE.percent);
+                            VariableSetPoint.SetValueInSI(fp, Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                 }

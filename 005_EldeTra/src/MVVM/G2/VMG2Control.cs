@@ -214,7 +214,7 @@ namespace EldeTra.MVVM.G2
         {
             get
             {
-                Physics.UnitE enu = Physics.UnitE.unknown;
+                Physics.UnitE enu = Physics.UnitE.Unknown;
                 switch (g2reader.G2ControlMode)
                 {
                     case MG2Reader.G2ControlModes.ControlModeDP:

@@ -1,7 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.IOSP.NovaxProtocol;
 using EldeTra.MVVM.Settings;
 using Gecko.Lib;
 using DRASATIX.WPF.Tools.Communication;
@@ -60,19 +59,19 @@ namespace EldeTra.MVVM.GDHT20
                 // The FP channels below are created as temperatures in degrees Celsius, in the
                 // same order ReadData fills them.
                 string key = GetFullKey(sensor.Value, "Pressure");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.hPa, Physics.UnitE.hPa, false, "",1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInHectoPascal, Physics.UnitE.PressureInHectoPascal, false, "",1));
                 key = GetFullKey(sensor.Value , "Temperature");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "",1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "",1));
                 key = GetFullKey(sensor.Value , "GasDensity");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Density, Physics.UnitE.KilogramPerCubicMeter, Physics.UnitE.KilogramPerCubicMeter, false, "",1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Density, Physics.UnitE.DensityInKilogramsPerCubicMeter, Physics.UnitE.DensityInKilogramsPerCubicMeter, false, "",1));
                 key = GetFullKey(sensor.Value, "FP_Atm_SF6");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1));
                 key = GetFullKey(sensor.Value , "FP_Tank_SF6");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1));
                 key = GetFullKey(sensor.Value, "FP_Atm_N2");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1));
                 key = GetFullKey(sensor.Value , "FP_Tank_N2");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1));
 
             }
         }

@@ -28,9 +28,9 @@ namespace EldeTra.MVVM.GE_Optisonde
         private MGEOptisonde(EldeTra.DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(data, iosp, debugMode, false, false)
         {
 
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.Dewpoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DEGREE_CELSIUS, Physics.UnitE.DEGREE_CELSIUS, false, "", 1.0,  MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DEGREE_CELSIUS, Physics.UnitE.DEGREE_CELSIUS, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.RH, Physics.UnitE.RATIO, Physics.UnitE.RATIO, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.Dewpoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,  MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentGEOptisondeKey.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
         }
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 

@@ -54,9 +54,9 @@ namespace EldeTra.MVVM.GE_Optisonde
         private MGEOptisondeV2(ConcreteCommunication iosp, Basic.MBasicInstrumentData data, Boolean debugMode)
             : base(data, iosp, debugMode, false, false)
         {
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.Dewpoint.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.Temperature.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.RH.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Relative_Humidity, Physics.UnitE.Percent, Physics.UnitE.Percent, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.Dewpoint.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.Temperature.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(InstrumentGEOptisondeKey.RH.ToString(), new Basic.OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0, Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
         }
 
         protected override void DoAdditionalWork()

@@ -82,13 +82,13 @@ namespace EldeTra.MVVM.HP34401A
             String id = "Value";
             // "Value" and "MeasureMode" carry no unit; every reading is written to Value, Voltage
             // and Current alike, whichever mode is active.
-            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Relative_Humidity, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             id = "MeasureMode";
-            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Relative_Humidity, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             id = "Voltage";
-            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.V, Physics.UnitE.V, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             id = "Current";
-            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Electric_Current, Physics.UnitE.A, Physics.UnitE.V, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInAmperes, Physics.UnitE.VoltageInVolts, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(),null, PostActionHandler));
         }
@@ -250,25 +250,25 @@ namespace EldeTra.MVVM.HP34401A
             var units = settings.AddChild(new NaviItem("Units", active));
 
             var pressureUnit = units.AddChild(new NaviItem("Pressure", active));
-            pressureUnit.AddChild(new NaviItem(Physics.UnitE.Pa.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Pa));
-            pressureUnit.AddChild(new NaviItem(Physics.UnitE.hPa.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.hPa));
-            pressureUnit.AddChild(new NaviItem(Physics.UnitE.mBar.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.mBar));
-            pressureUnit.AddChild(new NaviItem(Physics.UnitE.Bar.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.Bar));
-            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PSI.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PSI));
+            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PressureInPascal.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInPascal));
+            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PressureInHectoPascal.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInHectoPascal));
+            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PressureInMilliBar.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInMilliBar));
+            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PressureInBar.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInBar));
+            pressureUnit.AddChild(new NaviItem(Physics.UnitE.PressureInPsia.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.PressureInPsia));
 
             var flowUnit = units.AddChild(new NaviItem("Flow", active));
-            flowUnit.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.L_Min));
-            flowUnit.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.L_Hour));
+            flowUnit.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.FlowInLitersPerMinute));
+            flowUnit.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.FlowInLitersPerHour));
 
             var temperatureUnit = units.AddChild(new NaviItem("Temperature", active));
-            temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.C));
-            temperatureUnit.AddChild(new NaviItem(Physics.UnitE.K.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.K));
-            temperatureUnit.AddChild(new NaviItem(Physics.UnitE.F.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.F));
+            temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInCelsius));
+            temperatureUnit.AddChild(new NaviItem(Physics.UnitE.TemperatureInKelvin.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInKelvin));
+            temperatureUnit.AddChild(new NaviItem(Physics.UnitE.TemperatureInFahrenheit.ToString(), NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.TemperatureInFahrenheit));
 
             var absHumidityUnit = units.AddChild(new NaviItem("Absolute humidity", active));
-            absHumidityUnit.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.gram_Liter));
-            absHumidityUnit.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.gram_Cubicmeter));
-            absHumidityUnit.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.milligram_Cubicmeter));
+            absHumidityUnit.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absHumidityUnit.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absHumidityUnit.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, active, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             #endregion
 

@@ -1,8 +1,6 @@
 using System;
 using EldeTra.DataView;
-using EldeTra.lib._Shared;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.TemperatureMeter._Shared;
 
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
@@ -51,9 +49,9 @@ namespace EldeTra.MVVM.HygroLog2
 
             // The three channels are named with the HMT330 keys, the same keys DoAdditionalWork
             // uses to store values.
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.RelativeHumidity, Physics.UnitE.Percent, Physics.UnitE.Percent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.TEMP.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.FP_DP.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.TEMP.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(instruments.InstrumentVaisalaHMT330Key.FP_DP.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
         }
 
         private void SetIdentification()

@@ -68,9 +68,9 @@ namespace EldeTra.MVVM.Hyt
                 MBasicInstrumentChannel ch;
                 ch = new MBasicInstrumentChannel(
                     channel.Label + "RH", new OwnerInfo(this),
-                    Physics.CategoryE.Humidity,
-                    Physics.UnitE.Prozent,
-                    Physics.UnitE.Prozent, false,
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent, false,
                     "",
                     1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
                 Data.Channels.Add(ch);
@@ -78,8 +78,8 @@ namespace EldeTra.MVVM.Hyt
                 ch = new MBasicInstrumentChannel( 
                     channel.Label + "Temperature", new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.CelsiusTemperature,
-                    Physics.UnitE.CelsiusTemperature, false,
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius, false,
                     "",
                     1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
                 Data.Channels.Add(ch);
@@ -191,25 +191,25 @@ namespace EldeTra.MVVM.Hyt
             // The unit menus cover several categories, although this reader only creates humidity
             // and temperature channels.
             TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", normal));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.Pascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.Hectopascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.Millibar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", normal));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.LiterProMinute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.LiterProHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", normal));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.CelsiusTemperature));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.KelvinTemperature));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.FahrenheitTemperature));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.TemperatureInFahrenheit));
             
             TreeNode<NaviItemBase> absoluteHumidity = units.AddChild(new NaviItem("Absolute humidity", normal));
-            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.GramProLiter));
-            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.GramProCubicMeter));
-            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.MillgramProCubicMeter));
+            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, normal, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language",
                 Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? normal : toggleBetaFeatures));

@@ -5,7 +5,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
 using EldeTra.settings;
-using EldeTra.ViewModel;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
@@ -161,9 +160,9 @@ namespace EldeTra.MVVM.KT4R
             // Resets the setpoint to the "unknown" marker so the next poll adopts the device's
             // setpoint.
             TemperatureSetPt = double.MinValue;
-            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.Temperature.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.TEMPERATURE, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, isBolean: false, description: "", factorToSI: 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.TemperatureSetRead.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.TEMPERATURE, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, isBolean: false, description: "", factorToSI: 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.TemperatureSetLocal.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.TEMPERATURE, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, DRASATIX.WPF.Tools.Physics.Physics.UnitE.CELSIUS, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.Temperature.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, isBolean: false, description: "", factorToSI: 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.TemperatureSetRead.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, isBolean: false, description: "", factorToSI: 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKT4RKey.TemperatureSetLocal.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
             // Gives the device time to settle after the port is reopened, before the first poll.
             Thread.Sleep(500);
         }
@@ -476,7 +475,7 @@ namespace EldeTra.MVVM.KT4R
         /// Every profile step writes the setpoint and then polls immediately, so the channels
         /// reflect the step at once.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             TemperatureSetPt = setPoint.GetDouble(PropertyKeysE.Temperature);
             ExecuteCommand(KT4RCommands.SetTemperature);

@@ -7,14 +7,14 @@ using System.Windows;
 using System.Windows.Controls;
 using EldeTra.DataView;
 using EldeTra.instruments;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Physics;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 using PCLTools.Navigation;
 using MenuItem = System.Windows.Controls.MenuItem;
@@ -123,7 +123,7 @@ namespace EldeTra.MVVM.KambicTempBath
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.Average.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
@@ -131,20 +131,20 @@ namespace EldeTra.MVVM.KambicTempBath
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.BathPower.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
       _data.Channels.Add(
         new MBasicInstrumentChannel(InstrumentKambicKey.HeatingPower.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.Percent, Physics.UnitE.Percent,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
       if (extendedToPro)
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.PidD.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
@@ -152,7 +152,7 @@ namespace EldeTra.MVVM.KambicTempBath
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.PidI.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
@@ -160,7 +160,7 @@ namespace EldeTra.MVVM.KambicTempBath
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.PidIy.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
@@ -168,35 +168,35 @@ namespace EldeTra.MVVM.KambicTempBath
       {
         _data.Channels.Add(
           new MBasicInstrumentChannel(InstrumentKambicKey.PidP.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       }
 
       _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKambicKey.ActualStatus.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.NoUnit, Physics.UnitE.NoUnit,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
       _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKambicKey.Slope.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+          Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
       _data.Channels.Add(new MBasicInstrumentChannel(InstrumentKambicKey.StirringSpeedSet.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.No, Physics.UnitE.Percent, Physics.UnitE.Percent,
+          Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
       _data.Channels.Add(
         new MBasicInstrumentChannel(InstrumentKambicKey.Temperature.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+          Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
       
       _data.Channels.Add(
         new MBasicInstrumentChannel(InstrumentKambicKey.SetPtTemperature.ToString(), new OwnerInfo(this),
-          Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+          Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
           false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
       var key = InstrumentKambicKey.RefTemperature.ToString();
       var channel = new MBasicInstrumentChannel(key, new OwnerInfo(this),
-        Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+        Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
         false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
       _data.Channels.Add(channel);
       // Registers RefTemperature as a selectable reference. DoAdditionalWork reads the chosen
@@ -205,7 +205,7 @@ namespace EldeTra.MVVM.KambicTempBath
 
       key = InstrumentKambicKey.RefTemperatureOffset.ToString();
       channel = new MBasicInstrumentChannel(key, new OwnerInfo(this),
-        Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius,
+        Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
         false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
       Data.Channels.Add(channel);
       // The offset is a user-entered constant that is added to the reference temperature before it
@@ -670,25 +670,25 @@ namespace EldeTra.MVVM.KambicTempBath
       
       var unit = settings.AddChild(new NaviItem("Units", show));
       var unitPressure = unit.AddChild(new NaviItem("Pressure", show));
-      unitPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressurePa));
-      unitPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureHPa));
-      unitPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureMBar));
-      unitPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureBar));
-      unitPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressurePSI));
+      unitPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInPascal));
+      unitPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInHectoPascal));
+      unitPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInMilliBar));
+      unitPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInBar));
+      unitPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInPsia));
 
       var unitFlow = unit.AddChild(new NaviItem("Flow", show));
-      unitFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowLPerMin));
-      unitFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowLPerHour));
+      unitFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerMinute));
+      unitFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerHour));
       
       var temperatureUnit = unit.AddChild(new NaviItem("Temperature", show));
-      temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.DegreeCelsius));
-      temperatureUnit.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Kelvin));
-      temperatureUnit.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Fahrenheit));
+      temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInCelsius));
+      temperatureUnit.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInKelvin));
+      temperatureUnit.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInFahrenheit));
 
       var absoluteHumidityUnit = unit.AddChild(new NaviItem("Absolute humidity", show));
-      absoluteHumidityUnit.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsoluteHumidityGPerL));
-      absoluteHumidityUnit.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsoluteHumidityGPerM3));
-      absoluteHumidityUnit.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsoluteHumidityMgPerM3));
+      absoluteHumidityUnit.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInGrammPerLiter));
+      absoluteHumidityUnit.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+      absoluteHumidityUnit.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
       var language = settings.AddChild(new NaviItem("Language",
         Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? show : hideAdaptive));

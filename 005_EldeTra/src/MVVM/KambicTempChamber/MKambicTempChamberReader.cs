@@ -1,12 +1,12 @@
 using EldeTra.DataView;
 using EldeTra.instruments;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;
@@ -20,7 +20,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using UserControls;
 using static EldeTra.MVVM.Basic.InstrumentView;
 
 namespace EldeTra.MVVM.KambicTempChamber
@@ -86,11 +85,11 @@ namespace EldeTra.MVVM.KambicTempChamber
 
             // The channel keys are the KambicTempChamberKey names. SendSetPt and the parsers look
             // channels up by these strings, so renaming an enum member changes the lookup key.
-            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.ActualStatus.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.dimensionless, Physics.UnitE.dimensionless, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.SetPtTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.percentage, Physics.UnitE.percentage, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.SetPtRH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.percentage, Physics.UnitE.percentage, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.ActualStatus.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.SetPtTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.SetPtRH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // The menu is added before PData.Initialize and the settings control after it. Keep
             // this order so the settings view model sees initialized profiler data.
@@ -361,7 +360,7 @@ namespace EldeTra.MVVM.KambicTempChamber
         /// Steps already marked Completed are skipped. For any other step, both temperature and RH
         /// targets are sent, taken as SI values. It always returns true, even when a send fails.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint,
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint,
             int index, Step step)
         {
             List<Enum> keys = new List<Enum>() { PropertyKeysE.Temperature, PropertyKeysE.RH, PropertyKeysE.Status };
@@ -419,25 +418,25 @@ namespace EldeTra.MVVM.KambicTempChamber
             TreeNode<NaviItemBase> settingsUnits = settings.AddChild(new NaviItem("Units", enabled));
 
             TreeNode<NaviItemBase> settingsPressureUnits = settingsUnits.AddChild(new NaviItem("Pressure", enabled));
-            settingsPressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Pa));
-            settingsPressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.hPa));
-            settingsPressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mBar));
-            settingsPressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Bar));
-            settingsPressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PSI));
+            settingsPressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            settingsPressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            settingsPressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            settingsPressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            settingsPressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> settingsVolFlow = settingsUnits.AddChild(new NaviItem("Flow", enabled));
-            settingsVolFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.lmin));
-            settingsVolFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.lh));
+            settingsVolFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            settingsVolFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> settingsTempUnits = settingsUnits.AddChild(new NaviItem("Temperature", enabled));
-            settingsTempUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.C));
-            settingsTempUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.K));
-            settingsTempUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.F));
+            settingsTempUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            settingsTempUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            settingsTempUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
 
             TreeNode<NaviItemBase> settingsHumUnits = settingsUnits.AddChild(new NaviItem("Absolute humidity", enabled));
-            settingsHumUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gpl));
-            settingsHumUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gpm3));
-            settingsHumUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mgpm3));
+            settingsHumUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            settingsHumUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            settingsHumUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 
             // Language entries are enabled only when language support is enabled; otherwise they

@@ -1,7 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Navigation.SettingsHandler;
 using DRASATIX.WPF.Tools.Physics;
 
 using System;
@@ -204,24 +203,24 @@ namespace EldeTra.MVVM.Keysight34461A
             var settingsunit =
                 settings.AddChild(new NaviItem("Units", alw));
             var settingsunitpressure = settingsunit.AddChild(new NaviItem("Pressure", alw));
-            settingsunitpressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.Pascal));
-            settingsunitpressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.hPa));
-            settingsunitpressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.mbar));
-            settingsunitpressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.Bar));
-            settingsunitpressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PSIA));
+            settingsunitpressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PressureInPascal));
+            settingsunitpressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PressureInHectoPascal));
+            settingsunitpressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PressureInMilliBar));
+            settingsunitpressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PressureInBar));
+            settingsunitpressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.PressureInPsia));
 
             var settingsunitflow = settingsunit.AddChild(new NaviItem("Flow", alw));
-            settingsunitflow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.lmin));
-            settingsunitflow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.lhr));
+            settingsunitflow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.FlowInLitersPerMinute));
+            settingsunitflow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.FlowInLitersPerHour));
             var settingstemperature = settingsunit.AddChild(new NaviItem("Temperature", alw));
-            settingstemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.Celsius));
-            settingstemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.Kelvin));
-            settingstemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.Fahrenheit));
+            settingstemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.TemperatureInCelsius));
+            settingstemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.TemperatureInKelvin));
+            settingstemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.TemperatureInFahrenheit));
 
             var settingsUnitAH = settingsunit.AddChild(new NaviItem("Absolute humidity", alw));
-            settingsUnitAH.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.gperL));
-            settingsUnitAH.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.gperm3));
-            settingsUnitAH.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.mgperm3));
+            settingsUnitAH.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            settingsUnitAH.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            settingsUnitAH.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, alw, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var languageNode = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? alw : all));
             languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, alw, "Development"));

@@ -7,7 +7,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.UserControls.SetPoint;
 using NLog;
@@ -100,20 +100,20 @@ namespace EldeTra.MVVM.KeysightB2902A
             InitializeB29xx();
 
             //Register all channels
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.LocalSetPtCurrent.ToString(), new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.Micro_Ampere, Physics.UnitE.Micro_Ampere));
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.SetPtCurrent.ToString(), new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.Micro_Ampere, Physics.UnitE.Micro_Ampere));
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel1Current.ToString(),  new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.Micro_Ampere, Physics.UnitE.Micro_Ampere));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.LocalSetPtCurrent.ToString(), new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.SetPtCurrent.ToString(), new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel1Current.ToString(),  new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes));
             // The set point is tied to channel 2, which is driven as a current source in
             // InitializeB29xx. Its limits, 0 to 0.02, match the clamp in SetCurrent.
-            MSetPointCurrent = new MSetPoint(KeysightB2902AKey.Channel2Current.ToString(),GetValueInUnitSI, KeysightB2902AKey.LocalSetPtCurrent, KeysightB2902AKey.SetPtCurrent, KeysightB2902AKey.Channel2Current, Physics.UnitE.Micro_Ampere, 0, 0.02);
+            MSetPointCurrent = new MSetPoint(KeysightB2902AKey.Channel2Current.ToString(),GetValueInUnitSI, KeysightB2902AKey.LocalSetPtCurrent, KeysightB2902AKey.SetPtCurrent, KeysightB2902AKey.Channel2Current, Physics.UnitE.CurrentInMicroAmperes, 0, 0.02);
             // Subscribed before the channel 2 channel is registered, so a change is applied as
             // soon as the set point raises it.
             MSetPointCurrent.SetPtChangedEvent += MSetPoint_SetPtChangedEvent;
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel2Current.ToString(),  new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.Micro_Ampere, Physics.UnitE.Micro_Ampere));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel2Current.ToString(),  new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes));
 
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel1Converted.ToString().ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.KiloPascal, Physics.UnitE.KiloPascal));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Channel1Converted.ToString().ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInKiloPascal, Physics.UnitE.PressureInKiloPascal));
 
-            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Error.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.None, Physics.UnitE.None));
+            data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.Error.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
@@ -344,25 +344,25 @@ namespace EldeTra.MVVM.KeysightB2902A
             var u = settingsNode.AddChild(new NaviItem("Units", enabled));
             //          Pressure
             var p = u.AddChild(new NaviItem("Pressure", enabled));
-            p.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Pascal));
-            p.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.HectoPascal));
-            p.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.MilliBar));
-            p.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Bar));
-            p.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Psi));
+            p.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            p.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            p.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            p.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            p.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
             //          Flow
             var f = u.AddChild(new NaviItem("Flow", enabled));
-            f.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.StdLiterPerMinute));
-            f.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.StdLiterPerHour));
+            f.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            f.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
             //          Temperature
             var t = u.AddChild(new NaviItem("Temperature", enabled));
-            t.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.DegreeCelcius));
-            t.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Kelvin));
-            t.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Fahrenheit));
+            t.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            t.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            t.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
             //          Absolute humidity
             var ah = u.AddChild(new NaviItem("Absolute humidity", enabled));
-            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Gram_Per_Literal));
-            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Gram_Per_Cubic_Meter));
-            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.MilliGram_Per_Cubic_Meter));
+            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             // Language node
             var l = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? settingsNode.AddChild(new NaviItem("Language", enabled)) : settingsNode.AddChild(new NaviItem("Language", defaultItems));

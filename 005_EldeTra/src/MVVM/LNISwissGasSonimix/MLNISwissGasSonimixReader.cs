@@ -14,9 +14,7 @@ using EldeTra.MVVM.Instruments.LNISwissGasSonimix;
 using EldeTra.instruments;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Command;
-using EldeTra.Controls.TextControl;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
-using EldeTra.Core.Common.View.InstrumentViews;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 
 namespace EldeTra.MVVM.LNISwissGasSonimix
@@ -179,39 +177,39 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
         private MLNISwissGasSonimixReader(ConcreteCommunication iosp, MBasicInstrumentData data, InstrumentCommunications.KeyE key, bool debugMode = false, ProfilerModeE profilerMode = ProfilerModeE.ThreeChannels) : base(iosp, data, debugMode, true, false, false)
         {
             this._profilerMode = profilerMode;
-            data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.ActualMixValue.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PART_PER_MILLION, Physics.UnitE.PART_PER_MILLION));
-            data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SetPtMixValue.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PART_PER_MILLION, Physics.UnitE.PART_PER_MILLION, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
+            data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.ActualMixValue.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
+            data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SetPtMixValue.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
-            AddChannel(Physics.CategoryE.MIXINGRATIO, LNISwissGasSonimixKey.SourceMixingRatio, "Source mixing ratio");
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SourceMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PARTS_PER, Physics.UnitE.PARTS_PER));
+            AddChannel(Physics.CategoryE.Dimensionless, LNISwissGasSonimixKey.SourceMixingRatio, "Source mixing ratio");
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SourceMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
 
-            AddChannel(Physics.CategoryE.MIXINGRATIO, LNISwissGasSonimixKey.ReferenceMixingRatio, "Reference mixing ratio");
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.ReferenceMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PARTS_PER, Physics.UnitE.PARTS_PER));
+            AddChannel(Physics.CategoryE.Dimensionless, LNISwissGasSonimixKey.ReferenceMixingRatio, "Reference mixing ratio");
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.ReferenceMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
 
-            AddChannel(Physics.CategoryE.PRESSURE, LNISwissGasSonimixKey.AmbientPressure, "Ambient pressure");
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.AmbientPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.PRESSURE, Physics.UnitE.PASCAL, Physics.UnitE.PASCAL));
+            AddChannel(Physics.CategoryE.Pressure, LNISwissGasSonimixKey.AmbientPressure, "Ambient pressure");
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.AmbientPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal));
 
             // Default step count, which is the upper bound for the mix set point clamp.
             Int32 steps = 1023;
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.Steps.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PART_PER_MILLION, Physics.UnitE.PART_PER_MILLION));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.Steps.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
             AddConstantChannel(LNISwissGasSonimixKey.Steps, "Steps", "", steps);
 
             int sourceMixingRatioDilutionFactor = 1;
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SourceMixingRatioDilutionFactor.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PART_PER_MILLION, Physics.UnitE.PART_PER_MILLION));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.SourceMixingRatioDilutionFactor.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
             AddConstantChannel(LNISwissGasSonimixKey.SourceMixingRatioDilutionFactor, "Source mixing ratio factor", "", sourceMixingRatioDilutionFactor);
 
             // Default fixed pressure in pascal (standard atmosphere).
             int fixPressure = 101325;
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.FixPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.PRESSURE, Physics.UnitE.PASCAL, Physics.UnitE.PASCAL));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.FixPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal));
             AddConstantChannel(LNISwissGasSonimixKey.FixPressure, "Fix pressure", "Pa", fixPressure);
 
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.MIXINGRATIO, Physics.UnitE.PARTS_PER, Physics.UnitE.PARTS_PER));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedMixingRatio.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM));
             Data.AddCalculatedValue(new CVMixingRatio(this, LNISwissGasSonimixKey.CalculatedMixingRatio.ToString()));
 
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedMixingRatioActual.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.MIXINGRATIO, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PARTS_PER, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PARTS_PER));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedMixingRatioActual.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM));
             Data.AddCalculatedValue(new CVMixingRatioActual(this, LNISwissGasSonimixKey.CalculatedMixingRatioActual.ToString()));
 
-            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedFrostpoint.ToString(), new OwnerInfo(this), Physics.CategoryE.TEMPERATURE, Physics.UnitE.CENTIGRADE, Physics.UnitE.CENTIGRADE));
+            Data.Channels.Add(new MBasicInstrumentChannel(LNISwissGasSonimixKey.CalculatedFrostpoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
             Data.AddCalculatedValue(new CVFrostpoint(this, LNISwissGasSonimixKey.CalculatedFrostpoint.ToString()));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
@@ -447,7 +445,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             {
                 // The step's Temperature value is taken as centigrade, converted to SI and used
                 // directly as the mix set point.
-                MixValueSetPt = Physics.UnitMan.Instance.ToSI((double)settings[PropertyKeysE.Temperature].Value, Physics.UnitE.CENTIGRADE);
+                MixValueSetPt = Physics.UnitMan.Instance.ToSI((double)settings[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius);
                 ExecuteCommand(LNISwissGasSonimixCommands.SetMixValue);
                 // The instrument is polled right away, so the new value is checked and stored
                 // within this notification.
@@ -503,27 +501,27 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
 
             // Pressure
             var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", _S));
-            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PASCAL));
-            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.HECTO_PASCAL));
-            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.MILLI_BAR));
-            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.BAR));
-            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PSI));
+            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInPascal));
+            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInHectoPascal));
+            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInMilliBar));
+            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInBar));
+            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInPsia));
 
             // Flow                                 
             var flowNode = unitsNode.AddChild(new NaviItem("Flow", _S));
-            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.LITERS_PER_MIN));
-            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.LITERS_PER_H));
+            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.FlowInLitersPerMinute));
+            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.FlowInLitersPerHour));
 
             // Temperature
             var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", _S));
-            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.CENTIGRADE));
-            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.KELVIN));
-            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.FAHRENHEIT));
+            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInCelsius));
+            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInKelvin));
+            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInFahrenheit));
 
             var absHumidityNode = unitsNode.AddChild(new NaviItem("Absolute humidity", _S));
-            absHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.GRAMM_PER_LITER));
-            absHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.GRAMM_PER_M3));
-            absHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.MILLI_GRAMM_PER_M3));
+            absHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             // Language
             //-----------

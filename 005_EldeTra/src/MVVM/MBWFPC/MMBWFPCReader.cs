@@ -53,18 +53,18 @@ namespace EldeTra.MVVM.MBWFPC
 			: base(iosp, data, debugMode, true, false, false)
 		{
 			_profilerMode = profilerMode;
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsRunning.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Undefined, DRASATIX.WPF.Tools.Physics.Physics.UnitE.undefined));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsRunning.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtFlow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_min));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtFlow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Flow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_min));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Flow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Coordinate.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Undefined, DRASATIX.WPF.Tools.Physics.Physics.UnitE.undefined));
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtPressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure_absolute, DRASATIX.WPF.Tools.Physics.Physics.UnitE.bar));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Coordinate.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtPressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Pressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure_absolute, DRASATIX.WPF.Tools.Physics.Physics.UnitE.bar));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Pressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Undefined, DRASATIX.WPF.Tools.Physics.Physics.UnitE.undefined));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
 
 			UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), additionalNotificationHandler: PostActionHandler));
 			PData.Initialize();
@@ -383,7 +383,7 @@ namespace EldeTra.MVVM.MBWFPC
 				switch (command)
 				{
 					case MBWFPCCommands.SetFlow:
-						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(FlowSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_min);
+						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(FlowSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute);
 						this.SerialPort.Send($"Flow={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
 						// ForceRead is raised after each flow send so the next poll refreshes the
 						// values.
@@ -393,7 +393,7 @@ namespace EldeTra.MVVM.MBWFPC
 						this.ForceRead = true;
 						break;
 					case MBWFPCCommands.SetPressure:
-						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(PressureSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.bar);
+						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(PressureSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar);
 						this.SerialPort.Send($"Pres={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
 						Thread.Sleep(500);
 						this.SerialPort.Send($"Pres={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
@@ -429,7 +429,7 @@ namespace EldeTra.MVVM.MBWFPC
 		/// pressure in Pa, both converted to SI, and then sent. A poll runs right away so the
 		/// channels show the new set points. The method always returns true.
 		/// </summary>
-		public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<Profiler.PropertyKeysE>> setPoint, int index, Profiler.Step step)
+		public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<Profiler.PropertyKeysE>> setPoint, int index, Profiler.Step step)
 		{
 			List<Enum> workerPropertyKeys = new List<Enum>()
 			{
@@ -441,10 +441,10 @@ namespace EldeTra.MVVM.MBWFPC
 			var stepProperties = step.Record.GetProperties(workerPropertyKeys);
 			if ((Profiler.StatusE)stepProperties[Profiler.PropertyKeysE.Status].Value != Profiler.StatusE.Completed)
 			{
-				FlowSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI((double)stepProperties[Profiler.PropertyKeysE.Flow].Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_min);
+				FlowSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI((double)stepProperties[Profiler.PropertyKeysE.Flow].Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute);
 				// Profiler pressure is in Pa, while the device is sent bar. For example, 150000 Pa
 				// in a step becomes Pres=1.5.
-				PressureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI((double)stepProperties[Profiler.PropertyKeysE.Pressure].Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa);
+				PressureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI((double)stepProperties[Profiler.PropertyKeysE.Pressure].Value, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal);
 				ExecuteCommand(MBWFPCCommands.SetFlow);
 				ExecuteCommand(MBWFPCCommands.SetPressure);
 				DoAdditionalWork();
@@ -493,25 +493,25 @@ namespace EldeTra.MVVM.MBWFPC
 			var units = settings.AddChild(new NaviItem("Units", imm));
 
 			var press = units.AddChild(new NaviItem("Pressure", imm));
-			press.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa));
-			press.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.hPa));
-			press.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mbar));
-			press.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.bar));
-			press.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.psi));
+			press.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+			press.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInHectoPascal));
+			press.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInMilliBar));
+			press.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
+			press.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPsia));
 
 			var flow = units.AddChild(new NaviItem("Flow", imm));
-			flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_min));
-			flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.L_per_hour));
+			flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
+			flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerHour));
 
 			var temp = units.AddChild(new NaviItem("Temperature", imm));
-			temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.degC));
-			temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.K));
-			temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.degF));
+			temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+			temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInKelvin));
+			temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInFahrenheit));
 
 			var hum = units.AddChild(new NaviItem("Absolute humidity", imm));
-			hum.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.gpL));
-			hum.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.gpCubicMeter));
-			hum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mgpL));
+			hum.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+			hum.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+			hum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
 
 			// Languages
 

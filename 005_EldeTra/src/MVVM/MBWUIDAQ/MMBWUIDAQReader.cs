@@ -3,7 +3,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX;
 using EldeTra.MVVM.Instruments.DRASATIX.UIDAQ;
-using DRASATIX.WPF.Tools.File.FileSystem;
+using static DRASATIX.WPF.Tools.File.FileSystem;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.Controls.FileSelector;
 using NLog;
@@ -203,22 +203,22 @@ namespace EldeTra.MVVM.MBWUIDAQ
 
         private void InitData()
         {
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U1scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U2scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U3scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U4scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U5scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U6scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U7scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U8scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I1scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I2scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I3scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I4scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I5scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I6scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I7scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
-            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I8scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Volt, Physics.UnitE.V, Physics.UnitE.V, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U1scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U2scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U3scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U4scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U5scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U6scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U7scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.U8scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I1scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I2scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I3scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I4scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I5scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I6scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I7scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
+            _data.Channels.Add(new MBasicInstrumentChannel(UIDAQ8CHKey.I8scaled.ToString(), new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1));
 
             String[] chNames = {"U1Limits", "U2Limits", "U3Limits", "U4Limits", "U5Limits", "U6Limits", "U7Limits", "U8Limits", "I1Limits", "I2Limits", "I3Limits", "I4Limits", "I5Limits", "I6Limits", "I7Limits", "I8Limits"};
 

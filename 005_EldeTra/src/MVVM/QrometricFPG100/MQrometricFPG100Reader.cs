@@ -1,7 +1,6 @@
 using EldeTra.DataView;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.lib;
-using EldeTra.MVVM._Shared;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Basic;
@@ -62,9 +61,9 @@ namespace EldeTra.MVVM.QrometricFPG100
             data.Channels.Add(new MBasicInstrumentChannel(
                                 InstrumentQrometricFPG100.ChannelKeyE.ActualStatus.ToString(),
                                 new OwnerInfo(owner: this),
-                                Physics.CategoryE.NotSet,
-                                Physics.UnitE.PercentRelative,
-                                Physics.UnitE.PercentRelative,
+                                Physics.CategoryE.Unknown,
+                                Physics.UnitE.DimensionlessInPercent,
+                                Physics.UnitE.DimensionlessInPercent,
                                 false,
                                 "",
                                 1));
@@ -75,8 +74,8 @@ namespace EldeTra.MVVM.QrometricFPG100
                                 InstrumentQrometricFPG100.ChannelKeyE.SatTempSP.ToString(),
                                 new OwnerInfo(owner: this),
                                 Physics.CategoryE.Temperature,
-                                Physics.UnitE.DegC,
-                                Physics.UnitE.DegC,
+                                Physics.UnitE.TemperatureInCelsius,
+                                Physics.UnitE.TemperatureInCelsius,
                                 false,
                                 "",
                                 1));
@@ -320,35 +319,35 @@ namespace EldeTra.MVVM.QrometricFPG100
                     // Pressure
                     var nodeUnitsPressure = units.AddChild(new NaviItem("Pressure", IlsActive));
                     {
-                        nodeUnitsPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.Pa)); // SI unit !
-                        nodeUnitsPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.hPa));
-                        nodeUnitsPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.mBar));
-                        nodeUnitsPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.Bar));
-                        nodeUnitsPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PSI));
+                        nodeUnitsPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PressureInPascal)); // SI unit !
+                        nodeUnitsPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PressureInHectoPascal));
+                        nodeUnitsPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PressureInMilliBar));
+                        nodeUnitsPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PressureInBar));
+                        nodeUnitsPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.PressureInPsia));
                     }
 
                     // Flow
                     var nodeUnitsFlow = units.AddChild(new NaviItem("Flow", IlsActive));
                     {
-                        nodeUnitsFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.L_min));
-                        nodeUnitsFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.L_h)); // SI Unit
+                        nodeUnitsFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.FlowInLitersPerMinute));
+                        nodeUnitsFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.FlowInLitersPerHour)); // SI Unit
                     }
 
 
                     // Temperature
                     var nodeUnitsTemperature = units.AddChild(new NaviItem("Temperature", IlsActive));
                     {
-                        nodeUnitsTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.DegC));
-                        nodeUnitsTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.K));
-                        nodeUnitsTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.DegF));
+                        nodeUnitsTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.TemperatureInCelsius));
+                        nodeUnitsTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.TemperatureInKelvin));
+                        nodeUnitsTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.TemperatureInFahrenheit));
                     }
 
                     // Moisture mass content
                     var nodeUnitsAbsoluteHumidity = units.AddChild(new NaviItem("Absolute humidity", IlsActive));
                     {
-                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.H2OmassPerVolumeInGramPerLiter)); // SI unit !
-                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.gm3));
-                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.mgm3));
+                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.AbsHumidityInGrammPerLiter)); // SI unit !
+                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                        nodeUnitsAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, IlsActive, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                     }
                 }
 

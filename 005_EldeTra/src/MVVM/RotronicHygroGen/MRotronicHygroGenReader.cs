@@ -65,85 +65,85 @@ namespace EldeTra.MVVM.RotronicHygroGen
             // set data template
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.Temperature.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.SetPtTemperature.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
        
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.TemperatureReference.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.TemperatureStable.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                , Physics.UnitE.Status
-                , Physics.UnitE.Status
+                , Physics.CategoryE.Dimensionless
+                , Physics.UnitE.DimensionlessWithNoFactor
+                , Physics.UnitE.DimensionlessWithNoFactor
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.RH.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Percent
-                ,Physics.UnitE.Percent
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessInPercent
+                ,Physics.UnitE.DimensionlessInPercent
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.SetPtRH.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Percent
-                ,Physics.UnitE.Percent
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessInPercent
+                ,Physics.UnitE.DimensionlessInPercent
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.RHReference.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Percent
-                ,Physics.UnitE.Percent
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessInPercent
+                ,Physics.UnitE.DimensionlessInPercent
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.RHStable.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Status
-                ,Physics.UnitE.Status
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessWithNoFactor
+                ,Physics.UnitE.DimensionlessWithNoFactor
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.WaterLevel.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Percent
-                ,Physics.UnitE.Percent
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessInPercent
+                ,Physics.UnitE.DimensionlessInPercent
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceTemperature.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceDewpoint.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceDewpointCorrection.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceFrostpoint.ToString(), new OwnerInfo(this)
                 , Physics.CategoryE.Temperature
-                , Physics.UnitE.DegreeCelsius
-                , Physics.UnitE.DegreeCelsius
+                , Physics.UnitE.TemperatureInCelsius
+                , Physics.UnitE.TemperatureInCelsius
                 , false));
             
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceRH.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Percent
-                ,Physics.UnitE.Percent
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessInPercent
+                ,Physics.UnitE.DimensionlessInPercent
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ExternalReferenceStable.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Status
-                ,Physics.UnitE.Status
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessWithNoFactor
+                ,Physics.UnitE.DimensionlessWithNoFactor
                 , false));
             data.Channels.Add(new MBasicInstrumentChannel(RotronicHygroGenKey.ProgramRun.ToString(), new OwnerInfo(this)
-                , Physics.CategoryE.Value
-                ,Physics.UnitE.Status
-                ,Physics.UnitE.Status
+                , Physics.CategoryE.Dimensionless
+                ,Physics.UnitE.DimensionlessWithNoFactor
+                ,Physics.UnitE.DimensionlessWithNoFactor
                 , false));
             
             // The address must be a literal IP; a host name fails this check even though Connect
@@ -480,8 +480,8 @@ namespace EldeTra.MVVM.RotronicHygroGen
             {
                 // Humidity is sent before temperature; both pass through SendSetPt, which converts
                 // from SI back to the machine unit.
-                SendSetPt(RotronicHygroGenKey.SetPtRH, Physics.UnitMan.Instance.ToSI((double)resultProperties[PropertyKeysE.Humidity].Value, Physics.UnitE.Percent));
-                SendSetPt(RotronicHygroGenKey.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)resultProperties[PropertyKeysE.Temperature].Value, Physics.UnitE.DegreeCelsius));
+                SendSetPt(RotronicHygroGenKey.SetPtRH, Physics.UnitMan.Instance.ToSI((double)resultProperties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPercent));
+                SendSetPt(RotronicHygroGenKey.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)resultProperties[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius));
             }
 
             // The notification is always reported as handled, even when nothing was sent.
@@ -531,32 +531,32 @@ namespace EldeTra.MVVM.RotronicHygroGen
             {
                 var pressureMain = units.AddChild(new NaviItem("Pressure"));
                 {
-                    pressureMain.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Pa));
-                    pressureMain.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.hPa));
-                    pressureMain.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.mBar));
-                    pressureMain.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Bar));
-                    pressureMain.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PSI));
+                    pressureMain.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInPascal));
+                    pressureMain.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInHectoPascal));
+                    pressureMain.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInMilliBar));
+                    pressureMain.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInBar));
+                    pressureMain.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.PressureInPsia));
                 }
 
                 var flowMain = units.AddChild(new NaviItem("Flow"));
                 {
-                    flowMain.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.uhr_Per_min));
-                    flowMain.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.uhr_Per_hour));
+                    flowMain.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerHour));
+                    flowMain.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerHour));
 
                 }
 
                 var temperatureMain = units.AddChild(new NaviItem("Temperature"));
                 {
-                    temperatureMain.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.DegreeCelsius));
-                    temperatureMain.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Kelvin));
-                    temperatureMain.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.Fahrenheit));
+                    temperatureMain.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInCelsius));
+                    temperatureMain.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInKelvin));
+                    temperatureMain.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.TemperatureInFahrenheit));
                 }
 
                 var absoluteHumidityMain = units.AddChild(new NaviItem("Absolute humidity"));
                 {
-                    absoluteHumidityMain.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.g_Per_l));
-                    absoluteHumidityMain.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.g_Per_m3));
-                    absoluteHumidityMain.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.mg_Per_m3));
+                    absoluteHumidityMain.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInGrammPerLiter));
+                    absoluteHumidityMain.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                    absoluteHumidityMain.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                 }
             }
 

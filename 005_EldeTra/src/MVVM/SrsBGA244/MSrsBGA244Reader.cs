@@ -53,17 +53,17 @@ namespace EldeTra.MVVM.SrsBGA244
             String name = InstrumentSrsBGA244Key.PUDL.ToString();
             // Ratio and purity channels are created even though each poll fills only one of them;
             // the other is written as -999.999.
-            data.Channels.Add(new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Percent, Physics.UnitE.Percent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             name = InstrumentSrsBGA244Key.RATO.ToString();
-            data.Channels.Add(new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Percent, Physics.UnitE.Percent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             name = InstrumentSrsBGA244Key.ExternalPressure.ToString();
             // The carrier channel is also added through AddChannel under the caption "External
             // pressure", and DoAdditionalWork finds it by that exact caption.
-            MBasicInstrumentChannel channel = new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Carrier, Physics.UnitE.Pa, Physics.UnitE.Pa, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            MBasicInstrumentChannel channel = new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
-            AddChannel(Physics.CategoryE.Carrier, "External pressure", channel);
+            AddChannel(Physics.CategoryE.Dimensionless, "External pressure", channel);
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(
                  UC, this, CreateTree(), null, PostActionHandler
                 ));
@@ -190,25 +190,25 @@ namespace EldeTra.MVVM.SrsBGA244
             var units = settings.AddChild(new NaviItem("Units"));
 
             var pressure = units.AddChild(new NaviItem("Pressure"));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.mbar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.psi));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInPsia));
 
             var flow = units.AddChild(new NaviItem("Flow"));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.lMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.lHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.FlowInLitersPerHour));
 
             var temp = units.AddChild(new NaviItem("Temperature"));
-            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.C));
-            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.K));
-            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.F));
+            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInCelsius));
+            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInKelvin));
+            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInFahrenheit));
 
             var humidity = units.AddChild(new NaviItem("Absolute humidity"));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.gPerL));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.gPerM3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.mgPerM3));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> langTree = settings.AddChild(new NaviItem(

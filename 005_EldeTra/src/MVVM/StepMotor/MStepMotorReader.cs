@@ -457,79 +457,79 @@ namespace EldeTra.MVVM.StepMotor
 
                 string newChannelKey;
                 newChannelKey = "SetPositionManually";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "UsePIDController";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "UseCustomPIDController";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "UsePressure";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "PositionSet";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "Position";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
 
                 newChannelKey = "PressureSet";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Bar, Physics.UnitE.Bar));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInBar, Physics.UnitE.PressureInBar));
 
                 const string keyPressure = "Pressure";
                 // Pressure and Flow are registered both as data channels and through AddChannel,
                 // which lets them be bound to another instrument's channel. SetChannel and
                 // GetChannel rely on these keys.
-                MBasicInstrumentChannel channelPressure = new MBasicInstrumentChannel(keyPressure, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Bar, Physics.UnitE.Bar);
+                MBasicInstrumentChannel channelPressure = new MBasicInstrumentChannel(keyPressure, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInBar, Physics.UnitE.PressureInBar);
                 this.Data.Channels.Add(channelPressure);
                 AddChannel(Physics.CategoryE.Pressure, channelPressure.Key, channelPressure);
                 newChannelKey = "UseFlow";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "FlowSet";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.GasFlow, Physics.UnitE.LiterPerMin, Physics.UnitE.LiterPerMin));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute));
 
                 const string keyFlow = "Flow";
-                MBasicInstrumentChannel channelFlow = new MBasicInstrumentChannel(keyFlow, new OwnerInfo(this), Physics.CategoryE.GasFlow, Physics.UnitE.LiterPerMin, Physics.UnitE.LiterPerMin);
+                MBasicInstrumentChannel channelFlow = new MBasicInstrumentChannel(keyFlow, new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute);
                 this.Data.Channels.Add(channelFlow);
-                AddChannel(Physics.CategoryE.GasFlow, channelFlow.Key, channelFlow);
+                AddChannel(Physics.CategoryE.Flow, channelFlow.Key, channelFlow);
                 newChannelKey = "P";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "I";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "IMin";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "IMax";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "D";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "PvMin";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "PvMax";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "OutMin";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "OutMax";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "OutOffset";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 // The diagnostic outputs from OutReal onward show -999 while the PID is not
                 // running, and the PID's scaled terms while it is.
                 newChannelKey = "OutReal";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "SPScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "PVScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "ErrorScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "PTermScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "ITermScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "DTermScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "OutRealScaled";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.NumSteps, Physics.UnitE.NumSteps));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor));
                 newChannelKey = "ForceInitialization";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
                 newChannelKey = "UStepResolution";
-                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.General, Physics.UnitE.PerCent, Physics.UnitE.PerCent));
+                this.Data.Channels.Add(new MBasicInstrumentChannel(newChannelKey, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent));
 
                 // Loaded again so LoadPreset(this) can bind Flow and Pressure now that those
                 // channels are registered.
@@ -1355,44 +1355,44 @@ namespace EldeTra.MVVM.StepMotor
             var itemUnitType0 = new NaviItem("Temperature", a1);
             var ndUnitType0 = ndUnit.AddChild(itemUnitType0);
 
-            ndUnitType0.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.DegreeCelsius));
-            ndUnitType0.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Kelvin));
-            ndUnitType0.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.DegreeFahrenheit));
+            ndUnitType0.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInCelsius));
+            ndUnitType0.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInKelvin));
+            ndUnitType0.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInFahrenheit));
 
             var itemUnitType1 = new NaviItem("Pressure", a1);
             var ndUnitType1 = ndUnit.AddChild(itemUnitType1);
 
-            ndUnitType1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Pascal));
-            ndUnitType1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Hectopascal));
-            ndUnitType1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Millibar));
-            ndUnitType1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Bar));
-            ndUnitType1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PSI));
+            ndUnitType1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInPascal));
+            ndUnitType1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInHectoPascal));
+            ndUnitType1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInMilliBar));
+            ndUnitType1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInBar));
+            ndUnitType1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInPsia));
 
             var itemUnitType2 = new NaviItem("Flow", a1);
             var ndUnitType2 = ndUnit.AddChild(itemUnitType2);
 
-            ndUnitType2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.LiterPerMin));
-            ndUnitType2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.LiterPerHour));
+            ndUnitType2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.FlowInLitersPerMinute));
+            ndUnitType2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.FlowInLitersPerHour));
 
             var itemUnitType3 = new NaviItem("Absolute humidity", a1);
             var ndUnitType3 = ndUnit.AddChild(itemUnitType3);
 
-            ndUnitType3.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.GramPerLiter));
-            ndUnitType3.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.GramPerCubicMeter));
-            ndUnitType3.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.MilligramPerCubicMeter));
+            ndUnitType3.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ndUnitType3.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            ndUnitType3.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var itemUnitType4 = new NaviItem("Current", a1);
             var ndUnitType4 = ndUnit.AddChild(itemUnitType4);
 
-            ndUnitType4.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.MicroAmpere));
-            ndUnitType4.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.MilliAmpere));
-            ndUnitType4.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Ampere));
+            ndUnitType4.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInMicroAmperes));
+            ndUnitType4.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInMilliAmperes));
+            ndUnitType4.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInAmperes));
 
             var itemUnitType5 = new NaviItem("Voltage", a1);
             var ndUnitType5 = ndUnit.AddChild(itemUnitType5);
 
-            ndUnitType5.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.MilliVolt));
-            ndUnitType5.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.Volt));
+            ndUnitType5.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.VoltageInMilliVolts));
+            ndUnitType5.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.VoltageInVolts));
 
             var itemLanguage = new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? a1 : Activation);
             var ndLanguage = ndSettings.AddChild(itemLanguage);

@@ -1,4 +1,3 @@
-using ChartView;
 using EldeTra.MVVM.Profiler;
 using System.Windows;
 using System.Windows.Controls;

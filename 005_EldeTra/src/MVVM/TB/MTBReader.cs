@@ -7,10 +7,8 @@ using System.Windows.Controls;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Generator;
-using EldeTra.MVVM.General;
 using EldeTra.MVVM.T12;
 using DRASATIX.WPF.Tools.Communication;
-using MVVM.General;
 using NLog;
 
 namespace EldeTra.MVVM.TB

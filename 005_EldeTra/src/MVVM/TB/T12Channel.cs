@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
-using MVVM.General;
 using NLog;
 
 namespace EldeTra.MVVM.TB

@@ -6,7 +6,7 @@ using EldeTra.lib;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;
@@ -491,29 +491,29 @@ namespace EldeTra.MVVM.TS2500
                     TS2500Key.CalcDewPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.CalcFrostPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualRHPcTc.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Percent,
-                    Physics.UnitE.Percent));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualRHPcTs.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Percent,
-                    Physics.UnitE.Percent));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent));
             // Pressure channels use two different units; the last two arguments are kept as given,
             // and readings are written in machine units then converted to SI.
             data.Channels.Add( 
@@ -521,113 +521,113 @@ namespace EldeTra.MVVM.TS2500
                     TS2500Key.ActualSatPress.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Pressure,
-                    Physics.UnitE.PressurePSI,
-                    Physics.UnitE.PressureBar));
+                    Physics.UnitE.PressureInPsia,
+                    Physics.UnitE.PressureInBar));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualSatTemp.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualChamberPress.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Pressure,
-                    Physics.UnitE.PressurePSI,
-                    Physics.UnitE.PressureBar));
+                    Physics.UnitE.PressureInPsia,
+                    Physics.UnitE.PressureInBar));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualChamberTemp.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualFlow.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Flow,
-                    Physics.UnitE.FlowLmn,
-                    Physics.UnitE.FlowLmn));
+                    Physics.UnitE.FlowInLitersPerMinute,
+                    Physics.UnitE.FlowInLitersPerMinute));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ActualStatus.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Number,
-                    Physics.UnitE.Number));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessWithNoFactor,
+                    Physics.UnitE.DimensionlessWithNoFactor));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ValveFlow.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Number,
-                    Physics.UnitE.Number));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessWithNoFactor,
+                    Physics.UnitE.DimensionlessWithNoFactor));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.ValveExpansion.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Number,
-                    Physics.UnitE.Number));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessWithNoFactor,
+                    Physics.UnitE.DimensionlessWithNoFactor));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtDewPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtFrostPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtRHPcTc.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Percent,
-                    Physics.UnitE.Percent));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtRHPcTs.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Percent,
-                    Physics.UnitE.Percent));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtSatPress.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Pressure,
-                    Physics.UnitE.PressurePSI,
-                    Physics.UnitE.PressureBar));
+                    Physics.UnitE.PressureInPsia,
+                    Physics.UnitE.PressureInBar));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtSatTemp.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtFlow.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Flow,
-                    Physics.UnitE.FlowLmn,
-                    Physics.UnitE.FlowLmn));
+                    Physics.UnitE.FlowInLitersPerMinute,
+                    Physics.UnitE.FlowInLitersPerMinute));
             data.Channels.Add( 
                 new MBasicInstrumentChannel(
                     TS2500Key.SetPtCtrlMode.ToString(),
                     new OwnerInfo(this),
-                    Physics.CategoryE.Percent,
-                    Physics.UnitE.Number,
-                    Physics.UnitE.Number));
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessWithNoFactor,
+                    Physics.UnitE.DimensionlessWithNoFactor));
 
             // The reference temperature channel is both stored here and registered through
             // AddChannel, so another instrument's temperature channel can be chosen as its source.
@@ -635,8 +635,8 @@ namespace EldeTra.MVVM.TS2500
                     TS2500Key.ReferenceTemperature.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC);
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius);
 
             this.Data.Channels.Add( refTempChannel);
 
@@ -650,15 +650,15 @@ namespace EldeTra.MVVM.TS2500
                     TS2500Key.CorrectedDewPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));
             data.Channels.Add(
                 new MBasicInstrumentChannel(
                     TS2500Key.CorrectedFrostPoint.ToString(),
                     new OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.TemperatureC,
-                    Physics.UnitE.TemperatureC));                
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius));                
            
 
             // The menu is added before PData is initialized and before the control view, so the
@@ -973,7 +973,7 @@ namespace EldeTra.MVVM.TS2500
         /// <param name="index"></param>
         /// <param name="step"></param>
         /// <returns></returns>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             List<Enum> properties = new List<Enum>()
                 {
@@ -1004,21 +1004,21 @@ namespace EldeTra.MVVM.TS2500
                 switch (controlMode)
                 {
                     case TS2500ControlModes.ControlModeRHPcTs:
-                        SendSetPt(TS2500Key.SetPtRHPcTs, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                        SendSetPt(TS2500Key.SetPtRHPcTs, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                         break;
                     case TS2500ControlModes.ControlModeRHPcTc:
-                        SendSetPt(TS2500Key.SetPtRHPcTc, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.Percent));
+                        SendSetPt(TS2500Key.SetPtRHPcTc, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
                         break;
                     case TS2500ControlModes.ControlModeSP:
                         // Profile pressure values are in Pa and temperatures in °C, converted to
                         // SI before SendSetPt converts them to machine units.
-                        SendSetPt(TS2500Key.SetPtSatPress, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PressurePa));
+                        SendSetPt(TS2500Key.SetPtSatPress, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PressureInPascal));
                         break;
                     case TS2500ControlModes.ControlModeDP:
-                        SendSetPt(TS2500Key.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureC));
+                        SendSetPt(TS2500Key.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
                         break;
                     case TS2500ControlModes.ControlModeFP:
-                        SendSetPt(TS2500Key.SetPtFrostPoint, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureC));
+                        SendSetPt(TS2500Key.SetPtFrostPoint, Physics.UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
                         break;
                     default:
                         break;
@@ -1111,19 +1111,19 @@ namespace EldeTra.MVVM.TS2500
             NaviItemBase pressureItem = new NaviItem("Pressure");
             TreeNode<NaviItemBase> pressureNode = unitsNode.AddChild(pressureItem);
 
-            NaviItemBase paItem = new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressurePa);
+            NaviItemBase paItem = new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureInPascal);
             pressureNode.AddChild(paItem);
 
-            NaviItemBase hpaItem = new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureHPa);
+            NaviItemBase hpaItem = new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureInHectoPascal);
             pressureNode.AddChild(hpaItem);
 
-            NaviItemBase mbarItem = new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureMbar);
+            NaviItemBase mbarItem = new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureInMilliBar);
             pressureNode.AddChild(mbarItem);
 
-            NaviItemBase barItem = new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureBar);
+            NaviItemBase barItem = new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureInBar);
             pressureNode.AddChild(barItem);
 
-            NaviItemBase psiItem = new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressurePSI);
+            NaviItemBase psiItem = new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.PressureInPsia);
             pressureNode.AddChild(psiItem);
 
 
@@ -1131,10 +1131,10 @@ namespace EldeTra.MVVM.TS2500
             NaviItemBase flowItem = new NaviItem("Flow");
             TreeNode<NaviItemBase> flowNode = unitsNode.AddChild(flowItem);
 
-            NaviItemBase lperminItem = new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.FlowLmn);
+            NaviItemBase lperminItem = new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.FlowInLitersPerMinute);
             flowNode.AddChild(lperminItem);
 
-            NaviItemBase lperhourItem = new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.FlowLho);
+            NaviItemBase lperhourItem = new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.FlowInLitersPerHour);
             flowNode.AddChild(lperhourItem);
 
 
@@ -1142,13 +1142,13 @@ namespace EldeTra.MVVM.TS2500
             NaviItemBase temperatureItem = new NaviItem("Temperature");
             TreeNode<NaviItemBase> temperatureNode = unitsNode.AddChild(temperatureItem);
 
-            NaviItemBase degreecItem = new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureC);
+            NaviItemBase degreecItem = new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureInCelsius);
             temperatureNode.AddChild(degreecItem);
 
-            NaviItemBase kelvinItem = new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureK);
+            NaviItemBase kelvinItem = new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureInKelvin);
             temperatureNode.AddChild(kelvinItem);
 
-            NaviItemBase fItem = new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureF);
+            NaviItemBase fItem = new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.TemperatureInFahrenheit);
             temperatureNode.AddChild(fItem);
 
 
@@ -1156,13 +1156,13 @@ namespace EldeTra.MVVM.TS2500
             NaviItemBase absolutehumidityhumidityItem = new NaviItem("Absolute humidity");
             TreeNode<NaviItemBase> absolutehumidityNode = unitsNode.AddChild(absolutehumidityhumidityItem);
 
-            NaviItemBase gperlItem = new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsoluteHumidityGPL);
+            NaviItemBase gperlItem = new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsHumidityInGrammPerLiter);
             absolutehumidityNode.AddChild(gperlItem);
 
-            NaviItemBase gperm3Item = new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsoluteHumidityGPM3);
+            NaviItemBase gperm3Item = new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsHumidityInGrammPerMeters3);
             absolutehumidityNode.AddChild(gperm3Item);
 
-            NaviItemBase mgperm3Item = new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsoluteHumidityMGPM3);
+            NaviItemBase mgperm3Item = new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activation, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3);
             absolutehumidityNode.AddChild(mgperm3Item);
                         
             // settings -> language

@@ -7,8 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
-using EldeTra.MVVM._Lib.ValueSetter;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.PCL.Tools.Math;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
@@ -16,7 +15,6 @@ using DRASATIX.WPF.Tools.Physics;
 using EldeTra.instruments;
 
 using EldeTra.MVVM._Lib;
-using EldeTra.MVVM._Lib.ValueSetter.UC;
 
 namespace EldeTra.MVVM.TS2500
 {
@@ -103,23 +101,23 @@ namespace EldeTra.MVVM.TS2500
                 {
                     case TS2500Key.SetPtRHPcTc:
                         VariableSetPoint = RHPcTcSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTc.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTc.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtRHPcTs:
                         VariableSetPoint = RHPcTsSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTs.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTs.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtSatPress:
                         VariableSetPoint = SatPressureSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtSatPress.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtSatPress.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtDewPoint:
                         VariableSetPoint = DewpointSetPoint;
-                        VariableSetPoint.SetValueInSI(cDpTemp, Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(cDpTemp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtFrostPoint:
                         VariableSetPoint = FrostpointSetPoint;
-                        VariableSetPoint.SetValueInSI(cFpTemp, Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(cFpTemp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                 }
 

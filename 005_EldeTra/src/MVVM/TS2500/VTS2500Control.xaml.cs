@@ -11,7 +11,6 @@ using EldeTra.MVVM.ProfilerNew;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Language;
 using System.Linq;
-using MTS2500Reader;
 using EldeTra.MVVM.Basic;
 
 namespace EldeTra.MVVM.TS2500

@@ -4,18 +4,12 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using CAL.Communication;
 using EldeTra.DataView;
 using EldeTra.instruments;
-using EldeTra.Instruments;
 using EldeTra.lib;
-using EldeTra.Mediator;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments._Shared.LoggingLabView;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments._Shared.XD;
 using EldeTra.MVVM.Profiler;
-using Interfaces;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
 using static PCLTools.Navigation.NaviItemBase;
@@ -91,38 +85,38 @@ namespace EldeTra.MVVM.TS3900
         {
             _profilerMode = profilerMode;
 
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.FrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.DewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.PPMv.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.ppmv, Physics.UnitE.ppmv, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.PPMw.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.ppmv, Physics.UnitE.ppmv, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.relativeHumidity, Physics.UnitE.relativeHumidity, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.FrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.DewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.PPMv.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.PPMw.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             // Pressure channels take raw values in psi and show them in bar. Temperatures and flow
             // use the same unit on both sides.
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.psi, Physics.UnitE.bar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.TestPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.psi, Physics.UnitE.bar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.TestTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.Flow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.lpm, Physics.UnitE.lpm, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.Status.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.NotAvailable, Physics.UnitE.NotAvailable, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtDewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtPPMv.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.ppmv, Physics.UnitE.ppmv, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtPPMw.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.ppmv, Physics.UnitE.ppmv, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtRH.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.relativeHumidity, Physics.UnitE.relativeHumidity, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.psi, Physics.UnitE.bar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtTestPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.psi, Physics.UnitE.bar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtTestTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.lpm, Physics.UnitE.lpm, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtCtrlMode.ToString(), new OwnerInfo(this), Physics.CategoryE.DewPoint, Physics.UnitE.NotAvailable, Physics.UnitE.NotAvailable, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPsia, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.TestPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPsia, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.TestTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.Flow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.Status.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Unknown, Physics.UnitE.Unknown, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtDewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtPPMv.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtPPMw.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtRH.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPsia, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtTestPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPsia, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtTestTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.SetPtCtrlMode.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Unknown, Physics.UnitE.Unknown, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             // The reference temperature channel is also registered as a selectable temperature
             // channel, so other parts of the program can pick it.
-            var x = new MBasicInstrumentChannel(TS3900Key.ReferenceTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            var x = new MBasicInstrumentChannel(TS3900Key.ReferenceTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(x);
             AddChannel(Physics.CategoryE.Temperature, TS3900Key.ReferenceTemperature.ToString(), x);
 
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.CalcDewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.CalcFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.celsius, Physics.UnitE.celsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.CalcDewPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            data.Channels.Add(new MBasicInstrumentChannel(TS3900Key.CalcFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // The menu is added before the control view. Both go into Section3.
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
@@ -514,10 +508,10 @@ namespace EldeTra.MVVM.TS3900
                 // was weiter geschickt werden muss
                 switch (controlMode)
                 {
-                    case TS3900ControlModes.ControlModeRH:  SendSetPt(TS3900Key.SetPtRH, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.relativeHumidity)); break;
-                    case TS3900ControlModes.ControlModeSP:  SendSetPt(TS3900Key.SetPtSatPress, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.Pa)); break;
-                    case TS3900ControlModes.ControlModeDP:  SendSetPt(TS3900Key.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.celsius)); break;
-                    case TS3900ControlModes.ControlModeFP:  SendSetPt(TS3900Key.SetPtFrostPoint, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.celsius)); break;
+                    case TS3900ControlModes.ControlModeRH:  SendSetPt(TS3900Key.SetPtRH, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.DimensionlessInPercent)); break;
+                    case TS3900ControlModes.ControlModeSP:  SendSetPt(TS3900Key.SetPtSatPress, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.PressureInPascal)); break;
+                    case TS3900ControlModes.ControlModeDP:  SendSetPt(TS3900Key.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.TemperatureInCelsius)); break;
+                    case TS3900ControlModes.ControlModeFP:  SendSetPt(TS3900Key.SetPtFrostPoint, Physics.UnitMan.Instance.ToSI(value, Physics.UnitE.TemperatureInCelsius)); break;
                     // The PPMv and PPMw modes, and any other mode, send no control value from a
                     // profile step.
                     default: break;
@@ -566,25 +560,25 @@ namespace EldeTra.MVVM.TS3900
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> view = settings.AddChild(new NaviItem("Units", c0));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> pres = view.AddChild(new NaviItem("Pressure", c0));
-            pres.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.Pa));
-            pres.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.hPa));
-            pres.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.mbar));
-            pres.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.bar));
-            pres.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.psi));
+            pres.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInPascal));
+            pres.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInHectoPascal));
+            pres.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInMilliBar));
+            pres.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInBar));
+            pres.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInPsia));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> flow = view.AddChild(new NaviItem("Flow", c0));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.lpm));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.m3ph));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.FlowInCubicMetersPerHour));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> temp = view.AddChild(new NaviItem("Temperature", c0));
-            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.celsius));
-            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.kelvin));
-            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.fahrenheit));
+            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInCelsius));
+            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInKelvin));
+            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInFahrenheit));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> ah = view.AddChild(new NaviItem("Absolute humidity", c0));
-            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.gPm3));
-            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.gPrauml));
-            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.mgPrauml));
+            ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> lang = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? c0 : c));
             lang.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, c0, "Development"));

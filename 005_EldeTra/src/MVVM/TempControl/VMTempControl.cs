@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using Gecko.Lib;
 using EldeTra.DataView;
-using EldeTra.DataView.DataBall;
-using or = EldeTra.MVVM.Action.OpenResets;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Command;
@@ -231,7 +229,7 @@ namespace EldeTra.MVVM.TempControl
             _reader.Data.NewValues += Data_NewValues;
             // The Purity channel is added to the reader's data, and the value 5.123 stands until
             // the first NewValues event replaces it.
-            _reader.Data.Channels.Add(new MBasicInstrumentChannel("Purity", new OwnerInfo(_reader), Physics.CategoryE.Concentration, Physics.UnitE.percent, Physics.UnitE.percent, false, "",1));
+            _reader.Data.Channels.Add(new MBasicInstrumentChannel("Purity", new OwnerInfo(_reader), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "",1));
             _reader.Data.SetValueInUnitSI("Purity", 5.123);
         }
 

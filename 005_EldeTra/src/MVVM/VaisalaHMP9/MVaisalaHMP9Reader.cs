@@ -82,9 +82,9 @@ namespace EldeTra.MVVM.VaisalaHMP9
                 data.Channels.Add(new EldeTra.MVVM.Basic.MBasicInstrumentChannel(
                     RHKey,
                     new EldeTra.MVVM.Basic.OwnerInfo(this),
-                    Physics.CategoryE.HumidityRel,
-                    Physics.UnitE.Percentage,
-                    Physics.UnitE.Percentage,
+                    Physics.CategoryE.Dimensionless,
+                    Physics.UnitE.DimensionlessInPercent,
+                    Physics.UnitE.DimensionlessInPercent,
                     false,
                     "",
                     1,
@@ -96,8 +96,8 @@ namespace EldeTra.MVVM.VaisalaHMP9
                     TempKey,
                     new EldeTra.MVVM.Basic.OwnerInfo(this),
                     Physics.CategoryE.Temperature,
-                    Physics.UnitE.degC,
-                    Physics.UnitE.degC,
+                    Physics.UnitE.TemperatureInCelsius,
+                    Physics.UnitE.TemperatureInCelsius,
                     false,
                     "",
                     1,
@@ -110,8 +110,8 @@ namespace EldeTra.MVVM.VaisalaHMP9
                             DPFPkey,
                             new EldeTra.MVVM.Basic.OwnerInfo(this),
                             Physics.CategoryE.Temperature,
-                            Physics.UnitE.degC,
-                            Physics.UnitE.degC,
+                            Physics.UnitE.TemperatureInCelsius,
+                            Physics.UnitE.TemperatureInCelsius,
                             false,
                             "",
                             1,
@@ -395,25 +395,25 @@ namespace EldeTra.MVVM.VaisalaHMP9
             settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, switch_featureSet));
             TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", hideSubMenu));
             TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", hideSubMenu));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.mbar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.psi));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", hideSubMenu));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.LMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.LHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", hideSubMenu));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.degC));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.Kelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.degF));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.TemperatureInFahrenheit));
 
             TreeNode<NaviItemBase> absoluteHumitity = units.AddChild(new NaviItem("Absolute humidity", hideSubMenu));
-            absoluteHumitity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.gL));
-            absoluteHumitity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.gm3));
-            absoluteHumitity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.mgm3));
+            absoluteHumitity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absoluteHumitity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absoluteHumitity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hideSubMenu, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? hideSubMenu : switch_featureSet));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, hideSubMenu, "Development"));

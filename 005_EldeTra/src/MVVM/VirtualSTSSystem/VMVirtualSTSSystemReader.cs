@@ -7,7 +7,7 @@ using DRASATIX.WPF.Tools.Command;
 
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Basic;
 using EldeTra.instruments;
@@ -174,26 +174,26 @@ namespace EldeTra.MVVM.VirtualSTSSystem
                 {
                     case VirtualSTSSystemKey.SetPtRHPcTc:
                         VariableSetPoint = RHPcTcSetPoint;
-                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.SetPtRHPcTc.ToString()), Physics.UnitE.Const);
+                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.SetPtRHPcTc.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case VirtualSTSSystemKey.SetPtRHPcTs:
                         VariableSetPoint = RHPcTsSetPoint;
-                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.SetPtRHPcTs.ToString()), Physics.UnitE.Const);
+                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.SetPtRHPcTs.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
 
                     case VirtualSTSSystemKey.G1PSetPtSatPress:
                         VariableSetPoint = SatPressureSetPoint;
-                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtSatPress.ToString()), Physics.UnitE.Const);
+                        VariableSetPoint.SetValueInSI(VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtSatPress.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
 
                     case VirtualSTSSystemKey.SetPtDewPoint:
                         VariableSetPoint = DewpointSetPoint;
-                        VariableSetPoint.SetValueInSI(dewPoint, Physics.UnitE.Const);
+                        VariableSetPoint.SetValueInSI(dewPoint, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
 
                     case VirtualSTSSystemKey.G1PSetPtFrostPoint:
                         VariableSetPoint = FrostpointSetPoint;
-                        VariableSetPoint.SetValueInSI(frostPoint, Physics.UnitE.Const);
+                        VariableSetPoint.SetValueInSI(frostPoint, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
 
                     case VirtualSTSSystemKey.CalcDewPoint:

@@ -48,9 +48,9 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
             foreach(var sensor in _sensors)
             {
                 string key = GetFullKey(sensor.Value, "Temperature");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "",1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "",1));
                 key = GetFullKey(sensor.Value, "Flow");
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.LiterPerHour, Physics.UnitE.LiterPerHour, false, "",1));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerHour, Physics.UnitE.FlowInLitersPerHour, false, "",1));
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 
@@ -27,15 +27,15 @@ namespace EldeTra.MVVM._473LEDTest
 
             // Channels are added in the same order as the fields of the "all?" reply parsed in
             // DoAdditionalWork.
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.ILED.ToString(), new OwnerInfo(this), CategoryE.ELECTRIC_CURRENT, UnitE.MILLI_AMPERE, UnitE.MILLI_AMPERE, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.VPD.ToString(), new OwnerInfo(this), CategoryE.ELECTRIC_POTENTIAL, UnitE.MILLI_VOLT, UnitE.MILLI_VOLT, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.LEDHTRPIDON.ToString(), new OwnerInfo(this), CategoryE.BOOLEAN, UnitE.BOOL01, UnitE.BOOL01, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.LEDHTRPIDSETPT.ToString(), new OwnerInfo(this), CategoryE.TEMPERATURE, UnitE.CELSIUS, UnitE.CELSIUS, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.TLED.ToString(), new OwnerInfo(this), CategoryE.TEMPERATURE, UnitE.CELSIUS, UnitE.CELSIUS, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.PDHTRPIDON.ToString(), new OwnerInfo(this), CategoryE.BOOLEAN, UnitE.BOOL01, UnitE.BOOL01, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.PDHTRPIDSETPT.ToString(), new OwnerInfo(this), CategoryE.TEMPERATURE, UnitE.CELSIUS, UnitE.CELSIUS, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.TPD.ToString(), new OwnerInfo(this), CategoryE.TEMPERATURE, UnitE.CELSIUS, UnitE.CELSIUS, false));
-            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.Adjustlight.ToString(), new OwnerInfo(this), CategoryE.BOOLEAN, UnitE.BOOL01, UnitE.BOOL01, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.ILED.ToString(), new OwnerInfo(this), CategoryE.Current, UnitE.CurrentInMilliAmperes, UnitE.CurrentInMilliAmperes, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.VPD.ToString(), new OwnerInfo(this), CategoryE.Voltage, UnitE.VoltageInMilliVolts, UnitE.VoltageInMilliVolts, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.LEDHTRPIDON.ToString(), new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.LEDHTRPIDSETPT.ToString(), new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.TLED.ToString(), new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.PDHTRPIDON.ToString(), new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.PDHTRPIDSETPT.ToString(), new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.TPD.ToString(), new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius, false));
+            data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.Adjustlight.ToString(), new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
 
             AddMiniTerm();
             UC.AddContent(Basic.InstrumentView.ContentSection.Section3, new V473LEDTest(new VM473LEDTest(this)));
@@ -82,14 +82,14 @@ namespace EldeTra.MVVM._473LEDTest
                 if (_userSetptLEDcurrent.CompareTo(Double.MinValue) == 0)
                     _userSetptLEDcurrent = _data.GetValueInUnitSI(Instrument473LEDTestKey.ILED.ToString());
 
-                return UnitMan.Instance.FromSI(_userSetptLEDcurrent, UnitE.MILLI_AMPERE);
+                return UnitMan.Instance.FromSI(_userSetptLEDcurrent, UnitE.CurrentInMilliAmperes);
             }
             set
             {
                 // Stored in SI and converted back to mA for the command, so e.g. 20 becomes 0.02 A
                 // and is sent as "ILED=20".
-                _userSetptLEDcurrent = UnitMan.Instance.ToSI(value, UnitE.MILLI_AMPERE);
-                WriteToSerialPort("ILED=" + UnitMan.Instance.FromSI(_userSetptLEDcurrent, UnitE.MILLI_AMPERE).ToString());
+                _userSetptLEDcurrent = UnitMan.Instance.ToSI(value, UnitE.CurrentInMilliAmperes);
+                WriteToSerialPort("ILED=" + UnitMan.Instance.FromSI(_userSetptLEDcurrent, UnitE.CurrentInMilliAmperes).ToString());
             }
         }
 

@@ -5,12 +5,11 @@ using System.Linq;
 using System.Xml.Serialization;
 using Gecko.Lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.GeckoSystem;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 
 // ReSharper disable PossibleMultipleEnumeration
@@ -121,7 +120,7 @@ namespace EldeTra.MVVM.Instruments.Basic
                     Help = GetHelp(model),
                     ChannelList =
                     {
-                        new GenericChannel(ExampleKey, true, "expl?", UnitE.g_m_Nl_1, false, 1.5, @"([+-]\d*.\d*)")
+                        new GenericChannel(ExampleKey, true, "expl?", UnitE.AbsHumidityInGrammPerLiter, false, 1.5, @"([+-]\d*.\d*)")
                     }
                 };
                 FileSerializerBase.Serialize(def, filePath);

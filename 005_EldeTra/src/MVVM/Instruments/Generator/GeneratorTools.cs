@@ -75,7 +75,7 @@ namespace EldeTra.MVVM.Instruments.Generator
             {
                 UserUnit.Content = unit;
                 SetPt = value;
-                if (UserUnit.Content != Physics.UnitE.undef)
+                if (UserUnit.Content != Physics.UnitE.Unknown)
                     SetPtSI = Physics.UnitMan.Instance.ToSI(_setPt, UserUnit.Content);
                 else
                 {
@@ -88,11 +88,11 @@ namespace EldeTra.MVVM.Instruments.Generator
             /// A unit given here replaces the stored one; undef keeps the current unit, and with
             /// none known SetPt becomes -999.999.
             /// </summary>
-            public void SetValueInSI(double value, Physics.UnitE userUnit = Physics.UnitE.undef)
+            public void SetValueInSI(double value, Physics.UnitE userUnit = Physics.UnitE.Unknown)
             {
                 SetPtSI = value;
-                if (userUnit != Physics.UnitE.undef) UserUnit.Content = userUnit;
-                if (UserUnit.Content != Physics.UnitE.undef)
+                if (userUnit != Physics.UnitE.Unknown) UserUnit.Content = userUnit;
+                if (UserUnit.Content != Physics.UnitE.Unknown)
                     SetPt = Physics.UnitMan.Instance.FromSI(_setPtSI, UserUnit.Content);
                 else
                 {
@@ -104,7 +104,7 @@ namespace EldeTra.MVVM.Instruments.Generator
 
             public ObservableProperty<Physics.UnitE> UserUnit = new ObservableProperty<Physics.UnitE>()
             {
-                Content = Physics.UnitE.undef
+                Content = Physics.UnitE.Unknown
             };
             protected VMBasicInstrument _vm;
 

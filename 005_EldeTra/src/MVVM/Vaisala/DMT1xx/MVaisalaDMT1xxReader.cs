@@ -10,22 +10,13 @@ using EldeTra.instruments;
 
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
-using DRASATIX.WPF.Tools.Physics.Converters.TemperatureK;
 using PCLTools;
 using PCLTools.Navigation;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.Communication;
-using EldeTra.MVVM.Basic.Converters.Temperature;
-using EldeTra.MVVM.Basic.Converters.Flow;
 using System.Windows;
-using EldeTra.MVVM.Basic.Converters.Null;
-using FieldTester.Test;
-using EldeTra.lib.Factory;
 using NLog;
 using System.Windows.Controls;
-using EldeTra.MVVM.Basic.Converters.DewPoint;
-using EldeTra.MVVM.Basic.Converters.Humidity;
-using EldeTra.MVVM.Basic.Converters.Pressure;
 
 
 namespace EldeTra.MVVM.Vaisala.DMT1xx
@@ -190,21 +181,21 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
       // The channel keys must match those used in DoAdditionalWork, since values are set by key
       // string.
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDMT1xxKey.FP_DP.ToString(), new OwnerInfo(this),
-        Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C,
+        Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       #endregion
       #region additional measurement channels
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString(), new OwnerInfo(this),
-        Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C,
+        Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius,
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDMT1xxKey.PPMV.ToString(), new OwnerInfo(this),
-        Physics.CategoryE.Humidity, Physics.UnitE.PartsPerMillion, Physics.UnitE.PartsPerMillion,
+        Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM,
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDMT1xxKey.SensorP.ToString(), new OwnerInfo(this),
-        Physics.CategoryE.Pressure, Physics.UnitE.Bar, Physics.UnitE.Bar,
+        Physics.CategoryE.Pressure, Physics.UnitE.PressureInBar, Physics.UnitE.PressureInBar,
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDMT1xxKey.Status.ToString(), new OwnerInfo(this),
-        Physics.CategoryE.Humidity, Physics.UnitE.None, Physics.UnitE.None,
+        Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor,
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       #endregion
       #endregion
@@ -321,28 +312,28 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
       settingsNode.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, notdebug));
       var unitsNode = settingsNode.AddChild(new NaviItem("Units", tc));
       var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", tc));
-      pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.Pascal));
-      pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.HectoPascal));
-      pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.MilliBar));
-      pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.Bar));
-      pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.Psi));
+      pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInPascal));
+      pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInHectoPascal));
+      pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInMilliBar));
+      pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInBar));
+      pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInPsia));
 
       var flowNode = unitsNode.AddChild(new NaviItem("Flow", tc));
-      flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.LiterPerMinute));
-      flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.LiterPerHour));
+      flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.FlowInLitersPerMinute));
+      flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.FlowInLitersPerHour));
 
 
 
 
       var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", tc));
-      temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.C));
-      temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.K));
-      temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.F));
+      temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInCelsius));
+      temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInKelvin));
+      temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInFahrenheit));
 
       var wetnessNode = unitsNode.AddChild(new NaviItem("Absolute humidity", tc));
-      wetnessNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.GramPerLiter));
-      wetnessNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.GramPerCubicMeter));
-      wetnessNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.MilliGramPerCubicMeter));
+      wetnessNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInGrammPerLiter));
+      wetnessNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+      wetnessNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
       var languageNode =
         settingsNode.AddChild(new NaviItem("Language",

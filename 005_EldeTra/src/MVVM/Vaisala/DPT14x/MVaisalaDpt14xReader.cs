@@ -103,11 +103,11 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
 
             // The channel keys here are the same keys DoAdditionalWork writes to each cycle.
             // Renaming one on only one side breaks that link.
-            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.FP_DP.ToString(), new OwnerInfo(this), Physics.CategoryE.TemperatureAndHumidity, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.Tdfstd.ToString(), new OwnerInfo(this), Physics.CategoryE.TemperatureAndHumidity, Physics.UnitE.DegreeCelsius, Physics.UnitE.DegreeCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.PPMV.ToString(), new OwnerInfo(this), Physics.CategoryE.AbsoluteWater, Physics.UnitE.PPMV, Physics.UnitE.PPMV, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.SensorP.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Bar, Physics.UnitE.Bar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.Status.ToString(), new OwnerInfo(this), Physics.CategoryE.AbsoluteWater, Physics.UnitE.None, Physics.UnitE.None, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.FP_DP.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.Tdfstd.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.PPMV.ToString(), new OwnerInfo(this), Physics.CategoryE.AbsHumidity, Physics.UnitE.DimensionlessInPPM, Physics.UnitE.DimensionlessInPPM, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.SensorP.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInBar, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.Status.ToString(), new OwnerInfo(this), Physics.CategoryE.AbsHumidity, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
@@ -228,25 +228,25 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
             #region UNITS
             var units = settings.AddChild(new NaviItem("Units", activationNormal));
             var pressure = units.AddChild(new NaviItem("Pressure", activationNormal));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.Pascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.HectoPascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.MilliBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PoundsPerSquareInch));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.PressureInPsia));
 
             var flow = units.AddChild(new NaviItem("Flow", activationNormal));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.LitersPerMinute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.LitersPerHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.FlowInLitersPerHour));
 
             var temperature = units.AddChild(new NaviItem("Temperature", activationNormal));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.DegreeCelsius));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.Kelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.Fahrenheit));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.TemperatureInFahrenheit));
 
             var absoluteHumidity = units.AddChild(new NaviItem("Absolute humidity", activationNormal));
-            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.GramsPerLiter));
-            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.GramsPerMeterCubic));
-            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.MilligramsPerMeterCubic));
+            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activationNormal, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             #endregion UNITS
 

@@ -1,4 +1,4 @@
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -61,14 +61,14 @@ namespace EldeTra.MVVM.Virtual.Type1
                 _owner.Data.Channels.Clear();
                 // Each mirrored channel reuses the source channel's key, which DoAdditionalWork
                 // relies on to write values under the same key.
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure1.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.Bar, UnitE.Torr));
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure2.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.Bar, UnitE.Torr));
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Temperature.Key, new OwnerInfo(_owner), CategoryE.Temperature, UnitE.DegC, UnitE.Torr));
+                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure1.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
+                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure2.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
+                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Temperature.Key, new OwnerInfo(_owner), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.PressureInTorr));
 
                 string addKey = "AdditionResult";
                 // Result channel is not physical and has no unit; the calculated value writes into
                 // it under this same key.
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(addKey, new OwnerInfo(_owner), CategoryE.NotPhysical, UnitE.unit, UnitE.unit));
+                _owner.Data.Channels.Add(new MBasicInstrumentChannel(addKey, new OwnerInfo(_owner), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor));
                 _owner.Data.AddCalculatedValue(new MVirtualType1CalculatedValue1(vm.Selected, addKey, _owner.Data));
 
                 // Refreshes the view's key list after the channel set has been rebuilt.

@@ -1,6 +1,5 @@
 using EldeTra.MVVM.Basic;
-using DRASATIX.WPF.Tools.Physics.Physics;
-using TelegramEntry;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using System.Linq.Expressions;
 using System.Windows.Controls;
 using NLog;
@@ -92,7 +91,7 @@ namespace EldeTra.MVVM.Virtual.Type1
         /// <summary>
         /// Reads both set points for the step but acts on neither, and always reports success.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>> setPoint, int index, EldeTra.MVVM.Profiler.Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>> setPoint, int index, EldeTra.MVVM.Profiler.Step step)
         {
             double setPoint1 = setPoint.GetDouble(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint1);
             double setPoint2 = setPoint.GetDouble(EldeTra.MVVM.Profiler.PropertyKeysE.V1SetPoint2);

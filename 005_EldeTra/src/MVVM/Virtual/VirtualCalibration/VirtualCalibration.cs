@@ -1,5 +1,4 @@
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instrument.InstrumentCalibration;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual;
 using EldeTra.DataView;
@@ -103,7 +102,7 @@ namespace EldeTra.MVVM.Virtual.VirtualCalibration
 
             // The Deviation channel must exist in Data before its calculated value is registered
             // under the same key, in kelvin.
-            Data.Channels.Add(new MBasicInstrumentChannel("Deviation", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.K, Physics.UnitE.K, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel("Deviation", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInKelvin, Physics.UnitE.TemperatureInKelvin, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             Data.AddCalculatedValue(new MVirtualCalibrationCalculatedValueDeviation(this, "Deviation"));
         }
 

@@ -1,7 +1,7 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
 {
@@ -42,11 +42,11 @@ namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
             string key = "Flow";
             // "Flow" is filled by CalculatedValue1, and "Flow@Std" by CalculatedValue2, which also
             // divides by 3.
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.Liter, UnitE.Liter, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.VolumeInLiters, UnitE.VolumeInLiters, false));
             Data.AddCalculatedValue(new MVirtualDeltaPFlowCalculatedValue1(this, key));
 
             key = "Flow@Std";
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.Liter, UnitE.Liter, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.VolumeInLiters, UnitE.VolumeInLiters, false));
             Data.AddCalculatedValue(new MVirtualDeltaPFlowCalculatedValue2(this, key));
 
         }

@@ -2,7 +2,7 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual.VirtualFlowReference;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
 {
@@ -41,11 +41,11 @@ namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
             string key = "Flow";
             // "Flow" is filled by CalculatedValue1, and "Flow@Std" by CalculatedValue2, which also
             // divides by 3.
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.Liter, UnitE.Liter, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.VolumeInLiters, UnitE.VolumeInLiters, false));
             Data.AddCalculatedValue(new MVirtualFlowReferenceCalculatedValue1(this, key));
 
             key = "Flow@Std";
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.Liter, UnitE.Liter, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Flow, UnitE.VolumeInLiters, UnitE.VolumeInLiters, false));
             Data.AddCalculatedValue(new MVirtualFlowReferenceCalculatedValue2(this, key));
 
         }

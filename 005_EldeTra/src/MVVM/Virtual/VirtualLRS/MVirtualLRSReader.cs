@@ -9,8 +9,6 @@ using NLog.Config;
 using NLog.Targets;
 using ServiceStack;
 using EldeTra.lib;
-using EldeTra.MVVM.Device.BrooksGF80_DLL;
-using EldeTra.MVVM.Device.MyPointMaster;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using Physics = DRASATIX.WPF.Tools.Physics.Physics;
 
@@ -55,7 +53,7 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
             AddChannel(Physics.CategoryE.Pressure, "Saturator Pressure abs.");
 
             // Saturator Pressure Correction
-            AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.mbar), 0);
+            AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.PressureInMilliBar), 0);
 
 
             // ---------------------------------------
@@ -70,19 +68,19 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
             // The integral channels above select the source instruments. These channels hold this
             // device's own copies of the values so the calculated value can read them from Data.
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Ambient Pressure
             key = "Ambient Pressure";
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Saturator Pressure
             key = "Saturator Pressure";
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Saturator Pressure corrected
@@ -90,13 +88,13 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
             // Output of DoAdditionalWork and input of CVrefFP. It has no source channel and is
             // written only by this reader.
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // ------------------- Outputs >
             key = CommonChannelKey.ReferenceFrostpoint.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Calculated Channels

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Threading;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Device.MyPointMaster;
 using EldeTra.instruments;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using DRASATIX.WPF.Tools.Physics;
@@ -88,47 +87,47 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS2
             String key;
 
             // ** Constants
-            AddConstantChannel(VirtualLRS2Key.HeadPressureDrop.ToString(),  Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.mbar),  0);
+            AddConstantChannel(VirtualLRS2Key.HeadPressureDrop.ToString(),  Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.PressureInMilliBar),  0);
             // Both pressure drops default to 0 mbar, so with no user input the corrected pressures
             // equal the uncorrected sums.
-            AddConstantChannel(VirtualLRS2Key.SaturatorPressureDrop.ToString(), Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.mbar), 0);
+            AddConstantChannel(VirtualLRS2Key.SaturatorPressureDrop.ToString(), Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.PressureInMilliBar), 0);
 
             // ------------------- Inputs >
            
             // Saturator Temperature 1
             key = VirtualLRS2Key.SaturatorTemperature1 .ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Saturator Temperature 2
             key = VirtualLRS2Key.SaturatorTemperature2.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Ambient Pressure
             key = VirtualLRS2Key.AmbientPressureAbsolute .ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Saturator Pressure
             key = VirtualLRS2Key.SaturatorPressureRelative.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Frostpoint UUT display
             key = VirtualLRS2Key.UUTDisplayFP.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // PRT 2
             key = VirtualLRS2Key.UUTPRT2.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
@@ -139,43 +138,43 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS2
             // The constants are also exposed as channels so their values are stored alongside the
             // measurements.
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             key = VirtualLRS2Key.SaturatorPressureDrop.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-                                                               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+                                                               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // The corrected channels are written by DoAdditionalWork and read by CVFPcalc.
             // Renaming a key requires changing both.
             key = VirtualLRS2Key.SaturatorTemperatureCorrected.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             // Saturator Pressure corrected
             key = VirtualLRS2Key.SaturatorPressureCorrected.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
             // Absolutdruck im Kopf korrigiert
             key = VirtualLRS2Key.HeadPressureUUTCorrected.ToString();
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure,
-               Physics.UnitE.mbar, Physics.UnitE.mbar, false, "", 1.0,
+               Physics.UnitE.PressureInMilliBar, Physics.UnitE.PressureInMilliBar, false, "", 1.0,
                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
             key = KeyReferenceFrostPoint;
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             key = KeyReferenceDewPoint ;
             this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature,
-                                                               Physics.UnitE.degC, Physics.UnitE.degC, false, "", 1.0,
+                                                               Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1.0,
                                                                MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 

@@ -1,7 +1,7 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualPPT
 {
@@ -41,11 +41,11 @@ namespace EldeTra.MVVM.Virtual.VirtualPPT
             string key = "AdditionResult";
             // Dimensionless output. Its key ties it to the calculated value registered on the next
             // line.
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Number, UnitE.OneOne, UnitE.OneOne, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
             Data.AddCalculatedValue(new MVirtualPPTCalculatedValue1(this, key));
 
             key = "AverageResult";
-            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Number, UnitE.OneOne, UnitE.OneOne, false));
+            Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
             Data.AddCalculatedValue(new MVirtualPPTCalculatedValue2(this, key));
 
         }

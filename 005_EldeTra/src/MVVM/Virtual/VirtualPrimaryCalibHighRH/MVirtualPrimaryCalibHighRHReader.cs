@@ -3,49 +3,27 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using Ivi.Visa;
-using DRASATIX.PCL.Tools.RingBuffers;
 using EldeTra.instruments;
-using DRASATIX.PCL.Tools.TerminalIO;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
-using DRASATIX.WPF.Tools.Controls.Window;
 using PCLTools;
-using PCLTools.Expressions;
 using EldeTra.MVVM.VirtualPrimaryCalibHighRH;
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
-using EldeTra.MVVM.Instruments.PrimaryCalib.Statics.Test;
-using EldeTra.MVVM.Instruments.TS2500;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;
 using EldeTra.Core;
-using NovaxWrapper;
-using EldeTra.MVVM.ADW;
-using EldeTra.instruments.PrimaryCalibLowRH.statics;
-using EldeTra.MVVM.Profiler.DataStatistics;
-using EldeTra.instruments.SAM.statics;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Custom.Instrument;
 using EldeTra.DataView;
-using EldeTra.MVVM.Instruments._Shared.Scripting.AdvancedScripting;
-using EldeTra.MVVM.Instruments._Shared.Scripting.SimpleScripting;
-using EldeTra.MVVM.Instruments.SAM;
-using EldeTra.TS2500.statics;
 using NationalInstruments.Visa;
 using DRASATIX.WPF.Tools.Converters;
-using EldeTra.MVVM.Basic.Compensation;
 using System.Windows.Controls;
-using EldeTra.MVVM.Instruments.SAM.Videa;
-using EldeTra.MVVM.Instruments.PaperbagAsm;
 using System.Data;
-using EldeTra.MVVM.Profiler.GasMixture;
 using EldeTra.MVVM.Instruments.BrooksGF80;
-using EldeTra.MVVM.Instruments.CommonAdjustmentApp;
-using EldeTra.instruments.PrimaryCalibLowRH.statics.PrimaryCalibLowRHTestProfiles;
 using System.Linq;
 using System.Windows;
 using ScriptNRunLib;
@@ -199,7 +177,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             AddChannel(Physics.CategoryE.Pressure, "Sat Pressure rel.");
             // A pressure correction in Pa, added to ambient plus relative saturator pressure. It
             // defaults to 0.
-            AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.Pa), 0.0);
+            AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.PressureInPascal), 0.0);
             AddChannel(Physics.CategoryE.Pressure, "Sat Outlet Pressure rel.");
             // A dimensionless factor that multiplies the relative outlet pressure when head
             // pressure is computed. It defaults to 0, which makes head pressure equal to ambient
@@ -209,72 +187,72 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             AddChannel(Physics.CategoryE.Temperature, CommonChannelKey.UUT2ndPRT.ToString());
 
             string strKey = "Saturator Temperature";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             strKey = "Saturator Pressure";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             strKey = "Outlet Pressure";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             strKey = "Head Pressure";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
             strKey = "UUT Deviation";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             // CVxyz is attached to the channel key just added, with argument 1. The next call uses
             // argument 2.
             Data.AddCalculatedValue(new CVxyz(this, strKey, 1));
 
             strKey = "UUT Deviation 2";
-            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
+            Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             Data.AddCalculatedValue(new CVxyz(this, strKey, 2));
 
             strKey = "ReferenceTemperature";
-            MBasicInstrumentChannel channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            MBasicInstrumentChannel channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             // The same channel object is both stored in Data and registered as a selectable
             // reference, so both views share one value.
             AddChannel(Physics.CategoryE.Temperature, "ReferenceTemperature", channel);
 
             strKey = "G1PPreSatTemperature";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             // The title given here must match the string searched in DoAdditionalWork.
             AddSetPtChannel(Physics.CategoryE.Temperature, "G1P presaturation temperature", channel);
 
             strKey = "G1PPreSatTemperatureOffset";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddConstantChannel("G1P presaturator offset", "", 0);
 
             strKey = "HeatController1";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddSetPtChannel(Physics.CategoryE.Temperature, "Heat controller 1", channel);
 
             strKey = "HeatController1Offset";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddConstantChannel("Heat controller 1 offset", "", 0);
 
             strKey = "HeatController2";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddSetPtChannel(Physics.CategoryE.Temperature, "Heat controller 2", channel);
 
             strKey = "HeatController2Offset";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddConstantChannel("Heat controller 2 offset", "", 0);
 
             strKey = "HeatController3";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddSetPtChannel(Physics.CategoryE.Temperature, "Heat controller 3", channel);
 
             strKey = "HeatController3Offset";
-            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.C, Physics.UnitE.C, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
+            channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
             AddConstantChannel("Heat controller 3 offset", "", 0);
 
@@ -788,7 +766,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         /// <summary>
         /// Reads the step's Status and always returns true. No setpoint is sent from here.
         /// </summary>
-        public override bool Profiler_NotificationReceived(PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
+        public override bool Profiler_NotificationReceived(lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint, int index, Step step)
         {
             List<Enum> newKeys = new List<Enum>
             {
@@ -849,27 +827,27 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
                 TreeNode<NaviItemBase> node3_1 = node3.AddChild(new NaviItem("Units", sh));
                 {
                     TreeNode<NaviItemBase> node3_1_1 = node3_1.AddChild(new NaviItem("Pressure", sh));
-                    node3_1_1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.Pa));
-                    node3_1_1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.hPa));
-                    node3_1_1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.mBar));
-                    node3_1_1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.Bar));
-                    node3_1_1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PSI));
+                    node3_1_1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInPascal));
+                    node3_1_1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInHectoPascal));
+                    node3_1_1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInMilliBar));
+                    node3_1_1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInBar));
+                    node3_1_1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInPsia));
 
                     TreeNode<NaviItemBase> node3_1_2 = node3_1.AddChild(new NaviItem("Flow", sh));
-                    node3_1_2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.lpm));
-                    node3_1_2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.lph));
+                    node3_1_2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.FlowInLitersPerMinute));
+                    node3_1_2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.FlowInLitersPerHour));
 
                     TreeNode<NaviItemBase> node3_1_3 = node3_1.AddChild(new NaviItem("Temperature", sh));
-                    node3_1_3.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.C));
-                    node3_1_3.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.K));
-                    node3_1_3.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.F));
+                    node3_1_3.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInCelsius));
+                    node3_1_3.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInKelvin));
+                    node3_1_3.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInFahrenheit));
 
                     TreeNode<NaviItemBase> node3_1_4 = node3_1.AddChild(new NaviItem("Absolute humidity", sh));
                     // The labels and units do not line up one to one: "g/L" maps to g_m3 and
                     // "g/m3" to g_m3des.
-                    node3_1_4.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.g_m3));
-                    node3_1_4.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.g_m3des));
-                    node3_1_4.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.mg_m3));
+                    node3_1_4.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                    node3_1_4.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                    node3_1_4.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                 }
 
                 TreeNode<NaviItemBase> node3_2 = node3.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? sh : allMenus));

@@ -113,7 +113,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                             // An unknown unit still creates the constant, but without unit or
                             // category.
                             AddConstantChannel(lineTokens[1], "", 0.0);
-                            Data.Channels.Add(new MBasicInstrumentChannel(lineTokens[1], new OwnerInfo(this), Physics.CategoryE.None, Physics.UnitE.None, Physics.UnitE.None, false));
+                            Data.Channels.Add(new MBasicInstrumentChannel(lineTokens[1], new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false));
                         }
                     }
 
@@ -141,7 +141,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                                 // An input whose unit does not parse turns into a unitless
                                 // constant channel rather than a measured one.
                                 AddConstantChannel(lineTokens[1], "", 0.0);
-                                Data.Channels.Add(new MBasicInstrumentChannel(lineTokens[1], new OwnerInfo(this), Physics.CategoryE.None, Physics.UnitE.None, Physics.UnitE.None, false));
+                                Data.Channels.Add(new MBasicInstrumentChannel(lineTokens[1], new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false));
                             }
                         }
 
@@ -170,10 +170,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 // Without a script the instrument still gets five inputs, five constants and one
                 // result, so it stays usable.
                 AddChannel(Physics.CategoryE.Temperature, "Channel 1");
-                AddChannel(Physics.CategoryE.Humidity, "Channel 2");
+                AddChannel(Physics.CategoryE.Dimensionless, "Channel 2");
                 AddChannel(Physics.CategoryE.Pressure, "Channel 3");
                 AddChannel(Physics.CategoryE.Flow, "Channel 4");
-                AddChannel(Physics.CategoryE.None, "Channel 5");
+                AddChannel(Physics.CategoryE.Dimensionless, "Channel 5");
 
                 AddConstantChannel("Constant 1", "", 0.0);
                 AddConstantChannel("Constant 2", "", 0.0);
@@ -182,7 +182,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 AddConstantChannel("Constant 5", "", 0.0);
 
                 // This is the value loaded into the result channel and will be displayed there
-                Data.Channels.Add(new MBasicInstrumentChannel("Result", new OwnerInfo(this), Physics.CategoryE.None, Physics.UnitE.None, Physics.UnitE.None, false));
+                Data.Channels.Add(new MBasicInstrumentChannel("Result", new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false));
 
                 // Add a virtual channel for the deviation of the result
                 Data.AddCalculatedValue(new MVirtualPythonCalculatedValueDeviation(this, "Result"));
@@ -276,30 +276,30 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 {
                     {
                         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviDisplayUnitsPressure = naviDisplayUnits.AddChild(new NaviItem("Pressure"));
-                        naviDisplayUnitsPressure.AddChild(new NaviItem("Pa", Reason.OnUnitChanged, normalAccess, Physics.UnitE.Pa));
-                        naviDisplayUnitsPressure.AddChild(new NaviItem("hPa", Reason.OnUnitChanged, normalAccess, Physics.UnitE.hPa));
-                        naviDisplayUnitsPressure.AddChild(new NaviItem("mBar", Reason.OnUnitChanged, normalAccess, Physics.UnitE.mBar));
-                        naviDisplayUnitsPressure.AddChild(new NaviItem("Bar", Reason.OnUnitChanged, normalAccess, Physics.UnitE.Bar));
-                        naviDisplayUnitsPressure.AddChild(new NaviItem("PSI", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PSI));
+                        naviDisplayUnitsPressure.AddChild(new NaviItem("Pa", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PressureInPascal));
+                        naviDisplayUnitsPressure.AddChild(new NaviItem("hPa", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PressureInHectoPascal));
+                        naviDisplayUnitsPressure.AddChild(new NaviItem("mBar", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PressureInMilliBar));
+                        naviDisplayUnitsPressure.AddChild(new NaviItem("Bar", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PressureInBar));
+                        naviDisplayUnitsPressure.AddChild(new NaviItem("PSI", Reason.OnUnitChanged, normalAccess, Physics.UnitE.PressureInPsia));
                     }
                     {
                         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviDisplayUnitsFlow = naviDisplayUnits.AddChild(new NaviItem("Flow"));
-                        naviDisplayUnitsFlow.AddChild(new NaviItem("L/Min", Reason.OnUnitChanged, normalAccess, Physics.UnitE.lpmn));
-                        naviDisplayUnitsFlow.AddChild(new NaviItem("L/Hour", Reason.OnUnitChanged, normalAccess, Physics.UnitE.lph));
+                        naviDisplayUnitsFlow.AddChild(new NaviItem("L/Min", Reason.OnUnitChanged, normalAccess, Physics.UnitE.FlowInLitersPerMinute));
+                        naviDisplayUnitsFlow.AddChild(new NaviItem("L/Hour", Reason.OnUnitChanged, normalAccess, Physics.UnitE.FlowInLitersPerHour));
                     }
                     {
                         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviDisplayUnitsTemperature = naviDisplayUnits.AddChild(new NaviItem("Temperature"));
-                        naviDisplayUnitsTemperature.AddChild(new NaviItem("°C", Reason.OnUnitChanged, normalAccess, Physics.UnitE.DegC));
-                        naviDisplayUnitsTemperature.AddChild(new NaviItem("K", Reason.OnUnitChanged, normalAccess, Physics.UnitE.K));
-                        naviDisplayUnitsTemperature.AddChild(new NaviItem("F", Reason.OnUnitChanged, normalAccess, Physics.UnitE.DegF));
+                        naviDisplayUnitsTemperature.AddChild(new NaviItem("°C", Reason.OnUnitChanged, normalAccess, Physics.UnitE.TemperatureInCelsius));
+                        naviDisplayUnitsTemperature.AddChild(new NaviItem("K", Reason.OnUnitChanged, normalAccess, Physics.UnitE.TemperatureInKelvin));
+                        naviDisplayUnitsTemperature.AddChild(new NaviItem("F", Reason.OnUnitChanged, normalAccess, Physics.UnitE.TemperatureInFahrenheit));
                     }
                     {
                         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviDisplayUnitsAbsHumidity = naviDisplayUnits.AddChild(new NaviItem("Absolute humidity"));
-                        // The label "g/L" maps to UnitE.gm3gm, not UnitE.gm3. The menu text and
+                        // The label "g/L" maps to UnitE.AbsHumidityInGrammPerMeters3, not UnitE.AbsHumidityInGrammPerMeters3. The menu text and
                         // the enum value must be kept together if either changes.
-                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/L", Reason.OnUnitChanged, normalAccess, Physics.UnitE.gm3gm));
-                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.gm3));
-                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("mg/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.mgm3));
+                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/L", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("mg/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                     }
                 }
 

@@ -38,7 +38,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 			this.AddChannel(Physics.CategoryE.Pressure, key);
 			// The correction and the head ratio are constants that default to 0, so until
 			// configured the head pressure equals ambient.
-			this.AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.hPaabs), 0);
+			this.AddConstantChannel("Sat Pressure Correction", Physics.UnitMan.Instance.GetUnitString(Physics.UnitE.PressureInHectoPascal), 0);
 			key = "Sat Outlet Pressure rel.";
 			this.AddChannel(Physics.CategoryE.Pressure, key);
 			this.AddConstantChannel("Head P / Sat Outlet", "", 0);
@@ -48,26 +48,26 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 			// The input channel keys are reused as output channel keys in Data, so "Saturator
 			// Temperature" exists both as a link and as a published value.
 			key = "Saturator Temperature";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
 			key = "Saturator Pressure";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.hPaabs, Physics.UnitE.hPaabs));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInHectoPascal, Physics.UnitE.PressureInHectoPascal));
 			key = "Outlet Pressure";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.hPaabs, Physics.UnitE.hPaabs));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInHectoPascal, Physics.UnitE.PressureInHectoPascal));
 			key = "Head Pressure";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.hPaabs, Physics.UnitE.hPaabs));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInHectoPascal, Physics.UnitE.PressureInHectoPascal));
 			key = CommonChannelKey.ReferenceDewpoint.ToString();
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
 			// key is reused, so each calculated value is registered under the name of the channel
 			// just added.
 			this.Data.AddCalculatedValue(new CVrefDP(this, key, false));
 			key = CommonChannelKey.ReferenceFrostpoint.ToString();
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
 			this.Data.AddCalculatedValue(new CVrefDP(this, key, true));
 			key = "UUT Deviation";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
 			this.Data.AddCalculatedValue(new CVdevDP(this, key, 1));
 			key = "UUT Deviation 2";
-			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.Celsius, Physics.UnitE.Celsius));
+			this.Data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius));
 			this.Data.AddCalculatedValue(new CVdevDP(this, key, 2));
 
 		}

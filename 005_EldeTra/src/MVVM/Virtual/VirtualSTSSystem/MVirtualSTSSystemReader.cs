@@ -7,7 +7,6 @@ using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.ProfilerNew;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Scripting;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
@@ -153,115 +152,115 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 		public MVirtualSTSSystemReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(iosp, data, debugMode)
         {
             // Register channel(s)
-			var channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefAmbientPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa);
+			var channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefAmbientPressure.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.RefAmbientPressure, "Ambient Pressure", null);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefSatPressureRelative.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefSatPressureRelative.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.RefSatPressureRelative, "Sat Pressure rel.", null);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefSatOutletPressureRelative.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.RefSatOutletPressureRelative.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.RefSatOutletPressureRelative, "Sat Outlet Pressure rel.", null);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PUse2Pressure.ToString(), new OwnerInfo(this), Physics.CategoryE.PressureSmall, Physics.UnitE.None, Physics.UnitE.None);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PUse2Pressure.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor);
 			Data.Channels.Add(channel);
-			AddChannel(Physics.CategoryE.PressureSmall, VirtualSTSSystemKey.G1PUse2Pressure, "G1P use 2 pressure", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PUse2PressureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.PressureSmall, Physics.UnitE.None, Physics.UnitE.None);
+			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.G1PUse2Pressure, "G1P use 2 pressure", channel);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PUse2PressureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor);
 			Data.Channels.Add(channel);
-			AddSetPtChannel(Physics.CategoryE.PressureSmall, VirtualSTSSystemKey.G1PUse2PressureSetPt, "G1P use 2 pressure", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualPreSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			AddSetPtChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.G1PUse2PressureSetPt, "G1P use 2 pressure", channel);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualPreSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.G1PActualPreSatTemp, "G1P presat temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtPreSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtPreSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.G1PSetPtPreSatTemp, "G1P presat temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtPreSatTempOffset.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtPreSatTempOffset.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.G1PSetPtPreSatTempOffset, "G1P presat temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.FlowBig, Physics.UnitE.LMin, Physics.UnitE.LMin);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute);
 			Data.Channels.Add(channel);
-			AddChannel(Physics.CategoryE.FlowBig, VirtualSTSSystemKey.G1PActualFlow, "G1P flow", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.FlowBig, Physics.UnitE.LMin, Physics.UnitE.LMin);
+			AddChannel(Physics.CategoryE.Flow, VirtualSTSSystemKey.G1PActualFlow, "G1P flow", channel);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtFlow.ToString(), new OwnerInfo(this), Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute, Physics.UnitE.FlowInLitersPerMinute);
 			Data.Channels.Add(channel);
-			AddSetPtChannel(Physics.CategoryE.FlowBig, VirtualSTSSystemKey.G1PSetPtFlow, "G1P flow", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			AddSetPtChannel(Physics.CategoryE.Flow, VirtualSTSSystemKey.G1PSetPtFlow, "G1P flow", channel);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.G1PActualFrostPoint, "G1P frostpoint", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtFrostPoint.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.G1PSetPtFrostPoint, "G1P frostpoint", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PActualSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.G1PActualSatPress, "G1P sat press", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.Pa, Physics.UnitE.Pa);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.G1PSetPtSatPress.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Pressure, VirtualSTSSystemKey.G1PSetPtSatPress, "G1P sat press setpoint", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.BathActualSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.BathActualSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.BathActualSatTemp, "Bath sat temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.BathSetPtSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.BathSetPtSatTemp.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.BathSetPtSatTemp, "Bath sat temp", null);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl1Temperature, "Heat controller 1 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl1TemperatureSetPt, "Heat controller 1 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl1TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl1TemperatureOffsetSetPt, "Heat controller 1 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl2Temperature, "Heat controller 2 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl2TemperatureSetPt, "Heat controller 2 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl2TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl2TemperatureOffsetSetPt, "Heat controller 2 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl3Temperature, "Heat controller 3 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl3TemperatureSetPt, "Heat controller 3 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl3TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl3TemperatureOffsetSetPt, "Heat controller 3 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl4Temperature, "Heat controller 4 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl4TemperatureSetPt, "Heat controller 4 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl4TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl4TemperatureOffsetSetPt, "Heat controller 4 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl5Temperature, "Heat controller 5 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl5TemperatureSetPt, "Heat controller 5 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl5TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl5TemperatureOffsetSetPt, "Heat controller 5 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6Temperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl6Temperature, "Heat controller 6 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6TemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HeatCtrl6TemperatureSetPt, "Heat controller 6 temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HeatCtrl6TemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HeatCtrl6TemperatureOffsetSetPt, "Heat controller 6 temp offset", "", 0);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperature.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HB1HeatersTemperature, "HB1 heaters temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperatureSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddSetPtChannel(Physics.CategoryE.Temperature, VirtualSTSSystemKey.HB1HeatersTemperatureSetPt, "HB1 heaters temp", channel);
-			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.DegreesCelsius, Physics.UnitE.DegreesCelsius);
+			channel = new MBasicInstrumentChannel(VirtualSTSSystemKey.HB1HeatersTemperatureOffsetSetPt.ToString(), new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 			Data.Channels.Add(channel);
 			AddConstantChannel(VirtualSTSSystemKey.HB1HeatersTemperatureOffsetSetPt, "HB1 heaters temp offset", "", 0);
 
@@ -1263,15 +1262,15 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 						case VirtualSTSSystemModes.ControlModeSP:
 							// Saturation pressure values in the profile are taken as Pa; dew and
 							// frost point values as °C.
-							SendSetPt(VirtualSTSSystemKey.G1PSetPtSatPress, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.Pa));
+							SendSetPt(VirtualSTSSystemKey.G1PSetPtSatPress, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.PressureInPascal));
 							break;
 
 						case VirtualSTSSystemModes.ControlModeDP:
-							SendSetPt(VirtualSTSSystemKey.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.DegreesCelsius));
+							SendSetPt(VirtualSTSSystemKey.SetPtDewPoint, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.TemperatureInCelsius));
 							break;
 
 						case VirtualSTSSystemModes.ControlModeFP:
-							SendSetPt(VirtualSTSSystemKey.G1PSetPtFrostPoint, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.DegreesCelsius));
+							SendSetPt(VirtualSTSSystemKey.G1PSetPtFrostPoint, Physics.UnitMan.Instance.ToSI(val, Physics.UnitE.TemperatureInCelsius));
 							break;
 					}
 				}
@@ -1318,25 +1317,25 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
             var unitsTreeNode = settingsTreeNode.AddChild(new NaviItem("Units", itemAtl));
 
             var pressureTreeNode = unitsTreeNode.AddChild(new NaviItem("Pressure", itemAtl));
-            pressureTreeNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa));
-            pressureTreeNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.hPa));
-            pressureTreeNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.mBar));
-            pressureTreeNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Bar));
-            pressureTreeNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PSI));
+            pressureTreeNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+            pressureTreeNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInHectoPascal));
+            pressureTreeNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInMilliBar));
+            pressureTreeNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
+            pressureTreeNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPsia));
 
             var flowTreeNode = unitsTreeNode.AddChild(new NaviItem("Flow", itemAtl));
-            flowTreeNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.LMin));
-            flowTreeNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.LHour));
+            flowTreeNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
+            flowTreeNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerHour));
 
             var temperatureTreeNode = unitsTreeNode.AddChild(new NaviItem("Temperature", itemAtl));
-            temperatureTreeNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DegreesCelsius));
-            temperatureTreeNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Kelvin));
-            temperatureTreeNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Fahrenheit));
+            temperatureTreeNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+            temperatureTreeNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInKelvin));
+            temperatureTreeNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInFahrenheit));
 
             var humTreeNode = unitsTreeNode.AddChild(new NaviItem("Absolute humidity", itemAtl));
-            humTreeNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.GramPerLiter));
-            humTreeNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.GramPerCubicMeter));
-			humTreeNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.MgPerCubicMeter));
+            humTreeNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humTreeNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+			humTreeNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, itemAtl, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 			// Language
 			var langTreeNode = settingsTreeNode.AddChild(new NaviItem("Language", EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? itemAtl : itemBetaTl));

@@ -2,15 +2,11 @@ using System;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using Gecko4ScriptNRun;
 using EldeTra.MVVM.MiniTerm;
 using MathNet.Numerics.LinearAlgebra;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Plugin;
 using NLog;
 using ScriptNRunLib.EditAndPlay;
-using ScriptNRunLib.EditAndPlay.Mathematics;
-using ScriptNRunLib.Properties;
 using EldeTra.MVVM;
 
 

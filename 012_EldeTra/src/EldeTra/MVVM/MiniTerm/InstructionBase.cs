@@ -6,9 +6,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
-using EldeTra.MVVM.ViewModel;
 using ScriptNRunLib.MiniTerm.NotepadPlus;
-using static VMMiniTerm;
+using static EldeTra.MVVM.MiniTerm.VMMiniTerm;
 
 namespace EldeTra.MVVM.MiniTerm
 {

@@ -1,10 +1,8 @@
-using MarkupConverter;
 using ScriptNRunLib.MiniTerm.NotepadPlus;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using ViewModelBaseLib;
 
 namespace EldeTra.MVVM.MiniTerm
 {

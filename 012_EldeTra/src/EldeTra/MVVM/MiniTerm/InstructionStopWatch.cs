@@ -1,8 +1,6 @@
-using MarkupConverter;
 using ScriptNRunLib.MiniTerm.NotepadPlus;
 using System;
 using System.Collections.Generic;
-using ViewModelBaseLib;
 
 namespace EldeTra.MVVM.MiniTerm
 {

@@ -11,9 +11,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using EldeTra.MVVM.Instruments._Shared.MiniTerm; //VMiniTerm
-using EldeTra.MVVM.Instruments._Shared.MiniTerm.Debugging; //VMiniTermVariableDebug
-using ExpressionEvaluator.Parser;
-using ExpressionEvaluator.VariableStore;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Globalization; //CultureInfo

@@ -1,4 +1,3 @@
-using BrooksGF80Communication;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.lib;
@@ -260,21 +259,21 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             //setup internal channels
             MBasicInstrumentChannel channel = new MBasicInstrumentChannel(instruments.BrooksGF80Key.FlowRate.ToString(),
                                                                           new OwnerInfo(this),
-                                                                          Physics.CategoryE.Flow_mass,
-                                                                          UnitE.l_min,
-                                                                          UnitE.l_min);
+                                                                          Physics.CategoryE.Flow,
+                                                                          UnitE.FlowInLitersPerMinute,
+                                                                          UnitE.FlowInLitersPerMinute);
             Data.Channels.Add(channel);
             channel = new MBasicInstrumentChannel(instruments.BrooksGF80Key.Temperature.ToString(),
                                                   new OwnerInfo(this),
                                                   Physics.CategoryE.Temperature,
-                                                  UnitE.degC,
-                                                  UnitE.degC);
+                                                  UnitE.TemperatureInCelsius,
+                                                  UnitE.TemperatureInCelsius);
             Data.Channels.Add(channel);
             channel = new MBasicInstrumentChannel(instruments.BrooksGF80Key.SetPtFlow.ToString(),
                                                   new OwnerInfo(this),
-                                                  Physics.CategoryE.Flow_mass,
-                                                  UnitE.l_min,
-                                                  UnitE.l_min);
+                                                  Physics.CategoryE.Flow,
+                                                  UnitE.FlowInLitersPerMinute,
+                                                  UnitE.FlowInLitersPerMinute);
             Data.Channels.Add(channel);
         }
 
@@ -487,7 +486,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
         }
 
         public override bool Profiler_NotificationReceived(
-            PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint,
+            lib.PropertyCollection.Record<PropertyWithLanguage<PropertyKeysE>> setPoint,
             int index,
             Step step)
         {
@@ -506,7 +505,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             {
                 // The step's Temperature value is taken as °C, converted to SI, and used as the
                 // flow set point.
-                FlowSetPt = Physics.UnitMan.Instance.ToSI((double)profilerItems[PropertyKeysE.Temperature].Value, Physics.UnitE.degC);
+                FlowSetPt = Physics.UnitMan.Instance.ToSI((double)profilerItems[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius);
                 ExecuteCommand(BrooksGF80Commands.SetFlow);
                 // Runs a full cycle immediately so that channels reflect the new set point without
                 // waiting for the timer.
@@ -563,28 +562,28 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             //units of pressure
             TreeNode<NaviItemBase> unitPressure = unit.AddChild(new NaviItem("Pressure", envActivation));
             // Unit items carry the target UnitE as payload for the OnUnitChanged handler.
-            unitPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.Pa));
-            unitPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.hPa));
-            unitPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.mBar));
-            unitPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.Bar));
-            unitPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PSI));
+            unitPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PressureInPascal));
+            unitPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PressureInHectoPascal));
+            unitPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PressureInMilliBar));
+            unitPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PressureInBar));
+            unitPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.PressureInPsia));
 
             //units of flow
             TreeNode<NaviItemBase> unitFlow = unit.AddChild(new NaviItem("Flow", envActivation));
-            unitFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.l_min));
-            unitFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.l_hour));
+            unitFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.FlowInLitersPerMinute));
+            unitFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.FlowInLitersPerHour));
 
             //units of temperature
             TreeNode<NaviItemBase> unitTemperature = unit.AddChild(new NaviItem("Temperature", envActivation));
-            unitTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.degC));
-            unitTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.K));
-            unitTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.F));
+            unitTemperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.TemperatureInCelsius));
+            unitTemperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.TemperatureInKelvin));
+            unitTemperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.TemperatureInFahrenheit));
 
             //units of absolute humidity
             TreeNode<NaviItemBase> unitAbsHum = unit.AddChild(new NaviItem("Absolute humidity", envActivation));
-            unitAbsHum.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AH_g_l));
-            unitAbsHum.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AH_g_m3));
-            unitAbsHum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AH_mg_m3));
+            unitAbsHum.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AbsHumidityInGrammPerLiter));
+            unitAbsHum.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AbsHumidityInGrammPerMeters3));
+            unitAbsHum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, envActivation, UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             TreeNode<NaviItemBase> lang = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? envActivation : betaActivation));
             // The language name string is the payload passed to the OnLanguageChanged handler.

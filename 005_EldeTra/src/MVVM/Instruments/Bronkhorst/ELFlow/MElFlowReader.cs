@@ -4,13 +4,11 @@ using EldeTra.instruments;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.BronkhorstELFlow;
-using EldeTra.MVVM.Pelnedex;
 using EldeTra.MVVM.Instruments._Shared;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Instruments.Bronkhorst.ELFlow;
 using EldeTra.MVVM.Instruments.BronkhorstELFlow;
-using EldeTra.MVVM.Instruments.CalibrableInstrumentReadersControllers;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
@@ -346,9 +344,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                 MBasicInstrumentChannel ch = new MBasicInstrumentChannel(
                     BronkhorstELFlowKey.Measure.ToString(),
                     new OwnerInfo(this),
-                    Global.Physics.Physics.CategoryE.Analog01,
-                    Global.Physics.Physics.UnitE.Percent,
-                    Global.Physics.Physics.UnitE.Percent,
+                    Global.Physics.Physics.CategoryE.Dimensionless,
+                    Global.Physics.Physics.UnitE.DimensionlessInPercent,
+                    Global.Physics.Physics.UnitE.DimensionlessInPercent,
                     false
                 );
                 Data.Channels.Add(ch);
@@ -357,8 +355,8 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                     BronkhorstELFlowKey.FMeasure.ToString(),
                     new OwnerInfo(this),
                     Global.Physics.Physics.CategoryE.Flow,
-                    Global.Physics.Physics.UnitE.L_per_Min,
-                    Global.Physics.Physics.UnitE.L_per_Min,
+                    Global.Physics.Physics.UnitE.FlowInLitersPerMinute,
+                    Global.Physics.Physics.UnitE.FlowInLitersPerMinute,
                     false
                 );
                 Data.Channels.Add(ch);
@@ -367,8 +365,8 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                     BronkhorstELFlowKey.Temperature.ToString(),
                     new OwnerInfo(this),
                     Global.Physics.Physics.CategoryE.Temperature,
-                    Global.Physics.Physics.UnitE.Celsius,
-                    Global.Physics.Physics.UnitE.Celsius,
+                    Global.Physics.Physics.UnitE.TemperatureInCelsius,
+                    Global.Physics.Physics.UnitE.TemperatureInCelsius,
                     false
                 );
                 Data.Channels.Add(ch);
@@ -380,8 +378,8 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                     BronkhorstELFlowKey.SetPtFlow.ToString(),
                     new OwnerInfo(this),
                     Global.Physics.Physics.CategoryE.Flow,
-                    Global.Physics.Physics.UnitE.L_per_Min,
-                    Global.Physics.Physics.UnitE.L_per_Min,
+                    Global.Physics.Physics.UnitE.FlowInLitersPerMinute,
+                    Global.Physics.Physics.UnitE.FlowInLitersPerMinute,
                     false
                 );
                 Data.Channels.Add(ch);
@@ -582,7 +580,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
             {
                 // The profile step's Temperature property is used as the flow setpoint. Steps
                 // already Completed are ignored.
-                FlowSetPt = Global.Physics.Physics.UnitMan.Instance.ToSI((double)records[PropertyKeysE.Temperature].Value, Global.Physics.Physics.UnitE.Celsius);
+                FlowSetPt = Global.Physics.Physics.UnitMan.Instance.ToSI((double)records[PropertyKeysE.Temperature].Value, Global.Physics.Physics.UnitE.TemperatureInCelsius);
 
                 ExecuteCommand(BronkhorstElFlowCommands.SetFlow);
                 // Running a read cycle right away refreshes the channels with the new setpoint.
@@ -635,22 +633,22 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
 
             var unitsNavi = settingsNavi.AddChild(new NaviItem("Units", notVisible));
             var pressNavi = unitsNavi.AddChild(new NaviItem("Pressure", notVisible));
-            pressNavi.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Pa));
-            pressNavi.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.hPa));
-            pressNavi.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.mbar));
-            pressNavi.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Bar));
-            pressNavi.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.psi));
+            pressNavi.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.PressureInPascal));
+            pressNavi.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.PressureInHectoPascal));
+            pressNavi.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.PressureInMilliBar));
+            pressNavi.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.PressureInBar));
+            pressNavi.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.PressureInPsia));
             var flowNavi = unitsNavi.AddChild(new NaviItem("Flow", notVisible));
-            flowNavi.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.L_per_Min));
-            flowNavi.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.L_per_H));
+            flowNavi.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.FlowInLitersPerMinute));
+            flowNavi.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.FlowInLitersPerHour));
             var temperatureNavi = unitsNavi.AddChild(new NaviItem("Temperature", notVisible));
-            temperatureNavi.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Celsius));
-            temperatureNavi.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Kelvin));
-            temperatureNavi.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Fahrenheit));
+            temperatureNavi.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.TemperatureInCelsius));
+            temperatureNavi.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.TemperatureInKelvin));
+            temperatureNavi.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.TemperatureInFahrenheit));
             var absHumidityNavi = unitsNavi.AddChild(new NaviItem("Absolute humidity", notVisible));
-            absHumidityNavi.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.G_per_L));
-            absHumidityNavi.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.G_per_CubM));
-            absHumidityNavi.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.Mg_per_CubM));
+            absHumidityNavi.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absHumidityNavi.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absHumidityNavi.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, notVisible, Global.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var languageNavi = settingsNavi.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? notVisible : activationForUnitSettings));
             languageNavi.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, notVisible, "Development"));

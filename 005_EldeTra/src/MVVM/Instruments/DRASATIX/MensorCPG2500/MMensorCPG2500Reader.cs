@@ -130,24 +130,24 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.MensorCPG2500
             TreeNode<NaviItemBase> pressureUnit = unitsNode.AddChild(new NaviItem("Pressure", enabledActivationE));
             // The unit enum travels as the item's data, so one OnUnitChanged reason covers every
             // unit entry.
-            pressureUnit.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressurePa));
-            pressureUnit.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressurehPa));
-            pressureUnit.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressuremBar));
-            pressureUnit.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureBar));
-            pressureUnit.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressurePSI));
+            pressureUnit.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureInPascal));
+            pressureUnit.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureInHectoPascal));
+            pressureUnit.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureInMilliBar));
+            pressureUnit.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureInBar));
+            pressureUnit.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.PressureInPsia));
 
             TreeNode<NaviItemBase> flowUnit = unitsNode.AddChild(new NaviItem("Flow", enabledActivationE));
-            flowUnit.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.VolL_per_Min));
-            flowUnit.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.VolL_per_h));
+            flowUnit.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.FlowInLitersPerMinute));
+            flowUnit.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.FlowInLitersPerHour));
 
             TreeNode<NaviItemBase> temperatureUnit = unitsNode.AddChild(new NaviItem("Temperature", enabledActivationE));
-            temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.Celsius));
-            temperatureUnit.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.TemperatureK));
-            temperatureUnit.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.TemperatureF));
+            temperatureUnit.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.TemperatureInCelsius));
+            temperatureUnit.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.TemperatureInKelvin));
+            temperatureUnit.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.TemperatureInFahrenheit));
             TreeNode<NaviItemBase> massConcentration = unitsNode.AddChild(new NaviItem("Absolute humidity", enabledActivationE));
-            massConcentration.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.MassConcentration_g_per_L));
-            massConcentration.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.MassConcentration_g_per_m3));
-            massConcentration.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.MassConcentration_mg_per_m3));
+            massConcentration.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            massConcentration.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            massConcentration.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabledActivationE, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             TreeNode<NaviItemBase> languageNode = settingsNode.AddChild(
                 new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabledActivationE : fullMenuTree));

@@ -9,7 +9,6 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
-using EldeTra.MVVM.Instruments._Shared.SmartDevice;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.Login;
 using NLog;
@@ -386,34 +385,34 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          menuSetting.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, visible));
          var menuUnits = menuSetting.AddChild(new NaviItem("Units", disabled));
          var menuTemp = menuUnits.AddChild(new NaviItem("Temperature", enabled));
-         menuTemp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureC));
-         menuTemp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureK));
-         menuTemp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureF));
+         menuTemp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+         menuTemp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInKelvin));
+         menuTemp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInFahrenheit));
 
          var menuPress = menuUnits.AddChild(new NaviItem("Pressure", enabled));
-         menuPress.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.Pa_absolut));
-         menuPress.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.hPa_absolut));
-         menuPress.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.mBar_absolut));
-         menuPress.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.Bar_absolut));
-         menuPress.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PSI_absolut));
+         menuPress.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+         menuPress.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInHectoPascal));
+         menuPress.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInMilliBar));
+         menuPress.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
+         menuPress.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPsia));
 
          var menuFlow = menuUnits.AddChild(new NaviItem("Flow", enabled));
-         menuFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.LPerM));
-         menuFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.LPerH));
+         menuFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
+         menuFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerHour));
 
          var menuHumi = menuUnits.AddChild(new NaviItem("Absolute humidity", enabled));
-         menuHumi.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.gPerL));
-         menuHumi.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.gPerM3));
-         menuHumi.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.mgPerM3));
+         menuHumi.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
+         menuHumi.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+         menuHumi.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
          var menuCurrent = menuUnits.AddChild(new NaviItem("Current", enabled));
-         menuCurrent.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.uA));
-         menuCurrent.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.mA));
-         menuCurrent.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.A));
+         menuCurrent.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMicroAmperes));
+         menuCurrent.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes));
+         menuCurrent.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInAmperes));
 
          var menuVoltage = menuUnits.AddChild(new NaviItem("Voltage", enabled));
-         menuVoltage.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.mV));
-         menuVoltage.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.V));
+         menuVoltage.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInMilliVolts));
+         menuVoltage.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.VoltageInVolts));
 
          var menuLang = menuSetting.AddChild(new NaviItem("Language", disabled));
          menuLang.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Resources;
 using Process = System.Diagnostics.Process;
 using System.IO.Ports;
-using EldeTra.MVVM.SerialInfo;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Configuration;
 
@@ -110,7 +109,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
                 // OP_ReferenceType has already changed, so this unit belongs to the newly chosen
                 // Flow or Pressure channel.
                 Physics.UnitE unit = GetSetPointUnit();
-                if (OP_SetPointUnit != Physics.UnitE.None)
+                if (OP_SetPointUnit != Physics.UnitE.DimensionlessWithNoFactor)
                 {
                     Model.PresetStepMotor.PID.OP_SPUnit = unit;
                 }
@@ -156,7 +155,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
         /// </summary>
         private Physics.UnitE GetSetPointUnit()
         {
-            Physics.UnitE unit = Physics.UnitE.None;
+            Physics.UnitE unit = Physics.UnitE.DimensionlessWithNoFactor;
             if (Model.PresetStepMotor.OP_ReferenceType == PresetInstrumentStepMotor.ReferenceTypeE.Flow)
             {
                 MBasicInstrumentChannel channel = Model.GetChannel("Flow");
@@ -215,7 +214,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
             // Otherwise the unit already in the preset is kept, so a missing channel never resets
             // it to None.
             Physics.UnitE unit = GetSetPointUnit();
-            if (unit != Physics.UnitE.None)
+            if (unit != Physics.UnitE.DimensionlessWithNoFactor)
             {
                 OP_SetPointUnit = unit;
             }

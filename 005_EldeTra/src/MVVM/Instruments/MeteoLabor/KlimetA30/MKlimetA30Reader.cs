@@ -6,14 +6,10 @@ using EldeTra;
 using EldeTra.Core;
 using DRASATIX.WPF.Tools;
 using DRASATIX.WPF.Tools.Communication;
-using ExpEval = ExpressionEvaluator.ExpressionEvaluator;
-using ScriptLang;
-using PCLTools.Extensions;
 using PCLTools.Navigation;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Main;
 using EldeTra.instruments;
 
 using System.Text.RegularExpressions;
@@ -42,50 +38,50 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Pressure.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Pressure,
-                                                      unit: Physics.UnitE.PA,
-                                                      initialUnit: Physics.UnitE.PA,
+                                                      unit: Physics.UnitE.PressureInPascal,
+                                                      initialUnit: Physics.UnitE.PressureInPascal,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature1.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.C,
-                                                      initialUnit: Physics.UnitE.C,
+                                                      unit: Physics.UnitE.TemperatureInCelsius,
+                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature2.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.C,
-                                                      initialUnit: Physics.UnitE.C,
+                                                      unit: Physics.UnitE.TemperatureInCelsius,
+                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature3.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.C,
-                                                      initialUnit: Physics.UnitE.C,
+                                                      unit: Physics.UnitE.TemperatureInCelsius,
+                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature4.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.C,
-                                                      initialUnit: Physics.UnitE.C,
+                                                      unit: Physics.UnitE.TemperatureInCelsius,
+                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.DewPoint.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.C,
-                                                      initialUnit: Physics.UnitE.C,
+                                                      unit: Physics.UnitE.TemperatureInCelsius,
+                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
                                                       enabled: false));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.RH.ToString(),
                                                       new OwnerInfo(this),
-                                                      category: Physics.CategoryE.Humidity,
-                                                      unit: Physics.UnitE.PRC,
-                                                      initialUnit: Physics.UnitE.PRC,
+                                                      category: Physics.CategoryE.Dimensionless,
+                                                      unit: Physics.UnitE.DimensionlessInPercent,
+                                                      initialUnit: Physics.UnitE.DimensionlessInPercent,
                                                       enabled: false));
 
       // The context menu is attached before the port is reconfigured, so it exists even if the
@@ -194,24 +190,24 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
       settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, beta));
       var unit = settings.AddChild(new NaviItem("Units", Enabled));
       var pressure = unit.AddChild(new NaviItem("Pressure", Enabled));
-      pressure.AddChild(new NaviItem("Pa",         NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PA));
-      pressure.AddChild(new NaviItem("hPa",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.HPA));
-      pressure.AddChild(new NaviItem("mBar",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.MBAR));
-      pressure.AddChild(new NaviItem("Bar",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.BAR));
-      pressure.AddChild(new NaviItem("PSI",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PSI));
+      pressure.AddChild(new NaviItem("Pa",         NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PressureInPascal));
+      pressure.AddChild(new NaviItem("hPa",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PressureInHectoPascal));
+      pressure.AddChild(new NaviItem("mBar",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PressureInMilliBar));
+      pressure.AddChild(new NaviItem("Bar",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PressureInBar));
+      pressure.AddChild(new NaviItem("PSI",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.PressureInPsia));
       var flow = unit.AddChild(new NaviItem("Flow", Enabled));
-      flow.AddChild(new NaviItem("L/Min",          NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.L_PER_MIN));
-      flow.AddChild(new NaviItem("L/Hour",         NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.L_PER_HOUR));
+      flow.AddChild(new NaviItem("L/Min",          NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.FlowInLitersPerMinute));
+      flow.AddChild(new NaviItem("L/Hour",         NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.FlowInLitersPerHour));
       var temperature = unit.AddChild(new NaviItem("Temperature", Enabled));
-      temperature.AddChild(new NaviItem("°C",      NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.C));
-      temperature.AddChild(new NaviItem("K",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.K));
-      temperature.AddChild(new NaviItem("F",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.F));
+      temperature.AddChild(new NaviItem("°C",      NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.TemperatureInCelsius));
+      temperature.AddChild(new NaviItem("K",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.TemperatureInKelvin));
+      temperature.AddChild(new NaviItem("F",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.TemperatureInFahrenheit));
       // The absolute humidity units offered here apply to no channel this reader registers;
       // relative humidity stays in percent.
       var humidity = unit.AddChild(new NaviItem("Absolute humidity", Enabled));
-      humidity.AddChild(new NaviItem("g/L",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.G_PER_L));
-      humidity.AddChild(new NaviItem("g/m3",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.G_PER_M3));
-      humidity.AddChild(new NaviItem("mg/m3",      NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.MG_PER_M3));
+      humidity.AddChild(new NaviItem("g/L",        NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+      humidity.AddChild(new NaviItem("g/m3",       NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+      humidity.AddChild(new NaviItem("mg/m3",      NaviItem.ReasonE.OnUnitChanged, Enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
       // Each language entry carries its name as the payload passed with the OnLanguageChanged
       // reason.

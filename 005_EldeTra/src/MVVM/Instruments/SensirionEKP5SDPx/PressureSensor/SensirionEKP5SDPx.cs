@@ -35,9 +35,9 @@ namespace EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor
             _addresses.Add(0x00, new SensorInfo() { ChannelKeys = new List<SensirionEKP5SDPxKey>() { SensirionEKP5SDPxKey.DifferentialPressure, SensirionEKP5SDPxKey.Temperature }, Serial = "0000" });
 
             data.Channels.Add(new MBasicInstrumentChannel(_addresses[_address].ChannelKeys[0].ToString(), new OwnerInfo(this), 
-                Physics.CategoryE.Differential_Pressure, Physics.UnitE.PCU_kPa, Physics.UnitE.PCU_kPa, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+                Physics.CategoryE.Pressure, Physics.UnitE.PressureInKiloPascal, Physics.UnitE.PressureInKiloPascal, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(_addresses[_address].ChannelKeys[1].ToString(), new OwnerInfo(this),
-                Physics.CategoryE.Temperature, Physics.UnitE.PCU_Cel, Physics.UnitE.PCU_Cel, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
+                Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));

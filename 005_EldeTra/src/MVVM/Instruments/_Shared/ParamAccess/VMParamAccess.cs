@@ -1,5 +1,3 @@
-using EldeTra.Framework;
-using EldeTra.Helpers;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using System.ComponentModel;
@@ -42,7 +40,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess
             if(param is MParamWithSetPoint<double>)
             {
                 MParamWithSetPoint<double> p = (MParamWithSetPoint<double>)param;
-                VMValueSetter setter = new VMValueSetter(p.Label, p.SetPoint, Physics.UnitE.rhpercent, double.MinValue, double.MaxValue, false, "0.00");
+                VMValueSetter setter = new VMValueSetter(p.Label, p.SetPoint, Physics.UnitE.DimensionlessInPercent, double.MinValue, double.MaxValue, false, "0.00");
                 // Nothing is sent if the dialog is not confirmed or no serial port is attached.
                 if (VMValueSetter.ExecuteValueSetter(setter) && Model.Reader.SerialPort != null)
                 {

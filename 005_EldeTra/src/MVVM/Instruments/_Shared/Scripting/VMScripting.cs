@@ -116,7 +116,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
         private void OnCommandSelectConfig()
         {
             OpenFileDialog ofd = new OpenFileDialog();
-            ofd.InitialDirectory = DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\Script";
+            ofd.InitialDirectory = global::DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\Script";
             if (!Directory.Exists(ofd.InitialDirectory))
             {
                 Directory.CreateDirectory(ofd.InitialDirectory);
@@ -145,7 +145,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
         private void OnCommandSaveAsConfig()
         {
             SaveFileDialog sfd = new SaveFileDialog();
-            sfd.InitialDirectory = DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\Script";
+            sfd.InitialDirectory = global::DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\Script";
             if (!Directory.Exists(sfd.InitialDirectory))
             {
                 Directory.CreateDirectory(sfd.InitialDirectory);

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Physics;
-using DRASATIX.WPF.Tools.Controls.OkCancel;
 namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 {
     internal class MMBWT12mk2Reader : MMBWPF20Reader, MVVM.T12.IT12Reader, MVVM.T12.IT12Options, MVVM.T12.IT12ChannelConfig
@@ -252,9 +251,9 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                         MBasicInstrumentChannel = new MBasicInstrumentChannel(
                             key: rhKey,
                             owner: new OwnerInfo(this),
-                            categoryMasterSI: Physics.CategoryE.Relative_Humidity,
-                            unitSI: Physics.UnitE.Percent,
-                            unitDefault: Physics.UnitE.Percent,
+                            categoryMasterSI: Physics.CategoryE.Dimensionless,
+                            unitSI: Physics.UnitE.DimensionlessInPercent,
+                            unitDefault: Physics.UnitE.DimensionlessInPercent,
                             canTriggerMeasurementState: false,
                             communicationProtocolKey: "",
                             communicationFactor: 1,
@@ -289,8 +288,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     c => c.Key.Contains(key.ToString()));
                 if (referenceChannel == null)
                 {
-                    category = Physics.CategoryE.Thermodynamic_Temperature;
-                    unitSI = Physics.UnitE.DegC;
+                    category = Physics.CategoryE.Temperature;
+                    unitSI = Physics.UnitE.TemperatureInCelsius;
                     referenceChannel = new MBasicInstrumentChannel(
                         key: key.ToString(),
                         owner: new OwnerInfo(this),
@@ -312,7 +311,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     c => c.Key.Contains(key.ToString()));
                 if (referenceChannel == null)
                 {
-                    unitSI = Physics.UnitE.Pa;
+                    unitSI = Physics.UnitE.PressureInPascal;
                     category = Physics.CategoryE.Pressure;
                     referenceChannel = new MBasicInstrumentChannel(
                         key: key.ToString(),
@@ -918,34 +917,34 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> units = basic.AddChild(new NaviItem("Units", invisible));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", enabled));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.DegC));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.K));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.DegF));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", enabled));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.HPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.MBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> flow = units.AddChild(new NaviItem("Flow", enabled));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.LPerMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.LPerHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> humidity = units.AddChild(new NaviItem("Absolute humidity", enabled));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gPerL));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.gPerM3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mgPerM3));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> current = units.AddChild(new NaviItem("Current", enabled));
-            current.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.uA));
-            current.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mA));
-            current.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.A));
+            current.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMicroAmperes));
+            current.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMilliAmperes));
+            current.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInAmperes));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> voltage = units.AddChild(new NaviItem("Voltage", enabled));
-            voltage.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.mV));
-            voltage.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.V));
+            voltage.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInMilliVolts));
+            voltage.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInVolts));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> language = basic.AddChild(new NaviItem("Language", invisible));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));

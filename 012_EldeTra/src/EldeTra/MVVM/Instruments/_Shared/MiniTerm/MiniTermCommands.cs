@@ -44,7 +44,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
 
 		private static string GetDefaultPath()
 		{
-			string folder = DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\MiniTerm";
+			string folder = global::DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + @"\settings\MiniTerm";
 			string fileName = "MiniTermCommands.xml";
 			if (!Directory.Exists(folder))
 				Directory.CreateDirectory(folder);

@@ -39,7 +39,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             }
         }
 
-        public override ActionResult ExecuteConcrete(Basic.MBasicInstrumentReader reader)
+        public override ActionResult ExecuteConcrete(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = CanExecute(reader);
             if (Result.State == ActionResult.StateE.Error)
@@ -75,13 +75,13 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             return Result;
         }
 
-        public override ActionResult CanExecute(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CanExecute(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
             return Result;
         }
 
-        public override ActionResult CheckExecution(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CheckExecution(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
             return Result;

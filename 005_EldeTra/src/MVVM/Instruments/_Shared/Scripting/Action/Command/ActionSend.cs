@@ -19,7 +19,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             Config = config;
         }
 
-        public override ActionResult ExecuteConcrete(Basic.MBasicInstrumentReader reader)
+        public override ActionResult ExecuteConcrete(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = CanExecute(reader);
             if (Result.State == ActionResult.StateE.Error)
@@ -51,7 +51,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
         /// Rejects a null reader or a reader without a serial port before any send; reader is
         /// checked first because SerialPort would dereference it.
         /// </summary>
-        public override ActionResult CanExecute(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CanExecute(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
 
@@ -69,7 +69,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             return Result;
         }
 
-        public override ActionResult CheckExecution(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CheckExecution(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
             return Result;

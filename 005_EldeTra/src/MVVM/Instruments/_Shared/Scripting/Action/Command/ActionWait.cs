@@ -22,7 +22,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             Config = config;
         }
 
-        public override ActionResult ExecuteConcrete(Basic.MBasicInstrumentReader reader)
+        public override ActionResult ExecuteConcrete(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = CanExecute(reader);
             if (Result.State == ActionResult.StateE.Error)
@@ -64,13 +64,13 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             return Result;
         }
 
-        public override ActionResult CanExecute(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CanExecute(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
             return Result;
         }
 
-        public override ActionResult CheckExecution(Basic.MBasicInstrumentReader reader)
+        public override ActionResult CheckExecution(MVVM.Basic.MBasicInstrumentReader reader)
         {
             Result = new ActionResult(this, ActionResult.StateE.Success);
             return Result;

@@ -58,12 +58,12 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 
 		public ObservableCollection<Preset> Presets { get; set; } = new ObservableCollection<Preset>();
 
-		public DRASATIX.WPF.Tools.Command.RelayCommand SelectDirectoryCommand { get; set; }
+		public global::DRASATIX.WPF.Tools.Command.RelayCommand SelectDirectoryCommand { get; set; }
 
-		public DRASATIX.WPF.Tools.Command.RelayCommand OpenDirectoryCommand { get; set; }
+		public global::DRASATIX.WPF.Tools.Command.RelayCommand OpenDirectoryCommand { get; set; }
 
-		public DRASATIX.WPF.Tools.Command.RelayCommand GoCommand { get; set; }
-		public DRASATIX.WPF.Tools.Command.RelayCommand CancelTransferCommand { get; set; }
+		public global::DRASATIX.WPF.Tools.Command.RelayCommand GoCommand { get; set; }
+		public global::DRASATIX.WPF.Tools.Command.RelayCommand CancelTransferCommand { get; set; }
 
 		private Preset _selectedPreset;
 		public Preset SelectedPreset
@@ -240,7 +240,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 
 		private void ExecuteOpenDirectory()
 		{
-			DRASATIX.WPF.Tools.Environment.StandardDialogs.OpenExplorer(InstrumentConfigBackupDirectory);
+			global::DRASATIX.WPF.Tools.Environment.StandardDialogs.OpenExplorer(InstrumentConfigBackupDirectory);
 		}
 
 		private bool CanExecuteGo()
