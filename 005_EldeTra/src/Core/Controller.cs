@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using DRASATIX.WPF.Tools.Communication;
+using EldeTra.API;
+using EldeTra.DataView;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments._Shared.Scripting;
+using EldeTra.MVVM.Settings;
+using NLog;
+
+namespace EldeTra.Core
+{
+    /// <summary>
+    /// The program's central singleton. It loads the feature settings when it is first used, and
+    /// MainWindow initializes it with the window: then it builds the main view model, the chart
+    /// and the data logger's schedules. The connection members (scanner, connection lists, reader
+    /// and data registries, connect and disconnect) are in Controller.Connections.cs, the chart
+    /// members in Controller.Graph.cs.
+    /// The main window and the chart are held as object, and the window interfaces
+    /// (ISettingsNotification, IController4ScriptNRun) are served by <see cref="Host"/>, so this
+    /// class also loads where WPF is absent (the tests run without it).
+    /// </summary>
+    internal partial class Controller : IController
+    {
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        private static Controller _instance;
+
+        /// <summary>
+        /// Created on first use; that use reads the feature settings file (and writes a default
+        /// one when there is none).
+        /// </summary>
+        public static Controller Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    _instance = new Controller();
+                }
+                return _instance;
+            }
+        }
+
+        private ControllerHost _host;
+        /// <summary>
+        /// Serves the interfaces whose members take a window (settings views, ScriptNRun), for this
+        /// controller.
+        /// </summary>
+        public ControllerHost Host
+        {
+            get
+            {
+                if (_host == null)
+                {
+                    _host = new ControllerHost(this);
+                }
+                return _host;
+            }
+        }
+
+        /// <summary>
+        /// The MainWindow given to Initialize; null without a window.
+        /// </summary>
+        private object _mainWindow;
+
+        public FeatureSettings FeatureSet { get; set; }
+
+        /// <summary>
+        /// Set by the "-debug" argument: shows the virtual devices.
+        /// </summary>
+        public bool IsDebugMode { get; set; }
+
+        /// <summary>
+        /// Set by the "-language" argument: texts are tagged with their language lookup result.
+        /// </summary>
+        public bool DebugLanguage { get; set; }
+
+        /// <summary>
+        /// Logs the data of BasicDatas periodically and writes the report.
+        /// </summary>
+        public DataLog DataLogger { get; private set; }
+
+        /// <summary>
+        /// View model of the main window; null until Initialize.
+        /// </summary>
+        public View Dataview { get; private set; }
+
+        private Controller()
+        {
+            FeatureSet = FeatureSettings.Deserialize();
+            DataLogger = new DataLog(BasicDatas);
+        }
+
+        /// <summary>
+        /// Called by the MainWindow after InitializeComponent: builds the main view model and the
+        /// chart, starts data logging into the log folder of this start and lets the connections
+        /// start (known communications, scan).
+        /// </summary>
+        public void Initialize(MainWindow mainWindow)
+        {
+            _mainWindow = mainWindow;
+            Dataview = new View(Scanner);
+            InitializeChart(mainWindow);
+            DataLoggerSetup();
+            InitializeConnections();
+        }
+
+        /// <summary>
+        /// Connections area: fills the known communications and starts the scan.
+        /// </summary>
+        partial void InitializeConnections();
+
+        /// <summary>
+        /// Connections area: stops the scan and disconnects the instruments.
+        /// </summary>
+        partial void CloseConnections();
+
+        /// <summary>
+        /// Called when the main window closes: disconnects the instruments and stops the data log
+        /// schedules.
+        /// </summary>
+        public void CloseApp()
+        {
+            CloseConnections();
+            DataLogger.Shutdown();
+        }
+
+        /// <summary>
+        /// Puts the view of a connected instrument into the right panel of the main window. Does
+        /// nothing without a main window.
+        /// </summary>
+        public void ShowInstrumentView(MBasicInstrumentReader reader)
+        {
+            if (_mainWindow != null)
+            {
+                AddToDockPanelRight(reader);
+            }
+        }
+
+        /// <summary>
+        /// Takes the view of a disconnected instrument out of the right panel.
+        /// </summary>
+        public void HideInstrumentView(MBasicInstrumentReader reader)
+        {
+            if (_mainWindow != null)
+            {
+                RemoveFromDockPanelRight(reader);
+            }
+        }
+
+        private void AddToDockPanelRight(MBasicInstrumentReader reader)
+        {
+            MainWindow mainWindow = (MainWindow)_mainWindow;
+            mainWindow.Dispatcher.Invoke(() =>
+            {
+                DockPanel.SetDock(reader.UC, Dock.Top);
+                mainWindow.DockPanelRight.Children.Add(reader.UC);
+            });
+        }
+
+        private void RemoveFromDockPanelRight(MBasicInstrumentReader reader)
+        {
+            MainWindow mainWindow = (MainWindow)_mainWindow;
+            mainWindow.Dispatcher.Invoke(() => mainWindow.DockPanelRight.Children.Remove(reader.UC));
+        }
+
+        #region Settings
+
+        /// <summary>
+        /// Opens the settings of the program; the view reports its buttons to SettingsChanged.
+        /// </summary>
+        public void ShowSettings()
+        {
+            VMSettings viewModel = new VMSettings(Host);
+            SettingsMainView view = new SettingsMainView();
+            view.Initialize(viewModel, Host);
+            view.ShowDialog();
+        }
+
+        /// <summary>
+        /// Apply and OK save the settings and apply them to the data logger and the chart; Cancel
+        /// and Discard read the saved settings back. OK and Cancel close the settings window.
+        /// </summary>
+        public void SettingsChanged(Window source, Reason reason)
+        {
+            switch (reason)
+            {
+                case Reason.Apply:
+                case Reason.Okay:
+                    MGeckoSettings.Instance.Serialize();
+                    ApplySettings();
+                    break;
+                case Reason.Cancel:
+                case Reason.Discard:
+                    MGeckoSettings.Instance.Deserialize();
+                    break;
+            }
+            if (source != null && (reason == Reason.Okay || reason == Reason.Cancel))
+            {
+                source.Close();
+            }
+        }
+
+        /// <summary>
+        /// The log and report intervals and the log folder are taken over when they changed.
+        /// </summary>
+        private void ApplySettings()
+        {
+            MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+            DataLogger.UpdateIfParameterHasChanged(common.WriteToLogInS, common.LogPathExtended);
+            DataLogger.UpdateIfReportParameterHasChanged(common.WriteToReportInS);
+            GraphRescale();
+        }
+
+        #endregion
+
+        #region Data log
+
+        /// <summary>
+        /// Sets up logging and reporting with the intervals of the settings, into the log folder
+        /// of this start (LogPathExtended).
+        /// </summary>
+        public void DataLoggerSetup()
+        {
+            MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+            DataLogger.Setup(common.WriteToLogInS, common.LogPathExtended);
+            DataLogger.SetupReport(common.WriteToReportInS);
+        }
+
+        public string GetLogPath()
+        {
+            return DataLogger.GetLogPath();
+        }
+
+        /// <summary>
+        /// Logging continues in a new folder named with the time of now.
+        /// </summary>
+        public void CreateNewLogFolder()
+        {
+            MGeckoSettings.Instance.UpdateStartupDateTime();
+            DataLoggerSetup();
+        }
+
+        public void OpenExplorerLogfile()
+        {
+            OpenExplorer(DataLogger.GetLogPath());
+        }
+
+        public void OpenExplorer(string path)
+        {
+            Process.Start("explorer.exe", "\"" + path + "\"");
+        }
+
+        #endregion
+
+        #region API (IController, FxAPI)
+
+        /// <summary>
+        /// The connected instruments: instrument key and serial.
+        /// </summary>
+        public List<FxAPI.InstrumentInfo> GetInstruments()
+        {
+            return BasicReaders.Keys.Select(k => new FxAPI.InstrumentInfo() { ModelKey = k.Key.ToString(), SN = k.Serial }).ToList();
+        }
+
+        public List<FxAPI.InstrumentDataInfo> GetAllChannels()
+        {
+            return BasicReaders.Keys.Select(k => new FxAPI.InstrumentDataInfo()
+            {
+                ModelKey = k.Key.ToString(),
+                SN = k.Serial,
+                Data = GetInstrumentChannels(k.Key.ToString(), k.Serial)
+            }).ToList();
+        }
+
+        /// <summary>
+        /// The channels of all connected instruments in one sequence.
+        /// </summary>
+        public IEnumerable<MBasicInstrumentChannel> GetAllChannelsFlat()
+        {
+            return BasicReaders.Values.SelectMany(r => r.Data.Channels);
+        }
+
+        /// <summary>
+        /// The enabled channels of an instrument with their values in the user unit; null for an
+        /// instrument that is not connected.
+        /// </summary>
+        public List<FxAPI.ChannelData> GetInstrumentChannels(string modelKey, string sn)
+        {
+            MBasicInstrumentReader reader = FindReader(modelKey, sn);
+            if (reader == null)
+            {
+                return null;
+            }
+            return reader.Data.Channels.Where(c => c.IsEnabled).Select(c => GetChannelData(reader.Data, c)).ToList();
+        }
+
+        /// <summary>
+        /// Null for an instrument that is not connected or a channel it does not have.
+        /// </summary>
+        public FxAPI.ChannelData GetInstrumentChannel(string modelKey, string sn, string channelKey)
+        {
+            MBasicInstrumentReader reader = FindReader(modelKey, sn);
+            MBasicInstrumentChannel channel = reader?.Data.Channels.FirstOrDefault(c => c.Key == channelKey);
+            if (channel == null)
+            {
+                return null;
+            }
+            return GetChannelData(reader.Data, channel);
+        }
+
+        /// <summary>
+        /// Sets the set point of the channel through the instrument's reader.
+        /// </summary>
+        public bool SetInstrumentChannelValue(string modelKey, string sn, string channelKey, double value, ref string message)
+        {
+            MBasicInstrumentReader reader = FindReader(modelKey, sn);
+            if (reader == null)
+            {
+                message = "Instrument " + modelKey + " " + sn + " is not connected";
+                return false;
+            }
+            return reader.SetPt(channelKey, value, ref message);
+        }
+
+        private FxAPI.ChannelData GetChannelData(MBasicInstrumentData data, MBasicInstrumentChannel channel)
+        {
+            return new FxAPI.ChannelData()
+            {
+                Key = channel.Key,
+                Label = channel.Description,
+                Value = data.GetValueInUnitUser(channel.Key),
+                Unit = data.GetStringUnitUser(channel.Key)
+            };
+        }
+
+        /// <summary>
+        /// The reader of a connected instrument by its key name and serial; null when there is
+        /// none.
+        /// </summary>
+        private MBasicInstrumentReader FindReader(string instrumentKey, string serial)
+        {
+            UniqueKey key = UniqueKey.Get(instrumentKey, serial);
+            MBasicInstrumentReader reader = null;
+            if (key != null)
+            {
+                BasicReaders.TryGetValue(key, out reader);
+            }
+            return reader;
+        }
+
+        #endregion
+
+        #region ScriptNRun (served through Host)
+
+        /// <summary>
+        /// The communications of the connected instruments, by "Key_Serial".
+        /// </summary>
+        public Dictionary<string, ICommunication> Comms
+        {
+            get
+            {
+                return BasicReaders.ToDictionary(r => r.Key.UniqueKeyAsString, r => r.Value.Comm);
+            }
+        }
+
+        public bool DataLoggerAddToReport(string comment, bool suppressConfirmDialog, out string header, out string line)
+        {
+            return DataLogger.AddToReport(comment, suppressConfirmDialog, out header, out line);
+        }
+
+        /// <summary>
+        /// The keys of the instrument's channels, separated by ";".
+        /// </summary>
+        public bool ChannelGetInfo(string instrumentKey, string serial, ref string value)
+        {
+            MBasicInstrumentReader reader = FindReader(instrumentKey, serial);
+            if (reader == null)
+            {
+                return false;
+            }
+            value = string.Join(";", reader.Data.Channels.Select(c => c.Key));
+            return true;
+        }
+
+        /// <summary>
+        /// valueType names a ValueTypeE: Actual, Average, StdDeviation or
+        /// NumOfUsedSamplesForAvgAndStddev.
+        /// </summary>
+        public bool ChannelGet(string instrumentKey, string serial, string key, ref string value, string valueType)
+        {
+            MBasicInstrumentReader reader = FindReader(instrumentKey, serial);
+            ValueTypeE type;
+            if (reader == null || !Enum.TryParse(valueType, true, out type) || !reader.Data.Channels.Any(c => c.Key == key))
+            {
+                return false;
+            }
+            value = reader.GetChannelValue(key, type).ToString();
+            return true;
+        }
+
+        public bool ChannelSet(string instrumentKey, string serial, string key, string value)
+        {
+            MBasicInstrumentReader reader = FindReader(instrumentKey, serial);
+            double setPoint;
+            if (reader == null || !double.TryParse(value, out setPoint))
+            {
+                return false;
+            }
+            return reader.SetPt(key, setPoint);
+        }
+
+        #endregion
+    }
+}
