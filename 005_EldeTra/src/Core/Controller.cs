@@ -47,20 +47,15 @@ namespace EldeTra.Core
             }
         }
 
-        private ControllerHost _host;
         /// <summary>
         /// Serves the interfaces whose members take a window (settings views, ScriptNRun), for this
-        /// controller.
+        /// controller. It keeps no state, so a new one is handed out each time.
         /// </summary>
         public ControllerHost Host
         {
             get
             {
-                if (_host == null)
-                {
-                    _host = new ControllerHost(this);
-                }
-                return _host;
+                return new ControllerHost(this);
             }
         }
 

@@ -134,7 +134,7 @@ namespace EldeTra.Core
                 .Build();
             // The trigger has to keep the TKey identity, because RescheduleJob swaps out the
             // trigger registered under that key.
-            _logScheduler.RescheduleJob(this.TKey, trigger);
+            _logScheduler.RescheduleJob(this.TKey, trigger).GetAwaiter().GetResult();
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace EldeTra.Core
 
             // Reuses TKey, replacing the placeholder or previous trigger instead of adding a
             // second one.
-            this._logScheduler.RescheduleJob(this.TKey, trigger);
+            this._logScheduler.RescheduleJob(this.TKey, trigger).GetAwaiter().GetResult();
         }
     }
 }

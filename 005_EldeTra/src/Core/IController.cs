@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using EldeTra.API.FxAPI;
+using static EldeTra.API.FxAPI;
 
 namespace EldeTra.Core
 {

@@ -5,15 +5,13 @@ namespace EldeTra.Core
     using NLog;
     using Quartz;
     using System.Collections.Generic;
+    using System.Threading.Tasks;
     using DRASATIX.PCL.Tools;
     using System.Windows;
     using EldeTra.Lib;
     using EldeTra.MVVM;
     using DRASATIX.PCL.Tools.StringManipulation;
-    using EldeTra.MVVM.RawData;
-    using EldeTra.MVVM.Calculated;
     using System.Linq;
-    using DRASATIX.PCL.Tools.Extension;
     using UserControls.Report;
 
     /// <summary>
@@ -32,7 +30,7 @@ namespace EldeTra.Core
         /// <summary>
         /// Die bei einem Quartz-Scheduler Event ausgefuehrte Methode
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -112,6 +110,7 @@ namespace EldeTra.Core
             {
                 Logger.Warn(DRASATIX.PCL.Tools.StringManipulation.Exception.LocationAndMessage(e.Message));
             }
+            return Task.CompletedTask;
         }
     }
 }

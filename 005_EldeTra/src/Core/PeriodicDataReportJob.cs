@@ -5,14 +5,12 @@ namespace EldeTra.Core
     using NLog;
     using Quartz;
     using System.Collections.Generic;
+    using System.Threading.Tasks;
     using DRASATIX.PCL.Tools;
     using System.Windows;
     using EldeTra.Lib;
     using EldeTra.MVVM;
     using DRASATIX.PCL.Tools.StringManipulation;
-    using EldeTra.MVVM.RawData;
-    using EldeTra.MVVM.Calculated;
-    using DRASATIX.PCL.Tools.Extension;
     using UserControls.Report;
 
     /// <summary>
@@ -28,7 +26,7 @@ namespace EldeTra.Core
         /// <summary>
         /// Die bei einem Quartz-Scheduler Event ausgefuehrte Methode
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -48,6 +46,7 @@ namespace EldeTra.Core
             {
                 Logger.Warn(DRASATIX.PCL.Tools.StringManipulation.Exception.LocationAndMessage(ex.Message));
             }
+            return Task.CompletedTask;
         }
     }
 }

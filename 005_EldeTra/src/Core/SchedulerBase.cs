@@ -13,7 +13,7 @@ namespace EldeTra.Core
 
         public int MyProperty { get; set; }
 
-        protected IScheduler _logScheduler => schedulerFactory.GetScheduler();
+        protected IScheduler _logScheduler => schedulerFactory.GetScheduler().GetAwaiter().GetResult();
 
 
 
@@ -55,11 +55,11 @@ namespace EldeTra.Core
                        .StartAt(DateTime.MaxValue)
                   .WithSimpleSchedule(x => x.WithIntervalInSeconds(int.MaxValue))
                       .Build();
-                _logScheduler.ScheduleJob(_jobDetail, trigger2);
+                _logScheduler.ScheduleJob(_jobDetail, trigger2).GetAwaiter().GetResult();
                 // Paused before the scheduler starts so the placeholder cannot fire before a real
                 // interval is set.
                 Pause();
-                _logScheduler.Start();
+                _logScheduler.Start().GetAwaiter().GetResult();
             }
 
             if (_intervalInSec != intervalInSec)
@@ -97,7 +97,7 @@ namespace EldeTra.Core
         {
             if (_logScheduler != null)
             {
-                _logScheduler.Start();
+                _logScheduler.Start().GetAwaiter().GetResult();
             }
         }
 
@@ -105,7 +105,7 @@ namespace EldeTra.Core
         {
             if (_logScheduler != null && JKey != null)
             {
-                _logScheduler.PauseJob(JKey);
+                _logScheduler.PauseJob(JKey).GetAwaiter().GetResult();
             }
         }
 
@@ -113,7 +113,7 @@ namespace EldeTra.Core
         {
             if (_logScheduler != null && JKey != null)
             {
-                _logScheduler.ResumeJob(JKey);
+                _logScheduler.ResumeJob(JKey).GetAwaiter().GetResult();
             }
         }
 
@@ -121,7 +121,7 @@ namespace EldeTra.Core
         {
             if (_logScheduler != null)
             {
-                _logScheduler.Shutdown();
+                _logScheduler.Shutdown().GetAwaiter().GetResult();
             }
         }
     }

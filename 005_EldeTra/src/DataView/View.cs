@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Media;
 using EldeTra.Core;
 using EldeTra.Core.Scanning;
-using EldeTra.Log;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Command;

@@ -18,13 +18,9 @@ using Abt.Controls.SciChart.Model.DataSeries;
 using Abt.Controls.SciChart.Visuals.Axes;
 using Abt.Controls.SciChart.Visuals.RenderableSeries;
 
-using EldeTra.ASCOM;
-using EldeTra.Common;
 using EldeTra.Core;
-using EldeTra.Model;
 using EldeTra.MVVM.Graph;
 using EldeTra.MVVM.Settings;
-using EldeTra.ViewModel;
 
 namespace EldeTra.DataView
 {

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using ScriptNRunLib.EditAndPlay;
-using DRASATIX.WPF.Tools.Plugin;
 using System.Windows;
 using DRASATIX.WPF.Tools.Communication;
 using System.Security.Cryptography.X509Certificates;
-using ScriptNRunLib.EditAndPlay.IO;
-using Gecko4ScriptNRun;
+using static ScriptNRunLib.Gecko4ScriptNRun;
 
 namespace ScriptNRunLib
 {

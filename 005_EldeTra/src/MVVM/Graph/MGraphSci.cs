@@ -14,10 +14,7 @@ using EldeTra.Data;
 using DRASATIX.WPF.Tools.Physics;
 using System.Timers;
 using NLog;
-using EldeTra.MVVM.Settings.DataModel;
 using DRASATIX.WPF.Tools.Command;
-using Abt.Controls.SciChart.Visuals.Annotations;
-using EldeTra.MVVM.TestabilityManager;
 using EldeTra.Properties;
 using System.Windows;
 

@@ -14,31 +14,31 @@ namespace EldeTra.MVVM.Graph
         {
             InitializeComponent();
             Owner = System.Windows.Application.Current.MainWindow;
-            if (!(Settings.Default.Graph_OptionsView_Location == null))
+            if (!(global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location == null))
             {
-                if (!(Settings.Default.Graph_OptionsView_Size == null))
+                if (!(global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size == null))
                 {
                     // A stored zero size counts as unset, so the window keeps its default startup
                     // placement.
-                    if (Settings.Default.Graph_OptionsView_Size.Width > 0)
+                    if (global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Width > 0)
                     {
-                        if (Settings.Default.Graph_OptionsView_Size.Height > 0)
+                        if (global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Height > 0)
                         {
                             bool check = false;
                             // The whole window rectangle must lie in the working area of a single
                             // screen; one spanning two monitors is not restored.
                             foreach (System.Windows.Forms.Screen item in System.Windows.Forms.Screen.AllScreens)
                             {
-                                if (item.WorkingArea.Location.X <= Settings.Default.Graph_OptionsView_Location.X)
+                                if (item.WorkingArea.Location.X <= global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.X)
                                 {
-                                    if (item.WorkingArea.Location.X + item.WorkingArea.Width >= Settings.Default.Graph_OptionsView_Location.X + Settings.Default.Graph_OptionsView_Size.Width)
+                                    if (item.WorkingArea.Location.X + item.WorkingArea.Width >= global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.X + global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Width)
                                     {
-                                        if (item.WorkingArea.Location.Y <= Settings.Default.Graph_OptionsView_Location.Y)
+                                        if (item.WorkingArea.Location.Y <= global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.Y)
                                         {
                                             // Strict comparison at the bottom edge but inclusive
                                             // at the right edge, so a window touching the bottom
                                             // is rejected.
-                                            if (item.WorkingArea.Location.Y + item.WorkingArea.Height > Settings.Default.Graph_OptionsView_Location.Y + Settings.Default.Graph_OptionsView_Size.Height)
+                                            if (item.WorkingArea.Location.Y + item.WorkingArea.Height > global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.Y + global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Height)
                                             {
                                                 //  pos is distant enough from all the working area boundaries
                                                 check = true;
@@ -52,10 +52,10 @@ namespace EldeTra.MVVM.Graph
                                 // Manual is needed; otherwise WPF applies the default startup
                                 // location and ignores Left and Top.
                                 WindowStartupLocation = WindowStartupLocation.Manual;
-                                Left = Settings.Default.Graph_OptionsView_Location.X;
-                                Top = Settings.Default.Graph_OptionsView_Location.Y;
-                                Width = Settings.Default.Graph_OptionsView_Size.Width;
-                                Height = Settings.Default.Graph_OptionsView_Size.Height;
+                                Left = global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.X;
+                                Top = global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location.Y;
+                                Width = global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Width;
+                                Height = global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size.Height;
                             }
 
                         }
@@ -72,23 +72,23 @@ namespace EldeTra.MVVM.Graph
         private void Window_LocationChanged(object sender, EventArgs e)
         {
             // Saved on every move, so the last position survives even if Closing is not reached.
-            Settings.Default.Graph_OptionsView_Location = new System.Drawing.Point((int)this.Left, (int)this.Top);
-            Settings.Default.Save();
+            global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location = new System.Drawing.Point((int)this.Left, (int)this.Top);
+            global::EldeTra.Properties.Settings.Default.Save();
         }
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            Settings.Default.Graph_OptionsView_Size = new System.Drawing.Size((int)e.NewSize.Width, (int)e.NewSize.Height);
-            Settings.Default.Save();
+            global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size = new System.Drawing.Size((int)e.NewSize.Width, (int)e.NewSize.Height);
+            global::EldeTra.Properties.Settings.Default.Save();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Settings.Default.Graph_OptionsView_Location = new System.Drawing.Point((int)this.Left, (int)this.Top);
+            global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Location = new System.Drawing.Point((int)this.Left, (int)this.Top);
             // Width and Height are the window's outer size in device-independent units, truncated
             // to int.
-            Settings.Default.Graph_OptionsView_Size = new System.Drawing.Size((int)this.Width, (int)this.Height);
-            Settings.Default.Save();
+            global::EldeTra.Properties.Settings.Default.Graph_OptionsView_Size = new System.Drawing.Size((int)this.Width, (int)this.Height);
+            global::EldeTra.Properties.Settings.Default.Save();
         }
     }
 }

@@ -1,5 +1,5 @@
 using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 using ScriptNRunLib;
 using System;

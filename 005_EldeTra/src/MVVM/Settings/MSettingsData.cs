@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
-using DRASATIX.WPF.Tools.Apps;
 using EldeTra.MVVM.Basic;
 using NLog;
 using System.IO;
@@ -11,7 +10,6 @@ using System.Activities.Presentation.PropertyEditing;
 using DRASATIX.WPF.Tools.Physics;
 using System.Windows;
 using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.Environment.KnownLocations;
 
 namespace EldeTra.MVVM.Settings
 {

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EldeTra.MVVM.Devices;
-using EldeTra.MVVM.Settings.SettingsCommon;
 
 namespace EldeTra.MVVM.Settings
 {

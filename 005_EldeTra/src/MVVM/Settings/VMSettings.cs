@@ -1,8 +1,5 @@
 using GalaSoft.MvvmLight;
-using EldeTra.MVVM.Reaction;
-using DRASATIX.WPF.Tools.Singleton;
 using System.Windows;
-using EldeTra.View.UIControls.Settings;
 
 namespace EldeTra.MVVM.Settings
 {

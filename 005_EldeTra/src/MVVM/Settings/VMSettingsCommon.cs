@@ -1,8 +1,4 @@
-using EldeTra.MVVM.Remote;
 using EldeTra.MVVM.TB;
-using EldeTra.MVVM.Log;
-using EldeTra.MVVM.Reports;
-using EldeTra.MVVM.GUIAssistant;
 using DRASATIX.WPF.Tools.Command;
 using System;
 using System.ComponentModel;

@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using Gecko4ScriptNRun;
+using static ScriptNRunLib.Gecko4ScriptNRun;
 using EldeTra.MVVM.MiniTerm;
 using MathNet.Numerics.LinearAlgebra;
 using DRASATIX.WPF.Tools.Communication;
