@@ -254,6 +254,46 @@ namespace EldeTra.Core
 
         #endregion
 
+        #region Pelnedex
+
+        /// <summary>
+        /// The open connection to pelnedex; null when not connected.
+        /// </summary>
+        private pelnedex.Communication _pelnedex;
+
+        /// <summary>
+        /// Connects to pelnedex as the agent of the feature settings, or disconnects when
+        /// connected. While connected, the enabled channels of the connected instruments are sent
+        /// at the interval pelnedex asks for, one column per channel (by its UniqueId).
+        /// </summary>
+        public async Task ConnectDisconnectToPelnedex()
+        {
+            if (_pelnedex != null)
+            {
+                _pelnedex.Close();
+                _pelnedex = null;
+                return;
+            }
+            FeatureSettings.Common.CmnFeature.CmnFeaturePelnedex settings = FeatureSet.CommonSettings.Feature.Pelnedex;
+            pelnedex.Communication communication = new pelnedex.Communication(settings.AgentId, settings.Password, settings.OrganizationId, settings.URL);
+            if (communication.Open() != (int)pelnedex.webSocketState.Opened)
+            {
+                Logger.Warn("Pelnedex: could not connect to " + settings.URL);
+                return;
+            }
+            _pelnedex = communication;
+            List<MBasicInstrumentChannel> channels = GetAllChannelsFlat().Where(c => c.IsEnabled).ToList();
+            communication.SetChannelConfiguration(channels.Select((c, i) => new pelnedex.ChannelConfiguration() { Column = (short)i, Name = c.UniqueId }).ToList());
+            while (_pelnedex == communication)
+            {
+                List<pelnedex.ValueChannel> values = channels.Select(c => new pelnedex.ValueChannel() { Name = c.UniqueId, Value = c.Owner.Reader.Data.GetValueInUnitUser(c.Key) }).ToList();
+                await communication.SendData(long.Parse(DateTime.Now.ToString("yyyyMMddHHmmss")), values);
+                await Task.Delay(Math.Max(1, communication.intervalInSeconds) * 1000);
+            }
+        }
+
+        #endregion
+
         #region API (IController, FxAPI)
 
         /// <summary>

@@ -366,9 +366,18 @@ namespace EldeTra.Core
             if(ret == true && !suppressConfirmDialog)
             {
                 Report.Comments.Clear();
-                MessageBox.Show("Successfully added to report.", "Add to report", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                ShowReportConfirmation();
             }
             return ret;
+        }
+
+        /// <summary>
+        /// The dialog is shown by a method of its own, so AddToReport also runs where WPF is absent
+        /// (the tests).
+        /// </summary>
+        private static void ShowReportConfirmation()
+        {
+            MessageBox.Show("Successfully added to report.", "Add to report", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
         private string GetMode(DateTime oldest, DateTime newest)

@@ -510,8 +510,30 @@ namespace EldeTra.Core
 
                 public CmnFeatureAPI API { get; set; } = new CmnFeatureAPI();
 
+                public CmnFeaturePelnedex Pelnedex { get; set; } = new CmnFeaturePelnedex();
+
                 public CmnFeature()
                 {
+                }
+
+                /// <summary>
+                /// The pelnedex agent the data is sent as, and the websocket URL of pelnedex.
+                /// </summary>
+                [Serializable]
+                [XmlRoot("Pelnedex")]
+                public class CmnFeaturePelnedex
+                {
+                    public long AgentId { get; set; }
+
+                    public string Password { get; set; } = string.Empty;
+
+                    public long OrganizationId { get; set; }
+
+                    public string URL { get; set; } = string.Empty;
+
+                    public CmnFeaturePelnedex()
+                    {
+                    }
                 }
 
                 [Serializable]

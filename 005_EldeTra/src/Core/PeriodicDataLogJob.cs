@@ -81,7 +81,7 @@ namespace EldeTra.Core
                         // until the user closes it.
                         if (Controller.Instance.FeatureSet.DebugSettings.Logging.ShowMissingChannels && missingChannels.Count > 0)
                         {
-                            MessageBox.Show(string.Join(Environment.NewLine, missingChannels.ToArray()));
+                            ShowMissingChannels(missingChannels);
                         }
 
                         Logger.Warn("Log info: Instrument with SN " + item.Value.Serial + 
@@ -111,6 +111,15 @@ namespace EldeTra.Core
                 Logger.Warn(DRASATIX.PCL.Tools.StringManipulation.Exception.LocationAndMessage(e.Message));
             }
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The dialog is shown by a method of its own, so Execute also runs where WPF is absent
+        /// (the tests).
+        /// </summary>
+        private static void ShowMissingChannels(List<string> missingChannels)
+        {
+            MessageBox.Show(string.Join(Environment.NewLine, missingChannels.ToArray()));
         }
     }
 }

@@ -259,7 +259,7 @@ namespace EldeTra.MVVM.Settings
         // dialog.
         if (tmpSettings == null)
         {
-          MessageBox.Show("EldeTra settings file missing (GeckoSettings.strm) or corrupt content. Using default parameters.", "Error while loading GeckoSettings.strm", MessageBoxButton.OK, MessageBoxImage.Error);
+          ShowSettingsFileError();
           throw new Exception("EldeTra settings file missing (GeckoSettings.strm) or corrupt content. Using default parameters.");
         }
 
@@ -292,6 +292,15 @@ namespace EldeTra.MVVM.Settings
 
       // Raised last, so listeners see validated data and loaded corrections.
       this.OnDeserialized();
+    }
+
+    /// <summary>
+    /// The dialog is shown by a method of its own, so Deserialize also runs where WPF is absent
+    /// (the tests); there the call throws and the defaults are used as after the dialog.
+    /// </summary>
+    private static void ShowSettingsFileError()
+    {
+      MessageBox.Show("EldeTra settings file missing (GeckoSettings.strm) or corrupt content. Using default parameters.", "Error while loading GeckoSettings.strm", MessageBoxButton.OK, MessageBoxImage.Error);
     }
 
     #endregion Serialization
