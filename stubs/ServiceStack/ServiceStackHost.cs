@@ -1,242 +1,335 @@
-// Stand-in for ServiceStack's self host: Init collects the routes of the services in the given
-// assemblies, Start serves them over HttpListener on the given URL prefix (e.g.
-// "http://*:1337/"); the answer is the service method's result as JSON.
+// Stand-in for ServiceStack's self-hosted service host, which no package serves. It really serves
+// the routes: Init finds the Service subclasses and the [Route] request classes in the given
+// assemblies; Start listens with System.Net.HttpListener on the given URL (e.g. "http://*:1337/"),
+// matches the request path against the route templates (literal segments before placeholders),
+// binds each {Placeholder} segment to the request's property of that name, calls the service's
+// method for the verb (Get, Post, ...) or Any, and writes the result as JSON (Newtonsoft, enums as
+// names); a null result gives 204, an unknown path 404, a wrong verb 405, a placeholder that does
+// not convert 400, an exception in the service 500. It does not read query strings or request
+// bodies, offers no other formats, plugins, authentication or IoC, and serves no metadata pages.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
+using System.ComponentModel;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace ServiceStack
 {
+    /// <summary>
+    /// Host of the services: finds them at Init, serves them over HTTP from Start until Dispose.
+    /// </summary>
     public abstract class ServiceStackHost : IDisposable
     {
-        private static readonly string[] ServiceMethodNames = { "Any", "Get", "Post", "Put", "Delete" };
-
+        private readonly string _serviceName;
         private readonly Assembly[] _assemblies;
-        private readonly List<RouteInfo> _routes = new List<RouteInfo>();
+        private readonly List<Route> _routes = new List<Route>();
+        private readonly Dictionary<Type, List<MethodInfo>> _handlers = new Dictionary<Type, List<MethodInfo>>();
+        private readonly JsonSerializerSettings _jsonSettings = new JsonSerializerSettings();
         private HttpListener _listener;
+        private string _basePath = "/";
 
-        public string ServiceName { get; private set; }
-
+        /// <summary>
+        /// A host for the services in the given assemblies.
+        /// </summary>
         protected ServiceStackHost(string serviceName, params Assembly[] assembliesWithServices)
         {
-            ServiceName = serviceName;
-            _assemblies = assembliesWithServices;
+            _serviceName = serviceName;
+            _assemblies = assembliesWithServices ?? new Assembly[0];
+            _jsonSettings.Converters.Add(new StringEnumConverter());
         }
 
+        /// <summary>
+        /// Called by Init before the services are looked up.
+        /// </summary>
         public abstract void Configure(Funq.Container container);
 
         /// <summary>
-        /// Configures the host and collects the routes of every service method.
+        /// Configures the host and collects the services' request methods and the routes of their
+        /// request classes.
         /// </summary>
-        public ServiceStackHost Init()
+        public virtual ServiceStackHost Init()
         {
             Configure(new Funq.Container());
-            foreach (Type serviceType in _assemblies.SelectMany(GetLoadableTypes).Where(t => typeof(Service).IsAssignableFrom(t) && !t.IsAbstract))
+
+            foreach (Type type in _assemblies.SelectMany(LoadableTypes))
             {
-                foreach (MethodInfo method in serviceType.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+                if (typeof(Service).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    ParameterInfo[] parameters = method.GetParameters();
-                    if (!ServiceMethodNames.Contains(method.Name) || parameters.Length != 1)
+                    foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
                     {
-                        continue;
-                    }
-                    Type requestType = parameters[0].ParameterType;
-                    foreach (RouteAttribute route in requestType.GetCustomAttributes(typeof(RouteAttribute), true))
-                    {
-                        _routes.Add(new RouteInfo(route, requestType, serviceType, method));
+                        ParameterInfo[] parameters = method.GetParameters();
+                        if (parameters.Length == 1 && method.DeclaringType != typeof(object))
+                        {
+                            Type requestType = parameters[0].ParameterType;
+                            if (!_handlers.TryGetValue(requestType, out List<MethodInfo> methods))
+                            {
+                                methods = new List<MethodInfo>();
+                                _handlers[requestType] = methods;
+                            }
+                            methods.Add(method);
+                        }
                     }
                 }
+
+                foreach (RouteAttribute route in type.GetCustomAttributes(typeof(RouteAttribute), false))
+                {
+                    _routes.Add(new Route(route, type));
+                }
             }
+
             return this;
         }
 
         /// <summary>
-        /// The types of the assembly that can be loaded here.
+        /// Starts listening on urlBase (an HttpListener prefix such as "http://*:1337/"); the
+        /// route paths are relative to its path.
         /// </summary>
-        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        public virtual ServiceStackHost Start(string urlBase)
+        {
+            string prefix = urlBase.EndsWith("/") ? urlBase : urlBase + "/";
+            int hostStart = prefix.IndexOf("://", StringComparison.Ordinal);
+            _basePath = prefix.Substring(prefix.IndexOf('/', hostStart < 0 ? 0 : hostStart + 3));
+
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            _listener = listener;
+
+            Thread thread = new Thread(() => Listen(listener)) { IsBackground = true, Name = _serviceName };
+            thread.Start();
+            return this;
+        }
+
+        /// <summary>
+        /// Stops listening.
+        /// </summary>
+        public virtual void Dispose()
+        {
+            HttpListener listener = _listener;
+            _listener = null;
+            if (listener != null)
+            {
+                listener.Close();
+            }
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
         {
             try
             {
                 return assembly.GetTypes();
             }
-            catch (ReflectionTypeLoadException ex)
+            catch (ReflectionTypeLoadException e)
             {
-                return ex.Types.Where(t => t != null);
+                // Types whose base cannot be loaded (e.g. views where WPF is absent) serve nothing.
+                return e.Types.Where(t => t != null);
             }
         }
 
-        /// <summary>
-        /// Listens on the URL prefix and answers the requests in the background.
-        /// </summary>
-        public ServiceStackHost Start(string urlBase)
-        {
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(urlBase);
-            _listener.Start();
-            Task.Run(() => Listen(_listener));
-            return this;
-        }
-
-        public void Dispose()
-        {
-            if (_listener != null)
-            {
-                _listener.Close();
-                _listener = null;
-            }
-        }
-
-        private async Task Listen(HttpListener listener)
+        private void Listen(HttpListener listener)
         {
             while (listener.IsListening)
             {
                 HttpListenerContext context;
                 try
                 {
-                    context = await listener.GetContextAsync();
+                    context = listener.GetContext();
                 }
                 catch (Exception)
                 {
+                    // Closed by Dispose.
                     return;
                 }
-                Task.Run(() => Answer(context));
+                ThreadPool.QueueUserWorkItem(_ => Handle(context));
             }
         }
 
-        private void Answer(HttpListenerContext context)
+        private void Handle(HttpListenerContext context)
         {
-            int status = 200;
-            string body = null;
+            int status;
+            object body;
             try
             {
-                string path = context.Request.Url.AbsolutePath;
-                Dictionary<string, string> values = null;
-                RouteInfo route = _routes.FirstOrDefault(r => r.AllowsVerb(context.Request.HttpMethod) && (values = r.Match(path)) != null);
-                if (route == null)
-                {
-                    status = 404;
-                    body = JsonConvert.SerializeObject(new { Message = "No route for " + context.Request.HttpMethod + " " + path });
-                }
-                else
-                {
-                    foreach (string key in context.Request.QueryString.AllKeys.Where(k => k != null))
-                    {
-                        values[key] = context.Request.QueryString[key];
-                    }
-                    object result = route.Method.Invoke(Activator.CreateInstance(route.ServiceType), new[] { route.CreateRequest(values) });
-                    if (result == null)
-                    {
-                        status = 204;
-                    }
-                    else
-                    {
-                        body = JsonConvert.SerializeObject(result);
-                    }
-                }
+                status = Serve(context.Request, out body);
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
                 status = 500;
-                Exception inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                body = JsonConvert.SerializeObject(new { Message = inner.Message });
+                body = Error(e.GetType().Name, e.Message);
             }
-            context.Response.StatusCode = status;
-            if (body != null)
+
+            try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.ContentType = "application/json";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                HttpListenerResponse response = context.Response;
+                response.StatusCode = status;
+                if (status != 204)
+                {
+                    byte[] data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body, _jsonSettings));
+                    response.ContentType = "application/json; charset=utf-8";
+                    response.ContentLength64 = data.Length;
+                    response.OutputStream.Write(data, 0, data.Length);
+                }
+                response.Close();
             }
-            context.Response.Close();
+            catch (Exception)
+            {
+                // The client went away.
+            }
+        }
+
+        private int Serve(HttpListenerRequest httpRequest, out object body)
+        {
+            string path = httpRequest.Url.AbsolutePath;
+            if (path.StartsWith(_basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                path = path.Substring(_basePath.Length);
+            }
+            string[] segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
+                                    .Select(Uri.UnescapeDataString)
+                                    .ToArray();
+
+            List<Route> matching = _routes.Where(r => r.Matches(segments))
+                                          .OrderByDescending(r => r.LiteralCount)
+                                          .ToList();
+            if (matching.Count == 0)
+            {
+                body = Error("NotFound", "No route for " + httpRequest.Url.AbsolutePath);
+                return 404;
+            }
+
+            string verb = httpRequest.HttpMethod;
+            Route route = matching.FirstOrDefault(r => r.Allows(verb));
+            MethodInfo method = route == null ? null : FindHandler(route.RequestType, verb);
+            if (method == null)
+            {
+                body = Error("MethodNotAllowed", verb + " is not served for " + httpRequest.Url.AbsolutePath);
+                return 405;
+            }
+
+            object request = Activator.CreateInstance(route.RequestType);
+            foreach (KeyValuePair<string, string> value in route.Bind(segments))
+            {
+                PropertyInfo property = route.RequestType.GetProperty(value.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property == null || !property.CanWrite)
+                {
+                    continue;
+                }
+                try
+                {
+                    property.SetValue(request, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(value.Value));
+                }
+                catch (Exception e)
+                {
+                    body = Error("BadRequest", value.Key + ": " + (e.InnerException ?? e).Message);
+                    return 400;
+                }
+            }
+
+            object service = Activator.CreateInstance(method.DeclaringType);
+            try
+            {
+                body = method.Invoke(service, new[] { request });
+            }
+            catch (TargetInvocationException e)
+            {
+                body = Error(e.InnerException.GetType().Name, e.InnerException.Message);
+                return 500;
+            }
+            finally
+            {
+                (service as IDisposable)?.Dispose();
+            }
+
+            return body == null ? 204 : 200;
+        }
+
+        private MethodInfo FindHandler(Type requestType, string verb)
+        {
+            if (!_handlers.TryGetValue(requestType, out List<MethodInfo> methods))
+            {
+                return null;
+            }
+            return methods.FirstOrDefault(m => string.Equals(m.Name, verb, StringComparison.OrdinalIgnoreCase))
+                   ?? methods.FirstOrDefault(m => m.Name == "Any");
+        }
+
+        private static object Error(string errorCode, string message)
+        {
+            return new { ErrorCode = errorCode, Message = message };
         }
 
         /// <summary>
-        /// One path of a request type and the service method that serves it.
+        /// One route template of a request class.
         /// </summary>
-        private class RouteInfo
+        private class Route
         {
             private readonly string[] _segments;
             private readonly string[] _verbs;
 
-            public Type RequestType { get; private set; }
-            public Type ServiceType { get; private set; }
-            public MethodInfo Method { get; private set; }
-
-            public RouteInfo(RouteAttribute route, Type requestType, Type serviceType, MethodInfo method)
+            public Route(RouteAttribute attribute, Type requestType)
             {
-                _segments = route.Path.Trim('/').Split('/');
-                _verbs = string.IsNullOrEmpty(route.Verbs) ? new string[0] : route.Verbs.Split(',').Select(v => v.Trim().ToUpperInvariant()).ToArray();
                 RequestType = requestType;
-                ServiceType = serviceType;
-                Method = method;
+                _segments = (attribute.Path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                _verbs = (attribute.Verbs ?? "").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                LiteralCount = _segments.Count(s => !IsPlaceholder(s));
             }
 
-            public bool AllowsVerb(string verb)
+            public Type RequestType { get; }
+
+            public int LiteralCount { get; }
+
+            public bool Matches(string[] segments)
             {
-                return _verbs.Length == 0 || _verbs.Contains(verb.ToUpperInvariant());
+                if (segments.Length != _segments.Length)
+                {
+                    return false;
+                }
+                for (int i = 0; i < segments.Length; i++)
+                {
+                    if (!IsPlaceholder(_segments[i]) && !string.Equals(_segments[i], segments[i], StringComparison.OrdinalIgnoreCase))
+                    {
+                        return false;
+                    }
+                }
+                return true;
             }
 
-            /// <summary>
-            /// The placeholder values when the path fits the route (literal parts compared
-            /// ignoring case); null otherwise.
-            /// </summary>
-            public Dictionary<string, string> Match(string path)
+            public bool Allows(string verb)
             {
-                string[] parts = path.Trim('/').Split('/');
-                if (parts.Length != _segments.Length)
-                {
-                    return null;
-                }
-                Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                for (int i = 0; i < parts.Length; i++)
-                {
-                    string segment = _segments[i];
-                    string part = Uri.UnescapeDataString(parts[i]);
-                    if (segment.StartsWith("{") && segment.EndsWith("}"))
-                    {
-                        values[segment.Substring(1, segment.Length - 2)] = part;
-                    }
-                    else if (!string.Equals(segment, part, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return null;
-                    }
-                }
-                return values;
+                return _verbs.Length == 0 || _verbs.Any(v => string.Equals(v, verb, StringComparison.OrdinalIgnoreCase));
             }
 
-            /// <summary>
-            /// A request object with its properties set from the values (invariant culture).
-            /// </summary>
-            public object CreateRequest(Dictionary<string, string> values)
+            public IEnumerable<KeyValuePair<string, string>> Bind(string[] segments)
             {
-                object request = Activator.CreateInstance(RequestType);
-                foreach (KeyValuePair<string, string> value in values)
+                for (int i = 0; i < _segments.Length; i++)
                 {
-                    PropertyInfo property = RequestType.GetProperty(value.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                    if (property != null && property.CanWrite)
+                    if (IsPlaceholder(_segments[i]))
                     {
-                        Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                        object converted = type.IsEnum ? Enum.Parse(type, value.Value, true) : Convert.ChangeType(value.Value, type, CultureInfo.InvariantCulture);
-                        property.SetValue(request, converted);
+                        yield return new KeyValuePair<string, string>(_segments[i].Substring(1, _segments[i].Length - 2), segments[i]);
                     }
                 }
-                return request;
+            }
+
+            private static bool IsPlaceholder(string segment)
+            {
+                return segment.Length > 2 && segment[0] == '{' && segment[segment.Length - 1] == '}';
             }
         }
     }
 
     /// <summary>
-    /// A host serving the services of the given assemblies itself, over HttpListener.
+    /// Host that serves the services itself, over HttpListener.
     /// </summary>
     public abstract class AppSelfHostBase : ServiceStackHost
     {
+        /// <summary>
+        /// A self-host for the services in the given assemblies.
+        /// </summary>
         protected AppSelfHostBase(string serviceName, params Assembly[] assembliesWithServices)
             : base(serviceName, assembliesWithServices)
         {
