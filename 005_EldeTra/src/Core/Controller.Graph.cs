@@ -1,5 +1,4 @@
-using System;
-using DRASATIX.WPF.Tools.Controls.UcWrapper;
+using System.Windows.Controls;
 using EldeTra.DataView;
 using EldeTra.MVVM.Graph;
 
@@ -9,7 +8,7 @@ namespace EldeTra.Core
     /// The chart of the main window: which channels it shows (GraphChannelConfig, edited through
     /// ChannelConfigViewModel), their series (Sgm), the legend (Ucvm) and the chart control in the
     /// middle panel. Without a main window there is no chart, and the Graph* calls of the
-    /// instruments do nothing.
+    /// instruments (Controller.cs) do nothing.
     /// </summary>
     internal partial class Controller
     {
@@ -23,7 +22,10 @@ namespace EldeTra.Core
         public MGraphSci Sgm { get; private set; }
         public uc_chartViewModel Ucvm { get; private set; }
 
-        private void InitializeChart(MainWindow mainWindow)
+        /// <summary>
+        /// Builds the chart into the panel.
+        /// </summary>
+        partial void InitializeChart(DockPanel panel)
         {
             GraphChannelConfig = new MGraphChannelConfig();
             ChannelConfigViewModel = new VMGraphChannelConfig();
@@ -31,7 +33,7 @@ namespace EldeTra.Core
             Ucvm = new uc_chartViewModel() { SciGraphModel = Sgm };
             uc_chart chart = new uc_chart(Ucvm);
             _chart = chart;
-            mainWindow.DockPanelMiddle.Children.Add(chart);
+            panel.Children.Add(chart);
             chart.Initialize(Sgm);
         }
 
@@ -51,10 +53,7 @@ namespace EldeTra.Core
             }
         }
 
-        /// <summary>
-        /// Clears the chart and the history of the instruments shown in it.
-        /// </summary>
-        public void GraphClearHistory()
+        partial void ClearChartHistory()
         {
             if (Sgm != null)
             {
@@ -63,25 +62,20 @@ namespace EldeTra.Core
         }
 
         /// <summary>
-        /// Called by an instrument view with each new reading, and with reload after a unit
-        /// change: the series are filled again from the instruments' history (which holds as many
+        /// The series are filled again from the instruments' history (which holds as many
         /// readings as a series), so they show the new reading in the current user unit; then the
         /// axes follow the graph options.
         /// </summary>
-        public void GraphLoadHistory(bool reload)
+        partial void LoadChartHistory(bool reload)
         {
             if (Sgm != null)
             {
                 Sgm.LoadHistory(true);
-                GraphRescale();
+                RescaleChart();
             }
         }
 
-        /// <summary>
-        /// Called when the channels of an instrument changed: the chart takes over the configured
-        /// channels again.
-        /// </summary>
-        public void GraphUpdateKeys()
+        partial void UpdateChartChannels()
         {
             if (Sgm != null)
             {
@@ -90,60 +84,17 @@ namespace EldeTra.Core
             }
         }
 
-        /// <summary>
-        /// Applies the graph options to the axes.
-        /// </summary>
-        public void GraphRescale()
+        partial void RescaleChart()
         {
             if (_chart != null)
             {
-                RescaleChart();
+                RescaleChartControl();
             }
         }
 
-        /// <summary>
-        /// After a change of the user units: the instrument views and the chart show the values in
-        /// the new units.
-        /// </summary>
-        public void UpdateUserUnits()
+        private void RescaleChartControl()
         {
-            foreach (var reader in BasicReaders.Values)
-            {
-                reader.DV.UpdateUserUnits();
-            }
-            GraphUpdateKeys();
-        }
-
-        /// <summary>
-        /// The time range the chart shows now.
-        /// </summary>
-        public void GetXRange(out DateTime from, out DateTime to)
-        {
-            ((uc_chart)_chart).GetXRange(out from, out to);
-        }
-
-        /// <summary>
-        /// Lets the user choose the channels of the chart; the chart shows them when the window
-        /// closes.
-        /// </summary>
-        public void ShowGraphChannelConfig()
-        {
-            WndUcWrapper window = new WndUcWrapper(new ChannelConfigView(), "Graph channels");
-            window.ShowDialog();
-            GraphUpdateKeys();
-        }
-
-        public void ShowGraphOptions()
-        {
-            OptionsMainView view = new OptionsMainView();
-            view.Initialize();
-            view.Show();
-        }
-
-        private void RescaleChart()
-        {
-            uc_chart chart = (uc_chart)_chart;
-            chart.Rescale(Sgm);
+            ((uc_chart)_chart).Rescale(Sgm);
         }
 
         private void InitializeChartSeries()

@@ -4,10 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using DRASATIX.WPF.Tools.Communication;
 using EldeTra.API;
-using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Settings;
@@ -17,10 +15,10 @@ namespace EldeTra.Core
 {
     /// <summary>
     /// The program's central singleton. It loads the feature settings when it is first used, and
-    /// MainWindow initializes it with the window: then it builds the main view model, the chart
-    /// and the data logger's schedules. The connection members (scanner, connection lists, reader
-    /// and data registries, connect and disconnect) are in Controller.Connections.cs, the chart
-    /// members in Controller.Graph.cs.
+    /// MainWindow initializes it with the window (Controller.Window.cs): then it builds the main
+    /// view model, the chart (Controller.Graph.cs) and the data logger's schedules. The connection
+    /// members (scanner, connection lists, reader and data registries, connect and disconnect) are
+    /// in Controller.Connections.cs.
     /// The main window and the chart are held as object, and the window interfaces
     /// (ISettingsNotification, IController4ScriptNRun) are served by <see cref="Host"/>, so this
     /// class also loads where WPF is absent (the tests run without it).
@@ -59,11 +57,6 @@ namespace EldeTra.Core
             }
         }
 
-        /// <summary>
-        /// The MainWindow given to Initialize; null without a window.
-        /// </summary>
-        private object _mainWindow;
-
         public FeatureSettings FeatureSet { get; set; }
 
         /// <summary>
@@ -81,29 +74,10 @@ namespace EldeTra.Core
         /// </summary>
         public DataLog DataLogger { get; private set; }
 
-        /// <summary>
-        /// View model of the main window; null until Initialize.
-        /// </summary>
-        public View Dataview { get; private set; }
-
         private Controller()
         {
             FeatureSet = FeatureSettings.Deserialize();
             DataLogger = new DataLog(BasicDatas);
-        }
-
-        /// <summary>
-        /// Called by the MainWindow after InitializeComponent: builds the main view model and the
-        /// chart, starts data logging into the log folder of this start and lets the connections
-        /// start (known communications, scan).
-        /// </summary>
-        public void Initialize(MainWindow mainWindow)
-        {
-            _mainWindow = mainWindow;
-            Dataview = new View(Scanner);
-            InitializeChart(mainWindow);
-            DataLoggerSetup();
-            InitializeConnections();
         }
 
         /// <summary>
@@ -132,10 +106,7 @@ namespace EldeTra.Core
         /// </summary>
         public void ShowInstrumentView(MBasicInstrumentReader reader)
         {
-            if (_mainWindow != null)
-            {
-                AddToDockPanelRight(reader);
-            }
+            AddToDockPanelRight(reader);
         }
 
         /// <summary>
@@ -143,40 +114,75 @@ namespace EldeTra.Core
         /// </summary>
         public void HideInstrumentView(MBasicInstrumentReader reader)
         {
-            if (_mainWindow != null)
-            {
-                RemoveFromDockPanelRight(reader);
-            }
+            RemoveFromDockPanelRight(reader);
         }
-
-        private void AddToDockPanelRight(MBasicInstrumentReader reader)
-        {
-            MainWindow mainWindow = (MainWindow)_mainWindow;
-            mainWindow.Dispatcher.Invoke(() =>
-            {
-                DockPanel.SetDock(reader.UC, Dock.Top);
-                mainWindow.DockPanelRight.Children.Add(reader.UC);
-            });
-        }
-
-        private void RemoveFromDockPanelRight(MBasicInstrumentReader reader)
-        {
-            MainWindow mainWindow = (MainWindow)_mainWindow;
-            mainWindow.Dispatcher.Invoke(() => mainWindow.DockPanelRight.Children.Remove(reader.UC));
-        }
-
-        #region Settings
 
         /// <summary>
-        /// Opens the settings of the program; the view reports its buttons to SettingsChanged.
+        /// Window side (Controller.Window.cs): the main window's right panel.
         /// </summary>
-        public void ShowSettings()
+        partial void AddToDockPanelRight(MBasicInstrumentReader reader);
+        partial void RemoveFromDockPanelRight(MBasicInstrumentReader reader);
+
+        #region Chart
+
+        /// <summary>
+        /// Called by an instrument view with each new reading, and with reload after a unit
+        /// change: the chart shows the instruments' history (Controller.Graph.cs).
+        /// </summary>
+        public void GraphLoadHistory(bool reload)
         {
-            VMSettings viewModel = new VMSettings(Host);
-            SettingsMainView view = new SettingsMainView();
-            view.Initialize(viewModel, Host);
-            view.ShowDialog();
+            LoadChartHistory(reload);
         }
+
+        /// <summary>
+        /// Called when the channels of an instrument changed: the chart takes over the configured
+        /// channels again.
+        /// </summary>
+        public void GraphUpdateKeys()
+        {
+            UpdateChartChannels();
+        }
+
+        /// <summary>
+        /// Clears the chart and the history of the instruments shown in it.
+        /// </summary>
+        public void GraphClearHistory()
+        {
+            ClearChartHistory();
+        }
+
+        /// <summary>
+        /// Applies the graph options to the axes.
+        /// </summary>
+        public void GraphRescale()
+        {
+            RescaleChart();
+        }
+
+        /// <summary>
+        /// After a change of the user units: the instrument views and the chart show the values in
+        /// the new units.
+        /// </summary>
+        public void UpdateUserUnits()
+        {
+            foreach (var reader in BasicReaders.Values)
+            {
+                reader.DV.UpdateUserUnits();
+            }
+            UpdateChartChannels();
+        }
+
+        /// <summary>
+        /// Chart side (Controller.Graph.cs); without a chart nothing happens.
+        /// </summary>
+        partial void LoadChartHistory(bool reload);
+        partial void UpdateChartChannels();
+        partial void ClearChartHistory();
+        partial void RescaleChart();
+
+        #endregion
+
+        #region Settings
 
         /// <summary>
         /// Apply and OK save the settings and apply them to the data logger and the chart; Cancel
