@@ -48,8 +48,8 @@ namespace EldeTra.MVVM.MiniTerm
 
         /// <summary>
         /// Runs every job of type POSTorPUTEquipmentDataReq against the service. Jobs of other
-        /// types are skipped. An exception stops the loop and is recorded in errors, prefixed with
-        /// the class and method name.
+        /// types are skipped. True when every job was stored. An exception stops the loop and is
+        /// recorded in errors, prefixed with the class and method name.
         /// </summary>
         public bool Exectue(string apiServerUrl, ref List<string> errors)
         {
@@ -57,13 +57,15 @@ namespace EldeTra.MVVM.MiniTerm
             try
             {
                 List<object> jobs = ConvertToJobs();
+                bool allStored = true;
                 foreach (object job in jobs)
                 {
                     if (job is POSTorPUTEquipmentDataReq commandPOST)
                     {
-                        Custom.Equipment.CreateOrUpdate(apiServerUrl, commandPOST, ref errors);
+                        allStored = (BriraBex.Custom.Equipment.CreateOrUpdate(apiServerUrl, commandPOST, ref errors) != -1) && allStored;
                     }
                 }
+                result = allStored;
             }
             catch (Exception ex)
             {

@@ -43,7 +43,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one GETEquipmentData per entry, using only ManufacturerSN and SN. TempProbeID
+        /// Produces one POSTorPUTEquipmentDataReq per entry, using only ManufacturerSN and SN. TempProbeID
         /// is not passed on.
         /// </summary>
         public override List<object> ConvertToJobs()
@@ -52,7 +52,7 @@ namespace EldeTra.MVVM.MiniTerm
             // OpticFlowModules must not be null. A null list throws here.
             foreach (OpticFlowModule item in OpticFlowModules)
             {
-                GETEquipmentData commandPost = new GETEquipmentData()
+                POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
                     SN = item.SN

@@ -47,7 +47,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one GETEquipmentData per entry, in list order, using only ManufacturerSN and
+        /// Produces one POSTorPUTEquipmentDataReq per entry, in list order, using only ManufacturerSN and
         /// SN.
         /// </summary>
         public override List<object> ConvertToJobs()
@@ -56,7 +56,7 @@ namespace EldeTra.MVVM.MiniTerm
             // RefResModules must not be null. A null list throws here.
             foreach (RefResModule item in RefResModules)
             {
-                GETEquipmentData commandPost = new GETEquipmentData()
+                POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
                     SN = item.SN

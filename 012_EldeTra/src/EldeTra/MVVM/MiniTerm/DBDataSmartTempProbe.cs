@@ -42,7 +42,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one GETEquipmentData per entry, using only ManufacturerSN and SN. TempProbeID
+        /// Produces one POSTorPUTEquipmentDataReq per entry, using only ManufacturerSN and SN. TempProbeID
         /// is not passed on.
         /// </summary>
         public override List<object> ConvertToJobs()
@@ -51,7 +51,7 @@ namespace EldeTra.MVVM.MiniTerm
             // SmartTempProbeModules must not be null. A null list throws here.
             foreach (SmartTempProbeModule item in SmartTempProbeModules)
             {
-                GETEquipmentData commandPost = new GETEquipmentData()
+                POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
                     SN = item.SN

@@ -51,7 +51,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one GETEquipmentData per entry, in list order, using only ManufacturerSN and
+        /// Produces one POSTorPUTEquipmentDataReq per entry, in list order, using only ManufacturerSN and
         /// SN.
         /// </summary>
         public override List<object> ConvertToJobs()
@@ -60,7 +60,7 @@ namespace EldeTra.MVVM.MiniTerm
             // TempProbeModules must not be null. A null list throws here.
             foreach (TempProbeModule item in TempProbeModules)
             {
-                GETEquipmentData commandPost = new GETEquipmentData()
+                POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
                     SN = item.SN

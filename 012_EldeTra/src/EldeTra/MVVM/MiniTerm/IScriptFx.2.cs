@@ -6,11 +6,8 @@ using static ScriptNRunLib.Gecko4ScriptNRun;
 using EldeTra.MVVM.MiniTerm;
 using MathNet.Numerics.LinearAlgebra;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Plugin;
 using NLog;
 using ScriptNRunLib.EditAndPlay;
-using ScriptNRunLib.EditAndPlay.Mathematics;
-using ScriptNRunLib.Properties;
 using EldeTra.MVVM;
 
 
@@ -20,7 +17,7 @@ namespace EldeTra.MVVM.MiniTerm
     /// Services offered to script commands for resolving variables and file paths and for
     /// reporting.
     /// </summary>
-    public interface IScriptFx
+    public partial interface IScriptFx
     {
         IProgress<VMMiniTerm.ReportInfoBase> Progress { get; set; }
 

@@ -8,12 +8,8 @@ namespace EldeTra.MVVM.MiniTerm
   /// Lets parsed instructions reach the running script's variable map, trace switches and debug
   /// output without depending on the whole interpreter.
   /// </summary>
-  public interface IScriptFx
+  public partial interface IScriptFx
   {
-    bool IsTraceEnabled(TraceE mode = TraceE.Common);
     Dictionary<string, InstructionSetVariable> ExtendedVariableMap { get; }
-
-    string ReplaceVariableKeyByVariableValue(string variableKey, bool emptyStringAsNull, bool _NULL_StringAsEmpty, bool getDebugString = false);
-    void ReportDebug(bool trace, string text, IProgress<VMMiniTerm.ReportInfoBase> progress);
   }
 }

@@ -216,7 +216,7 @@ namespace EldeTra.MVVM.MiniTerm
         public int Execute(string apiServerUrl, string manufacturerSn, int? mbwnr, ref List<string> errors)
         {
             POSTEquipmentDataReq commandPost = new POSTEquipmentDataReq(manufacturerSn, mbwnr); 
-            return Custom.Equipment.Create(apiServerUrl, commandPost, ref errors);
+            return BriraBex.Custom.Equipment.Create(apiServerUrl, commandPost, ref errors);
         }
     }
 }

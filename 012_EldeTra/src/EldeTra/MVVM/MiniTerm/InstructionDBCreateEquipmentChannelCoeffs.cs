@@ -7,26 +7,6 @@ using System.Collections.Generic;
 
 namespace EldeTra.MVVM.MiniTerm
 {
-    /// <summary>
-    /// Option keys of the coefficients command. The member names double as the option names written
-    /// back into script lines by ToScriptLineInternal, so renaming one breaks existing scripts.
-    /// </summary>
-    public enum DBCreateEquipmentChannelCoeffsE
-    {
-        ApiServerUrl,
-        EquipmentChannelCoeffName,
-        EquipmentChannelID,
-        TimeStamp,
-        Coeff1,
-        Coeff2,
-        Coeff3,
-        Coeff4,
-        Coeff5,
-        Coeff6,
-        ShowErrors,
-        Variable,
-        ActionFalse
-    };
 
     /// <summary>
     /// Script instruction that stores a dated set of up to six coefficients for one equipment

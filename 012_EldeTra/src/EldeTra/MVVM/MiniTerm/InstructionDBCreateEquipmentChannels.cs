@@ -7,20 +7,6 @@ using System.Collections.Generic;
 
 namespace EldeTra.MVVM.MiniTerm
 {
-    /// <summary>
-    /// Option keys of the channel command. The member names are also written as option names into
-    /// script lines.
-    /// </summary>
-    public enum DBCreateEquipmentChannelsE
-    {
-        ApiServerUrl,
-        EquipmentChannelName,
-        EquipmentChannelTypeID,
-        EquipmentID,
-        ShowErrors,
-        Variable,
-        ActionFalse
-    };
 
     /// <summary>
     /// Script instruction that registers a measurement channel with a name, a channel type ID and

@@ -6,18 +6,6 @@ using System.Collections.Generic;
 
 namespace EldeTra.MVVM.MiniTerm
 {
-    /// <summary>
-    /// Option keys for the reachability check. ActionTrue exists only here, so the two outcomes can
-    /// branch separately.
-    /// </summary>
-    public enum DBIsAvailableE
-    {
-        ApiServerUrl,
-        ShowErrors,
-        Variable,
-        ActionTrue,
-        ActionFalse
-    };
 
     /// <summary>
     /// Script instruction that checks whether the data server at ApiServerUrl is reachable. It has

@@ -98,20 +98,20 @@ namespace EldeTra.MVVM.MiniTerm
 		/// Lists the options accepted for the old "!rest" command. Changing RESTE without updating
 		/// this list leaves the new option disallowed.
 		/// </summary>
-		public static List<CommandFilter<InstructionBase.RESTE>> GetAllowedCommands()
+		public static List<CommandFilter<RESTE>> GetAllowedCommands()
 		{
-			List<CommandFilter<InstructionBase.RESTE>> allowedCommands = new List<CommandFilter<InstructionBase.RESTE>>() {
-				new CommandFilter<InstructionBase.RESTE>() {
+			List<CommandFilter<RESTE>> allowedCommands = new List<CommandFilter<RESTE>>() {
+				new CommandFilter<RESTE>() {
 					Command = InstructionREST.COMMAND,
-					AllowedOptions = new List<InstructionBase.RESTE>() {
-						InstructionBase.RESTE.ApiServerUrl,
-						InstructionBase.RESTE.CommandType,
-						InstructionBase.RESTE.Command,
-						InstructionBase.RESTE.BodyType,
-						InstructionBase.RESTE.Body,
-						InstructionBase.RESTE.ShowErrors,
-						InstructionBase.RESTE.Variable,
-						InstructionBase.RESTE.ActionFalse
+					AllowedOptions = new List<RESTE>() {
+						RESTE.ApiServerUrl,
+						RESTE.CommandType,
+						RESTE.Command,
+						RESTE.BodyType,
+						RESTE.Body,
+						RESTE.ShowErrors,
+						RESTE.Variable,
+						RESTE.ActionFalse
 					}
 				}
 			};

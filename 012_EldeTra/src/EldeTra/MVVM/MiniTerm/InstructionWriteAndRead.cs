@@ -4,17 +4,6 @@ using System.Collections.Generic;
 
 namespace EldeTra.MVVM.MiniTerm
 {
-    public enum WriteAndReadE
-    {
-        Alias,
-        Data,
-        TxTermination,
-        RxTermination,
-        RxNumOfChars,
-        RxTimeoutInMs,
-        Variable,
-
-    }
 
     /// <summary>
     /// Script instruction that writes Data to a device and stores the reply in Variable, with

@@ -2887,7 +2887,7 @@ namespace EldeTra.MVVM.MiniTerm
                         if (serialPort != null)
                         {
                           serialPort.Lock(_owner);
-                          string value1 = serialPort.WriteAndRead("sn?", "\r\n", "\r\n", 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNull);
+                          string value1 = serialPort.WriteAndRead("sn?", "\r\n", "\r\n", 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                           serialPort.Unlock(_owner);
                           if (string.IsNullOrEmpty(value1) == false)
                           {
@@ -2945,7 +2945,7 @@ namespace EldeTra.MVVM.MiniTerm
                         if (serialPort != null)
                         {
                           serialPort.Lock(_owner);
-                          value1 = serialPort.WriteAndRead(channel.Code, "\r\n", "\r\n", 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNull);
+                          value1 = serialPort.WriteAndRead(channel.Code, "\r\n", "\r\n", 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                           if (string.IsNullOrEmpty(value1) == false)
                           {
                             foundReadValue = true;

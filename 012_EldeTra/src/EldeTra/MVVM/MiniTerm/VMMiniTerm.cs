@@ -1105,7 +1105,7 @@ namespace EldeTra.MVVM.MiniTerm
         //FileTransfer functionality ===================================================================
         public bool IsFileTransferRunning()
         {
-            return (GeckoMT.Reader.Comm.FileTransferStatus == ICommunication.FileTransferStatusE.RUNNING);
+            return (GeckoMT.Reader.Comm.FileTransferStatus == ICommunication.FileTransferStatusE.Running);
         }
 
         public void StartFileTransfer()
@@ -1127,7 +1127,7 @@ namespace EldeTra.MVVM.MiniTerm
                 Progress = "";
                 Status = "Cancelling";
 
-                GeckoMT.Reader.Comm.FileTransferStatus = ICommunication.FileTransferStatusE.CANCEL_REQUESTED;
+                GeckoMT.Reader.Comm.FileTransferStatus = ICommunication.FileTransferStatusE.Cancel;
             }
         }
 
@@ -1442,12 +1442,12 @@ namespace EldeTra.MVVM.MiniTerm
                 // started" and "Script skipped" lines are still written.
                 switch (Settings.InfoIfScriptFileDoesNotExists)
                 {
-                    case CustomSettings.ErrorLevelE.OFF:
+                    case CustomSettings.ErrorLevelE.No:
                         break;
-                    case CustomSettings.ErrorLevelE.WARNING:
+                    case CustomSettings.ErrorLevelE.Warn:
                         header = @"Warning: ";
                         break;
-                    case CustomSettings.ErrorLevelE.ERROR:
+                    case CustomSettings.ErrorLevelE.Error:
                         header = @"Error: ";
                         break;
                 }

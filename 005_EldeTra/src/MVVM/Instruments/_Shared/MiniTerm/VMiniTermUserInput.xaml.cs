@@ -49,40 +49,40 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
             private object _value;
             public object Value { get { return _value; } set { _value = value; OnPropertyChanged("Value"); } }
             public List<string> ValueOptions { get; set; }
-            public VMMiniTerm.InstructionSetVariable Editable { get; private set; }
-            public VMMiniTerm.InstructionSetVariable Origin { get; private set; }
+            public InstructionSetVariable Editable { get; private set; }
+            public InstructionSetVariable Origin { get; private set; }
 
-            public UserData(VMMiniTerm vm, VMMiniTerm.InstructionSetVariable origin)
+            public UserData(VMMiniTerm vm, InstructionSetVariable origin)
             {
                 _vm = vm;
                 this.Origin = origin;
-                Editable = new VMMiniTerm.InstructionSetVariable(origin);
+                Editable = new InstructionSetVariable(origin);
                 // Control names are compared case-sensitively, so "checkbox" is treated as a text
                 // box.
-                if (string.Compare(origin.Control, "CheckBox", false) == 0)
+                if (string.Compare(origin.Params.GetValue(SetVariableE.Control), "CheckBox", false) == 0)
                 {
                     try
                     {
                         // bool.Parse accepts only "true" or "false", in any case. Any other text
                         // shows the error and leaves Value unset.
-                        Value = bool.Parse(origin.Value);
+                        Value = bool.Parse(origin.Params.GetValue(SetVariableE.Value));
                     }
                     catch (Exception)
                     {
                         MessageBox.Show("CheckBox errror (Variable " + origin.LabelOrName + ")!", "SetVariable error", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
-                else if (string.Compare(origin.Control, "ComboBox", false) == 0)
+                else if (string.Compare(origin.Params.GetValue(SetVariableE.Control), "ComboBox", false) == 0)
                 {
                     try
                     {
-                        Value = origin.Value;
+                        Value = origin.Params.GetValue(SetVariableE.Value);
                         // Options are split on ';' first. If that yields one entry, ',' is tried
                         // instead: "a;b;c" gives three options, "a,b" gives two, "a" gives one. A
                         // null option string ends in the catch and shows the error.
-                        ValueOptions = origin.ValueOptions.Split(';').ToList();
+                        ValueOptions = origin.Params.GetValue(SetVariableE.ValueOptions).Split(';').ToList();
                         if (ValueOptions.Count <= 1)
-                            ValueOptions = origin.ValueOptions.Split(',').ToList();
+                            ValueOptions = origin.Params.GetValue(SetVariableE.ValueOptions).Split(',').ToList();
                     }
                     catch (Exception)
                     {
@@ -91,7 +91,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
                 }
                 else
                 {
-                    Value = origin.Value;
+                    Value = origin.Params.GetValue(SetVariableE.Value);
                 }
             }
 
@@ -100,8 +100,17 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
             /// </summary>
             public virtual void Save()
             {
-                _vm.UpdateVariableMap(Origin.Name, Value.ToString());
+                _vm.ScriptObj.UpdateVariableMap(Origin.Params.GetValue(SetVariableE.Name), Value.ToString());
             }
+        }
+
+        /// <summary>
+        /// How the dialog was closed: OK saved the values, anything else left them.
+        /// </summary>
+        public enum ResultE
+        {
+            Cancel,
+            OK
         }
 
         #endregion Class definitions
@@ -113,8 +122,14 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Read by the script after the modeless dialog has closed; stays Cancel unless OK was
+        /// pressed.
+        /// </summary>
+        public new ResultE DialogResult { get; private set; } = ResultE.Cancel;
+
         private List<UserData> _items = new List<UserData>();
-        private Dictionary<string, VMMiniTerm.InstructionSetVariable> _variableMap;
+        private Dictionary<string, InstructionSetVariable> _variableMap;
         private VMMiniTerm _vm;
         /// <summary>
         /// filter keeps only variables whose Group matches, ignoring case; null or empty keeps all.
@@ -144,19 +159,19 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
                 this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
 
-            _variableMap = _vm._extendedVariableMap;
-            foreach (KeyValuePair<string, VMMiniTerm.InstructionSetVariable> item in _vm._extendedVariableMap)
+            _variableMap = _vm.ScriptObj.ExtendedVariableMap;
+            foreach (KeyValuePair<string, InstructionSetVariable> item in _vm.ScriptObj.ExtendedVariableMap)
             {
-                if (string.IsNullOrEmpty(filter) || string.Equals(item.Value.Group, filter, StringComparison.OrdinalIgnoreCase))
+                if (string.IsNullOrEmpty(filter) || string.Equals(item.Value.Params.GetValue(SetVariableE.Group), filter, StringComparison.OrdinalIgnoreCase))
                 {
                     _items.Add(new UserData(_vm, item.Value));
                 }
             }
             foreach (UserData item in _items)
             {
-                if (string.IsNullOrEmpty(item.Editable.Value) && !string.IsNullOrEmpty(item.Editable.Default))
+                if (string.IsNullOrEmpty(item.Editable.Params.GetValue(SetVariableE.Value)) && !string.IsNullOrEmpty(item.Editable.Params.GetValue(SetVariableE.Default)))
                 {
-                    item.Editable.Value = item.Editable.Default;
+                    item.Editable.Params.SetValue(SetVariableE.Value, item.Editable.Params.GetValue(SetVariableE.Default));
                 }
             }
 
@@ -207,6 +222,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
             {
                 item.Save();
             }
+            DialogResult = ResultE.OK;
             this.Close();
         }
 
@@ -300,7 +316,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
         {
             foreach (UserData item in items)
             {
-                if (string.Compare(item.Editable.Control,"CheckBox")==0)
+                if (string.Compare(item.Editable.Params.GetValue(SetVariableE.Control),"CheckBox")==0)
                 {
                     item.Value = select;
                 }
@@ -325,11 +341,11 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
             {
                 VMiniTermUserInput.UserData taskItem = item as VMiniTermUserInput.UserData;
 
-                if (string.Compare(taskItem.Origin.Control, "CheckBox", false) == 0)
+                if (string.Compare(taskItem.Origin.Params.GetValue(SetVariableE.Control), "CheckBox", false) == 0)
                 {
                     return FRE.FindResource("TemplateCheckBox") as DataTemplate;
                 }
-                else if (string.Compare(taskItem.Origin.Control, "ComboBox", false) == 0)
+                else if (string.Compare(taskItem.Origin.Params.GetValue(SetVariableE.Control), "ComboBox", false) == 0)
                 {
                     return FRE.FindResource("TemplateComboBox") as DataTemplate;
                 }

@@ -19,7 +19,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
 
 		public void WaitableModelessWindowLoaded(object sender, RoutedEventArgs e)
 		{
-			this.State = WaitableModelessWindowStateE.Loaded;
+			this.State = WaitableModelessWindowStateE.Open;
 		}
 
 		public void WaitableModelessWindowClosed(object sender, EventArgs e)

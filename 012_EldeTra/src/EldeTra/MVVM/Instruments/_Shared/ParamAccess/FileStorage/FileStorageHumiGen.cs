@@ -54,7 +54,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 fileStorage.Status = fileName;
                 // With ExceptionHandlingThrow, a communication error propagates to the caller's
                 // catch, and the caller's remaining transfers are not attempted.
-                string cfg = await comm.WriteAndReadFileAsync(command, terminatorSend, terminatorReceive, 2, writeReadDelayInMs, LockableSerialPort.ExceptionHandlingE.ExceptionHandlingThrow, true, false, fileStorage.FileTransferProgress);
+                string cfg = await comm.WriteAndReadFileAsync(command, terminatorSend, terminatorReceive, 2, writeReadDelayInMs, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false, fileStorage.FileTransferProgress);
                 if (string.IsNullOrEmpty(cfg) == false)
                 {
                     CreateFile(System.IO.Path.Combine(instrumentConfigBackupDirectory, fileName), cfg);
@@ -74,7 +74,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 string timestamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
                 // Set to Launched first so a Cancelled status left from an earlier run does not
                 // make DoTransfer skip this one.
-                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Launched;
+                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Running;
                 await DoTransfer(fileStorage, comm, terminatorSend, terminatorReceive, instrumentConfigBackupDirectory, "printallvalues?", Sn + " val " + timestamp + ".txt", writeReadDelayInMs);
                 await DoTransfer(fileStorage, comm, terminatorSend, terminatorReceive, instrumentConfigBackupDirectory, "printallconfig?", Sn + " cfg " + timestamp + ".txt", writeReadDelayInMs);
             }

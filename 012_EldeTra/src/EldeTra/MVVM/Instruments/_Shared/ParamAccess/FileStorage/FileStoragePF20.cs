@@ -79,7 +79,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
         /// </summary>
         public override string ShowSettings(IFileStorage fileStorage, ICommunication comm, string terminatorSend, string terminatorReceive, string instrumentConfigBackupDirectory, bool showInCommandView = false, bool showInMonitor = false, int writeReadDelayInMs = 50)
         {
-            var v = new VFileStorage(new() { UserControlsE.FileStoragePF20 },fileStorage.GeckoMT);
+            var v = new VFileStorage(new() { UserControlsE.FileStoragePF20 },fileStorage?.GeckoMT);
             var vm = v.GetViewModel() as VMFileStoragePF20;
             _data = new Data(fileStorage, vm, comm, terminatorSend, terminatorReceive, instrumentConfigBackupDirectory, showInCommandView, showInMonitor, writeReadDelayInMs);
             vm.ReadConfigEvent += Vm_ReadConfigEvent;
@@ -123,7 +123,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 List<string> names = ["sn", "boards"];
                 // Asks for "sn" and "boards". Anything other than exactly two results counts as a
                 // failed transfer.
-                List<TelegramCommunication.Parameter> param = TelegramCommunication.GetParameters("", "", "", names, (ITelegramCommunication)comm, new TelegramCommunication.ProgressMessages(), ref telegram);
+                List<TelegramCommunication.Parameter> param = TelegramCommunication.GetParameters("", "", "", names, (ITelegramCommunication)comm, new TelegramCommunication.ProgressMessages(), out telegram);
                 if ((param != null) && (param.Count == 2))
                 {
                     Sn = param[0].Value;
@@ -146,7 +146,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                         viewModel.Progress.SetProgress(min, max, value, message);
                     };
 
-                    comm.FileTransferStatus = ICommunication.FileTransferStatusE.Launched;
+                    comm.FileTransferStatus = ICommunication.FileTransferStatusE.Running;
                     List<TelegramLib.ParamDescription> response = null;
                     runningStep = 0;
                     // Example: 2 boards × 3 persistencies = 6 steps.
@@ -190,13 +190,13 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                     else
                     {
                         ok = allStored;
-                        comm.FileTransferStatus = ICommunication.FileTransferStatusE.Finished;
+                        comm.FileTransferStatus = ICommunication.FileTransferStatusE.Success;
                     }
                 }
                 else
                 {
                     ok = false;
-                    comm.FileTransferStatus = ICommunication.FileTransferStatusE.Failed;
+                    comm.FileTransferStatus = ICommunication.FileTransferStatusE.Error;
                 }
             }
             catch (Exception)
@@ -244,13 +244,13 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                     fileStorage?.FileTransferProgress($"{value}/{max} seconds", null);
                     (v.GetViewModel() as IVMFileStoragePF20).Progress.SetProgress(min, max, value, message);
                 }
-                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Launched;
+                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Running;
 
                 IVMFileStoragePF20 viewModel = v.GetViewModel() as IVMFileStoragePF20;
                 Preset parameters = viewModel.GetResult(); 
                 List<TelegramLib.ParamDescription> response = null;
 
-                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Finished;
+                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Success;
                 return "x";
             }
             catch (Exception)

@@ -50,7 +50,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
             if (comm.FileTransferStatus != ICommunication.FileTransferStatusE.Cancelled)
             {
                 fileStorage.Status = fileName;
-                string cfg = await comm.WriteAndReadFileAsync(command, terminatorSend, terminatorReceive, 2, writeReadDelayInMs, LockableSerialPort.ExceptionHandlingE.ExceptionHandlingThrow, true, false, fileStorage.FileTransferProgress);
+                string cfg = await comm.WriteAndReadFileAsync(command, terminatorSend, terminatorReceive, 2, writeReadDelayInMs, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false, fileStorage.FileTransferProgress);
                 if (string.IsNullOrEmpty(cfg) == false)
                 {
                     CreateFile(System.IO.Path.Combine(instrumentConfigBackupDirectory, fileName), cfg);
@@ -65,7 +65,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
             comm.Lock("FileStorageX73_ReadConfigAsync");
             try
             {
-                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Launched;
+                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Running;
                 if (_variant == VariantE.x73)
                 {
                     // The files keep fixed names, so a backup into the same directory overwrites

@@ -5,7 +5,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
   /// <summary>
   /// Common base for file-storage view models, which hold the terminal instance they use.
   /// </summary>
-  public interface IVMFileStorageBase
+  public partial interface IVMFileStorageBase
   {
     ScriptNRunLib.Gecko4ScriptNRun GeckoMiniTerm { get; set; }
   }

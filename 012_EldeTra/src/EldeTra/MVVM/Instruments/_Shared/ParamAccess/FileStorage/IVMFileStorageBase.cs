@@ -3,7 +3,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
     /// <summary>
     /// Shared by storage panels that expose a progress object.
     /// </summary>
-    public interface IVMFileStorageBase
+    public partial interface IVMFileStorageBase
     {
         ProgressInfo Progress { get; set; }
     }

@@ -5,7 +5,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
   /// <summary>
   /// File-storage view model driven by start and finish notifications and by events it raises.
   /// </summary>
-  public interface IVMFileStoragePF20 : IVMFileStorageBase
+  public partial interface IVMFileStoragePF20 : IVMFileStorageBase
   {
     void NotifyGoStarted();
 
