@@ -13,7 +13,7 @@ namespace ScriptNRunLib.EditAndPlay
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			if ((ActionBase.StateE)value == ActionBase.StateE.NotYetStarted)
+			if ((ActionBase.StateE)value == ActionBase.StateE.Initialized)
 			{
 				return new SolidColorBrush(Colors.LightSkyBlue);
 			}

@@ -172,13 +172,13 @@ namespace EldeTra.MVVM.MiniTerm
         /// </summary>
         protected override void ResolveVariables(IScriptFx fx)
         {
-            ApiServerUrl = fx.ReplaceVariableKeyByVariableValue(ApiServerUrl, onlyConfiguration: false);
+            ApiServerUrl = fx.ReplaceVariableKeyByVariableValue(ApiServerUrl, false);
             // Variables are replaced before the path is adapted, because the variable value may
             // itself be a relative path.
-            FilePath = fx.AdaptFilePath(fx.ReplaceVariableKeyByVariableValue(FilePath, onlyConfiguration: false), fx.ScriptDirectory);
-            ShowErrors = fx.ReplaceVariableKeyByVariableValue(ShowErrors, onlyConfiguration: false);
-            Variable = fx.ReplaceVariableKeyByVariableValue(Variable, onlyConfiguration: false);
-            ActionFalse = fx.ReplaceVariableKeyByVariableValue(ActionFalse, onlyConfiguration: false);
+            FilePath = fx.AdaptFilePath(fx.ReplaceVariableKeyByVariableValue(FilePath, false), fx.ScriptDirectory);
+            ShowErrors = fx.ReplaceVariableKeyByVariableValue(ShowErrors, false);
+            Variable = fx.ReplaceVariableKeyByVariableValue(Variable, false);
+            ActionFalse = fx.ReplaceVariableKeyByVariableValue(ActionFalse, false);
         }
 
         /// <summary>

@@ -179,12 +179,12 @@ namespace EldeTra.MVVM.MiniTerm
         /// </summary>
         protected override void ResolveVariables(IScriptFx fx)
         {
-            ApiServerUrl = fx.ReplaceVariableKeyByVariableValue(ApiServerUrl, onlyConfiguration: false);
-            ManufacturerSN = fx.ReplaceVariableKeyByVariableValue(ManufacturerSN, onlyConfiguration: false);
-            MBWNR = fx.ReplaceVariableKeyByVariableValue(MBWNR, onlyConfiguration: false);
-            ShowErrors = fx.ReplaceVariableKeyByVariableValue(ShowErrors, onlyConfiguration: false);
-            Variable = fx.ReplaceVariableKeyByVariableValue(Variable, onlyConfiguration: false);
-            ActionFalse = fx.ReplaceVariableKeyByVariableValue(ActionFalse, onlyConfiguration: false);
+            ApiServerUrl = fx.ReplaceVariableKeyByVariableValue(ApiServerUrl, false);
+            ManufacturerSN = fx.ReplaceVariableKeyByVariableValue(ManufacturerSN, false);
+            MBWNR = fx.ReplaceVariableKeyByVariableValue(MBWNR, false);
+            ShowErrors = fx.ReplaceVariableKeyByVariableValue(ShowErrors, false);
+            Variable = fx.ReplaceVariableKeyByVariableValue(Variable, false);
+            ActionFalse = fx.ReplaceVariableKeyByVariableValue(ActionFalse, false);
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace EldeTra.MVVM.MiniTerm
             // The typed option map is re-keyed to Enum so the shared base can handle it. ParseLine
             // must come after this so it sees the options.
             this.cb = optionsMap.ToDictionary(o => (Enum)o.Key, o => o.Value);
-            ParseLine();
+            ParseLine(null);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace EldeTra.MVVM.MiniTerm
         {
             Create();
             this.cb = optionsMap.ToDictionary(o => (Enum)o.Key, o => o.Value);
-            ParseLine();
+            ParseLine(null);
         }
         #endregion Constructors
 

@@ -74,7 +74,7 @@ namespace EldeTra.MVVM.MiniTerm
             : base(NAME, line, lineNr)
         {
             _optionsMap = optionsMap;
-            ParseLine();
+            ParseLine(null);
         }
 
         /// <summary>

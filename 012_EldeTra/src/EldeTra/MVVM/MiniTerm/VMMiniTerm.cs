@@ -32,7 +32,7 @@ namespace EldeTra.MVVM.MiniTerm
 	public class VMMiniTerm : ObservableClass, IScript, IFileStorage, IScriptNRun
 	{
         private MiniTermConfig _config;
-        private MMiniTerm _miniTermData;
+        private global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm _miniTermData;
 
         /// <summary>
         /// Standalone constructor. It loads the config file from the working directory, and a first
@@ -131,7 +131,7 @@ namespace EldeTra.MVVM.MiniTerm
 
             // A relative path, so it resolves against the current working directory and not
             // against the history folder above.
-            _miniTermData = MMiniTerm.Deserialize(_miniTermDataPath);
+            _miniTermData = global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm.Deserialize(_miniTermDataPath);
             VmCmdTree = new VmCommandTree(_miniTermData);
 
             this.SaveCommand = new RelayCommand(this.ExecuteSave, this.CanExecuteSave);
@@ -335,7 +335,7 @@ namespace EldeTra.MVVM.MiniTerm
         private void ExecuteSave()
         {
             VmCmdTree.SelectedItem.Modify(VmCmdTree.SelectedItemCopy);
-            MMiniTerm.Serialize(_miniTermData, _miniTermDataPath);
+            global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm.Serialize(_miniTermData, _miniTermDataPath);
         }
 
         private bool CanExecuteDiscard()

@@ -12,7 +12,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
     {
         public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if((Action.ActionBase.StateE)value== Action.ActionBase.StateE.Idle)
+            if((Action.ActionBase.StateE)value== Action.ActionBase.StateE.Initialized)
             {
                 return new SolidColorBrush(Colors.LightSkyBlue);
             } else if((Action.ActionBase.StateE)value == Action.ActionBase.StateE.Running)

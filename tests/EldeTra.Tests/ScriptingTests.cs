@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Runtime.InteropServices;
+using System.Threading;
+using DRASATIX.WPF.Tools.Communication;
+using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// Scripting area: instrument configuration backup (FileStorage).
+	/// </summary>
+	public class ScriptingTests
+	{
+		#region Stand-ins
+
+		/// <summary>
+		/// Stand-in instrument on the far end of a socat pty pair: answers "id?", "idn?" and "sn?"
+		/// from its settings and "getfile=&lt;path&gt;" with the lines of that file, then goes
+		/// silent; an unknown file gets no answer.
+		/// </summary>
+		private sealed class SerialDevice : IDisposable
+		{
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+			public string Id { get; set; } = "DRASATIX 373LX";
+			public string Sn { get; set; } = "12-3456";
+			public Dictionary<string, string[]> Files { get; } = new Dictionary<string, string[]>();
+			public List<string> Requests { get; } = new List<string>();
+
+			public SerialDevice()
+			{
+				PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-scr-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 100, NewLine = "\r\n" };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				while (!_stop)
+				{
+					string request;
+					try
+					{
+						request = _port.ReadTo("\r\n");
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					lock (Requests)
+					{
+						Requests.Add(request);
+					}
+					if (request == "id?")
+						_port.Write(Id + "\r\n");
+					else if (request == "idn?")
+						_port.Write(Id + " " + Sn + "\r\n");
+					else if (request == "sn?")
+						_port.Write(Sn + "\r\n");
+					else if (request.StartsWith("getfile=") && Files.TryGetValue(request.Substring(8), out string[] lines))
+						foreach (string line in lines)
+							_port.Write(line + "\r\n");
+				}
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Mono's SerialPort sets DTR/RTS through the modem-line ioctls, which a pty refuses; this
+		/// seccomp filter answers those ioctls (TIOCMGET..TIOCMSET) with success for this test
+		/// process only (as in DrasatixWpfToolsTests).
+		/// </summary>
+		private static class PtyShim
+		{
+			[StructLayout(LayoutKind.Sequential)]
+			private struct SockFilter { public ushort Code; public byte Jt; public byte Jf; public uint K; }
+
+			[StructLayout(LayoutKind.Sequential)]
+			private struct SockFprog { public ushort Len; public IntPtr Filter; }
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int prctl(int option, ulong arg2, ulong arg3, ulong arg4, ulong arg5);
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int syscall(long number, uint operation, uint flags, ref SockFprog prog);
+
+			private static bool _installed;
+
+			public static void Install()
+			{
+				lock (typeof(PtyShim))
+				{
+					if (_installed)
+						return;
+					bool arm64 = RuntimeInformation.ProcessArchitecture == Architecture.Arm64;
+					uint auditArch = arm64 ? 0xC00000B7u : 0xC000003Eu;
+					uint ioctlNr = arm64 ? 29u : 16u;
+					SockFilter[] filter =
+					{
+						new SockFilter { Code = 0x20, K = 4 },
+						new SockFilter { Code = 0x15, Jf = 6, K = auditArch },
+						new SockFilter { Code = 0x20, K = 0 },
+						new SockFilter { Code = 0x15, Jf = 4, K = ioctlNr },
+						new SockFilter { Code = 0x20, K = 24 },
+						new SockFilter { Code = 0x35, Jf = 2, K = 0x5415 },
+						new SockFilter { Code = 0x25, Jt = 1, K = 0x5418 },
+						new SockFilter { Code = 0x06, K = 0x00050000u },
+						new SockFilter { Code = 0x06, K = 0x7fff0000u }
+					};
+					GCHandle handle = GCHandle.Alloc(filter, GCHandleType.Pinned);
+					SockFprog prog = new SockFprog { Len = (ushort)filter.Length, Filter = handle.AddrOfPinnedObject() };
+					Assert.Equal(0, prctl(38, 1, 0, 0, 0));
+					Assert.Equal(0, syscall(arm64 ? 277 : 317, 1, 1, ref prog));
+					handle.Free();
+					_installed = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The MiniTerm's side of a backup (IFileStorage): collects status, progress and the lines
+		/// transferred.
+		/// </summary>
+		private sealed class BackupHost : IFileStorage
+		{
+			public ScriptNRunLib.Gecko4ScriptNRun GeckoMT { get; set; }
+			public string Status { get; set; }
+			public string Progress { get; set; }
+			public List<string> Lines { get; } = new List<string>();
+
+			public void FileTransferProgress(string report, string data)
+			{
+				Progress = report;
+				Lines.Add(data);
+			}
+		}
+
+		private static LockableSerialPort OpenProgramEnd(SerialDevice device)
+		{
+			LockableSerialPort port = new LockableSerialPort(device.ProgramEnd, 9600, 300, 300);
+			Assert.True(port.Open("test"));
+			return port;
+		}
+
+		#endregion
+
+		#region FileStorage
+
+		[Fact]
+		public void FileStorage_X73Backup_WritesTheInstrumentsConfigFilesIntoItsBackupFolder()
+		{
+			using (SerialDevice device = new SerialDevice())
+			{
+				device.Files["cfg/cfg.ini"] = new[] { "[Common]", "Unit=degC", "Interval=2" };
+				device.Files["cfg/cal.ini"] = new[] { "[Cal]", "A=1.0125" };
+				device.Files["cfg/pid.ini"] = new[] { "[PID]", "P=4", "I=0.5" };
+				LockableSerialPort port = OpenProgramEnd(device);
+				string baseDirectory = Path.Combine(Path.GetTempPath(), "eldetra-backup-" + Guid.NewGuid().ToString("N"));
+				try
+				{
+					List<string> history = new List<string>();
+					FileStorageBase storage = FileStorageBase.CreateFileStorage(port, "\r\n", "\r\n", ref history, "id?", "idn?", "sn?", 50);
+					Assert.IsType<FileStorageX73>(storage);
+					Assert.Equal(new[] { "id? DRASATIX 373LX", "sn? 12-3456" }, history);
+
+					string directory = storage.GetBackupDirectory(baseDirectory, true, true);
+					BackupHost host = new BackupHost();
+					storage.ReadConfigAsync(host, port, "\r\n", "\r\n", directory, false, false).Wait();
+
+					Assert.Equal(Path.Combine(baseDirectory, "DRASATIX 373LX_12-3456"), directory);
+					foreach (KeyValuePair<string, string[]> file in device.Files)
+					{
+						string written = File.ReadAllText(Path.Combine(directory, Path.GetFileName(file.Key)));
+						Assert.Equal(file.Value, written.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+					}
+					Assert.Equal("Finished", host.Status);
+					Assert.Equal(8, host.Lines.Count);
+				}
+				finally
+				{
+					port.Dispose("test");
+					if (Directory.Exists(baseDirectory))
+						Directory.Delete(baseDirectory, true);
+				}
+			}
+		}
+
+		[Theory]
+		[InlineData("T12mk2", typeof(FileStoragePF20))]
+		[InlineData("G2", typeof(FileStorageHumiGen))]
+		[InlineData("Fluke 7011", null)]
+		public void FileStorage_CreateFileStorage_ChoosesTheStorageByTheInstrumentsId(string id, Type expected)
+		{
+			using (SerialDevice device = new SerialDevice() { Id = id })
+			{
+				LockableSerialPort port = OpenProgramEnd(device);
+				try
+				{
+					List<string> history = new List<string>();
+					FileStorageBase storage = FileStorageBase.CreateFileStorage(port, "\r\n", "\r\n", ref history, "id?", "idn?", "sn?", 50);
+					Assert.Equal(expected, storage?.GetType());
+					Assert.Equal(expected != null, FileStorageBase.IsSupported(id));
+					if (storage is FileStorageHumiGen)
+					{
+						// The generator's storage takes the id from its answer to "idn?".
+						Assert.Equal("G2 12-3456", storage.Id);
+					}
+				}
+				finally
+				{
+					port.Dispose("test");
+				}
+			}
+		}
+
+		#endregion
+	}
+}
