@@ -28,12 +28,12 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
         }
 
         /// <summary>
-        /// Any State change to None reloads the counter, so an edit to NumOfLoops takes effect on
+        /// Any State change to Initialized reloads the counter, so an edit to NumOfLoops takes effect on
         /// the next run rather than mid-loop.
         /// </summary>
         private void State_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (State.Content == ActionBase.StateE.None)
+            if (State.Content == ActionBase.StateE.Initialized)
             {
                 _numOfLoops = Config.NumOfLoops;
             }

@@ -37,7 +37,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
                 var response = reader.SerialPort.WriteAndRead(Config.CommandRaw,
                                                               reader.ConcreteComm.Communication.TerminatorSend,
                                                               reader.ConcreteComm.Communication.TerminatorReceive,
-                                                              0, 1000, LockableSerialPort.ExceptionHandlingE.ReturnEmptyString);
+                                                              0, 1000, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
 
                 reader.SerialPort.Unlock("Scripting: ActionRequest");
 
