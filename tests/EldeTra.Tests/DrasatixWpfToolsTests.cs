@@ -257,9 +257,9 @@ namespace EldeTra.Tests
 					Assert.Equal(new string[2], answers);
 
 					Assert.True(port.Lock("owner"));
-					bool otherGotIt = Task.Run(() => port.TryLock("other", 200)).Result;
+					bool otherGotIt = OnOtherThread(() => port.TryLock("other", 200));
 					port.Unlock("owner");
-					bool otherGotItLater = Task.Run(() => { bool l = port.TryLock("other", 200); port.Unlock("other"); return l; }).Result;
+					bool otherGotItLater = OnOtherThread(() => { bool l = port.TryLock("other", 200); port.Unlock("other"); return l; });
 					Assert.False(otherGotIt);
 					Assert.True(otherGotItLater);
 				}
@@ -268,6 +268,19 @@ namespace EldeTra.Tests
 					port.Dispose("test");
 				}
 			}
+		}
+
+		/// <summary>
+		/// Runs the call on a thread of its own: a task awaited with .Result may run inline on the
+		/// waiting (pool) thread, which already holds the port's lock.
+		/// </summary>
+		private static bool OnOtherThread(Func<bool> call)
+		{
+			bool result = false;
+			Thread thread = new Thread(() => result = call());
+			thread.Start();
+			thread.Join();
+			return result;
 		}
 
 		[Theory]
@@ -283,7 +296,9 @@ namespace EldeTra.Tests
 				{
 					Stopwatch watch = Stopwatch.StartNew();
 					Assert.Equal(expected, port.WriteAndRead("mute?", "\r\n", "\r\n", 1, 10, handling));
-					Assert.InRange(watch.ElapsedMilliseconds, 500, 3000);
+					// Two reads of 300 ms. No upper bound: Mono restarts a serial read's wait when a
+					// garbage collection interrupts it, so under load a read lasts seconds.
+					Assert.True(watch.ElapsedMilliseconds >= 500, watch.ElapsedMilliseconds + " ms");
 					Assert.Throws<TimeoutException>(() => port.WriteAndRead("mute?", "\r\n", "\r\n"));
 					Assert.Equal("12-3456", port.WriteAndRead("sn?", "\r\n", "\r\n"));
 				}
@@ -316,7 +331,7 @@ namespace EldeTra.Tests
 			public TelegramDevice()
 			{
 				_listener.Start();
-				Task.Run(Serve);
+				new Thread(Serve) { IsBackground = true }.Start();
 			}
 
 			private void Serve()
@@ -365,12 +380,21 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Under Mono a connect completes through the thread pool, which the parallel test classes
+		/// keep busy; the default 250 ms connect timeout is too short for that.
+		/// </summary>
+		private static TcpConfig Loopback(TelegramDevice device)
+		{
+			return new TcpConfig("127.0.0.1", device.Port, connectTimeoutInMs: 10000);
+		}
+
 		[Fact]
 		public void Tcp_SetParameters_ThenGetParameters_ReadsBackTheDevicesNewState_AndAnUnknownCodeIsAFirmwareError()
 		{
 			using (TelegramDevice device = new TelegramDevice())
 			{
-				Tcp tcp = new Tcp(new TcpConfig("127.0.0.1", device.Port));
+				Tcp tcp = new Tcp(Loopback(device));
 				Assert.True(tcp.Connect());
 				try
 				{
@@ -397,7 +421,7 @@ namespace EldeTra.Tests
 		{
 			using (TelegramDevice device = new TelegramDevice() { Mute = true })
 			{
-				Tcp tcp = new Tcp(new TcpConfig("127.0.0.1", device.Port));
+				Tcp tcp = new Tcp(Loopback(device));
 				Assert.True(tcp.Connect());
 				try
 				{
