@@ -163,9 +163,8 @@ namespace BrooksGF80Communication
                 comm.Clear();
                 comm.Write(txBytes, 0, txBytes.Length);
                 List<byte> response;
-                // This uses the default of five preambles and the default 100 ms timeout; the
-                // caller's readUntilTimeoutInMs is not passed here.
-                if (ReadLongResponse(comm, out response))
+                // Five preambles, as in GenericTxRx, and the caller's timeout.
+                if (ReadLongResponse(comm, out response, 5, readUntilTimeoutInMs))
                 {
                     int extendedDeviceType;
                     // longAddress stays an empty list unless parsing succeeds.

@@ -179,7 +179,7 @@ namespace EldeTra.Tests
 		/// cannot open one. This seccomp filter answers those ioctls (TIOCMGET..TIOCMSET) with
 		/// success for this test process only; everything else is untouched.
 		/// </summary>
-		private static class PtyShim
+		internal static class PtyShim
 		{
 			[StructLayout(LayoutKind.Sequential)]
 			private struct SockFilter { public ushort Code; public byte Jt; public byte Jf; public uint K; }
