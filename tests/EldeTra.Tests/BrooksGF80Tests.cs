@@ -106,7 +106,7 @@ namespace EldeTra.Tests
 				List<byte> answer = new List<byte>();
 				if (command == 11)
 				{
-					ulong tag = SerialNumber.ToString().Aggregate(0UL, (acc, c) => (acc << 6) | (ulong)(c & 0x3F));
+					ulong tag = SerialNumber.ToString().Aggregate(0UL, (acc, c) => (acc << 6) | (uint)(c & 0x3F));
 					if (!data.SequenceEqual(Enumerable.Range(0, 6).Select(i => (byte)(tag >> (40 - 8 * i)))))
 						return null;
 					answer.AddRange(new byte[] { 254, _address[0], _address[1], 5, 5, 1, 1, 1, 0 });

@@ -5,8 +5,9 @@ using System.Runtime.CompilerServices;
 namespace Nicenis.ComponentModel
 {
 	/// <summary>
-	/// Base class of observable models: SetProperty stores a new value in its field and raises
-	/// PropertyChanged under the calling property's name. Written from the callers in Report/.
+	/// Stand-in for the Nicenis library's observable base class (Nicenis is not on NuGet), written
+	/// from the callers in Report/: SetProperty stores a new value in its field and raises
+	/// PropertyChanged under the calling property's name.
 	/// </summary>
 	public class PropertyObservable : INotifyPropertyChanged
 	{
