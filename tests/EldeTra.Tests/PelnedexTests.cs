@@ -58,12 +58,14 @@ namespace EldeTra.Tests
 			{
 				Communication agent = OpenAgent(server);
 				server.Session.Push(new JObject { ["_type"] = "captureIsAlive", ["messageId"] = 9 });
-				Thread.Sleep(200);
-
-				agent.processPendingActions();
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					agent.processPendingActions();
+					Thread.Sleep(50);
+					return server.ReceivedCopy().Any(m => (string)m["_type"] == "captureIsAlive" && (long)m["messageId"] == 9);
+				}, 10000));
 				agent.Close();
 
-				Assert.Contains(server.ReceivedCopy(), m => (string)m["_type"] == "captureIsAlive" && (long)m["messageId"] == 9);
 				Assert.True(agent.sendEnable);
 			}
 		}
@@ -84,7 +86,12 @@ namespace EldeTra.Tests
 			var agent = new Communication(FakeAgentServer.AgentId, FakeAgentServer.Password, FakeAgentServer.OrganizationId, server.Url);
 			Assert.Equal((int)webSocketState.Opened, agent.Open());
 			Assert.True(server.Notified.Wait(5000));
-			Thread.Sleep(200);
+			Assert.True(SpinWait.SpinUntil(() =>
+			{
+				Thread.Sleep(50);
+				agent.processPendingActions();
+				return agent.sendEnable && agent.intervalInSeconds == 10;
+			}, 10000));
 			return agent;
 		}
 
