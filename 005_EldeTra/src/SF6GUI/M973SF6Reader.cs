@@ -68,7 +68,7 @@ namespace SF6GUI
         {
             M973SF6Reader ret = new M973SF6Reader(iosp, data, debugMode);
 
-            if (ret.State == StateE.NotReady)
+            if (ret.State == StateE.Undefined)
             {
                 ret.State = MBasicInstrumentReader.StateE.Ready;
             }

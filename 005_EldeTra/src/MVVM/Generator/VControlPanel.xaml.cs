@@ -135,9 +135,9 @@ namespace EldeTra.MVVM.Generator
 
 			// Exact type check: only a plain MT12Reader gets friendly labels; subclasses and other
 			// readers show the raw key.
-			if (reader.GetType() == typeof(MVVM.T12.MT12Reader))
+			if (reader.GetType() == typeof(MVVM.Instruments.DRASATIX.PF20.T12mk2.MMBWT12mk2Reader))
 			{
-				foreach (var item in (reader as MVVM.T12.MT12Reader).ChannelsForDisplay)
+				foreach (var item in (reader as MVVM.Instruments.DRASATIX.PF20.T12mk2.MMBWT12mk2Reader).ChannelsForDisplay)
 				{
 					// Keys follow the pattern "ch" + number + suffix, e.g. channel 3 gives
 					// "ch3temp", "ch3ohms" and "ch3rh".

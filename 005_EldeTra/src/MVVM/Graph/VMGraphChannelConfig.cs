@@ -310,9 +310,9 @@ namespace EldeTra.MVVM.Graph
             if (Controller.Instance.BasicReaders.ContainsKey(UniqueKey.Get(channel.Key, channel.Serial)))
             {
                 // Exact type match, so a subclass of MT12Reader falls through to the plain key.
-                if (Controller.Instance.BasicReaders[UniqueKey.Get(channel.Key, channel.Serial)].GetType() == typeof(MT12Reader))
+                if (Controller.Instance.BasicReaders[UniqueKey.Get(channel.Key, channel.Serial)].GetType() == typeof(Instruments.DRASATIX.PF20.T12mk2.MMBWT12mk2Reader))
                 {
-                    foreach (T12Channel t12Channel in ((MT12Reader)Controller.Instance.BasicReaders[UniqueKey.Get(channel.Key, channel.Serial)]).ChannelsForDisplay)
+                    foreach (T12Channel t12Channel in ((Instruments.DRASATIX.PF20.T12mk2.MMBWT12mk2Reader)Controller.Instance.BasicReaders[UniqueKey.Get(channel.Key, channel.Serial)]).ChannelsForDisplay)
                     {
                         string value = "ch" + t12Channel.ChannelNo.ToString() + "temp";
                         string ohms = "ch" + t12Channel.ChannelNo.ToString() + "ohms";

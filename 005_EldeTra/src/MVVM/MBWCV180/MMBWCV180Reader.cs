@@ -8,13 +8,13 @@ using System.Linq;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
+using EldeTra.MVVM.Instruments._Shared.SmartDevice;
 using EldeTra.MVVM.Settings;
 using System.Windows;
 using DRASATIX.WPF.Tools.Controls.Login;
 using EldeTra.MVVM.Instruments.DRASATIX.PF20;
 using EldeTra.DataView;
 using System.Windows.Controls;
-using Commands = EldeTra.MVVM.Instruments.DRASATIX.PF20.MMBWPF20Reader.Commands;
 using TelegramLib;
 using EldeTra.Core;
 using DRASATIX.WPF.Tools.Environment;
@@ -67,7 +67,7 @@ namespace EldeTra.MVVM.MBWCV180
                     {
                         TelegramCommunication.ProgressMessages progressMessages = new TelegramCommunication.ProgressMessages();
                         List<TelegramCommunication.SmartDevice> smartDevices =
-                            TelegramCommunication.GetSmartDevices(Helper.GetUniqueGeckoName(), instrument.Destination, instrument.BoardLabel, serialPort, progressMessages, ref dataBase);
+                            TelegramCommunication.GetSmartDevices(Helper.GetUniqueGeckoName(), instrument.Destination, instrument.BoardLabel, serialPort, progressMessages, out dataBase);
                         // A null result is taken as a failed query, not as an empty bus. All
                         // devices are restored to active and the method returns without removing
                         // anything, so a failed read never shows up as devices lost.
@@ -126,7 +126,7 @@ namespace EldeTra.MVVM.MBWCV180
         public static new MMBWCV180Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MMBWCV180Reader obj = new MMBWCV180Reader(iosp, data, debugMode);
-            if (obj.State == StateE.Init)
+            if (obj.State == StateE.Undefined)
             {
                 obj.State = StateE.Ready;
             }
@@ -192,7 +192,7 @@ namespace EldeTra.MVVM.MBWCV180
         {
             PCLTools.Navigation.NaviItemBase.ActivationE enabled = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
             PCLTools.Navigation.NaviItemBase.ActivationE disabled = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
-            PCLTools.Navigation.NaviItemBase.ActivationE invisibleWhenDisabled = PCLTools.Navigation.NaviItemBase.ActivationE.InvisibleWhenDisabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE invisibleWhenDisabled = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
             // With the ShowFullMenuTree beta flag on, items gated off are shown greyed out;
             // otherwise they are hidden.
             PCLTools.Navigation.NaviItemBase.ActivationE visibleWhenDisabled = EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : invisibleWhenDisabled;

@@ -345,7 +345,7 @@ namespace EldeTra.MVVM.StepMotor
 
             // Returns null unless construction left the reader in Ready, so callers must check for
             // null.
-            if (reader.State == StateE.Init)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             if (reader.State != StateE.Ready)

@@ -1,5 +1,6 @@
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2;
 using DRASATIX.WPF.Tools.Controls.UcWrapper;
 using System;
 using System.Windows;
@@ -12,13 +13,13 @@ namespace EldeTra.MVVM.T12
     /// </summary>
     public partial class AddContentConfigurationView : UserControl
     {
-        MT12Reader _owner;
+        MMBWT12mk2Reader _owner;
 
         /// <summary>
         /// DataContext is set after InitializeComponent, so bindings resolve against the owner's
         /// view model.
         /// </summary>
-        public AddContentConfigurationView(InstrumentView baseView, MT12Reader t12)
+        internal AddContentConfigurationView(InstrumentView baseView, MMBWT12mk2Reader t12)
         {
             _owner = t12;
             InitializeComponent();

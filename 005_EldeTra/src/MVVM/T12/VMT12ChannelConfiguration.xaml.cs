@@ -123,7 +123,7 @@ namespace EldeTra.MVVM.T12
  
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
-			DoAction(CustomRoutedEventArgs.ActionE.cancel );
+			DoAction(CustomRoutedEventArgs.ActionE.Cancel);
 		}
 	}
 }

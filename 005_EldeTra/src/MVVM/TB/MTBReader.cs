@@ -73,7 +73,7 @@ namespace EldeTra.MVVM.TB
         {
             MTBReader mTBReader = new MTBReader(iosp, data, debugMode);
 
-            if (mTBReader.State == StateE.NotReady)
+            if (mTBReader.State == StateE.Undefined)
             {
                 mTBReader.State = StateE.Ready;
             }

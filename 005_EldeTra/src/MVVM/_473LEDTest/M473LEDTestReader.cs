@@ -60,7 +60,7 @@ namespace EldeTra.MVVM._473LEDTest
             // TLED, LEDHTRPIDON, LEDHTRPIDSETPT, TPD, PDHTRPIDON, PDHTRPIDSETPT, Adjustlight;
             // fewer fields throw an index exception, and text that is not a number throws a format
             // exception.
-            string readString = SerialPort.WriteAndRead("all?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.OFF);
+            string readString = SerialPort.WriteAndRead("all?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
             string[] strings = readString.Split(',');
             _data.SetValueInUnitMachine(Instrument473LEDTestKey.ILED.ToString(), Convert.ToDouble(strings[0]));
             _data.SetValueInUnitMachine(Instrument473LEDTestKey.VPD.ToString(), Convert.ToDouble(strings[1]));

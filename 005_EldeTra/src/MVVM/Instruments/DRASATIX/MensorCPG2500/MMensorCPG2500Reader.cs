@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.MensorCPG2500
             MMensorCPG2500Reader obj = new MMensorCPG2500Reader(iosp, data, debugMode);
             // A freshly built reader in Uninitialised is promoted to Ready; any other state left
             // by the constructor counts as a failure.
-            if (obj.State == StateE.Uninitialised)
+            if (obj.State == StateE.Undefined)
             {
                 obj.State = StateE.Ready;
             }

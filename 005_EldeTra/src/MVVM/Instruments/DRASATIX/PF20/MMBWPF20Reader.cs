@@ -9,6 +9,7 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
+using EldeTra.MVVM.Instruments._Shared.SmartDevice;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.Login;
 using NLog;
@@ -98,7 +99,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          // The board list is rebuilt from scratch, so boards that were removed do not remain in
          // it.
          _connectedInstruments.Clear();
-         string response = Comm.WriteAndRead("Boards?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.RaiseExceptionAtTimeout, true);
+         string response = Comm.WriteAndRead("Boards?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
          if (!string.IsNullOrEmpty(response))
          {
             // The reply is a ";"-separated list of board ids. Each id is queried for its label,
@@ -107,7 +108,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
             {
                string label = id;
                string tel_2 = $"@{Helper.GetUniqueGeckoName()};{id}@BoardLabel?";
-               string response_2 = Comm.WriteAndRead(tel_2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.RaiseExceptionAtTimeout, true);
+               string response_2 = Comm.WriteAndRead(tel_2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                if (!string.IsNullOrEmpty(response_2) && response_2.Contains("@"))
                {
                   // The label is the text after the last "@" in the reply. Example: "@x;y@Inlet"
@@ -238,7 +239,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
                   string response = "";
                   try
                   {
-                     response = Comm.WriteAndRead(msg, Environment.NewLine, Environment.NewLine, 1, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.RaiseExceptionAtTimeout);
+                     response = Comm.WriteAndRead(msg, Environment.NewLine, Environment.NewLine, 1, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException);
                   }
                   catch (Exception) { }
                   Comm.Unlock("MMBWPF20Reader::DoAdditionalWork");
@@ -329,7 +330,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          bool isValid = true;
          string pwd = Services.Common.Encryption.Unprotect(login.EncryptedPassword, login.UserName, DataProtectionScope.CurrentUser);
          Comm.Lock("IsUserValid");
-         string result = Comm.WriteAndRead($"user={pwd}",ConcreteComm.Communication.TerminatorSend,ConcreteComm.Communication.TerminatorReceive, 1, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.NoExceptionHandling);
+         string result = Comm.WriteAndRead($"user={pwd}",ConcreteComm.Communication.TerminatorSend,ConcreteComm.Communication.TerminatorReceive, 1, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException);
          Comm.Unlock("IsUserValid");
          // Any reply that contains "error" or any digit is taken as a rejection. Otherwise the
          // reply text is taken as the user level name and shown in the menu tree.

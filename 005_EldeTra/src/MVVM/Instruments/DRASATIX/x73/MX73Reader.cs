@@ -99,7 +99,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
             var returnValue = new MX73Reader(iosp, data, debugMode);
             // Only an Uninitialized reader is promoted to Ready; any other state left by the base
             // constructor makes CreateObject return null.
-            if (returnValue.State == StateE.Uninitialized)
+            if (returnValue.State == StateE.Undefined)
                 returnValue.State = StateE.Ready;
             var result = returnValue.State == StateE.Ready
                 ? returnValue
@@ -245,7 +245,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
                         // external values start as fixed numbers until Read is pressed. The
                         // response is parsed with en-US culture, so a decimal point is expected
                         // whatever the PC locale is.
-                        var rmit = Double.Parse(SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnTimeout), CultureInfo.CreateSpecificCulture("en-US"));
+                        var rmit = Double.Parse(SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException), CultureInfo.CreateSpecificCulture("en-US"));
                         // If the read throws on timeout or the parse fails, this unlock is skipped
                         // and the port stays locked.
                         SerialPort.Unlock(nameof(PostActionHandler));
@@ -291,18 +291,18 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
 
             string ret;
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             // Each query must succeed in turn; with ThrowOnAll any failure stops the sequence
             // before the unlock, and coefficients read earlier keep their new values.
             mirrorCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("mirrortempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             mirrorCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("mirrortempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             mirrorCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("mirrortempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             mirrorCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
             SerialPort.Unlock(nameof(PostActionHandler));
@@ -314,16 +314,16 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
 
             string ret;
 
-            ret = SerialPort.WriteAndRead("exttempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("exttempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             extCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("exttempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             extCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("exttempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             extCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowOnAll);
+            ret = SerialPort.WriteAndRead("exttempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
             extCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
             SerialPort.Unlock(nameof(PostActionHandler));

@@ -56,7 +56,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             {
 
                 // No_Undefined is ignored, leaving the previous enhancement mode in place.
-                if (value == MVVM.T12.T12EnhancementMode.No_Undefined)
+                if (value == MVVM.T12.T12EnhancementMode.Undefined)
                     return;
 
                 _enhancementMode = value;
@@ -66,7 +66,53 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
         public MVVM.T12.MT12ChannelConfiguration ChannelConfiguration { get; set; } = new MVVM.T12.MT12ChannelConfiguration();
 
-        public MVVM.T12.ChannelX _selectedChannel = MVVM.T12.ChannelX.Ch00;
+        /// <summary>
+        /// The instrument's setup and gain, as set up in the constructor.
+        /// </summary>
+        public Configuration.PresetInstrumentBase Preset { get; private set; }
+
+        /// <summary>
+        /// Sends a request (e.g. "rrl?") and returns the reply; null when none came. caller names
+        /// the lock holder.
+        /// </summary>
+        public string ReadParameter(string code, string caller = null)
+        {
+            Comm.Lock(caller ?? nameof(ReadParameter));
+            try
+            {
+                return Comm.WriteAndRead(code, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+            }
+            finally
+            {
+                Comm.Unlock(caller ?? nameof(ReadParameter));
+            }
+        }
+
+        /// <summary>
+        /// Sends a setting (e.g. "rrl=60.0"); false when no reply came or the instrument answered
+        /// with an error.
+        /// </summary>
+        public bool WriteParameter(string command, string caller = null)
+        {
+            string reply = ReadParameter(command, caller ?? nameof(WriteParameter));
+            return reply != null && !reply.ToLower().Contains("error");
+        }
+
+        /// <summary>
+        /// Stores the preset as XML, by default in the preset folder of this instrument and serial.
+        /// </summary>
+        public bool SavePreset(Configuration.PresetInstrumentBase preset, string filePath = "")
+        {
+            if (string.IsNullOrEmpty(filePath))
+            {
+                filePath = System.IO.Path.Combine(global::DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory, "settings", "Presets", ConcreteComm.Communication.Key.ToString(), "Preset_" + ConcreteComm.Serial + ".xml");
+            }
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
+            global::DRASATIX.WPF.Tools.File.FileSerializerBase.SerializeObject(preset, filePath);
+            return System.IO.File.Exists(filePath);
+        }
+
+        public MVVM.T12.ChannelX _selectedChannel = null;
 
         public MVVM.T12.ChannelX selectedChannel
         {
@@ -81,7 +127,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             }
         }
 
-        public MVVM.T12.ChannelX _selectedChannelChamberPressure = MVVM.T12.ChannelX.Ch00;
+        public MVVM.T12.ChannelX _selectedChannelChamberPressure = null;
         public MVVM.T12.ChannelX selectedChannelChamberPressure
         {
             get
@@ -109,8 +155,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
 
         #region ChannelsForDisplay
-        private System.Collections.ObjectModel.ObservableCollection<MVVM.Instruments.DRASATIX.T12Common.T12Channel> _channelsForDisplay = new System.Collections.ObjectModel.ObservableCollection<MVVM.Instruments.DRASATIX.T12Common.T12Channel>();
-        public System.Collections.ObjectModel.ObservableCollection<MVVM.Instruments.DRASATIX.T12Common.T12Channel> ChannelsForDisplay
+        private System.Collections.ObjectModel.ObservableCollection<MVVM.T12.T12Channel> _channelsForDisplay = new System.Collections.ObjectModel.ObservableCollection<MVVM.T12.T12Channel>();
+        public System.Collections.ObjectModel.ObservableCollection<MVVM.T12.T12Channel> ChannelsForDisplay
         {
             get
             {
@@ -124,7 +170,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             }
         }
 
-        private readonly MVVM.Instruments.DRASATIX.T12Common.T12Channel[] _allChannels = new MVVM.Instruments.DRASATIX.T12Common.T12Channel[16];
+        private readonly MVVM.T12.T12Channel[] _allChannels = new MVVM.T12.T12Channel[16];
         #endregion
 
         /// <summary>
@@ -251,13 +297,12 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                         MBasicInstrumentChannel = new MBasicInstrumentChannel(
                             key: rhKey,
                             owner: new OwnerInfo(this),
-                            categoryMasterSI: Physics.CategoryE.Dimensionless,
-                            unitSI: Physics.UnitE.DimensionlessInPercent,
-                            unitDefault: Physics.UnitE.DimensionlessInPercent,
-                            canTriggerMeasurementState: false,
-                            communicationProtocolKey: "",
-                            communicationFactor: 1,
-                            type: MBasicInstrumentChannel.TypeE.MeasuredValue);
+                            code: "",
+                            category: Physics.CategoryE.Dimensionless,
+                            unitMachine: Physics.UnitE.DimensionlessInPercent,
+                            unitUser: Physics.UnitE.DimensionlessInPercent,
+                            factor: 1,
+                            channelType: MBasicInstrumentChannel.TypeE.MeasuredValue);
                         // The owner is replaced by the owner of the source temperature channel
                         // right after construction, so the RH channel is grouped with its
                         // temperature channel.
@@ -293,13 +338,12 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     referenceChannel = new MBasicInstrumentChannel(
                         key: key.ToString(),
                         owner: new OwnerInfo(this),
-                        categoryMasterSI: category,
-                        unitSI: unitSI,
-                        unitDefault: unitSI,
-                        canTriggerMeasurementState: false,
-                        communicationProtocolKey: "",
-                        communicationFactor: 1,
-                        type: MBasicInstrumentChannel.TypeE.MeasuredValue);
+                        code: "",
+                        category: category,
+                        unitMachine: unitSI,
+                        unitUser: unitSI,
+                        factor: 1,
+                        channelType: MBasicInstrumentChannel.TypeE.MeasuredValue);
                     _data.Channels.Add(referenceChannel);
                     // The dew point channel starts at -273.15 °C, the lowest possible temperature,
                     // until a reference instrument delivers a value.
@@ -316,13 +360,12 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     referenceChannel = new MBasicInstrumentChannel(
                         key: key.ToString(),
                         owner: new OwnerInfo(this),
-                        categoryMasterSI: category,
-                        unitSI: unitSI,
-                        unitDefault: unitSI,
-                        canTriggerMeasurementState: false,
-                        communicationProtocolKey: "",
-                        communicationFactor: 1,
-                        type: MBasicInstrumentChannel.TypeE.MeasuredValue);
+                        code: "",
+                        category: category,
+                        unitMachine: unitSI,
+                        unitUser: unitSI,
+                        factor: 1,
+                        channelType: MBasicInstrumentChannel.TypeE.MeasuredValue);
                     _data.Channels.Add(referenceChannel);
                     // The pressure channel starts with the fixed chamber pressure, 101325 Pa by
                     // default, which is standard atmospheric pressure.
@@ -351,7 +394,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
         {
             MMBWT12mk2Reader reader = new MMBWT12mk2Reader(iosp, data, debugMode);
 
-            if (reader.State == StateE.Initialize)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             if (reader.State != StateE.Ready)
@@ -374,7 +417,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             this.AccessLevel = MBasicInstrumentChannel.AccessLevelE.Standard;
 
             this.Preset = new Configuration.PresetInstrumentT12x(Configuration.PresetInstrumentT12x.ModelE.T12mk2);
-            Dv.UseTranslationForChannels.Content = false;
+            DV.UseTranslationForChannels.Content = false;
 
             //bypass method in DoPreAdditionalWork
             _skipReadingValuesByBasicInstrumentReader = true;
@@ -420,7 +463,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             // 100 and rises by 1.05 per channel, so CH 11 starts at 111.55.
             for (int i = 0; i < _allChannels.Length; i++)
             {
-                MVVM.Instruments.DRASATIX.T12Common.T12Channel channel = new MVVM.Instruments.DRASATIX.T12Common.T12Channel()
+                MVVM.T12.T12Channel channel = new MVVM.T12.T12Channel()
                 {
                     Label = string.Format("CH {0:D2}:", i),
                     ChannelNo = i + 1,
@@ -466,7 +509,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
             // The view model and view are created last because they are built from this reader
             // after settings and channels are in place.
-            Dv = new MVVM.T12.VMT12Instrument(this);
+            DV = new MVVM.T12.VMT12Instrument(this);
             UC = new MVVM.Basic.InstrumentView(this);
 
         }
@@ -577,12 +620,12 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
             TelegramLib.TelegramCommunication.ProgressMessages progressMessages=new TelegramLib.TelegramCommunication.ProgressMessages();
             List<TelegramLib.TelegramCommunication.Parameter> prs = TelegramLib.TelegramCommunication.GetParameters(
-                ipAddress: "",
-                path: "",
-                queryString: "",
-                parameters: parameters,
-                comPort: Comm, 
-                progressMessages);
+                source: "",
+                destination: "",
+                boardLabel: "",
+                paramIds: parameters,
+                communication: Comm,
+                messages: progressMessages);
             int prIJ = 0;
             bool enabled;
             bool smart;
@@ -619,14 +662,14 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     lab = prs[prIJ++].Value;
                 }
                 SmartDevices[c].Update(
-                    id: c,
-                    enabled: enabled,
-                    smart: smart,
+                    channel: c,
+                    isEnabled: enabled,
+                    isSmart: smart,
                     allowLegacy: allowL,
-                    connected: connected,
+                    isConnected: connected,
                     hwRegNumber: hwRegNr,
                     serialNumber: sn,
-                    custom1Lab: lab);
+                    laborNumber: lab);
 
                 // Customer data is handled only for channels that are enabled, not smart and
                 // allowed to run in legacy mode; smart probes carry their own data.
@@ -637,7 +680,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     // drops the data when the hash no longer matches.
                     if (SmartDevices[c].CustomerData == null)
                     {
-                        MVVM.Instruments.DRASATIX.T12Common.T12Channel ch = _allChannels[c - 1];
+                        MVVM.T12.T12Channel ch = _allChannels[c - 1];
                         SmartDevices[c].CustomerData = new SmartDeviceInfo.CustomData(SmartDevices[c])
                         {
                             Data = ch.Probe,
@@ -743,7 +786,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                 Application.Current.Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
-                        Dv.UpdateKeyList();
+                        DV.UpdateKeyList();
                     }));
                 UpdateDescriptions();
             }
@@ -755,7 +798,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             bool changed = false;
             try
             {
-                foreach (MVVM.Instruments.DRASATIX.T12Common.T12Channel ch in ChannelsForDisplay)
+                foreach (MVVM.T12.T12Channel ch in ChannelsForDisplay)
                 {
                     SmartDeviceInfo di = SmartDevices[ch.ChannelNo];
                     if (di != null && !di.IsSmart)
@@ -785,7 +828,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                     }
                 }
 
-                foreach (MVVM.Instruments.Basic.ReadValuesSingleLine rv in Dv.AllValues)
+                foreach (MVVM.Instruments.Basic.ReadValuesSingleLine rv in DV.AllValues)
                 {
                     if (rv != null)
                     {
@@ -874,8 +917,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
             PCLTools.Navigation.NaviItemBase.ActivationE enabled = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
-            PCLTools.Navigation.NaviItemBase.ActivationE onlyText = PCLTools.Navigation.NaviItemBase.ActivationE.OnlyText;
-            PCLTools.Navigation.NaviItemBase.ActivationE invisible = PCLTools.Navigation.NaviItemBase.ActivationE.Invisible;
+            PCLTools.Navigation.NaviItemBase.ActivationE onlyText = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE invisible = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
             // Sub-menus that are not enabled show as text only when the full menu tree beta
             // feature is on, otherwise they are hidden.
             PCLTools.Navigation.NaviItemBase.ActivationE menuSubLevelAccess = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? onlyText : invisible;

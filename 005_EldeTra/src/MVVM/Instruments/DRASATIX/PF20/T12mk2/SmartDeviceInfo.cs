@@ -51,19 +51,19 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                         string tx = cmd + "=" + Convert.ToString(probe.R0, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
                         // Each coefficient is written, then queried back with "cmd?" and compared
                         // against the sent value.
-                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Low, tx, txTermination, cmd + "?", (probe.R0), PrecisionModeE.Ignore, rxTermination, rxTermination, 1000, 0, 100);
+                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Fast, tx, txTermination, cmd + "?", (probe.R0), PrecisionModeE.FixPrecision, rxTermination, rxTermination, 1000, 0, 100);
 
                         cmd = string.Format("CH{0}.LEGACY.CVD.A", Owner.Channel);
                         tx = cmd + "=" + Convert.ToString(probe.A, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
-                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Low, tx, txTermination, cmd + "?", (probe.A), PrecisionModeE.Ignore, rxTermination, rxTermination, 1000, 0, 100);
+                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Fast, tx, txTermination, cmd + "?", (probe.A), PrecisionModeE.FixPrecision, rxTermination, rxTermination, 1000, 0, 100);
 
                         cmd = string.Format("CH{0}.LEGACY.CVD.B", Owner.Channel);
                         tx = cmd + "=" + Convert.ToString(probe.B, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
-                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Low, tx, txTermination, cmd + "?", (probe.B), PrecisionModeE.Ignore, rxTermination, rxTermination, 1000, 0, 100);
+                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Fast, tx, txTermination, cmd + "?", (probe.B), PrecisionModeE.FixPrecision, rxTermination, rxTermination, 1000, 0, 100);
 
                         cmd = string.Format("CH{0}.LEGACY.CVD.C", Owner.Channel);
                         tx = cmd + "=" + Convert.ToString(probe.C, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
-                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Low, tx, txTermination, cmd + "?", (probe.C), PrecisionModeE.Ignore, rxTermination, rxTermination, 1000, 0, 100);
+                        handled &= serialPort.WriteAndValidate(ICommunication.PrioE.Fast, tx, txTermination, cmd + "?", (probe.C), PrecisionModeE.FixPrecision, rxTermination, rxTermination, 1000, 0, 100);
 
                         // DataHandled is set only after all four coefficients validate, so a later
                         // call retries the full set.
