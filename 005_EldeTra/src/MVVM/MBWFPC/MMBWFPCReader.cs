@@ -66,7 +66,7 @@ namespace EldeTra.MVVM.MBWFPC
 
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
 
-			UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), additionalNotificationHandler: PostActionHandler));
+			UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), postActionHandler: PostActionHandler));
 			PData.Initialize();
 			UC.AddContent(ContentSection.Section3, new VMBWFPCControl(new VMMBWFPCControl(this)), false);
 
@@ -280,7 +280,7 @@ namespace EldeTra.MVVM.MBWFPC
 
 			while (!success && retryMeasurementCountDown > 0)
 			{
-				string result = SerialPort.WriteAndRead(code, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, Repetition: 1, LockTimeout_ms: 1000);
+				string result = SerialPort.WriteAndRead(code, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, repetitionsMax: 1, maxWriteReadDelayInMs: 1000);
 				if(result != null)
                 {
 					try
@@ -326,7 +326,7 @@ namespace EldeTra.MVVM.MBWFPC
 
 			while (!success && repetition > 0)
 			{
-				string result = SerialPort.WriteAndRead(code, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, Repetition: 1, LockTimeout_ms: 1000);
+				string result = SerialPort.WriteAndRead(code, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, repetitionsMax: 1, maxWriteReadDelayInMs: 1000);
 				if (result != null)
 				{
 					value = result;
@@ -458,9 +458,9 @@ namespace EldeTra.MVVM.MBWFPC
 		/// </summary>
 		private TreeNode<NaviItemBase> CreateTree()
 		{
-			var imm = NaviItemBase.ActivationE.Immediate;
-			var hide = NaviItemBase.ActivationE.Hide;
-			var auth = NaviItemBase.ActivationE.Authority;
+			var imm = NaviItemBase.ActivationE.Enabled;
+			var hide = NaviItemBase.ActivationE.Hidden;
+			var auth = NaviItemBase.ActivationE.Disabled;
 
 			var debugOrNot = (Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree) ? auth : hide;
 

@@ -6,6 +6,7 @@ using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.instruments;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.MBWFPC
 
@@ -114,7 +115,7 @@ namespace EldeTra.MVVM.MBWFPC
         private async void ExecutedSetPtCommand(SetPoint setPoint)
         {
             // The dialog has no range limit, so any double the operator types is sent.
-            VMValueSetter vm = new VMValueSetter(setPoint.SetPtKey.ToString(), setPoint.SetPt, MBWFPCreader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), double.MinValue, double.MaxValue, readOnly: false, formatStr: "0.00");
+            VMValueSetter vm = new VMValueSetter(setPoint.SetPtKey.ToString(), setPoint.SetPt, MBWFPCreader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), double.MinValue, double.MaxValue, isInteger: false, formatStr: "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
                 // Setting and sending run off the UI thread so the instrument round trip does not

@@ -4,6 +4,7 @@ using DRASATIX.WPF.Tools.Command;
 using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Profiler;
 using EldeTra.instruments;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.MBWFPC
 {
@@ -136,7 +137,7 @@ namespace EldeTra.MVVM.MBWFPC
         {
             // The dialog opens with the last setpoint cached on the reader and the user unit for
             // the setpoint key.
-            VMValueSetter vm = new VMValueSetter("Flow", FlowSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtFlow.ToString()), double.MinValue, double.MaxValue, readOnly: false, formatStr: "0.00");
+            VMValueSetter vm = new VMValueSetter("Flow", FlowSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtFlow.ToString()), double.MinValue, double.MaxValue, isInteger: false, formatStr: "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
                 // The reader holds the pending setpoint; ExecuteCommand then sends it, so the two
@@ -153,7 +154,7 @@ namespace EldeTra.MVVM.MBWFPC
 
         private void OnRunRelayCommandSetPressure()
         {
-            VMValueSetter vm = new VMValueSetter("Pressure", PressureSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtPressure.ToString()), double.MinValue, double.MaxValue, readOnly: false, formatStr: "0.00");
+            VMValueSetter vm = new VMValueSetter("Pressure", PressureSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtPressure.ToString()), double.MinValue, double.MaxValue, isInteger: false, formatStr: "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
                 _tbReader.PressureSetPt = vm.Value.Content;

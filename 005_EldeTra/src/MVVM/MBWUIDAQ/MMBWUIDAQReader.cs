@@ -102,11 +102,11 @@ namespace EldeTra.MVVM.MBWUIDAQ
                 Rescale();
                 // The Saved callback writes the channel file for the selected path, but it does
                 // not persist the instrument config.
-                HandleCallback(VMFileSeletor.ActionE.Saved, uidaqConfig.VmFileSelector.Selected.FullPath, Path.GetDirectoryName(uidaqConfig.VmFileSelector.Selected.FullPath));
+                HandleCallback(VMFileSeletor.ActionE.Save, uidaqConfig.VmFileSelector.Selected.FullPath, Path.GetDirectoryName(uidaqConfig.VmFileSelector.Selected.FullPath));
             }
             else
             {
-                HandleCallback(VMFileSeletor.ActionE.Canceled, _channelConfig.FilePath ,Path.GetDirectoryName(_channelConfig.FilePath));
+                HandleCallback(VMFileSeletor.ActionE.Revert, _channelConfig.FilePath ,Path.GetDirectoryName(_channelConfig.FilePath));
             }
         }
         /// <summary>
@@ -135,26 +135,17 @@ namespace EldeTra.MVVM.MBWUIDAQ
 
             switch (action)
             {
-                case VMFileSeletor.ActionE.Show:
+                case VMFileSeletor.ActionE.SelectionChanged:
                     {
                         break;
                     }
-                case VMFileSeletor.ActionE.Load:
+                case VMFileSeletor.ActionE.Loaded:
                     {
                         // Lists are reloaded first so Rescale sees the new limits. The instrument
                         // config is then saved so the same file is opened next start.
                         LoadConfig();
                         Rescale();
                         SaveInstrumentConfig();
-                        break;
-                    }
-                case VMFileSeletor.ActionE.LoadFailed:
-                    {
-                        // A failed load still reloads from the current stored path. If that file
-                        // is missing or the path is empty, LoadConfig returns early and the lists
-                        // stay as they were.
-                        LoadConfig();
-                        Rescale();
                         break;
                     }
                 case VMFileSeletor.ActionE.New:
@@ -164,7 +155,7 @@ namespace EldeTra.MVVM.MBWUIDAQ
                         _channelConfig.Setup(8, "U", "V", 8, "I", "mA", 1);
                         break;
                     }
-                case VMFileSeletor.ActionE.Saved:
+                case VMFileSeletor.ActionE.Save:
                     {
                         SaveConfig();
                         Rescale();
@@ -177,18 +168,13 @@ namespace EldeTra.MVVM.MBWUIDAQ
                         SaveInstrumentConfig();
                         break;
                     }
-                case VMFileSeletor.ActionE.Canceled:
+                case VMFileSeletor.ActionE.Revert:
                     {
                         // Restores the last saved file contents, then reapplies them to the
                         // scaling arrays.
                         LoadConfig();
                         Rescale();
                         SaveInstrumentConfig();
-                        break;
-                    }
-                case VMFileSeletor.ActionE.CanceledWithoutSave:
-                    {
-                        _channelConfig.Setup(8, "U", "V", 8, "I", "mA", 1);
                         break;
                     }
                 default:
@@ -428,8 +414,8 @@ namespace EldeTra.MVVM.MBWUIDAQ
         /// <returns>specific settings menu for UIDAQ reader</returns>
         private TreeNode<NaviItemBase> CreateMenuTree()
         {
-            var visibleExpanded = NaviItemBase.ActivationE.VisibleExpanded;
-            var visibleNotExpanded = NaviItemBase.ActivationE.VisibleNotExpanded;
+            var visibleExpanded = NaviItemBase.ActivationE.Enabled;
+            var visibleNotExpanded = NaviItemBase.ActivationE.Disabled;
             var hidden = NaviItemBase.ActivationE.Hidden;
 
             // Items gated by this flag are visible but collapsed when the full menu tree is

@@ -28,15 +28,12 @@ namespace EldeTra.MVVM.MBWUIDAQ
             VmFileSelector = new VMFileSeletor(new MFileSelector());
             // Every file-selector action is forwarded to the callbacks registered on this view
             // model.
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.LoadFile, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.SaveFile, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.SelectDirectory, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.CreateAndSelectNewFile, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.CreateAndSelectNewDirectory, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.DeleteFile, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.DeleteDirectory, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.CopyFile, HandleCallback);
-            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.MoveFile, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.Loaded, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.Save, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.Folder, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.New, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.Delete, HandleCallback);
+            VmFileSelector.RegisterAction(VMFileSeletor.ActionE.SaveAs, HandleCallback);
             VmFileSelector.SetDefaultExtension(defaultExtension);
             VmFileSelector.LoadFileList(Path.GetDirectoryName(Model.FilePath), filters, Model.FilePath);
             #endregion

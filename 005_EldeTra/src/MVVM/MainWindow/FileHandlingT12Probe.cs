@@ -196,15 +196,11 @@ namespace EldeTra.MVVM.MainWindow
             // The maximum of 12 matches no count of reported steps and only sets the scale of the
             // bar.
             ProgressStatic.ShowProgress(windowTitle: "Progress",
-                                        windowInfo: "Synchronise T12 probe configurations (local <-> server)",
-                                        minValue: 0,
-                                        maxValue: 12,
-                                        tickFrequency: 1,
-                                        canCancel: true,
-                                        canCloseWindow: true,
-                                        topmost: true,
-                                        focus: true,
-                                        owner: null);
+                                        title: "Synchronise T12 probe configurations (local <-> server)",
+                                        min: 0,
+                                        max: 12,
+                                        value: 0,
+                                        parentWindow: null);
 
             bool ok = false;
 
@@ -284,8 +280,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -293,17 +289,15 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // move unreadable files
-            ok = FileHandling.MoveUnreadable(files: configFileHandling.Files,
-                                             destinationFolder: destinationFolder,
-                                             isReadable: CanReadFile,
-                                             cleanupSourceFolders: true,
+            ok = FileHandling.MoveUnreadable(filesToProcess: configFileHandling.Files,
+                                             moveFolder: destinationFolder,
+                                             CanReadFile: CanReadFile,
                                              progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -351,8 +345,8 @@ namespace EldeTra.MVVM.MainWindow
             while (File.Exists(backupFilePath))
             {
                 // file exist already
-                if (FileHandling.HasSameContent(sourceFile: sourceFile.Path,
-                                               destinationFile: backupFilePath))
+                if (FileHandling.HasSameContent(filePath1: sourceFile.Path,
+                                               filePath2: backupFilePath))
                 {
                     // no backup
                     return null;
@@ -396,8 +390,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -405,17 +399,15 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // backup files
-            ok = FileHandling.Backup(sourceFiles: fileHandling.Files,
-                                     destinationFolder: destinationFolder,
-                                     getFilePath: GetBackupFilePath,
-                                     sourceFileMustExist: false,
+            ok = FileHandling.Backup(filesToProcess: fileHandling.Files,
+                                     backupFolder: destinationFolder,
+                                     GetBackupFilePath: GetBackupFilePath,
                                      progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -444,16 +436,14 @@ namespace EldeTra.MVVM.MainWindow
 
             // backup files
             bool ok = FileHandling.Backup<FileInfoT12Probe>(sourceFilePath: sourceFilePath,
-                                          destinationFolder: destinationFolder,
-                                          getFilePath: GetBackupFilePath,
-                                          sourceFileMustExist: false,
+                                          backupFolder: destinationFolder,
+                                          GetBackupFilePath: GetBackupFilePath,
                                           progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -509,7 +499,6 @@ namespace EldeTra.MVVM.MainWindow
                     // move file to deleted folder
                     ok = FileHandling.Move(sourceFilePath: sourceFilePath,
                                            destinationFilePath: Path.Combine(deleteFolder, fileInfo.FileName),
-                                           createDestinationDirectory: true,
                                            progress: progress);
 
 
@@ -517,8 +506,7 @@ namespace EldeTra.MVVM.MainWindow
                     string reactivationFilePath = Path.Combine(reactivationFolder, fileInfo.FileName);
                     if (System.IO.File.Exists(reactivationFilePath))
                     {
-                        FileHandling.Delete(filePath: reactivationFilePath,
-                                            showMessageBoxOnException: true,
+                        FileHandling.Delete(file: reactivationFilePath,
                                             progress: progress);
                     }
                 }
@@ -577,8 +565,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Destination,
-                    Purpose = FileHandling.PurposeE.Delete,
+                    Scope = FileHandling.ScopeE.Control,
+                    Purpose = FileHandling.PurposeE.ToDelete,
                     Path = controlFolder,
                 },
             };
@@ -587,8 +575,8 @@ namespace EldeTra.MVVM.MainWindow
             listOfPaths.Clear();
             listOfPaths.Add(new FileHandling.PathInfo()
             {
-                Scope = FileHandling.ScopeE.Source,
-                Purpose = FileHandling.PurposeE.Data,
+                Scope = FileHandling.ScopeE.ToProcess,
+                Purpose = FileHandling.PurposeE.Work,
                 Path = processingFolder
             });
             // Each file name in the control folder becomes a search pattern for the processing
@@ -612,7 +600,7 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // process files
-            IEnumerable<FileHandling.FileInfoBase> files = configFileHandling.Files.Where(f => f.Scope == FileHandling.ScopeE.Source);
+            IEnumerable<FileHandling.FileInfoBase> files = configFileHandling.Files.Where(f => f.Scope == FileHandling.ScopeE.ToProcess);
             // With an archive folder the matched files are moved there instead of deleted, so a
             // deletion mark is kept and can spread to the other side in a later pass.
             if (archiveFolder != null)
@@ -623,7 +611,7 @@ namespace EldeTra.MVVM.MainWindow
                 {
                     return true;
                 };
-                ok = FileHandling.Move(files: files, destinationDirectory: archiveFolder, compareFiles: compareFiles, progress: progress);
+                ok = FileHandling.Move(filesToProcess: files, destinationFolder: archiveFolder, OverwriteCondition: compareFiles, progress: progress);
             }
             else
             {
@@ -631,14 +619,13 @@ namespace EldeTra.MVVM.MainWindow
                 {
                     return true;
                 };
-                ok = FileHandling.Delete(sourceFiles: files, isDeletable: isDeletable, progress: progress);
+                ok = FileHandling.Delete(files: files, DeleteCondition: isDeletable, progress: progress);
             }
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -671,21 +658,18 @@ namespace EldeTra.MVVM.MainWindow
                 // Here archiveFolder is passed as the full destination file path, not as a folder.
                 ok = FileHandling.Move(sourceFilePath: filePath,
                                        destinationFilePath: archiveFolder,
-                                       createDestinationDirectory: true,
                                        progress: progress);
             }
             else
             {
-                ok = FileHandling.Delete(filePath: filePath,
-                                         showMessageBoxOnException: true,
+                ok = FileHandling.Delete(file: filePath,
                                          progress: progress);
             }
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -718,8 +702,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Delete,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.ToDelete,
                     Path = folder
                 },
             };
@@ -727,15 +711,14 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // delete files
-            ok = FileHandling.Delete(sourceFiles: fileHandling.Files,
-                                     isDeletable: null,
+            ok = FileHandling.Delete(files: fileHandling.Files,
+                                     DeleteCondition: null,
                                      progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -792,8 +775,7 @@ namespace EldeTra.MVVM.MainWindow
 
             // copy T12 probe file
             return FileHandling.Copy(sourceFilePath: sourceFilePath,
-                                     destinationFilePath: destinationFilePath,
-                                     createDestinationDirectory: true);
+                                     destinationFilePath: destinationFilePath);
         }
 
         /// <summary>
@@ -824,8 +806,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -866,16 +848,15 @@ namespace EldeTra.MVVM.MainWindow
 
                 return copy;
             };
-            ok = FileHandling.Copy(sourceFiles: fileHandling.Files,
-                                   destinationDirectory: destinationFolder,
-                                   compareFiles: compareFiles,
+            ok = FileHandling.Copy(filesToProcess: fileHandling.Files,
+                                   destinationFolder: destinationFolder,
+                                   OverwriteCondition: compareFiles,
                                    progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -922,7 +903,6 @@ namespace EldeTra.MVVM.MainWindow
             {
                 ok = FileHandling.Move(sourceFilePath: deleteFilePath,
                                        destinationFilePath: reactivationFilePath,
-                                       createDestinationDirectory: true,
                                        progress: progress);
             }
 
@@ -962,8 +942,8 @@ namespace EldeTra.MVVM.MainWindow
                 FileSerializerBase.SerializeObject(probe, fullPathForSave);
 
                 // immediately save T12 probe on shared paths (if changed/renamed)
-                FileSync.Save(filenName: filenameForSave,
-                              source: StaticHelper.T12ProbesPath);
+                FileSync.Save(fileName: filenameForSave,
+                              workingFolder: StaticHelper.T12ProbesPath);
 
                 // do we have to delete/move old files renamed/deleted T12 probe
                 if (probe.Label != probe.OldLabel)
@@ -971,9 +951,9 @@ namespace EldeTra.MVVM.MainWindow
                     try
                     {
                         // delete old T12 probe file on shared path
-                        FileSync.Delete(filenName: probe.OldLabel + " " + probe.GUID + @".T12Probe",
-                                        destination: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
-                                        source: StaticHelper.T12ProbesPath);
+                        FileSync.Delete(fileName: probe.OldLabel + " " + probe.GUID + @".T12Probe",
+                                        sharedFolder: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
+                                        workingFolder: StaticHelper.T12ProbesPath);
                         probe.OldLabel = probe.Label;
                     }
                     catch (Exception exception)
@@ -983,11 +963,11 @@ namespace EldeTra.MVVM.MainWindow
                 }
 
                 // immediately commit T12 probe so other's can see the changes
-                FileSync.Commit(filenName: filenameForSave,
-                                destination: EldeTra.MVVM.Settings.MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
-                                source: StaticHelper.T12ProbesPath,
-                                destinationBackup: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedBackupPath,
-                                sourceBackup: StaticHelper.T12ProbesBackupPath);
+                FileSync.Commit(fileName: filenameForSave,
+                                sharedFolder: EldeTra.MVVM.Settings.MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
+                                workingFolder: StaticHelper.T12ProbesPath,
+                                sharedBackupFolder: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedBackupPath,
+                                workingBackupFolder: StaticHelper.T12ProbesBackupPath);
             }
         }
 
@@ -1006,8 +986,8 @@ namespace EldeTra.MVVM.MainWindow
 
             // The columns name properties of the file rows shown in the sync dialog. The
             // PropertyName strings must match those property names.
-            VFileSync vFileSync = new VFileSync(vMFileSync: new VMFileSync(fileSync: fileSync,
-                                                                           columns: columns));
+            VFileSync vFileSync = new VFileSync(viewModel: new VMFileSync(model: fileSync,
+                                                                          columnsToShow: columns));
             vFileSync.Show();
         }
 

@@ -4,6 +4,7 @@ using System.Windows;
 using EldeTra.instruments;
 using System.Linq;
 using EldeTra.MVVM.Basic;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 
 namespace EldeTra.MVVM._473LEDTest

@@ -46,36 +46,36 @@ namespace EldeTra.MVVM.Instruments.MBWFPC
             // columnIndex values leave gaps (no 5 or 6 in edit mode) so columns keep the same
             // positions as in running mode whichever optional ones are shown.
             columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 2,
-                propertyName: PropertyKeysE.DurationInHours.ToString()));
+                recordIndex: 2,
+                columnKey: PropertyKeysE.DurationInHours.ToString()));
             // Feature flags are read each time this runs, so a changed setting applies to the next
             // opened profiler.
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 3,
-                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+                    recordIndex: 3,
+                    columnKey: PropertyKeysE.DurationInMin.ToString()));
             }
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 4,
-                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+                    recordIndex: 4,
+                    columnKey: PropertyKeysE.DurationInSec.ToString()));
             }
             // Flow and pressure are the editable setpoints of this controller's steps.
             columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 7,
-                propertyName: PropertyKeysE.Flow.ToString()));
+                recordIndex: 7,
+                columnKey: PropertyKeysE.Flow.ToString()));
             columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 8,
-                propertyName: PropertyKeysE.Pressure.ToString()));
+                recordIndex: 8,
+                columnKey: PropertyKeysE.Pressure.ToString()));
             // Example read-only column appears only with the development example flag; it shares
             // index 9 in both modes.
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 9,
-                    propertyName: "AddReadOnlyText2",
+                    recordIndex: 9,
+                    columnKey: "AddReadOnlyText2",
                     converter: new ReadOnlyTextConverter(),
                     isReadOnly: true));
             }
@@ -83,47 +83,47 @@ namespace EldeTra.MVVM.Instruments.MBWFPC
             // Running mode adds start time and status, which are not editable in edit mode.
             ObservableCollection<DataGridColumn> columnsInRunningMode = dictionary[DataGridColumnsE.ColumnsInRunningMode];
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 1,
-                propertyName: PropertyKeysE.Start.ToString()));
+                recordIndex: 1,
+                columnKey: PropertyKeysE.Start.ToString()));
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 2,
-                propertyName: PropertyKeysE.DurationInHours.ToString()));
+                recordIndex: 2,
+                columnKey: PropertyKeysE.DurationInHours.ToString()));
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 3,
-                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+                    recordIndex: 3,
+                    columnKey: PropertyKeysE.DurationInMin.ToString()));
             }
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 4,
-                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+                    recordIndex: 4,
+                    columnKey: PropertyKeysE.DurationInSec.ToString()));
             }
             // Status combobox is example code only; the text StatusString column at index 6 is
             // always shown.
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateComboboxColumns(
-                    columnIndex: 5,
-                    propertyName: PropertyKeysE.Status.ToString(),
-                    dataSourceType: typeof(StatusE)
+                    recordIndex: 5,
+                    columnKey: PropertyKeysE.Status.ToString(),
+                    enumType: typeof(StatusE)
                 ));
             }
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 6,
-                propertyName: "StatusString"));
+                recordIndex: 6,
+                columnKey: "StatusString"));
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 7,
-                propertyName: PropertyKeysE.Flow.ToString()));
+                recordIndex: 7,
+                columnKey: PropertyKeysE.Flow.ToString()));
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 8,
-                propertyName: PropertyKeysE.Pressure.ToString()));
+                recordIndex: 8,
+                columnKey: PropertyKeysE.Pressure.ToString()));
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 9,
-                    propertyName: "AddReadOnlyText2",
+                    recordIndex: 9,
+                    columnKey: "AddReadOnlyText2",
                     converter: new ReadOnlyTextConverter(),
                     isReadOnly: true));
             }
