@@ -1282,7 +1282,7 @@ namespace EldeTra.MVVM.StepMotor
         {
 
             NaviItemBase.ActivationE a1 = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE a2 = NaviItemBase.ActivationE.NotVisible;
+            NaviItemBase.ActivationE a2 = NaviItemBase.ActivationE.Hidden;
 
             NaviItemBase.ActivationE Activation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? a1 : a2;
 

@@ -130,7 +130,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
             {
                 var mode = (value as VMStepMotorSettings.ModeItem<EldeTra.Configuration.PresetInstrumentStepMotor.ModeE>).Mode;
                 string param = parameter.ToString();
-                if (mode == Configuration.PresetInstrumentStepMotor.ModeE.ManualPositioning && param.CompareTo("ManualPositioning") == 0 || mode == Configuration.PresetInstrumentStepMotor.ModeE.PIDController && (param.CompareTo("ReferenceChannelSelection") == 0 || param.CompareTo("PIDController") == 0) || mode == Configuration.PresetInstrumentStepMotor.ModeE.CustomPIDController && (param.CompareTo("ReferenceChannelSelection") == 0 || param.CompareTo("PIDController") == 0))
+                if (mode == Configuration.PresetInstrumentStepMotor.ModeE.ManuallyPosition && param.CompareTo("ManualPositioning") == 0 || mode == Configuration.PresetInstrumentStepMotor.ModeE.PIDController && (param.CompareTo("ReferenceChannelSelection") == 0 || param.CompareTo("PIDController") == 0) || mode == Configuration.PresetInstrumentStepMotor.ModeE.CustomPIDController && (param.CompareTo("ReferenceChannelSelection") == 0 || param.CompareTo("PIDController") == 0))
                 {
                     return Visibility.Visible;
                 }
