@@ -151,9 +151,18 @@ namespace EldeTra.MVVM.MBWCV180
             // Set so that the basic instrument reader skips reading values for this instrument.
             this._skipReadingValuesByBasicInstrumentReader = true;
 
-            /// <summary>
-            /// 6.6231 c# -> CV180 -> add menu to load/save channel settings, etc.
-            /// </summary>
+            // The views exist only where the program's main window is.
+            if (Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        /// <summary>
+        /// 6.6231 c# -> CV180 -> add menu to load/save channel settings, etc.
+        /// </summary>
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
         public string DualRefResModuleSN { get; private set; }

@@ -81,7 +81,11 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
 
          AddGeneriChannels(ref data, key, generic);
 
-         UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+         // The views exist only where the program's main window is.
+         if (Core.Controller.Instance.HasMainWindow)
+         {
+            AddViews();
+         }
 
          //prevent exception in case instrument switch off
          try
@@ -92,6 +96,11 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
             FindConnectedInstruments();
          }
          catch (Exception) { }
+      }
+
+      private void AddViews()
+      {
+         UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
       }
 
       protected void FindConnectedInstruments()
