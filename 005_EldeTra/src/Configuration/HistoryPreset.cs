@@ -1,8 +1,6 @@
 using EldeTra.API;
 using EldeTra.Core;
-using EldeTra.MVVM.Common;
 using EldeTra.Properties;
-using EldeTra.Utils;
 
 namespace EldeTra.Configuration
 {

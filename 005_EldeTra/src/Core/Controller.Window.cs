@@ -38,11 +38,6 @@ namespace EldeTra.Core
             InitializeConnections();
         }
 
-        /// <summary>
-        /// Chart side (Controller.Graph.cs).
-        /// </summary>
-        partial void InitializeChart(DockPanel panel);
-
         partial void AddToDockPanelRight(MBasicInstrumentReader reader)
         {
             if (_mainWindow != null)

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 using DRASATIX.WPF.Tools.Communication;
 using EldeTra.API;
 using EldeTra.MVVM.Basic;
@@ -175,6 +176,7 @@ namespace EldeTra.Core
         /// <summary>
         /// Chart side (Controller.Graph.cs); without a chart nothing happens.
         /// </summary>
+        partial void InitializeChart(DockPanel panel);
         partial void LoadChartHistory(bool reload);
         partial void UpdateChartChannels();
         partial void ClearChartHistory();

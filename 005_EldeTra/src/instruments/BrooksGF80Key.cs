@@ -1,8 +1,6 @@
 using System.Windows.Threading;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Brooks;
-using EldeTra.Utils.Log;
 namespace EldeTra.instruments
 {
 	/// <summary>

@@ -1,14 +1,8 @@
 using System.IO.Ports;
 using System.Windows.Threading;
 using CTS_AK3240;
-using EldeTra.AbtCommon;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
-using EldeTra.RemoteServer.Utils;
-using EldeTra.Utils;
-using EldeTra.Utils.Log;
-using EldeTra.Utils.Log.Channel;
 namespace EldeTra.instruments
 {
 	/// <summary>

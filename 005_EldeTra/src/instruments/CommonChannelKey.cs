@@ -1,9 +1,6 @@
 using System.Windows.Threading;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
-using EldeTra.MVVM.Instruments.DRASATIX.B51;
-using EldeTra.SetPoints;
 namespace EldeTra.instruments
 {
 	/// <summary>

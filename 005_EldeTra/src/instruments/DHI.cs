@@ -1,7 +1,5 @@
 using System.IO.Ports;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.DHI;
-using EldeTra.Utils.Log;
 namespace EldeTra.instruments
 {
 	/// <summary>

@@ -1,9 +1,5 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Michell;
-using EldeTra.Reports;
-using EldeTra.Utils;
-using EldeTra.Utils.Log;
 namespace EldeTra.instruments
 {
 	/// <summary>

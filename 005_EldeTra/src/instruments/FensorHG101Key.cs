@@ -1,7 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX.T12;
-using EldeTra.Utils.Log;
 namespace EldeTra.instruments
 {
 	/// <summary>

@@ -1,11 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Fluke;
-using EldeTra.RemoteServer.Utils;
-using EldeTra.Utils;
-using EldeTra.Utils.Log;
 using static EldeTra.MVVM.Instruments.Fluke.FlukeSCPI;
-using EldeTra.MVVM.Common;
 using EldeTra.MVVM.Instruments._Shared;
 
 namespace EldeTra.instruments

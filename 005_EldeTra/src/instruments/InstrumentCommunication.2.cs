@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using EldeTra.helper;
 using DRASATIX.WPF.Tools.Physics;
 
-using DRASATIX.PCL.Tools.Text;
 
 
 // ReSharper disable InconsistentNaming

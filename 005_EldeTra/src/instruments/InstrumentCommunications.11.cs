@@ -1,9 +1,7 @@
 using AlsaRel;
 using NLog;
-using DRASATIX.HAL.Interface;
 using RemoteInstrumentCommunication;
 using ScriptingEnvironment;
-using EldeTra.Telegram;
 using Point = DRASATIX.HAL.Interface.DataTypes.Point;
 using ScriptNRunLib;
 using ServiceStack.Script;
@@ -14,7 +12,6 @@ using Telegram.Script;
 using System.Security;
 using Microsoft.Practices.ServiceLocation;
 using System.Windows.Media.Animation;
-using EldeTra.dialogsViewModel.instrumentSettingsViewModel;
 using System.Windows.Input;
 using Abt.Controls.SciChart;
 using IviVisaLib;

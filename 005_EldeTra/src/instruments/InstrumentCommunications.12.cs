@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using EldeTra.MVVM.Models;
 using System.Windows;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments;

@@ -1,13 +1,10 @@
-using EldeTra.instruments.generic.uidaq;
 using ExpressionEvaluator;
 using DRASATIX.WPF.Tools;
-using DRASATIX.WPF.Tools.Dialogues;
 using System.IO.Ports;
 using ExamplePelnedexDll;
 using NLog;
 using System.Windows.Media.Media3D;
 using Newtonsoft.Json;
-using EldeTra.instruments.generic.ComPortHelper;
 using System.Windows.Input;
 using AlsaRel;
 using DRASATIX.PCL.Tools;

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using System.Resources;
 using System.Xml.Serialization;
 using EldeTra.Core;
-using EldeTra.UtilsAA;
 using EldeTra.instruments;
-using EldeTra.Core.Actions;
-using DRASATIX.PCL.Tools.Text;
 using DRASATIX.WPF.Tools.Physics;
 // ReSharper disable IdentifierTypo
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using NationalInstruments.Visa;
 using EldeTra;
-using EldeTra.utilities;
 
 namespace EldeTra.instruments
 {

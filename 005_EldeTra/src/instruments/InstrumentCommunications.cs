@@ -1,9 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using EldeTra.Core;
 using EldeTra.MVVM.Instruments._Shared.MiniTerm;
-using EldeTra.MVVM.Instruments.Common.InfoPpt;
-using EldeTra.MVVM.Instruments.Common.InfoVaisala;
-using EldeTra.MVVM.Instruments.Common.PreviewDatalog;
 using DRASATIX.WPF.Tools.Physics;
 using NInstruments;
 using NLog;

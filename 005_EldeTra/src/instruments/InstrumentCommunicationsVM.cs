@@ -13,20 +13,8 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 
 using EldeTra;
-using EldeTra.MVVM.MessageHub;
-using EldeTra.MVVM.State.Goals;
 using EldeTra.Properties;
-using EldeTra.UserHelp;
-using EldeTra.ViewModels;
 
-using DRASATIX.Tools;
-using DRASATIX.Tools.IO;
-using DRASATIX.Tools.PCL;
-using DRASATIX.Tools.PCL.DataProcessor;
-using DRASATIX.Tools.PCL.Files;
-using DRASATIX.Tools.UnitsOfMeasure;
-using DRASATIX.Tools.WPF;
-using DRASATIX.Tools.WpfControls;
 
 using NLog;
 

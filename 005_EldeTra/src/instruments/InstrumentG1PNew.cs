@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
-using EldeTra.WPFControls;
 using NLog;
 using static DRASATIX.WPF.Tools.Physics.Physics;
 

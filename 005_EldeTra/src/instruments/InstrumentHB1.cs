@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
-using EldeTra.XSD;
 using DRASATIX.WPF.Tools.Physics;
 using Physics = EldeTra.XSD.Physics;
 using static EldeTra.MVVM.Basic.Tools;

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 
 namespace EldeTra.MVVM.Basic

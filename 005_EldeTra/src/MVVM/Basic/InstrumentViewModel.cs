@@ -1,4 +1,3 @@
-using EldeTra.RemoteServer.Utils;
 namespace EldeTra.MVVM.Basic
 {
 	public interface IActionHandler

@@ -1,10 +1,8 @@
 using EldeTra.Core;
 using EldeTra.instruments;
-using EldeTra.MVVM.Basic.AdditionalRecording;
-using EldeTra.MVVM.Basic.Menu;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using PCLTools.Navigation;
 using System;
 using System.Collections.Generic;

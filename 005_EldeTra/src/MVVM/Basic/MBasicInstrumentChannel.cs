@@ -8,7 +8,6 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using NLog.Targets;
-using EldeTra.Utils;
 using EldeTra.Configuration;
 using EldeTra.MVVM.Settings;
 using EldeTra.Core;

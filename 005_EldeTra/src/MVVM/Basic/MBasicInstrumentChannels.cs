@@ -3,11 +3,9 @@ using System.Collections.ObjectModel;
 using DRASATIX.WPF.Tools.Command;
 using System.Windows;
 using NLog;
-using EldeTra.Utils;
 using EldeTra.Core;
 using EldeTra.Configuration;
 using EldeTra.MVVM.Settings;
-using EldeTra.MVVM._Observables;
 
 namespace EldeTra.MVVM.Basic
 {

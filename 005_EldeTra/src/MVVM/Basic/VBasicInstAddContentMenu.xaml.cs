@@ -1,4 +1,3 @@
-using EldeTra.MVVM.Basic.Menu;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Command;
 using PCLTools.Navigation;

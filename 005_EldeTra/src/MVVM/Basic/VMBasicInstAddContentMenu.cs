@@ -1,7 +1,5 @@
 using EldeTra.Core;
 using EldeTra.instruments;
-using EldeTra.MVVM.Basic.AdditionalRecording;
-using EldeTra.MVVM.Basic.Menu;
 using EldeTra.MVVM.Instruments._Shared.MiniTerm;
 using EldeTra.MVVM.MiniTerm;
 using EldeTra.MVVM.Settings;

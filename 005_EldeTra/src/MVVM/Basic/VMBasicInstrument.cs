@@ -7,7 +7,7 @@ using DRASATIX.WPF.Tools.Command;
 using EldeTra.MVVM.Instruments.Basic;
 using NLog;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using EldeTra.Core;
 using EldeTra.MVVM.Settings;
 using System.Windows;

@@ -2,7 +2,6 @@ using System;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.instruments;
-using EldeTra.Communication;
 using EldeTra.MVVM.Settings;
 using EldeTra.Core;
 

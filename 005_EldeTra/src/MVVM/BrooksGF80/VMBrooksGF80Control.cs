@@ -1,8 +1,8 @@
-using EldeTra.MVVM._Lib.IntToImageConverter;
+using static EldeTra.MVVM._Lib.IntToImageConverter;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;

@@ -10,7 +10,6 @@ using EldeTra.MVVM.CPT6100;
 using static EldeTra.MVVM.Instruments._Shared.InstrumentDictionary;
 using System.Linq;
 using static EldeTra.MVVM.Instruments._Shared.ChannelDictionary;
-using EldeTra.ViewModel;
 using static EldeTra.MVVM.Basic.MBasicInstrumentChannel;
 
 namespace EldeTra.MVVM.CPT6100

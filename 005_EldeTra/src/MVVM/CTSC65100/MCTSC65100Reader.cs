@@ -1,9 +1,8 @@
 using EldeTra.instruments;
-using EldeTra.instruments.Pelnedex;
 using InstrumentSimulator.Instruments.CTS;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Text;
 using EldeTra.DataView;
 using EldeTra.lib;
-using EldeTra.lib.Instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments;
 using EldeTra.MVVM.Instruments._Shared.Profiler;

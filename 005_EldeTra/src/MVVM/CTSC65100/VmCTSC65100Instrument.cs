@@ -1,6 +1,5 @@
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.ThermoGenerator.CTSC65100;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 

@@ -1,6 +1,4 @@
 using System.Collections.Specialized;
-using Gecko.Commands;
-using Gecko.Serials;
 using EldeTra.Core;
 using EldeTra.DataView;
 

@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using Gecko.Commands;
-using Gecko.Serials;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;

@@ -1,6 +1,4 @@
 using System.Linq;
-using Gecko.Commands;
-using Gecko.Serials;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -8,7 +6,6 @@ using DRASATIX.WPF.Tools.Command;
 using NLog;
 using System.Net;
 using System.Windows;
-using EldeTra.Gecko;
 
 namespace EldeTra.MVVM.Connections
 {

@@ -1,5 +1,3 @@
-using Gecko.Commands;
-using Gecko.Serials;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;

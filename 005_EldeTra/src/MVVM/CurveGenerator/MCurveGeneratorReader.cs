@@ -7,9 +7,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
-using EldeTra.MVVM.MainApplication;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.UserNotifications;
 using EldeTra.lib;
 using Record = EldeTra.lib.PropertyCollection.Record<EldeTra.lib.PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>>;
 

@@ -10,14 +10,9 @@ using EldeTra.DataView;
 using EldeTra.lib;
 using PCLTools.Navigation;
 using EldeTra.instruments;
-using EldeTra.guiExtensions;
-using EldeTra.guiExtensions.MessageBoxes;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
-using EldeTra.MVVM.Sequence;
-using EldeTra.MVVM.Settings.Old;
 using EldeTra.MVVM.Settings;
-using EldeTra.MVVM.UserEvents;
 
 namespace EldeTra.MVVM.DPM373
 {

@@ -1,6 +1,4 @@
-using EldeTra.MVVM.Inventory;
 using DRASATIX.WPF.Tools.Physics;
-using PCLTools.Storage;
 
 using System;
 using System.Collections.Generic;
@@ -9,7 +7,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using DRASATIX.WPF.Tools.Arbiter;
 using EldeTra.instruments;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;

@@ -1,5 +1,4 @@
 using EldeTra.instruments;
-using EldeTra.instruments.Shinko.FCR;
 using EldeTra.MVVM.Profiler;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using EldeTra.instruments;
-using EldeTra.instruments.Shinko.FCR;
 using DRASATIX.WPF.Tools.Command;
 using System.Windows.Input;
 

@@ -1,4 +1,3 @@
-using EldeTra.instruments.Shinko.FCR;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
 using System;

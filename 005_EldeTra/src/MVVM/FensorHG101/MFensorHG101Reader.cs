@@ -7,19 +7,17 @@ using System.Windows.Controls;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.lib;
-using EldeTra.lib.BasicSIDataNotifInfrastr;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Fensor.HG101;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Profiler;
 using HG101Wrapper;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
-using PCLTools.Extensions;
 using PCLTools.Navigation;
 
 namespace EldeTra.MVVM.FensorHG101

@@ -1,6 +1,6 @@
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 
 using DRASATIX.WPF.Tools.Command;

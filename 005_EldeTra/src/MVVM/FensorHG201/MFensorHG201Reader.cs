@@ -16,11 +16,9 @@ using EldeTra.Core;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Tools;
 
 using PCLTools.Navigation;
 using EldeTra.lib;
-using EldeTra.Lib.Comm;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 
 namespace EldeTra.MVVM.FensorHG201

@@ -1,12 +1,6 @@
-using EldeTra.MVVM._Lib.IntToImageConverter;
+using static EldeTra.MVVM._Lib.IntToImageConverter;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Files.PurgeGas;
-using EldeTra.MVVM.Instruments.AdwaTSC;
-using EldeTra.MVVM.LeakCheck;
 using EldeTra.MVVM.ProfilerNew;
-using EldeTra.MVVM.Reports.CustomerReport;
-using EldeTra.MVVM.Reports.CustomerReport.Templates;
-using DRASATIX.Phoenix.Pneumatics;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System;
@@ -18,8 +12,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
-using DRASATIX.WPF.Tools.Controls.TextBox;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using System.Windows.Forms;
 

@@ -1,16 +1,13 @@
 using System.Windows;
-using EldeTra._Shared.Converters;
-using EldeTra._Shared.Helper;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using System;
 using System.Threading.Tasks;
-using DRASATIX.WPF.Tools.Primitives;
 
 namespace EldeTra.MVVM.Fluke7011
 {

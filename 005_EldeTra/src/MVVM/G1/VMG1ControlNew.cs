@@ -2,7 +2,7 @@ using EldeTra.instruments;
 using EldeTra.lib;
 using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using DRASATIX.PCL.Tools.Math;
 using DRASATIX.WPF.Tools.Command;

@@ -11,7 +11,6 @@ using EldeTra.MVVM.Instruments._Shared;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Scripting;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;

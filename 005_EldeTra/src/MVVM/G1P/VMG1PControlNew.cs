@@ -8,16 +8,13 @@ using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Generator;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
-using EldeTra.MVVM.Instruments.PID.PID_Tools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using Gecko.Lib; // FormatDouble
 using EldeTra.lib; // HumidityCalc
 using DRASATIX.PCL.Tools.Math; // Compare
-using DRASATIX.WPF.Tools.GenericUi;
-using EldeTra.MVVM.InstrumentsMeasure._Shared.Profile;
 
 
 namespace EldeTra.MVVM.G1P

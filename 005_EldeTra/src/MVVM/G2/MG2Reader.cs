@@ -1,13 +1,10 @@
 using EldeTra.DataView;
-using EldeTra.IoSystems;
 using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
-using EldeTra.Library;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.TB;
-using EldeTra.Structs;
 using DRASATIX.WPF.Tools.Communication;
 using System;
 using System.Collections.Generic;

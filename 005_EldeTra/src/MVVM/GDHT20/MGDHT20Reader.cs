@@ -1,7 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.IOSP.NovaxProtocol;
 using EldeTra.MVVM.Settings;
 using Gecko.Lib;
 using DRASATIX.WPF.Tools.Communication;

@@ -1,5 +1,4 @@
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
-using EldeTra.MVVM.Instruments.Panametrics.HZ26;
 using EldeTra.MVVM.T12;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
-using EldeTra.MVVM.Instruments.Panametrics.HZ26;
 using EldeTra.MVVM.T12;
 using EldeTra.Properties;
 using Ivi.Visa;

@@ -1,11 +1,7 @@
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.DRASATIX.ST2000;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
-using EldeTra.MVVM.Instruments.Panametrics.HZ26;
 using EldeTra.MVVM.T12;
 using EldeTra.MVVM.TB;
-using EldeTra.ReportGenerator;
-using EldeTra.Structs;
 using DRASATIX.WPF.Tools.Command;
 using System.Windows;
 using System.Windows.Controls;

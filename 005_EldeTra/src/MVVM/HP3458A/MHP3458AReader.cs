@@ -1,8 +1,5 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Basic.FormulaEvaluator;
-using EldeTra.MVVM.Collection;
-using EldeTra.MVVM.Interfaces;
 using DRASATIX.WPF.Tools;
 using DRASATIX.WPF.Tools.Physics;
 using NationalInstruments.Visa;

@@ -1,8 +1,6 @@
 using System;
 using EldeTra.DataView;
-using EldeTra.lib._Shared;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.TemperatureMeter._Shared;
 
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;

@@ -5,7 +5,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
 using EldeTra.settings;
-using EldeTra.ViewModel;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;

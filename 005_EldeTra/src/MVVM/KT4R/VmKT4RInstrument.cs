@@ -4,7 +4,6 @@ using DRASATIX.WPF.Tools.Physics;
 using EldeTra.MVVM.Basic;
 using EldeTra.instruments;
 using static DRASATIX.WPF.Tools.Physics.Physics;
-using EldeTra.ViewModel;
 
 namespace EldeTra.MVVM.KT4R
 {

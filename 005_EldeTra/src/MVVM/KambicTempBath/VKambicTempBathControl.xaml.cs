@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using DRASATIX.WPF.Tools.Command;
 using System.Threading.Tasks;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;

@@ -1,12 +1,12 @@
 using EldeTra.DataView;
 using EldeTra.instruments;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;

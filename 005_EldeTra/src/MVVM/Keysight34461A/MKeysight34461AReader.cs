@@ -1,7 +1,6 @@
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Navigation.SettingsHandler;
 using DRASATIX.WPF.Tools.Physics;
 
 using System;

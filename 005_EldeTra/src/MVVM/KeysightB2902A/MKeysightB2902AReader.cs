@@ -7,7 +7,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Profiler;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.UserControls.SetPoint;
 using NLog;

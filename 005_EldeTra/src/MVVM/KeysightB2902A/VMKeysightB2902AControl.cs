@@ -1,13 +1,9 @@
-using EldeTra.core;
 using EldeTra.Core;
-using EldeTra.IO;
 using EldeTra.instruments;
 using EldeTra.lib;
 using EldeTra.MVVM._Lib;
-using EldeTra.MVVM._Lib.Controls;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Caldera;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;

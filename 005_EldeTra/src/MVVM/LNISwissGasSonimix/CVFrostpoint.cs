@@ -1,6 +1,5 @@
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.Utilities;
 using EldeTra.instruments;
 using System;
 using System.Security.Cryptography;

@@ -14,9 +14,7 @@ using EldeTra.MVVM.Instruments.LNISwissGasSonimix;
 using EldeTra.instruments;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Command;
-using EldeTra.Controls.TextControl;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
-using EldeTra.Core.Common.View.InstrumentViews;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 
 namespace EldeTra.MVVM.LNISwissGasSonimix

@@ -1,9 +1,7 @@
 using System;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.ValueViewModels;
 using EldeTra.instruments;
 using EldeTra.Core;
-using EldeTra.MVVM.ProfilerNew.AddHeaderControl;
 using DRASATIX.WPF.Tools.Command;
 using EldeTra.MVVM.Profiler;
 

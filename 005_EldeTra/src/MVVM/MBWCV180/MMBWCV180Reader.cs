@@ -16,7 +16,6 @@ using EldeTra.DataView;
 using System.Windows.Controls;
 using Commands = EldeTra.MVVM.Instruments.DRASATIX.PF20.MMBWPF20Reader.Commands;
 using TelegramLib;
-using EldeTra.MVVM.Instruments._Shared.SmartDevice;
 using EldeTra.Core;
 using DRASATIX.WPF.Tools.Environment;
 

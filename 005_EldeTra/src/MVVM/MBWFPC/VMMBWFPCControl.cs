@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.instruments;

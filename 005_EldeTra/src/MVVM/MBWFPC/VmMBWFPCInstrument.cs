@@ -1,8 +1,7 @@
 using System;
-using EldeTra.Translations;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Profiler;
 using EldeTra.instruments;
 

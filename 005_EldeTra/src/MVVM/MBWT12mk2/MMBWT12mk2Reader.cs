@@ -8,7 +8,6 @@ using PCLTools.Navigation;
 using EldeTra.MVVM.Basic;
 using NLog;
 using EldeTra.Core;
-using EldeTra.MVVM.UserControls;
 using System.Threading;
 using DRASATIX.WPF.Tools.Physics;
 

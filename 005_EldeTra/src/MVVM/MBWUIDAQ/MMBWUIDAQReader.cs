@@ -3,7 +3,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX;
 using EldeTra.MVVM.Instruments.DRASATIX.UIDAQ;
-using DRASATIX.WPF.Tools.File.FileSystem;
+using static DRASATIX.WPF.Tools.File.FileSystem;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.Controls.FileSelector;
 using NLog;

@@ -1,5 +1,4 @@
-using EldeTra.MVVM.MBWUIDAQ.Model;
-using DRASATIX.WPF.Tools.Controls.WindowUtil;
+using static DRASATIX.WPF.Tools.Controls.WindowUtil;
 using System.Windows;
 using System.Windows.Interop;
 

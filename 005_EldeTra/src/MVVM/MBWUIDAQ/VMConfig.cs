@@ -2,8 +2,8 @@ namespace EldeTra.MVVM.MBWUIDAQ
 {
     using DRASATIX.WPF.Tools.Command;
     using DRASATIX.WPF.Tools.Controls.FileSelector;
-    using DRASATIX.WPF.Tools.Controls.WindowUtil;
-    using DRASATIX.WPF.Tools.File.FileSystem;
+    using static DRASATIX.WPF.Tools.Controls.WindowUtil;
+    using static DRASATIX.WPF.Tools.File.FileSystem;
     using System.Collections.Generic;
     using System.IO;
 

@@ -1,6 +1,5 @@
 using EldeTra.MVVM._Lib;
-using EldeTra.MVVM.Precon.T12;
-using DRASATIX.WPF.Tools.File.FileHandling;
+using static DRASATIX.WPF.Tools.File.FileHandling;
 using System;
 using NLog;
 

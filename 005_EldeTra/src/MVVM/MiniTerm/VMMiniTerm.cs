@@ -3,7 +3,6 @@ namespace EldeTra.MVVM.MiniTerm
 	using EldeTra.DataView;
     using EldeTra.MVVM.Instruments._Shared.MiniTerm;
     using EldeTra.MVVM.Settings;
-    using EldeTra.ViewModel;
     using DRASATIX.WPF.Tools.Communication;
     using System;
     using System.Collections.Generic;

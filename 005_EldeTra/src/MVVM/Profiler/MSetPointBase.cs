@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Converter;
 using DRASATIX.WPF.Tools.Language;
 using System.Dynamic;
 

@@ -4,8 +4,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
-using EldeTra.Utils;
-using EldeTra.Utils.Log;
 using static EldeTra.Configuration.Paths;
 
 namespace EldeTra.MVVM.Profiler

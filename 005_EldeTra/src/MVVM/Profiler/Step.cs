@@ -2,7 +2,6 @@ using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Converter;
 
 namespace EldeTra.MVVM.Profiler
 {

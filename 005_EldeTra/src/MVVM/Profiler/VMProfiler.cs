@@ -5,11 +5,8 @@ using DRASATIX.WPF.Tools.Command;
 using System.Windows;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
-using EldeTra.lib.Commands;
-using EldeTra.MVVM.GeckoRHG.GeckoRHG50;
 using EldeTra.settings;
 using System.ComponentModel;
-using EldeTra.MVVM.Automation;
 
 namespace EldeTra.MVVM.Profiler
 {

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using EldeTra.lib;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
-using EldeTra.MVVM.Automation;
 using System.ComponentModel;
 using EldeTra.Properties;
 using EldeTra.MVVM.Basic;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
-using EldeTra.lib.Commands;
 
 namespace EldeTra.MVVM.Profiler
 {

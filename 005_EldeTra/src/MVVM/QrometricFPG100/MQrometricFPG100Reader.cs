@@ -1,7 +1,6 @@
 using EldeTra.DataView;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.lib;
-using EldeTra.MVVM._Shared;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Basic;

@@ -1,11 +1,8 @@
-using EldeTra.MVVM._Lib.IntToImageConverter;
+using static EldeTra.MVVM._Lib.IntToImageConverter;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments._Shared.InstrumentReader;
-using EldeTra.MVVM.Instruments.Generator._Shared;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.instruments.InstrumentCommunications;
-using DRASATIX.PCL.Tools.Interface;
+using static EldeTra.instruments.InstrumentCommunications;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;

@@ -1,7 +1,7 @@
 using EldeTra.instruments;
 using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.RotronicHygroGen;
 using DRASATIX.WPF.Tools.Physics;

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using EldeTra.Configuration;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
-using EldeTra.Utils;
 
 namespace EldeTra.MVVM.T12
 {

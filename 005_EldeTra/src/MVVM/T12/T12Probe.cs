@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using EldeTra.Lib;
-using EldeTra.Models;
 using EldeTra.MVVM.Instruments.DRASATIX.T12;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
 using Newtonsoft.Json;

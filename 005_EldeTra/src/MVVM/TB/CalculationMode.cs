@@ -2,8 +2,6 @@ using System.Windows.Controls;
 using EldeTra.Configuration;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
-using EldeTra.Utils;
 
 namespace EldeTra.MVVM.TB
 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Generator;
-using EldeTra.MVVM.General;
 using EldeTra.MVVM.T12;
 using DRASATIX.WPF.Tools.Communication;
 using MVVM.General;

@@ -6,7 +6,7 @@ using EldeTra.lib;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Communication.LockableSerialPort;
+using static DRASATIX.WPF.Tools.Communication.LockableSerialPort;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using PCLTools.Navigation;

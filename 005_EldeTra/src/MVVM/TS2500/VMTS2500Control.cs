@@ -7,8 +7,7 @@ using System.Windows.Forms;
 using System.Windows.Interop;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
-using EldeTra.MVVM._Lib.ValueSetter;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.PCL.Tools.Math;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
@@ -16,7 +15,6 @@ using DRASATIX.WPF.Tools.Physics;
 using EldeTra.instruments;
 
 using EldeTra.MVVM._Lib;
-using EldeTra.MVVM._Lib.ValueSetter.UC;
 
 namespace EldeTra.MVVM.TS2500
 {

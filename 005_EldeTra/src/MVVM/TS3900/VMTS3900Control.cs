@@ -2,7 +2,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;

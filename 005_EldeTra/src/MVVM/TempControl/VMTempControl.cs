@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using Gecko.Lib;
 using EldeTra.DataView;
-using EldeTra.DataView.DataBall;
 using or = EldeTra.MVVM.Action.OpenResets;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Settings;

@@ -6,7 +6,7 @@ using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;

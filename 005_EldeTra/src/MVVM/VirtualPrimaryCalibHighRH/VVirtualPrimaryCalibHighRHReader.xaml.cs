@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
-using DRASATIX.WPF.Tools.Extensions;
 using DRASATIX.WPF.Tools.Language;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;

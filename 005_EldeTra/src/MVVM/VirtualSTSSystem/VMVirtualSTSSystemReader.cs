@@ -7,7 +7,7 @@ using DRASATIX.WPF.Tools.Command;
 
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
-using EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Basic;
 using EldeTra.instruments;

@@ -1,7 +1,7 @@
 using System;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 

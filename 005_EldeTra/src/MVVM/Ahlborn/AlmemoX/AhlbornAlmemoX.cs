@@ -2,7 +2,6 @@ using EldeTra.Configuration;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Communication.Serial;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Ahlborn.AlmemoX
 {

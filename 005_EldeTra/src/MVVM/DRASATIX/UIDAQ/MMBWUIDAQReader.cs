@@ -2,7 +2,6 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX.UIDAQ;
 using EldeTra.instruments;
-using EldeTra.mmedia;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System.Windows;
-using DRASATIX.WPF.Tools.Controls.WindowUtil;
+using static DRASATIX.WPF.Tools.Controls.WindowUtil;
 
 namespace EldeTra.MVVM.DRASATIX.UIDAQ
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Controls.FileSelector;
-using DRASATIX.WPF.Tools.Controls.WindowUtil;
+using static DRASATIX.WPF.Tools.Controls.WindowUtil;
 using FileFilter = DRASATIX.WPF.Tools.File.FileSystem.FileFilter;
 
 namespace EldeTra.MVVM.DRASATIX.UIDAQ

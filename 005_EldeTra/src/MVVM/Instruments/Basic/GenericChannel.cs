@@ -5,12 +5,11 @@ using System.Linq;
 using System.Xml.Serialization;
 using Gecko.Lib;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.GeckoSystem;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 
 // ReSharper disable PossibleMultipleEnumeration

@@ -5,7 +5,7 @@ using System.Linq;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.Language;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using Gecko.Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Settings;

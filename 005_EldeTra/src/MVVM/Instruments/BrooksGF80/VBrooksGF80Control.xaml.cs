@@ -2,7 +2,6 @@ using EldeTra.Core;
 using EldeTra.MVVM.BrooksGF80;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
-using EldeTra.MVVM.Services;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

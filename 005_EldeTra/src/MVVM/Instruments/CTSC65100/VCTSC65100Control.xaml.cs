@@ -3,7 +3,6 @@ using EldeTra.MVVM.BrooksGF80;
 using EldeTra.MVVM.CTSC65100;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
-using EldeTra.MVVM.Services;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

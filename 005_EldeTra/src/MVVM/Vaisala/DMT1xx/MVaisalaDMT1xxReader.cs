@@ -10,22 +10,14 @@ using EldeTra.instruments;
 
 using EldeTra.lib;
 using EldeTra.MVVM.Basic;
-using DRASATIX.WPF.Tools.Physics.Converters.TemperatureK;
 using PCLTools;
 using PCLTools.Navigation;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.Communication;
-using EldeTra.MVVM.Basic.Converters.Temperature;
-using EldeTra.MVVM.Basic.Converters.Flow;
 using System.Windows;
-using EldeTra.MVVM.Basic.Converters.Null;
 using FieldTester.Test;
-using EldeTra.lib.Factory;
 using NLog;
 using System.Windows.Controls;
-using EldeTra.MVVM.Basic.Converters.DewPoint;
-using EldeTra.MVVM.Basic.Converters.Humidity;
-using EldeTra.MVVM.Basic.Converters.Pressure;
 
 
 namespace EldeTra.MVVM.Vaisala.DMT1xx

@@ -1,4 +1,4 @@
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,5 +1,5 @@
 using System;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using EldeTra.MVVM.Basic;
 using NLog;
 

@@ -1,5 +1,5 @@
 using EldeTra.MVVM.Basic;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using TelegramEntry;
 using System.Linq.Expressions;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
 

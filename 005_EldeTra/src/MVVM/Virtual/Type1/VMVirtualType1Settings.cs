@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.Type1
 {

@@ -1,7 +1,5 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
-using EldeTra.Utils;
 
 namespace EldeTra.MVVM.Virtual.VirtualBase
 {

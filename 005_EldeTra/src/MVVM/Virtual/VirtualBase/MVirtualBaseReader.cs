@@ -1,6 +1,6 @@
 using EldeTra.MVVM.Basic;
 using System.Linq;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 using System.Windows.Controls;
 
 namespace EldeTra.MVVM.Virtual.VirtualBase

@@ -1,7 +1,7 @@
 using System.Linq;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualBase
 {

@@ -1,5 +1,4 @@
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instrument.InstrumentCalibration;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual;
 using EldeTra.DataView;

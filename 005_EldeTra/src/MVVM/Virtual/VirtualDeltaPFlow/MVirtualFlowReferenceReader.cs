@@ -2,7 +2,7 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual.VirtualFlowReference;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
 {

@@ -9,8 +9,6 @@ using NLog.Config;
 using NLog.Targets;
 using ServiceStack;
 using EldeTra.lib;
-using EldeTra.MVVM.Device.BrooksGF80_DLL;
-using EldeTra.MVVM.Device.MyPointMaster;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using Physics = DRASATIX.WPF.Tools.Physics.Physics;
 

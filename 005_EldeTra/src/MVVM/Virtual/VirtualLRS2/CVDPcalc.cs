@@ -4,8 +4,6 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Device.MyPointMaster;
-using EldeTra.MVVM.Device.BrooksGF80_DLL;
 using EldeTra.lib;
 using EldeTra.instruments;
 using System.Windows.Threading;

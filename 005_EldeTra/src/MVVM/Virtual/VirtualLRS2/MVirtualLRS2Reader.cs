@@ -2,7 +2,6 @@ using System;
 using System.Windows.Threading;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Device.MyPointMaster;
 using EldeTra.instruments;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using DRASATIX.WPF.Tools.Physics;

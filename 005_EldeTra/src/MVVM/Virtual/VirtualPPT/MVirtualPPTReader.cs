@@ -1,7 +1,7 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
-using DRASATIX.WPF.Tools.Physics.Physics;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.MVVM.Virtual.VirtualPPT
 {

@@ -5,8 +5,6 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Device.MyPointMaster;
-using EldeTra.MVVM.Device.BrooksGF80_DLL;
 using EldeTra.lib;
 using System.Windows.Threading;
 using EldeTra.DataView;

@@ -1,7 +1,6 @@
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.DataView;
-using EldeTra.Help;
 using EldeTra.instruments;
 using DRASATIX.WPF.Tools.Physics;
 using System;

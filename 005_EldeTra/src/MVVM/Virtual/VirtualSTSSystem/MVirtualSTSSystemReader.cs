@@ -7,7 +7,6 @@ using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.ProfilerNew;
 using EldeTra.MVVM.Profiler;
-using EldeTra.MVVM.Scripting;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.DataGrid;

@@ -6,11 +6,8 @@ using static ScriptNRunLib.Gecko4ScriptNRun;
 using EldeTra.MVVM.MiniTerm;
 using MathNet.Numerics.LinearAlgebra;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Plugin;
 using NLog;
 using ScriptNRunLib.EditAndPlay;
-using ScriptNRunLib.EditAndPlay.Mathematics;
-using ScriptNRunLib.Properties;
 using EldeTra.MVVM;
 
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
-using EldeTra.MVVM.ViewModel;
 using ScriptNRunLib.MiniTerm.NotepadPlus;
 using static VMMiniTerm;
 

@@ -1,4 +1,3 @@
-using EldeTra.Other;
 using BriraBex;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using EldeTra.enums;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using ScriptNRunLib.EditAndPlay;
-using ScriptNRunLib.EditAndPlay.IO;
 using System.Data;
 using System.IO;
 using System.IO.Ports;

@@ -3,7 +3,7 @@ using System.Linq;
 using ScriptNRunLib.EditAndPlay.Configuration;
 using DRASATIX.WPF.Tools.Command;
 using ScriptNRunLib.EditAndPlay.Action.Command;
-using ScriptNRunLib.EditAndPlay.Configuration.Configuration;
+using static ScriptNRunLib.EditAndPlay.Configuration.Configuration;
 
 namespace ScriptNRunLib.EditAndPlay.Action;
 

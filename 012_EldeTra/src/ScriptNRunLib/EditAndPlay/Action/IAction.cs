@@ -1,13 +1,10 @@
 using System;
-using DRASATIX.WPF.Tools.Plugin;
-using ScriptNRunLib.EditAndPlay.IO;
 using ScriptNRunLib.EditAndPlay.Configuration;
 using System.Linq;
 using NLog;
 using EldeTra.MVVM.MiniTerm;
 using EldeTra.MVVM;
 using System.Timers;
-using ScriptNRunLib.EditAndPlay.Mathematics;
 using ExpressionEvaluator;
 using System.Windows.Controls.Primitives;
 

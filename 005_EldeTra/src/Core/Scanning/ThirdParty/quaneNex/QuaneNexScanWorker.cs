@@ -9,7 +9,6 @@ using NLog;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using DRASATIX.WPF.Tools.Communication;
-using EldeTra.ModelView;
 using EldeTra.Core.Scanning.SerialCom;
 using EldeTra.Core.Scannig;
 

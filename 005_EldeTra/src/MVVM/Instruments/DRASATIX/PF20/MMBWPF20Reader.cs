@@ -9,7 +9,6 @@ using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
-using EldeTra.MVVM.Instruments._Shared.SmartDevice;
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Controls.Login;
 using NLog;

@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Resources;
 using Process = System.Diagnostics.Process;
 using System.IO.Ports;
-using EldeTra.MVVM.SerialInfo;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Configuration;
 

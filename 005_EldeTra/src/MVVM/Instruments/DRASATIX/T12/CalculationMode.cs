@@ -1,10 +1,8 @@
 using EldeTra.Configuration;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
 using EldeTra.MVVM.Instruments.DRASATIX.T12Common;
 using EldeTra.MVVM.Profiler;
-using EldeTra.Utils;
 namespace EldeTra.MVVM.Instruments.DRASATIX.T12
 {
 	/// <summary>

@@ -7,7 +7,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX.x73;
-using EldeTra.MVVM.Stubs;
 using EldeTra.instruments;
 using DRASATIX.WPF.Tools.Communication;
 using NLog;

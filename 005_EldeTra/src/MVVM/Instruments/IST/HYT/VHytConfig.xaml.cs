@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using EldeTra.MVVM.IST.Devices.HYT;
 
 namespace EldeTra.MVVM.Instruments.IST.HYT
 {

@@ -8,12 +8,10 @@ using DRASATIX.WPF.Tools;
 using DRASATIX.WPF.Tools.Communication;
 using ExpEval = ExpressionEvaluator.ExpressionEvaluator;
 using ScriptLang;
-using PCLTools.Extensions;
 using PCLTools.Navigation;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Main;
 using EldeTra.instruments;
 
 using System.Text.RegularExpressions;

@@ -1,10 +1,6 @@
-using DRASATIX.WPF.Tools.Model;
 using System.ComponentModel;
 using DRASATIX.WPF.Tools.Physics;
-using EldeTra.Framework;
 using AlsaRel;
-using ScriptNRunLib.SnR;
-using EldeTra.Helpers;
 using Xceed.Wpf.Toolkit;
 using DRASATIX.WPF.Tools.Command;
 using System.Collections.ObjectModel;

@@ -1,5 +1,3 @@
-using EldeTra.Framework;
-using EldeTra.Helpers;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using System.ComponentModel;

@@ -4,8 +4,6 @@ using System.Windows;
 using System.Xml.Serialization;
 using DRASATIX.WPF.Tools.Command;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Common;
-using EldeTra.Utils;
 
 namespace EldeTra.MVVM.Instruments._Shared.Profiler
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EldeTra.MVVM.Basic;
-using EldeTra.Utils;
 
 namespace EldeTra.MVVM.Instruments._Shared.Scripting
 {

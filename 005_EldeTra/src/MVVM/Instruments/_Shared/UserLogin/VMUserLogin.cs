@@ -1,4 +1,3 @@
-using DRASATIX.WPF.Tools.Person;
 using System.Windows;
 
 namespace EldeTra.MVVM.Instruments._Shared.UserLogin

@@ -1,5 +1,5 @@
 using NLog;
-using ScriptNRunLib.EditAndPlay.Configuration.Configuration;
+using static ScriptNRunLib.EditAndPlay.Configuration.Configuration;
 using System;
 using System.IO;
 

@@ -1,6 +1,6 @@
 using DRASATIX.WPF.Tools.Communication;
 using NLog;
-using ScriptNRunLib.EditAndPlay.Configuration.Configuration;
+using static ScriptNRunLib.EditAndPlay.Configuration.Configuration;
 using System;
 
 namespace ScriptNRunLib.EditAndPlay.Action.Command;

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Physics;
-using DRASATIX.WPF.Tools.Controls.OkCancel;
 namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 {
     internal class MMBWT12mk2Reader : MMBWPF20Reader, MVVM.T12.IT12Reader, MVVM.T12.IT12Options, MVVM.T12.IT12ChannelConfig

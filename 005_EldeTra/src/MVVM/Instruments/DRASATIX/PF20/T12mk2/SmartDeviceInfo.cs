@@ -1,9 +1,7 @@
 using DRASATIX.WPF.Tools;
 using System;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Utils.Threading;
 using System.Globalization;
-using EldeTra.MVVM.Communication;
 using EldeTra.MVVM.Basic;
 using NLog;
 using EldeTra.MVVM.T12;

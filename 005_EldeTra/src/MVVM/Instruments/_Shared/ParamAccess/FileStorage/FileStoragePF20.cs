@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Files;
 
 using Newtonsoft.Json;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.Files;
 
 namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 {

@@ -1,7 +1,5 @@
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
 using EldeTra.MVVM.Settings;
-using EldeTra.ViewModel;
-using EldeTra.ViewModel.Commands;
 using DRASATIX.WPF.Tools.Command;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using EldeTra.Core;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
+using static EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using System;

@@ -6,11 +6,9 @@ using System.Text.RegularExpressions;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using ExpressionEvaluator;
-using EldeTra.instruments.InstrumentCommunications;
+using static EldeTra.instruments.InstrumentCommunications;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Cache;
-using EldeTra.MVVM.Instruments._Shared.ViewModel;
 using DRASATIX.WPF.Tools.Command;
 using NLog;
 

@@ -1,10 +1,9 @@
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
+using static EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using ExpressionEvaluator;
 using System;
 using EldeTra.Core;
-using EldeTra.MVVM.Instruments.PID;
 using NLog;
 
 namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command

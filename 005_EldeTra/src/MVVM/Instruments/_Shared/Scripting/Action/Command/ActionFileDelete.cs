@@ -1,6 +1,6 @@
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
+using static EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using System;
 using NLog;
 using System.IO;

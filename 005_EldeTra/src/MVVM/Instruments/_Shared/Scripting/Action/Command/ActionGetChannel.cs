@@ -1,7 +1,6 @@
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
-using DRASATIX.WPF.Tools.Registration;
+using static EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using System;
 using NLog;
 using DRASATIX.WPF.Tools.Communication;

@@ -1,8 +1,7 @@
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command;
-using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
+using static EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Registration;
 using NLog;
 using System;
 using System.Text.RegularExpressions;

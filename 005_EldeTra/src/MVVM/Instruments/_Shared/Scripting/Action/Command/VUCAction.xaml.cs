@@ -1,4 +1,3 @@
-using EldeTra.Model;
 using System;
 using System.Security.Cryptography;
 using System.Windows;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.Instrument;
 using DRASATIX.WPF.Tools.Communication;
 using TelegramLib;
 using Newtonsoft.Json;
