@@ -1,6 +1,5 @@
 using System.IO.Ports;
 using System.Windows.Threading;
-using CTS_AK3240;
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
 namespace EldeTra.instruments

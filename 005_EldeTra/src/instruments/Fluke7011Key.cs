@@ -1,6 +1,5 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using static EldeTra.MVVM.Instruments.Fluke.FlukeSCPI;
 using EldeTra.MVVM.Instruments._Shared;
 
 namespace EldeTra.instruments

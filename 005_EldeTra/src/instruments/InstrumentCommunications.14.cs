@@ -1,16 +1,12 @@
-using ExpressionEvaluator;
 using DRASATIX.WPF.Tools;
 using System.IO.Ports;
-using ExamplePelnedexDll;
 using NLog;
 using System.Windows.Media.Media3D;
 using Newtonsoft.Json;
 using System.Windows.Input;
 using AlsaRel;
 using DRASATIX.PCL.Tools;
-using Abt.Controls.SciChart.Model.DrawingEntities;
 using System.Runtime.Remoting.Channels;
-using Ivi.Visa;
 
 namespace EldeTra.instruments {
     public partial class InstrumentCommunications {

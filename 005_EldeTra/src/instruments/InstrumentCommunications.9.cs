@@ -1,5 +1,4 @@
 using System.Windows;
-using NationalInstruments.Visa;
 using EldeTra;
 
 namespace EldeTra.instruments

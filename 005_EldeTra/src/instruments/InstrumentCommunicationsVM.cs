@@ -5,9 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 
-using BaseClasses;
-using BaseClasses.Emak;
-using BaseClasses.PID;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -18,9 +15,7 @@ using EldeTra.Properties;
 
 using NLog;
 
-using UserControls;
 
-using static ScriptNRunLib.RecordKeeperLibrary.ScriptRecordKeeperLib;
 using ListViewItem = System.Windows.Controls.ListViewItem;
 using NMath = System.Math;
 using static System.Math;

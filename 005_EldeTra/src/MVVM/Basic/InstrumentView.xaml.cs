@@ -6,6 +6,7 @@ using System.Windows.Input;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Settings;
 using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.Physics;
 using static DRASATIX.WPF.Tools.Physics.Physics;
 using NLog;
 
@@ -295,7 +296,7 @@ namespace EldeTra.MVVM.Basic
                     var category = UnitMan.Instance.GetCategory(line.Unit);
 
                     // ignore for none category
-                    if (category == Physics.CategoryE.None) 
+                    if (category == Physics.CategoryE.Dimensionless) 
                     { 
                         e.Handled = true; 
                         return; 

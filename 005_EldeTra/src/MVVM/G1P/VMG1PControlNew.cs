@@ -88,21 +88,21 @@ namespace EldeTra.MVVM.G1P
                         {
                             VariableSetPoint = RH3SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH3SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH3SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.RH2SET:
                         {
                             VariableSetPoint = RH2SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH2SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH2SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.RH1SET:
                         {
                             VariableSetPoint = RH1SetPoint;
                             VariableSetPoint.SetValueInSI(
-                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH1SET.ToString()), Physics.UnitE.percent);
+                                G1PReader.Data.GetValueInUnitSI(G1PKey.RH1SET.ToString()), Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.PSPIDSETPT:
@@ -110,7 +110,7 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = SatPressureSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.PSPIDSETPT.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.MixingRatioSetPt:
@@ -118,7 +118,7 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = MixingRatioSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.MixingRatioSetPt.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.PercentVolumeSetPt:
@@ -126,19 +126,19 @@ namespace EldeTra.MVVM.G1P
                             VariableSetPoint = PercentVolumeSetPoint;
                             VariableSetPoint.SetValueInSI(
                                 G1PReader.Data.GetValueInUnitSI(G1PKey.PercentVolumeSetPt.ToString()),
-                                Physics.UnitE.percent);
+                                Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.DPSET:
                         {
                             VariableSetPoint = DewpointSetPoint;
-                            VariableSetPoint.SetValueInSI(dp, Physics.UnitE.percent);
+                            VariableSetPoint.SetValueInSI(dp, Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                     case G1PKey.FPSET:
                         {
                             VariableSetPoint = FrostpointSetPoint;
-                            VariableSetPoint.SetValueInSI(fp, Physics.UnitE.percent);
+                            VariableSetPoint.SetValueInSI(fp, Physics.UnitE.DimensionlessInPercent);
                             break;
                         }
                 }

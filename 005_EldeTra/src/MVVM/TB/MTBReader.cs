@@ -9,7 +9,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Generator;
 using EldeTra.MVVM.T12;
 using DRASATIX.WPF.Tools.Communication;
-using MVVM.General;
 using NLog;
 
 namespace EldeTra.MVVM.TB

@@ -101,23 +101,23 @@ namespace EldeTra.MVVM.TS2500
                 {
                     case TS2500Key.SetPtRHPcTc:
                         VariableSetPoint = RHPcTcSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTc.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTc.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtRHPcTs:
                         VariableSetPoint = RHPcTsSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTs.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtRHPcTs.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtSatPress:
                         VariableSetPoint = SatPressureSetPoint;
-                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtSatPress.ToString()), Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(TS2500reader.Data.GetValueInUnitSI(TS2500Key.SetPtSatPress.ToString()), Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtDewPoint:
                         VariableSetPoint = DewpointSetPoint;
-                        VariableSetPoint.SetValueInSI(cDpTemp, Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(cDpTemp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                     case TS2500Key.SetPtFrostPoint:
                         VariableSetPoint = FrostpointSetPoint;
-                        VariableSetPoint.SetValueInSI(cFpTemp, Physics.UnitE.FAC_SI);
+                        VariableSetPoint.SetValueInSI(cFpTemp, Physics.UnitE.DimensionlessWithNoFactor);
                         break;
                 }
 

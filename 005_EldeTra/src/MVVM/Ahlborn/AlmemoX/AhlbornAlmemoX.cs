@@ -387,22 +387,22 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
             var units = settings.AddChild(new NaviItem("Units", notActivatedPublic));
             var pressure = units.AddChild(new NaviItem("Pressure", notActivatedPublic));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.Pa));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.hPa));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.mBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.Bar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PSI));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInPsia));
             var flow = units.AddChild(new NaviItem("Flow", notActivatedPublic));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.LpMin));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.LpHr));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.FlowInLitersPerHour));
             var temperature = units.AddChild(new NaviItem("Temperature", notActivatedPublic));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.Celsius));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.Kelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.Fahrenheit));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInFahrenheit));
             var relative = units.AddChild(new NaviItem("Absolute humidity", notActivatedPublic));
-            relative.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.gPL));
-            relative.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.gPm3));
-            relative.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.mgPm3));
+            relative.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            relative.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            relative.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             var language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? notActivatedPublic : showDEV));
             language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, notActivatedPublic, "Development"));

@@ -120,7 +120,7 @@ namespace EldeTra.MVVM.Instruments.Basic
                     Help = GetHelp(model),
                     ChannelList =
                     {
-                        new GenericChannel(ExampleKey, true, "expl?", UnitE.g_m_Nl_1, false, 1.5, @"([+-]\d*.\d*)")
+                        new GenericChannel(ExampleKey, true, "expl?", UnitE.AbsHumidityInGrammPerLiter, false, 1.5, @"([+-]\d*.\d*)")
                     }
                 };
                 FileSerializerBase.Serialize(def, filePath);

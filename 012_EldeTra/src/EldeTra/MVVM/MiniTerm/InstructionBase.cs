@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
 using ScriptNRunLib.MiniTerm.NotepadPlus;
-using static VMMiniTerm;
+using static EldeTra.MVVM.MiniTerm.VMMiniTerm;
 
 namespace EldeTra.MVVM.MiniTerm
 {
