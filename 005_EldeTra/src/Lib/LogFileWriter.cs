@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using NLog;
-using UserControls.Report;
 
 namespace EldeTra.Lib
 {
@@ -48,15 +47,16 @@ namespace EldeTra.Lib
         }
 
         /// <summary>
-        /// Appends a line to the report file of the folder. The comments of the report follow the
-        /// line, one per line. Returns false when the file could not be written.
+        /// Appends a line to the report file of the folder. The comments of the report (e.g.
+        /// MReport.CommentData) follow the line, one per line as their text. Returns false when the
+        /// file could not be written.
         /// </summary>
-        public bool AppendToReportFile(string logPath, string header, string line, IEnumerable<MReport.CommentData> comments)
+        public bool AppendToReportFile(string logPath, string header, string line, IEnumerable<object> comments)
         {
             return AppendToReportFile(logPath, REPORT_FILE_NAME, header, line, comments);
         }
 
-        public bool AppendToReportFile(string logPath, string fileName, string header, string line, IEnumerable<MReport.CommentData> comments)
+        public bool AppendToReportFile(string logPath, string fileName, string header, string line, IEnumerable<object> comments)
         {
             try
             {
@@ -70,7 +70,7 @@ namespace EldeTra.Lib
             }
         }
 
-        private void Append(string filePath, string header, string line, IEnumerable<MReport.CommentData> comments)
+        private void Append(string filePath, string header, string line, IEnumerable<object> comments)
         {
             lock (_lockObj)
             {
@@ -91,7 +91,7 @@ namespace EldeTra.Lib
                     writer.WriteLine(line);
                     if (comments != null)
                     {
-                        foreach (MReport.CommentData comment in comments)
+                        foreach (object comment in comments)
                         {
                             writer.WriteLine(comment.ToString());
                         }
