@@ -105,6 +105,11 @@ namespace EldeTra.Core
             Scanner.InstrumentHasBeenConnected(reader.ConcreteComm);
 
             ShowInstrumentView(reader);
+
+            foreach (MBasicInstrumentReader other in BasicReaders.Values.Where(r => r != reader).ToList())
+            {
+                other.NotifyInstrumentConnected();
+            }
         }
 
         /// <summary>
@@ -156,6 +161,11 @@ namespace EldeTra.Core
             {
                 InstrumentsConnected.Remove(reader.ConcreteComm);
             }
+
+            foreach (MBasicInstrumentReader other in BasicReaders.Values.ToList())
+            {
+                other.NotifyInstrumentDisconnected();
+            }
         }
 
         public void DisconnectInstrument(ConcreteCommunication iosp)
@@ -173,6 +183,29 @@ namespace EldeTra.Core
         }
 
         #endregion
+
+        /// <summary>
+        /// At start: the scan of the serial ports, when the feature settings ask for it.
+        /// </summary>
+        partial void InitializeConnections()
+        {
+            if (FeatureSet.WorkflowSettings.Scanner.EnableScanAtStartup)
+            {
+                Scanner.Run();
+            }
+        }
+
+        /// <summary>
+        /// At close: the scan stops and every instrument is disconnected.
+        /// </summary>
+        partial void CloseConnections()
+        {
+            Scanner.Cancel();
+            foreach (UniqueKey key in BasicReaders.Keys.ToList())
+            {
+                DisconnectInstrument(key);
+            }
+        }
 
         #region Virtual devices
 

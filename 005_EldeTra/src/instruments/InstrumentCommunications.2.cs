@@ -292,13 +292,13 @@ namespace EldeTra.instruments
                 result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.AbsoluteHumidity)] = "ah?";
-                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.AbsHumidity;
                 result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 // SpecificHumidity uses the same category and unit as AbsoluteHumidity, which is
                 // Concentration in grams per cubic metre.
                 result.SingleReadStrings[nameof(DPM373Key.SpecificHumidity)] = "sh?";
-                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.AbsHumidity;
                 result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.VaporPressure)] = "vp?";
@@ -449,11 +449,11 @@ namespace EldeTra.instruments
                 result.SingleReadUnits[nameof(DPM373Key.PPMw)] = Physics.UnitE.DimensionlessInPPM;
 
                 result.SingleReadStrings[nameof(DPM373Key.AbsoluteHumidity)] = "ah?";
-                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadTypes[nameof(DPM373Key.AbsoluteHumidity)] = Physics.CategoryE.AbsHumidity;
                 result.SingleReadUnits[nameof(DPM373Key.AbsoluteHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.SpecificHumidity)] = "sh?";
-                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.Dimensionless;
+                result.SingleReadTypes[nameof(DPM373Key.SpecificHumidity)] = Physics.CategoryE.AbsHumidity;
                 result.SingleReadUnits[nameof(DPM373Key.SpecificHumidity)] = Physics.UnitE.AbsHumidityInGrammPerMeters3;
 
                 result.SingleReadStrings[nameof(DPM373Key.VaporPressure)] = "vp?";

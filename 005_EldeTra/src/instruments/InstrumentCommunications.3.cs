@@ -57,7 +57,7 @@ namespace EldeTra.instruments
                 // commands are lower case. The same holds for the "LDRPID." commands in the
                 // extended block versus "ldrpid.currentX?" used for Photodiode.
                 ic.SingleReadTypes          [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits          [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits          [lbl] = Physics.UnitE.TemperatureInCelsius;
                 // Only FrostPoint sets SingleReadIsHighlighted, and this holds for all three
                 // models. The other channels have no entry in that dictionary at all.
                 ic.SingleReadIsHighlighted  [lbl] = true;
@@ -65,84 +65,84 @@ namespace EldeTra.instruments
                 lbl = "DewPoint";
                 ic.SingleReadStrings[lbl] = "dp?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "HeadPressure";
                 ic.SingleReadStrings[lbl] = "p?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Pressure;
-                ic.SingleReadUnits  [lbl] = Physics.Pressure.UnitE.PressureInHectoPascal;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.PressureInHectoPascal;
 
                 lbl = "MirrorTemp";
                 ic.SingleReadStrings[lbl] = "tm?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "MirrorOhms";
                 ic.SingleReadStrings[lbl] = "om?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "ExternalTemp";
                 ic.SingleReadStrings[lbl] = "tx?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "ExternalOhms";
                 ic.SingleReadStrings[lbl] = "ox?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "Flow";
                 ic.SingleReadStrings[lbl] = "flow?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Flow;
-                ic.SingleReadUnits  [lbl] = Physics.Flow.UnitE.FlowInLitersPerMinute;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.FlowInLitersPerMinute;
 
                 lbl = "RH";
                 ic.SingleReadStrings[lbl] = "RH?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "RHw";
                 ic.SingleReadStrings[lbl] = "RHw?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "PPMv";
                 ic.SingleReadStrings[lbl] = "ppmv?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPPM;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPPM;
 
                 lbl = "HeadTemp";
                 ic.SingleReadStrings[lbl] = "th?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "Photodiode";
                 ic.SingleReadStrings[lbl] = "ldrpid.currentX?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "Lampvoltage";
                 ic.SingleReadStrings[lbl] = "lampvoltage?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "Temp1";
                 ic.SingleReadStrings[lbl] = "Temp1?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 // PeltierCurrent, Temp1 and the many LDRPID diagnostic channels are defined only
                 // for the 573, not for the 973 family.
                 lbl = "PeltierCurrent";
                 ic.SingleReadStrings[lbl] = "pelti?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Current;
-                ic.SingleReadUnits[lbl] = Physics.ElectricCurrent.UnitE.CurrentInAmperes;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.CurrentInAmperes;
 
                 lbl = "Stable";
                 ic.SingleReadStrings[lbl] = "stable?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
 
 
@@ -158,109 +158,109 @@ namespace EldeTra.instruments
                     lbl = "LDRPID.setPt";
                     ic.SingleReadStrings[lbl] = "LDRPID.setPt?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.P";
                     ic.SingleReadStrings[lbl] = "LDRPID.P?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.I";
                     ic.SingleReadStrings[lbl] = "LDRPID.I?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.D";
                     ic.SingleReadStrings[lbl] = "LDRPID.D?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.outP";
                     ic.SingleReadStrings[lbl] = "LDRPID.outP?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.outI";
                     ic.SingleReadStrings[lbl] = "LDRPID.outI?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.outD";
                     ic.SingleReadStrings[lbl] = "LDRPID.outD?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.output";
                     ic.SingleReadStrings[lbl] = "LDRPID.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.gainP";
                     ic.SingleReadStrings[lbl] = "LDRPID.gainP?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.gainI";
                     ic.SingleReadStrings[lbl] = "LDRPID.gainI?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "LDRPID.gainD";
                     ic.SingleReadStrings[lbl] = "LDRPID.gainD?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "MirrorTempPidOutput";
                     ic.SingleReadStrings[lbl] = "MirrorTempPid.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "Contamination";
                     ic.SingleReadStrings[lbl] = "contamination?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
 
                     // Temp2 and Temp3 appear only in extended mode, while Temp1 is always present.
                     lbl = "Temp2";
                     ic.SingleReadStrings[lbl] = "Temp2?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                     lbl = "Temp3";
                     ic.SingleReadStrings[lbl] = "Temp3?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                     lbl = "FastCoolingTarget";
                     ic.SingleReadStrings[lbl] = "FastCoolingTarget?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "AllowFastCooling";
                     ic.SingleReadStrings[lbl] = "AllowFastCooling?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "FastCoolingWaitTime";
                     ic.SingleReadStrings[lbl] = "FastCoolingWaitTime?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "StabilityValue";
                     ic.SingleReadStrings[lbl] = "Stability.val?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "StabilityAvgValue";
                     ic.SingleReadStrings[lbl] = "Stability.avgVal?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "StabilityAvgAbsVal";
                     ic.SingleReadStrings[lbl] = "Stability.avgAbsVal?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
 
@@ -309,78 +309,78 @@ namespace EldeTra.instruments
                 var lbl = "FrostPoint";
                 ic.SingleReadStrings[lbl] = "fp?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
                 ic.SingleReadIsHighlighted  [lbl] = true;
 
                 lbl = "DewPoint";
                 ic.SingleReadStrings[lbl] = "dp?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "HeadPressure";
                 ic.SingleReadStrings[lbl] = "p?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Pressure;
-                ic.SingleReadUnits  [lbl] = Physics.Pressure.UnitE.PressureInHectoPascal;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.PressureInHectoPascal;
 
                 lbl = "MirrorTemp";
                 ic.SingleReadStrings[lbl] = "tm?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "MirrorOhms";
                 ic.SingleReadStrings[lbl] = "om?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "ExternalTemp";
                 ic.SingleReadStrings[lbl] = "tx?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "ExternalOhms";
                 ic.SingleReadStrings[lbl] = "ox?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "Flow";
                 ic.SingleReadStrings[lbl] = "flow?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Flow;
-                ic.SingleReadUnits  [lbl] = Physics.Flow.UnitE.FlowInLitersPerMinute;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.FlowInLitersPerMinute;
 
                 lbl = "RH";
                 ic.SingleReadStrings[lbl] = "RH?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "RHw";
                 ic.SingleReadStrings[lbl] = "RHw?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "PPMv";
                 ic.SingleReadStrings[lbl] = "ppmv?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPPM;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPPM;
 
                 lbl = "HeadTemp";
                 ic.SingleReadStrings[lbl] = "th?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "Photodiode";
                 ic.SingleReadStrings[lbl] = "ldrpid.currentX?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "Lampvoltage";
                 ic.SingleReadStrings[lbl] = "lampvoltage?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "Stable";
                 ic.SingleReadStrings[lbl] = "stable?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
 
                 // The 973 reads VaporPressure with "vp?". The 573 has no such channel, while the
@@ -388,7 +388,7 @@ namespace EldeTra.instruments
                 lbl = "VaporPressure";
                 ic.SingleReadStrings[lbl] = "vp?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Pressure;
-                ic.SingleReadUnits[lbl] = Physics.Pressure.UnitE.PressureInHectoPascal;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.PressureInHectoPascal;
 
 
 
@@ -403,12 +403,12 @@ namespace EldeTra.instruments
                     lbl = "LDRPID.output";
                     ic.SingleReadStrings[lbl] = "LDRPID.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "MirrorTempPidOutput";
                     ic.SingleReadStrings[lbl] = "MirrorTempPid.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
                 }
 
 
@@ -462,89 +462,89 @@ namespace EldeTra.instruments
                 var lbl = "FrostPoint";
                 ic.SingleReadStrings[lbl] = "fp?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
                 ic.SingleReadIsHighlighted  [lbl] = true;
 
                 lbl = "DewPoint";
                 ic.SingleReadStrings[lbl] = "dp?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "MirrorTemp";
                 ic.SingleReadStrings[lbl] = "tm?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 //973 - driven front panel display module
                 lbl = "PC Temperature";
                 ic.SingleReadStrings[lbl] = "TP?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
                 
                 lbl = "HeadTemp";
                 ic.SingleReadStrings[lbl] = "th?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "ExternalTemp";
                 ic.SingleReadStrings[lbl] = "tx?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                 lbl = "HeadPressure";
                 ic.SingleReadStrings[lbl] = "p?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Pressure;
-                ic.SingleReadUnits  [lbl] = Physics.Pressure.UnitE.PressureInHectoPascal;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.PressureInHectoPascal;
 
                 lbl = "VaporPressure";
                 ic.SingleReadStrings[lbl] = "vp?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Pressure;
-                ic.SingleReadUnits[lbl] = Physics.Pressure.UnitE.PressureInHectoPascal;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.PressureInHectoPascal;
 
                 lbl = "Flow";
                 ic.SingleReadStrings[lbl] = "flow?";
                 ic.SingleReadTypes  [lbl] = Physics.CategoryE.Flow;
-                ic.SingleReadUnits  [lbl] = Physics.Flow.UnitE.FlowInLitersPerMinute;
+                ic.SingleReadUnits  [lbl] = Physics.UnitE.FlowInLitersPerMinute;
 
                 lbl = "RH";
                 ic.SingleReadStrings[lbl] = "RH?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "RHw";
                 ic.SingleReadStrings[lbl] = "RHw?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                 lbl = "PPMv";
                 ic.SingleReadStrings[lbl] = "ppmv?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPPM;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPPM;
 
                 lbl = "Photodiode";
                 ic.SingleReadStrings[lbl] = "ldrpid.currentX?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "Lampvoltage";
                 ic.SingleReadStrings[lbl] = "lampvoltage?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Voltage;
-                ic.SingleReadUnits[lbl] = Physics.ElectricPotential.UnitE.VoltageInVolts;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.VoltageInVolts;
 
                 lbl = "MirrorOhms";
                 ic.SingleReadStrings[lbl] = "om?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "ExternalOhms";
                 ic.SingleReadStrings[lbl] = "ox?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.ElectronicResistance.UnitE.DimensionlessInOhms;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInOhms;
 
                 lbl = "Stable";
                 ic.SingleReadStrings[lbl] = "stable?";
                 ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
 
 
@@ -561,43 +561,43 @@ namespace EldeTra.instruments
                     lbl = "LDRPID.output";
                     ic.SingleReadStrings[lbl] = "LDRPID.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "MirrorTempPidOutput";
                     ic.SingleReadStrings[lbl] = "MirrorTempPid.output?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits  [lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     //973 - driven front panel display module
                     lbl = "PC Board Tempterature";
                     ic.SingleReadStrings[lbl] = "TDB?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                     lbl = "Power Box Temperature";
                     ic.SingleReadStrings[lbl] = "TPB?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                     lbl = "ST Heatsink Temperature";
                     ic.SingleReadStrings[lbl] = "THS?";
                     ic.SingleReadTypes  [lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits  [lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits  [lbl] = Physics.UnitE.TemperatureInCelsius;
 
                     lbl = "ST FAN";
                     ic.SingleReadStrings[lbl] = "FAN?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                     lbl = "ST Power";
                     ic.SingleReadStrings[lbl] = "CP?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                     lbl = "PC Heater";
                     ic.SingleReadStrings[lbl] = "HP?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessInPercent;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessInPercent;
 
                     // This 973L channel is labelled "Peltier" and sends "PELTI?" in upper case.
                     // The 573 instead has "PeltierCurrent" with "pelti?", typed as electric
@@ -605,12 +605,12 @@ namespace EldeTra.instruments
                     lbl = "Peltier";
                     ic.SingleReadStrings[lbl] = "PELTI?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Dimensionless;
-                    ic.SingleReadUnits[lbl] = Physics.Dimensionless.UnitE.DimensionlessWithNoFactor;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.DimensionlessWithNoFactor;
 
                     lbl = "PostEvapTemp";
                     ic.SingleReadStrings[lbl] = "tpe?";
                     ic.SingleReadTypes[lbl] = Physics.CategoryE.Temperature;
-                    ic.SingleReadUnits[lbl] = Physics.Temperature.UnitE.TemperatureInCelsius;
+                    ic.SingleReadUnits[lbl] = Physics.UnitE.TemperatureInCelsius;
                 }
 
 

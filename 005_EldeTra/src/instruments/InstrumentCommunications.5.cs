@@ -378,7 +378,7 @@ namespace EldeTra.instruments
                 // call. Entries ending in "." are kept with the dot, so "Stability." and
                 // "Stability" both exist as separate commands. Duplicates in the list are passed
                 // through exactly as they are written.
-                var commands = EldeTra.MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(EldeTra.MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.GeckoCU, templates);
+                var commands = EldeTra.MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(EldeTra.MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, templates);
                 result.AddRange(commands);
                 return result;
             }
@@ -406,7 +406,7 @@ namespace EldeTra.instruments
                 var communication = new SerialCommunication(Key)
                 {
                     IsEnabled = true,
-                    AutoDiscover = SerialCommunication.AutoDiscoverE.Yes,
+                    AutoDiscover = 1,
                     BaudRate = 9600,
                     WriteTimeOut = 100,
                     ReadTimeOut = 100,
@@ -577,7 +577,7 @@ namespace EldeTra.instruments
                 var communication = new SerialCommunication(Key)
                 {
                     IsEnabled = true,
-                    AutoDiscover = SerialCommunication.AutoDiscoverE.Yes,
+                    AutoDiscover = 1,
                     BaudRate = 9600,
                     WriteTimeOut = 100,
                     ReadTimeOut = 100,

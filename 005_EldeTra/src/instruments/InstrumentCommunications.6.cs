@@ -72,7 +72,7 @@ namespace EldeTra.instruments
 
                 // The keywords become Simple commands, so the list order above is the order shown
                 // in the terminal.
-                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.Simple, keywords);
+                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, keywords);
                 result.AddRange(commands);
 
                 return result;
@@ -378,7 +378,7 @@ namespace EldeTra.instruments
                 "ID", "IDN", "SN", "RL", "RH", "VER", "VERSION",
                 "I", "C[value]A", "C[value]B", "Answer"};
 
-                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.Simple, keywords);
+                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, keywords);
                 result.AddRange(commands);
 
                 // Added as complete strings, so "=DRASATIX" is sent exactly as written. These go
@@ -446,7 +446,7 @@ namespace EldeTra.instruments
                 "ID", "IDN", "SN", "RL", "RH", "VER", "VERSION",
                 "I", "C[value]A", "C[value]B", "Answer"};
 
-                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.Simple, keywords);
+                var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, keywords);
                 result.AddRange(commands);
 
                 result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(@"SAVE=DRASATIX"));

@@ -49,7 +49,7 @@ namespace EldeTra.MVVM.AMRalmemo2690
             data.Channels.Add(new MBasicInstrumentChannel(
                 instruments.InstrumentVaisalaHMT330Key.RH.ToString(),
                 new OwnerInfo(this),
-                DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless,
+                DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown,
                 DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent,
                 DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent,
                 false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));

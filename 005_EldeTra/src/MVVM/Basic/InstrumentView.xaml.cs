@@ -296,7 +296,7 @@ namespace EldeTra.MVVM.Basic
                     var category = UnitMan.Instance.GetCategory(line.Unit);
 
                     // ignore for none category
-                    if (category == Physics.CategoryE.Dimensionless) 
+                    if (category == Physics.CategoryE.Unknown) 
                     { 
                         e.Handled = true; 
                         return; 

@@ -1,3 +1,4 @@
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using EldeTra.Core;
 using EldeTra.instruments;
 using DRASATIX.WPF.Tools.Command;

@@ -346,6 +346,10 @@ namespace EldeTra.MVVM.Basic
                 }
                 return _settings;
             }
+            set
+            {
+                _settings = value;
+            }
         }
 
         /// <summary>
@@ -703,6 +707,119 @@ namespace EldeTra.MVVM.Basic
                 }
                 hasChannels = true;
             }
+        }
+
+        #endregion
+
+        #region Channel selections and constants
+
+        /// <summary>
+        /// A slot of Settings that the user binds to a channel of any connected instrument; the key
+        /// is also its title.
+        /// </summary>
+        protected void AddChannel(Physics.CategoryE category, string key, MBasicInstrumentChannel selectedChannel = null)
+        {
+            Settings.AddChannel(null, key, key, category, selectedChannel);
+        }
+
+        protected void AddChannel(Physics.CategoryE category, Enum key, string title, MBasicInstrumentChannel selectedChannel = null)
+        {
+            Settings.AddChannel(null, key, title, category, selectedChannel);
+        }
+
+        /// <summary>
+        /// A slot of Settings bound to a set point channel (with remote access) of any connected
+        /// instrument.
+        /// </summary>
+        protected void AddSetPtChannel(Physics.CategoryE category, Enum key, string title, MBasicInstrumentChannel selectedChannel = null)
+        {
+            Settings.AddSetPtChannel(null, key, title, category, selectedChannel);
+        }
+
+        protected void AddSetPtChannel(Physics.CategoryE category, string title, MBasicInstrumentChannel selectedChannel = null)
+        {
+            Settings.AddSetPtChannel(null, title, title, category, selectedChannel);
+        }
+
+        /// <summary>
+        /// A constant of Settings the user can edit; the key is also its title.
+        /// </summary>
+        protected void AddConstantChannel(string key, string unit, double value)
+        {
+            Settings.AddChannel(key, key, unit, value);
+        }
+
+        /// <summary>
+        /// The channel bound to a slot (or set point slot); null when the slot is unknown or
+        /// unbound.
+        /// </summary>
+        public MBasicInstrumentChannel GetChannel(string key)
+        {
+            var selected = Settings.SelectedChannels.FirstOrDefault(c => c.Key == key);
+            if (selected != null)
+            {
+                return selected.Channel;
+            }
+            var selectedSetPt = Settings.SelectedSetPtChannels.FirstOrDefault(c => c.Key == key);
+            return selectedSetPt != null ? selectedSetPt.Channel : null;
+        }
+
+        /// <summary>
+        /// Binds a slot to the channel of a connected instrument, given by its key and serial; the
+        /// slot is unbound when that instrument or channel is not connected.
+        /// </summary>
+        public void SetChannel(string key, InstrumentCommunications.KeyE instrumentKey, string serial, string channelKey)
+        {
+            MBasicInstrumentChannel channel = null;
+            MBasicInstrumentData data;
+            if (Core.Controller.Instance.BasicDatas.TryGetValue(Core.UniqueKey.Get(instrumentKey, serial), out data))
+            {
+                channel = data.Channels.FirstOrDefault(c => c.Key == channelKey);
+            }
+
+            var selected = Settings.SelectedChannels.FirstOrDefault(c => c.Key == key);
+            if (selected != null)
+            {
+                selected.Channel = channel;
+                return;
+            }
+            var selectedSetPt = Settings.SelectedSetPtChannels.FirstOrDefault(c => c.Key == key);
+            if (selectedSetPt != null)
+            {
+                selectedSetPt.Channel = channel;
+            }
+        }
+
+        /// <summary>
+        /// Value of a constant; null when there is no constant with this key.
+        /// </summary>
+        public double? GetConstant(string key)
+        {
+            var constant = Settings.Constants.FirstOrDefault(c => c.Key == key);
+            return constant != null ? constant.Value : (double?)null;
+        }
+
+        public void SetConstant(string key, double value)
+        {
+            var constant = Settings.Constants.FirstOrDefault(c => c.Key == key);
+            if (constant != null)
+            {
+                constant.Value = value;
+            }
+        }
+
+        /// <summary>
+        /// Told when another instrument was connected, so bindings to its channels can be restored.
+        /// </summary>
+        public virtual void NotifyInstrumentConnected()
+        {
+        }
+
+        /// <summary>
+        /// Told when another instrument was disconnected.
+        /// </summary>
+        public virtual void NotifyInstrumentDisconnected()
+        {
         }
 
         #endregion

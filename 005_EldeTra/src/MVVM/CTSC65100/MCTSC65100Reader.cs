@@ -541,7 +541,7 @@ namespace EldeTra.MVVM.CTSC65100
             #endregion Units of temperature
             #region Units of humidity
             var submenus_UnitsOfAbsoluteHumidity = submenus_Units.AddChild(new NaviItem("Absolute humidity", a_0));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerLiter));
             submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             #endregion Units of humidity

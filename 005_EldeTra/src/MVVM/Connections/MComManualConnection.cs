@@ -85,7 +85,7 @@ namespace EldeTra.MVVM.Connections
             _comNames.Add(ComNameDefault);
             var list = LockableSerialPort.GetPortNamesExtended(Controller.Instance.FeatureSet.CommunicationSettings.SerialPortCommon.PortNamesSimpleCleaning,
                 Controller.Instance.FeatureSet.CommunicationSettings.SerialPortCommon.PortNamesRegexCleaning);
-            if (list != null && list.Count > 0)
+            if (list != null && list.Length > 0)
             {
                 // Sorts by the part after the leading letters, left-padded with zeros, so COM2
                 // comes before COM10. Example: for "COM2" and "COM10" the maximum length is 5,

@@ -256,7 +256,7 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
             tNodeTemperatureUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInKelvin));
             tNodeTemperatureUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInFahrenheit));
             TreeNode<NaviItemBase> tNodeAbsoluteHumidityUnits = tNodeUnits.AddChild(new NaviItem("Absolute humidity", allPath));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInCelsius));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInGrammPerLiter));
             tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             TreeNode<NaviItemBase> tNodeLanguage = tNodeSettings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? allPath : pathBeta));

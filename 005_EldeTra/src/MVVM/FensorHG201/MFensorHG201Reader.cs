@@ -109,11 +109,20 @@ namespace EldeTra.MVVM.FensorHG201
         {
             _profilerMode = profilerMode;
 
-            // The menu is added before the control view, so it appears first within Section3.
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, this.CreateTree(), null, PostActionHandler));
-
             // Profiler
             PData.Initialize(null);
+
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
+            // The menu is added before the control view, so it appears first within Section3.
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, this.CreateTree(), null, PostActionHandler));
 
             // GUI
             UC.AddContent(InstrumentView.ContentSection.Section3, new VFensorHG201Control(new VMFensorHG201Control(this)));
@@ -172,7 +181,7 @@ namespace EldeTra.MVVM.FensorHG201
                                         ConcreteComm.Communication.TerminatorReceive,
                                         0,
                                         10,
-                                        LockableSerialPort.ExceptionHandlingE.CatchException,
+                                        LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty,
                                         true,
                                         false);
             }
@@ -200,7 +209,7 @@ namespace EldeTra.MVVM.FensorHG201
                                         ConcreteComm.Communication.TerminatorReceive,
                                         0,
                                         10,
-                                        LockableSerialPort.ExceptionHandlingE.CatchException,
+                                        LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty,
                                         true,
                                         false);
             }
@@ -226,7 +235,7 @@ namespace EldeTra.MVVM.FensorHG201
                                         ConcreteComm.Communication.TerminatorReceive,
                                         0,
                                         10,
-                                        LockableSerialPort.ExceptionHandlingE.CatchException,
+                                        LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty,
                                         true,
                                         false);
             }

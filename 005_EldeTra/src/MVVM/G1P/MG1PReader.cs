@@ -1258,7 +1258,7 @@ namespace EldeTra.MVVM.G1P
             temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.TemperatureInFahrenheit));
 
             var absoluteHumidity = units.AddChild(new NaviItem("Absolute humidity", activeFlag));
-            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.DimensionlessWithNoFactor));
+            absoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.AbsHumidityInGrammPerLiter));
             absoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             absoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, activeFlag, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 

@@ -511,7 +511,7 @@ namespace EldeTra.MVVM.MBWFPC
 			var hum = units.AddChild(new NaviItem("Absolute humidity", imm));
 			hum.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerLiter));
 			hum.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
-			hum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInGrammPerMeters3));
+			hum.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, imm, DRASATIX.WPF.Tools.Physics.Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 			// Languages
 

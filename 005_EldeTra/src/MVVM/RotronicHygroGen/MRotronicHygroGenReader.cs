@@ -540,7 +540,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
 
                 var flowMain = units.AddChild(new NaviItem("Flow"));
                 {
-                    flowMain.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerHour));
+                    flowMain.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerMinute));
                     flowMain.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, show, Physics.UnitE.FlowInLitersPerHour));
 
                 }

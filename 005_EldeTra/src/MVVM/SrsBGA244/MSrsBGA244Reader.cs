@@ -63,7 +63,7 @@ namespace EldeTra.MVVM.SrsBGA244
             // pressure", and DoAdditionalWork finds it by that exact caption.
             MBasicInstrumentChannel channel = new MBasicInstrumentChannel(name, new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue);
             Data.Channels.Add(channel);
-            AddChannel(Physics.CategoryE.Dimensionless, "External pressure", channel);
+            AddChannel(Physics.CategoryE.Pressure, "External pressure", channel);
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(
                  UC, this, CreateTree(), null, PostActionHandler
                 ));

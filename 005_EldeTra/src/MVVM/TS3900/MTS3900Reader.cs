@@ -577,7 +577,7 @@ namespace EldeTra.MVVM.TS3900
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> ah = view.AddChild(new NaviItem("Absolute humidity", c0));
             ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> lang = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? c0 : c));

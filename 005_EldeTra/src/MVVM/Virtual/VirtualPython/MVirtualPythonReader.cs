@@ -173,7 +173,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 AddChannel(Physics.CategoryE.Dimensionless, "Channel 2");
                 AddChannel(Physics.CategoryE.Pressure, "Channel 3");
                 AddChannel(Physics.CategoryE.Flow, "Channel 4");
-                AddChannel(Physics.CategoryE.Dimensionless, "Channel 5");
+                AddChannel(Physics.CategoryE.Unknown, "Channel 5");
 
                 AddConstantChannel("Constant 1", "", 0.0);
                 AddConstantChannel("Constant 2", "", 0.0);
@@ -297,7 +297,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviDisplayUnitsAbsHumidity = naviDisplayUnits.AddChild(new NaviItem("Absolute humidity"));
                         // The label "g/L" maps to UnitE.AbsHumidityInGrammPerMeters3, not UnitE.AbsHumidityInGrammPerMeters3. The menu text and
                         // the enum value must be kept together if either changes.
-                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/L", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                        naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/L", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInGrammPerLiter));
                         naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("g/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInGrammPerMeters3));
                         naviDisplayUnitsAbsHumidity.AddChild(new NaviItem("mg/m3", Reason.OnUnitChanged, normalAccess, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                     }
