@@ -196,15 +196,11 @@ namespace EldeTra.MVVM.MainWindow
             // The maximum of 12 matches no count of reported steps and only sets the scale of the
             // bar.
             ProgressStatic.ShowProgress(windowTitle: "Progress",
-                                        windowInfo: "Synchronise T12 probe configurations (local <-> server)",
-                                        minValue: 0,
-                                        maxValue: 12,
-                                        tickFrequency: 1,
-                                        canCancel: true,
-                                        canCloseWindow: true,
-                                        topmost: true,
-                                        focus: true,
-                                        owner: null);
+                                        title: "Synchronise T12 probe configurations (local <-> server)",
+                                        min: 0,
+                                        max: 12,
+                                        value: 0,
+                                        parentWindow: null);
 
             bool ok = false;
 
