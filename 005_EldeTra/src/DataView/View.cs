@@ -145,32 +145,32 @@ namespace EldeTra.DataView
 
 		private Physics.UnitE GetTemperatureUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Temperature, Physics.UnitE.Celsius);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius);
 		}
 
 		private Physics.UnitE GetPressureUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.AbsPressure, Physics.UnitE.hPa);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Pressure, Physics.UnitE.PressureInHectoPascal);
 		}
 
 		private Physics.UnitE GetFlowUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.VolumeFlow, Physics.UnitE.liter_per_minute);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Flow, Physics.UnitE.FlowInLitersPerMinute);
 		}
 
 		private Physics.UnitE GetAbsHumidityUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.AbsHumidity, Physics.UnitE.percent);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.AbsHumidity, Physics.UnitE.DimensionlessInPercent);
 		}
 
 		private Physics.UnitE GetCurrentUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Current, Physics.UnitE.mA);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Current, Physics.UnitE.CurrentInMilliAmperes);
 		}
 
 		private Physics.UnitE GetVoltageUnitValue()
 		{
-			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Voltage, Physics.UnitE.V);
+			return Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts);
 		}
 
 		/// <summary>
@@ -204,8 +204,8 @@ namespace EldeTra.DataView
 				}
 			};
 			IEnumerable<Physics.UnitE> units = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.Temperature);
-			IEnumerable<Physics.UnitE> units2 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.AbsPressure);
-			IEnumerable<Physics.UnitE> units3 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.VolumeFlow);
+			IEnumerable<Physics.UnitE> units2 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.Pressure);
+			IEnumerable<Physics.UnitE> units3 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.Flow);
 			IEnumerable<Physics.UnitE> units4 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.AbsHumidity);
 			IEnumerable<Physics.UnitE> units5 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.Current);
 			IEnumerable<Physics.UnitE> units6 = Physics.UnitMan.Instance.GetUnits(Physics.CategoryE.Voltage);
@@ -217,11 +217,11 @@ namespace EldeTra.DataView
 					{
 						BackgroundColor = new SolidColorBrush(Colors.Green)
 					},
-					new VmMenuRadiobutton<Physics.UnitE>(new MMenuRadiobutton<Physics.UnitE>(LanguageMan.Instance.GetText(Physics.CategoryE.AbsPressure), GetPressureUnitValue, SetUnitValue, units2, RegisterUnitPropertyChangedEvents))
+					new VmMenuRadiobutton<Physics.UnitE>(new MMenuRadiobutton<Physics.UnitE>(LanguageMan.Instance.GetText(Physics.CategoryE.Pressure), GetPressureUnitValue, SetUnitValue, units2, RegisterUnitPropertyChangedEvents))
 					{
 						BackgroundColor = new SolidColorBrush(Colors.Green)
 					},
-					new VmMenuRadiobutton<Physics.UnitE>(new MMenuRadiobutton<Physics.UnitE>(LanguageMan.Instance.GetText(Physics.CategoryE.VolumeFlow), GetFlowUnitValue, SetUnitValue, units3, RegisterUnitPropertyChangedEvents))
+					new VmMenuRadiobutton<Physics.UnitE>(new MMenuRadiobutton<Physics.UnitE>(LanguageMan.Instance.GetText(Physics.CategoryE.Flow), GetFlowUnitValue, SetUnitValue, units3, RegisterUnitPropertyChangedEvents))
 					{
 						BackgroundColor = new SolidColorBrush(Colors.Green)
 					},

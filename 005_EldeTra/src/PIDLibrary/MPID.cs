@@ -1,5 +1,5 @@
 using DRASATIX.WPF.Tools.Physics;
-using EldeTra.DataView;
+using DRASATIX.WPF.Tools.Command;
 using System.Xml.Serialization;
 
 namespace PIDLibrary

@@ -1,4 +1,4 @@
-using EldeTra.DataView;
+using DRASATIX.WPF.Tools.Command;
 
 namespace PIDLibrary
 {

@@ -115,7 +115,7 @@ namespace EldeTra.MVVM.Graph
                                 Physics.UnitE from = GraphChannel.BasicInstrumentChannel.UnitMachine;
                                 Physics.UnitE to = Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.UnitMan.Instance.GetCategory(from), from);
 
-                                if (to != Physics.UnitE.none)
+                                if (to != Physics.UnitE.DimensionlessWithNoFactor)
                                 {
                                     // History values are passed to FromSI, so they are taken to be
                                     // stored in SI units, not in the machine unit.

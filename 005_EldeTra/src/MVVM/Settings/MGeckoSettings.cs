@@ -151,27 +151,27 @@ namespace EldeTra.MVVM.Settings
       bool serialize = false;
       UnitE unit;
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.AbsHumidityUnit, CategoryE.T_AbsHumidity);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.AbsHumidityUnit, CategoryE.AbsHumidity);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.AbsHumidityUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.FlowUnit, CategoryE.T_Flow);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.FlowUnit, CategoryE.Flow);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.FlowUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.PressureUnit, CategoryE.T_Pressure);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.PressureUnit, CategoryE.Pressure);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.PressureUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.TemperatureUnit, CategoryE.T_Temperature);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.TemperatureUnit, CategoryE.Temperature);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.TemperatureUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.CurrentUnit, CategoryE.T_Current);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.CurrentUnit, CategoryE.Current);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.CurrentUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
-      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.VoltageUnit, CategoryE.T_Voltage);
+      unit = UnitMan.Instance.Validate(this.MSettingsData.InstrumentsGeneral.VoltageUnit, CategoryE.Voltage);
       serialize = (unit != this.MSettingsData.InstrumentsGeneral.VoltageUnit) ? true : serialize;
       UnitMan.Instance.SetUserUnit(unit, "Global");
 
@@ -189,22 +189,22 @@ namespace EldeTra.MVVM.Settings
     {
       switch (e.Category)
       {
-        case CategoryE.T_AbsHumidity:
+        case CategoryE.AbsHumidity:
           this.MSettingsData.InstrumentsGeneral.AbsHumidityUnit = e.Unit;
           break;
-        case CategoryE.T_Flow:
+        case CategoryE.Flow:
           this.MSettingsData.InstrumentsGeneral.FlowUnit = e.Unit;
           break;
-        case CategoryE.T_Pressure:
+        case CategoryE.Pressure:
           this.MSettingsData.InstrumentsGeneral.PressureUnit = e.Unit;
           break;
-        case CategoryE.T_Temperature:
+        case CategoryE.Temperature:
           this.MSettingsData.InstrumentsGeneral.TemperatureUnit = e.Unit;
           break;
-        case CategoryE.T_Current:
+        case CategoryE.Current:
           this.MSettingsData.InstrumentsGeneral.CurrentUnit = e.Unit;
           break;
-        case CategoryE.T_Voltage:  
+        case CategoryE.Voltage:  
           this.MSettingsData.InstrumentsGeneral.VoltageUnit = e.Unit;
           break;
       }

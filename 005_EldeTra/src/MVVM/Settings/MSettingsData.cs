@@ -525,39 +525,39 @@ namespace EldeTra.MVVM.Settings
 
                 // None marks a unit that was never set. Each such unit is given its default, and
                 // the method returns true if any unit was replaced.
-                if (TemperatureUnit == Physics.UnitE.None)
+                if (TemperatureUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    TemperatureUnit = Physics.UnitE.C;
+                    TemperatureUnit = Physics.UnitE.TemperatureInCelsius;
                     result = true;
                 }
-                if (PressureUnit == Physics.UnitE.None)
+                if (PressureUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    PressureUnit = Physics.UnitE.HPa;
+                    PressureUnit = Physics.UnitE.PressureInHectoPascal;
                     result = true;
                 }
-                if (FlowUnit == Physics.UnitE.None)
+                if (FlowUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    FlowUnit = Physics.UnitE.Lmin;
+                    FlowUnit = Physics.UnitE.FlowInLitersPerMinute;
                     result = true;
                 }
-                if (AbsHumidityUnit == Physics.UnitE.None)
+                if (AbsHumidityUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    AbsHumidityUnit = Physics.UnitE.gm3;
+                    AbsHumidityUnit = Physics.UnitE.AbsHumidityInGrammPerMeters3;
                     result = true;
                 }
-                if (DimensionlessUnit == Physics.UnitE.None)
+                if (DimensionlessUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    DimensionlessUnit = Physics.UnitE.ppmv;
+                    DimensionlessUnit = Physics.UnitE.DimensionlessInPPM;
                     result = true;
                 }
-                if (CurrentUnit == Physics.UnitE.None)
+                if (CurrentUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    CurrentUnit = Physics.UnitE.mA;
+                    CurrentUnit = Physics.UnitE.CurrentInMilliAmperes;
                     result = true;
                 }
-                if (VoltageUnit == Physics.UnitE.None)
+                if (VoltageUnit == Physics.UnitE.DimensionlessWithNoFactor)
                 {
-                    VoltageUnit = Physics.UnitE.V;
+                    VoltageUnit = Physics.UnitE.VoltageInVolts;
                     result = true;
                 }
 

@@ -39,10 +39,26 @@ namespace EldeTra.MVVM.Settings
     }
 
     /// <summary>
-    /// Settings of all instruments (units).
+    /// View model of the settings of all instruments (their user units).
+    /// </summary>
+    public class VmSettingsInstrumentGeneral
+    {
+        public MSettingsData.InstrumentsGeneralParameters InstrumentsGeneral
+        {
+            get
+            {
+                return MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Settings of all instruments (their user units).
     /// </summary>
     public class VSettingsInstrumentGeneral : SettingsPropertyPage
     {
+        private readonly VmSettingsInstrumentGeneral _viewModel = new VmSettingsInstrumentGeneral();
+
         public VSettingsInstrumentGeneral()
         {
             ShowSection();
@@ -50,7 +66,7 @@ namespace EldeTra.MVVM.Settings
 
         protected override object GetSection()
         {
-            return MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
+            return _viewModel.InstrumentsGeneral;
         }
     }
 
