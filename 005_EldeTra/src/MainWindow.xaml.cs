@@ -11,6 +11,7 @@ using DRASATIX.PCL.Tools.StringManipulation;
 using static DRASATIX.WPF.Tools.File.FileHandling;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.UserControls;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using static DRASATIX.WPF.Tools.UserControls.ViewManager;
 using NLog;
 using EldeTra.API;
@@ -25,6 +26,7 @@ using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Configuration;
 using EldeTra.MVVM.Settings;
 using EldeTra.settings;
+using Exception = System.Exception;
 using File = System.IO.File;
 using Path = System.IO.Path;
 using Point = System.Drawing.Point;
@@ -316,9 +318,9 @@ namespace EldeTra
             // Both help files are rewritten on every click, overwriting existing files. The paths
             // are relative to the working directory.
             var filename = $".{Path.DirectorySeparatorChar}Settings{Path.DirectorySeparatorChar}Script{Path.DirectorySeparatorChar}script_help.xml";
-            DRASATIX.WPF.Tools.File.FileSerializerBase.Serialize<Configuration>( new Configuration(true, true), filename );
+            DRASATIX.WPF.Tools.File.FileSerializerBase.Serialize<global::EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration>( new global::EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration(true, true), filename );
             string filename2 = $".{Path.DirectorySeparatorChar}Settings{Path.DirectorySeparatorChar}Script{Path.DirectorySeparatorChar}script_development.xml";
-            DRASATIX.WPF.Tools.File.FileSerializerBase.Serialize<Configuration>( new Configuration( true, false ), filename2 );
+            DRASATIX.WPF.Tools.File.FileSerializerBase.Serialize<global::EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration>( new global::EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration( true, false ), filename2 );
 
 
             // Each click opens a new, independent scripting window.

@@ -280,8 +280,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -289,17 +289,15 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // move unreadable files
-            ok = FileHandling.MoveUnreadable(files: configFileHandling.Files,
-                                             destinationFolder: destinationFolder,
-                                             isReadable: CanReadFile,
-                                             cleanupSourceFolders: true,
+            ok = FileHandling.MoveUnreadable(filesToProcess: configFileHandling.Files,
+                                             moveFolder: destinationFolder,
+                                             CanReadFile: CanReadFile,
                                              progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -347,8 +345,8 @@ namespace EldeTra.MVVM.MainWindow
             while (File.Exists(backupFilePath))
             {
                 // file exist already
-                if (FileHandling.HasSameContent(sourceFile: sourceFile.Path,
-                                               destinationFile: backupFilePath))
+                if (FileHandling.HasSameContent(filePath1: sourceFile.Path,
+                                               filePath2: backupFilePath))
                 {
                     // no backup
                     return null;
@@ -392,8 +390,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -401,17 +399,15 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // backup files
-            ok = FileHandling.Backup(sourceFiles: fileHandling.Files,
-                                     destinationFolder: destinationFolder,
-                                     getFilePath: GetBackupFilePath,
-                                     sourceFileMustExist: false,
+            ok = FileHandling.Backup(filesToProcess: fileHandling.Files,
+                                     backupFolder: destinationFolder,
+                                     GetBackupFilePath: GetBackupFilePath,
                                      progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -440,16 +436,14 @@ namespace EldeTra.MVVM.MainWindow
 
             // backup files
             bool ok = FileHandling.Backup<FileInfoT12Probe>(sourceFilePath: sourceFilePath,
-                                          destinationFolder: destinationFolder,
-                                          getFilePath: GetBackupFilePath,
-                                          sourceFileMustExist: false,
+                                          backupFolder: destinationFolder,
+                                          GetBackupFilePath: GetBackupFilePath,
                                           progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -503,9 +497,9 @@ namespace EldeTra.MVVM.MainWindow
                 if (ok)
                 {
                     // move file to deleted folder
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(deleteFolder, fileInfo.FileName)));
                     ok = FileHandling.Move(sourceFilePath: sourceFilePath,
                                            destinationFilePath: Path.Combine(deleteFolder, fileInfo.FileName),
-                                           createDestinationDirectory: true,
                                            progress: progress);
 
 
@@ -513,9 +507,8 @@ namespace EldeTra.MVVM.MainWindow
                     string reactivationFilePath = Path.Combine(reactivationFolder, fileInfo.FileName);
                     if (System.IO.File.Exists(reactivationFilePath))
                     {
-                        FileHandling.Delete(filePath: reactivationFilePath,
-                                            showMessageBoxOnException: true,
-                                            progress: progress);
+                        FileHandling.Delete(file: reactivationFilePath,
+                                         progress: progress);
                     }
                 }
             }
@@ -573,8 +566,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Destination,
-                    Purpose = FileHandling.PurposeE.Delete,
+                    Scope = FileHandling.ScopeE.Control,
+                    Purpose = FileHandling.PurposeE.ToDelete,
                     Path = controlFolder,
                 },
             };
@@ -583,8 +576,8 @@ namespace EldeTra.MVVM.MainWindow
             listOfPaths.Clear();
             listOfPaths.Add(new FileHandling.PathInfo()
             {
-                Scope = FileHandling.ScopeE.Source,
-                Purpose = FileHandling.PurposeE.Data,
+                Scope = FileHandling.ScopeE.ToProcess,
+                Purpose = FileHandling.PurposeE.Work,
                 Path = processingFolder
             });
             // Each file name in the control folder becomes a search pattern for the processing
@@ -608,7 +601,7 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // process files
-            IEnumerable<FileHandling.FileInfoBase> files = configFileHandling.Files.Where(f => f.Scope == FileHandling.ScopeE.Source);
+            IEnumerable<FileHandling.FileInfoBase> files = configFileHandling.Files.Where(f => f.Scope == FileHandling.ScopeE.ToProcess);
             // With an archive folder the matched files are moved there instead of deleted, so a
             // deletion mark is kept and can spread to the other side in a later pass.
             if (archiveFolder != null)
@@ -619,7 +612,7 @@ namespace EldeTra.MVVM.MainWindow
                 {
                     return true;
                 };
-                ok = FileHandling.Move(files: files, destinationDirectory: archiveFolder, compareFiles: compareFiles, progress: progress);
+                ok = FileHandling.Move(filesToProcess: files, destinationFolder: archiveFolder, OverwriteCondition: compareFiles, progress: progress);
             }
             else
             {
@@ -627,14 +620,13 @@ namespace EldeTra.MVVM.MainWindow
                 {
                     return true;
                 };
-                ok = FileHandling.Delete(sourceFiles: files, isDeletable: isDeletable, progress: progress);
+                ok = FileHandling.Delete(files: files, DeleteCondition: isDeletable, progress: progress);
             }
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -665,23 +657,21 @@ namespace EldeTra.MVVM.MainWindow
             if (archiveFolder != null)
             {
                 // Here archiveFolder is passed as the full destination file path, not as a folder.
+                Directory.CreateDirectory(Path.GetDirectoryName(archiveFolder));
                 ok = FileHandling.Move(sourceFilePath: filePath,
                                        destinationFilePath: archiveFolder,
-                                       createDestinationDirectory: true,
                                        progress: progress);
             }
             else
             {
-                ok = FileHandling.Delete(filePath: filePath,
-                                         showMessageBoxOnException: true,
+                ok = FileHandling.Delete(file: filePath,
                                          progress: progress);
             }
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -714,8 +704,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Delete,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.ToDelete,
                     Path = folder
                 },
             };
@@ -723,15 +713,14 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // delete files
-            ok = FileHandling.Delete(sourceFiles: fileHandling.Files,
-                                     isDeletable: null,
+            ok = FileHandling.Delete(files: fileHandling.Files,
+                                     DeleteCondition: null,
                                      progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -787,9 +776,9 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // copy T12 probe file
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationFilePath));
             return FileHandling.Copy(sourceFilePath: sourceFilePath,
-                                     destinationFilePath: destinationFilePath,
-                                     createDestinationDirectory: true);
+                                   destinationFilePath: destinationFilePath);
         }
 
         /// <summary>
@@ -820,8 +809,8 @@ namespace EldeTra.MVVM.MainWindow
             {
                 new FileHandling.PathInfo()
                 {
-                    Scope = FileHandling.ScopeE.Source,
-                    Purpose = FileHandling.PurposeE.Data,
+                    Scope = FileHandling.ScopeE.ToProcess,
+                    Purpose = FileHandling.PurposeE.Work,
                     Path = sourceFolder
                 },
             };
@@ -862,16 +851,15 @@ namespace EldeTra.MVVM.MainWindow
 
                 return copy;
             };
-            ok = FileHandling.Copy(sourceFiles: fileHandling.Files,
-                                   destinationDirectory: destinationFolder,
-                                   compareFiles: compareFiles,
+            ok = FileHandling.Copy(filesToProcess: fileHandling.Files,
+                                   destinationFolder: destinationFolder,
+                                   OverwriteCondition: compareFiles,
                                    progress: progress);
 
 
             if (progress != null)
             {
-                progress.Report(new ProgressInfoResult(result: ok,
-                                                       hideMessage: true));
+                progress.Report(new ProgressInfoResult(ok: ok));
             }
 
             return ok;
@@ -916,9 +904,9 @@ namespace EldeTra.MVVM.MainWindow
             // move file from deleted folder in reactivation folder
             if (File.Exists(deleteFilePath))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(reactivationFilePath));
                 ok = FileHandling.Move(sourceFilePath: deleteFilePath,
                                        destinationFilePath: reactivationFilePath,
-                                       createDestinationDirectory: true,
                                        progress: progress);
             }
 
@@ -958,8 +946,8 @@ namespace EldeTra.MVVM.MainWindow
                 FileSerializerBase.SerializeObject(probe, fullPathForSave);
 
                 // immediately save T12 probe on shared paths (if changed/renamed)
-                FileSync.Save(filenName: filenameForSave,
-                              source: StaticHelper.T12ProbesPath);
+                FileSync.Save(fileName: filenameForSave,
+                              workingFolder: StaticHelper.T12ProbesPath);
 
                 // do we have to delete/move old files renamed/deleted T12 probe
                 if (probe.Label != probe.OldLabel)
@@ -967,9 +955,9 @@ namespace EldeTra.MVVM.MainWindow
                     try
                     {
                         // delete old T12 probe file on shared path
-                        FileSync.Delete(filenName: probe.OldLabel + " " + probe.GUID + @".T12Probe",
-                                        destination: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
-                                        source: StaticHelper.T12ProbesPath);
+                        FileSync.Delete(fileName: probe.OldLabel + " " + probe.GUID + @".T12Probe",
+                                        sharedFolder: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
+                                        workingFolder: StaticHelper.T12ProbesPath);
                         probe.OldLabel = probe.Label;
                     }
                     catch (Exception exception)
@@ -979,11 +967,11 @@ namespace EldeTra.MVVM.MainWindow
                 }
 
                 // immediately commit T12 probe so other's can see the changes
-                FileSync.Commit(filenName: filenameForSave,
-                                destination: EldeTra.MVVM.Settings.MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
-                                source: StaticHelper.T12ProbesPath,
-                                destinationBackup: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedBackupPath,
-                                sourceBackup: StaticHelper.T12ProbesBackupPath);
+                FileSync.Commit(fileName: filenameForSave,
+                                sharedFolder: EldeTra.MVVM.Settings.MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedPath,
+                                workingFolder: StaticHelper.T12ProbesPath,
+                                sharedBackupFolder: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedBackupPath,
+                                workingBackupFolder: StaticHelper.T12ProbesBackupPath);
             }
         }
 
@@ -1002,8 +990,8 @@ namespace EldeTra.MVVM.MainWindow
 
             // The columns name properties of the file rows shown in the sync dialog. The
             // PropertyName strings must match those property names.
-            VFileSync vFileSync = new VFileSync(vMFileSync: new VMFileSync(fileSync: fileSync,
-                                                                           columns: columns));
+            VFileSync vFileSync = new VFileSync(viewModel: new VMFileSync(model: fileSync,
+                                                                        columnsToShow: columns));
             vFileSync.Show();
         }
 
