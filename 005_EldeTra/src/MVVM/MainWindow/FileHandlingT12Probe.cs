@@ -497,6 +497,7 @@ namespace EldeTra.MVVM.MainWindow
                 if (ok)
                 {
                     // move file to deleted folder
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(deleteFolder, fileInfo.FileName)));
                     ok = FileHandling.Move(sourceFilePath: sourceFilePath,
                                            destinationFilePath: Path.Combine(deleteFolder, fileInfo.FileName),
                                            progress: progress);
@@ -656,6 +657,7 @@ namespace EldeTra.MVVM.MainWindow
             if (archiveFolder != null)
             {
                 // Here archiveFolder is passed as the full destination file path, not as a folder.
+                Directory.CreateDirectory(Path.GetDirectoryName(archiveFolder));
                 ok = FileHandling.Move(sourceFilePath: filePath,
                                        destinationFilePath: archiveFolder,
                                        progress: progress);
@@ -774,6 +776,7 @@ namespace EldeTra.MVVM.MainWindow
 
 
             // copy T12 probe file
+            Directory.CreateDirectory(Path.GetDirectoryName(destinationFilePath));
             return FileHandling.Copy(sourceFilePath: sourceFilePath,
                                      destinationFilePath: destinationFilePath);
         }
@@ -901,6 +904,7 @@ namespace EldeTra.MVVM.MainWindow
             // move file from deleted folder in reactivation folder
             if (File.Exists(deleteFilePath))
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(reactivationFilePath));
                 ok = FileHandling.Move(sourceFilePath: deleteFilePath,
                                        destinationFilePath: reactivationFilePath,
                                        progress: progress);
