@@ -1,6 +1,5 @@
 using EldeTra.DataView;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Instruments.DRASATIX.T12;
 namespace EldeTra.instruments
 {
 	/// <summary>

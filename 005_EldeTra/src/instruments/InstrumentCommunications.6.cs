@@ -383,8 +383,8 @@ namespace EldeTra.instruments
 
                 // Added as complete strings, so "=DRASATIX" is sent exactly as written. These go
                 // last in the list.
-                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(@"SAVE=DRASATIX"));
-                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(@"REBOOT=DRASATIX"));
+                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, @"SAVE=DRASATIX"));
+                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, @"REBOOT=DRASATIX"));
 
                 return result;
 
@@ -449,8 +449,8 @@ namespace EldeTra.instruments
                 var commands = MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CreateCommands(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, keywords);
                 result.AddRange(commands);
 
-                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(@"SAVE=DRASATIX"));
-                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(@"REBOOT=DRASATIX"));
+                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, @"SAVE=DRASATIX"));
+                result.Add(new MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command(MVVM.Instruments._Shared.MiniTerm.MMiniTermCommands.Command.CommandTypeE.DRASATIXCommand, @"REBOOT=DRASATIX"));
 
                 return result;
 

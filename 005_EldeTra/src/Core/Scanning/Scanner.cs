@@ -122,18 +122,18 @@ namespace EldeTra.Core.Scanning
                         }
                         catch (Exception ex)
                         {
-                            System.Windows.MessageBox.Show("Setup scanner for port " + portName + ". Exception: " + ex.Message);
+                            ShowMessage("Setup scanner for port " + portName + ". Exception: " + ex.Message);
                         }
                     }
                 }
                 if (onCleaningInvalid)
                 {
-                    System.Windows.MessageBox.Show(
+                    ShowWarning(
                         "Unicode characters in COM portname detected! Unable to scan this serial port" + Environment.NewLine +
                           "Please" + Environment.NewLine +
                          "- open instrument connection dialog and select COM listbox to view invalid portname" + Environment.NewLine +
                          "- Open .\\Settings\\FeatureSettings.xml and modify SerialPortCommon options" + Environment.NewLine +
-                         "to modify invalid COM portname (or disable serial port scanning).", "EldeTra: Serial port scanner warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                         "to modify invalid COM portname (or disable serial port scanning).", "EldeTra: Serial port scanner warning");
                 }
             }
 
@@ -143,6 +143,16 @@ namespace EldeTra.Core.Scanning
             {
                 workers.Run();
             }
+        }
+
+        private static void ShowMessage(string text)
+        {
+            System.Windows.MessageBox.Show(text);
+        }
+
+        private static void ShowWarning(string text, string caption)
+        {
+            System.Windows.MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         /// <summary>

@@ -138,25 +138,25 @@ namespace EldeTra.MVVM.Basic
                 case NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev:
                     // The averaging entries only store the chosen mode in the shared common
                     // settings; nothing here recalculates values.
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.UseNumOfSamples;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.UseNumOfSamples;
                     break;
                 case NaviItem.ReasonE.On1MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use1Minute;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use1Minute;
                     break;
                 case NaviItem.ReasonE.On5MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use5Minutes;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use5Minutes;
                     break;
                 case NaviItem.ReasonE.On10MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use10Minutes;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use10Minutes;
                     break;
                 case NaviItem.ReasonE.On15MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use15Minutes;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use15Minutes;
                     break;
                 case NaviItem.ReasonE.On30MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use30Minutes;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use30Minutes;
                     break;
                 case NaviItem.ReasonE.On60MinAverageAndStdDev:
-                    MVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use60Minutes;
+                    MVVM.Settings.MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode = MVVM.Settings.MSettingsData.CommonParameters.AverageStddevModeE.Use60Minutes;
                     break;
                 case NaviItem.ReasonE.OnEnableStandardChannels:
                     if (Reader != null)

@@ -204,8 +204,12 @@ namespace EldeTra.MVVM.Basic
                     SerialPort.DtrEnable = serial.DtrEnable;
                     SerialPort.ReadTimeout = serial.ReadTimeOut;
                     SerialPort.WriteTimeout = serial.WriteTimeOut;
-                    SerialPort.Open(owner);
                     _comm = SerialPort;
+                    if (!SerialPort.Open(owner))
+                    {
+                        State = StateE.InvalidRemoveReader;
+                        return;
+                    }
                 }
                 else if (ic is EthernetCommunication ethernet)
                 {

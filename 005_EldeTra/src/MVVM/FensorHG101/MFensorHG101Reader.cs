@@ -59,10 +59,10 @@ namespace EldeTra.MVVM.FensorHG101
                 // A reader that is not initialised is promoted to Ready before the device check.
                 // This means a failed connect still returns a reader and only shows a message. A
                 // null result comes only from an exception thrown during construction.
-                if (reader.State == StateE.NotInitialized)
+                if (reader.State == StateE.Undefined)
                     reader.State = StateE.Ready;
                 HG101Wrapper.HG101Wrapper hG101 = new HG101Wrapper.HG101Wrapper();
-                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
                 {
                     reader.State = StateE.Ready;
                 }
@@ -154,7 +154,7 @@ namespace EldeTra.MVVM.FensorHG101
             // When the device cannot be reached, every channel is overwritten with marker values
             // (-999.999 for readings, 0 for modes). This keeps the display from holding the last
             // good readings as if they were current.
-            if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.Failed)
+            if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.ERRONEOUS)
             {
                 Data.SetValueInUnitMachine(instruments.FensorHG101Key.ActualTemperature.ToString(), actual_t);
                 Data.SetValueInUnitMachine(instruments.FensorHG101Key.ActualHumidity.ToString(), actual_rh);
@@ -166,11 +166,11 @@ namespace EldeTra.MVVM.FensorHG101
 
             // Each reading is written only when its own query succeeds. A failed read leaves the
             // channel's previous value in place.
-            if (hG101.GetTemperature(ref actual_t) == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+            if (hG101.GetTemperature(ref actual_t) == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
             {
                 Data.SetValueInUnitMachine(instruments.FensorHG101Key.ActualTemperature.ToString(), actual_t);
             }
-            if (hG101.GetRH(ref actual_rh) == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+            if (hG101.GetRH(ref actual_rh) == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
             {
                 Data.SetValueInUnitMachine(instruments.FensorHG101Key.ActualHumidity.ToString(), actual_rh);
             }
@@ -220,7 +220,7 @@ namespace EldeTra.MVVM.FensorHG101
                 if (ManualModeSetPoint.SetPt < 1)
                 {
                     HG101Wrapper.HG101Wrapper hG101 = new HG101Wrapper.HG101Wrapper();
-                    if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+                    if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
                     {
                         hG101.SetRHw(humValue);
                     }
@@ -253,14 +253,14 @@ namespace EldeTra.MVVM.FensorHG101
                     ManualModeSetPoint.SetValueInSI(mmValue, channel);
                 }
                 HG101Wrapper.HG101Wrapper hG101 = new HG101Wrapper.HG101Wrapper();
-                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
                 {
                     // This tests the stored setpoint, not mmValue. When called without an
                     // argument, the last chosen mode is resent on every poll.
                     if (ManualModeSetPoint.SetPt > 0)
                     {
                         // send only when manual mode activated
-                        if (hG101.SetManualMode() == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+                        if (hG101.SetManualMode() == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
                         {
                             Data.SetValueInUnitMachine(instruments.FensorHG101Key.SetPtManualMode.ToString(), mmValue);
                         }
@@ -383,7 +383,7 @@ namespace EldeTra.MVVM.FensorHG101
                 // A fresh connect is tried to report the live device state, not the state cached
                 // in the reader.
                 HG101Wrapper.HG101Wrapper hG101 = new HG101Wrapper.HG101Wrapper();
-                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.Successfully)
+                if (hG101.Connect() == HG101Wrapper.HG101Wrapper.ResultE.SUCCESS)
                 {
                     MessageBox.Show("Fensor HG-101 successfully connected." + 
                         "\r\nKeep in mind only one Fensor HG-101 instrument can be connected with EldeTra" + 

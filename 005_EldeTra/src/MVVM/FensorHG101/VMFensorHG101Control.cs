@@ -1,3 +1,5 @@
+using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;

@@ -1,3 +1,4 @@
+using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using static EldeTra.MVVM._Lib.IntToImageConverter;
 using EldeTra.MVVM.Basic;
