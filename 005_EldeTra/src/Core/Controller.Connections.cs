@@ -124,6 +124,127 @@ namespace EldeTra.Core
                     return MVVM.FensorHG201.MFensorHG201Reader.CreateObject(iosp, data, debugMode, MVVM.FensorHG201.MFensorHG201Reader.ProfilerModeE.ThreeChannels);
                 case InstrumentCommunications.KeyE.HMT330:
                     return MVVM.Vaisala.Vaisala_HMT330.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceType1:
+                    return MVVM.Virtual.Type1.MVirtualType1Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDevicePpt:
+                    return MVVM.Virtual.VirtualPPT.MVirtualPPTReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceDeltaPFlow:
+                    return MVVM.Virtual.VirtualDeltaPFlow.MVirtualDeltaPFlowReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceFlowReference:
+                    return MVVM.Virtual.VirtualDeltaPFlow.MVirtualFlowReferenceReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceStScal:
+                    return MVVM.Virtual.VirtualSTS.MVirtualSTSReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceLRScal:
+                    return MVVM.Virtual.VirtualLRS.MVirtualLRSReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceLRS2cal:
+                    return MVVM.Virtual.VirtualLRS2.MVirtualLRS2Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceCalibration:
+                    return MVVM.Virtual.VirtualCalibration.MVirtualCalibrationReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDevicePrimaryCalibHighRH:
+                    return MVVM.Virtual.VirtualPrimaryCalibHighRH.MVirtualPrimaryCalibHighRHReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDeviceSTSSystem:
+                    return MVVM.Virtual.VirtualSTSSystem.MVirtualSTSSystemReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VirtualDevicePython:
+                    return MVVM.Virtual.VirtualPython.MVirtualPythonReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.DRASATIXCurveGenerator:
+                    return MVVM.CurveGenerator.MCurveGeneratorReader.CreateObject(iosp, data, debugMode, false);
+                case InstrumentCommunications.KeyE.DRASATIXDataLog:
+                    return MVVM.DataLog.MDataLogReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MBWDP30V1:
+                    return MVVM.DP30V1.MDP30V1Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MBWG1:
+                    return MVVM.G1.MG1ReaderNew.CreateObject(iosp, data, debugMode, MVVM.G1.MG1ReaderNew.ProfilerModeE.ThreeChannels, MVVM.G1.MG1ReaderNew.SubTypeE.G1);
+                case InstrumentCommunications.KeyE.MBWG1P:
+                    return MVVM.G1P.MG1PReaderNew.CreateObject(iosp, data, debugMode, MVVM.G1P.MG1PReaderNew.ProfilerModeE.ThreeChannels, MVVM.G1P.MG1PReaderNew.SubTypeE.G1P);
+                case InstrumentCommunications.KeyE.MBWG1POldGUI:
+                    return MVVM.G1P.MG1PReader.CreateObject(iosp, data, debugMode, MVVM.G1P.MG1PReader.ProfilerModeE.ThreeChannels, InstrumentCommunications.KeyE.MBWG1P);
+                case InstrumentCommunications.KeyE.MBWHB1:
+                    return MVVM.G1P.MG1PReader.CreateObject(iosp, data, debugMode, MVVM.G1P.MG1PReader.ProfilerModeE.ThreeChannels, InstrumentCommunications.KeyE.MBWHB1);
+                case InstrumentCommunications.KeyE.MBWG2:
+                    return MVVM.G2.MG2Reader.CreateObject(iosp, data, debugMode, false);
+                case InstrumentCommunications.KeyE.AhbornAlmemo2690:
+                    return MVVM.AMRalmemo2690.MamrAlmemo2690.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.AhlbornAlmemoX:
+                    return MVVM.Ahlborn.AlmemoX.AhlbornAlmemoX.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.ElFlow:
+                    return MVVM.Instruments.Bronkhorst.ELFlow.MElFlowReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.BrooksGF80:
+                    return MVVM.Instruments.Bronkhorst.BrooksGF80.MBrooksGF80Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.CSIFAx:
+                    return MVVM.CSIFAx.MCSIFAxReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.CTSC65100:
+                    return MVVM.CTSC65100.MCTSC65100Reader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.CTSC65100.MCTSC65100Reader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.DHI:
+                    return MVVM.DTI_Molbloc.MdhiMolbloc.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.EdgeTechDewMaster:
+                    return MVVM.EdgeTechDewMaster.MEdgeTechDewMaster.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.EplUseEE355:
+                    return MVVM.EplUseEE355.MEplUseEE355Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.Fluke2100:
+                case InstrumentCommunications.KeyE.Fluke7011:
+                case InstrumentCommunications.KeyE.Fluke7340:
+                    return MVVM.Fluke7011.MFluke7011Reader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.Fluke7011.MFluke7011Reader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.Fluke8558A:
+                    return MVVM.Fluke8558A.MFluke8558AReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.GEOptiSonde:
+                    return MVVM.GE_Optisonde.MGEOptisonde.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.GEOptiSondeV2:
+                    return MVVM.GE_Optisonde.MGEOptisondeV2.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.HP34401A:
+                    return MVVM.HP34401A.MHP34401AReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.HP3458A:
+                    return MVVM.HP3458A.MHP3458AReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.IstHyt:
+                    return MVVM.Hyt.MHytReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.KambicBathGeneric:
+                case InstrumentCommunications.KeyE.KambicOB7_2_315:
+                case InstrumentCommunications.KeyE.KambicOB7_2_500:
+                case InstrumentCommunications.KeyE.KambicOB7_2_319:
+                case InstrumentCommunications.KeyE.KambicOB7_2_423:
+                case InstrumentCommunications.KeyE.KambicOB7_2_417:
+                case InstrumentCommunications.KeyE.KambicOB22_2:
+                case InstrumentCommunications.KeyE.KambicOB50_2:
+                case InstrumentCommunications.KeyE.KambicOB50_2ULT:
+                    return MVVM.KambicTempBath.MKambicTempBathReader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.KambicTempBath.MKambicTempBathReader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.KambicChamberGeneric:
+                case InstrumentCommunications.KeyE.KambicTK50CKLT:
+                    return MVVM.KambicTempChamber.MKambicTempChamberReader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.KambicTempChamber.MKambicTempChamberReader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.Keysight34461A:
+                    return MVVM.Keysight34461A.MKeysight34461AReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.KeysightB2902A:
+                    return MVVM.KeysightB2902A.MKeysightB2902AReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.LNISwissGasSonimix:
+                    return MVVM.LNISwissGasSonimix.MLNISwissGasSonimixReader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.LNISwissGasSonimix.MLNISwissGasSonimixReader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.Cpt6100:
+                    return MVVM.CPT6100.MCPT6100Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MeteoLaborKlimetA30:
+                    return MVVM.Instruments.MeteoLabor.KlimetA30.MKlimetA30Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.QrometricFPG100:
+                    return MVVM.QrometricFPG100.MQrometricFPG100Reader.CreateObject(iosp, data, debugMode, MVVM.QrometricFPG100.MQrometricFPG100Reader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.PanasonicKT4R:
+                    return MVVM.KT4R.MKT4RReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.HygroClip2:
+                    return MVVM.HygroLog2.HygroPalm2_M.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.HygroGen:
+                    return MVVM.RotronicHygroGen.MRotronicHygroGenReader.CreateObject(iosp, data, debugMode, MVVM.RotronicHygroGen.MRotronicHygroGenReader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.ShinkoFCR:
+                    return MVVM.FCR.MFCRReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.SrsBGA244:
+                    return MVVM.SrsBGA244.MSrsBGA244Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.TS2500:
+                    return MVVM.TS2500.MTS2500Reader.CreateObject(iosp, data, debugMode, MVVM.TS2500.MTS2500Reader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.TS3900:
+                    return MVVM.TS3900.MTS3900Reader.CreateObject(iosp, data, debugMode, MVVM.TS3900.MTS3900Reader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.DPT14x:
+                    return MVVM.Vaisala.DPT14x.MVaisalaDpt14xReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VaisalaDMT1xx:
+                    return MVVM.Vaisala.DMT1xx.MVaisalaDMT1xxReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VaisalaHMP9:
+                    return MVVM.VaisalaHMP9.MVaisalaHMP9Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.VoegtlinGasFlowMeter:
+                    return MVVM.VoegtlinGasFlowMeter.MVoegtlinGasFlowReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.GDHT20:
+                    return MVVM.GDHT20.MGDHT20Reader.CreateObject(iosp, data, debugMode);
                 default:
                     ConnectionsLogger.Error("No reader for " + iosp.Communication.Key);
                     return null;
@@ -223,11 +344,11 @@ namespace EldeTra.Core
         }
 
         /// <summary>
-        /// Connects a virtual debug device with a new serial.
+        /// Connects a virtual device (type 1) with a new serial.
         /// </summary>
         public void ActivateVirtualInstrument()
         {
-            InstrumentCommunication ic = InstrumentCommunications.GetVirtualIC(InstrumentCommunications.KeyE.VirtualDebug);
+            InstrumentCommunication ic = InstrumentCommunications.GetVirtualIC(InstrumentCommunications.KeyE.VirtualDeviceType1);
             ConcreteCommunication iosp = AddVirtualDevice(ic, VirtualSerialNumber.GetUnique());
             if (iosp != null)
             {
