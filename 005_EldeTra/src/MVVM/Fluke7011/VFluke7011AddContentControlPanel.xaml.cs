@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using StatusE = EldeTra.MVVM.Profiler.StatusE;
 

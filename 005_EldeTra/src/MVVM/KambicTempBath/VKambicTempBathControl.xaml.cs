@@ -11,6 +11,8 @@ using EldeTra.MVVM._Lib;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.MVVM.Basic;
 using EldeTra.Core;

@@ -5,6 +5,8 @@ using System.Windows.Controls;
 using EldeTra.Core;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 
 namespace EldeTra.MVVM.QrometricFPG100

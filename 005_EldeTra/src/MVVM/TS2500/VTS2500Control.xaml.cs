@@ -8,10 +8,13 @@ using System.Collections.Generic;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using EldeTra.Core;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using EldeTra.MVVM.Profiler;
 using DRASATIX.WPF.Tools.Language;
 using System.Linq;
 using EldeTra.MVVM.Basic;
+using static EldeTra.MVVM.TS2500.MTS2500Reader;
 
 namespace EldeTra.MVVM.TS2500
 {

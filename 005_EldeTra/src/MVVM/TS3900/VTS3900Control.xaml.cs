@@ -1,6 +1,8 @@
 using EldeTra.Core;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;
 using System;

@@ -7,6 +7,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
+using SetPoint = EldeTra.MVVM.Instruments.Generator.GeneratorTools.SetPoint;
 using EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;

@@ -6,6 +6,8 @@ using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH;
 
 namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH

@@ -10,6 +10,8 @@ using EldeTra.Core;
 using System.Windows.Controls.Primitives;
 using System.Windows;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;
 

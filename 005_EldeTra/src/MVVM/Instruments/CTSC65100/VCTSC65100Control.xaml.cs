@@ -3,6 +3,8 @@ using EldeTra.MVVM.BrooksGF80;
 using EldeTra.MVVM.CTSC65100;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

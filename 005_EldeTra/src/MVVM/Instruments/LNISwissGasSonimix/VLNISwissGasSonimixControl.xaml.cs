@@ -7,6 +7,8 @@ using DRASATIX.WPF.Tools.Controls.DataGrid;
 using EldeTra.MVVM.Profiler;
 using EldeTra.Core;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using static EldeTra.MVVM.ProfilerNew.VMProfiler;
 
 namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
