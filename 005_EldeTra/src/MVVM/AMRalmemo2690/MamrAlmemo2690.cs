@@ -151,7 +151,7 @@ namespace EldeTra.MVVM.AMRalmemo2690
         {
             var mNodeActivation = NaviItemBase.ActivationE.Enabled;
             var mNodeDeactivation = NaviItemBase.ActivationE.Disabled;
-            var mNodeMode = NaviItemBase.ActivationE.DevelopMode;
+            var mNodeMode = NaviItemBase.ActivationE.Hidden;
             // With ShowFullMenuTree set, items meant for develop mode are shown as disabled
             // instead of being left to develop mode.
             var mNodeDevMode = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? mNodeDeactivation : mNodeMode;

@@ -9,6 +9,7 @@ using DRASATIX.WPF.Tools.Physics;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.BronkhorstELFlow
 {

@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.CPT6100
         public static MCPT6100Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MCPT6100Reader reader = new MCPT6100Reader(iosp, data, debugMode);
-            if (reader.State == MBasicInstrumentReader.StateE.Uninitialized)
+            if (reader.State == MBasicInstrumentReader.StateE.Undefined)
             {
                 reader.State = MBasicInstrumentReader.StateE.Ready;
             }
@@ -45,10 +45,10 @@ namespace EldeTra.MVVM.CPT6100
             if (_pressureMachineUnit != Physics.UnitE.Unknown)
             {
                 string key = "Pressure";
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, _pressureMachineUnit, Physics.UnitE.PressureInPascal, false, "", factorToSI: 1.0));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, _pressureMachineUnit, Physics.UnitE.PressureInPascal, false, "", factor: 1.0));
 
                 key = "Corrected Pressure";
-                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, "", factorToSI: 1.0));
+                data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInPascal, Physics.UnitE.PressureInPascal, false, "", factor: 1.0));
 
             }
 
@@ -73,14 +73,14 @@ namespace EldeTra.MVVM.CPT6100
             {
                 // Expects at least four comma-separated fields; fewer throw, and the catch below
                 // shows the connection error.
-                string info = this.SerialPort.WriteAndRead("#*ID?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.DISPLAY);
+                string info = this.SerialPort.WriteAndRead("#*ID?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
                 string[] strings = info.Split(',');
                 ConcreteComm.Id = strings[1].Trim();
                 ConcreteComm.Communication.IdnConfirm = ConcreteComm.Id;
                 ConcreteComm.Serial = strings[2].Trim();
                 ConcreteComm.Version = strings[3].Trim();
 
-                string result = this.SerialPort.WriteAndRead("#*U?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.DISPLAY);
+                string result = this.SerialPort.WriteAndRead("#*U?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
                 if (String.IsNullOrEmpty(result))
                 {
                     MessageBox.Show("Could not read unit from device (command: \"#*U?\"). Please try again...", "Error connecting Mensor CPT6100", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -131,7 +131,7 @@ namespace EldeTra.MVVM.CPT6100
 
             try
             {
-                string result = this.SerialPort.WriteAndRead("#*?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.DISPLAY);
+                string result = this.SerialPort.WriteAndRead("#*?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
                 // The value is the text from the first space onward, e.g. "#00 +4.437" gives "
                 // +4.437", parsed with an en-US decimal point.
                 string valueString = result.Substring(result.IndexOf(' '), result.Length - result.IndexOf(' '));

@@ -49,11 +49,11 @@ namespace EldeTra.MVVM.CSIFAx
             string name = "Temperature";
             // The channel names added here are the keys used by SetValueInUnitSI in ReadData and
             // must match exactly.
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, false, "", TYPE: TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, false, "", channelType: TypeE.MeasuredValue));
             name = "RelHumidity";
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent, false, "", TYPE: TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent, false, "", channelType: TypeE.MeasuredValue));
             name = "DP";
-            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, false, "", TYPE: TypeE.MeasuredValue));
+            data.Channels.Add(new Basic.MBasicInstrumentChannel(name, new Basic.OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Temperature, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius, false, "", channelType: TypeE.MeasuredValue));
         }
 
         protected override void DoAdditionalWork()

@@ -185,7 +185,7 @@ namespace EldeTra.MVVM.CTSC65100
             var obj = new MCTSC65100Reader(iosp, data, key, debugMode, profilerMode);
             // A reader still waiting for initialisation is promoted to Ready; any other state
             // means construction failed, and the caller gets null.
-            if (obj.State == StateE.WaitForInit)
+            if (obj.State == StateE.Undefined)
                 obj.State = MBasicInstrumentReader.StateE.Ready;
             if (obj.State != StateE.Ready)
                 return null;
@@ -315,7 +315,7 @@ namespace EldeTra.MVVM.CTSC65100
                     SerialPort.SetEncoding(Encoding.Default);
                     // The reply ends at ETX (0x03) and the read gives up after 1000; a timeout or
                     // parse error lands in the catch below.
-                    var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.DoNotHandle, true);
+                    var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                     var actual = 0.0d;
                     var setPoint = 0.0d;
                     CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response)), out actual, out setPoint);
@@ -338,7 +338,7 @@ namespace EldeTra.MVVM.CTSC65100
                     var bytes = CTSC65100Communication.CreateReadAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.RHInPercent);
                     var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
                     SerialPort.SetEncoding(Encoding.Default);
-                    var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.DoNotHandle, true);
+                    var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                     var actual = 0.0d;
                     var setPoint = 0.0d;
                     CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response)), out actual, out setPoint);
@@ -422,7 +422,7 @@ namespace EldeTra.MVVM.CTSC65100
                             SerialPort.SetEncoding(Encoding.Default);
                             // The last argument differs from the polling reads (true there, false
                             // here); the reply still ends at ETX with a 1000 timeout.
-                            var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.DoNotHandle, false);
+                            var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, false);
                             // The setpoint channel is updated only when the device acknowledges
                             // the write, so a rejected or failed write leaves the last polled
                             // value in place.
@@ -437,7 +437,7 @@ namespace EldeTra.MVVM.CTSC65100
                             var bytes = CTSC65100Communication.CreateWriteAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.RHInPercent, this.RHSetPt);
                             var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
                             SerialPort.SetEncoding(Encoding.Default);
-                            var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.DoNotHandle, false);
+                            var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, false);
                             if (CTSC65100Communication.IsWriteAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response))))
                             {
                                 _data.SetValueInUnitMachine(CTSC65100Key.SetPtRH.ToString(), this.RHSetPt);
@@ -483,11 +483,11 @@ namespace EldeTra.MVVM.CTSC65100
         #region Menu
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
-            var a_0 = PCLTools.Navigation.NaviItemBase.ActivationE.InAll;
-            var a_1 = PCLTools.Navigation.NaviItemBase.ActivationE.BySameMenu;
-            var a_2 = PCLTools.Navigation.NaviItemBase.ActivationE.ByContext;
-            // With the full menu tree enabled, setting items activate within the same menu;
-            // otherwise they activate by context.
+            var a_0 = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
+            var a_1 = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
+            var a_2 = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
+            // With the full menu tree enabled, setting items show disabled; otherwise they are
+            // hidden.
             var actSettingMenuItems = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? a_1 : a_2;
 
             var root = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root", a_0));

@@ -2,6 +2,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.CTSC65100
 {

@@ -278,9 +278,9 @@ namespace EldeTra.MVVM.CurveGenerator
             MCurveGeneratorReader reader = new MCurveGeneratorReader(iosp,
                 data, debugMode);
 
-            // A reader still in Undef after construction is promoted to Ready. Any other state
+            // A reader still in Undefined after construction is promoted to Ready. Any other state
             // returns null, so callers must check for null.
-            if (reader.State == MBasicInstrumentReader.StateE.Undef)
+            if (reader.State == MBasicInstrumentReader.StateE.Undefined)
             {
                 reader.State = MBasicInstrumentReader.StateE.Ready;
             }

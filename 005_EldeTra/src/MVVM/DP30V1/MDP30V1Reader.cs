@@ -17,9 +17,9 @@ namespace EldeTra.MVVM.DP30V1
         public static MDP30V1Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MDP30V1Reader reader = new MDP30V1Reader(iosp, data, debugMode);
-            // A freshly built reader reporting Disposed is treated as usable and set to Ready; any
+            // A freshly built reader reporting Undefined is treated as usable and set to Ready; any
             // other non-Ready state yields null.
-            if (reader.State == StateE.Disposed)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }

@@ -45,10 +45,10 @@ namespace EldeTra.MVVM.DPM373
     /// <returns>A MDPM373Reader object if everything initialized correctly. Otherwise null.</returns>
     public static MDPM373Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
     {
-      // A reader still in the Null state after construction is promoted to Ready; any other state
+      // A reader still in the Undefined state after construction is promoted to Ready; any other state
       // makes CreateObject return null.
       MDPM373Reader o = new MDPM373Reader(iosp, data, debugMode);
-      if (o.State == MBasicInstrumentReader.StateE.Null)
+      if (o.State == MBasicInstrumentReader.StateE.Undefined)
         o.State = MBasicInstrumentReader.StateE.Ready;
       return o.State == MBasicInstrumentReader.StateE.Ready ? o : null;
     }
@@ -187,8 +187,8 @@ namespace EldeTra.MVVM.DPM373
     {
 
       // create main tree
-      NaviItemBase.ActivationE always = NaviItemBase.ActivationE.Always;
-      NaviItemBase.ActivationE beta = NaviItemBase.ActivationE.Beta;
+      NaviItemBase.ActivationE always = NaviItemBase.ActivationE.Enabled;
+      NaviItemBase.ActivationE beta = NaviItemBase.ActivationE.Enabled;
       NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
       // Beta menu entries appear only when the full menu tree debug option is on; otherwise they
       // are disabled.

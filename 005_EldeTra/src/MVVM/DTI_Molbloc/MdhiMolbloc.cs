@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.DTI_Molbloc
         public static MdhiMolbloc CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MdhiMolbloc reader = new MdhiMolbloc(iosp, data, debugMode);
-            if (reader.State == StateE.Disposed)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }
@@ -55,7 +55,7 @@ namespace EldeTra.MVVM.DTI_Molbloc
             SerialPort.Open("BasicInstrumentReader" + this.ConcreteComm.Id, true);      // Open port
             // Both buffers are emptied so leftover bytes are not read as the reply to the
             // identification query.
-            SerialPort.DiscardBuffer(discardReceiveBuffer: true, discardSendBuffer: true);
+            SerialPort.DiscardBuffer(true, true);
 
             // Read identification.Needed for xtendData
             try
@@ -156,10 +156,10 @@ namespace EldeTra.MVVM.DTI_Molbloc
             string s_id;
 
             // Clear serial interface
-            SerialPort.DiscardBuffer(discardReceiveBuffer: true, discardSendBuffer: true);
+            SerialPort.DiscardBuffer(true, true);
 
             // Read Id
-            s_id = SerialPort.WriteAndRead("*idn?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Rethrow, true, false);
+            s_id = SerialPort.WriteAndRead("*idn?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
             System.Console.WriteLine(s_id);
             // Set id
             try
@@ -177,7 +177,7 @@ namespace EldeTra.MVVM.DTI_Molbloc
             }
 
 
-            s_id = SerialPort.WriteAndRead("FUNIT=slm", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Rethrow, true, false);
+            s_id = SerialPort.WriteAndRead("FUNIT=slm", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
             System.Console.WriteLine(s_id);
 
             if (!s_id.Contains("slm"))
@@ -185,7 +185,7 @@ namespace EldeTra.MVVM.DTI_Molbloc
                 MessageBox.Show("Error: Could not set FUNIT=slm");
             }
 
-            s_id = SerialPort.WriteAndRead("FUNIT=slm", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Rethrow, true, false);
+            s_id = SerialPort.WriteAndRead("FUNIT=slm", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
             System.Console.WriteLine(s_id);
             if (!s_id.Contains("slm"))
             {
@@ -202,8 +202,8 @@ namespace EldeTra.MVVM.DTI_Molbloc
             // RE and ALLR are sent under one lock so no other user of the port can interleave a
             // command between them.
             SerialPort.Lock("DHIMolbloc-DoAdditionalWork");
-            string str_Re = SerialPort.WriteAndRead("RE", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Rethrow, true, false);
-            string str = SerialPort.WriteAndRead("ALLR", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Rethrow, true, false);
+            string str_Re = SerialPort.WriteAndRead("RE", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
+            string str = SerialPort.WriteAndRead("ALLR", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
             SerialPort.Unlock("DHIMolbloc-DoAdditionalWork");
             double result;
             if (double.TryParse(str_Re, out result))

@@ -39,10 +39,10 @@ namespace EldeTra.MVVM.DataLog
         /// <returns>The new created object.</returns>
         public static MDataLogReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
-            // A reader still in Init after construction is promoted to Ready; any other state
+            // A reader still in Undefined after construction is promoted to Ready; any other state
             // means setup failed and the caller receives null, so it must check the result.
             MDataLogReader tbRmReader = new MDataLogReader(iosp, data, debugMode);
-            if (tbRmReader.State == StateE.Init)
+            if (tbRmReader.State == StateE.Undefined)
             {
                 tbRmReader.State = StateE.Ready;
             }

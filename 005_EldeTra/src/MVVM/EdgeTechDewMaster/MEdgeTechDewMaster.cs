@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
         public static MEdgeTechDewMaster CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MEdgeTechDewMaster instrument = new MEdgeTechDewMaster(iosp, data, debugMode);
-            if (instrument.State == StateE.Off) instrument.State = StateE.Ready;
+            if (instrument.State == StateE.Undefined) instrument.State = StateE.Ready;
             if (instrument.State != StateE.Ready) return null;
             return instrument;
         }
@@ -71,11 +71,11 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
                 // The first ReadTo may return a partial line left over after the discard. When it
                 // returns text, a second read takes the next complete line, and only that line is
                 // parsed.
-                string resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.NoExceptions, true, true, false);
+                string resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
 
                 if (!string.IsNullOrEmpty(resptohelp))
                 {
-                    resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.NoExceptions, true, true, false);
+                    resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
                 }
 
                 if (!string.IsNullOrEmpty(resptohelp))
@@ -217,9 +217,9 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE allPath = NaviItemBase.ActivationE.Normal;
-            NaviItemBase.ActivationE allButMain = NaviItemBase.ActivationE.AllButMain;
-            NaviItemBase.ActivationE mainMenu = NaviItemBase.ActivationE.MainMenue;
+            NaviItemBase.ActivationE allPath = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE allButMain = NaviItemBase.ActivationE.Disabled;
+            NaviItemBase.ActivationE mainMenu = NaviItemBase.ActivationE.Hidden;
             // Beta-only nodes show in the full tree only when ShowFullMenuTree is set. Otherwise
             // they fall back to main-menu activation.
             NaviItemBase.ActivationE pathBeta = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? allButMain : mainMenu;

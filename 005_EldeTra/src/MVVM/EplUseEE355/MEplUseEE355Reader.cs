@@ -27,7 +27,7 @@ namespace EldeTra.MVVM.EplUseEE355
         public static MEplUseEE355Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MEplUseEE355Reader obj = new MEplUseEE355Reader(iosp, data, debugMode);
-            if (obj.State == StateE.Idle)
+            if (obj.State == StateE.Undefined)
             {
                 obj.State = StateE.Ready;
             }
@@ -303,9 +303,9 @@ namespace EldeTra.MVVM.EplUseEE355
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var active = NaviItemBase.ActivationE.IsActive;
-            var passive = NaviItemBase.ActivationE.IsPassive;
-            var hidden = NaviItemBase.ActivationE.IsHidden;
+            var active = NaviItemBase.ActivationE.Enabled;
+            var passive = NaviItemBase.ActivationE.Disabled;
+            var hidden = NaviItemBase.ActivationE.Hidden;
             // Debug items are shown passive when the full menu tree is enabled and hidden
             // otherwise.
             var debugActivation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? passive : hidden;

@@ -58,7 +58,7 @@ namespace EldeTra.MVVM.FCR
         public static MFCRReader CreateObject(DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MFCRReader device = new MFCRReader(iosp, data, debugMode);
-            if (device.State == StateE.Sanity)
+            if (device.State == StateE.Undefined)
                 device.State = StateE.Ready;
 
             if (device.State != StateE.Ready)

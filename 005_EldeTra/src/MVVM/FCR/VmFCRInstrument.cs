@@ -1,6 +1,7 @@
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
 using System;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.FCR
 {

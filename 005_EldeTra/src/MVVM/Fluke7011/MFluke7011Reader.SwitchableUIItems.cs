@@ -18,7 +18,7 @@ namespace EldeTra.MVVM.Fluke7011
 
             NaviItem.ActivationE enabled = NaviItem.ActivationE.Enabled;
             NaviItem.ActivationE disabled = NaviItem.ActivationE.Disabled;
-            NaviItem.ActivationE invisible = NaviItem.ActivationE.Invisible;
+            NaviItem.ActivationE invisible = NaviItem.ActivationE.Hidden;
 
             // This state is used as the fallback for any beta menu whose own feature flag is off.
             NaviItem.ActivationE menuCommonSettingsActive = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : invisible;

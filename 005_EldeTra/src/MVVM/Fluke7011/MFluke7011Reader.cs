@@ -102,9 +102,9 @@ namespace EldeTra.MVVM.Fluke7011
             {
                 // The three configuration writes use a 10 ms read timeout and their replies are
                 // not checked; the settings are verified by the queries that follow.
-                string r0 = SerialPort.WriteAndRead("sa=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string r1 = SerialPort.WriteAndRead("du=h", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string r2 = SerialPort.WriteAndRead("u=c", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
+                string r0 = SerialPort.WriteAndRead("sa=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string r1 = SerialPort.WriteAndRead("du=h", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string r2 = SerialPort.WriteAndRead("u=c", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
 
 
                 if (key == InstrumentCommunications.KeyE.Fluke2100)
@@ -122,8 +122,8 @@ namespace EldeTra.MVVM.Fluke7011
 
                 // The read-back queries get 500 ms instead of 10 ms. A null or empty reply counts
                 // as a failed check.
-                string rsample = SerialPort.WriteAndRead("sa", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string runit = SerialPort.WriteAndRead("u", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
+                string rsample = SerialPort.WriteAndRead("sa", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string runit = SerialPort.WriteAndRead("u", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
 
                 string errorString = "";
                 // The checks are loose substring tests: any reply that contains a "0" passes the

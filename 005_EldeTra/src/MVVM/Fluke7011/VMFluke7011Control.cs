@@ -8,6 +8,7 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using System;
 using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.Fluke7011
 {

@@ -1,6 +1,7 @@
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.Fluke7011
 {

@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.Fluke8558A
         public static MFluke8558AReader? CreateObject(EldeTra.DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MFluke8558AReader p = new MFluke8558AReader(iosp, data, debugMode);
-            if (p.State == StateE.Init)
+            if (p.State == StateE.Undefined)
                 p.State = StateE.Ready;
 
             return p.State == StateE.Ready ? p : null;
@@ -244,9 +244,9 @@ namespace EldeTra.MVVM.Fluke8558A
         /// </summary>
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE activationReleased = NaviItemBase.ActivationE.Normal;
+            NaviItemBase.ActivationE activationReleased = NaviItemBase.ActivationE.Enabled;
             NaviItemBase.ActivationE activationProduction = NaviItemBase.ActivationE.Disabled;
-            NaviItemBase.ActivationE activationDevelopment = NaviItemBase.ActivationE.Invisible;
+            NaviItemBase.ActivationE activationDevelopment = NaviItemBase.ActivationE.Hidden;
 
             NaviItemBase.ActivationE toggleMenuVisibility = (Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? activationProduction : activationDevelopment);
 

@@ -145,7 +145,7 @@ namespace EldeTra.MVVM.G1
         {
             MG1Reader inst = new MG1Reader(iosp, data, debugMode);
 
-            if (inst.State == StateE.Uninitialized)
+            if (inst.State == StateE.Undefined)
                 inst.State = StateE.Ready;
 
             return inst.State == StateE.Ready ? inst : null;

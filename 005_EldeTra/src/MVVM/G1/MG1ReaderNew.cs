@@ -58,7 +58,7 @@ namespace EldeTra.MVVM.G1
         {
             var reader = new MG1ReaderNew(iosp, data, debugMode, profilerMode, subType);
 
-            if (reader.State == StateE.Unknown)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             return reader.State != StateE.Ready ? null : reader;
@@ -86,7 +86,7 @@ namespace EldeTra.MVVM.G1
         {
             SubType = subtype;
             _profilerMode = profilerMode;
-            new MBasicInstrumentChannel("ReferenceTemperature", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, presentationUnitHidden:false);
+            new MBasicInstrumentChannel("ReferenceTemperature", new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius);
 
             // Add some channels that are not included in the default instrument setup
             data.Channels.Insert(4, new MBasicInstrumentChannel(G1Key.MixingRatioSetPt.ToString(), new OwnerInfo(this),
@@ -349,7 +349,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("pspid.setpt=" + Convert.ToString(_satPressInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
       
         }
@@ -380,7 +380,7 @@ namespace EldeTra.MVVM.G1
                 var unit = _data.Channels.FirstOrDefault(c => c.Key == G1Key.SATPRESSURE.ToString()).UnitMachine;
                 var pressure = Physics.UnitMan.Instance.FromSI(newSatPresInPsia, unit);
                 SerialPort.WriteAndRead("pspid.setpt=" + Convert.ToString(pressure, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -412,7 +412,7 @@ namespace EldeTra.MVVM.G1
                 var setPressure = Physics.UnitMan.Instance.FromSI(newSatPresInPsia, unit);
                 
                 SerialPort.WriteAndRead("pspid.setpt=" + Convert.ToString(setPressure, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -431,7 +431,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("rh1set=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -446,7 +446,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("rh2set=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -461,7 +461,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("rh3set=" + Convert.ToString(_rh3InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -479,7 +479,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("tsset=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
             
             if (_controlMode == G1ControlModes.ControlModeMixingRatio)
@@ -505,7 +505,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("flowset=" + Convert.ToString(_flewRateInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
             }
         }
 
@@ -524,7 +524,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("dpset=" + Convert.ToString(_dewPointInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
                    
             }
         }
@@ -540,7 +540,7 @@ namespace EldeTra.MVVM.G1
             lock (_lockObject)
             {
                 SerialPort.WriteAndRead("fpset=" + Convert.ToString(_frostPointInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10);
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10);
                     
             }
         }
@@ -584,10 +584,10 @@ namespace EldeTra.MVVM.G1
                 SetPtSatPressInUnitMachineLocal = valueInUnitMachine;
 
                 if (SerialPort.WriteAndRead("PS=" + Convert.ToString(valueInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
-                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, timeout:10) == null)
+                    ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10) == null)
                 {
                     var errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive,
-                        0, 10, LockableSerialPort.ExceptionHandlingE.Ignore);
+                        0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -723,8 +723,8 @@ namespace EldeTra.MVVM.G1
         {
             const NaviItemBase.ActivationE
                 enabled = NaviItemBase.ActivationE.Enabled,
-                activated = NaviItemBase.ActivationE.Activated,
-                invisible = NaviItemBase.ActivationE.Invisible;
+                activated = NaviItemBase.ActivationE.Enabled,
+                invisible = NaviItemBase.ActivationE.Hidden;
 
             // Beta items are visible only when the full-menu-tree debug flag is set; otherwise
             // they stay in the tree but are hidden.

@@ -1,5 +1,6 @@
 using System;
 using DRASATIX.WPF.Tools.Command;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.G1
 {

@@ -205,7 +205,7 @@ namespace EldeTra.MVVM.G1P
         public static MG1PReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, InstrumentCommunications.KeyE connectAs)
         {
             var inst = new MG1PReader(iosp, data, debugMode, profilerMode, connectAs);
-            if (inst.State == StateE.NotInitialized) inst.State = StateE.Ready;
+            if (inst.State == StateE.Undefined) inst.State = StateE.Ready;
 
             return inst.State == StateE.Ready ? inst : null;
         }
@@ -678,7 +678,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetSatPress");
             if (_satPressInUnitMachine != null && !double.IsNaN((double)_satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={_satPressInUnitMachine}", "pspid.setpt?", _satPressInUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"pspid.setpt={_satPressInUnitMachine}", "pspid.setpt?", _satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetSatPress");
         }
 
@@ -712,7 +712,7 @@ namespace EldeTra.MVVM.G1P
             var satPressInUnitMachine = UnitMan.Instance.FromSI(satPress, unit);
 
             if (!double.IsNaN((double)satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
 
             SerialPort.Unlock("SetMixingRatio");
         }
@@ -739,7 +739,7 @@ namespace EldeTra.MVVM.G1P
             var satPressInUnitMachine = UnitMan.Instance.FromSI(satPress, unit);
 
             if (!double.IsNaN((double)satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
 
             SerialPort.Unlock("SetMixingRatio");
         }
@@ -759,7 +759,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH1");
             if (_rh1InUnitMachine != null && !double.IsNaN((double)_rh1InUnitMachine))
-                WriteAndValidate($"rh1set={_rh1InUnitMachine}", "rh1set?", _rh1InUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"rh1set={_rh1InUnitMachine}", "rh1set?", _rh1InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH1");
         }
 
@@ -774,7 +774,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH2");
             if (_rh2InUnitMachine != null && !double.IsNaN((double)_rh2InUnitMachine))
-                WriteAndValidate($"rh2set={_rh2InUnitMachine}", "rh2set?", _rh2InUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"rh2set={_rh2InUnitMachine}", "rh2set?", _rh2InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH2");
         }
 
@@ -789,7 +789,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH3");
             if (_rh3InUnitMachine != null && !double.IsNaN((double)_rh3InUnitMachine))
-                WriteAndValidate($"rh3set={_rh3InUnitMachine}", "rh3set?", _rh3InUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"rh3set={_rh3InUnitMachine}", "rh3set?", _rh3InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH3");
         }
 
@@ -833,7 +833,7 @@ namespace EldeTra.MVVM.G1P
             if (_preSatTemperatureInUnitMachine > -900)
             {
                 if (_preSatTemperatureInUnitMachine != null && !double.IsNaN((double)_preSatTemperatureInUnitMachine))
-                    WriteAndValidate($"tpctl.a0={_preSatTemperatureInUnitMachine}", "tpctl.a0?", _preSatTemperatureInUnitMachine, PrecisionModeE.Auto);
+                    WriteAndValidate($"tpctl.a0={_preSatTemperatureInUnitMachine}", "tpctl.a0?", _preSatTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             }
             SerialPort.Unlock("SetPreSaturationTemperature");
         }
@@ -854,32 +854,32 @@ namespace EldeTra.MVVM.G1P
                 var result = "";
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"telctl.a0={_hb1HeatersInUnitMachine}", "telctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"telctl.a0={_hb1HeatersInUnitMachine}", "telctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"ttuctl.a0={_hb1HeatersInUnitMachine}", "ttuctl.a0? ", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"ttuctl.a0={_hb1HeatersInUnitMachine}", "ttuctl.a0? ", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"tfictl.a0={_hb1HeatersInUnitMachine}", "tfictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"tfictl.a0={_hb1HeatersInUnitMachine}", "tfictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"tevctl.a0={_hb1HeatersInUnitMachine}", "tevctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"tevctl.a0={_hb1HeatersInUnitMachine}", "tevctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"taictl.a0={_hb1HeatersInUnitMachine}", "taictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"taictl.a0={_hb1HeatersInUnitMachine}", "taictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"ttctl.a0={_hb1HeatersInUnitMachine}", "ttctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.Auto);
+                    result = WriteAndValidate($"ttctl.a0={_hb1HeatersInUnitMachine}", "ttctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
             }
@@ -893,7 +893,7 @@ namespace EldeTra.MVVM.G1P
         private string WriteAndValidate(string writeCommand, string readCommand, double? expectedResponse, PrecisionModeE precisionMode)
         {
             var okay = expectedResponse.HasValue;
-            if (okay) okay = SerialPort.WriteAndValidate(ICommunication.PrioE.High, writeCommand, ConcreteComm.Communication.TerminatorSend, readCommand, expectedResponse.Value, precisionMode, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 5000, 500, 1000);
+            if (okay) okay = SerialPort.WriteAndValidate(ICommunication.PrioE.Safe, writeCommand, ConcreteComm.Communication.TerminatorSend, readCommand, expectedResponse.Value, precisionMode, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 5000, 500, 1000);
             if (!okay) return "Timeout for WriteAndValidate: " + writeCommand + " / " + expectedResponse;
             return null;
         }
@@ -903,7 +903,7 @@ namespace EldeTra.MVVM.G1P
         /// </summary>
         private string WriteAndValidate(string writeCommand, string readCommand, string expectedResponse)
         {
-            var okay = SerialPort.WriteAndValidate(ICommunication.PrioE.High, writeCommand, ConcreteComm.Communication.TerminatorSend, readCommand, expectedResponse, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 5000, 500, 1000);
+            var okay = SerialPort.WriteAndValidate(ICommunication.PrioE.Safe, writeCommand, ConcreteComm.Communication.TerminatorSend, readCommand, expectedResponse, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 5000, 500, 1000);
             if (!okay) return "Timeout for WriteAndValidate: " + writeCommand + " / " + expectedResponse;
             return null;
         }
@@ -921,7 +921,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetPreSaturationTemperature");
             if (_satTemperatureInUnitMachine != null && !double.IsNaN((double)_satTemperatureInUnitMachine))
-                WriteAndValidate($"tsset={_satTemperatureInUnitMachine}", "tsset?", _satTemperatureInUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"tsset={_satTemperatureInUnitMachine}", "tsset?", _satTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetPreSaturationTemperature");
 
             if (_controlMode == G1PControlModes.ControlModeMixingRatio)
@@ -978,7 +978,7 @@ namespace EldeTra.MVVM.G1P
                     // pressure, not the measured chamber pressure.
                     _flowCorrectedInUnitMachine = HumidityCalc.FlowCorrection.GetCorrectedFlow(referenceTemperature, (double)_flowRateInUnitMachine, 101325.0);
                     if (_flowCorrectedInUnitMachine != null && !double.IsNaN((double)_flowCorrectedInUnitMachine))
-                        WriteAndValidate($"flowset={_flowCorrectedInUnitMachine}", "flowset?", _flowCorrectedInUnitMachine, PrecisionModeE.Auto);
+                        WriteAndValidate($"flowset={_flowCorrectedInUnitMachine}", "flowset?", _flowCorrectedInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                 }
                 else
                 {
@@ -992,7 +992,7 @@ namespace EldeTra.MVVM.G1P
                 if (_flowRateInUnitMachine > -900)
                 {
                     if (_flowRateInUnitMachine != null && !double.IsNaN((double)_flowRateInUnitMachine))
-                        WriteAndValidate($"flowset={_flowRateInUnitMachine}", "flowset?", _flowRateInUnitMachine, PrecisionModeE.Auto);
+                        WriteAndValidate($"flowset={_flowRateInUnitMachine}", "flowset?", _flowRateInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                 }
             }
             SerialPort.Unlock("SetFlowRate");
@@ -1018,7 +1018,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetDewPoint");
             if (_dewPointInUnitMachine != null && !double.IsNaN((double)_dewPointInUnitMachine))
-                WriteAndValidate($"dpset={_dewPointInUnitMachine}", "dpset?", _dewPointInUnitMachine, PrecisionModeE.Auto);
+                WriteAndValidate($"dpset={_dewPointInUnitMachine}", "dpset?", _dewPointInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetDewPoint");
         }
         
@@ -1093,7 +1093,7 @@ namespace EldeTra.MVVM.G1P
             SerialPort.Lock("SetSaturationPressure");
             SetPtSatPressInUnitMachineLocal = satPressInUnitMAchine;
             if (!double.IsNaN(satPressInUnitMAchine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMAchine}", "pspid.setpt?", satPressInUnitMAchine, PrecisionModeE.Auto);
+                WriteAndValidate($"pspid.setpt={satPressInUnitMAchine}", "pspid.setpt?", satPressInUnitMAchine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetSaturationPressure");
         }
 
@@ -1209,10 +1209,10 @@ namespace EldeTra.MVVM.G1P
         private TreeNode<NaviItemBase> CreateTree()
         {
             var activeFlag = NaviItemBase.ActivationE.Enabled;
-            var activeContextMenuFlag = NaviItemBase.ActivationE.MenuActive;
-            var invisibleFlag = NaviItemBase.ActivationE.Invisible;
-            // Hidden menu entries become context-menu-only when the full menu tree is enabled in
-            // the debug settings.
+            var activeContextMenuFlag = NaviItemBase.ActivationE.Disabled;
+            var invisibleFlag = NaviItemBase.ActivationE.Hidden;
+            // Hidden menu entries show disabled when the full menu tree is enabled in the debug
+            // settings.
             var visible = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree
                 ? activeContextMenuFlag
                 : invisibleFlag;

@@ -204,7 +204,7 @@ namespace EldeTra.MVVM.G1P
         public static MG1PReaderNew CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subType)
         {
             MG1PReaderNew mg1pReader = new MG1PReaderNew(iosp, data, debugMode, profilerMode, subType);
-            if (mg1pReader.State == StateE.Off)
+            if (mg1pReader.State == StateE.Undefined)
             {
                 mg1pReader.State = StateE.Ready;
             }
@@ -1066,8 +1066,8 @@ namespace EldeTra.MVVM.G1P
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var state = NaviItemBase.ActivationE.Active;
-            var inactiveState = NaviItemBase.ActivationE.Inactive;
+            var state = NaviItemBase.ActivationE.Enabled;
+            var inactiveState = NaviItemBase.ActivationE.Disabled;
             var hiddenState = NaviItemBase.ActivationE.Hidden;
 
             // Beta-only items are shown inactive when the full tree is enabled, and hidden

@@ -17,6 +17,7 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.UserControls.SetPoint;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.G1P
 {

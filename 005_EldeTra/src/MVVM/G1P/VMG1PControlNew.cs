@@ -15,6 +15,7 @@ using DRASATIX.WPF.Tools.Physics;
 using Gecko.Lib; // FormatDouble
 using EldeTra.lib; // HumidityCalc
 using DRASATIX.PCL.Tools.Math; // Compare
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 
 namespace EldeTra.MVVM.G1P

@@ -143,8 +143,8 @@ namespace EldeTra.MVVM.G2
 			// description the profiler template shows.
 			_isG1 = isG1;
 			MG2Reader ret = new MG2Reader(iosp, data, debugMode, isG1);
-			// Returns null unless construction leaves the reader in Init or Ready.
-			if (ret.State == StateE.Init)
+			// Returns null unless construction leaves the reader in Undefined or Ready.
+			if (ret.State == StateE.Undefined)
 				ret.State = StateE.Ready;
 			if (ret.State == StateE.Ready)
 				return ret;
@@ -165,7 +165,7 @@ namespace EldeTra.MVVM.G2
 						ConcreteComm.Communication.TerminatorReceive,
 						3,
 						1000,
-						LockableSerialPort.ExceptionHandlingE.Ignore);
+						LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
 			Console.WriteLine(answer);
 			// The device answers "RH" for the first humidity mode, while the profile text uses
 			// "RH1".

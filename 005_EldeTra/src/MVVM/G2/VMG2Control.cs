@@ -7,6 +7,7 @@ using DRASATIX.WPF.Tools.Physics;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.G2
 {

@@ -16,10 +16,10 @@ namespace EldeTra.MVVM.GE_Optisonde
         public static MGEOptisonde? CreateObject(EldeTra.DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MGEOptisonde p = new MGEOptisonde(iosp, data, debugMode);
-            if (p.State == StateE.Init)
+            if (p.State == StateE.Undefined)
                 p.State = StateE.Ready;
 
-            // Returns null when the base constructor left the reader in a state other than Init or
+            // Returns null when the base constructor left the reader in a state other than Undefined or
             // Ready, so callers must check for null.
             return p.State == StateE.Ready ? p : null;
         }

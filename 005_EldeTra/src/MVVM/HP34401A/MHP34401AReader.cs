@@ -160,7 +160,7 @@ namespace EldeTra.MVVM.HP34401A
                 Thread.Sleep(100);
                 // Read errors throw here rather than returning quietly; any exception skips all
                 // channel updates for this cycle.
-                string s = ((DRASATIX.WPF.Tools.Communication.ICommunication)SerialPort).WriteAndRead(@"READ?", "\n", "\n", 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Throw, true);
+                string s = ((DRASATIX.WPF.Tools.Communication.ICommunication)SerialPort).WriteAndRead(@"READ?", "\n", "\n", 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                 if (!string.IsNullOrEmpty(s))
                 {
                     // double.Parse uses the current culture, so the reply's decimal point is read
@@ -189,12 +189,12 @@ namespace EldeTra.MVVM.HP34401A
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var active = NaviItemBase.ActivationE.On;
-            var selected = NaviItemBase.ActivationE.On2;
-            var inactive = NaviItemBase.ActivationE.Off;
+            var active = NaviItemBase.ActivationE.Enabled;
+            var selected = NaviItemBase.ActivationE.Enabled;
+            var inactive = NaviItemBase.ActivationE.Disabled;
 
-            // With the full menu tree enabled, gated entries show as selected (On2); otherwise
-            // they show as Off.
+            // With the full menu tree enabled, gated entries are enabled; otherwise they show
+            // disabled.
             var active_Normal = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? selected : inactive;
 
             var root = new TreeNode<NaviItemBase>(new NaviItem("root", active));

@@ -22,7 +22,7 @@ namespace EldeTra.MVVM.HP3458A
         {
             MHP3458AReader obj = new MHP3458AReader(iosp, data, debugMode);
 
-            if (obj.State == StateE.Dormant)
+            if (obj.State == StateE.Undefined)
                 obj.State = StateE.Ready;
 
             return obj.State == StateE.Ready ? obj : null;
@@ -288,7 +288,7 @@ namespace EldeTra.MVVM.HP3458A
         {
             NaviItem.ActivationE enabled = NaviItem.ActivationE.Enabled;
             NaviItem.ActivationE disabled = NaviItem.ActivationE.Disabled;
-            NaviItem.ActivationE invisible = NaviItem.ActivationE.Invisible;
+            NaviItem.ActivationE invisible = NaviItem.ActivationE.Hidden;
             // With ShowFullMenuTree enabled, restricted items are shown as disabled. Otherwise
             // they are hidden completely.
             NaviItem.ActivationE restricted = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : invisible;

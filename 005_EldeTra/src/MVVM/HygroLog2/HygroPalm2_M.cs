@@ -20,7 +20,7 @@ namespace EldeTra.MVVM.HygroLog2
         public static HygroPalm2_M CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             var r = new HygroPalm2_M(iosp, data, debugMode);
-            if (r.State == StateE.Null)
+            if (r.State == StateE.Undefined)
             {
                 r.State = StateE.Ready;
             }
@@ -63,7 +63,7 @@ namespace EldeTra.MVVM.HygroLog2
                                             ConcreteComm.Communication.TerminatorSend,
                                             ConcreteComm.Communication.TerminatorReceive,
                                             3, 1000,
-                                            LockableSerialPort.ExceptionHandlingE.CatchException_WithoutLogging, true, false);
+                                            LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
             Console.WriteLine(r);
             var v = r.Split(';');
             ConcreteComm.Serial = v[16];
@@ -78,7 +78,7 @@ namespace EldeTra.MVVM.HygroLog2
                                             ConcreteComm.Communication.TerminatorSend, 
                                             ConcreteComm.Communication.TerminatorReceive, 
                                             3, 1000,
-                                            LockableSerialPort.ExceptionHandlingE.CatchException_WithoutLogging, true, false);
+                                            LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
 
             var v = r.Split(';');
             // A short or unparsable reply makes this cycle store nothing; the values already in

@@ -26,9 +26,9 @@ namespace EldeTra.MVVM.Hyt
         {
             
             MHytReader o = new MHytReader(iosp, data, debugMode);
-            // Only an Idle reader is moved to Ready. Any other state is left as it is, so the
+            // Only an Undefined reader is moved to Ready. Any other state is left as it is, so the
             // factory returns null.
-            if (o.State == StateE.Idle)
+            if (o.State == StateE.Undefined)
             {
                 o.State = StateE.Ready;
             }
@@ -156,9 +156,9 @@ namespace EldeTra.MVVM.Hyt
 
         TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE normal = NaviItemBase.ActivationE.AlwaysShown;
-            NaviItemBase.ActivationE ifBetaFeatures = NaviItemBase.ActivationE.ShownWhenBetaFeaturesIsOn;
-            NaviItemBase.ActivationE ifNotBetaFeatures = NaviItemBase.ActivationE.ShownWhenBetaFeaturesIsOff;
+            NaviItemBase.ActivationE normal = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE ifBetaFeatures = NaviItemBase.ActivationE.Disabled;
+            NaviItemBase.ActivationE ifNotBetaFeatures = NaviItemBase.ActivationE.Hidden;
             // Items marked with this value are shown only when the beta menu is on, or only when
             // it is off, depending on the ShowFullMenuTree setting.
             NaviItemBase.ActivationE toggleBetaFeatures = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? ifBetaFeatures : ifNotBetaFeatures;

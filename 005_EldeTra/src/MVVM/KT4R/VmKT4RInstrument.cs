@@ -4,6 +4,7 @@ using DRASATIX.WPF.Tools.Physics;
 using EldeTra.MVVM.Basic;
 using EldeTra.instruments;
 using static DRASATIX.WPF.Tools.Physics.Physics;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.KT4R
 {

@@ -46,7 +46,7 @@ namespace EldeTra.MVVM.KambicTempBath
     public static MKambicTempBathReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, KeyE key, bool debugMode, ProfilerModeE profilerMode)
     {
       var instance = new MKambicTempBathReader(iosp, data, key, debugMode, profilerMode);
-      if (instance.State == StateE.OffLine) instance.State = StateE.Ready;
+      if (instance.State == StateE.Undefined) instance.State = StateE.Ready;
       if (instance.State != StateE.Ready) return null;
       return instance;
     }
@@ -638,9 +638,9 @@ namespace EldeTra.MVVM.KambicTempBath
     #region tree
     private TreeNode<NaviItemBase> CreateTree()
     {
-      var show = NaviItemBase.ActivationE.Show;
-      var hide = NaviItemBase.ActivationE.Hide;
-      var hideAtRelease = NaviItemBase.ActivationE.HideAtRelease;
+      var show = NaviItemBase.ActivationE.Enabled;
+      var hide = NaviItemBase.ActivationE.Disabled;
+      var hideAtRelease = NaviItemBase.ActivationE.Hidden;
       // Items marked hideAdaptive are hidden only when the full menu tree beta setting is off.
       var hideAdaptive = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? hide : hideAtRelease;
 

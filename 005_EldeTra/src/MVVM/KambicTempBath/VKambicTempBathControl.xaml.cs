@@ -19,6 +19,7 @@ using EldeTra.Core;
 using EldeTra.instruments;
 using EldeTra.MVVM.Profiler;
 using System.Collections.ObjectModel;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.KambicTempBath
 {

@@ -67,7 +67,7 @@ namespace EldeTra.MVVM.KambicTempChamber
         {
             MKambicTempChamberReader instance = new MKambicTempChamberReader(iosp, data, key, debugMode, profilerMode);
 
-            if (instance.State == StateE.Zero)
+            if (instance.State == StateE.Undefined)
                 instance.State = StateE.Ready;
 
             if (instance.State != StateE.Ready)
@@ -383,8 +383,8 @@ namespace EldeTra.MVVM.KambicTempChamber
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.On;
-            NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Off;
+            NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
             NaviItemBase.ActivationE hingidden = NaviItemBase.ActivationE.Hidden;
 
             // With the beta flag on, items not otherwise enabled are shown but disabled; without

@@ -8,6 +8,7 @@ using EldeTra.instruments;
 using static EldeTra.MVVM.Instruments.Generator.GeneratorTools;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.KambicTempChamber
 {

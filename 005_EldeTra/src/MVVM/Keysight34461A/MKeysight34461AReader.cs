@@ -30,8 +30,8 @@ namespace EldeTra.MVVM.Keysight34461A
                 MKeysight34461AReader obj = new MKeysight34461AReader(iosp, data, debugMode);
 
                 // Im aktuellen Zustand könnte eine Übergabe an CSP erforderlich sein
-                if (obj.State == StateE.InitProcedure) obj.State = StateE.Ready;
-                // An object left in InitProcedure is promoted to Ready just above, so only other
+                if (obj.State == StateE.Undefined) obj.State = StateE.Ready;
+                // An object left in Undefined is promoted to Ready just above, so only other
                 // states yield null.
                 return (obj.State == StateE.Ready ? obj : null);
             }
@@ -161,12 +161,12 @@ namespace EldeTra.MVVM.Keysight34461A
 
         PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
-            PCLTools.Navigation.NaviItemBase.ActivationE alw = PCLTools.Navigation.NaviItemBase.ActivationE.Allways;
-            PCLTools.Navigation.NaviItemBase.ActivationE sit = PCLTools.Navigation.NaviItemBase.ActivationE.Conditionally;
-            PCLTools.Navigation.NaviItemBase.ActivationE nev = PCLTools.Navigation.NaviItemBase.ActivationE.Never;
+            PCLTools.Navigation.NaviItemBase.ActivationE alw = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE sit = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE nev = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
 
-            // Items marked all show conditionally only when the full menu tree is enabled,
-            // otherwise never.
+            // Items marked all show disabled only when the full menu tree is enabled, otherwise
+            // they are hidden.
             PCLTools.Navigation.NaviItemBase.ActivationE all = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? sit : nev;
 
 

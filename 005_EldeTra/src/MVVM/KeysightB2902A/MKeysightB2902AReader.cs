@@ -64,7 +64,7 @@ namespace EldeTra.MVVM.KeysightB2902A
             MKeysightB2902AReader retVal = new MKeysightB2902AReader(iosp, data,  debugMode);
             
             // If state is still default (not set by base class constructor), set to ready state
-            if (retVal.State == StateE.Default)
+            if (retVal.State == StateE.Undefined)
             {
                 retVal.State = StateE.Ready;
             }

@@ -10,6 +10,7 @@ using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.UserControls.SetPoint;
 using System;
 using System.Windows;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 namespace EldeTra.MVVM.KeysightB2902A
 {
     /// <summary>

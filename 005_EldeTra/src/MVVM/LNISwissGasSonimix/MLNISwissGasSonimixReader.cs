@@ -460,9 +460,9 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
         //-----------------
         private TreeNode<NaviItemBase> CreateTree()
         {
-            const NaviItemBase.ActivationE _S = NaviItemBase.ActivationE.SILENT;
-            const NaviItemBase.ActivationE _D = NaviItemBase.ActivationE.DISABLED;
-            const NaviItemBase.ActivationE _A = NaviItemBase.ActivationE.ACTIVE;
+            const NaviItemBase.ActivationE _S = NaviItemBase.ActivationE.Hidden;
+            const NaviItemBase.ActivationE _D = NaviItemBase.ActivationE.Disabled;
+            const NaviItemBase.ActivationE _A = NaviItemBase.ActivationE.Enabled;
             // Menu entries marked isActive are enabled only when the full menu tree beta feature
             // is on, and are disabled otherwise.
             NaviItemBase.ActivationE isActive = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? _A : _D;

@@ -8,6 +8,7 @@ using static EldeTra.MVVM._Lib.IntToImageConverter;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.LNISwissGasSonimix {
     public class VMLNISwissGasSonimixControl : ObservableClass {

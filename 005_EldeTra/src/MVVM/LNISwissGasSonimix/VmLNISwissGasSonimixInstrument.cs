@@ -4,6 +4,7 @@ using EldeTra.instruments;
 using EldeTra.Core;
 using DRASATIX.WPF.Tools.Command;
 using EldeTra.MVVM.Profiler;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.LNISwissGasSonimix
 {

@@ -41,7 +41,7 @@ namespace EldeTra.MVVM.QrometricFPG100
         public static MQrometricFPG100Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode)
         {
             var target = new MQrometricFPG100Reader(iosp, data, debugMode, profilerMode);
-            if (target.State == StateE.NotInitialized)
+            if (target.State == StateE.Undefined)
                 target.State = StateE.Ready;
             if (target.State != StateE.Ready)
                 return null;
@@ -60,7 +60,7 @@ namespace EldeTra.MVVM.QrometricFPG100
             // this channel is required for some profiler steps
             data.Channels.Add(new MBasicInstrumentChannel(
                                 InstrumentQrometricFPG100.ChannelKeyE.ActualStatus.ToString(),
-                                new OwnerInfo(owner: this),
+                                new OwnerInfo(reader: this),
                                 Physics.CategoryE.Unknown,
                                 Physics.UnitE.DimensionlessInPercent,
                                 Physics.UnitE.DimensionlessInPercent,
@@ -72,7 +72,7 @@ namespace EldeTra.MVVM.QrometricFPG100
             // this channel is required for some profiler steps
             data.Channels.Add(new MBasicInstrumentChannel(
                                 InstrumentQrometricFPG100.ChannelKeyE.SatTempSP.ToString(),
-                                new OwnerInfo(owner: this),
+                                new OwnerInfo(reader: this),
                                 Physics.CategoryE.Temperature,
                                 Physics.UnitE.TemperatureInCelsius,
                                 Physics.UnitE.TemperatureInCelsius,
@@ -140,8 +140,8 @@ namespace EldeTra.MVVM.QrometricFPG100
                 {
 
 
-                    answer = Comm.WriteAndRead($"STS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, a_timeoutForValidPortInMs: 0, stepSleepInMs: 10,
-                            LockableSerialPort.ExceptionHandlingE.CatchAndReturnNull, logError: true); // These "write and receive" commands need to be perfomed sequentially (or guarded by a lock)
+                    answer = Comm.WriteAndRead($"STS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10,
+                            LockableSerialPort.ExceptionHandlingE.ReturnNullString); // These "write and receive" commands need to be perfomed sequentially (or guarded by a lock)
 
 
                     if (answer != null)
@@ -195,8 +195,8 @@ namespace EldeTra.MVVM.QrometricFPG100
             lock (_lockObject)
             {
 
-                var answer = Comm.WriteAndRead($"STS=" + Convert.ToString(_saturatorTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, a_timeoutForValidPortInMs: 0, stepSleepInMs: 10,
-                        LockableSerialPort.ExceptionHandlingE.CatchAndReturnNull, logError: true);
+                var answer = Comm.WriteAndRead($"STS=" + Convert.ToString(_saturatorTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10,
+                        LockableSerialPort.ExceptionHandlingE.ReturnNullString);
 
 
                 if (answer == null)
@@ -224,8 +224,8 @@ namespace EldeTra.MVVM.QrometricFPG100
             lock (_lockObject)
             {
 
-                var answer = Comm.WriteAndRead($"STC=1", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, a_timeoutForValidPortInMs: 0, stepSleepInMs: 10,
-                        LockableSerialPort.ExceptionHandlingE.CatchAndReturnNull, logError: true);
+                var answer = Comm.WriteAndRead($"STC=1", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10,
+                        LockableSerialPort.ExceptionHandlingE.ReturnNullString);
 
           
                 if (answer == null)
@@ -240,8 +240,8 @@ namespace EldeTra.MVVM.QrometricFPG100
         {
             lock (_lockObject)
             {
-                var answer = Comm.WriteAndRead($"STC=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, a_timeoutForValidPortInMs: 0, stepSleepInMs: 10,
-                      LockableSerialPort.ExceptionHandlingE.CatchAndReturnNull, logError: true);
+                var answer = Comm.WriteAndRead($"STC=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10,
+                      LockableSerialPort.ExceptionHandlingE.ReturnNullString);
 
 
                 if (answer == null)
@@ -279,7 +279,7 @@ namespace EldeTra.MVVM.QrometricFPG100
         private TreeNode<NaviItemBase> CreateTree()
         {
             const NaviItemBase.ActivationE IlsActive = NaviItemBase.ActivationE.Enabled;
-            const NaviItemBase.ActivationE DependsOnActivationExpert = NaviItemBase.ActivationE.VisibleButDisabled;
+            const NaviItemBase.ActivationE DependsOnActivationExpert = NaviItemBase.ActivationE.Disabled;
             const NaviItemBase.ActivationE IsHidden = NaviItemBase.ActivationE.Hidden;
             var expertModeActivation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ?
                 DependsOnActivationExpert : IsHidden;

@@ -10,6 +10,7 @@ using DRASATIX.WPF.Tools.Physics;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.QrometricFPG100
 {

@@ -46,9 +46,9 @@ namespace EldeTra.MVVM.RotronicHygroGen
         public static MRotronicHygroGenReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode)
         {
             MRotronicHygroGenReader reader = new MRotronicHygroGenReader(iosp, data, debugMode,profilerMode);
-            // The constructor may already have set Invalid; only a reader still in Loaded is
+            // The constructor may already have set Invalid; only a reader still in Undefined is
             // promoted, so callers get either a ready reader or null.
-            if (reader.State == StateE.Loaded)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }
@@ -408,7 +408,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
             {
                 // This path writes through the serial port rather than the socket used by the
                 // other setters, and errors are thrown to the caller.
-                SerialPort.WriteAndRead(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Throw);
+                SerialPort.WriteAndRead(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException);
             }
         }
 
@@ -490,8 +490,8 @@ namespace EldeTra.MVVM.RotronicHygroGen
         private TreeNode<NaviItemBase> CreateTree()
         {
             NaviItemBase.ActivationE show = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE joker = NaviItemBase.ActivationE.EnabledForAdvanced;
-            NaviItemBase.ActivationE hide = NaviItemBase.ActivationE.DisabledAndHidden;
+            NaviItemBase.ActivationE joker = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE hide = NaviItemBase.ActivationE.Hidden;
             // Items using activatedHide are shown to advanced users only when the full menu tree
             // is enabled, otherwise they are hidden.
             NaviItemBase.ActivationE activatedHide = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? joker : hide;

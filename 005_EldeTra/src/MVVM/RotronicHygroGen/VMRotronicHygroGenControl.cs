@@ -11,6 +11,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 
 namespace EldeTra.MVVM.RotronicHygroGen

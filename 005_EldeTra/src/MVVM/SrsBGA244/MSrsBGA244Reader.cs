@@ -21,13 +21,13 @@ namespace EldeTra.MVVM.SrsBGA244
     {
 
         /// <summary>
-        /// Returns null unless construction ends in Ready; a device still in Sanity is promoted to
+        /// Returns null unless construction ends in Ready; a device still in Undefined is promoted to
         /// Ready first, so callers must check for null.
         /// </summary>
         public static MSrsBGA244Reader CreateObject(DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MSrsBGA244Reader device = new MSrsBGA244Reader(iosp, data, debugMode);
-            if (device.State == StateE.Sanity)
+            if (device.State == StateE.Undefined)
                 device.State = StateE.Ready;
 
             if (device.State != StateE.Ready)
@@ -92,7 +92,7 @@ namespace EldeTra.MVVM.SrsBGA244
                 if (valueMSMD == 1)
                 {
                     string valueStr = SerialPort.WriteAndRead("RATO? 1", ConcreteComm.Communication.TerminatorSend,
-                            ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ExceptionMessageBox, true, false);
+                            ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                     // An unparsable reply leaves the marker in place rather than zero.
                     if (double.TryParse(valueStr, out double temp))
                     {
@@ -103,7 +103,7 @@ namespace EldeTra.MVVM.SrsBGA244
                 {
                     
                     string valueStr = SerialPort.WriteAndRead("PUDL?", ConcreteComm.Communication.TerminatorSend,
-                           ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ExceptionMessageBox, true, false);
+                           ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
 
                     if (double.TryParse(valueStr, out double temp))
                     {
@@ -149,7 +149,7 @@ namespace EldeTra.MVVM.SrsBGA244
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
             PCLTools.Navigation.NaviItemBase.ActivationE menuTreeEnabled = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
-            PCLTools.Navigation.NaviItemBase.ActivationE menuTreeConfigurable = PCLTools.Navigation.NaviItemBase.ActivationE.Configurable;
+            PCLTools.Navigation.NaviItemBase.ActivationE menuTreeConfigurable = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
             PCLTools.Navigation.NaviItemBase.ActivationE menuTreeDisabled = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
             
             
@@ -190,33 +190,33 @@ namespace EldeTra.MVVM.SrsBGA244
             var units = settings.AddChild(new NaviItem("Units"));
 
             var pressure = units.AddChild(new NaviItem("Pressure"));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInPascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInHectoPascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInMilliBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInBar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.PressureInPsia));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.PressureInPsia));
 
             var flow = units.AddChild(new NaviItem("Flow"));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.FlowInLitersPerMinute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.FlowInLitersPerHour));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.FlowInLitersPerHour));
 
             var temp = units.AddChild(new NaviItem("Temperature"));
-            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInCelsius));
-            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInKelvin));
-            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.TemperatureInFahrenheit));
+            temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.TemperatureInCelsius));
+            temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.TemperatureInKelvin));
+            temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.TemperatureInFahrenheit));
 
             var humidity = units.AddChild(new NaviItem("Absolute humidity"));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, data: Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> langTree = settings.AddChild(new NaviItem(
                 "Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? menuTreeEnabled : conditionalActivation));
-            langTree.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, "Development"));
-            langTree.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, "English"));
-            langTree.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, "German"));
-            langTree.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, "French"));
+            langTree.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, data: "Development"));
+            langTree.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, data: "English"));
+            langTree.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, data: "German"));
+            langTree.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, data: "French"));
 
             var tools = root.AddChild(new NaviItem("Tools"));
             tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm));

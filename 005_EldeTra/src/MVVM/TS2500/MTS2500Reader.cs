@@ -135,7 +135,7 @@ namespace EldeTra.MVVM.TS2500
             bool debugMode, ProfilerModeE profilerMode)
         {
             MTS2500Reader obj = new MTS2500Reader(iosp, data, debugMode, profilerMode);
-            if (obj.State == StateE.Virgin)
+            if (obj.State == StateE.Undefined)
             {
                 obj.State = StateE.Ready;
             }
@@ -232,7 +232,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("PS=" + Convert.ToString(Math.Round(_satPressInUnitMachine.Value, 5), CultureInfo.CreateSpecificCulture("en-US")),
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -258,7 +258,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("R1=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set RHPcTs (\"R1\") communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -282,7 +282,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("R2=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set RHPcTc (\"R2\")  communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -306,7 +306,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("TS=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator temperature (\"TS\") communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -330,7 +330,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("FS=" + Convert.ToString(_flewRateInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")),
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set flow rate (\"FS\") communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -464,7 +464,7 @@ namespace EldeTra.MVVM.TS2500
                 if (SerialPort.WriteAndRead("PS=" + valueText,
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -689,7 +689,7 @@ namespace EldeTra.MVVM.TS2500
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive);
                     if (actuals == null)
                     {
-                        string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                        string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                         Logger.Error("Read actual values (\"?\") communication problem (TS2500 error code: " + result + ")");
                     }
                 }
@@ -705,7 +705,7 @@ namespace EldeTra.MVVM.TS2500
                             ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive);
                         if (setPts == null)
                         {
-                            string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                            string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                             Logger.Error("Read set points (\"?SP\") communication problem (TS2500 error code: " + result + ")");
                         }
                     }
@@ -756,7 +756,7 @@ namespace EldeTra.MVVM.TS2500
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive);
                     if (valvePositions == null)
                     {
-                        string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                        string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                         Logger.Error("Read vpositions (\"?VP\") communication problem (TS2500 error code: " + result + ")");
                     }
                 }
@@ -939,7 +939,7 @@ namespace EldeTra.MVVM.TS2500
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
                     // error occured, call read error code, may be exception occured
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Start instrument (\"RUN\")  communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -956,7 +956,7 @@ namespace EldeTra.MVVM.TS2500
                         ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive) == null)
                 {
                     // error occured, call read error code, may be exception occured
-                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.None);
+                    string result = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Stop instrument (\"STOP\")  communication problem (TS2500 error code: " + result + ")");
                 }
             }
@@ -1039,12 +1039,12 @@ namespace EldeTra.MVVM.TS2500
         private TreeNode<NaviItemBase> CreateTree()
         {
             // standard activation of the menu items
-            NaviItemBase.ActivationE activation = NaviItemBase.ActivationE.Always;
+            NaviItemBase.ActivationE activation = NaviItemBase.ActivationE.Enabled;
 
-            // hidden menu items are high and low in case the full menu tree is enabled, else high only
+            // hidden menu items show disabled in case the full menu tree is enabled, else they are hidden
             NaviItemBase.ActivationE hide = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree
-                ? NaviItemBase.ActivationE.HighAndLow
-                : NaviItemBase.ActivationE.High;
+                ? NaviItemBase.ActivationE.Disabled
+                : NaviItemBase.ActivationE.Hidden;
 
             // The root node itself is not a menu entry; its children form the top level of the
             // device menu.

@@ -15,6 +15,7 @@ using DRASATIX.WPF.Tools.Physics;
 using EldeTra.instruments;
 
 using EldeTra.MVVM._Lib;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.TS2500
 {

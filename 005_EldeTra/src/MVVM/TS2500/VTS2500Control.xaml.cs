@@ -71,7 +71,7 @@ namespace EldeTra.MVVM.TS2500
 
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                columns.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), readonlyMode: true));
+                columns.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
 
             // From here on, the columns shown while the profile is running.
@@ -104,7 +104,7 @@ namespace EldeTra.MVVM.TS2500
 
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                columns.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), readonlyMode: true));
+                columns.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
 
         }

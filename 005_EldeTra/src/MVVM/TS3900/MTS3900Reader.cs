@@ -51,7 +51,7 @@ namespace EldeTra.MVVM.TS3900
         {
             var res = new MTS3900Reader(iosp, data, debugMode, profilerMode);
 
-            if (res.State == StateE.OffLine) res.State = StateE.Ready;
+            if (res.State == StateE.Undefined) res.State = StateE.Ready;
             
             return res.State == StateE.Ready ? res : null;
         }
@@ -180,7 +180,7 @@ namespace EldeTra.MVVM.TS3900
                         ConcreteComm.Communication.TerminatorReceive,
                         0,
                         10, // das hier ist die Spanne, bis 1.Zeichen vom SR zurückkommt
-                        LockableSerialPort.ExceptionHandlingE.ThrowTimeoutException
+                        LockableSerialPort.ExceptionHandlingE.ThrowException
                     );
 
                     if (commandMessage == null)
@@ -211,7 +211,7 @@ namespace EldeTra.MVVM.TS3900
                             ConcreteComm.Communication.TerminatorReceive,
                             0,
                             10,
-                            LockableSerialPort.ExceptionHandlingE.ThrowTimeoutException);
+                            LockableSerialPort.ExceptionHandlingE.ThrowException);
                         if (setPoints == null)
                         {
                             var failureCode = SerialPort.WriteAndRead(
@@ -350,7 +350,7 @@ namespace EldeTra.MVVM.TS3900
             const string _message = "GEN";
             lock (_lockObject)
             {
-                string response = SerialPort.WriteAndRead(_message, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ThrowTimeoutException);
+                string response = SerialPort.WriteAndRead(_message, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ThrowException);
                 if (response == null)
                 {
                     var failureCode = SerialPort.WriteAndRead(
@@ -370,7 +370,7 @@ namespace EldeTra.MVVM.TS3900
             {
                 string response = SerialPort.WriteAndRead(message, ConcreteComm.Communication.TerminatorSend,
                     ConcreteComm.Communication.TerminatorReceive, 0, 10,
-                    LockableSerialPort.ExceptionHandlingE.ThrowTimeoutException);
+                    LockableSerialPort.ExceptionHandlingE.ThrowException);
                 if (response == null)
                 {
                     var failureCode = SerialPort.WriteAndRead(
@@ -464,7 +464,7 @@ namespace EldeTra.MVVM.TS3900
                 // separator is always a dot, whatever the PC's culture. Example: 12.3456789 is
                 // sent as "DP=12.34568".
                 string response = SerialPort.WriteAndRead(command + "=" + Convert.ToString(Math.Round((double)_valueInUnitMachine, 5), CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend,
-                    ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ThrowTimeoutException);
+                    ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ThrowException);
                 // A null reply means the command failed. The instrument is then asked for its
                 // error code with "?ER", and that code is logged. This second query runs under the
                 // same lock, so no other command can get in between.
@@ -527,9 +527,9 @@ namespace EldeTra.MVVM.TS3900
         {
             // c0 shows the item normally. Items marked c are only visible when the full menu tree
             // is enabled in the debug settings, and disabled otherwise.
-            PCLTools.Navigation.NaviItemBase.ActivationE c0 = ActivationE.enabled;
-            PCLTools.Navigation.NaviItemBase.ActivationE c1 = ActivationE.enabledAndVisible;
-            PCLTools.Navigation.NaviItemBase.ActivationE c2 = ActivationE.disabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE c0 = ActivationE.Enabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE c1 = ActivationE.Enabled;
+            PCLTools.Navigation.NaviItemBase.ActivationE c2 = ActivationE.Disabled;
             PCLTools.Navigation.NaviItemBase.ActivationE c =
                 Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ?
                 c1 : c2;

@@ -292,7 +292,7 @@ namespace EldeTra.MVVM.TempControl
         internal void WriteToCOM(string p)
         {
             // Errors are swallowed, so ResponseText may be empty or null after a failed exchange.
-            ResponseText = _reader.SerialPort.WriteAndRead(p, _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 0, LockableSerialPort.ExceptionHandlingE.Swallow, true, false);
+            ResponseText = _reader.SerialPort.WriteAndRead(p, _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace EldeTra.MVVM.TempControl
             {
                 // A non-numeric reply throws; the catch leaves the mode unchanged, then
                 // checkControlModes queries it again.
-                onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("tempcontrol?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw));
+                onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("tempcontrol?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException));
                 if (onoff == 1)
                 {
                     _reader.WriteToSerialPort("tempcontrol=0");
@@ -333,7 +333,7 @@ namespace EldeTra.MVVM.TempControl
             int onoff;
             try
             {
-                onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("control?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw));
+                onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("control?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException));
                 if (onoff == 1)
                 {
                     _reader.WriteToSerialPort("control=0");
@@ -357,7 +357,7 @@ namespace EldeTra.MVVM.TempControl
         internal void checkControlModes()
         {
             int onoff;
-            onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("tempcontrol?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw));
+            onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("tempcontrol?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException));
             if (onoff == 1)
             {
                 IsMirrorControlMode = true;
@@ -366,7 +366,7 @@ namespace EldeTra.MVVM.TempControl
             {
                 IsMirrorControlMode = false;
             }
-            onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("control?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw));
+            onoff = Convert.ToInt32(_reader.SerialPort.WriteAndRead("control?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException));
             if (onoff == 1)
             {
                 IsDewFrostControlMode = true;

@@ -20,7 +20,7 @@ namespace EldeTra.MVVM.Vaisala
         public static Vaisala_HMT330 CreateObject(EldeTra.DataView.ConcreteCommunication iosp, EldeTra.MVVM.Basic.MBasicInstrumentData data, bool debugMode)
         {
             Vaisala_HMT330 reader = new Vaisala_HMT330(iosp, data, debugMode);
-            if (reader.State == StateE.Created)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = MBasicInstrumentReader.StateE.Ready;
             }

@@ -30,7 +30,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
         public static MVaisalaHMP9Reader CreateObject(ConcreteCommunication iosp, EldeTra.MVVM.Basic.MBasicInstrumentData data, bool debugMode)
         {
             MVaisalaHMP9Reader reader = new MVaisalaHMP9Reader(iosp, data, debugMode);
-            if (reader.State == StateE.Created)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = MBasicInstrumentReader.StateE.Ready;
             }
@@ -363,9 +363,9 @@ namespace EldeTra.MVVM.VaisalaHMP9
         /// </summary>
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE hideSubMenu = NaviItemBase.ActivationE.ForceHideSubmenu;
-            NaviItemBase.ActivationE highlight = NaviItemBase.ActivationE.Highlight;
-            NaviItemBase.ActivationE forceDisable = NaviItemBase.ActivationE.ForceDisable;
+            NaviItemBase.ActivationE hideSubMenu = NaviItemBase.ActivationE.Hidden;
+            NaviItemBase.ActivationE highlight = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE forceDisable = NaviItemBase.ActivationE.Disabled;
 
             NaviItemBase.ActivationE switch_featureSet = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? highlight : forceDisable;
 

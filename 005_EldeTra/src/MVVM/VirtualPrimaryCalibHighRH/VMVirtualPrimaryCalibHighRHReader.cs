@@ -13,6 +13,7 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using static EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH.MVirtualPrimaryCalibHighRHReader;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 
 namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH

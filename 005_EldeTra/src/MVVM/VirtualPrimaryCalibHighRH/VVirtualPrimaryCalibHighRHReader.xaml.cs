@@ -70,7 +70,7 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
 
             if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                collection.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), readOnly: true));
+                collection.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
 
             // Running mode adds Start and status columns in front of the same duration, mode,
@@ -99,7 +99,7 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
             {
                 // This example column is given position 10, the same as Flow, whereas edit mode
                 // uses 11.
-                collection.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), readOnly: true));
+                collection.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
         }
         /// <summary>

@@ -14,6 +14,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Virtual.VirtualSTSSystem;
 using System.Windows.Forms;
 using DRASATIX.PCL.Tools.Math;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.VirtualSTSSystem
 {

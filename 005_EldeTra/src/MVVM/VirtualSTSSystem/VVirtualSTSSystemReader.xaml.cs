@@ -71,9 +71,8 @@ namespace EldeTra.MVVM.VirtualSTSSystem
 
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                // IgnorePropertyUpdate is set on this read-only example column. It appears only
-                // when example code is enabled.
-                collection.Add(ColumnCreator.CreateTextColumns(12, "AddReadOnlyText2", new ReadOnlyTextConverter(), IgnorePropertyUpdate: true));
+                // This read-only example column appears only when example code is enabled.
+                collection.Add(ColumnCreator.CreateTextColumns(12, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
 
             #region Running Mode Columns
@@ -109,7 +108,7 @@ namespace EldeTra.MVVM.VirtualSTSSystem
 
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                collection.Add(ColumnCreator.CreateTextColumns(12, "AddReadOnlyText2", new ReadOnlyTextConverter(), IgnorePropertyUpdate: true));
+                collection.Add(ColumnCreator.CreateTextColumns(12, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
             #endregion
         }

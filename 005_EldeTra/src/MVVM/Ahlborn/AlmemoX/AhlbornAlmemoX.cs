@@ -50,14 +50,13 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
         private MBasicInstrumentChannel CreateChannel(Channel channel)
         {
             MBasicInstrumentChannel result = new(key: channel.Key,
-                                                 ownerInfo: new OwnerInfo(this),
+                                                 owner: new OwnerInfo(this),
                                                  category: channel.Category,
                                                  unitMachine: channel.UnitMachine,
                                                  unitUser: channel.UnitUser,
-                                                 isUnitMachineSettable: false,
-                                                 regexPattern: channel.RegexPattern,
-                                                 scale: 1.0,
-                                                 type: MBasicInstrumentChannel.TypeE.MeasuredValue);
+                                                 valueRegex: channel.RegexPattern,
+                                                 factor: 1.0,
+                                                 channelType: MBasicInstrumentChannel.TypeE.MeasuredValue);
 
             return result;
         }
@@ -158,12 +157,12 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             {
                 try
                 {
-                    var result = ((ICommunication)SerialPort).WriteAndRead("N0", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                    var result = ((ICommunication)SerialPort).WriteAndRead("N0", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Info("7: " + serial);
 
                     Thread.Sleep(500);
 
-                    resultS1 = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                    resultS1 = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Info("8: " + resultS1);
                     measureResult = measureResult + "***S1DATA***" + System.Environment.NewLine + resultS1 + System.Environment.NewLine;
                 }
@@ -297,7 +296,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
             try
             {
-                var result = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 1, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                var result = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                 measureResult = measureResult + "***S1DATA**** " + result + "; " + System.Environment.NewLine;
 
                 foreach (var channel in _data.Channels)
@@ -349,11 +348,11 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var notActivatedPublic = NaviItemBase.ActivationE.Echo;
-            var notActivatedDEV = NaviItemBase.ActivationE.EchoDeleteDisabled;
-            var activated = NaviItemBase.ActivationE.Activated;
-            // With ShowFullMenuTree set, developer entries appear with EchoDeleteDisabled;
-            // otherwise they use Activated.
+            var notActivatedPublic = NaviItemBase.ActivationE.Enabled;
+            var notActivatedDEV = NaviItemBase.ActivationE.Disabled;
+            var activated = NaviItemBase.ActivationE.Hidden;
+            // With ShowFullMenuTree set, developer entries appear disabled; otherwise they are
+            // hidden.
             var showDEV = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? notActivatedDEV : activated;
 
             var tree = new TreeNode<NaviItemBase>(new NaviItem("root", notActivatedPublic));

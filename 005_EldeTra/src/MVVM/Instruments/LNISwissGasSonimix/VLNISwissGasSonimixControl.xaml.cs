@@ -48,32 +48,32 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             // Index gaps keep duration, mix value and example columns at the same positions in
             // both modes regardless of which optional columns are shown.
             columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 2,
-                propertyName: PropertyKeysE.DurationInHours.ToString()));
+                recordIndex: 2,
+                columnKey: PropertyKeysE.DurationInHours.ToString()));
             // Feature flags are read on each call, so a changed setting takes effect for the next
             // opened profiler.
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 3,
-                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+                    recordIndex: 3,
+                    columnKey: PropertyKeysE.DurationInMin.ToString()));
             }
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 4,
-                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+                    recordIndex: 4,
+                    columnKey: PropertyKeysE.DurationInSec.ToString()));
             }
             // This device is driven by a single mix value per step, placed at index 7 where other
             // instruments put flow.
             columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 7,
-                propertyName: PropertyKeysE.MixValue.ToString()));
+                recordIndex: 7,
+                columnKey: PropertyKeysE.MixValue.ToString()));
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInEditMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 9,
-                    propertyName: "AddReadOnlyText2",
+                    recordIndex: 9,
+                    columnKey: "AddReadOnlyText2",
                     converter: new ReadOnlyTextConverter(),
                     isReadOnly: true));
             }
@@ -81,44 +81,44 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             // Running mode also shows start time and status text, which edit mode leaves out.
             ObservableCollection<DataGridColumn> columnsInRunningMode = dictionary[DataGridColumnsE.ColumnsInRunningMode];
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 1,
-                propertyName: PropertyKeysE.Start.ToString()));
+                recordIndex: 1,
+                columnKey: PropertyKeysE.Start.ToString()));
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 2,
-                propertyName: PropertyKeysE.DurationInHours.ToString()));
+                recordIndex: 2,
+                columnKey: PropertyKeysE.DurationInHours.ToString()));
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 3,
-                    propertyName: PropertyKeysE.DurationInMin.ToString()));
+                    recordIndex: 3,
+                    columnKey: PropertyKeysE.DurationInMin.ToString()));
             }
             if (Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 4,
-                    propertyName: PropertyKeysE.DurationInSec.ToString()));
+                    recordIndex: 4,
+                    columnKey: PropertyKeysE.DurationInSec.ToString()));
             }
             // Status combobox is example code only; the StatusString text column at index 6 is
             // always added.
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateComboboxColumns(
-                    columnIndex: 5,
-                    propertyName: PropertyKeysE.Status.ToString(),
+                    recordIndex: 5,
+                    columnKey: PropertyKeysE.Status.ToString(),
                     dataSourceType: typeof(StatusE)
                 ));
             }
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 6,
-                propertyName: "StatusString"));
+                recordIndex: 6,
+                columnKey: "StatusString"));
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                columnIndex: 7,
-                propertyName: PropertyKeysE.MixValue.ToString()));
+                recordIndex: 7,
+                columnKey: PropertyKeysE.MixValue.ToString()));
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
                 columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(
-                    columnIndex: 9,
-                    propertyName: "AddReadOnlyText2",
+                    recordIndex: 9,
+                    columnKey: "AddReadOnlyText2",
                     converter: new ReadOnlyTextConverter(),
                     isReadOnly: true));
             }

@@ -110,7 +110,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
     public static MVaisalaDMT1xxReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data,  bool debugMode)
     {
       MVaisalaDMT1xxReader d = new MVaisalaDMT1xxReader(iosp, data, debugMode);
-      if (d.State == StateE.Initial) d.State = StateE.Ready;
+      if (d.State == StateE.Undefined) d.State = StateE.Ready;
       return d.State == StateE.Ready ? d : null;
     }
     /// <summary>
@@ -152,7 +152,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
 
           //send "SNUM"
           string snum = ((ICommunication)SerialPort).WriteAndRead("SNUM", ConcreteComm.Communication.TerminatorSend,
-            ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw, true, false);
+            ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
           // An SNUM reply is expected as "<label>:<serial>". Without a ':' the index throws, the
           // empty catch swallows it, and the serial stays unset while setup goes on.
           string[] snum_splitted = snum.Split(':');
@@ -161,7 +161,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
           //send "VERS"
           Thread.Sleep(50);
           ((ICommunication)SerialPort).WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend,
-            ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw, true, false).Trim();
+            ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false).Trim();
           Thread.Sleep(50);
         }
         catch
@@ -171,7 +171,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
         // This sets the output format that DoAdditionalWork parses, a dew point, a '|' separator
         // and a status. Any failure here is swallowed, so the reader is still created.
         System.Console.WriteLine(((ICommunication)SerialPort).WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend,
-          ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.Throw, true, false));
+          ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false));
       }
       catch
       {
@@ -281,8 +281,8 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
     private TreeNode<NaviItemBase> CreateTree()
     {
       NaviItemBase.ActivationE tc = NaviItemBase.ActivationE.Enabled;
-      NaviItemBase.ActivationE tc2 = NaviItemBase.ActivationE.VisibleDisabled;
-      NaviItemBase.ActivationE tc3 = NaviItemBase.ActivationE.Collapsed;
+      NaviItemBase.ActivationE tc2 = NaviItemBase.ActivationE.Disabled;
+      NaviItemBase.ActivationE tc3 = NaviItemBase.ActivationE.Hidden;
       // Items that are not enabled by a feature flag are shown greyed out when the full menu tree
       // is turned on, and are hidden otherwise.
       NaviItemBase.ActivationE notdebug = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? tc2 : tc3;

@@ -190,8 +190,8 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
         #region Menu
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var activationNormal = NaviItemBase.ActivationE.Active;
-            var activationUnavailable = NaviItemBase.ActivationE.Unavailable;
+            var activationNormal = NaviItemBase.ActivationE.Enabled;
+            var activationUnavailable = NaviItemBase.ActivationE.Disabled;
             var activationHidden = NaviItemBase.ActivationE.Hidden;
 
             // Features that are not enabled are shown greyed out when the full-tree debug flag is

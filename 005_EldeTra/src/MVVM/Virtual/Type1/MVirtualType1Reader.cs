@@ -20,15 +20,14 @@ namespace EldeTra.MVVM.Virtual.Type1
 
 
         /// <summary>
-        /// Returns null unless the instance ends up Ready; a reader still in
-        /// AnalyzingWorkbenchVersion is moved straight to Ready, since no version check is run
-        /// here.
+        /// Returns null unless the instance ends up Ready; a reader still in Undefined is moved
+        /// straight to Ready.
         /// </summary>
         public static MVirtualType1Reader CreateObject(EldeTra.DataView.ConcreteCommunication iosp, EldeTra.MVVM.Basic.MBasicInstrumentData data, bool debugMode)
         {
             MVirtualType1Reader instance = new MVirtualType1Reader(iosp, data, debugMode);
 
-            if (instance.State == MBasicInstrumentReader.StateE.AnalyzingWorkbenchVersion)
+            if (instance.State == MBasicInstrumentReader.StateE.Undefined)
             {
                 instance.State = MBasicInstrumentReader.StateE.Ready;
             }

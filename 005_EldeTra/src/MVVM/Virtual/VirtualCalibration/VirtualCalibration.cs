@@ -83,7 +83,7 @@ namespace EldeTra.MVVM.Virtual.VirtualCalibration
         public static MVirtualCalibrationReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             MVirtualCalibrationReader reader = new MVirtualCalibrationReader(iosp, data, debugMode);
-            if (reader.State == StateE.Invalide)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }

@@ -18,7 +18,7 @@ namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
         {
             var reader = new MVirtualDeltaPFlowReader(iosp, data, debugMode); ;
 
-            if (reader.State == StateE.Zero)
+            if (reader.State == StateE.Undefined)
             { //still zero state? Ready
                 reader.State = StateE.Ready;
             }

@@ -19,7 +19,7 @@ namespace EldeTra.MVVM.Virtual.VirtualDeltaPFlow
         {
             var reader = new MVirtualFlowReferenceReader(iosp, data, debugMode); ;
 
-            if (reader.State == StateE.Zero)
+            if (reader.State == StateE.Undefined)
             { //still zero state? Ready
                 reader.State = StateE.Ready;
             }

@@ -27,9 +27,9 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
                                                                     bool debugMode = false)
         {
             var reader = new MVirtualLRSReader(iosp, data, debugMode);
-            // A virtual device has nothing to configure, so ConfigurationRequired is promoted to
+            // A virtual device has nothing to configure, so Undefined is promoted to
             // Ready. Any other state makes CreateObject return null.
-            if (reader.State == StateE.ConfigurationRequired)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             return reader.State != StateE.Ready ? null : reader;

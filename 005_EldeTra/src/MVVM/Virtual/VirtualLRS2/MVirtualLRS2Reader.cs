@@ -40,10 +40,10 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS2
         public new static MVirtualLRS2Reader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data,
                                                                  bool debugMode = false)
         {
-            // A virtual device has nothing to configure, so ConfigurationRequired is promoted to
+            // A virtual device has nothing to configure, so Undefined is promoted to
             // Ready. Any other state makes CreateObject return null.
             var reader = new MVirtualLRS2Reader(iosp, data, debugMode);
-            if (reader.State == StateE.ConfigurationRequired)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             return reader.State != StateE.Ready ? null : reader;

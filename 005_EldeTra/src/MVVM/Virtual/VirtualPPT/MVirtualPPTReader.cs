@@ -14,9 +14,9 @@ namespace EldeTra.MVVM.Virtual.VirtualPPT
         {
             var reader = new MVirtualPPTReader(iosp, data, debugMode); ;
 
-            // Zero after construction means nothing set another state, so the reader is promoted
+            // Undefined after construction means nothing set another state, so the reader is promoted
             // to Ready.
-            if (reader.State == StateE.Zero)
+            if (reader.State == StateE.Undefined)
             { //still zero state? Ready
                 reader.State = StateE.Ready;
             }

@@ -145,7 +145,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         {
             MVirtualPrimaryCalibHighRHReader reader = new MVirtualPrimaryCalibHighRHReader(iosp, data, debugMode);
 
-            if (reader.State == StateE.NotInitialized)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }
@@ -389,11 +389,11 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         {
             lock (_lockObject)
             {
-                string telegramResult = SerialPort.WriteAndRead("RUN", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("RUN", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
 
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Start instrument (\"RUN\")  communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -406,11 +406,11 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         {
             lock (_lockObject)
             {
-                string telegramResult = SerialPort.WriteAndRead("STOP", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("STOP", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
 
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Stop instrument (\"STOP\")  communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -506,10 +506,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
                 // The value is rounded to 5 decimals and formatted with en-US, so the decimal
                 // separator is always a dot, for example "PS=1234.56789".
-                string telegramResult = SerialPort.WriteAndRead("PS=" + Convert.ToString(Math.Round((double)_satPressInUnitMachine, 5), CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("PS=" + Convert.ToString(Math.Round((double)_satPressInUnitMachine, 5), CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -532,10 +532,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 _controlMode = VirtualPrimaryCalibHighRHModes.ControlModeRHPcTs;
 
-                string telegramResult = SerialPort.WriteAndRead("R1=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("R1=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set RHPcTs (\"R1\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -557,10 +557,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 _controlMode = VirtualPrimaryCalibHighRHModes.ControlModeRHPcTc;
 
-                string telegramResult = SerialPort.WriteAndRead("R2=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("R2=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set RHPcTc (\"R2\")  communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -580,10 +580,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
             lock (_lockObject)
             {
-                string telegramResult = SerialPort.WriteAndRead("TS=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("TS=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator temperature (\"TS\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -603,10 +603,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
             lock (_lockObject)
             {
-                string telegramResult = SerialPort.WriteAndRead("FS=" + Convert.ToString(_flewRateInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("FS=" + Convert.ToString(_flewRateInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set flow rate (\"FS\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -745,10 +745,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 SetPtSatPressInUnitMachineLocal = newSatPressureInUnitMachine;
 
-                string telegramResult = SerialPort.WriteAndRead("PS=" + Convert.ToString(newSatPressureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportNone);
+                string telegramResult = SerialPort.WriteAndRead("PS=" + Convert.ToString(newSatPressureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if (telegramResult == default)
                 {
-                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReportResult);
+                    string errorCode = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + errorCode + ")");
                 }
             }
@@ -791,9 +791,9 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         /// </summary>
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE st = NaviItemBase.ActivationE.Supervisor;
-            NaviItemBase.ActivationE sh = NaviItemBase.ActivationE.Service;
-            NaviItemBase.ActivationE su = NaviItemBase.ActivationE.Standard;
+            NaviItemBase.ActivationE st = NaviItemBase.ActivationE.Disabled;
+            NaviItemBase.ActivationE sh = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE su = NaviItemBase.ActivationE.Hidden;
 
             NaviItemBase.ActivationE allMenus = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? st : su;
 

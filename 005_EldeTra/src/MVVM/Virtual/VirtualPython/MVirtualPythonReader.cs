@@ -34,7 +34,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
             MVirtualPythonReader reader = new MVirtualPythonReader(iosp, data, debugMode);
 
             // Check if the object was really created
-            if (reader.State == StateE.NotInitialized)
+            if (reader.State == StateE.Undefined)
                 reader.State = MBasicInstrumentReader.StateE.Ready; // This is for calling the communication reader (service) with an empty configuration
             if (reader.State != MBasicInstrumentReader.StateE.Ready)
                 return null;

@@ -15,9 +15,9 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 		public static MVirtualSTSReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
 		{
 			var reader = new MVirtualSTSReader(iosp, data, debugMode);
-			// A new reader in state Null counts as ready; any other state makes the factory return
+			// A new reader in state Undefined counts as ready; any other state makes the factory return
 			// null.
-			if (reader.State == StateE.Null)
+			if (reader.State == StateE.Undefined)
 			{
 				reader.State = StateE.Ready;
 			}

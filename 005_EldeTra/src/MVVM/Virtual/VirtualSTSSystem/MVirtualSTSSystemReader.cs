@@ -124,7 +124,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 		public static MVirtualSTSSystemReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
 		{
 			var reader = new MVirtualSTSSystemReader(iosp, data, debugMode);
-			if (reader.State == StateE.Unknown)
+			if (reader.State == StateE.Undefined)
 				reader.State = StateE.Ready;
 
 			if (reader.State != StateE.Ready)
@@ -1285,9 +1285,9 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
         #region Navigation
         private TreeNode<NaviItemBase> CreateTree()
         {
-			var itemAtl = NaviItemBase.ActivationE.Normal;
-			var itemBtl = NaviItemBase.ActivationE.InvisibleNormal;
-            var itemDtl = NaviItemBase.ActivationE.HiddenNormal;
+			var itemAtl = NaviItemBase.ActivationE.Enabled;
+			var itemBtl = NaviItemBase.ActivationE.Disabled;
+            var itemDtl = NaviItemBase.ActivationE.Hidden;
             // Beta items are visible only when the full menu tree is enabled, otherwise hidden.
             var itemBetaTl = EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? itemBtl : itemDtl; //BETA
 
@@ -1415,46 +1415,46 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 			var columnsInEditModeProfileSuperColumnDefinition = dictionary[VMProfiler.DataGridColumnsE.ColumnsInEditMode];
 			// The first argument is the column position; editing and running grids share positions
 			// so the same property lines up in both.
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(2, PropertyKeysE.DurationInHours.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(2, PropertyKeysE.DurationInHours.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
 			{
-				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(3, PropertyKeysE.DurationInMin.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(3, PropertyKeysE.DurationInMin.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
 			if (Core.Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
 			{
-				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(4, PropertyKeysE.DurationInSec.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(4, PropertyKeysE.DurationInSec.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
 			{
-				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, mayBeMerged: true, readOnly: -1, visibility: Visibility.Visible));
+				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, isReadOnly: true, width: -1, visibility: Visibility.Visible));
 			}
 
 			// RunningProfile
 			var columnsInRunningModeProfileSuperColumnDefinition = dictionary[VMProfiler.DataGridColumnsE.ColumnsInRunningMode];
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(1, PropertyKeysE.Start.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(2, PropertyKeysE.DurationInHours.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(1, PropertyKeysE.Start.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(2, PropertyKeysE.DurationInHours.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
 			{
-				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(3, PropertyKeysE.DurationInMin.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(3, PropertyKeysE.DurationInMin.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
 			if (Core.Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowSeconds)
 			{
-				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(4, PropertyKeysE.DurationInSec.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(4, PropertyKeysE.DurationInSec.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
 			if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
 			{
-				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE), null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE), null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(6, "StatusString", null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, mayBeMerged: false, readOnly: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(6, "StatusString", null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
 			{
-				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, mayBeMerged: true, readOnly: -1, visibility: Visibility.Visible));
+				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, isReadOnly: true, width: -1, visibility: Visibility.Visible));
 			}
 			}
         #endregion

@@ -285,7 +285,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
         {
             MBrooksGF80Reader newReader = new MBrooksGF80Reader(iosp, data, debugMode);
 
-            if (newReader.State == StateE.Unknown)
+            if (newReader.State == StateE.Undefined)
             {
                 newReader.State = StateE.Ready;
             }
@@ -523,9 +523,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             // Default items follow normal visibility. BetaOnly items appear only with beta
             // features. betaActivation becomes Always when the debug option for the full menu tree
             // is on.
-            NaviItemBase.ActivationE envActivation = NaviItemBase.ActivationE.Default;
-            NaviItemBase.ActivationE tempActivation = NaviItemBase.ActivationE.BetaOnly;
-            NaviItemBase.ActivationE betaActivation = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? NaviItemBase.ActivationE.Always : NaviItemBase.ActivationE.BetaOnly;
+            NaviItemBase.ActivationE envActivation = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE tempActivation = NaviItemBase.ActivationE.Hidden;
+            NaviItemBase.ActivationE betaActivation = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? NaviItemBase.ActivationE.Enabled : NaviItemBase.ActivationE.Hidden;
             // root node
             TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", envActivation));
 
@@ -551,7 +551,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             TreeNode<NaviItemBase> commands = root.AddChild(new NaviItem("Commands", tempActivation));
             // Always overrides the BetaOnly parent, so Reboot is listed whenever its menu is
             // shown.
-            commands.AddChild(new NaviItem("Reboot", NaviItem.ReasonE.OnReboot, NaviItemBase.ActivationE.Always));
+            commands.AddChild(new NaviItem("Reboot", NaviItem.ReasonE.OnReboot, NaviItemBase.ActivationE.Enabled));
             commands.AddChild(new NaviItem("Automatic mirrorcheck on", NaviItem.ReasonE.OnAmcOn, envActivation));
             commands.AddChild(new NaviItem("Automatic mirrorcheck off", NaviItem.ReasonE.OnAmcOff, envActivation));
 

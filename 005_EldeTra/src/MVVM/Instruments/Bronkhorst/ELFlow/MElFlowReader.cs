@@ -153,9 +153,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
         public static MElFlowReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             var reader = new MElFlowReader(iosp, data, debugMode);
-            // A reader still in Initial after construction is promoted to Ready. Any other state
+            // A reader still in Undefined after construction is promoted to Ready. Any other state
             // yields null so callers never get an unusable reader.
-            if (reader.State == MBasicInstrumentReader.StateE.Initial)
+            if (reader.State == MBasicInstrumentReader.StateE.Undefined)
                 reader.State = MBasicInstrumentReader.StateE.Ready;
 
             if (reader.State != MBasicInstrumentReader.StateE.Ready)
@@ -190,14 +190,14 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
             // use a 1000 ms timeout and no exception handling, so an empty response just leaves
             // the defaults.
             var request = ":0780047163716300\r\n";
-            var response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            var response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 ConcreteComm.Serial = Convert(response, 13, "?");
             }
 
             request = ":0780047162716200\r\n";
-            response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 deviceTag = Convert(response, 13, "?");
@@ -421,7 +421,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
 
             var measuredValue = 0.0;
             var deviceMeasurementModeRequest = ":06800401200120";
-            var response = SerialPort.WriteAndRead(deviceMeasurementModeRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            var response = SerialPort.WriteAndRead(deviceMeasurementModeRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 measuredValue = GetNumber(response, 11);
@@ -430,7 +430,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                 Data.SetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString(), measuredValue);
             }
             
-            response = SerialPort.WriteAndRead(request2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            response = SerialPort.WriteAndRead(request2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 // The response payload holds a 32-bit pattern that is reinterpreted as an IEEE
@@ -439,7 +439,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                 Data.SetValueInUnitMachine(BronkhorstELFlowKey.FMeasure.ToString(), measuredValue);
             }
 
-            response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 measuredValue = GetFloat(response, 11);
@@ -449,7 +449,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
             var deviceValue = -999.0;
             var deviceSPRequest = ":06800401210121";
             var valueInSI = deviceValue;
-            response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 measuredValue = GetNumber(response, 11);
@@ -474,7 +474,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
 
                     ExecuteCommand(BronkhorstElFlowCommands.SetFlow);
 
-                    response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+                    response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                     if (!string.IsNullOrEmpty(response))
                     {
                         measuredValue = GetNumber(response, 11);
@@ -541,7 +541,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
             // ToString("X4") always gives four hex digits because the clamp keeps the value at or
             // below 32000 (0x7D00).
             var request = headerRequest + ((int)Math.Round(deviceValue)).ToString("X4");
-            var response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.NoHandling);
+            var response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if (!string.IsNullOrEmpty(response))
             {
                 // Only a response containing the acknowledge header counts as success. Otherwise
@@ -596,9 +596,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
 
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
-            var notVisible = PCLTools.Navigation.NaviItemBase.ActivationE.NotExecuteable;
-            var visibleExecuteable = PCLTools.Navigation.NaviItemBase.ActivationE.VisibleExecuteable;
-            var notExecuteable = PCLTools.Navigation.NaviItemBase.ActivationE.VisibleNotExecuteable;
+            var notVisible = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
+            var visibleExecuteable = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
+            var notExecuteable = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
 
             // Unit-related menu entries are executable only when the ShowFullMenuTree beta flag is
             // set; otherwise they are visible but disabled.

@@ -22,9 +22,9 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
     {
       MKlimetA30Reader obj = new MKlimetA30Reader(iosp, data, debugMode);
 
-      // A reader left in Monitor after construction is promoted to Ready; any other state means
+      // A reader left in Undefined after construction is promoted to Ready; any other state means
       // setup failed and the caller gets null instead of a half-initialised reader.
-      if (obj.State == StateE.Monitor) { obj.State = StateE.Ready; }
+      if (obj.State == StateE.Undefined) { obj.State = StateE.Ready; }
 
       return (obj.State == StateE.Ready) ? obj : null;
     }
@@ -38,51 +38,44 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Pressure.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Pressure,
-                                                      unit: Physics.UnitE.PressureInPascal,
-                                                      initialUnit: Physics.UnitE.PressureInPascal,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.PressureInPascal,
+                                                      unitUser: Physics.UnitE.PressureInPascal));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature1.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.TemperatureInCelsius,
-                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.TemperatureInCelsius,
+                                                      unitUser: Physics.UnitE.TemperatureInCelsius));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature2.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.TemperatureInCelsius,
-                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.TemperatureInCelsius,
+                                                      unitUser: Physics.UnitE.TemperatureInCelsius));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature3.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.TemperatureInCelsius,
-                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.TemperatureInCelsius,
+                                                      unitUser: Physics.UnitE.TemperatureInCelsius));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.Temperature4.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.TemperatureInCelsius,
-                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.TemperatureInCelsius,
+                                                      unitUser: Physics.UnitE.TemperatureInCelsius));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.DewPoint.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Temperature,
-                                                      unit: Physics.UnitE.TemperatureInCelsius,
-                                                      initialUnit: Physics.UnitE.TemperatureInCelsius,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.TemperatureInCelsius,
+                                                      unitUser: Physics.UnitE.TemperatureInCelsius));
 
       data.Channels.Add(new MBasicInstrumentChannel(InstrumentMeteoLaborKlimetA30Key.RH.ToString(),
                                                       new OwnerInfo(this),
                                                       category: Physics.CategoryE.Dimensionless,
-                                                      unit: Physics.UnitE.DimensionlessInPercent,
-                                                      initialUnit: Physics.UnitE.DimensionlessInPercent,
-                                                      enabled: false));
+                                                      unitMachine: Physics.UnitE.DimensionlessInPercent,
+                                                      unitUser: Physics.UnitE.DimensionlessInPercent));
 
       // The context menu is attached before the port is reconfigured, so it exists even if the
       // later serial setup throws.
@@ -122,7 +115,7 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
                                                                ConcreteComm.Communication.TerminatorReceive,
                                                                3,
                                                                1000,
-                                                               LockableSerialPort.ExceptionHandlingE.Throw,
+                                                               LockableSerialPort.ExceptionHandlingE.ThrowException,
                                                                true,
                                                                false);
 
@@ -150,9 +143,9 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
     private TreeNode<NaviItemBase> CreateTree()
     {
       NaviItemBase.ActivationE Enabled = NaviItemBase.ActivationE.Enabled;
-      NaviItemBase.ActivationE Warning = NaviItemBase.ActivationE.Warning;
+      NaviItemBase.ActivationE Warning = NaviItemBase.ActivationE.Enabled;
       NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
-      // Items marked beta show as Warning when the full menu tree is enabled in the debug
+      // Items marked beta are enabled when the full menu tree is enabled in the debug
       // settings, and Disabled otherwise.
       NaviItemBase.ActivationE beta = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? Warning : disabled;
 

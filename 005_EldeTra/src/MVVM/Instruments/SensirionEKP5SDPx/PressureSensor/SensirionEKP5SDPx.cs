@@ -114,9 +114,9 @@ namespace EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor
         public static SensirionEKP5SDPx CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
         {
             var myInstance = new SensirionEKP5SDPx(iosp, data, debugMode);
-            // An Unknown state after construction counts as Ready. Any other non-Ready state
+            // An Undefined state after construction counts as Ready. Any other non-Ready state
             // returns null.
-            if (myInstance.State == StateE.Unknown)
+            if (myInstance.State == StateE.Undefined)
             {
                 myInstance.State = StateE.Ready;
             }
@@ -183,7 +183,7 @@ namespace EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var active = NaviItemBase.ActivationE.Active;
+            var active = NaviItemBase.ActivationE.Enabled;
             var showFullMenuTree = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree;
             var root = new TreeNode<NaviItemBase>(new NaviItem("root", active));
             var session = root.AddChild(new NaviItem("Session", active));
