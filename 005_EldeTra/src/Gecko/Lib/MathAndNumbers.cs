@@ -2,7 +2,7 @@ using System;
 
 namespace Gecko.Lib
 {
-    public class MathAndNumbers
+    public static class MathAndNumbers
     {
         public static double ArithmeticMean(double[] data, int offset, int items)
         {
@@ -55,7 +55,7 @@ namespace Gecko.Lib
             return StandardDeviation(data, 0, data.Length);
         }
 
-        public static string FormatDouble(double value, int nrOfSignificantDigits)
+        public static string FormatDouble(this double value, int nrOfSignificantDigits)
         {
             if (value == (double)0)
             {

@@ -405,8 +405,8 @@ namespace EldeTra.MVVM.DPM373
           if (channelKeys == null || channelKeys.ContainsKey(channel.Key))
           {
             double actual = data.GetValueInUnitUser(channel.Key.ToString());
-            double average = (double)data.GetValueAVGInUnitUser(channel.Key, MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode, averageperiod);
-            double stddev = (double)data.GetValueStdDevInUnitUser(channel.Key, MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode, averageperiod);
+            double average = data.GetValueAVGInUnitUser(channel.Key, MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode, averageperiod).Value;
+            double stddev = data.GetValueStdDevInUnitUser(channel.Key, MGeckoSettings.Instance.MSettingsData.Common.AverageStddevMode, averageperiod).Value;
             string unit = data.GetStringUnitUser(channel.Key);
             // channelKeys[channel.Key] cannot throw here because the key was checked by
             // ContainsKey above.

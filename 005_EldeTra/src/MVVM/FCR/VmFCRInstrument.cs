@@ -1,3 +1,4 @@
+using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Command;
 using System;

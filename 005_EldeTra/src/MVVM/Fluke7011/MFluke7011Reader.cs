@@ -238,7 +238,7 @@ namespace EldeTra.MVVM.Fluke7011
                     case Fluke7011Commands.SetTemperature:
                         // TemperatureSetPt is sent as an SI value, while the bath was configured
                         // for Celsius in Initialize.
-                        SerialPort.Send("s={0}", TemperatureSetPt, ConcreteComm.Communication.TerminatorSend);
+                        SerialPort.Send(string.Format(System.Globalization.CultureInfo.InvariantCulture, "s={0}", TemperatureSetPt), ConcreteComm.Communication.TerminatorSend);
                         ForceRead = true;
                         break;
                 }

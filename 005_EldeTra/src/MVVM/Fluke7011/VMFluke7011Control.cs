@@ -39,7 +39,7 @@ namespace EldeTra.MVVM.Fluke7011
             baseVM = reader.DV;
             Fluke7011reader = reader;
 
-            TemperatureSetPoint = new SetPoint(baseVM, Fluke7011Key.SetPtTemperature, Fluke7011Key.ActualTemperature, minValue: -999, null);
+            TemperatureSetPoint = new SetPoint(baseVM, Fluke7011Key.SetPtTemperature, Fluke7011Key.ActualTemperature);
 
             // Each new data set forces a sync, so the shown set point follows what the instrument
             // reports.
@@ -96,7 +96,7 @@ namespace EldeTra.MVVM.Fluke7011
         private async void ExecutedSetPtCommand(SetPoint setPoint)
         {
             // No limits are applied in the dialog; values are shown with two decimal places.
-            var vm = new VMValueSetter(setPoint.SetPtKey.ToString(), setPoint.SetPt, Fluke7011reader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), min: double.MinValue, max: double.MaxValue, isPassword: false, format: "0.00");
+            var vm = new VMValueSetter(setPoint.SetPtKey.ToString(), setPoint.SetPt, Fluke7011reader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), min: double.MinValue, max: double.MaxValue, isInteger: false, formatStr: "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
                 // Sending runs off the UI thread; both the local update and the send run inside

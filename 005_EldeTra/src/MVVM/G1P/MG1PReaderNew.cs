@@ -261,7 +261,7 @@ namespace EldeTra.MVVM.G1P
         /// <param name="iosp"></param>
         /// <param name="data"></param>
         /// <param name="debugMode"></param>
-        private MG1PReaderNew(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subtype) : base(iosp, data, debugMode, softwareHandshake: true, flowControlOn: false, trim: false)
+        private MG1PReaderNew(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subtype) : base(iosp, data, debugMode, true, false, false)
         {
             SubType = subtype;
 

@@ -107,7 +107,7 @@ namespace EldeTra.MVVM.KT4R
 
 
 
-        public MKT4RReader() : base(debug: false)
+        public MKT4RReader() : base(false)
         {            
             Initialize();
         }
@@ -390,7 +390,7 @@ namespace EldeTra.MVVM.KT4R
             string testCRC = CalculateLRC8BitAsString(HexStringToByteArray(testStr, 1, testStr.Count() - 1).ToList(), 0, 6);
             testStr = testStr + testCRC;
             // Read: Set-point temperature (register 0x0001)
-            string resultString = this.SerialPort.AskFor(testStr, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+            string resultString = this.SerialPort.WriteAndRead(testStr, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             // A valid reply is exactly 15 characters; characters 7–10 hold the register value as
             // four hex digits. Any other length keeps -999.
             if ((resultString != null) && (resultString.Length == 15))
@@ -414,7 +414,7 @@ namespace EldeTra.MVVM.KT4R
             testCRC = CalculateLRC8BitAsString(HexStringToByteArray(testStrT, 1, testStrT.Count() - 1).ToList(), 0, 6);
             testStrT = testStrT + testCRC;
 
-            resultString = this.SerialPort.AskFor(testStrT, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+            resultString = this.SerialPort.WriteAndRead(testStrT, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if ((resultString != null) && (resultString.Length == 15))
             {
                 temperature = Int32.Parse(Convert.ToChar(resultString[7]).ToString() + Convert.ToChar(resultString[8]).ToString() + Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString(), NumberStyles.AllowHexSpecifier);
@@ -451,7 +451,7 @@ namespace EldeTra.MVVM.KT4R
 
                 // Uses 3 attempts with a 200 timeout, more than the polling reads, since this is a
                 // write. The echo reply is 17 characters with the value at positions 9–12.
-                resultString = this.SerialPort.AskFor(text, "\r\n", "\r\n", 3, 200, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                resultString = this.SerialPort.WriteAndRead(text, "\r\n", "\r\n", 3, 200, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if ((resultString != null) && (resultString.Length == 17))
                 {
                     temperatureSet = uint.Parse(Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString() + Convert.ToChar(resultString[11]).ToString() + Convert.ToChar(resultString[12]).ToString(), NumberStyles.AllowHexSpecifier);

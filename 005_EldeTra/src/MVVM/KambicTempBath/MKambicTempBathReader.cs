@@ -357,7 +357,7 @@ namespace EldeTra.MVVM.KambicTempBath
     
     private void ReadPidI()
     {
-      var answer = SerialPort.AskFor(@"TI?" + ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, @"Ti=\s*(?<Ti>[-+]?[\d.]+)\s*YI=\s*(?<YI>[-+]?[\d.]+)", null, RegexOptions.IgnoreCase | RegexOptions.Multiline, "");
+      var answer = Regex.Match(SerialPort.WriteAndRead(@"TI?" + ConcreteComm.Communication.TerminatorSend, "", ConcreteComm.Communication.TerminatorReceive, 0, 0, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty), @"Ti=\s*(?<Ti>[-+]?[\d.]+)\s*YI=\s*(?<YI>[-+]?[\d.]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
       // Three groups means the whole match plus Ti and YI. Any other shape leaves PidI and PidIy
       // unchanged.
       if (answer.Success && answer.Groups.Count == 3)
@@ -493,7 +493,7 @@ namespace EldeTra.MVVM.KambicTempBath
         CommandPattern = "TX_ALL: T=\\s*(?<T>[-+]?[\\d.]+)\\s*Tset=\\s*(?<Tset>[-+]?[\\d.]+)\\s*Tsl=\\s*(?<Tsl>[-+]?[\\d.]+)\\s*PWR=\\s*(?<PWR>[-+]?[\\d.]+)%\\s*Pc=\\s*(?<Pc>[-+]?[\\d.]+)\\s*X1=\\s*(?<X1>[-+]?[\\d.]+)\\s*X2=\\s*(?<X2>[-+]?[\\d.]+)\\s*Stir=\\s*(?<Stir>[-+]?[\\d.]+)\\s*RUN=\\s*(?<RUN>[\\d]+)\\s*PON=\\s*(?<PON>[\\d]+)\\s*C1=\\s*(?<C1>[-+]?[\\d.]+)\\s*C2=\\s*(?<C2>[-+]?[\\d.]+)\\s*Y1=\\s*(?<Y1>[-+]?[\\d.]+).*";
       }
       
-      var actuals = SerialPort.AskFor(@"TX_ALL" + ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, CommandPattern, null, RegexOptions.IgnoreCase | RegexOptions.Multiline, "");
+      var actuals = Regex.Match(SerialPort.WriteAndRead(@"TX_ALL" + ConcreteComm.Communication.TerminatorSend, "", ConcreteComm.Communication.TerminatorReceive, 0, 0, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty), CommandPattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
       // If the reply does not match, or has another group count, every channel keeps its previous
       // value.
       if (actuals.Success && actuals.Groups.Count == NumOfGroups)

@@ -78,7 +78,7 @@ namespace EldeTra.MVVM.KambicTempChamber
 
         private MKambicTempChamberReader(ConcreteCommunication iosp, MBasicInstrumentData data, KeyE key, bool debugMode,
           ProfilerModeE profilerMode)
-            : base(iosp, data, debugMode, withTask: true, withXYSeriesAndPlotting: false, withoutReceive: false)
+            : base(iosp, data, debugMode, true, false, false)
         {
             _key = key;
             _profilerMode = profilerMode;

@@ -92,7 +92,7 @@ namespace EldeTra.MVVM.KeysightB2902A
         #endregion
 
         #region Constructor
-        private MKeysightB2902AReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(iosp, data, debugMode, usesConnectCommand:false, usesTerminator: false, defaultLock: true)
+        private MKeysightB2902AReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(iosp, data, debugMode, false, false, true)
         {
             // Runs before the channels are registered. If initialisation fails, _driver may stay
             // null or only partly set up, and the null checks in DoAdditionalWork and SetCurrent
@@ -120,7 +120,7 @@ namespace EldeTra.MVVM.KeysightB2902A
             //PData
             PData.Initialize(null, false);
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new VKeysightB2902AControl(new VMKeysightB2902AControl(this)), registerToLanguageChanges: false);
+            UC.AddContent(InstrumentView.ContentSection.Section3, new VKeysightB2902AControl(new VMKeysightB2902AControl(this)), false);
         }
         
         private void InitializeB29xx()
@@ -429,7 +429,7 @@ namespace EldeTra.MVVM.KeysightB2902A
                         {
                             // A response that fails to parse makes TryParse set retVal to 0, not
                             // -999.999.
-                            double.TryParse(_reader.SerialPort.WriteAndRead("pspid.run?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, readTimeout: 10, exceptionHandlingE: ExceptionHandlingE.ClosePort, evaluateResponse: true), out retVal);
+                            double.TryParse(_reader.SerialPort.WriteAndRead("pspid.run?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive, 0, 10, ExceptionHandlingE.ReturnNullString), out retVal);
                         }
                     }
                 }

@@ -13,7 +13,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
     {
         private readonly MBasicInstrumentReader _reader;
 
-        public CVMixingRatioActual(MBasicInstrumentReader reader, string key) : base(key, reader.Data)
+        public CVMixingRatioActual(MBasicInstrumentReader reader, string key) : base(key, reader.Data, string.Empty)
         {
             _reader = reader;
         }

@@ -15,7 +15,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
 
         private int _prt;
 
-        public CVdevDP(MBasicInstrumentReader reader, string key, int prt) : base(key, reader.Data)
+        public CVdevDP(MBasicInstrumentReader reader, string key, int prt) : base(key, reader.Data, string.Empty)
         {
             _reader = reader;
             _prt = prt;

@@ -52,7 +52,7 @@ namespace EldeTra.MVVM.QrometricFPG100
 
         static object _lockObject = new object();
         private ProfilerModeE _profilerMode = ProfilerModeE.ThreeChannels;
-        private MQrometricFPG100Reader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode) : base(iosp, data, debugMode, generateDefaultMenuTreeAndView: true)
+        private MQrometricFPG100Reader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode) : base(iosp, data, debugMode, true)
         {
             //-- Channels --
             _profilerMode = profilerMode;
@@ -93,7 +93,7 @@ namespace EldeTra.MVVM.QrometricFPG100
 
             AddGeneriChannels(ref data, bProto, genericChannel);
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), PostAction: PostActionHandler));
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
             PData.Initialize(null, false);
 

@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
+using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
 
 
 namespace EldeTra.MVVM.RotronicHygroGen
@@ -135,7 +136,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 setPoint.SetValue(vm.Value.Content, vm.ValueUnit.Content);
                 Reader.SendSetPt((RotronicHygroGenKey)setPoint.SetPtKey, setPoint.SetPtSI);
             });
-            setPoint.UpdateStatus();
+            setPoint.UpdateStatus(_Lib.IntToImageConverter.ReportRowImage.Red);
         }
 
         public RelayCommand<SetPoint> SetPtControlCommand { get; set; }
@@ -164,7 +165,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 setPoint.SetValue(Convert.ToDouble(svm.Value.Content.Value), svm.ValueUnit.Content);
                 Reader.SendSetPt((RotronicHygroGenKey)setPoint.SetPtKey, setPoint.SetPtSI);
             });
-            setPoint.UpdateStatus();
+            setPoint.UpdateStatus(_Lib.IntToImageConverter.ReportRowImage.Red);
         }
 
     }

@@ -9,6 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using static EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 
 namespace EldeTra.MVVM.RotronicHygroGen
 {
@@ -89,7 +91,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
             {
                 // The editable status combobox appears only with example code enabled; the
                 // read-only status text below is always present.
-                cList.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE), null));
+                cList.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE)));
             }
             cList.Add(ColumnCreator.CreateTextColumns(6, "StatusString"));
 

@@ -47,7 +47,7 @@ namespace EldeTra.MVVM.SrsBGA244
         
 
         private MSrsBGA244Reader(DataView.ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode)
-            : base(data, iosp, debugMode, noProfilerBackup: false, initialReadAfterConnecting: false)
+            : base(data, iosp, debugMode, false, false)
         {
 
             String name = InstrumentSrsBGA244Key.PUDL.ToString();

@@ -155,17 +155,17 @@ namespace EldeTra.MVVM.TS3900
             baseVM = reader.DV;
             TS3900reader = reader;
 
-            PPMvSetPoint = new SetPoint(baseVM, TS3900Key.SetPtPPMv, TS3900Key.PPMv, limitMin: -999);
+            PPMvSetPoint = new SetPoint(baseVM, TS3900Key.SetPtPPMv, TS3900Key.PPMv);
             PPMvSetPoint.SetPointChangedEvent += SetPointChangedEvent;
-            PPMwSetPoint = new SetPoint(baseVM, TS3900Key.SetPtPPMw, TS3900Key.PPMw, limitMin: -999);
+            PPMwSetPoint = new SetPoint(baseVM, TS3900Key.SetPtPPMw, TS3900Key.PPMw);
             PPMwSetPoint.SetPointChangedEvent += SetPointChangedEvent;
-            RHSetPoint = new SetPoint(baseVM, TS3900Key.SetPtRH, TS3900Key.RH, limitMin: -999);
+            RHSetPoint = new SetPoint(baseVM, TS3900Key.SetPtRH, TS3900Key.RH);
             RHSetPoint.SetPointChangedEvent += SetPointChangedEvent;
-            SatPressureSetPoint = new SetPoint(baseVM, TS3900Key.SetPtSatPress, TS3900Key.SatPress, limitMin: -999);
+            SatPressureSetPoint = new SetPoint(baseVM, TS3900Key.SetPtSatPress, TS3900Key.SatPress);
             SatPressureSetPoint.SetPointChangedEvent += SetPointChangedEvent;
-            DewpointSetPoint = new SetPoint(baseVM, TS3900Key.SetPtDewPoint, TS3900Key.DewPoint, limitMin: -999);
+            DewpointSetPoint = new SetPoint(baseVM, TS3900Key.SetPtDewPoint, TS3900Key.DewPoint);
             DewpointSetPoint.SetPointChangedEvent += SetPointChangedEvent;
-            FrostpointSetPoint = new SetPoint(baseVM, TS3900Key.SetPtFrostPoint, TS3900Key.FrostPoint, limitMin: -999);
+            FrostpointSetPoint = new SetPoint(baseVM, TS3900Key.SetPtFrostPoint, TS3900Key.FrostPoint);
             FrostpointSetPoint.SetPointChangedEvent += SetPointChangedEvent;
             // The default before the first mode is set. It guarantees VariableSetPoint is non-null
             // for Sync and Data_NewValues.
@@ -173,8 +173,8 @@ namespace EldeTra.MVVM.TS3900
 
             // Sat temperature and flow get no SetPointChangedEvent handler. Edits to them reach
             // the instrument only through SetPtCommand.
-            SatTemperatureSetPoint = new SetPoint(baseVM, TS3900Key.SetPtSatTemp, TS3900Key.SatTemp, limitMin: -999);
-            FlowSetPoint = new SetPoint(baseVM, TS3900Key.SetPtFlow, TS3900Key.Flow, limitMin: -999);
+            SatTemperatureSetPoint = new SetPoint(baseVM, TS3900Key.SetPtSatTemp, TS3900Key.SatTemp);
+            FlowSetPoint = new SetPoint(baseVM, TS3900Key.SetPtFlow, TS3900Key.Flow);
 
             Modes.Add(new ControlSetPoint(baseVM, TS3900Key.SetPtFrostPoint, TS3900Key.CalcFrostPoint, MTS3900Reader.TS3900ControlModes.ControlModeFP));
             Modes.Add(new ControlSetPoint(baseVM, TS3900Key.SetPtDewPoint, TS3900Key.CalcDewPoint, MTS3900Reader.TS3900ControlModes.ControlModeDP));

@@ -449,7 +449,7 @@ namespace EldeTra.MVVM.VirtualSTSSystem
                     // Compares to 4 significant digits, so small rounding between units or
                     // transport does not flag the setpoint. For example, 101325 and 101327 both
                     // read as 1013.
-                    bool hasMinimalDifferenceBySignDigits = pressure.HasMinimalDifferenceBySignDigits(VirtualSTSSystemReader.SetPtSatPressInUnitMachineLocal, 4);
+                    bool hasMinimalDifferenceBySignDigits = Compare.HasMinimalDifferenceBySignDigits(pressure, VirtualSTSSystemReader.SetPtSatPressInUnitMachineLocal, 4);
                     VariableSetPoint.UpdateStatus(hasMinimalDifferenceBySignDigits);
                 }
             }

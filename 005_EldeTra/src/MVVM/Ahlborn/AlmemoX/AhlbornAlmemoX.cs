@@ -105,10 +105,10 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
                 try
                 {
-                    var result = ((ICommunication)SerialPort).WriteAndRead("f1", "", aux1);
+                    var result = ((ICommunication)SerialPort).WriteAndRead("f1", "", aux1, 0);
                     Logger.Info("1.0: " + result);
 
-                    result = ((ICommunication)SerialPort).WriteAndRead("P19", "", "SN.");
+                    result = ((ICommunication)SerialPort).WriteAndRead("P19", "", "SN.", 0);
                     Logger.Info("1.1: " + result);
 
                     // Hier wird die Seriennummer erwartet
@@ -272,7 +272,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
             Logger.Info("19:");
             UC.AddContent(
-                contentSections: InstrumentView.ContentSection.Section3,
+                section: InstrumentView.ContentSection.Section3,
                 control: new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
             Logger.Info(measureResult);
@@ -515,18 +515,18 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             if (!File.Exists(instrumentDefaultFilePath))
             {
                 // The instrument default is written from a fresh preset, not from the loaded one.
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(new PresetInstrumentAhlbornAlmemoX(), instrumentDefaultFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(new PresetInstrumentAhlbornAlmemoX(), instrumentDefaultFilePath);
             }
 
             //  Always write serial
             if (!File.Exists(serialDefaultFilePath))
             {
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, serialDefaultFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, serialDefaultFilePath);
             }
 
             if (!latestLoadedCondition)
             {
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, latestFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, latestFilePath);
             }
         }
 
@@ -619,7 +619,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             ConcreteComm.PresetFilePath = filePath;
             // The preset is cast with "as", so a preset of any other type reaches Serialize as
             // null.
-            _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
+            PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
 
             // Always returns true; the result of Serialize is discarded.
             return true;
@@ -628,7 +628,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
         public bool SavePreset(PresetInstrumentBase preset, string filePath)
         {
             ConcreteComm.PresetFilePath = filePath;
-            _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
+            PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
 
             return true;
         }

@@ -120,7 +120,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
         }
     }
 
-    public class Channels
+    public class Channels : FileSerializerBase
     {
         public Data Serial
         {

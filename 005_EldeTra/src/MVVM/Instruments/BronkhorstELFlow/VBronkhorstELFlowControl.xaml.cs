@@ -16,6 +16,21 @@ namespace EldeTra.MVVM.Instruments.BronkhorstELFlow
     /// </summary>
     public partial class VBronkhorstELFlowControl : UserControl
     {
+        /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInbronkhorstProfiler
+        {
+            BronkhorstSetpointStart = 1,
+            BronkhorstSetpointDuration = 2,
+            BronkhorstSetpointMinutes = 3,
+            BronkhorstSetpointSeconds = 4,
+            BronkhorstSetpointStatus = 5,
+            BronkhorstSetpointFlow = 7,
+            BronkhorstSetpointReadOnlySample = 8
+        }
+
         private readonly VMBronkhorstELFlowControl _vm;
 
         public VBronkhorstELFlowControl(VMBronkhorstELFlowControl vm)

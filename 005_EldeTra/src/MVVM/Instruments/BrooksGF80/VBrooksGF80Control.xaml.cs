@@ -16,6 +16,21 @@ namespace EldeTra.MVVM.Instruments.BrooksGF80
     /// </summary>
     public partial class VBrooksGF80Control : UserControl
     {
+        /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInBrooksGF80Profiler
+        {
+            BrooksSetpointStart = 1,
+            BrooksSetpointDuration = 2,
+            BrooksSetpointMinutes = 3,
+            BrooksSetpointSeconds = 4,
+            BrooksSetpointStatus = 5,
+            BrooksSetpointFlow = 7,
+            BrooksSetpointReadOnlySample = 8
+        }
+
         private readonly VMBrooksGF80Control _vm;
 
         public VBrooksGF80Control(VMBrooksGF80Control vm)

@@ -18,6 +18,21 @@ namespace EldeTra.MVVM.Instruments.CTSC65100
     public partial class VCTSC65100Control : UserControl
     {
         /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInCtsProfiler
+        {
+            CTSSetpointStart = 1,
+            CTSSetpointDuration = 2,
+            CTSSetpointMinutes = 3,
+            CTSSetpointSeconds = 4,
+            CTSSetpointStatus = 5,
+            CTSSetpointTemperature = 7,
+            CTSSetpointReadOnlySample = 9
+        }
+
+        /// <summary>
         /// Kept so the Profiler button can reach the reader and profile data of the same view model
         /// that is bound as DataContext.
         /// </summary>

@@ -10,6 +10,8 @@ using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.Fluke7011;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using static EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 
 namespace EldeTra.MVVM.Instruments.Fluke7011
 {

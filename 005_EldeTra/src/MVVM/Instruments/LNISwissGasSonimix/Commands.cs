@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string cmd = "SREM";
             // returnString is empty, so the frame is just ":SREM Kn" inside STX/ETX.
             string msg = $"{_stx}:{cmd} K{channel}{returnString}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars);
+            string received = comm.WriteAndRead(msg, "", termChars, 0);
             return received;
         }
 
@@ -39,7 +39,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             }
 
             string msg = $"{_stx}:{cmd} K{channel} {carGasName} {dilGasName} {concInCylinder}{inputDil}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars);
+            string received = comm.WriteAndRead(msg, "", termChars, 0);
             return received;
         }
 
@@ -49,7 +49,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
             string cmd = "SLST";
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars);
+            string received = comm.WriteAndRead(msg, "", termChars, 0);
             return received;
         }
         static public double ALST(ICommunication comm, int point, int channel = 0)
@@ -59,7 +59,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string cmd = "ALST";
 
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars);
+            string received = comm.WriteAndRead(msg, "", termChars, 0);
             double actualPos;
             // Parsing uses the current culture, and -1 is returned for any unparsable reply, so
             // callers cannot tell a reply of "-1" from a failure.
@@ -74,7 +74,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string cmd = "ASTZ";
 
             string msg = $"{_stx}:{cmd} K{channel}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars);
+            string received = comm.WriteAndRead(msg, "", termChars, 0);
             return received;
         }
 

@@ -105,7 +105,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
                 columnsInRunningMode.Add(ColumnCreator.CreateComboboxColumns(
                     recordIndex: 5,
                     columnKey: PropertyKeysE.Status.ToString(),
-                    dataSourceType: typeof(StatusE)
+                    enumType: typeof(StatusE)
                 ));
             }
             columnsInRunningMode.Add(ColumnCreator.CreateTextColumns(

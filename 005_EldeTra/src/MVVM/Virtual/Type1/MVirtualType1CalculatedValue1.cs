@@ -15,7 +15,7 @@ namespace EldeTra.MVVM.Virtual.Type1
 
         private readonly MVirtualType1Settings _selected;
 
-        public MVirtualType1CalculatedValue1(MVirtualType1Settings selected, string key, MBasicInstrumentData source) : base(key, source)
+        public MVirtualType1CalculatedValue1(MVirtualType1Settings selected, string key, MBasicInstrumentData source) : base(key, source, string.Empty)
         {
             _selected = selected;
         }

@@ -48,10 +48,10 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
             double r_fp = -998;
             try
             {
-                r_fp = HumidityCalc.CalculateFP(T_si, p_si, pa_si, useITSiceRefWater: false);
+                r_fp = HumidityCalc.CalculateFP(T_si, p_si, pa_si, overWater: false);
                 // A frost point above zero is not a frost point, so it is computed again as a dew
                 // point using the water reference.
-                if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, useITSiceRefWater: true);
+                if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, overWater: true);
             }
             catch(Exception)
             {

@@ -52,17 +52,17 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS2
             {
                 if (_isFrostPoint)
                 {
-                    r_fp = HumidityCalc.CalculateFP(T_si, p_si, pa_si, useITSiceRefWater: false);
+                    r_fp = HumidityCalc.CalculateFP(T_si, p_si, pa_si, overWater: false);
                     // A positive frost point is recomputed as a dew point with the water
                     // reference.
-                    if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, useITSiceRefWater: true);
+                    if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, overWater: true);
                 }
                 else
                 {
-                    // In dew point mode the first calculation uses useITSiceRefWater false, and a
+                    // In dew point mode the first calculation uses overWater false, and a
                     // positive result is recomputed with true.
-                    r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, useITSiceRefWater: false);
-                    if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, useITSiceRefWater: true);
+                    r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, overWater: false);
+                    if (r_fp > 0) r_fp = HumidityCalc.CalculateDP(T_si, p_si, pa_si, overWater: true);
                 }
             }
             catch(Exception)

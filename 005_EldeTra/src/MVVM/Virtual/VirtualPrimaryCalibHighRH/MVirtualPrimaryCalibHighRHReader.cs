@@ -966,7 +966,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
             if (Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                dataGridRunningModeColumns.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE), default));
+                dataGridRunningModeColumns.Add(ColumnCreator.CreateComboboxColumns(5, PropertyKeysE.Status.ToString(), typeof(StatusE)));
             }
 
             dataGridRunningModeColumns.Add(ColumnCreator.CreateTextColumns(6, "StatusString", default));

@@ -236,10 +236,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
             Activation normalAccess = Activation.Enabled;
-            Activation fullMenuTreeAccess = Activation.EnabledButHidden;
-            Activation connectedWithoutHardware = Activation.OnlyDisabled;
-            // The beta flag ShowFullMenuTree switches items between hidden-but-enabled and
-            // disabled-only. Every item given this activation follows that flag.
+            Activation fullMenuTreeAccess = Activation.Enabled;
+            Activation connectedWithoutHardware = Activation.Disabled;
+            // The beta flag ShowFullMenuTree switches items between enabled and disabled. Every
+            // item given this activation follows that flag.
             Activation disconnectedWithoutHardware = (Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree) ? fullMenuTreeAccess : connectedWithoutHardware;
             
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviTree = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root"));

@@ -1,3 +1,4 @@
+using BrooksGF80Communication;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.lib;
@@ -367,30 +368,30 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
 
                 // Resolves the device's long address from the serial number every cycle. All later
                 // commands use _longAddress, so nothing is sent when this fails.
-                ok &= brooksGF80Communication.GetUniqueId(SerialPort, SerialNumber, ref _longAddress);
+                ok &= brooksGF80Communication.GetUniqueId(SerialPort, SerialNumber, out _longAddress);
                 if (ok)
                 {
                     //reset config error and config change flag
                     var rr = new BrooksGF80Communication.BrooksGF80Communication.CommandResetConfigurationChangedFlag(_longAddress,
-                                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                     // Results of these three configuration commands are not checked and do not
                     // affect ok.
                     brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, rr);
 
                     //set flow unit to L/min
                     var su = new BrooksGF80Communication.BrooksGF80Communication.CommandSelectFlowUnit(_longAddress,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowReferenceE.Normalized,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowRateUnitE.l_min,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowReferenceE.Normal_273p15KelvinAnd1013p33mBar,
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowRateUnitE.LitersPerMinute,
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                     brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, su);
 
                     //set fixed setpoint source
                     var ss = new BrooksGF80Communication.BrooksGF80Communication.CommandSetSetPointSource(_longAddress,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.SetPointSourceE.Digital,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.SetPointSourceE.DigitalCommunicationInput,
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                     brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, ss);
                 }
                 else
@@ -406,15 +407,15 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             if (ok)
             {
                 var cr = new BrooksGF80Communication.BrooksGF80Communication.CommandGetFlowRateAndTemperature(_longAddress,
-                                                                                           BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                           BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                           BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                           BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                 // `&=` always evaluates its right side, so the set point request is sent even when
                 // this one fails.
                 ok &= brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, cr);
 
                 var cs = new BrooksGF80Communication.BrooksGF80Communication.CommandGetFlowRateSetPoint(_longAddress,
-                                                                                           BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                           BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                           BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                           BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                 ok &= brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, cs);
 
                 // Channels update only when both reads succeed. Otherwise they keep their previous
@@ -446,9 +447,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
                             var brooksGF80Communication = new BrooksGF80Communication.BrooksGF80Communication();
                             var cs = new BrooksGF80Communication.BrooksGF80Communication.CommandSetFlowRateSetPoint(_longAddress,
                                                                                        FlowSetPt,
-                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowRateUnitE.l_min,
-                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.Sync,
-                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.Request);
+                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FlowRateUnitE.LitersPerMinute,
+                                                                                       BrooksGF80Communication.BrooksGF80Protocol.FrameE.LongFrame,
+                                                                                       BrooksGF80Communication.BrooksGF80Protocol.DirectionE.MasterToSlave);
                             // The reply result is ignored. ForceRead is set even when the send
                             // fails.
                             brooksGF80Communication.GenericTxRx(SerialPort, _longAddress, cs);

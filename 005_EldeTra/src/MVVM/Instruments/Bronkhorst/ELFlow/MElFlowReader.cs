@@ -173,9 +173,9 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                 iosp, 
                 data, 
                 debugMode, 
-                availableForVirtualIdentification: true, 
-                availableForController: false,
-                availableForScripting: false)
+                true, 
+                false,
+                false)
         {
             var deviceTag = "";
             _profilerMode = profilerMode;
