@@ -26,7 +26,7 @@ namespace EldeTra.MVVM.Basic
     /// subclass adds its own work in DoAdditionalWork, then the data set is completed and
     /// EvtDataUpdateComplete is raised.
     /// </summary>
-    public abstract partial class MBasicInstrumentReader : DRASATIX.WPF.Tools.Command.ObservableClass, IScripting, ISettingsChanged, ScriptNRunLib.IBasicInstrumentReader4ScriptNRun
+    public abstract class MBasicInstrumentReader : DRASATIX.WPF.Tools.Command.ObservableClass, IScripting, ISettingsChanged, ScriptNRunLib.IBasicInstrumentReader4ScriptNRun
     {
         #region Types
 
@@ -345,10 +345,6 @@ namespace EldeTra.MVVM.Basic
                     _settings = new MBasicInstrumentSettings(GetSettingsFilePath());
                 }
                 return _settings;
-            }
-            protected set
-            {
-                _settings = value;
             }
         }
 
