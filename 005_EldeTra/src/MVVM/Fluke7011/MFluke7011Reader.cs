@@ -82,11 +82,20 @@ namespace EldeTra.MVVM.Fluke7011
             data.Channels.Add(new MBasicInstrumentChannel(Fluke7011Key.SetPtTemperature.ToString(),
                         new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, (r, c, t) => PostActionHandler(r, c, t)));
             PData.Initialize();
-            UC.AddContent(InstrumentView.ContentSection.Section3, new VFluke7011Control( new VMFluke7011Control( this)), false);
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
 
             Initialize(key);
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, (r, c, t) => PostActionHandler(r, c, t)));
+            UC.AddContent(InstrumentView.ContentSection.Section3, new VFluke7011Control( new VMFluke7011Control( this)), false);
         }
 
 
@@ -138,9 +147,7 @@ namespace EldeTra.MVVM.Fluke7011
                 }
                 if (!string.IsNullOrEmpty(errorString))
                 {
-                    MessageBox.Show("Could not set initialization parameter(s)" + Environment.NewLine + errorString +
-                        Environment.NewLine + "In case of communication problems please disconnect and connect bath again",
-                        "Fluke initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowInitializationError(errorString);
                 }
 
             }
@@ -152,6 +159,13 @@ namespace EldeTra.MVVM.Fluke7011
             SerialPort.Unlock("Initialize");
             // Gives the bath a pause before polling starts.
             Thread.Sleep(500);
+        }
+
+        private static void ShowInitializationError(string errorString)
+        {
+            MessageBox.Show("Could not set initialization parameter(s)" + Environment.NewLine + errorString +
+                Environment.NewLine + "In case of communication problems please disconnect and connect bath again",
+                "Fluke initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public void SendSetPt(Fluke7011Key key, double valueInSI)

@@ -151,7 +151,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
             bool done = IPAddress.TryParse(eth.IpAddress, out IPAddress ip);
             if (!done)
             {
-                MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowConnectionError(eth);
             }
             // Create socket and open connection.
             if (done)
@@ -161,7 +161,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 done = _client.Connect(eth.IpAddress, eth.Port, connectTimeOut: new TimeSpan(0, 0, 3));
                 if (!done)
                 {
-                    MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowConnectionError(eth);
                 }
             }
 
@@ -205,14 +205,27 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 return;
             }
 
+            PData.Initialize();
+
             // The menu and controls are added only after a successful connection, so an invalid
-            // reader never shows them.
+            // reader never shows them; and only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
-            PData.Initialize();
-       
             // add rotronic hyro gen controls to contents of instrument
             UC.AddContent(InstrumentView.ContentSection.Section3, new VRotronicHygroGenControl(new VMRotronicHygroGenControl(this)));
+        }
+
+        private static void ShowConnectionError(EthernetCommunication eth)
+        {
+            MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public IProfilerData PData { get; set; } = new ProfilerDataRotronicHygroGen();

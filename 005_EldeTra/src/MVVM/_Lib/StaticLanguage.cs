@@ -169,8 +169,13 @@ namespace EldeTra.MVVM._Lib
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Exception in StaticLanguage.Fill" + Environment.NewLine + ex.Message, "StaticLanguage - Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowFillError(ex);
             }
+        }
+
+        private static void ShowFillError(Exception ex)
+        {
+            MessageBox.Show("Exception in StaticLanguage.Fill" + Environment.NewLine + ex.Message, "StaticLanguage - Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
         }
 
         #endregion

@@ -16,6 +16,15 @@ namespace EldeTra.MVVM.Virtual.VirtualBase
             : base(data, iosp, debugMode, false, false)
         {
             Model = new MVirtualBaseSettings();
+            // The settings view exists only where the program's main window is.
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentConfigurationView(UC, this));
         }
 

@@ -19,6 +19,15 @@ namespace EldeTra.MVVM.Virtual.VirtualBase
             // Starts empty. Subclass constructors add their slots after this base constructor has
             // run.
             Model = new MVirtualBaseSettings();
+            // The settings view exists only where the program's main window is.
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentConfigurationView(UC, this)); //definition imports View
         }
 
