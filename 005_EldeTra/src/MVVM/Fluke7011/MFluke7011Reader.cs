@@ -82,11 +82,20 @@ namespace EldeTra.MVVM.Fluke7011
             data.Channels.Add(new MBasicInstrumentChannel(Fluke7011Key.SetPtTemperature.ToString(),
                         new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, (r, c, t) => PostActionHandler(r, c, t)));
             PData.Initialize();
-            UC.AddContent(InstrumentView.ContentSection.Section3, new VFluke7011Control( new VMFluke7011Control( this)), false);
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
 
             Initialize(key);
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, (r, c, t) => PostActionHandler(r, c, t)));
+            UC.AddContent(InstrumentView.ContentSection.Section3, new VFluke7011Control( new VMFluke7011Control( this)), false);
         }
 
 
@@ -102,9 +111,9 @@ namespace EldeTra.MVVM.Fluke7011
             {
                 // The three configuration writes use a 10 ms read timeout and their replies are
                 // not checked; the settings are verified by the queries that follow.
-                string r0 = SerialPort.WriteAndRead("sa=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string r1 = SerialPort.WriteAndRead("du=h", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string r2 = SerialPort.WriteAndRead("u=c", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
+                string r0 = SerialPort.WriteAndRead("sa=0", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string r1 = SerialPort.WriteAndRead("du=h", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string r2 = SerialPort.WriteAndRead("u=c", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
 
 
                 if (key == InstrumentCommunications.KeyE.Fluke2100)
@@ -122,8 +131,8 @@ namespace EldeTra.MVVM.Fluke7011
 
                 // The read-back queries get 500 ms instead of 10 ms. A null or empty reply counts
                 // as a failed check.
-                string rsample = SerialPort.WriteAndRead("sa", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
-                string runit = SerialPort.WriteAndRead("u", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Continue, true);
+                string rsample = SerialPort.WriteAndRead("sa", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
+                string runit = SerialPort.WriteAndRead("u", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 500, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true);
 
                 string errorString = "";
                 // The checks are loose substring tests: any reply that contains a "0" passes the
@@ -138,9 +147,7 @@ namespace EldeTra.MVVM.Fluke7011
                 }
                 if (!string.IsNullOrEmpty(errorString))
                 {
-                    MessageBox.Show("Could not set initialization parameter(s)" + Environment.NewLine + errorString +
-                        Environment.NewLine + "In case of communication problems please disconnect and connect bath again",
-                        "Fluke initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowInitializationError(errorString);
                 }
 
             }
@@ -152,6 +159,13 @@ namespace EldeTra.MVVM.Fluke7011
             SerialPort.Unlock("Initialize");
             // Gives the bath a pause before polling starts.
             Thread.Sleep(500);
+        }
+
+        private static void ShowInitializationError(string errorString)
+        {
+            MessageBox.Show("Could not set initialization parameter(s)" + Environment.NewLine + errorString +
+                Environment.NewLine + "In case of communication problems please disconnect and connect bath again",
+                "Fluke initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public void SendSetPt(Fluke7011Key key, double valueInSI)
@@ -238,7 +252,7 @@ namespace EldeTra.MVVM.Fluke7011
                     case Fluke7011Commands.SetTemperature:
                         // TemperatureSetPt is sent as an SI value, while the bath was configured
                         // for Celsius in Initialize.
-                        SerialPort.Send("s={0}", TemperatureSetPt, ConcreteComm.Communication.TerminatorSend);
+                        SerialPort.Send(string.Format(System.Globalization.CultureInfo.InvariantCulture, "s={0}", TemperatureSetPt), ConcreteComm.Communication.TerminatorSend);
                         ForceRead = true;
                         break;
                 }

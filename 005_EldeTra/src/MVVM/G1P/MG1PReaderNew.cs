@@ -204,7 +204,7 @@ namespace EldeTra.MVVM.G1P
         public static MG1PReaderNew CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subType)
         {
             MG1PReaderNew mg1pReader = new MG1PReaderNew(iosp, data, debugMode, profilerMode, subType);
-            if (mg1pReader.State == StateE.Off)
+            if (mg1pReader.State == StateE.Undefined)
             {
                 mg1pReader.State = StateE.Ready;
             }
@@ -261,7 +261,7 @@ namespace EldeTra.MVVM.G1P
         /// <param name="iosp"></param>
         /// <param name="data"></param>
         /// <param name="debugMode"></param>
-        private MG1PReaderNew(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subtype) : base(iosp, data, debugMode, softwareHandshake: true, flowControlOn: false, trim: false)
+        private MG1PReaderNew(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode, MG1PReaderNew.SubTypeE subtype) : base(iosp, data, debugMode, true, false, false)
         {
             SubType = subtype;
 
@@ -1066,8 +1066,8 @@ namespace EldeTra.MVVM.G1P
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var state = NaviItemBase.ActivationE.Active;
-            var inactiveState = NaviItemBase.ActivationE.Inactive;
+            var state = NaviItemBase.ActivationE.Enabled;
+            var inactiveState = NaviItemBase.ActivationE.Disabled;
             var hiddenState = NaviItemBase.ActivationE.Hidden;
 
             // Beta-only items are shown inactive when the full tree is enabled, and hidden

@@ -11,12 +11,15 @@ using EldeTra.MVVM._Lib;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.MVVM.Basic;
 using EldeTra.Core;
 using EldeTra.instruments;
 using EldeTra.MVVM.Profiler;
 using System.Collections.ObjectModel;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.KambicTempBath
 {

@@ -46,9 +46,9 @@ namespace EldeTra.MVVM.RotronicHygroGen
         public static MRotronicHygroGenReader CreateObject(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode, ProfilerModeE profilerMode)
         {
             MRotronicHygroGenReader reader = new MRotronicHygroGenReader(iosp, data, debugMode,profilerMode);
-            // The constructor may already have set Invalid; only a reader still in Loaded is
+            // The constructor may already have set Invalid; only a reader still in Undefined is
             // promoted, so callers get either a ready reader or null.
-            if (reader.State == StateE.Loaded)
+            if (reader.State == StateE.Undefined)
             {
                 reader.State = StateE.Ready;
             }
@@ -151,7 +151,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
             bool done = IPAddress.TryParse(eth.IpAddress, out IPAddress ip);
             if (!done)
             {
-                MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowConnectionError(eth);
             }
             // Create socket and open connection.
             if (done)
@@ -161,7 +161,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 done = _client.Connect(eth.IpAddress, eth.Port, connectTimeOut: new TimeSpan(0, 0, 3));
                 if (!done)
                 {
-                    MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowConnectionError(eth);
                 }
             }
 
@@ -205,14 +205,27 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 return;
             }
 
+            PData.Initialize();
+
             // The menu and controls are added only after a successful connection, so an invalid
-            // reader never shows them.
+            // reader never shows them; and only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
-            PData.Initialize();
-       
             // add rotronic hyro gen controls to contents of instrument
             UC.AddContent(InstrumentView.ContentSection.Section3, new VRotronicHygroGenControl(new VMRotronicHygroGenControl(this)));
+        }
+
+        private static void ShowConnectionError(EthernetCommunication eth)
+        {
+            MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public IProfilerData PData { get; set; } = new ProfilerDataRotronicHygroGen();
@@ -408,7 +421,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
             {
                 // This path writes through the serial port rather than the socket used by the
                 // other setters, and errors are thrown to the caller.
-                SerialPort.WriteAndRead(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.Throw);
+                SerialPort.WriteAndRead(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException);
             }
         }
 
@@ -490,8 +503,8 @@ namespace EldeTra.MVVM.RotronicHygroGen
         private TreeNode<NaviItemBase> CreateTree()
         {
             NaviItemBase.ActivationE show = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE joker = NaviItemBase.ActivationE.EnabledForAdvanced;
-            NaviItemBase.ActivationE hide = NaviItemBase.ActivationE.DisabledAndHidden;
+            NaviItemBase.ActivationE joker = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE hide = NaviItemBase.ActivationE.Hidden;
             // Items using activatedHide are shown to advanced users only when the full menu tree
             // is enabled, otherwise they are hidden.
             NaviItemBase.ActivationE activatedHide = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? joker : hide;

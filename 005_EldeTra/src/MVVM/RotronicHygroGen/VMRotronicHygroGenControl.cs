@@ -11,6 +11,8 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
+using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
 
 
 namespace EldeTra.MVVM.RotronicHygroGen
@@ -134,7 +136,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 setPoint.SetValue(vm.Value.Content, vm.ValueUnit.Content);
                 Reader.SendSetPt((RotronicHygroGenKey)setPoint.SetPtKey, setPoint.SetPtSI);
             });
-            setPoint.UpdateStatus();
+            setPoint.UpdateStatus(_Lib.IntToImageConverter.ReportRowImage.Red);
         }
 
         public RelayCommand<SetPoint> SetPtControlCommand { get; set; }
@@ -163,7 +165,7 @@ namespace EldeTra.MVVM.RotronicHygroGen
                 setPoint.SetValue(Convert.ToDouble(svm.Value.Content.Value), svm.ValueUnit.Content);
                 Reader.SendSetPt((RotronicHygroGenKey)setPoint.SetPtKey, setPoint.SetPtSI);
             });
-            setPoint.UpdateStatus();
+            setPoint.UpdateStatus(_Lib.IntToImageConverter.ReportRowImage.Red);
         }
 
     }

@@ -6,6 +6,8 @@ using DRASATIX.WPF.Tools.Controls.DataGrid;
 using DRASATIX.WPF.Tools.Language;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH;
 
 namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
@@ -68,7 +70,7 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
 
             if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
             {
-                collection.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), readOnly: true));
+                collection.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
 
             // Running mode adds Start and status columns in front of the same duration, mode,
@@ -97,7 +99,7 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
             {
                 // This example column is given position 10, the same as Flow, whereas edit mode
                 // uses 11.
-                collection.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), readOnly: true));
+                collection.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), isReadOnly: true));
             }
         }
         /// <summary>

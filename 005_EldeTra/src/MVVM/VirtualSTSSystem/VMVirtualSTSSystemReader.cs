@@ -14,6 +14,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Virtual.VirtualSTSSystem;
 using System.Windows.Forms;
 using DRASATIX.PCL.Tools.Math;
+using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 
 namespace EldeTra.MVVM.VirtualSTSSystem
 {
@@ -448,7 +449,7 @@ namespace EldeTra.MVVM.VirtualSTSSystem
                     // Compares to 4 significant digits, so small rounding between units or
                     // transport does not flag the setpoint. For example, 101325 and 101327 both
                     // read as 1013.
-                    bool hasMinimalDifferenceBySignDigits = pressure.HasMinimalDifferenceBySignDigits(VirtualSTSSystemReader.SetPtSatPressInUnitMachineLocal, 4);
+                    bool hasMinimalDifferenceBySignDigits = Compare.HasMinimalDifferenceBySignDigits(pressure, VirtualSTSSystemReader.SetPtSatPressInUnitMachineLocal, 4);
                     VariableSetPoint.UpdateStatus(hasMinimalDifferenceBySignDigits);
                 }
             }

@@ -50,14 +50,13 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
         private MBasicInstrumentChannel CreateChannel(Channel channel)
         {
             MBasicInstrumentChannel result = new(key: channel.Key,
-                                                 ownerInfo: new OwnerInfo(this),
+                                                 owner: new OwnerInfo(this),
                                                  category: channel.Category,
                                                  unitMachine: channel.UnitMachine,
                                                  unitUser: channel.UnitUser,
-                                                 isUnitMachineSettable: false,
-                                                 regexPattern: channel.RegexPattern,
-                                                 scale: 1.0,
-                                                 type: MBasicInstrumentChannel.TypeE.MeasuredValue);
+                                                 valueRegex: channel.RegexPattern,
+                                                 factor: 1.0,
+                                                 channelType: MBasicInstrumentChannel.TypeE.MeasuredValue);
 
             return result;
         }
@@ -106,10 +105,10 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
                 try
                 {
-                    var result = ((ICommunication)SerialPort).WriteAndRead("f1", "", aux1);
+                    var result = ((ICommunication)SerialPort).WriteAndRead("f1", "", aux1, 0);
                     Logger.Info("1.0: " + result);
 
-                    result = ((ICommunication)SerialPort).WriteAndRead("P19", "", "SN.");
+                    result = ((ICommunication)SerialPort).WriteAndRead("P19", "", "SN.", 0);
                     Logger.Info("1.1: " + result);
 
                     // Hier wird die Seriennummer erwartet
@@ -158,12 +157,12 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             {
                 try
                 {
-                    var result = ((ICommunication)SerialPort).WriteAndRead("N0", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                    var result = ((ICommunication)SerialPort).WriteAndRead("N0", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Info("7: " + serial);
 
                     Thread.Sleep(500);
 
-                    resultS1 = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                    resultS1 = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Info("8: " + resultS1);
                     measureResult = measureResult + "***S1DATA***" + System.Environment.NewLine + resultS1 + System.Environment.NewLine;
                 }
@@ -273,7 +272,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
             Logger.Info("19:");
             UC.AddContent(
-                contentSections: InstrumentView.ContentSection.Section3,
+                section: InstrumentView.ContentSection.Section3,
                 control: new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
             Logger.Info(measureResult);
@@ -297,7 +296,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
             try
             {
-                var result = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 1, 10, LockableSerialPort.ExceptionHandlingE.None, true, false);
+                var result = ((ICommunication)SerialPort).WriteAndRead("S1", ConcreteComm.Communication.TerminatorSend, aux1, 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                 measureResult = measureResult + "***S1DATA**** " + result + "; " + System.Environment.NewLine;
 
                 foreach (var channel in _data.Channels)
@@ -349,11 +348,11 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var notActivatedPublic = NaviItemBase.ActivationE.Echo;
-            var notActivatedDEV = NaviItemBase.ActivationE.EchoDeleteDisabled;
-            var activated = NaviItemBase.ActivationE.Activated;
-            // With ShowFullMenuTree set, developer entries appear with EchoDeleteDisabled;
-            // otherwise they use Activated.
+            var notActivatedPublic = NaviItemBase.ActivationE.Enabled;
+            var notActivatedDEV = NaviItemBase.ActivationE.Disabled;
+            var activated = NaviItemBase.ActivationE.Hidden;
+            // With ShowFullMenuTree set, developer entries appear disabled; otherwise they are
+            // hidden.
             var showDEV = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? notActivatedDEV : activated;
 
             var tree = new TreeNode<NaviItemBase>(new NaviItem("root", notActivatedPublic));
@@ -516,18 +515,18 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             if (!File.Exists(instrumentDefaultFilePath))
             {
                 // The instrument default is written from a fresh preset, not from the loaded one.
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(new PresetInstrumentAhlbornAlmemoX(), instrumentDefaultFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(new PresetInstrumentAhlbornAlmemoX(), instrumentDefaultFilePath);
             }
 
             //  Always write serial
             if (!File.Exists(serialDefaultFilePath))
             {
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, serialDefaultFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, serialDefaultFilePath);
             }
 
             if (!latestLoadedCondition)
             {
-                _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, latestFilePath);
+                PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset, latestFilePath);
             }
         }
 
@@ -620,7 +619,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             ConcreteComm.PresetFilePath = filePath;
             // The preset is cast with "as", so a preset of any other type reaches Serialize as
             // null.
-            _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
+            PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
 
             // Always returns true; the result of Serialize is discarded.
             return true;
@@ -629,7 +628,7 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
         public bool SavePreset(PresetInstrumentBase preset, string filePath)
         {
             ConcreteComm.PresetFilePath = filePath;
-            _ = PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
+            PresetInstrumentAhlbornAlmemoX.Serialize<PresetInstrumentAhlbornAlmemoX>(preset as PresetInstrumentAhlbornAlmemoX, filePath);
 
             return true;
         }

@@ -2,6 +2,8 @@ using EldeTra.Core;
 using EldeTra.MVVM.BronkhorstELFlow;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,6 +16,21 @@ namespace EldeTra.MVVM.Instruments.BronkhorstELFlow
     /// </summary>
     public partial class VBronkhorstELFlowControl : UserControl
     {
+        /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInbronkhorstProfiler
+        {
+            BronkhorstSetpointStart = 1,
+            BronkhorstSetpointDuration = 2,
+            BronkhorstSetpointMinutes = 3,
+            BronkhorstSetpointSeconds = 4,
+            BronkhorstSetpointStatus = 5,
+            BronkhorstSetpointFlow = 7,
+            BronkhorstSetpointReadOnlySample = 8
+        }
+
         private readonly VMBronkhorstELFlowControl _vm;
 
         public VBronkhorstELFlowControl(VMBronkhorstELFlowControl vm)

@@ -2,6 +2,8 @@ using EldeTra.Core;
 using EldeTra.MVVM.BrooksGF80;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,6 +16,21 @@ namespace EldeTra.MVVM.Instruments.BrooksGF80
     /// </summary>
     public partial class VBrooksGF80Control : UserControl
     {
+        /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInBrooksGF80Profiler
+        {
+            BrooksSetpointStart = 1,
+            BrooksSetpointDuration = 2,
+            BrooksSetpointMinutes = 3,
+            BrooksSetpointSeconds = 4,
+            BrooksSetpointStatus = 5,
+            BrooksSetpointFlow = 7,
+            BrooksSetpointReadOnlySample = 8
+        }
+
         private readonly VMBrooksGF80Control _vm;
 
         public VBrooksGF80Control(VMBrooksGF80Control vm)

@@ -3,6 +3,8 @@ using EldeTra.MVVM.BrooksGF80;
 using EldeTra.MVVM.CTSC65100;
 using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.ProfilerNew;
+using VMProfiler = EldeTra.MVVM.ProfilerNew.VMProfiler;
+using VProfiler = EldeTra.MVVM.ProfilerNew.VProfiler;
 using DRASATIX.WPF.Tools.Controls.DataGrid;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,6 +17,21 @@ namespace EldeTra.MVVM.Instruments.CTSC65100
     /// </summary>
     public partial class VCTSC65100Control : UserControl
     {
+        /// <summary>
+        /// Index of each column's field in a profiler step record (ProfilerDataBase: Index, Start,
+        /// the three durations, Status, StatusString, then the device's own fields).
+        /// </summary>
+        private enum RowsInCtsProfiler
+        {
+            CTSSetpointStart = 1,
+            CTSSetpointDuration = 2,
+            CTSSetpointMinutes = 3,
+            CTSSetpointSeconds = 4,
+            CTSSetpointStatus = 5,
+            CTSSetpointTemperature = 7,
+            CTSSetpointReadOnlySample = 9
+        }
+
         /// <summary>
         /// Kept so the Profiler button can reach the reader and profile data of the same view model
         /// that is bound as DataContext.

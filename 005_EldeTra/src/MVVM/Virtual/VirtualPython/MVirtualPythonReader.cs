@@ -34,7 +34,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
             MVirtualPythonReader reader = new MVirtualPythonReader(iosp, data, debugMode);
 
             // Check if the object was really created
-            if (reader.State == StateE.NotInitialized)
+            if (reader.State == StateE.Undefined)
                 reader.State = MBasicInstrumentReader.StateE.Ready; // This is for calling the communication reader (service) with an empty configuration
             if (reader.State != MBasicInstrumentReader.StateE.Ready)
                 return null;
@@ -236,10 +236,10 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
             Activation normalAccess = Activation.Enabled;
-            Activation fullMenuTreeAccess = Activation.EnabledButHidden;
-            Activation connectedWithoutHardware = Activation.OnlyDisabled;
-            // The beta flag ShowFullMenuTree switches items between hidden-but-enabled and
-            // disabled-only. Every item given this activation follows that flag.
+            Activation fullMenuTreeAccess = Activation.Enabled;
+            Activation connectedWithoutHardware = Activation.Disabled;
+            // The beta flag ShowFullMenuTree switches items between enabled and disabled. Every
+            // item given this activation follows that flag.
             Activation disconnectedWithoutHardware = (Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree) ? fullMenuTreeAccess : connectedWithoutHardware;
             
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> naviTree = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root"));
