@@ -9,19 +9,19 @@ namespace EldeTra.MVVM.CurveGenerator
         /// A single profiler view model is shared by every Profiler window opened from this
         /// control.
         /// </summary>
-        private readonly Profiler.VMProfiler _vmProfiler;
+        private readonly ProfilerNew.VMProfiler _vmProfiler;
 
         public VCurveGeneratorControl(VMCurveGeneratorControl vm)
         {
             InitializeComponent();
             this.DataContext = vm;
-            _vmProfiler = new Profiler.VMProfiler(vm.CurveGeneratorreader);
+            _vmProfiler = new ProfilerNew.VMProfiler(vm.CurveGeneratorreader);
         }
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
             // Each click opens a new, non-modal window.
-            var view = new Profiler.VProfiler(_vmProfiler);
+            var view = new ProfilerNew.VProfiler(_vmProfiler);
             view.Show();
         }
     }

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.ProfilerNew;
 using DRASATIX.WPF.Tools.Command;
 
 namespace EldeTra.MVVM.G1

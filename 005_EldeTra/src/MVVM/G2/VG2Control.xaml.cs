@@ -1,5 +1,5 @@
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.ProfilerNew;
 using System.Windows;
 using System.Windows.Controls;
 

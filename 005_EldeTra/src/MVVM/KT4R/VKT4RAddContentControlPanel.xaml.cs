@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.ProfilerNew;
 
 namespace EldeTra.MVVM.KT4R
 {

@@ -551,7 +551,7 @@ namespace EldeTra.MVVM.ProfilerNew
                 // Every row goes back to Initialized so the previous run's step states are not
                 // shown.
                 prop.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Initialized;
-                prop.Properties[(int)PropertyKeysE.StatusText].Value = LanguageMan.Instance.GetText(EldeTra.MVVM.Profiler.StatusE.Initialized.ToString());
+                prop.Properties[(int)PropertyKeysE.StatusString].Value = LanguageMan.Instance.GetText(EldeTra.MVVM.Profiler.StatusE.Initialized.ToString());
             }
         }
 

@@ -1,4 +1,4 @@
-using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.ProfilerNew;
 using System.Windows;
 using System.Windows.Controls;
 

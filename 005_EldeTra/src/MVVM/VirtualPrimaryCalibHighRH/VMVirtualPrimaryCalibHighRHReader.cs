@@ -12,6 +12,7 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using static EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH.MVirtualPrimaryCalibHighRHReader;
+using SetPoint = EldeTra.MVVM.Instruments.Generator.GeneratorTools.SetPoint;
 
 
 namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH

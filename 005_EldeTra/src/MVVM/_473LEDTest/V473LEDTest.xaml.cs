@@ -11,7 +11,7 @@ namespace EldeTra.MVVM._473LEDTest
     public partial class V473LEDTest : System.Windows.Controls.UserControl
     {
 
-        private EldeTra.MVVM.Profiler.VMProfiler _vmProfiler;
+        private EldeTra.MVVM.ProfilerNew.VMProfiler _vmProfiler;
 
         public V473LEDTest(VM473LEDTest vm)
         {
@@ -19,14 +19,14 @@ namespace EldeTra.MVVM._473LEDTest
             this.DataContext = vm;
             // The profiler view model is built once, so every profiler window opened from this
             // view shares its state.
-            _vmProfiler = new Profiler.VMProfiler(vm.reader);
+            _vmProfiler = new ProfilerNew.VMProfiler(vm.reader);
         }
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
             // Each click opens a new, modeless profiler window; several can be open at the same
             // time.
-            Profiler.VProfiler wp = new Profiler.VProfiler(_vmProfiler);
+            ProfilerNew.VProfiler wp = new ProfilerNew.VProfiler(_vmProfiler);
             wp.Show();
         }
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using EldeTra.Core;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.ProfilerNew;
 using EldeTra.settings;
 using EldeTra.lib;
 
