@@ -9,6 +9,9 @@ using Ivi.Visa;
 
 namespace EldeTra.MVVM.Generator
 {
+	// EldeTra.MVVM.Settings (a namespace) would hide EldeTra.Properties.Settings here.
+	using Settings = EldeTra.Properties.Settings;
+
 	/// <summary>
 	/// Interaktionslogik für VControlPanelMain.xaml
 	/// </summary>

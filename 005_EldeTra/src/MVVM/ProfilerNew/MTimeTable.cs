@@ -69,16 +69,16 @@ namespace EldeTra.MVVM.ProfilerNew
         {
             if (Steps is null)
                 return null;
-            // Assumes property 0 is the start time and property 3 the status; steps without a
+            // Reads the start time and the status at their PropertyKeysE positions; steps without a
             // SetPoint throw here.
-            var newsteps = Steps.Where(s => (int)s.SetPoint.Properties[3].Value == (int)status).OrderBy(s => (DateTime)s.SetPoint.Properties[0].Value);
+            var newsteps = Steps.Where(s => (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)status).OrderBy(s => (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value);
             // Returns null rather than an empty sequence when no step has the status.
             if (newsteps.Count() == 0) return null;
 
-            var time = (DateTime)newsteps.FirstOrDefault().SetPoint.Properties[0].Value;
+            var time = (DateTime)newsteps.FirstOrDefault().SetPoint.Properties[(int)PropertyKeysE.Start].Value;
             // Keeps every step sharing the earliest start time, e.g. two steps both at 10:00 are
             // returned together.
-            newsteps = newsteps.Where(s => (DateTime)s.SetPoint.Properties[0].Value == time);
+            newsteps = newsteps.Where(s => (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value == time);
 
             return newsteps;
         }

@@ -87,9 +87,9 @@ namespace EldeTra.MVVM.ProfilerNew
                 // The loop ends at the first step without a SetPoint, so later steps are left
                 // untouched.
                 if (step.SetPoint == null) return;
-                // SetPoint properties are used as [0] start, [1] minutes, [2] seconds and [3]
-                // status throughout this class.
-                step.SetPoint.Properties[3].Value =
+                // SetPoint properties are read at their PropertyKeysE positions (start, minutes,
+                // seconds, status) throughout this class.
+                step.SetPoint.Properties[(int)PropertyKeysE.Status].Value =
                     MSetPointBase.StatusE.Initialized;
 
                 if (!startProfile && step == beginAfter)
@@ -98,12 +98,12 @@ namespace EldeTra.MVVM.ProfilerNew
                 }
                 else if (startProfile)
                 {
-                    step.SetPoint.Properties[0].Value =
+                    step.SetPoint.Properties[(int)PropertyKeysE.Start].Value =
                             startDate;
                     // Each start is the previous start plus its duration. For example, 10:00:00
                     // with 2 min and 30 s gives the next step 10:02:30.
-                    startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[1].Value))
-                        .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[2].Value));
+                    startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
+                        .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
                 }
             }
         }
@@ -112,17 +112,17 @@ namespace EldeTra.MVVM.ProfilerNew
             // Running and queued steps are re-queued in their previous start order and placed back
             // to back from now. A running step therefore starts again.
             var Steps = TimeTable.Steps
-                .Where(r => (MSetPointBase.StatusE)r.SetPoint.Properties[3].Value == MSetPointBase.StatusE.Running ||
-            (MSetPointBase.StatusE)r.SetPoint.Properties[3].Value == MSetPointBase.StatusE.Initialized).OrderBy(r => r.SetPoint.Properties[0].Value).ToList();
+                .Where(r => (MSetPointBase.StatusE)r.SetPoint.Properties[(int)PropertyKeysE.Status].Value == MSetPointBase.StatusE.Running ||
+            (MSetPointBase.StatusE)r.SetPoint.Properties[(int)PropertyKeysE.Status].Value == MSetPointBase.StatusE.Initialized).OrderBy(r => r.SetPoint.Properties[(int)PropertyKeysE.Start].Value).ToList();
             var startDate = DateTime.Now;
             foreach (var step in Steps)
             {
-                step.SetPoint.Properties[3].Value =
+                step.SetPoint.Properties[(int)PropertyKeysE.Status].Value =
                 MSetPointBase.StatusE.Initialized;
-                step.SetPoint.Properties[0].Value =
+                step.SetPoint.Properties[(int)PropertyKeysE.Start].Value =
                         startDate;
-                startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[1].Value))
-                        .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[2].Value));
+                startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
+                        .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
             }
         }
 
@@ -348,19 +348,19 @@ namespace EldeTra.MVVM.ProfilerNew
                 if (goNext)
                 {
                     var workingStep = TimeTable.Steps.Where(s =>
-                                (int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Running)
+                                (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Running)
                         .FirstOrDefault();
 
                     if (workingStep != null)
                     {
-                        workingStep.SetPoint.Properties[3].Value =
+                        workingStep.SetPoint.Properties[(int)PropertyKeysE.Status].Value =
                                 MSetPointBase.StatusE.Skipped;
                     }
                     else
                     {
                         workingStep = TimeTable.NextStep(MSetPointBase.StatusE.Initialized);
                         if (workingStep != null)
-                            workingStep.SetPoint.Properties[3].Value =
+                            workingStep.SetPoint.Properties[(int)PropertyKeysE.Status].Value =
                                 MSetPointBase.StatusE.Skipped;
                     }
                     var nextStep = TimeTable.NextStep(MSetPointBase.StatusE.Initialized);
@@ -369,7 +369,7 @@ namespace EldeTra.MVVM.ProfilerNew
                         if (nextStep != null)
                         {
                             Instance.UpdateStartTime();
-                            DateTime time = (DateTime)nextStep.SetPoint.Properties[0].Value;
+                            DateTime time = (DateTime)nextStep.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
                             var NumberofDaysToNextAction = time > DateTime.Now ? time - DateTime.Now : new TimeSpan(0);
                             try
                             {
@@ -393,16 +393,16 @@ namespace EldeTra.MVVM.ProfilerNew
                 if (
                     // If any running
                     (TimeTable.Steps.Any(s =>
-                         (int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Running) &&
+                         (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Running) &&
                      Status == StatusE.Paused) ||
                     // Or There is Any Step to Do
                     TimeTable.Steps.Any(s =>
-                        (int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Initialized))
+                        (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Initialized))
                 {
                     var step = TimeTable.NextStep(MSetPointBase.StatusE.Initialized);
                     if (step != null)
                     {
-                        DateTime time = (DateTime)step.SetPoint.Properties[0].Value;
+                        DateTime time = (DateTime)step.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
                         var NumberofDaysToNextAction = time > DateTime.Now ? time - DateTime.Now : new TimeSpan(0);
                         try
                         {
@@ -420,17 +420,17 @@ namespace EldeTra.MVVM.ProfilerNew
                 }
                 // if there is Nothing to do but wait 
                 else if (TimeTable.Steps
-                    .Any(s => (int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Running))
+                    .Any(s => (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Running))
                 {
                     var step = TimeTable.NextStep(MSetPointBase.StatusE.Running);
                     // Calculate the due time or reactivation time
                     DateTime time =
-                            (DateTime)step.SetPoint.Properties[0].Value;
+                            (DateTime)step.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
                     time = time.AddMinutes(
-                        Convert.ToDouble(step.SetPoint.Properties[1].Value)
+                        Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value)
                     )
                         .AddSeconds(
-                            Convert.ToDouble(step.SetPoint.Properties[2].Value));
+                            Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
                     var NumberofDaysToNextAction = time > DateTime.Now ? time - DateTime.Now : new TimeSpan(0);
                     //Set Up the timer
                     try
@@ -505,33 +505,37 @@ namespace EldeTra.MVVM.ProfilerNew
 
                 //Find All the step to Do
                 var stepsToStart = TimeTable.Steps.Where(s =>
-                    (int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Initialized
-                    && (DateTime)s.SetPoint.Properties[0].Value <= DateTime.Now);
+                    (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Initialized
+                    && (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value <= DateTime.Now);
                 foreach (var step in stepsToStart)
                 {
                     // save the index of the step and  update the value of the step
                     int index = TimeTable.Steps.IndexOf(step);
-                    step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Running;
-                    step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
-                        LanguageMan.Instance.GetText(StepStatusE.Running.ToString());
+                    // Set-point steps carry no adapter record (MTimeTable leaves Record null).
+                    if (step.Record != null)
+                    {
+                        step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Running;
+                        step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
+                            LanguageMan.Instance.GetText(StepStatusE.Running.ToString());
+                    }
                     // connect
                     await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
                     // The set-point status moves to Running only after the reader has been
                     // notified, while the record status is changed before the notification.
-                    step.SetPoint.Properties[3].Value = MSetPointBase.StatusE.Running;
+                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Running;
                 }
                 //Check for Steps to stop if it's completely elapsed time
                 stepsToStart = TimeTable.Steps.Where(s =>
                 {
-                    if ((int)s.SetPoint.Properties[3].Value == (int)MSetPointBase.StatusE.Running)
+                    if ((int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Running)
                     {
                         DateTime reactivationTime =
-                                    (DateTime)s.SetPoint.Properties[0].Value;
+                                    (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
                         reactivationTime = reactivationTime.AddMinutes(
-                                    Convert.ToDouble(s.SetPoint.Properties[1].Value)
+                                    Convert.ToDouble(s.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value)
                                 )
                                     .AddSeconds(
-                                        Convert.ToDouble(s.SetPoint.Properties[2].Value));
+                                        Convert.ToDouble(s.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
                         return reactivationTime <= DateTime.Now;
                     }
                     return false;
@@ -540,12 +544,16 @@ namespace EldeTra.MVVM.ProfilerNew
                 {
                     // save the index of the step and  update the value of the step
                     int index = TimeTable.Steps.IndexOf(step);
-                    step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Completed;
-                    step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
-                        LanguageMan.Instance.GetText(StepStatusE.Completed.ToString());
+                    // Set-point steps carry no adapter record (MTimeTable leaves Record null).
+                    if (step.Record != null)
+                    {
+                        step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Completed;
+                        step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
+                            LanguageMan.Instance.GetText(StepStatusE.Completed.ToString());
+                    }
                     // connect
                     await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
-                    step.SetPoint.Properties[3].Value = MSetPointBase.StatusE.Completed;
+                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Completed;
                 }
             }
 

@@ -437,7 +437,7 @@ namespace EldeTra.MVVM.ProfilerNew
             {
                 // The start time and profiler setup are pushed before saving, so the written data
                 // carries the chosen start options.
-                PData.DoStartAtTime(DoStartAtTime, StartAtTime, -1);
+                PData?.DoStartAtTime(DoStartAtTime, StartAtTime, -1);
 
                 Profiler.Instance.Setup(BasicInstrumentReader, PropertyRecords, PData);
 
@@ -447,13 +447,14 @@ namespace EldeTra.MVVM.ProfilerNew
                 // ".newprofilerversion" added.
                 PropertyRecords.Serialize(dlg.FileName);
 
-                PData.Serialize(dlg.FileName + ".newprofilerversion");
+                PData?.Serialize(dlg.FileName + ".newprofilerversion");
             }
         }
 
         private bool CanExecuteRelayCommandSave()
         {
-            return PData.Records.Records.Count > 0;
+            // Without adapter data (1-argument constructor) the step rows are the property records.
+            return PData != null ? PData.Records.Records.Count > 0 : PropertyRecords.Records.Count > 0;
         }
 
         private void OnRunRelayCommandOpen()
@@ -468,7 +469,7 @@ namespace EldeTra.MVVM.ProfilerNew
                 PropertyRecords.Deserialize(dlg.FileName);
 
                 // Opening expects that second file next to the .prf.
-                PData.Deserialize(dlg.FileName + ".newprofilerversion");
+                PData?.Deserialize(dlg.FileName + ".newprofilerversion");
 
                 Profiler.Instance.Setup(BasicInstrumentReader, PropertyRecords, PData);
             }
@@ -499,7 +500,7 @@ namespace EldeTra.MVVM.ProfilerNew
             // pause only moves the start time on and carries on.
             if (Profiler.Instance.Status != Profiler.StatusE.Paused)
             {
-                PData.DoStartAtTime(DoStartAtTime, StartAtTime, -1);
+                PData?.DoStartAtTime(DoStartAtTime, StartAtTime, -1);
 
                 Profiler.Instance.Setup(BasicInstrumentReader, PropertyRecords, PData);
 
@@ -512,7 +513,8 @@ namespace EldeTra.MVVM.ProfilerNew
             }
             else
             {
-                Profiler.Instance.UpdateStartTime2();
+                // Adapter steps are re-timed from their records, set-point steps from their rows.
+                if (PData != null) Profiler.Instance.UpdateStartTime2(); else Profiler.Instance.UpdateStartTime();
 
                 ShowStartTime = Visibility.Visible;
                 ShowStatus = Visibility.Visible;
@@ -551,7 +553,9 @@ namespace EldeTra.MVVM.ProfilerNew
                 // Every row goes back to Initialized so the previous run's step states are not
                 // shown.
                 prop.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Initialized;
-                prop.Properties[(int)PropertyKeysE.StatusString].Value = LanguageMan.Instance.GetText(EldeTra.MVVM.Profiler.StatusE.Initialized.ToString());
+                // The status text has no fixed position in a row; rows without one are left as they are.
+                var statusText = prop.Properties.FirstOrDefault(p => p.Key == PropertyKeysE.StatusString);
+                if (statusText != null) statusText.Value = LanguageMan.Instance.GetText(EldeTra.MVVM.Profiler.StatusE.Initialized.ToString());
             }
         }
 
