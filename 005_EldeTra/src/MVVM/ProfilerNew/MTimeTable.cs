@@ -71,7 +71,7 @@ namespace EldeTra.MVVM.ProfilerNew
                 return null;
             // Reads the start time and the status at their PropertyKeysE positions; steps without a
             // SetPoint throw here.
-            var newsteps = Steps.Where(s => (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)status).OrderBy(s => (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value);
+            System.Collections.Generic.IEnumerable<Step> newsteps = Steps.Where(s => (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)status).OrderBy(s => (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value);
             // Returns null rather than an empty sequence when no step has the status.
             if (newsteps.Count() == 0) return null;
 
@@ -95,7 +95,7 @@ namespace EldeTra.MVVM.ProfilerNew
             if (Steps is null)
                 return null;
             // This overload reads the Record, so it only suits steps built from profiler data.
-            var newsteps = Steps.Where(s => (StatusE)s.Record.GetProperty(PropertyKeysE.Status).Value == status).OrderBy(s => (DateTime)s.Record.GetProperty(PropertyKeysE.Start).Value);
+            System.Collections.Generic.IEnumerable<Step> newsteps = Steps.Where(s => (StatusE)s.Record.GetProperty(PropertyKeysE.Status).Value == status).OrderBy(s => (DateTime)s.Record.GetProperty(PropertyKeysE.Start).Value);
             if (newsteps.Count() == 0) return null;
 
             var time = (DateTime)newsteps.FirstOrDefault().Record.GetProperty(PropertyKeysE.Start).Value;
