@@ -32,7 +32,7 @@ namespace EldeTra.MVVM.MiniTerm
 	public class VMMiniTerm : ObservableClass, IScript, IFileStorage, IScriptNRun
 	{
         private MiniTermConfig _config;
-        private MMiniTerm _miniTermData;
+        private global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm _miniTermData;
 
         /// <summary>
         /// Standalone constructor. It loads the config file from the working directory, and a first
@@ -131,7 +131,7 @@ namespace EldeTra.MVVM.MiniTerm
 
             // A relative path, so it resolves against the current working directory and not
             // against the history folder above.
-            _miniTermData = MMiniTerm.Deserialize(_miniTermDataPath);
+            _miniTermData = global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm.Deserialize(_miniTermDataPath);
             VmCmdTree = new VmCommandTree(_miniTermData);
 
             this.SaveCommand = new RelayCommand(this.ExecuteSave, this.CanExecuteSave);
@@ -335,7 +335,7 @@ namespace EldeTra.MVVM.MiniTerm
         private void ExecuteSave()
         {
             VmCmdTree.SelectedItem.Modify(VmCmdTree.SelectedItemCopy);
-            MMiniTerm.Serialize(_miniTermData, _miniTermDataPath);
+            global::DRASATIX.WPF.Tools.UserControls.MiniTerm.MMiniTerm.Serialize(_miniTermData, _miniTermDataPath);
         }
 
         private bool CanExecuteDiscard()
@@ -1105,7 +1105,7 @@ namespace EldeTra.MVVM.MiniTerm
         //FileTransfer functionality ===================================================================
         public bool IsFileTransferRunning()
         {
-            return (GeckoMT.Reader.Comm.FileTransferStatus == ICommunication.FileTransferStatusE.RUNNING);
+            return (GeckoMT.Reader.Comm.FileTransferStatus == ICommunication.FileTransferStatusE.Running);
         }
 
         public void StartFileTransfer()
@@ -1127,7 +1127,7 @@ namespace EldeTra.MVVM.MiniTerm
                 Progress = "";
                 Status = "Cancelling";
 
-                GeckoMT.Reader.Comm.FileTransferStatus = ICommunication.FileTransferStatusE.CANCEL_REQUESTED;
+                GeckoMT.Reader.Comm.FileTransferStatus = ICommunication.FileTransferStatusE.Cancel;
             }
         }
 
@@ -1442,12 +1442,12 @@ namespace EldeTra.MVVM.MiniTerm
                 // started" and "Script skipped" lines are still written.
                 switch (Settings.InfoIfScriptFileDoesNotExists)
                 {
-                    case CustomSettings.ErrorLevelE.OFF:
+                    case CustomSettings.ErrorLevelE.No:
                         break;
-                    case CustomSettings.ErrorLevelE.WARNING:
+                    case CustomSettings.ErrorLevelE.Warn:
                         header = @"Warning: ";
                         break;
-                    case CustomSettings.ErrorLevelE.ERROR:
+                    case CustomSettings.ErrorLevelE.Error:
                         header = @"Error: ";
                         break;
                 }
