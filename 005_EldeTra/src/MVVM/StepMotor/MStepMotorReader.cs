@@ -345,7 +345,7 @@ namespace EldeTra.MVVM.StepMotor
 
             // Returns null unless construction left the reader in Ready, so callers must check for
             // null.
-            if (reader.State == StateE.Init)
+            if (reader.State == StateE.Undefined)
                 reader.State = StateE.Ready;
 
             if (reader.State != StateE.Ready)
@@ -1282,7 +1282,7 @@ namespace EldeTra.MVVM.StepMotor
         {
 
             NaviItemBase.ActivationE a1 = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE a2 = NaviItemBase.ActivationE.NotVisible;
+            NaviItemBase.ActivationE a2 = NaviItemBase.ActivationE.Hidden;
 
             NaviItemBase.ActivationE Activation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? a1 : a2;
 
