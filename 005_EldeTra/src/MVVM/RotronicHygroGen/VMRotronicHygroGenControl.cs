@@ -43,10 +43,10 @@ namespace EldeTra.MVVM.RotronicHygroGen
             HumiditySetPoint = new SetPoint(_vm, RotronicHygroGenKey.SetPtRH, RotronicHygroGenKey.RH);
             TemperatureSetPoint = new SetPoint(_vm, RotronicHygroGenKey.SetPtTemperature, RotronicHygroGenKey.Temperature);
 
-            var setPtControlMappings = new ObservableCollection<SetPoint.Mapping>();
+            var setPtControlMappings = new ObservableCollection<DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint.Mapping>();
 
-            setPtControlMappings.Add(new SetPoint.Mapping() { Label = "Off", Value = 0 });
-            setPtControlMappings.Add(new SetPoint.Mapping() { Label = "On", Value = 1 });
+            setPtControlMappings.Add(new DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint.Mapping() { Label = "Off", Value = 0 });
+            setPtControlMappings.Add(new DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint.Mapping() { Label = "On", Value = 1 });
 
             // The control setpoint offers only the labelled choices Off = 0 and On = 1.
             ControlSetPoint = new SetPoint(_vm, RotronicHygroGenKey.SetPtControl, RotronicHygroGenKey.ActualControl, -999.0, setPtControlMappings);

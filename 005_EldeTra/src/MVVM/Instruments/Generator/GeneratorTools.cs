@@ -9,6 +9,8 @@ using EldeTra.MVVM._Lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
 using DRASATIX.WPF.Tools.Command;
+// A set point's label/value pairs are 009's MSetPoint.Mapping (VMSelectionSetter takes them).
+using Mapping = DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint.Mapping;
 
 namespace EldeTra.MVVM.Instruments.Generator
 {
@@ -191,50 +193,6 @@ namespace EldeTra.MVVM.Instruments.Generator
                     return _actualValueDataRow;
                 }
             }
-
-            public class Mapping : ObservableClass
-            {
-                /// <summary>
-                /// Returns a new collection on every call, so callers never share mapping items.
-                /// </summary>
-                public static ObservableCollection<GeneratorTools.SetPoint.Mapping> GetOnOffSelection()
-                {
-                    return new ObservableCollection<GeneratorTools.SetPoint.Mapping>()
-                    {
-                        new Mapping() {Label = "On", Value = 1},
-                        new Mapping() {Label = "Off", Value = 0}
-                    };
-                }
-
-                private string _label = "";
-                public string Label
-                {
-                    get { return _label; }
-                    set
-                    {
-                        if (value == _label)
-                            return;
-                        _label = value;
-                        RaisePropertyChanged(nameof(Label));
-                    }
-                }
-
-                private object _value = "";
-                public object Value
-                {
-                    get { return _value; }
-                    set
-                    {
-                        // Compares references because Value is object, so an equal boxed number is
-                        // still stored again and raises a change.
-                        if (value == _value)
-                            return;
-                        _value = value;
-                        RaisePropertyChanged(nameof(Value));
-                    }
-                }
-            }
-
 
             public delegate void SetPointChangedEventHandler(object sender, SetPointChangedEventArgs e);
             public event SetPointChangedEventHandler SetPointChangedEvent;
