@@ -14,7 +14,6 @@ using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using static EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH.MVirtualPrimaryCalibHighRHReader;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
-using SetPoint = EldeTra.MVVM.Instruments.Generator.GeneratorTools.SetPoint;
 
 
 namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
