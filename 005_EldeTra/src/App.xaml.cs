@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Windows;
+using DRASATIX.WPF.Tools.Environment;
 
 namespace EldeTra
 {
@@ -10,10 +11,13 @@ namespace EldeTra
     public partial class App : Application
     {
         /// <summary>
-        /// Binding trace output goes to the DebugTraceListener, which discards it.
+        /// Before the MainWindow opens: the application directory, which the settings files are
+        /// found in, is the current directory of the start. Binding trace output goes to the
+        /// DebugTraceListener, which discards it.
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
+            Directories.SetApplicationDirectory_AT_STARTUP();
             PresentationTraceSources.DataBindingSource.Listeners.Add(new DebugTraceListener());
         }
 

@@ -29,10 +29,7 @@ namespace EldeTra.API
             }
             catch (Exception e)
             {
-                System.Windows.MessageBox.Show("API: URL " + url + " is already used. Please select another URL (or port) and restart Gecko software to use API." + System.Environment.NewLine + e.Message,
-                                                "API error",
-                                                System.Windows.MessageBoxButton.OK,
-                                                System.Windows.MessageBoxImage.Error);
+                ShowError("API: URL " + url + " is already used. Please select another URL (or port) and restart Gecko software to use API." + System.Environment.NewLine + e.Message);
             }
         }
 
@@ -47,11 +44,20 @@ namespace EldeTra.API
             }
             catch (Exception e)
             {
-                System.Windows.MessageBox.Show("API: Could not stop the service." + System.Environment.NewLine + e.Message,
-                                                "API error",
-                                                System.Windows.MessageBoxButton.OK,
-                                                System.Windows.MessageBoxImage.Error);
+                ShowError("API: Could not stop the service." + System.Environment.NewLine + e.Message);
             }
+        }
+
+        /// <summary>
+        /// The dialog is shown by a method of its own, so Activate and Deactivate also run where
+        /// WPF is absent (the tests).
+        /// </summary>
+        private static void ShowError(string message)
+        {
+            System.Windows.MessageBox.Show(message,
+                                            "API error",
+                                            System.Windows.MessageBoxButton.OK,
+                                            System.Windows.MessageBoxImage.Error);
         }
     }
 

@@ -41,6 +41,7 @@ namespace EldeTra.Core
                 if (_instance == null)
                 {
                     _instance = new Controller();
+                    _instance.LoadFeatureSettings();
                 }
                 return _instance;
             }
@@ -77,8 +78,18 @@ namespace EldeTra.Core
 
         private Controller()
         {
-            FeatureSet = FeatureSettings.Deserialize();
+            FeatureSet = new FeatureSettings(false);
             DataLogger = new DataLog(BasicDatas);
+        }
+
+        /// <summary>
+        /// Reads the feature settings file. Without an instrument list in it, the instrument
+        /// descriptors are built to list the supported ones, and they read Controller.Instance's
+        /// FeatureSet: so this runs once Instance is set, and they see the defaults meanwhile.
+        /// </summary>
+        private void LoadFeatureSettings()
+        {
+            FeatureSet = FeatureSettings.Deserialize();
         }
 
         /// <summary>
@@ -102,12 +113,27 @@ namespace EldeTra.Core
         }
 
         /// <summary>
+        /// True once Initialize(MainWindow) ran: readers build their views only then, so they can
+        /// also be created without a window.
+        /// </summary>
+        public bool HasMainWindow
+        {
+            get
+            {
+                return _mainWindow != null;
+            }
+        }
+
+        /// <summary>
         /// Puts the view of a connected instrument into the right panel of the main window. Does
         /// nothing without a main window.
         /// </summary>
         public void ShowInstrumentView(MBasicInstrumentReader reader)
         {
-            AddToDockPanelRight(reader);
+            if (HasMainWindow)
+            {
+                AddToDockPanelRight(reader);
+            }
         }
 
         /// <summary>
@@ -115,7 +141,10 @@ namespace EldeTra.Core
         /// </summary>
         public void HideInstrumentView(MBasicInstrumentReader reader)
         {
-            RemoveFromDockPanelRight(reader);
+            if (HasMainWindow)
+            {
+                RemoveFromDockPanelRight(reader);
+            }
         }
 
         /// <summary>

@@ -271,49 +271,49 @@ namespace EldeTra.instruments
                     var key = UIDAQ8CHKey.I1.ToString();
                     ic.SingleReadStrings[key] = "I1?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I2.ToString();
                     ic.SingleReadStrings[key] = "I2?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I3.ToString();
                     ic.SingleReadStrings[key] = "I3?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I4.ToString();
                     ic.SingleReadStrings[key] = "I4?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I5.ToString();
                     ic.SingleReadStrings[key] = "I5?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I6.ToString();
                     ic.SingleReadStrings[key] = "I6?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I7.ToString();
                     ic.SingleReadStrings[key] = "I7?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
                 {
                     var key = UIDAQ8CHKey.I8.ToString();
                     ic.SingleReadStrings[key] = "I8?";
                     ic.SingleReadTypes[key] = DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Current;
-                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.MilliAmpére;
+                    ic.SingleReadUnits[key] = DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInMilliAmperes;
                 }
 
                 // One link only; this box is reached only over serial.

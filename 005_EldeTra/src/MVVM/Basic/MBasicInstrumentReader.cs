@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -748,9 +748,14 @@ namespace EldeTra.MVVM.Basic
         /// <summary>
         /// A constant of Settings the user can edit; the key is also its title.
         /// </summary>
-        protected void AddConstantChannel(string key, string unit, double value)
+        protected void AddConstantChannel(string key, string unit, double value = 0)
         {
             Settings.AddChannel(key, key, unit, value);
+        }
+
+        protected void AddConstantChannel(Enum key, string title, string unit, double value)
+        {
+            Settings.AddChannel(key, title, unit, value);
         }
 
         /// <summary>
@@ -765,6 +770,20 @@ namespace EldeTra.MVVM.Basic
                 return selected.Channel;
             }
             var selectedSetPt = Settings.SelectedSetPtChannels.FirstOrDefault(c => c.Key == key);
+            return selectedSetPt != null ? selectedSetPt.Channel : null;
+        }
+
+        public MBasicInstrumentChannel GetChannel(Enum key)
+        {
+            return GetChannel(key.ToString());
+        }
+
+        /// <summary>
+        /// The channel bound to a set point slot; null when the slot is unknown or unbound.
+        /// </summary>
+        public MBasicInstrumentChannel GetSetPtChannel(Enum key)
+        {
+            var selectedSetPt = Settings.SelectedSetPtChannels.FirstOrDefault(c => c.Key == key.ToString());
             return selectedSetPt != null ? selectedSetPt.Channel : null;
         }
 
@@ -801,6 +820,11 @@ namespace EldeTra.MVVM.Basic
         {
             var constant = Settings.Constants.FirstOrDefault(c => c.Key == key);
             return constant != null ? constant.Value : (double?)null;
+        }
+
+        public double? GetConstant(Enum key)
+        {
+            return GetConstant(key.ToString());
         }
 
         public void SetConstant(string key, double value)

@@ -307,8 +307,8 @@ namespace EldeTra.MVVM.FensorHG101
         private TreeNode<NaviItemBase> CreateTree()
         {
             var v = NaviItemBase.ActivationE.Enabled;
-            var h = NaviItemBase.ActivationE.ForcedHidden;
-            var c = NaviItemBase.ActivationE.ForcedCollapsed;
+            var h = NaviItemBase.ActivationE.Hidden;
+            var c = NaviItemBase.ActivationE.Hidden;
             // Hidden or collapsed items are chosen for beta-only entries, depending on whether the
             // full menu tree is enabled.
             var a = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? h : c;

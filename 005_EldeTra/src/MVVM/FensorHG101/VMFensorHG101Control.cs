@@ -1,4 +1,5 @@
 using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
+using MSetPoint = DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
@@ -9,6 +10,7 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -78,7 +80,7 @@ namespace EldeTra.MVVM.FensorHG101
             HumiditySetPoint = new SetPoint(
                 baseVM, FensorHG101Key.SetPtHumidity, FensorHG101Key.ActualHumidity, 0);
             ManualModeSetPoint = new SetPoint(
-              baseVM, FensorHG101Key.SetPtManualMode, FensorHG101Key.ActualManualMode, 0, SetPoint.Mapping.GetOnOffSelection());
+              baseVM, FensorHG101Key.SetPtManualMode, FensorHG101Key.ActualManualMode, 0, MSetPoint.Mapping.GetOnOffSelection());
 
             // Every new data block from the reader calls Sync(false), so empty setpoints get
             // filled from the instrument.
@@ -160,7 +162,7 @@ namespace EldeTra.MVVM.FensorHG101
                         FensorHG101reader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), double.MinValue, double.MaxValue, false, "0.00");
                     break;
                 case FensorHG101Key.SetPtManualMode:
-                    vm = new VMSelectionSetter(setPoint.SetPtKey.ToString(), VMSelectionSetter.FindSelected(setPoint),
+                    vm = new VMSelectionSetter(setPoint.SetPtKey.ToString(), setPoint.Mappings.FirstOrDefault(s => Convert.ToDouble(s.Value) == setPoint.SetPt),
                         FensorHG101reader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), setPoint.Mappings);
                     break;
             }

@@ -1,4 +1,5 @@
 using DRASATIX.WPF.Tools.UserControls.WindowComboboxInput;
+using MSetPoint = DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint;
 using DRASATIX.WPF.Tools.UserControls.WindowValueInput;
 using static EldeTra.MVVM._Lib.IntToImageConverter;
 using EldeTra.MVVM.Basic;
@@ -119,9 +120,9 @@ namespace EldeTra.MVVM.FensorHG201
             FensorHG201reader = reader;
             HumiditySetPoint = new SetPoint(baseVM, instruments.FensorHG201Key.SetPtHumidity, instruments.FensorHG201Key.ActualHumidity);
             TemperatureSetPoint = new SetPoint(baseVM, instruments.FensorHG201Key.SetPtTemperature, instruments.FensorHG201Key.ActualTemperature);
-            ObservableCollection<SetPoint.Mapping> mappings = new ObservableCollection<SetPoint.Mapping>();
-            mappings.Add(new SetPoint.Mapping() { Label = "Off", Value = 0 });
-            mappings.Add(new SetPoint.Mapping() { Label = "On", Value = 1 });
+            ObservableCollection<MSetPoint.Mapping> mappings = new ObservableCollection<MSetPoint.Mapping>();
+            mappings.Add(new MSetPoint.Mapping() { Label = "Off", Value = 0 });
+            mappings.Add(new MSetPoint.Mapping() { Label = "On", Value = 1 });
             // The Off/On mapping turns the control set point into a 0/1 selection. The extra -999
             // argument is passed only here.
             ControlSetPoint = new SetPoint(baseVM, instruments.FensorHG201Key.SetPtControl, instruments.FensorHG201Key.ActualControl, -999, mappings);
@@ -223,7 +224,7 @@ namespace EldeTra.MVVM.FensorHG201
             // Yields null when the current SetPt equals no mapping value, for example -999 or 0.5,
             // and the dialog then opens with no selection. Exact equality is reliable here because
             // 0 and 1 are represented exactly as doubles.
-            SetPoint.Mapping m = setPoint.Mappings.FirstOrDefault(s => (Convert.ToDouble(s.Value) == setPoint.SetPt));
+            MSetPoint.Mapping m = setPoint.Mappings.FirstOrDefault(s => (Convert.ToDouble(s.Value) == setPoint.SetPt));
             VMSelectionSetter svm = new VMSelectionSetter(setPoint.SetPtKey.ToString(), m, FensorHG201reader.Data.GetUnitUser(setPoint.SetPtKey.ToString()), setPoint.Mappings);
             if (VMSelectionSetter.ExecuteSelectionSetter(svm))
             {

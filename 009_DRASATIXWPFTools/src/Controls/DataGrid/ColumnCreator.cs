@@ -13,7 +13,7 @@ namespace DRASATIX.WPF.Tools.Controls.DataGrid
     /// </summary>
     public class ColumnCreator
     {
-        public static DataGridTextColumn CreateTextColumns(int recordIndex, string columnKey, IValueConverter converter, string header = null, bool isReadOnly = false, int width = -1, Visibility visibility = Visibility.Visible)
+        public static DataGridTextColumn CreateTextColumns(int recordIndex, string columnKey, IValueConverter converter = null, string header = null, bool isReadOnly = false, int width = -1, Visibility visibility = Visibility.Visible)
         {
             header = string.IsNullOrEmpty(header) ? LanguageMan.Instance.GetText(columnKey) : header;
 
