@@ -1,0 +1,228 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using DRASATIX.WPF.Tools.Environment;
+using DRASATIX.WPF.Tools.Language;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.Lib;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Settings;
+using EldeTra.settings;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The program's start without its window: the settings, the data log with its schedules, the
+	/// language files and the controller's connection lists, as MainWindow and Controller join them.
+	/// </summary>
+	[Collection("Controller")]
+	public class ProgramStartTests
+	{
+		/// <summary>
+		/// Owner of the channel data the tests hand the data log: an instrument whose channels come from
+		/// its descriptor (Fensor HG-201), reached through no port, so the tests set its values.
+		/// </summary>
+		private sealed class HandedReader : MBasicInstrumentReader
+		{
+			public HandedReader(MBasicInstrumentData data, ConcreteCommunication iosp)
+				: base(data, iosp, false, false, true)
+			{
+			}
+		}
+
+		public ProgramStartTests()
+		{
+			// What App.Application_Startup does: the application directory, here a temporary one, with
+			// the language file the program ships beside its exe.
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id, "app");
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Language", "English.lng"), english);
+			}
+		}
+
+		private static string NewTempDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "eldetra-start-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		/// <summary>
+		/// Registers channel data as Controller.ConnectNewInstrument does, with two complete readings
+		/// of each channel: first, then first + 2.
+		/// </summary>
+		private static UniqueKey Register(string serial, double first)
+		{
+			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
+			var data = new MBasicInstrumentData();
+			new HandedReader(data, iosp);
+			foreach (double value in new[] { first, first + 2 })
+			{
+				foreach (MBasicInstrumentChannel channel in data.Channels)
+				{
+					data.SetValueInUnitUser(channel.Key, value);
+				}
+				data.DataSetComplete();
+			}
+			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
+			Controller.Instance.BasicDatas[key] = data;
+			return key;
+		}
+
+		private static string[] Lines(string file)
+		{
+			return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+		}
+
+		#region Jobs
+
+		[Fact]
+		public void Settings_SavedAndLoadedBack_KeepTheirValues()
+		{
+			MGeckoSettings settings = MGeckoSettings.Instance;
+			MSettingsData.CommonParameters common = settings.MSettingsData.Common;
+			int size = common.Size;
+			int logInterval = common.WriteToLogInS;
+			var mode = common.AverageStddevMode;
+			try
+			{
+				common.Size = 123;
+				common.WriteToLogInS = 7;
+				common.AverageStddevMode = MSettingsData.CommonParameters.AverageStddevModeE.Use5Minutes;
+				settings.Serialize();
+
+				common.Size = 1;
+				common.WriteToLogInS = 1;
+				common.AverageStddevMode = MSettingsData.CommonParameters.AverageStddevModeE.Use60Minutes;
+				settings.Deserialize();
+
+				Assert.Equal(123, settings.MSettingsData.Common.Size);
+				Assert.Equal(7, settings.MSettingsData.Common.WriteToLogInS);
+				Assert.Equal(MSettingsData.CommonParameters.AverageStddevModeE.Use5Minutes, settings.MSettingsData.Common.AverageStddevMode);
+			}
+			finally
+			{
+				settings.MSettingsData.Common.Size = size;
+				settings.MSettingsData.Common.WriteToLogInS = logInterval;
+				settings.MSettingsData.Common.AverageStddevMode = mode;
+				settings.Serialize();
+			}
+		}
+
+		[Fact]
+		public void DataLog_WritesTheLogAndAReportOfRegisteredData_AndStartsANewLogFolder()
+		{
+			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+			string logPath = common.LogPath;
+			int logInterval = common.WriteToLogInS;
+			UniqueKey key = Register("HG-1001", 20.0);
+			try
+			{
+				common.LogPath = NewTempDir();
+				common.WriteToLogInS = 1;
+				Controller.Instance.DataLoggerSetup();
+				string folder = Controller.Instance.GetLogPath();
+				Assert.StartsWith(Path.Combine(common.LogPath, "EldeTra_"), folder);
+
+				string log = Path.Combine(folder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+				Assert.True(SpinWait.SpinUntil(() => Lines(log).Length >= 2, 5000), "no log line");
+				Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-1001 ", Lines(log)[0]);
+
+				Assert.True(Controller.Instance.DataLogger.AddToReport("after run 1", true));
+				string[] report = Lines(Path.Combine(folder, LogFileWriter.REPORT_FILE_NAME));
+				Assert.Equal(2, report.Length);
+				string[] header = report[0].Split(';');
+				string[] row = report[1].Split(';');
+				int avg = Array.FindIndex(header, h => h.StartsWith("HG-1001 ") && h.EndsWith(" Avg"));
+				Assert.True(avg > 4, report[0]);
+				Assert.Equal(21.0, double.Parse(row[avg]), 6);
+				Assert.Equal("after run 1", row[Array.IndexOf(header, "Comment")]);
+				Assert.EndsWith(";after run 1;", Lines(Path.Combine(folder, LogFileWriter.COMMENT_FILE_NAME)).Last());
+
+				// The folder is named by the second of its start: the new one starts in a later second.
+				SpinWait.SpinUntil(() => !folder.EndsWith(DateTime.Now.ToString("yyyyMMdd-HHmmss")), 2000);
+				Controller.Instance.CreateNewLogFolder();
+				string newFolder = Controller.Instance.GetLogPath();
+				Assert.NotEqual(folder, newFolder);
+				Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(newFolder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)), 5000), "no log in the new folder");
+			}
+			finally
+			{
+				Controller.Instance.DataLogger.SetLogInterval(0);
+				Controller.Instance.BasicDatas.Remove(key);
+				common.LogPath = logPath;
+				common.WriteToLogInS = logInterval;
+			}
+		}
+
+		[Fact]
+		public void DataLogScheduler_FiresItsJobEveryInterval_IntoTheInstrumentsAndTheCombinedFile()
+		{
+			string dir = NewTempDir();
+			UniqueKey key = Register("HG-2001", 10.0);
+			try
+			{
+				Controller.Instance.DataLogger.Setup(1, dir);
+
+				string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+				Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 3, 5000), "the job did not fire twice");
+				string[] lines = Lines(combined);
+				Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-2001 ", lines[0]);
+				Assert.EndsWith(";Comment;", lines[0]);
+				Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
+				Assert.True(File.Exists(Path.Combine(dir, "HG-2001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
+			}
+			finally
+			{
+				Controller.Instance.DataLogger.SetLogInterval(0);
+				Controller.Instance.BasicDatas.Remove(key);
+			}
+		}
+
+		[Fact]
+		public void Language_TheShippedFileTranslatesTheStartsKeys_AndTheTextsFileOverridesDefaults()
+		{
+			Assert.Equal("English", LanguageMan.Instance.SelectedLanguage.LanguageKey);
+			Assert.Equal("Do you really want to close Gecko?", LanguageMan.Instance.GetText("Do you really want to close Gecko?"));
+			Assert.Equal("Warning", LanguageMan.Instance.GetText("Warning"));
+
+			// What MainWindow.SetLanguage does with the language path of the settings.
+			string file = Path.Combine(NewTempDir(), "Gecko_German.lng");
+			File.WriteAllText(file, "<Config><Section Name=\"Controls\"><Setting Name=\"Save\" Value=\"Speichern\" /></Section></Config>");
+			Assert.True(ConfigLanguage.Load(file));
+			ConfigLanguage.SaveConfig();
+
+			Assert.Equal("Speichern", ConfigLanguage.GetControlsText("Save"));
+			Assert.Equal("Open", ConfigLanguage.GetControlsText("Open"));
+			Assert.Contains("Name=\"Open\" Value=\"Open\"", File.ReadAllText(file));
+		}
+
+		[Fact]
+		public void Controller_ConnectionListsStartEmpty_AndAnUnknownSerialIsNotConnected()
+		{
+			Controller controller = Controller.Instance;
+
+			Assert.Empty(controller.InstrumentsConnected);
+			Assert.Empty(controller.AvailableInstruments);
+			Assert.Empty(controller.BasicReaders);
+			Assert.NotEmpty(controller.KnownCommunications);
+			Assert.False(controller.IsConnected("NoSuchSerial"));
+		}
+
+		#endregion
+	}
+}
