@@ -62,14 +62,25 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Registers channel data as Controller.ConnectNewInstrument does, with two complete readings
-		/// of each channel: first, then first + 2.
+		/// Channel data of an instrument, registered as Controller.ConnectNewInstrument does.
+		/// </summary>
+		private static UniqueKey Register(string serial, out MBasicInstrumentData data)
+		{
+			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
+			data = new MBasicInstrumentData();
+			new HandedReader(data, iosp);
+			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
+			Controller.Instance.BasicDatas[key] = data;
+			return key;
+		}
+
+		/// <summary>
+		/// Registered channel data with two complete readings of each channel: first, then first + 2.
 		/// </summary>
 		private static UniqueKey Register(string serial, double first)
 		{
-			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
-			var data = new MBasicInstrumentData();
-			new HandedReader(data, iosp);
+			MBasicInstrumentData data;
+			UniqueKey key = Register(serial, out data);
 			foreach (double value in new[] { first, first + 2 })
 			{
 				foreach (MBasicInstrumentChannel channel in data.Channels)
@@ -78,8 +89,6 @@ namespace EldeTra.Tests
 				}
 				data.DataSetComplete();
 			}
-			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
-			Controller.Instance.BasicDatas[key] = data;
 			return key;
 		}
 
@@ -221,6 +230,120 @@ namespace EldeTra.Tests
 			Assert.Empty(controller.BasicReaders);
 			Assert.NotEmpty(controller.KnownCommunications);
 			Assert.False(controller.IsConnected("NoSuchSerial"));
+		}
+
+		#endregion
+
+		#region Rules and error paths
+
+		[Fact]
+		public void Settings_AMissingOrUnreadableFile_GivesTheDefaults_AndIsWrittenAgain()
+		{
+			MGeckoSettings settings = MGeckoSettings.Instance;
+			// Where the program keeps its settings (MGeckoSettings.GetGeckoSettingsPath).
+			string file = Directories.ApplicationDirectory + "\\settings\\GeckoSettings.strm";
+			try
+			{
+				settings.MSettingsData.Common.Size = 55;
+				File.Delete(file);
+				settings.Deserialize();
+				Assert.Equal(200, settings.MSettingsData.Common.Size);
+				Assert.Equal(10, settings.MSettingsData.Common.WriteToLogInS);
+				Assert.True(File.Exists(file));
+
+				settings.MSettingsData.Common.Size = 55;
+				File.WriteAllText(file, "no settings");
+				settings.Deserialize();
+				Assert.Equal(200, settings.MSettingsData.Common.Size);
+				Assert.NotEqual("no settings", File.ReadAllText(file));
+			}
+			finally
+			{
+				settings.Deserialize();
+			}
+		}
+
+		[Fact]
+		public void DataLog_WithoutInstruments_ReportsTheTimeColumnsAndTheComment()
+		{
+			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+			string logPath = common.LogPath;
+			try
+			{
+				common.LogPath = NewTempDir();
+				Assert.True(Controller.Instance.DataLogger.AddToReport("empty", true));
+
+				string[] report = Lines(Path.Combine(common.LogPathExtended, LogFileWriter.REPORT_FILE_NAME));
+				Assert.Equal("Datetime;TimeSinceAppStartInMs;Sample mode;Sample size;Sample duration [min]; Comment;", report[0]);
+				Assert.EndsWith(";empty;", report[1]);
+				Assert.Equal(report[0].Split(';').Length, report[1].Split(';').Length);
+			}
+			finally
+			{
+				common.LogPath = logPath;
+			}
+		}
+
+		[Fact]
+		public void DataLogScheduler_LeavesOutAnInstrumentWithIncompleteReadings_AndWritesErrorValuesAsConfigured()
+		{
+			string dir = NewTempDir();
+			FeatureSettings.ExtSettings.ExtSetLogging logging = Controller.Instance.FeatureSet.ExtendedSettings.Logging;
+			string errorValue = logging.DataLogErrorValue;
+			MBasicInstrumentData complete, incomplete;
+			UniqueKey completeKey = Register("HG-3001", out complete);
+			UniqueKey incompleteKey = Register("HG-3002", out incomplete);
+			try
+			{
+				logging.DataLogErrorValue = "NaN";
+				foreach (MBasicInstrumentChannel channel in complete.Channels)
+				{
+					complete.SetValueInUnitSI(channel.Key, -999);
+				}
+				complete.DataSetComplete();
+				incomplete.SetValueInUnitSI(incomplete.Channels.First().Key, 1.0);
+				incomplete.DataSetComplete();
+
+				Controller.Instance.DataLogger.Setup(1, dir);
+
+				string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+				Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 2, 5000), "the job did not fire");
+				string[] lines = Lines(combined);
+				Assert.Contains("HG-3001 ", lines[0]);
+				Assert.DoesNotContain("HG-3002", lines[0]);
+				Assert.False(File.Exists(Path.Combine(dir, "HG-3002" + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
+				Assert.Equal(complete.Channels.Count, lines[1].Split(';').Count(v => v == "NaN"));
+			}
+			finally
+			{
+				Controller.Instance.DataLogger.SetLogInterval(0);
+				Controller.Instance.BasicDatas.Remove(completeKey);
+				Controller.Instance.BasicDatas.Remove(incompleteKey);
+				logging.DataLogErrorValue = errorValue;
+			}
+		}
+
+		[Fact]
+		public void Language_AnUnknownKeyIsMarked_AndWithoutATextsFileTheDefaultsAnswer()
+		{
+			Assert.Equal("[*]NoSuchStartText", LanguageMan.Instance.GetText("NoSuchStartText"));
+			Assert.True(LanguageMan.Instance.SelectedLanguage.Exists("NoSuchStartText"));
+
+			Assert.False(ConfigLanguage.Load(Path.Combine(NewTempDir(), "missing.lng")));
+			Assert.Equal("File", ConfigLanguage.GetControlsText("MenuFile"));
+			Assert.Equal("NoSuchControl", ConfigLanguage.GetControlsText("NoSuchControl"));
+
+			// The "-language" argument tags found and missing texts.
+			Controller.Instance.DebugLanguage = true;
+			try
+			{
+				Assert.Equal("[LNG] File", ConfigLanguage.GetControlsText("MenuFile"));
+				Assert.Equal("[LNG??] NoSuchControl", ConfigLanguage.GetControlsText("NoSuchControl"));
+			}
+			finally
+			{
+				Controller.Instance.DebugLanguage = false;
+			}
 		}
 
 		#endregion
