@@ -467,30 +467,31 @@ namespace EldeTra.Core
             }
         }
 
-        /// <summary>
-        /// Content of the connections file.
-        /// </summary>
-        [Serializable]
-        [XmlRoot("Connections")]
-        public class SavedConnections
-        {
-            [XmlElement("Connection")]
-            public List<Connection> Connections { get; set; } = new List<Connection>();
-
-            public class Connection
-            {
-                public InstrumentCommunications.KeyE Key { get; set; }
-                public InstrumentCommunicationType CommunicationType { get; set; }
-                public string PortName { get; set; }
-                public string Id { get; set; }
-                public string Serial { get; set; }
-                public string Version { get; set; }
-                public int BaudRate { get; set; }
-                public string IpAddress { get; set; }
-                public int Port { get; set; }
-            }
-        }
-
         #endregion
+    }
+
+    /// <summary>
+    /// Content of the connections file (Controller.SaveConnections, LoadConnections). A public
+    /// top-level class, because XmlSerializer only takes public types.
+    /// </summary>
+    [Serializable]
+    [XmlRoot("Connections")]
+    public class SavedConnections
+    {
+        [XmlElement("Connection")]
+        public List<Connection> Connections { get; set; } = new List<Connection>();
+
+        public class Connection
+        {
+            public InstrumentCommunications.KeyE Key { get; set; }
+            public InstrumentCommunicationType CommunicationType { get; set; }
+            public string PortName { get; set; }
+            public string Id { get; set; }
+            public string Serial { get; set; }
+            public string Version { get; set; }
+            public int BaudRate { get; set; }
+            public string IpAddress { get; set; }
+            public int Port { get; set; }
+        }
     }
 }

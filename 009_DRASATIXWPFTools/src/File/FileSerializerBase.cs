@@ -30,9 +30,18 @@ namespace DRASATIX.WPF.Tools.File
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
+                ShowError("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
             }
 
+        }
+
+        /// <summary>
+        /// The message box is shown by a method of its own, so SerializeObject also runs where WPF
+        /// is absent.
+        /// </summary>
+        private static void ShowError(string text)
+        {
+            System.Windows.MessageBox.Show(text);
         }
 
         /// <summary>

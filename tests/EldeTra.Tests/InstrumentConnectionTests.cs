@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using DRASATIX.WPF.Tools.Environment;
+using DRASATIX.WPF.Tools.File;
+using DRASATIX.WPF.Tools.Language;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.FensorHG201;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// Instrument connections as the program joins them: the scanner finds an instrument on a serial
+	/// port, Controller.ConnectNewInstrument creates its reader, the reading cycle of
+	/// MBasicInstrumentReader fills the data, and the connections are saved, loaded and
+	/// disconnected. The instrument is a stand-in Fensor HG-201 on a socat pty pair.
+	/// </summary>
+	[Collection("Controller")]
+	public class InstrumentConnectionTests
+	{
+		#region Stand-in
+
+		/// <summary>
+		/// Stand-in Fensor HG-201 humidity generator at the far end of a socat pty pair. It reads
+		/// CR-terminated commands and answers ":ID?", ":SN?", ":FW?", the actual values ":RH?",
+		/// ":T?", ":CTRL?" and the set points ":RHSET?", ":TSET?", ":CTRLSET?" (also as ":SETRH?"
+		/// etc.), in tenths of %RH and °C as integers; ":SETRH=n", ":SETT=n", ":SETCTRL=n" set them
+		/// and are answered with n. While the control is on, each ":RH?" and ":T?" moves the actual
+		/// value halfway to its set point. Other commands, and everything while Mute is set, get no
+		/// answer.
+		/// </summary>
+		private sealed class FensorHG201Device : IDisposable
+		{
+			public const string Serial = "HG201-0815";
+
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private readonly string _deviceEnd;
+			private volatile bool _stop;
+			private double _rh = 350, _rhSet = 350, _t = 200, _tSet = 200, _ctrl = 1;
+
+			/// <summary>
+			/// The program's end of the pair.
+			/// </summary>
+			public string ProgramEnd { get; }
+
+			public volatile bool Mute;
+
+			public List<string> Requests { get; } = new List<string>();
+
+			/// <param name="listed">link the program's end where Mono lists serial ports
+			/// (/dev/ttyUSB*), so the scanner probes it</param>
+			public FensorHG201Device(bool listed)
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
+				ProgramEnd = listed ? "/dev/ttyUSBeldetra" + id : Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-a");
+				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-b");
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100, Encoding = Encoding.ASCII };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			public double RhSet
+			{
+				get { lock (Requests) { return _rhSet; } }
+			}
+
+			private void Serve()
+			{
+				var command = new StringBuilder();
+				while (!_stop)
+				{
+					int b;
+					try
+					{
+						b = _port.ReadByte();
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					if (b != '\r')
+					{
+						command.Append((char)b);
+						continue;
+					}
+					string request = command.ToString().Trim();
+					command.Clear();
+					string answer;
+					lock (Requests)
+					{
+						Requests.Add(request);
+						answer = Mute ? null : Answer(request);
+					}
+					if (answer != null)
+					{
+						_port.Write(answer + "\r");
+					}
+				}
+			}
+
+			private string Answer(string request)
+			{
+				string[] parts = request.Split('=');
+				if (parts.Length == 2)
+				{
+					double value;
+					if (!double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					{
+						return null;
+					}
+					switch (parts[0])
+					{
+						case ":SETRH": _rhSet = value; break;
+						case ":SETT": _tSet = value; break;
+						case ":SETCTRL": _ctrl = value; break;
+						default: return null;
+					}
+					return parts[1];
+				}
+				switch (request)
+				{
+					case ":ID?": return "Fensor HG-201";
+					case ":SN?": return Serial;
+					case ":FW?": return "1.07";
+					case ":CTRL?": return Tenths(_ctrl);
+					case ":RH?":
+						_rh = _ctrl != 0 ? _rh + (_rhSet - _rh) / 2 : _rh;
+						return Tenths(_rh);
+					case ":T?":
+						_t = _ctrl != 0 ? _t + (_tSet - _t) / 2 : _t;
+						return Tenths(_t);
+					case ":CTRLSET?":
+					case ":SETCTRL?": return Tenths(_ctrl);
+					case ":RHSET?":
+					case ":SETRH?": return Tenths(_rhSet);
+					case ":TSET?":
+					case ":SETT?": return Tenths(_tSet);
+					default: return null;
+				}
+			}
+
+			private static string Tenths(double value)
+			{
+				return Math.Round(value).ToString(CultureInfo.InvariantCulture);
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.WaitForExit();
+				_socat.Dispose();
+				// Killed, socat leaves its links behind; a stale one would stay in the port list.
+				File.Delete(ProgramEnd);
+				File.Delete(_deviceEnd);
+			}
+		}
+
+		#endregion
+
+		public InstrumentConnectionTests()
+		{
+			// What the installed program has at its start: the application directory with the
+			// settings and the English language file the texts are looked up in.
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
+			}
+		}
+
+		private static bool Until(Func<bool> done, double seconds, MBasicInstrumentReader reader = null)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done() && DateTime.Now < end)
+			{
+				if (reader != null)
+				{
+					reader.ForceRead = true;
+				}
+				Thread.Sleep(50);
+			}
+			return done();
+		}
+
+		private static bool Near(double value, double expected)
+		{
+			return Math.Abs(value - expected) < 1e-6;
+		}
+
+		private static MBasicInstrumentReader Connect(ConcreteCommunication iosp)
+		{
+			Controller.Instance.ConnectNewInstrument(iosp);
+			MBasicInstrumentReader reader = Controller.Instance.BasicReaders.Values.FirstOrDefault(r => r.ConcreteComm == iosp);
+			Assert.NotNull(reader);
+			return reader;
+		}
+
+		private static ConcreteCommunication SerialConnection(FensorHG201Device device)
+		{
+			return new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), device.ProgramEnd, "Fensor HG-201", FensorHG201Device.Serial, "");
+		}
+
+		[Fact]
+		public void Scanner_FindsTheInstrumentOnAListedPortByItsIdentification_AndItsReaderFillsTheData()
+		{
+			Controller controller = Controller.Instance;
+			FeatureSettings featureSet = controller.FeatureSet;
+			List<FeatureSettings.ComSettings.SerialPortInfo> portInfos = featureSet.CommunicationSettings.SerialPortInfos.ToList();
+			Dictionary<FeatureSettings.InstrumentInfo, bool> supported = featureSet.InstrumentInfos.ToDictionary(i => i, i => i.Enabled);
+			bool quaneNexScan = featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan;
+			using (var device = new FensorHG201Device(true))
+			{
+				try
+				{
+					// As set in the feature settings: the two Fensor generators are supported (they
+					// share the ":ID?" probe, the answer tells them apart) and only the stand-in's
+					// port is scanned.
+					foreach (FeatureSettings.InstrumentInfo info in featureSet.InstrumentInfos)
+					{
+						info.Enabled = info.Id == InstrumentCommunications.KeyE.FensorHG101.ToString() || info.Id == InstrumentCommunications.KeyE.FensorHG201.ToString();
+					}
+					InstrumentCommunications.GetSupported(controller.KnownCommunications);
+					featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = false;
+					foreach (string port in DRASATIX.WPF.Tools.Communication.LockableSerialPort.GetPortNamesExtended(true, "").Where(p => p != device.ProgramEnd))
+					{
+						featureSet.CommunicationSettings.SerialPortInfos.Add(new FeatureSettings.ComSettings.SerialPortInfo { PortName = port, Enabled = false });
+					}
+
+					controller.Scanner.Run();
+					ConcreteCommunication found = null;
+					Assert.True(Until(() => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
+					Assert.Equal(InstrumentCommunications.KeyE.FensorHG201, found.Communication.Key);
+					Assert.Equal(FensorHG201Device.Serial, found.Serial);
+					Assert.Equal("Fensor HG-201", found.Id);
+
+					MBasicInstrumentReader reader = Connect(found);
+					try
+					{
+						Assert.IsType<MFensorHG201Reader>(reader);
+						UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, FensorHG201Device.Serial);
+						Assert.Same(reader, controller.BasicReaders[key]);
+						MBasicInstrumentData data = controller.BasicDatas[key];
+						Assert.Contains(found, controller.InstrumentsConnected);
+						Assert.DoesNotContain(found, controller.AvailableInstruments);
+						Assert.Equal("1.07", found.Version);
+
+						// 35.0 %RH and 20.0 °C with the control on: the stand-in sends tenths.
+						Assert.True(Until(() => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0), 10, reader));
+						Assert.Equal(35.0, data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()), 6);
+						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 6);
+						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.SetPtTemperature.ToString()), 6);
+						Assert.Equal(1.0, data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 6);
+						Assert.True(Until(() => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10, reader));
+						Assert.Contains(controller.GetAllChannelsFlat(), c => c.Key == FensorHG201Key.ActualHumidity.ToString());
+					}
+					finally
+					{
+						controller.DisconnectInstrument(found);
+					}
+				}
+				finally
+				{
+					controller.Scanner.Cancel();
+					foreach (KeyValuePair<FeatureSettings.InstrumentInfo, bool> info in supported)
+					{
+						info.Key.Enabled = info.Value;
+					}
+					InstrumentCommunications.GetSupported(controller.KnownCommunications);
+					featureSet.CommunicationSettings.SerialPortInfos = portInfos;
+					featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = quaneNexScan;
+				}
+			}
+		}
+
+		[Fact]
+		public void SetPoint_WrittenThroughTheReader_ReachesTheInstrument_AndComesBackInTheData()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				ConcreteCommunication iosp = SerialConnection(device);
+				var reader = (MFensorHG201Reader)Connect(iosp);
+				try
+				{
+					// 0.555 in SI is 55.5 %RH, which the instrument takes in tenths.
+					reader.SendSetPt(FensorHG201Key.SetPtHumidity, 0.555);
+
+					Assert.Equal(555, device.RhSet, 6);
+					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10, reader));
+					Assert.True(Until(() => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10, reader));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void SilentInstrument_TakesTheTimeoutPath_AndTheNextAnswerIsReadAgain()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				device.Mute = true;
+				ConcreteCommunication iosp = SerialConnection(device);
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					string key = FensorHG201Key.ActualHumidity.ToString();
+					Assert.True(Until(() => reader.Data.GetValueInUnitSI(key) == -999, 20, reader));
+					Assert.Equal("", iosp.Version);
+
+					device.Mute = false;
+					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(key), 35.0), 20, reader));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void SavedConnections_AreConnectedAgainByLoad_AndDisconnectRemovesReaderAndData()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				Controller controller = Controller.Instance;
+				ConcreteCommunication iosp = SerialConnection(device);
+				MBasicInstrumentReader reader = Connect(iosp);
+				UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, FensorHG201Device.Serial);
+				controller.SaveConnections();
+
+				controller.DisconnectInstrument(iosp);
+				Assert.False(controller.BasicReaders.ContainsKey(key));
+				Assert.False(controller.BasicDatas.ContainsKey(key));
+				Assert.DoesNotContain(reader.Data, controller.ObservableBasicDatas);
+				Assert.DoesNotContain(iosp, controller.InstrumentsConnected);
+
+				controller.LoadConnections();
+				MBasicInstrumentReader loaded;
+				Assert.True(controller.BasicReaders.TryGetValue(key, out loaded));
+				try
+				{
+					Assert.NotSame(reader, loaded);
+					Assert.Equal(device.ProgramEnd, loaded.ConcreteComm.PortName);
+					Assert.Contains(loaded.ConcreteComm, controller.InstrumentsConnected);
+					Assert.True(Until(() => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10, loaded));
+				}
+				finally
+				{
+					controller.DisconnectInstrument(key);
+				}
+				Assert.False(controller.BasicReaders.ContainsKey(key));
+			}
+		}
+	}
+}
