@@ -15,6 +15,7 @@ using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.FensorHG201;
 using Xunit;
 
@@ -22,9 +23,9 @@ namespace EldeTra.Tests
 {
 	/// <summary>
 	/// Instrument connections as the program joins them: the scanner finds an instrument on a serial
-	/// port, Controller.ConnectNewInstrument creates its reader, the reading cycle of
-	/// MBasicInstrumentReader fills the data, and the connections are saved, loaded and
-	/// disconnected. The instrument is a stand-in Fensor HG-201 on a socat pty pair.
+	/// port, the connection lists hand it to Controller.ConnectNewInstrument and DisconnectInstrument,
+	/// the reading cycle of MBasicInstrumentReader fills the data, and the connections are saved and
+	/// loaded. The instrument is a stand-in Fensor HG-201 on a socat pty pair.
 	/// </summary>
 	[Collection("Controller")]
 	public class InstrumentConnectionTests
@@ -264,7 +265,13 @@ namespace EldeTra.Tests
 					Assert.Equal(FensorHG201Device.Serial, found.Serial);
 					Assert.Equal("Fensor HG-201", found.Id);
 
-					MBasicInstrumentReader reader = Connect(found);
+					// The user connects it from the list of detected instruments.
+					MComConnection row = new MComConnections().Connections.Single(c => c.ComName == device.ProgramEnd);
+					Assert.Equal("Fensor", row.Company);
+					Assert.Equal(FensorHG201Device.Serial, row.Serial);
+					row.RelayCommandConnect.Execute(null);
+					MBasicInstrumentReader reader = Controller.Instance.BasicReaders.Values.FirstOrDefault(r => r.ConcreteComm == found);
+					Assert.NotNull(reader);
 					try
 					{
 						Assert.IsType<MFensorHG201Reader>(reader);
@@ -361,7 +368,8 @@ namespace EldeTra.Tests
 				UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, FensorHG201Device.Serial);
 				controller.SaveConnections();
 
-				controller.DisconnectInstrument(iosp);
+				// The user disconnects it from the list of running connections.
+				new MRunningConnections().Connections.Single(c => c.Instrument == iosp).RelayCommandDisconnect.Execute(null);
 				Assert.False(controller.BasicReaders.ContainsKey(key));
 				Assert.False(controller.BasicDatas.ContainsKey(key));
 				Assert.DoesNotContain(reader.Data, controller.ObservableBasicDatas);
