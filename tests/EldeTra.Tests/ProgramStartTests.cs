@@ -242,6 +242,9 @@ namespace EldeTra.Tests
 			MGeckoSettings settings = MGeckoSettings.Instance;
 			// Where the program keeps its settings (MGeckoSettings.GetGeckoSettingsPath).
 			string file = Directories.ApplicationDirectory + "\\settings\\GeckoSettings.strm";
+			// The units of a fresh settings file are set by MGeckoSettings' first load only, so the
+			// file the other tests read is put back afterwards.
+			byte[] saved = File.ReadAllBytes(file);
 			try
 			{
 				settings.MSettingsData.Common.Size = 55;
@@ -259,6 +262,7 @@ namespace EldeTra.Tests
 			}
 			finally
 			{
+				File.WriteAllBytes(file, saved);
 				settings.Deserialize();
 			}
 		}
