@@ -56,7 +56,7 @@ namespace ServiceStack
         {
             Configure(new Funq.Container());
 
-            foreach (Type type in _assemblies.SelectMany(LoadableTypes))
+            foreach (Type type in _assemblies.SelectMany(LoadableTypes).Where(IsLoadable))
             {
                 if (typeof(Service).IsAssignableFrom(type) && !type.IsAbstract)
                 {
@@ -128,6 +128,24 @@ namespace ServiceStack
             {
                 // Types whose base cannot be loaded (e.g. views where WPF is absent) serve nothing.
                 return e.Types.Where(t => t != null);
+            }
+        }
+
+        /// <summary>
+        /// False for a type that cannot be loaded, e.g. one with a field of a view type where WPF
+        /// is absent; such a type serves nothing.
+        /// </summary>
+        private static bool IsLoadable(Type type)
+        {
+            try
+            {
+                typeof(Service).IsAssignableFrom(type);
+                type.GetCustomAttributes(typeof(RouteAttribute), false);
+                return true;
+            }
+            catch (Exception e) when (e is TypeLoadException || e is System.IO.IOException)
+            {
+                return false;
             }
         }
 

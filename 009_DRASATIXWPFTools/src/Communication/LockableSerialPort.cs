@@ -532,13 +532,14 @@ namespace DRASATIX.WPF.Tools.Communication
         }
 
         /// <summary>
-        /// Sends the request and reads the reply up to responseTermination, then parses the named
+        /// Sends the request and reads the reply up to and including responseTermination (the
+        /// callers' patterns may match in it, e.g. the unit " C"), then parses the named
         /// group "value" of pattern as a number ('.' or ',' as decimal mark). No reply, no match or
         /// no number gives defaultValue.
         /// </summary>
         public double AskFor(string request, string responseTermination, string pattern, double defaultValue, RegexOptions options, string caller = "")
         {
-            string reply = WriteAndRead(request, "", responseTermination, 0, 0, ExceptionHandlingE.ReturnNullString);
+            string reply = WriteAndRead(request, "", responseTermination, 0, 0, ExceptionHandlingE.ReturnNullString, false);
             if (reply != null)
             {
                 Match m = Regex.Match(reply, pattern, options);
