@@ -1,3 +1,5 @@
+using EldeTra.Core;
+using NLog;
 using ServiceStack;
 using System;
 using System.Collections.Generic;
@@ -18,6 +20,8 @@ namespace EldeTra.API
 
     public class API
     {
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
         private static ServiceStackHost _appHost;
 
         public static void Activate(string url)
@@ -49,10 +53,20 @@ namespace EldeTra.API
         }
 
         /// <summary>
-        /// The dialog is shown by a method of its own, so Activate and Deactivate also run where
-        /// WPF is absent (the tests).
+        /// The error is logged, and shown in a dialog where the main window is. The dialog is shown
+        /// by a method of its own, so Activate and Deactivate also run where WPF is absent (the
+        /// tests).
         /// </summary>
         private static void ShowError(string message)
+        {
+            Logger.Error(message);
+            if (Controller.Instance.HasMainWindow)
+            {
+                ShowDialog(message);
+            }
+        }
+
+        private static void ShowDialog(string message)
         {
             System.Windows.MessageBox.Show(message,
                                             "API error",
