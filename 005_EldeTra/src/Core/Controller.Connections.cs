@@ -120,6 +120,8 @@ namespace EldeTra.Core
             bool debugMode = IsDebugMode;
             switch (iosp.Communication.Key)
             {
+                case InstrumentCommunications.KeyE.FensorHG101:
+                    return MVVM.FensorHG101.MFensorHG101Reader.CreateObject(iosp, data, debugMode, MVVM.FensorHG101.MFensorHG101Reader.ProfilerModeE.ThreeChannels);
                 case InstrumentCommunications.KeyE.FensorHG201:
                     return MVVM.FensorHG201.MFensorHG201Reader.CreateObject(iosp, data, debugMode, MVVM.FensorHG201.MFensorHG201Reader.ProfilerModeE.ThreeChannels);
                 case InstrumentCommunications.KeyE.HMT330:
@@ -146,12 +148,30 @@ namespace EldeTra.Core
                     return MVVM.Virtual.VirtualSTSSystem.MVirtualSTSSystemReader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.VirtualDevicePython:
                     return MVVM.Virtual.VirtualPython.MVirtualPythonReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.DRASATIX373:
+                case InstrumentCommunications.KeyE.DRASATIX373HPHX:
+                    return MVVM.DPM373.MDPM373Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.DRASATIX473:
+                case InstrumentCommunications.KeyE.MBWSLX:
+                case InstrumentCommunications.KeyE.DRASATIX474:
+                case InstrumentCommunications.KeyE.DRASATIX573:
+                case InstrumentCommunications.KeyE.DRASATIX973:
+                case InstrumentCommunications.KeyE.DRASATIX973L:
+                    return MVVM.Instruments.DRASATIX.x73.MX73Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.DRASATIX473LedTest:
+                    return MVVM._473LEDTest.M473LEDTestReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.DRASATIX973SF6:
+                    return global::SF6GUI.M973SF6Reader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.DRASATIXCurveGenerator:
                     return MVVM.CurveGenerator.MCurveGeneratorReader.CreateObject(iosp, data, debugMode, false);
+                case InstrumentCommunications.KeyE.MBWCV180:
+                    return MVVM.MBWCV180.MMBWCV180Reader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.DRASATIXDataLog:
                     return MVVM.DataLog.MDataLogReader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.MBWDP30V1:
                     return MVVM.DP30V1.MDP30V1Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MBWFPC:
+                    return MVVM.MBWFPC.MMBWFPCReader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.MBWFPC.MMBWFPCReader.ProfilerModeE.ThreeChannels);
                 case InstrumentCommunications.KeyE.MBWG1:
                     return MVVM.G1.MG1ReaderNew.CreateObject(iosp, data, debugMode, MVVM.G1.MG1ReaderNew.ProfilerModeE.ThreeChannels, MVVM.G1.MG1ReaderNew.SubTypeE.G1);
                 case InstrumentCommunications.KeyE.MBWG1P:
@@ -162,6 +182,14 @@ namespace EldeTra.Core
                     return MVVM.G1P.MG1PReader.CreateObject(iosp, data, debugMode, MVVM.G1P.MG1PReader.ProfilerModeE.ThreeChannels, InstrumentCommunications.KeyE.MBWHB1);
                 case InstrumentCommunications.KeyE.MBWG2:
                     return MVVM.G2.MG2Reader.CreateObject(iosp, data, debugMode, false);
+                case InstrumentCommunications.KeyE.StepMotor:
+                    return MVVM.StepMotor.MStepMotorReader.CreateObject(iosp, data, debugMode, false);
+                case InstrumentCommunications.KeyE.MBWT12mk2:
+                    return MVVM.Instruments.DRASATIX.PF20.T12mk2.MMBWT12mk2Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.Bath:
+                    return MVVM.TB.MTBReader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MBWUIDAQ:
+                    return MVVM.MBWUIDAQ.MMBWUIDAQReader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.AhbornAlmemo2690:
                     return MVVM.AMRalmemo2690.MamrAlmemo2690.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.AhlbornAlmemoX:
@@ -217,6 +245,8 @@ namespace EldeTra.Core
                     return MVVM.LNISwissGasSonimix.MLNISwissGasSonimixReader.CreateObject(iosp, data, iosp.Communication.Key, debugMode, MVVM.LNISwissGasSonimix.MLNISwissGasSonimixReader.ProfilerModeE.ThreeChannels);
                 case InstrumentCommunications.KeyE.Cpt6100:
                     return MVVM.CPT6100.MCPT6100Reader.CreateObject(iosp, data, debugMode);
+                case InstrumentCommunications.KeyE.MensorCpg2500:
+                    return MVVM.Instruments.DRASATIX.MensorCPG2500.MMensorCPG2500Reader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.MeteoLaborKlimetA30:
                     return MVVM.Instruments.MeteoLabor.KlimetA30.MKlimetA30Reader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.QrometricFPG100:
@@ -227,6 +257,8 @@ namespace EldeTra.Core
                     return MVVM.HygroLog2.HygroPalm2_M.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.HygroGen:
                     return MVVM.RotronicHygroGen.MRotronicHygroGenReader.CreateObject(iosp, data, debugMode, MVVM.RotronicHygroGen.MRotronicHygroGenReader.ProfilerModeE.ThreeChannels);
+                case InstrumentCommunications.KeyE.SensirionEKP5SDPx:
+                    return MVVM.Instruments.SensirionEKP5SDPx.PressureSensor.SensirionEKP5SDPx.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.ShinkoFCR:
                     return MVVM.FCR.MFCRReader.CreateObject(iosp, data, debugMode);
                 case InstrumentCommunications.KeyE.SrsBGA244:

@@ -583,6 +583,81 @@ namespace DRASATIX.WPF.Tools.Communication
         }
 
         /// <summary>
+        /// Sends a frame of a protocol that marks its frames with one delimiter byte (e.g. 0x7E,
+        /// with that byte stuffed inside the frame) and returns the reply frame up to and
+        /// including the delimiter that ends it. With startsWithDelimiter the reply opens with the
+        /// delimiter too: bytes before it are skipped and the frame ends at the next one.
+        /// cutDelimiters drops the delimiters from the reply. No request, or no complete reply
+        /// within timeoutInMs, gives an empty array. The pending input is dropped first unless
+        /// avoidDiscardBuffer is set.
+        /// </summary>
+        public byte[] WriteAndRead(byte[] request, byte delimiter, bool startsWithDelimiter, int timeoutInMs, bool cutDelimiters = false, bool avoidDiscardBuffer = false)
+        {
+            List<byte> reply = new List<byte>();
+            if (request == null || request.Length == 0)
+            {
+                return reply.ToArray();
+            }
+            lock (_lockObj)
+            {
+                try
+                {
+                    if (!avoidDiscardBuffer)
+                    {
+                        DiscardBuffer(true, false);
+                    }
+                    Write(request, 0, request.Length);
+                    DateTime endTime = DateTime.Now.AddMilliseconds(timeoutInMs);
+                    bool started = !startsWithDelimiter;
+                    while (true)
+                    {
+                        if (_port.BytesToRead > 0)
+                        {
+                            byte b = (byte)_port.ReadByte();
+                            if (!started)
+                            {
+                                started = b == delimiter;
+                                if (started)
+                                {
+                                    reply.Add(b);
+                                }
+                                continue;
+                            }
+                            reply.Add(b);
+                            if (b == delimiter)
+                            {
+                                break;
+                            }
+                        }
+                        else if (DateTime.Now < endTime)
+                        {
+                            Thread.Sleep(1);
+                        }
+                        else
+                        {
+                            Logger.Debug($"{PortName} WriteAndRead: no reply frame within {timeoutInMs} ms ({reply.Count} bytes)");
+                            return new byte[0];
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warn($"{PortName} WriteAndRead: {ex.Message}");
+                    return new byte[0];
+                }
+            }
+            if (cutDelimiters)
+            {
+                reply.RemoveAt(reply.Count - 1);
+                if (startsWithDelimiter)
+                {
+                    reply.RemoveAt(0);
+                }
+            }
+            return reply.ToArray();
+        }
+
+        /// <summary>
         /// Reads a text the instrument sends in lines after the request until it stops sending:
         /// repetitionsMax + 1 read timeouts in a row end it. Each line is reported to Progress;
         /// setting FileTransferStatus to Cancel stops the transfer (Cancelled).
