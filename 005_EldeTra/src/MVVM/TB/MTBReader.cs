@@ -37,11 +37,13 @@ namespace EldeTra.MVVM.TB
             OnPropertyChanged(args);
         }
 
-        private InstrumentView uc;
+        // Held as object, as the base class holds its view: a field of a WPF type keeps the class
+        // from loading where WPF is absent.
+        private object uc;
 
         public InstrumentView UC
         {
-            get { return uc; }
+            get { return (InstrumentView)uc; }
         }
         #endregion
 
@@ -91,8 +93,8 @@ namespace EldeTra.MVVM.TB
             VMTBInstrument vmInstrument = new VMTBInstrument(this);
             uc = new InstrumentView(this);
             VMAddContentControlPanel addControlPanel = new VMAddContentControlPanel(vmInstrument);
-            uc.AddContent(InstrumentView.ContentSection.Section3,
-                new AddContentControlPanel(addControlPanel, uc, this));
+            UC.AddContent(InstrumentView.ContentSection.Section3,
+                new AddContentControlPanel(addControlPanel, UC, this));
         }
 
         public void AddKeys()

@@ -40,7 +40,11 @@ namespace EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor
                 Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
 
             var initialized = false;
             // Tries up to five times, pausing 500 ms after each attempt. It stops early once a
@@ -53,8 +57,18 @@ namespace EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor
 
             if(!initialized)
             {
-                MessageBox.Show("Could not connect to EKP5SDPx correctly. Please try again.", "Error connecting instrument", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowConnectError();
             }
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        private static void ShowConnectError()
+        {
+            MessageBox.Show("Could not connect to EKP5SDPx correctly. Please try again.", "Error connecting instrument", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>

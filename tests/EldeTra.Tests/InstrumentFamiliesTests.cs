@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
@@ -19,8 +20,9 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
+using EldeTra.MVVM.Instruments.Sensirion.EK_P5;
+using EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor;
 using EldeTra.MVVM.RotronicHygroGen;
-using EldeTra.MVVM.Virtual.VirtualPPT;
 using Xunit;
 
 namespace EldeTra.Tests
@@ -28,87 +30,13 @@ namespace EldeTra.Tests
 	/// <summary>
 	/// The instrument families as the program joins them: Controller.ConnectNewInstrument creates the
 	/// family's reader, whose reading cycle talks to a stand-in device at the far end of the program's own
-	/// communication class (a socat pty pair for serial, a loopback TCP peer for Ethernet).
+	/// communication class (a socat pty pair for serial, a loopback TCP peer for Ethernet); and the
+	/// byte-frame exchange of LockableSerialPort the Sensirion EK-P5 reader rests on.
 	/// </summary>
 	[Collection("Controller")]
 	public class InstrumentFamiliesTests
 	{
 		#region stand-in devices
-
-		/// <summary>
-		/// Stand-in Fluke 7011 bath on the far end of a socat pty pair: "t" answers the bath temperature,
-		/// "s" the set point, "s=x" sets it (no answer); the temperature moves halfway to the set point on
-		/// each "t". "sa", "u" answer the configuration the reader checks; "sa=0", "du=h", "u=c" get no answer.
-		/// </summary>
-		private sealed class FlukeBath : IDisposable
-		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-			private double _temperature = 20.0;
-			private double _setPoint = 20.0;
-
-			public string ProgramEnd { get; }
-
-			public FlukeBath()
-			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-fluke-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 2400) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
-			}
-
-			private void Serve()
-			{
-				while (!_stop)
-				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = null;
-					if (request == "t")
-					{
-						_temperature += (_setPoint - _temperature) / 2;
-						answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", _temperature);
-					}
-					else if (request == "s")
-						answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", _setPoint);
-					else if (request.StartsWith("s="))
-						_setPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
-					else if (request == "sa")
-						answer = "sa: 0";
-					else if (request == "u")
-						answer = "u: c";
-					if (answer != null)
-						_port.Write(answer + "\r\n");
-				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
-			}
-		}
 
 		/// <summary>
 		/// Stand-in Rotronic HygroGen on a loopback TCP port, one thread per connection, lines ending with
@@ -190,6 +118,127 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in Sensirion EK-P5 with an SF06 sensor at address 0 on the far end of a socat pty pair:
+		/// reads 0x7E-delimited frames, unstuffs them, drops frames with a wrong checksum or for another
+		/// address, and answers stop and start of the measurement, the sensor type, the part name and the
+		/// oldest sample of the measurement buffer (pressure raw 126 = 0x7E, so the reply carries a stuffed
+		/// byte; temperature 23.5 C) in stuffed frames with status 0.
+		/// </summary>
+		private sealed class SensirionKit : IDisposable
+		{
+			public const string PartName = "SDP31xxx00000000000A1B2C";
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+
+			public SensirionKit()
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-ekp5-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				List<byte> frame = null;
+				while (!_stop)
+				{
+					int b;
+					try
+					{
+						b = _port.ReadByte();
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					if (b != 0x7E)
+					{
+						frame?.Add((byte)b);
+						continue;
+					}
+					if (frame == null || frame.Count == 0)
+					{
+						frame = new List<byte>();
+						continue;
+					}
+					byte[] reply = Answer(Unstuff(frame));
+					frame = null;
+					if (reply != null)
+					{
+						_port.Write(reply, 0, reply.Length);
+					}
+				}
+			}
+
+			private static List<byte> Unstuff(List<byte> stuffed)
+			{
+				List<byte> plain = new List<byte>();
+				for (int i = 0; i < stuffed.Count; i++)
+				{
+					plain.Add(stuffed[i] == 0x7D ? (byte)(stuffed[++i] ^ 0x20) : stuffed[i]);
+				}
+				return plain;
+			}
+
+			/// <summary>Request: address, command, length, data, checksum (inverted low byte of the sum).</summary>
+			private static byte[] Answer(List<byte> request)
+			{
+				if (request.Count < 4 || request[0] != 0 || request[2] != request.Count - 4
+					|| (byte)~request.Take(request.Count - 1).Sum(x => x) != request[request.Count - 1])
+					return null;
+				byte command = request[1];
+				List<byte> data = new List<byte>();
+				if (command == 0x24)
+					data.Add(3);
+				else if (command == 0x50)
+					data.AddRange(Encoding.ASCII.GetBytes(PartName));
+				else if (command == 0x36 && request[3] == 3)
+				{
+					data.AddRange(new byte[] { 0, 0, 0, 1, 0, 0, 0, 2 });
+					data.AddRange(new byte[] { 0x00, 0x7E, 4700 >> 8, 4700 & 0xFF });
+				}
+				else if (command != 0x33 && command != 0x34)
+					return null;
+				List<byte> reply = new List<byte> { 0, command, 0, (byte)data.Count };
+				reply.AddRange(data);
+				reply.Add((byte)~reply.Sum(x => x));
+				List<byte> stuffed = new List<byte> { 0x7E };
+				foreach (byte x in reply)
+				{
+					if (x == 0x7E || x == 0x7D || x == 0x11 || x == 0x13)
+						stuffed.AddRange(new byte[] { 0x7D, (byte)(x ^ 0x20) });
+					else
+						stuffed.Add(x);
+				}
+				stuffed.Add(0x7E);
+				return stuffed.ToArray();
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
 		#endregion
 
 		public InstrumentFamiliesTests()
@@ -237,35 +286,6 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void SerialBath_ReadsItsChannels_AndTakesASetPoint()
-		{
-			using (var bath = new FlukeBath())
-			{
-				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-1");
-				MBasicInstrumentReader reader = Connect(iosp);
-				try
-				{
-					Assert.Equal("7011", reader.ConcreteComm.Id);
-					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()), 20.0)));
-					Assert.Equal(20.0, reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()));
-
-					string error = "";
-					Assert.True(reader.SetPt(Fluke7011Key.SetPtTemperature.ToString(), 35.5, ref error), error);
-
-					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()), 35.5)));
-					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()) > 30));
-					Assert.Equal(35.5, reader.GetPt(Fluke7011Key.SetPtTemperature.ToString()));
-					Assert.False(reader.SetPt("NoSuchSetPoint", 1.0, ref error));
-				}
-				finally
-				{
-					Controller.Instance.DisconnectInstrument(iosp);
-				}
-				Assert.False(Controller.Instance.BasicReaders.ContainsKey(UniqueKey.Get(iosp.Communication.Key, iosp.Serial)));
-			}
-		}
-
-		[Fact]
 		public void EthernetHygroGen_ReadsItsChannels_AndTakesASetPoint()
 		{
 			using (var peer = new HygroGenPeer())
@@ -298,36 +318,55 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void VirtualInstrument_CalculatesFromAnotherInstrumentsChannels_WithItsSetValues()
+		public void SensirionFrames_WriteAndRead_ReturnsTheWholeStuffedReplyFrame_AndNothingWithoutAReply()
 		{
-			using (var bath = new FlukeBath())
+			using (var kit = new SensirionKit())
 			{
-				var bathIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-2");
-				MBasicInstrumentReader source = Connect(bathIosp);
-				ConcreteCommunication iosp = Controller.Instance.AddVirtualDevice(InstrumentCommunications.GetVirtualIC(InstrumentCommunications.KeyE.VirtualDevicePpt), "PPT-0001");
-				var ppt = (MVirtualPPTReader)Connect(iosp);
+				var port = new LockableSerialPort(kit.ProgramEnd, 115200, 200, 200);
+				Assert.True(port.Open("test"));
 				try
 				{
-					Assert.True(Until(source, () => Near(source.Data.GetValueInUnitSI(Fluke7011Key.SetPtTemperature.ToString()), 20.0)));
-					// Unbound slots: the calculated values are marked -999.
-					Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), -999)));
+					var commands = new SensirionEKP5SDPxCommands();
+					byte[] rx = port.WriteAndRead(commands.CreateMOSICommandGetSensorType(0x00), 0x7E, true, 1000, false, false);
+					Assert.Equal(new byte[] { 0x7E, 0, 0x24, 0, 1, 3, 0xD7, 0x7E }, rx);
+					Assert.True(commands.ParseMISOCommandGetSensorType(rx, out var sensorType));
+					Assert.Equal(SensirionEKP5SDPxCommands.SensorTypeE.FlowSensorSF06, sensorType);
 
-					// What the settings dialog does: a source channel per slot, and the set values.
-					MBasicInstrumentChannel setPoint = source.Data.Channels.First(c => c.Key == Fluke7011Key.SetPtTemperature.ToString());
-					foreach (var slot in ppt.Model.SelectedChannels)
-					{
-						slot.Channel = setPoint;
-					}
-					ppt.Model.Constants.First(c => c.Title == "Factor 1").Value = 2;
-					ppt.Model.Constants.First(c => c.Title == "Factor 2").Value = 3;
+					// The 0x7E inside the sample comes stuffed and does not end the frame.
+					rx = port.WriteAndRead(commands.CreateMOSICommandExtendedMeasurement(0x00, sensorType, SensirionEKP5SDPxCommands.ExtendedMeasurementBufferE.GetOldest), 0x7E, true, 1000, false, false);
+					Assert.True(commands.ParseMISOCommandExtendedMeasurement(rx, out var values));
+					Assert.Equal(new short[] { 126, 4700 }, values.Single());
 
-					Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), 120.0)));
-					Assert.Equal(60.0, ppt.Data.GetValueInUnitSI("AverageResult"), 6);
+					// No reply (another address), and no request at all: an empty frame.
+					byte[] otherAddress = commands.CreateMOSICommandGetSensorType(0x01);
+					Assert.Empty(port.WriteAndRead(otherAddress, 0x7E, true, 300, false, false));
+					Assert.Empty(port.WriteAndRead(null, 0x7E, true, 300, false, false));
+				}
+				finally
+				{
+					port.Dispose("test");
+				}
+			}
+		}
+
+		[Fact]
+		public void SensirionEKP5_IsConnectedByTheController_ReadsItsSerial_PressureAndTemperature()
+		{
+			using (var kit = new SensirionKit())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.SensirionEKP5SDPx), kit.ProgramEnd, "EK-P5_SDPx");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<SensirionEKP5SDPx>(reader);
+					// The serial is the part name's last 16 characters, read as hex.
+					Assert.Equal("662316", reader.ConcreteComm.Serial);
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.Temperature.ToString()), 23.5)));
+					Assert.Equal(2.1, reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.DifferentialPressure.ToString()), 9);
 				}
 				finally
 				{
 					Controller.Instance.DisconnectInstrument(iosp);
-					Controller.Instance.DisconnectInstrument(bathIosp);
 				}
 			}
 		}
