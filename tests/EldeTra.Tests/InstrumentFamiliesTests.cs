@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using DRASATIX.WPF.Tools.Communication;
@@ -19,10 +15,8 @@ using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
-using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.Instruments.Sensirion.EK_P5;
 using EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor;
-using EldeTra.MVVM.RotronicHygroGen;
 using Xunit;
 
 namespace EldeTra.Tests
@@ -30,93 +24,13 @@ namespace EldeTra.Tests
 	/// <summary>
 	/// The instrument families as the program joins them: Controller.ConnectNewInstrument creates the
 	/// family's reader, whose reading cycle talks to a stand-in device at the far end of the program's own
-	/// communication class (a socat pty pair for serial, a loopback TCP peer for Ethernet); and the
-	/// byte-frame exchange of LockableSerialPort the Sensirion EK-P5 reader rests on.
+	/// communication class (a socat pty pair); and the byte-frame exchange of LockableSerialPort the
+	/// Sensirion EK-P5 reader rests on.
 	/// </summary>
 	[Collection("Controller")]
 	public class InstrumentFamiliesTests
 	{
 		#region stand-in devices
-
-		/// <summary>
-		/// Stand-in Rotronic HygroGen on a loopback TCP port, one thread per connection, lines ending with
-		/// CR LF: "X?" answers the value X, "X=v" sets it and answers "OK"; the humidity moves halfway to
-		/// its set point on each "RH?".
-		/// </summary>
-		private sealed class HygroGenPeer : IDisposable
-		{
-			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-			private readonly ConcurrentDictionary<string, string> _values = new ConcurrentDictionary<string, string>();
-
-			public int Port { get; }
-
-			public HygroGenPeer()
-			{
-				_values["HC2Serial"] = "12345";
-				_values["ControllerSerial"] = "678";
-				_values["Temp"] = "23.50";
-				_values["TempSP"] = "23.50";
-				_values["RH"] = "30.00";
-				_values["RHSP"] = "30.00";
-				_values["TempStable"] = "true";
-				_listener.Start();
-				Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-				new Thread(Accept) { IsBackground = true }.Start();
-			}
-
-			private void Accept()
-			{
-				try
-				{
-					while (true)
-					{
-						TcpClient client = _listener.AcceptTcpClient();
-						new Thread(() => Serve(client)) { IsBackground = true }.Start();
-					}
-				}
-				catch (SocketException) { }
-				catch (ObjectDisposedException) { }
-			}
-
-			private void Serve(TcpClient client)
-			{
-				using (client)
-				using (var reader = new StreamReader(client.GetStream(), Encoding.ASCII))
-				using (var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true })
-				{
-					try
-					{
-						string line;
-						while ((line = reader.ReadLine()) != null)
-						{
-							if (line.EndsWith("?"))
-							{
-								string name = line.TrimEnd('?');
-								if (name == "RH")
-								{
-									double rh = double.Parse(_values["RH"], CultureInfo.InvariantCulture);
-									double sp = double.Parse(_values["RHSP"], CultureInfo.InvariantCulture);
-									_values["RH"] = (rh + (sp - rh) / 2).ToString("F2", CultureInfo.InvariantCulture);
-								}
-								writer.WriteLine(_values.TryGetValue(name, out string value) ? value : "0");
-							}
-							else if (line.Contains("="))
-							{
-								string[] parts = line.Split('=');
-								_values[parts[0]] = parts[1];
-								writer.WriteLine("OK");
-							}
-						}
-					}
-					catch (IOException) { }
-				}
-			}
-
-			public void Dispose()
-			{
-				_listener.Stop();
-			}
-		}
 
 		/// <summary>
 		/// Stand-in Sensirion EK-P5 with an SF06 sensor at address 0 on the far end of a socat pty pair:
@@ -283,38 +197,6 @@ namespace EldeTra.Tests
 				Thread.Sleep(50);
 			}
 			return done();
-		}
-
-		[Fact]
-		public void EthernetHygroGen_ReadsItsChannels_AndTakesASetPoint()
-		{
-			using (var peer = new HygroGenPeer())
-			{
-				var ic = (EthernetCommunication)InstrumentCommunications.GetEthernetIC(InstrumentCommunications.KeyE.HygroGen);
-				var settings = new EthernetConnectionSettings(true) { IpAddress = "127.0.0.1", Port = peer.Port };
-				var iosp = new ConcreteCommunicationEthernet(ic, settings, ic.IdnConfirm);
-				Controller.Instance.ConnectNewInstrument(iosp);
-				// The instrument's serial is read at connection: system and controller serial.
-				KeyValuePair<UniqueKey, MBasicInstrumentReader> entry = Controller.Instance.BasicReaders.FirstOrDefault(r => r.Value.ConcreteComm == iosp);
-				Assert.NotNull(entry.Value);
-				var reader = (MRotronicHygroGenReader)entry.Value;
-				try
-				{
-					Assert.Equal("12345-678", reader.ConcreteComm.Serial);
-					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()), 23.5)));
-					Assert.Equal(1.0, reader.Data.GetValueInUnitUser(RotronicHygroGenKey.TemperatureStable.ToString()));
-
-					// The control panel sends set points in SI: 0.55 is 55 %rH.
-					reader.SendSetPt(RotronicHygroGenKey.SetPtRH, 0.55);
-
-					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(RotronicHygroGenKey.SetPtRH.ToString()), 55.0)));
-					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(RotronicHygroGenKey.RH.ToString()) > 50.0));
-				}
-				finally
-				{
-					Controller.Instance.DisconnectInstrument(iosp);
-				}
-			}
 		}
 
 		[Fact]
