@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using DRASATIX.WPF.Tools.Communication;
+using DRASATIX.WPF.Tools.Environment;
+using DRASATIX.WPF.Tools.File;
+using DRASATIX.WPF.Tools.Language;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments.Sensirion.EK_P5;
+using EldeTra.MVVM.Instruments.SensirionEKP5SDPx.PressureSensor;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The instrument families as the program joins them: Controller.ConnectNewInstrument creates the
+	/// family's reader, whose reading cycle talks to a stand-in device at the far end of the program's own
+	/// communication class (a socat pty pair); and the byte-frame exchange of LockableSerialPort the
+	/// Sensirion EK-P5 reader rests on.
+	/// </summary>
+	[Collection("Controller")]
+	public class InstrumentFamiliesTests
+	{
+		#region stand-in devices
+
+		/// <summary>
+		/// Stand-in Sensirion EK-P5 with an SF06 sensor at address 0 on the far end of a socat pty pair:
+		/// reads 0x7E-delimited frames, unstuffs them, drops frames with a wrong checksum or for another
+		/// address, and answers stop and start of the measurement, the sensor type, the part name and the
+		/// oldest sample of the measurement buffer (pressure raw 126 = 0x7E, so the reply carries a stuffed
+		/// byte; temperature 23.5 C) in stuffed frames with status 0.
+		/// </summary>
+		private sealed class SensirionKit : IDisposable
+		{
+			public const string PartName = "SDP31xxx00000000000A1B2C";
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+
+			public SensirionKit()
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-ekp5-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				List<byte> frame = null;
+				while (!_stop)
+				{
+					int b;
+					try
+					{
+						b = _port.ReadByte();
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					if (b != 0x7E)
+					{
+						frame?.Add((byte)b);
+						continue;
+					}
+					if (frame == null || frame.Count == 0)
+					{
+						frame = new List<byte>();
+						continue;
+					}
+					byte[] reply = Answer(Unstuff(frame));
+					frame = null;
+					if (reply != null)
+					{
+						_port.Write(reply, 0, reply.Length);
+					}
+				}
+			}
+
+			private static List<byte> Unstuff(List<byte> stuffed)
+			{
+				List<byte> plain = new List<byte>();
+				for (int i = 0; i < stuffed.Count; i++)
+				{
+					plain.Add(stuffed[i] == 0x7D ? (byte)(stuffed[++i] ^ 0x20) : stuffed[i]);
+				}
+				return plain;
+			}
+
+			/// <summary>Request: address, command, length, data, checksum (inverted low byte of the sum).</summary>
+			private static byte[] Answer(List<byte> request)
+			{
+				if (request.Count < 4 || request[0] != 0 || request[2] != request.Count - 4
+					|| (byte)~request.Take(request.Count - 1).Sum(x => x) != request[request.Count - 1])
+					return null;
+				byte command = request[1];
+				List<byte> data = new List<byte>();
+				if (command == 0x24)
+					data.Add(3);
+				else if (command == 0x50)
+					data.AddRange(Encoding.ASCII.GetBytes(PartName));
+				else if (command == 0x36 && request[3] == 3)
+				{
+					data.AddRange(new byte[] { 0, 0, 0, 1, 0, 0, 0, 2 });
+					data.AddRange(new byte[] { 0x00, 0x7E, 4700 >> 8, 4700 & 0xFF });
+				}
+				else if (command != 0x33 && command != 0x34)
+					return null;
+				List<byte> reply = new List<byte> { 0, command, 0, (byte)data.Count };
+				reply.AddRange(data);
+				reply.Add((byte)~reply.Sum(x => x));
+				List<byte> stuffed = new List<byte> { 0x7E };
+				foreach (byte x in reply)
+				{
+					if (x == 0x7E || x == 0x7D || x == 0x11 || x == 0x13)
+						stuffed.AddRange(new byte[] { 0x7D, (byte)(x ^ 0x20) });
+					else
+						stuffed.Add(x);
+				}
+				stuffed.Add(0x7E);
+				return stuffed.ToArray();
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
+		#endregion
+
+		public InstrumentFamiliesTests()
+		{
+			// What the installed program has at its start: the application directory with the settings and
+			// the English language file the texts are looked up in.
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
+			}
+		}
+
+		private static MBasicInstrumentReader Connect(ConcreteCommunication iosp)
+		{
+			Controller.Instance.ConnectNewInstrument(iosp);
+			MBasicInstrumentReader reader;
+			Assert.True(Controller.Instance.BasicReaders.TryGetValue(UniqueKey.Get(iosp.Communication.Key, iosp.Serial), out reader), "not connected: " + iosp.Communication.Key);
+			return reader;
+		}
+
+		private static bool Near(double value, double expected)
+		{
+			return Math.Abs(value - expected) < 1e-9;
+		}
+
+		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
+		private static bool Until(MBasicInstrumentReader reader, Func<bool> done, double seconds = 10)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done() && DateTime.Now < end)
+			{
+				reader.ForceRead = true;
+				Thread.Sleep(50);
+			}
+			return done();
+		}
+
+		[Fact]
+		public void SensirionFrames_WriteAndRead_ReturnsTheWholeStuffedReplyFrame_AndNothingWithoutAReply()
+		{
+			using (var kit = new SensirionKit())
+			{
+				var port = new LockableSerialPort(kit.ProgramEnd, 115200, 200, 200);
+				Assert.True(port.Open("test"));
+				try
+				{
+					var commands = new SensirionEKP5SDPxCommands();
+					byte[] rx = port.WriteAndRead(commands.CreateMOSICommandGetSensorType(0x00), 0x7E, true, 1000, false, false);
+					Assert.Equal(new byte[] { 0x7E, 0, 0x24, 0, 1, 3, 0xD7, 0x7E }, rx);
+					Assert.True(commands.ParseMISOCommandGetSensorType(rx, out var sensorType));
+					Assert.Equal(SensirionEKP5SDPxCommands.SensorTypeE.FlowSensorSF06, sensorType);
+
+					// The 0x7E inside the sample comes stuffed and does not end the frame.
+					rx = port.WriteAndRead(commands.CreateMOSICommandExtendedMeasurement(0x00, sensorType, SensirionEKP5SDPxCommands.ExtendedMeasurementBufferE.GetOldest), 0x7E, true, 1000, false, false);
+					Assert.True(commands.ParseMISOCommandExtendedMeasurement(rx, out var values));
+					Assert.Equal(new short[] { 126, 4700 }, values.Single());
+
+					// No reply (another address), and no request at all: an empty frame.
+					byte[] otherAddress = commands.CreateMOSICommandGetSensorType(0x01);
+					Assert.Empty(port.WriteAndRead(otherAddress, 0x7E, true, 300, false, false));
+					Assert.Empty(port.WriteAndRead(null, 0x7E, true, 300, false, false));
+				}
+				finally
+				{
+					port.Dispose("test");
+				}
+			}
+		}
+
+		[Fact]
+		public void SensirionEKP5_IsConnectedByTheController_ReadsItsSerial_PressureAndTemperature()
+		{
+			using (var kit = new SensirionKit())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.SensirionEKP5SDPx), kit.ProgramEnd, "EK-P5_SDPx");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<SensirionEKP5SDPx>(reader);
+					// The serial is the part name's last 16 characters, read as hex.
+					Assert.Equal("662316", reader.ConcreteComm.Serial);
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.Temperature.ToString()), 23.5)));
+					Assert.Equal(2.1, reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.DifferentialPressure.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+	}
+}
