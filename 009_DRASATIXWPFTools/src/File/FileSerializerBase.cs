@@ -30,9 +30,18 @@ namespace DRASATIX.WPF.Tools.File
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
+                ShowError(ex);
             }
 
+        }
+
+        /// <summary>
+        /// The dialog is shown by a method of its own, so SerializeObject also runs where WPF is
+        /// absent (the tests).
+        /// </summary>
+        private static void ShowError(Exception ex)
+        {
+            System.Windows.MessageBox.Show("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
         }
 
         /// <summary>

@@ -127,12 +127,16 @@ namespace EldeTra.MVVM.T12
         /// </summary>
         public string OhmsText { get { return ohms.ToString("f4") + " Ω"; } }
 
-        public Color BackgroundColor = Colors.Transparent;
+        /// <summary>
+        /// A Color once set; null is transparent. Kept untyped so the channel (a model of the
+        /// reader) loads where no WPF is present.
+        /// </summary>
+        public object BackgroundColor = null;
         /// <summary>
         /// Each read creates a new brush. BackgroundColor is a plain field, so a change reaches
         /// bindings only when GetColor raises "BackgroundBrush".
         /// </summary>
-        public Brush BackgroundBrush { get { return new SolidColorBrush(BackgroundColor); } }
+        public Brush BackgroundBrush { get { return new SolidColorBrush(BackgroundColor == null ? Colors.Transparent : (Color)BackgroundColor); } }
 
         private double temperature;
         public double Temperature
@@ -194,7 +198,7 @@ namespace EldeTra.MVVM.T12
         {
             // Resets only when disconnected; a connected channel keeps its colour. The
             // notification is raised in both cases.
-            if (!Connected) BackgroundColor = Colors.Transparent;
+            if (!Connected) BackgroundColor = null;
 
             RaisePropertyChanged("BackgroundBrush");
         }

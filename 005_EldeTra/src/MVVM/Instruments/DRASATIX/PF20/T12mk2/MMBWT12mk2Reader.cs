@@ -433,10 +433,20 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
             Initialize();
             #endregion
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+            #endregion
+        }
+
+        private void AddViews()
+        {
+            UC = new MVVM.Basic.InstrumentView(this);
             UC.AddContent(
                 MVVM.Basic.InstrumentView.ContentSection.Section3,
                 new MVVM.Basic.AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
-            #endregion
         }
         private void Initialize()
         {
@@ -508,9 +518,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             T12SettingsObj.SerialNumber = ConcreteComm.Serial;
 
             // The view model and view are created last because they are built from this reader
-            // after settings and channels are in place.
+            // after settings and channels are in place (the view in AddViews).
             DV = new MVVM.T12.VMT12Instrument(this);
-            UC = new MVVM.Basic.InstrumentView(this);
 
         }
 
@@ -545,10 +554,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                 // parsing still succeeds.
                 if (ret.Contains(","))
                 {
-                    MessageBox.Show("Incorrect reference resistor value detected: " + ret + System.Environment.NewLine + System.Environment.NewLine +
-                        "Please use point for decimal values instead of comma." + System.Environment.NewLine +
-                        "Use MiniTerm to correct the value" + System.Environment.NewLine + "- Set value command: \"" + telegram + "=[x.x]\"" + Environment.NewLine +
-                        "- Check value command\"" + telegram + "?\"", "Reference resistor warning");
+                    ShowReferenceResistorWarning(ret, telegram);
                     ret = ret.Replace(",", ".");
                 }
                 // Parsing uses en-US so a point is the decimal separator whatever the PC's culture
@@ -561,8 +567,25 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
 
             catch (Exception)
             {
-                MessageBox.Show("Could not read reference resistor from T12" + Environment.NewLine + "Please reconnect the T12.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowReferenceResistorError();
             }
+        }
+
+        /// <summary>
+        /// The dialogs are shown by methods of their own, so the reader also runs where WPF is
+        /// absent.
+        /// </summary>
+        private static void ShowReferenceResistorWarning(string ret, string telegram)
+        {
+            MessageBox.Show("Incorrect reference resistor value detected: " + ret + System.Environment.NewLine + System.Environment.NewLine +
+                "Please use point for decimal values instead of comma." + System.Environment.NewLine +
+                "Use MiniTerm to correct the value" + System.Environment.NewLine + "- Set value command: \"" + telegram + "=[x.x]\"" + Environment.NewLine +
+                "- Check value command\"" + telegram + "?\"", "Reference resistor warning");
+        }
+
+        private static void ShowReferenceResistorError()
+        {
+            MessageBox.Show("Could not read reference resistor from T12" + Environment.NewLine + "Please reconnect the T12.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
         private void DewPointReferenceInstrument_NewValues(object sender, EventArgs args)
         {
@@ -696,8 +719,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
             }
             // Channel lists, legend and key list are refreshed only when UpdateDescriptions
             // reports that at least one description changed, which keeps UI updates out of every
-            // read cycle.
-            if (UpdateDescriptions())
+            // read cycle; the chart and key list exist only where the main window is.
+            if (UpdateDescriptions() && Core.Controller.Instance.HasMainWindow)
             {
                 EldeTra.Core.Controller.Instance.Sgm.UpdateChannels();
                 EldeTra.Core.Controller.Instance.Ucvm.UpdateLegend();

@@ -1,0 +1,432 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using DRASATIX.WPF.Tools.Environment;
+using DRASATIX.WPF.Tools.File;
+using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.Physics;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Instruments.Basic;
+using EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2;
+using EldeTra.MVVM.T12;
+using EldeTra.MVVM._Lib;
+using Newtonsoft.Json;
+using TelegramLib;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The maker's own instrument families, with the T12 temperature probe scanner as the pattern:
+	/// its reader talks to a stand-in T12 at the far end of a socat pty pair, and its probes convert
+	/// resistance to temperature (Callendar-Van Dusen, ITS-90).
+	/// </summary>
+	[Collection("Controller")]
+	public class DrasatixFamiliesTests
+	{
+		#region stand-in T12
+
+		/// <summary>
+		/// Stand-in T12 (mk2) on the far end of a socat pty pair, lines ending with CR LF. Text
+		/// requests: "fwver?", "Boards?" (no boards), "rrl?"/"rrh?" (reference resistors),
+		/// "CHn.LEGACY.CVD.X=v" (stores the probe coefficient and echoes it), "CHn.LEGACY.CVD.X?",
+		/// "|Q|GetParams(a,b)" (answers "|R|GetParams(a,b|va,vb)": "chn.ohms" is the resistance of
+		/// the channel, "chn.temp" its temperature by Callendar-Van Dusen with the coefficients
+		/// written to that channel). JSON telegrams: GetParams of the channel states (channel 1
+		/// enabled, legacy). Anything else gets no answer.
+		/// </summary>
+		private sealed class T12Device : IDisposable
+		{
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+
+			/// <summary>
+			/// Resistance of each probe channel in ohms.
+			/// </summary>
+			public readonly ConcurrentDictionary<int, double> Ohms = new ConcurrentDictionary<int, double>();
+
+			/// <summary>
+			/// Probe coefficients as written by the program, e.g. "CH1.LEGACY.CVD.R0" -> "100.02".
+			/// </summary>
+			public readonly ConcurrentDictionary<string, string> Coefficients = new ConcurrentDictionary<string, string>();
+
+			public T12Device()
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-t12-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				while (!_stop)
+				{
+					string request;
+					try
+					{
+						// The program ends its GetParams line with the platform's new line.
+						request = _port.ReadTo("\n").TrimEnd('\r');
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					string answer = Answer(request);
+					if (answer != null)
+					{
+						_port.Write(answer + "\r\n");
+					}
+				}
+			}
+
+			private string Answer(string request)
+			{
+				if (request == "fwver?")
+					return "1.0.3";
+				if (request == "Boards?")
+					return "";
+				if (request == "rrl?")
+					return "60.0012";
+				if (request == "rrh?")
+					return "139.9987";
+				if (request.StartsWith("{"))
+					return Telegram.ToJson(AnswerTelegram(JsonConvert.DeserializeObject<Telegram>(request)), Formatting.None);
+				Match m = Regex.Match(request, @"^(CH\d+\.LEGACY\.CVD\.(R0|A|B|C))=(.*)$");
+				if (m.Success)
+				{
+					Coefficients[m.Groups[1].Value] = m.Groups[3].Value;
+					return m.Groups[3].Value;
+				}
+				m = Regex.Match(request, @"^(CH\d+\.LEGACY\.CVD\.(R0|A|B|C))\?$");
+				if (m.Success)
+					return Coefficients.TryGetValue(m.Groups[1].Value, out string v) ? v : "0";
+				m = Regex.Match(request, @"^\|Q\|GetParams\((.*)\)$");
+				if (m.Success)
+				{
+					string[] keys = m.Groups[1].Value.Split(',');
+					return "|R|GetParams(" + string.Join(",", keys) + "|" + string.Join(",", keys.Select(Value)) + ")";
+				}
+				if (request.StartsWith("rrl="))
+					return request.Substring(4);
+				if (request.Contains("="))
+					return "Error: unknown parameter";
+				return null;
+			}
+
+			private Telegram AnswerTelegram(Telegram request)
+			{
+				DataGetParamsReqV1 req = (DataGetParamsReqV1)request.Payload.Data;
+				List<string> values = req.ParamIds.Select(p =>
+				{
+					Match m = Regex.Match(p, @"^ch(\d+)\.(.*)$");
+					bool first = m.Groups[1].Value == "1";
+					switch (m.Groups[2].Value)
+					{
+						case "isenabled": return first ? "1" : "0";
+						case "isconnected": return first ? "1" : "0";
+						case "issmart": return "0";
+						case "allowlegacy": return "1";
+						default: return "N/A";
+					}
+				}).ToList();
+				DataGetParamsResV1 res = new DataGetParamsResV1() { ParamIds = req.ParamIds, Result = new DataGetParamsResV1.DataGetParamsResResult() { Result = values } };
+				MessageV1 message = new MessageV1(MessageV1.MsgTypeE.Response, request.Payload.Key, res) { Reference = request.Payload.Reference };
+				return new Telegram() { Control = new ControlV0_1() { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = message };
+			}
+
+			private string Value(string code)
+			{
+				Match m = Regex.Match(code, @"^ch(\d+)\.(ohms|temp)$");
+				if (!m.Success)
+					return "nan";
+				int ch = int.Parse(m.Groups[1].Value);
+				double ohms = Ohms.TryGetValue(ch, out double o) ? o : 100;
+				if (m.Groups[2].Value == "ohms")
+					return ohms.ToString("R", CultureInfo.InvariantCulture);
+				string[] names = { "R0", "A", "B" };
+				if (!names.All(n => Coefficients.ContainsKey($"CH{ch}.LEGACY.CVD.{n}")))
+					return "nan";
+				double[] c = names.Select(n => double.Parse(Coefficients[$"CH{ch}.LEGACY.CVD.{n}"], CultureInfo.InvariantCulture)).ToArray();
+				return CvdAboveZero(ohms, c[0], c[1], c[2]).ToString("R", CultureInfo.InvariantCulture);
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
+		#endregion
+
+		#region published equations
+
+		/// <summary>
+		/// Callendar-Van Dusen, R(t) = R0 [1 + A t + B t² + C (t - 100) t³], C only below 0 °C.
+		/// </summary>
+		private static double CvdResistance(double t, double r0, double a, double b, double c)
+		{
+			return r0 * (1 + a * t + b * t * t + (t < 0 ? c * (t - 100) * t * t * t : 0));
+		}
+
+		/// <summary>
+		/// Callendar-Van Dusen solved for t at or above 0 °C (the quadratic).
+		/// </summary>
+		private static double CvdAboveZero(double r, double r0, double a, double b)
+		{
+			return (-a + Math.Sqrt(a * a - 4 * b * (1 - r / r0))) / (2 * b);
+		}
+
+		private static readonly double[] ReferenceA = { -2.13534729, 3.18324720, -1.80143597, 0.71727204, 0.50344027, -0.61899395, -0.05332322, 0.28021362, 0.10715224, -0.29302865, 0.04459872, 0.11868632, -0.05248134 };
+		private static readonly double[] ReferenceC = { 2.78157254, 1.64650916, -0.13714390, -0.00649767, -0.00234444, 0.00511868, 0.00187982, -0.00204472, -0.00046122, 0.00045724 };
+
+		/// <summary>
+		/// ITS-90 reference function Wr(T90), T90 in kelvin: ln Wr = A0 + Σ Ai [(ln(T/273.16) + 1.5) / 1.5]^i
+		/// below 273.16 K, Wr = C0 + Σ Ci [(T - 754.15) / 481]^i above.
+		/// </summary>
+		private static double ReferenceW(double t90)
+		{
+			if (t90 < 273.16)
+			{
+				double x = (Math.Log(t90 / 273.16) + 1.5) / 1.5;
+				return Math.Exp(ReferenceA.Select((a, i) => a * Math.Pow(x, i)).Sum());
+			}
+			double y = (t90 - 754.15) / 481;
+			return ReferenceC.Select((c, i) => c * Math.Pow(y, i)).Sum();
+		}
+
+		/// <summary>
+		/// The resistance an SPRT shows at t (°C): W - Wr(T90) = ΔW(W) solved for W by bisection,
+		/// times R(TPW).
+		/// </summary>
+		private static double Its90Resistance(double t, double rtpw, Func<double, double> deviation)
+		{
+			double wr = ReferenceW(t + 273.15);
+			double lo = 0.05, hi = 4.5;
+			for (int i = 0; i < 200; i++)
+			{
+				double w = (lo + hi) / 2;
+				if (w - deviation(w) < wr)
+					lo = w;
+				else
+					hi = w;
+			}
+			return (lo + hi) / 2 * rtpw;
+		}
+
+		#endregion
+
+		public DrasatixFamiliesTests()
+		{
+			// What the installed program has at its start: the application directory with the settings and
+			// the English language file the texts are looked up in.
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
+			}
+			// The T12's channels: temperature and resistance of probe channel 1.
+			FileSerializerBase.Serialize(new GenericChannels()
+			{
+				ChannelList =
+				{
+					new GenericChannel("ch1temp", true, "ch1.temp?", Physics.UnitE.TemperatureInCelsius, true),
+					new GenericChannel("ch1ohms", true, "ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+				}
+			}, GenericChannels.GetFilePath(InstrumentCommunications.KeyE.MBWT12mk2.ToString()));
+		}
+
+		/// <summary>
+		/// A probe in the probe store, and a stored channel configuration of the scanner with this
+		/// serial that puts it on channel 1 (index 0) and a probe not in the store on channel 2.
+		/// </summary>
+		private static T12Probe StoreProbeOnChannel1(string serial)
+		{
+			T12Probe probe = new T12Probe() { Label = "Pt100 " + serial, R0 = 100.02, A = 3.9085e-3, B = -5.78e-7, C = -4.2e-12 };
+			FileSerializerBase.SerializeObject(probe, StaticHelper.T12ProbesPath + "\\" + probe.Label + " " + probe.GUID + ".T12Probe");
+			MT12ChannelConfiguration config = new MT12ChannelConfiguration();
+			config.ProbeNames[0] = probe.Label + " " + probe.GUID;
+			config.ProbeNames[1] = "Gone 123";
+			StaticHelper.SaveT12ChannelConfiguration(config, serial);
+			return probe;
+		}
+
+		private static MMBWT12mk2Reader Connect(T12Device device, string serial, int readTimeoutInMs = 2000)
+		{
+			SerialCommunication ic = (SerialCommunication)InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.MBWT12mk2);
+			ic.ReadTimeOut = readTimeoutInMs;
+			MMBWT12mk2Reader reader = MMBWT12mk2Reader.CreateObject(new ConcreteCommunication(ic, device.ProgramEnd, "T12S", serial), new MVVM.Basic.MBasicInstrumentData(), false);
+			Assert.NotNull(reader);
+			return reader;
+		}
+
+		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
+		private static bool Until(MVVM.Basic.MBasicInstrumentReader reader, Func<bool> done, double seconds = 15)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done() && DateTime.Now < end)
+			{
+				reader.ForceRead = true;
+				Thread.Sleep(50);
+			}
+			return done();
+		}
+
+		[Fact]
+		public void T12_ReadsItsProbeChannels_WithTheConfiguredProbesCoefficients()
+		{
+			using (T12Device device = new T12Device())
+			{
+				T12Probe probe = StoreProbeOnChannel1("T12-0001");
+				device.Ohms[1] = 109.73;
+				MMBWT12mk2Reader reader = Connect(device, "T12-0001");
+				try
+				{
+					// The reference resistors are read when connecting.
+					Assert.Equal((60.0012, 139.9987), (reader.T12SettingsObj.RefOhmsLo, reader.T12SettingsObj.RefOhmsHi));
+
+					double expected = CvdAboveZero(109.73, probe.R0, probe.A, probe.B);
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.Equal(109.73, reader.Data.GetValueInUnitUser("ch1ohms"));
+					Assert.Equal("0.0039085", device.Coefficients["CH1.LEGACY.CVD.A"]);
+					Assert.Equal("-4.2E-12", device.Coefficients["CH1.LEGACY.CVD.C"]);
+				}
+				finally
+				{
+					reader.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void CvdProbe_ConvertsResistanceToTemperature_ByCallendarVanDusen()
+		{
+			T12Channel channel = new T12Channel() { Probe = new T12Probe() { R0 = 100.02, A = 3.9085e-3, B = -5.78e-7, C = -4.2e-12 } };
+			foreach (double t in new[] { -195.0, -40.0, 0.0, 25.0, 419.527, 660.323 })
+			{
+				channel.Ohms = CvdResistance(t, 100.02, 3.9085e-3, -5.78e-7, -4.2e-12);
+				Assert.Equal(t, channel.Temperature, 6);
+			}
+
+			// The -999 marker of a failed reading is passed on, not converted.
+			channel.Ohms = -999;
+			Assert.Equal(-999, channel.Temperature);
+		}
+
+		[Fact]
+		public void Its90Probe_ConvertsResistanceToTemperature_ByTheReferenceFunctionAndDeviation()
+		{
+			// An SPRT with R(TPW) 25.5 Ω: range 4 deviation below the triple point of water, the a, b, c
+			// deviation above it; sub-range 5 (Hg to Ga) with a5, b5 on both sides.
+			T12Probe probe = new T12Probe() { TemperatureCalculationMode = CalculationMode.ITS90, RTPW = 25.5, A4 = -1.1e-4, B4 = 1.3e-5, Ax = -1.2e-4, Bx = -1.5e-5, Cx = 2.0e-6 };
+			T12Channel channel = new T12Channel() { Probe = probe };
+			foreach (double t in new[] { -189.3442, -38.8344, 0.01, 29.7646, 156.5985, 419.527, 660.323 })
+			{
+				channel.Ohms = Its90Resistance(t, 25.5, w => w < 1 ? -1.1e-4 * (w - 1) + 1.3e-5 * (w - 1) * Math.Log(w) : -1.2e-4 * (w - 1) - 1.5e-5 * Math.Pow(w - 1, 2) + 2.0e-6 * Math.Pow(w - 1, 3));
+				// The inverse reference functions agree with the reference functions to 0.13 mK.
+				Assert.True(Math.Abs(channel.Temperature - t) < 2e-4, $"{t} °C: {channel.Temperature}");
+			}
+
+			probe.TemperatureCalculationMode = CalculationMode.ITS90SubRange5;
+			probe.A5 = 2.1e-5;
+			probe.B5 = -3.4e-6;
+			foreach (double t in new[] { -38.8344, 0.01, 29.7646 })
+			{
+				channel.Ohms = Its90Resistance(t, 25.5, w => 2.1e-5 * (w - 1) - 3.4e-6 * (w - 1) * (w - 1));
+				Assert.True(Math.Abs(channel.Temperature - t) < 2e-4, $"{t} °C: {channel.Temperature}");
+			}
+		}
+
+		[Fact]
+		public void ChannelConfiguration_PutsStoredProbesOnTheirChannels_AndAnEditedProbeIsWrittenAgain()
+		{
+			using (T12Device device = new T12Device())
+			{
+				T12Probe stored = StoreProbeOnChannel1("T12-0002");
+				device.Ohms[1] = 109.73;
+				MMBWT12mk2Reader reader = Connect(device, "T12-0002");
+				try
+				{
+					// The probe stored as "Label GUID" sits on channel 1; a name not in the store leaves
+					// channel 2 with a new probe.
+					T12Probe probe = reader.ChannelsForDisplay[0].Probe;
+					Assert.Equal(stored.GUID, probe.GUID);
+					Assert.Equal(stored.A, probe.A);
+					Assert.Equal("new Probe", reader.ChannelsForDisplay[1].Probe.Label);
+					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02"));
+
+					// The configuration view reports an edit of the selected probe for each channel it is on.
+					List<int> reported = new List<int>();
+					VMT12ChannelConfiguration config = new VMT12ChannelConfiguration(reader, reader, (nr, p) => reported.Add(nr));
+					config.SelectedProbe = probe;
+					probe.R0 = 99.98;
+					Assert.Equal(new[] { 1 }, reported);
+
+					// The reader sees the probe changed and writes its coefficients again.
+					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.Equal("99.98", device.Coefficients["CH1.LEGACY.CVD.R0"]);
+				}
+				finally
+				{
+					reader.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void Parameter_WithoutAnswerIsNull_AndAnErrorAnswerIsNoSuccess()
+		{
+			using (T12Device device = new T12Device())
+			{
+				MMBWT12mk2Reader reader = Connect(device, "T12-0003", 300);
+				try
+				{
+					Assert.Null(reader.ReadParameter("silent?", "test"));
+					Assert.False(reader.WriteParameter("silent", "test"));
+					Assert.False(reader.WriteParameter("bogus=1", "test"));
+					Assert.True(reader.WriteParameter("rrl=60.5", "test"));
+					Assert.Equal("60.0012", reader.ReadParameter("rrl?", "test"));
+				}
+				finally
+				{
+					reader.Stop();
+				}
+			}
+		}
+	}
+}
