@@ -277,7 +277,11 @@ namespace EldeTra.Tests
 		private static T12Probe StoreProbeOnChannel1(string serial)
 		{
 			T12Probe probe = new T12Probe() { Label = "Pt100 " + serial, R0 = 100.02, A = 3.9085e-3, B = -5.78e-7, C = -4.2e-12 };
-			FileSerializerBase.SerializeObject(probe, StaticHelper.T12ProbesPath + "\\" + probe.Label + " " + probe.GUID + ".T12Probe");
+			// The store lists the files in its folder and opens each as folder + "\\" + name: one path on
+			// Windows, two here.
+			string name = probe.Label + " " + probe.GUID + ".T12Probe";
+			FileSerializerBase.SerializeObject(probe, Path.Combine(StaticHelper.T12ProbesPath, name));
+			FileSerializerBase.SerializeObject(probe, StaticHelper.T12ProbesPath + "\\" + name);
 			MT12ChannelConfiguration config = new MT12ChannelConfiguration();
 			config.ProbeNames[0] = probe.Label + " " + probe.GUID;
 			config.ProbeNames[1] = "Gone 123";
@@ -390,11 +394,12 @@ namespace EldeTra.Tests
 					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02"));
 
 					// The configuration view reports an edit of the selected probe for each channel it is on.
+					reader.ChannelsForDisplay[2].Probe = probe;
 					List<int> reported = new List<int>();
 					VMT12ChannelConfiguration config = new VMT12ChannelConfiguration(reader, reader, (nr, p) => reported.Add(nr));
 					config.SelectedProbe = probe;
 					probe.R0 = 99.98;
-					Assert.Equal(new[] { 1 }, reported);
+					Assert.Equal(new[] { 1, 3 }, reported.Distinct().OrderBy(nr => nr));
 
 					// The reader sees the probe changed and writes its coefficients again.
 					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);

@@ -17,6 +17,17 @@ namespace EldeTra.MVVM.Basic
         /// <param name="accessLevel">Current user's access level</param>
         public void UpdateIsEnable(MBasicInstrumentChannel.AccessLevelE accessLevel)
         {
+            // Without the main window (the tests) there is no WPF application either; the WPF
+            // part is in a method of its own, so this also runs where WPF is absent.
+            if (!Controller.Instance.HasMainWindow)
+            {
+                return;
+            }
+            UpdateIsEnableOnUiThread(accessLevel);
+        }
+
+        private void UpdateIsEnableOnUiThread(MBasicInstrumentChannel.AccessLevelE accessLevel)
+        {
             // may be null, when method is called before GUI initialization has finished (i.e. mainWindow.Resources not available yet!)
             // --> if called during startcheck!
             if (Application.Current == null)
