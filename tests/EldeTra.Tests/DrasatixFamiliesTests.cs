@@ -414,6 +414,30 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void ProbeInTheOldFormat_IsConvertedWhenLoaded_AndTheOldFileKeptAside()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "eldetra-probes-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			string file = Path.Combine(dir, "SPRT 7 abc.T12Probe");
+			var old = new MVVM.Instruments.DRASATIX.T12.T12ProbeOldFormat() { Label = "SPRT 7", GUID = "abc", RTPW = 25.5, A4 = -1.1e-4, B4 = 1.3e-5, A7 = -1.2e-4, B7 = -1.5e-5, C7 = 2.0e-6, TemperatureCalculationMode = MVVM.Instruments.DRASATIX.T12.CalculationMode.ITS90 };
+			FileSerializerBase.SerializeObject(old, file);
+			try
+			{
+				T12Probe probe = StaticHelper.LoadT12Probe(file);
+
+				Assert.NotNull(probe);
+				Assert.Equal(("SPRT 7", "abc", CalculationMode.ITS90), (probe.Label, probe.GUID, probe.TemperatureCalculationMode));
+				Assert.Equal(new[] { 25.5, -1.1e-4, 1.3e-5, -1.2e-4, -1.5e-5, 2.0e-6 }, new[] { probe.RTPW, probe.A4, probe.B4, probe.Ax, probe.Bx, probe.Cx });
+				// The old file is kept aside, the probe is stored again in the new format.
+				Assert.True(File.Exists(Path.Combine(dir, "OldFormat", "SPRT 7 abc.T12Probe.V00")));
+				Assert.IsType<T12Probe>(FileSerializerBase.DeserializeObject(file));
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
 		public void Parameter_WithoutAnswerIsNull_AndAnErrorAnswerIsNoSuccess()
 		{
 			using (T12Device device = new T12Device())

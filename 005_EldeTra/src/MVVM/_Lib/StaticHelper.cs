@@ -252,10 +252,9 @@ namespace EldeTra.MVVM._Lib
                 {
                     var old_retval = (Instruments.DRASATIX.T12.T12ProbeOldFormat) FileSerializerBase.DeserializeObject(filePath);
 
-                    // FromOldFormat is called on retval, which is always null at this point. If
-                    // the call needs an instance it throws, and the catch below leaves retval
-                    // null.
-                    retval = retval.FromOldFormat(old_retval);
+                    // FromOldFormat builds the new probe; retval is still null here, so it is
+                    // called on a fresh probe.
+                    retval = new T12Probe().FromOldFormat(old_retval);
                     retval.OldLabel = retval.Label;
 
                     string oldFormatDir = Path.Combine(Path.GetDirectoryName(filePath), "OldFormat");
