@@ -66,9 +66,12 @@ namespace EldeTra.MVVM.MBWFPC
 
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
 
-			UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), postActionHandler: PostActionHandler));
 			PData.Initialize();
-			UC.AddContent(ContentSection.Section3, new VMBWFPCControl(new VMMBWFPCControl(this)), false);
+			// The views exist only where the program's main window is.
+			if (Core.Controller.Instance.HasMainWindow)
+			{
+				AddViews();
+			}
 
 
 			// Each setting is written and then read back, and the reply must match the regex. Five
@@ -84,11 +87,25 @@ namespace EldeTra.MVVM.MBWFPC
 
 			if (initFaults.Count > 0)
 			{
-				System.Windows.MessageBox.Show(string.Join(Environment.NewLine, initFaults), "FPC initialization warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+				ShowInitializationWarning(initFaults);
 			}
 
 
 			Initialize(key);
+		}
+
+		private void AddViews()
+		{
+			UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), postActionHandler: PostActionHandler));
+			UC.AddContent(ContentSection.Section3, new VMBWFPCControl(new VMMBWFPCControl(this)), false);
+		}
+
+		/// <summary>
+		/// The dialog is shown by a method of its own, so the reader also runs where WPF is absent.
+		/// </summary>
+		private static void ShowInitializationWarning(List<string> initFaults)
+		{
+			System.Windows.MessageBox.Show(string.Join(Environment.NewLine, initFaults), "FPC initialization warning", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
 		}
 
 		private void Initialize(InstrumentCommunications.KeyE key)

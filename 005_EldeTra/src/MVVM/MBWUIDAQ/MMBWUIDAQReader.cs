@@ -62,9 +62,18 @@ namespace EldeTra.MVVM.MBWUIDAQ
             // Channels and default limits must exist before LoadConfig and Rescale run. Rescale
             // only overwrites slots whose labels appear in the loaded file.
             InitData();
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateMenuTree(), PreActionHandler, PostActionHandler));
+            // The views exist only where the program's main window is.
+            if (Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
             LoadConfig();
             Rescale();
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateMenuTree(), PreActionHandler, PostActionHandler));
         }
 
         private void PreActionHandler(NaviItem.ReasonE reason, object data, Type type)

@@ -37,6 +37,15 @@ namespace EldeTra.MVVM._473LEDTest
             data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.TPD.ToString(), new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius, false));
             data.Channels.Add(new MBasicInstrumentChannel(Instrument473LEDTestKey.Adjustlight.ToString(), new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor, false));
 
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             AddMiniTerm();
             UC.AddContent(Basic.InstrumentView.ContentSection.Section3, new V473LEDTest(new VM473LEDTest(this)));
         }

@@ -119,6 +119,15 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
             gc.Help = GenericChannels.GetHelp(comm);
             gc.ChannelList = new List<GenericChannel>();
             AddGeneriChannels(ref data, comm, gc);
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
 
