@@ -31,8 +31,14 @@ namespace EldeTra.Tests
 	/// resistance to temperature (Callendar-Van Dusen, ITS-90).
 	/// </summary>
 	[Collection("Controller")]
-	public class DrasatixFamiliesTests
+	public class DrasatixFamiliesTests : IDisposable
 	{
+		/// <summary>
+		/// Probe and channel configuration files a test stored; removed after it, with the store's
+		/// folders when they are empty.
+		/// </summary>
+		private readonly List<string> _storedFiles = new List<string>();
+
 		#region stand-in T12
 
 		/// <summary>
@@ -274,7 +280,7 @@ namespace EldeTra.Tests
 		/// A probe in the probe store, and a stored channel configuration of the scanner with this
 		/// serial that puts it on channel 1 (index 0) and a probe not in the store on channel 2.
 		/// </summary>
-		private static T12Probe StoreProbeOnChannel1(string serial)
+		private T12Probe StoreProbeOnChannel1(string serial)
 		{
 			T12Probe probe = new T12Probe() { Label = "Pt100 " + serial, R0 = 100.02, A = 3.9085e-3, B = -5.78e-7, C = -4.2e-12 };
 			// The store lists the files in its folder and opens each as folder + "\\" + name: one path on
@@ -286,7 +292,24 @@ namespace EldeTra.Tests
 			config.ProbeNames[0] = probe.Label + " " + probe.GUID;
 			config.ProbeNames[1] = "Gone 123";
 			StaticHelper.SaveT12ChannelConfiguration(config, serial);
+			_storedFiles.AddRange(new[] { Path.Combine(StaticHelper.T12ProbesPath, name), StaticHelper.T12ProbesPath + "\\" + name, StaticHelper.FileNameChannels(serial) });
 			return probe;
+		}
+
+		public void Dispose()
+		{
+			foreach (string file in _storedFiles)
+			{
+				File.Delete(file);
+			}
+			// The store's folders are beside the test host (the program's start folder).
+			foreach (string dir in new[] { StaticHelper.T12ProbesPath, StaticHelper.T12Path })
+			{
+				if (!Directory.EnumerateFileSystemEntries(dir).Any())
+				{
+					Directory.Delete(dir);
+				}
+			}
 		}
 
 		private static MMBWT12mk2Reader Connect(T12Device device, string serial, int readTimeoutInMs = 2000)
