@@ -37,11 +37,15 @@ namespace EldeTra.MVVM.TB
             OnPropertyChanged(args);
         }
 
-        private InstrumentView uc;
+        /// <summary>
+        /// Kept untyped (an InstrumentView once built), so the reader loads where no WPF is
+        /// present.
+        /// </summary>
+        private object uc;
 
         public InstrumentView UC
         {
-            get { return uc; }
+            get { return (InstrumentView)uc; }
         }
         #endregion
 
@@ -89,10 +93,20 @@ namespace EldeTra.MVVM.TB
             : base(data, iosp, debugMode, false, false)
         {
             VMTBInstrument vmInstrument = new VMTBInstrument(this);
-            uc = new InstrumentView(this);
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews(vmInstrument);
+            }
+        }
+
+        private void AddViews(VMTBInstrument vmInstrument)
+        {
+            InstrumentView view = new InstrumentView(this);
+            uc = view;
             VMAddContentControlPanel addControlPanel = new VMAddContentControlPanel(vmInstrument);
-            uc.AddContent(InstrumentView.ContentSection.Section3,
-                new AddContentControlPanel(addControlPanel, uc, this));
+            view.AddContent(InstrumentView.ContentSection.Section3,
+                new AddContentControlPanel(addControlPanel, view, this));
         }
 
         public void AddKeys()
