@@ -37,8 +37,10 @@ namespace EldeTra.MVVM.TB
             OnPropertyChanged(args);
         }
 
-        // Held as object, as the base class holds its view: a field of a WPF type keeps the class
-        // from loading where WPF is absent.
+        /// <summary>
+        /// Kept untyped (an InstrumentView once built), so the reader loads where no WPF is
+        /// present.
+        /// </summary>
         private object uc;
 
         public InstrumentView UC
@@ -91,10 +93,20 @@ namespace EldeTra.MVVM.TB
             : base(data, iosp, debugMode, false, false)
         {
             VMTBInstrument vmInstrument = new VMTBInstrument(this);
-            uc = new InstrumentView(this);
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews(vmInstrument);
+            }
+        }
+
+        private void AddViews(VMTBInstrument vmInstrument)
+        {
+            InstrumentView view = new InstrumentView(this);
+            uc = view;
             VMAddContentControlPanel addControlPanel = new VMAddContentControlPanel(vmInstrument);
-            UC.AddContent(InstrumentView.ContentSection.Section3,
-                new AddContentControlPanel(addControlPanel, UC, this));
+            view.AddContent(InstrumentView.ContentSection.Section3,
+                new AddContentControlPanel(addControlPanel, view, this));
         }
 
         public void AddKeys()
