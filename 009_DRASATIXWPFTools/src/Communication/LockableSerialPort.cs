@@ -342,11 +342,15 @@ namespace DRASATIX.WPF.Tools.Communication
             Write(parameter + termination);
         }
 
+        /// <summary>
+        /// What has come in and not been read yet; empty when nothing has (Mono's SerialPort would
+        /// wait for the read timeout and throw).
+        /// </summary>
         public string ReadExisting()
         {
             lock (_lockObj)
             {
-                return IsOpen ? _port.ReadExisting() : string.Empty;
+                return IsOpen && _port.BytesToRead > 0 ? _port.ReadExisting() : string.Empty;
             }
         }
 

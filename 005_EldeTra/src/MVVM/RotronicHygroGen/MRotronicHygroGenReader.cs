@@ -223,9 +223,23 @@ namespace EldeTra.MVVM.RotronicHygroGen
             UC.AddContent(InstrumentView.ContentSection.Section3, new VRotronicHygroGenControl(new VMRotronicHygroGenControl(this)));
         }
 
+        /// <summary>
+        /// The error is logged, and shown in a dialog where the main window is (a method of its own,
+        /// so a failed connection also ends where WPF is absent).
+        /// </summary>
         private static void ShowConnectionError(EthernetCommunication eth)
         {
-            MessageBox.Show("Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.", "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            string message = "Could not connect to ethernet device (" + eth.IpAddress + "/ " + eth.Port + "). Please check ip/port and reconnect.";
+            Logger.Error(message);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                ShowConnectionErrorDialog(message);
+            }
+        }
+
+        private static void ShowConnectionErrorDialog(string message)
+        {
+            MessageBox.Show(message, "HygroGen - Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         public IProfilerData PData { get; set; } = new ProfilerDataRotronicHygroGen();

@@ -24,6 +24,12 @@ namespace EldeTra.MVVM.RotronicHygroGen
         private readonly StringBuilder _received = new StringBuilder();
 
         /// <summary>
+        /// One exchange at a time: the reading cycle and a set point written from another thread
+        /// share the socket and the receive buffer.
+        /// </summary>
+        private readonly object _exchange = new object();
+
+        /// <summary>
         /// True while the connection is open.
         /// </summary>
         public bool IsConnected
@@ -60,6 +66,14 @@ namespace EldeTra.MVVM.RotronicHygroGen
         /// terminator. False when nothing could be sent or no complete line came in time.
         /// </summary>
         public bool SendAndReceive(string request, ref string response)
+        {
+            lock (_exchange)
+            {
+                return Exchange(request, ref response);
+            }
+        }
+
+        private bool Exchange(string request, ref string response)
         {
             if (!IsConnected)
             {

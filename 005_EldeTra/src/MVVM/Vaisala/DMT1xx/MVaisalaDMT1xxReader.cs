@@ -199,6 +199,15 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
         false, "", 1d, MBasicInstrumentChannel.TypeE.MeasuredValue));
       #endregion
       #endregion
+      // The menu exists only where the program's main window is.
+      if (Controller.Instance.HasMainWindow)
+      {
+        AddViews();
+      }
+    }
+
+    private void AddViews()
+    {
       UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
     }
     #endregion

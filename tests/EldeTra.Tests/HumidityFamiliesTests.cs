@@ -1,0 +1,344 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Connections;
+using EldeTra.MVVM.RotronicHygroGen;
+using EldeTra.MVVM.Vaisala.DMT1xx;
+using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The humidity generators and meters as the program joins them: Controller.ConnectNewInstrument
+	/// creates the family's reader, whose reading cycle talks to a stand-in instrument at the far end
+	/// of the program's own link (a loopback TCP peer for Ethernet, a socat pty pair for serial).
+	/// </summary>
+	[Collection("Controller")]
+	public class HumidityFamiliesTests
+	{
+		#region stand-in instruments
+
+		/// <summary>
+		/// Stand-in Rotronic HygroGen on a loopback TCP port, one thread per connection, lines ending
+		/// with CR LF: "X?" answers the value X ("0" for one it does not hold), "X=v" sets it and
+		/// answers "OK". Each "RH?" moves the humidity halfway to its set point "RHSP".
+		/// </summary>
+		private sealed class HygroGenPeer : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			private readonly ConcurrentDictionary<string, string> _values = new ConcurrentDictionary<string, string>();
+			private readonly ConcurrentBag<TcpClient> _clients = new ConcurrentBag<TcpClient>();
+
+			public int Port { get; }
+
+			public HygroGenPeer()
+			{
+				_values["HC2Serial"] = "12345";
+				_values["ControllerSerial"] = "678";
+				_values["Temp"] = "23.50";
+				_values["TempSP"] = "23.50";
+				_values["TempStable"] = "true";
+				_values["RH"] = "30.00";
+				_values["RHSP"] = "30.00";
+				_values["RHStable"] = "false";
+				_listener.Start();
+				Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+				new Thread(Accept) { IsBackground = true }.Start();
+			}
+
+			public string this[string name]
+			{
+				get { return _values.TryGetValue(name, out string value) ? value : null; }
+			}
+
+			private void Accept()
+			{
+				try
+				{
+					while (true)
+					{
+						TcpClient client = _listener.AcceptTcpClient();
+						_clients.Add(client);
+						new Thread(() => Serve(client)) { IsBackground = true }.Start();
+					}
+				}
+				catch (SocketException) { }
+				catch (ObjectDisposedException) { }
+			}
+
+			private void Serve(TcpClient client)
+			{
+				try
+				{
+					var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+					var writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+					string line;
+					while ((line = reader.ReadLine()) != null)
+					{
+						if (line.EndsWith("?"))
+						{
+							string name = line.TrimEnd('?');
+							if (name == "RH")
+							{
+								double rh = double.Parse(_values["RH"], CultureInfo.InvariantCulture);
+								double sp = double.Parse(_values["RHSP"], CultureInfo.InvariantCulture);
+								_values["RH"] = (rh + (sp - rh) / 2).ToString("F2", CultureInfo.InvariantCulture);
+							}
+							writer.WriteLine(this[name] ?? "0");
+						}
+						else if (line.Contains("="))
+						{
+							string[] parts = line.Split('=');
+							_values[parts[0]] = parts[1];
+							writer.WriteLine("OK");
+						}
+					}
+				}
+				catch (IOException) { }
+				catch (ObjectDisposedException) { }
+			}
+
+			public void Dispose()
+			{
+				_listener.Stop();
+				foreach (TcpClient client in _clients)
+				{
+					client.Close();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Stand-in serial instrument on the far end of a socat pty pair: reads requests ending with
+		/// CR and answers each with Answer's reply and a CR (none for null).
+		/// </summary>
+		private abstract class PtyInstrument : IDisposable
+		{
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private readonly string _deviceEnd;
+			private volatile bool _stop;
+
+			/// <summary>
+			/// The program's end of the pair.
+			/// </summary>
+			public string ProgramEnd { get; }
+
+			public List<string> Requests { get; } = new List<string>();
+
+			protected PtyInstrument(int baudRate)
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-hum-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				_deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(_deviceEnd, baudRate) { ReadTimeout = 100, Encoding = Encoding.ASCII };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			protected abstract string Answer(string request);
+
+			private void Serve()
+			{
+				var request = new StringBuilder();
+				while (!_stop)
+				{
+					int b;
+					try
+					{
+						b = _port.ReadByte();
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					if (b != '\r')
+					{
+						request.Append((char)b);
+						continue;
+					}
+					string text = request.ToString().Trim();
+					request.Clear();
+					string answer;
+					lock (Requests)
+					{
+						Requests.Add(text);
+						answer = Answer(text);
+					}
+					if (answer != null)
+					{
+						_port.Write(answer + "\r");
+					}
+				}
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.WaitForExit();
+				_socat.Dispose();
+				File.Delete(ProgramEnd);
+				File.Delete(_deviceEnd);
+			}
+		}
+
+		/// <summary>
+		/// Stand-in Vaisala DMT143 dew point transmitter: "vers", "snum", "form" (shows the output
+		/// form) and "form x" (sets it); "send" outputs the dew point -40.00 °C and the status "H"
+		/// (purge) in the form set: with "Tdf" and "STAT" as "-40.00 | H", otherwise in its own
+		/// factory form.
+		/// </summary>
+		private sealed class Dmt143 : PtyInstrument
+		{
+			public const string Serial = "K4711000";
+			private string _form = "\"Tdf=\" Tdf \" \" U3";
+
+			public Dmt143() : base(19200)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				string command = request.Split(' ')[0].ToLowerInvariant();
+				switch (command)
+				{
+					case "vers": return "DMT143 1.2.3";
+					case "snum": return "Serial number  : " + Serial;
+					case "form":
+						if (request.Length > 5)
+						{
+							_form = request.Substring(5);
+							return "OK";
+						}
+						return _form;
+					case "send":
+						bool tdf = _form.Contains("Tdf"), stat = _form.Contains("STAT");
+						if (tdf && stat)
+							return "-40.00 | H";
+						return "Tdf= -40.00 'C";
+					default: return null;
+				}
+			}
+		}
+
+		#endregion
+
+		public HumidityFamiliesTests()
+		{
+			// The application directory and the English language file, as for the other families.
+			new InstrumentFamiliesTests();
+		}
+
+		private static ConcreteCommunicationEthernet HygroGenConnection(int port)
+		{
+			var ic = (EthernetCommunication)InstrumentCommunications.GetEthernetIC(InstrumentCommunications.KeyE.HygroGen);
+			var settings = new EthernetConnectionSettings(true) { IpAddress = "127.0.0.1", Port = port };
+			return new ConcreteCommunicationEthernet(ic, settings, ic.IdnConfirm);
+		}
+
+		[Fact]
+		public void RotronicHygroGen_ReadsItsSerialAndChannels_AndASetPointWrittenDuringTheReadingReachesIt()
+		{
+			using (var peer = new HygroGenPeer())
+			{
+				ConcreteCommunicationEthernet iosp = HygroGenConnection(peer.Port);
+				var reader = (MRotronicHygroGenReader)Connect(iosp);
+				try
+				{
+					// The serial is read at connection: system and controller serial.
+					Assert.Equal("12345-678", reader.ConcreteComm.Serial);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HygroGen, "12345-678")];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()), 23.5)));
+					Assert.Equal(1.0, data.GetValueInUnitUser(RotronicHygroGenKey.TemperatureStable.ToString()));
+					Assert.Equal(0.0, data.GetValueInUnitUser(RotronicHygroGenKey.RHStable.ToString()));
+
+					// Set points are written from another thread while the cycles run back to back;
+					// the control panel sends them in SI: 0.55 is 55 %rH.
+					for (int i = 0; i < 20; i++)
+					{
+						reader.ForceRead = true;
+						reader.SendSetPt(RotronicHygroGenKey.SetPtRH, (40 + i) / 100.0);
+						reader.SendSetPt(RotronicHygroGenKey.SetPtTemperature, 20 + i / 10.0);
+						Thread.Sleep(5);
+					}
+					reader.SendSetPt(RotronicHygroGenKey.SetPtRH, 0.55);
+
+					Assert.Equal(55.0, double.Parse(peer["RHSP"], CultureInfo.InvariantCulture), 9);
+					Assert.Equal(21.9, double.Parse(peer["TempSP"], CultureInfo.InvariantCulture), 6);
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(RotronicHygroGenKey.SetPtRH.ToString()), 55.0)));
+					Assert.True(Until(reader, () => data.GetValueInUnitUser(RotronicHygroGenKey.RH.ToString()) > 50.0));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void RotronicHygroGen_WithNoInstrumentAtTheAddress_IsNotConnected()
+		{
+			int port;
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			ConcreteCommunicationEthernet iosp = HygroGenConnection(port);
+			int readers = Controller.Instance.BasicReaders.Count;
+			Controller.Instance.ConnectNewInstrument(iosp);
+
+			Assert.Equal(readers, Controller.Instance.BasicReaders.Count);
+			Assert.DoesNotContain(iosp, Controller.Instance.InstrumentsConnected);
+		}
+
+		[Fact]
+		public void VaisalaDMT1xx_SetsItsOutputForm_ReadsTheSerial_DewPointAndStatus()
+		{
+			using (var device = new Dmt143())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.VaisalaDMT1xx), device.ProgramEnd, "DMT1xx");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<MVaisalaDMT1xxReader>(reader);
+					Assert.Equal(Dmt143.Serial, reader.ConcreteComm.Serial);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VaisalaDMT1xx, Dmt143.Serial)];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.FP_DP.ToString()), -40.0)), string.Join(" | ", device.Requests));
+					// "H": purge active.
+					Assert.Equal(3.0, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Status.ToString()));
+					// The line pressure is the set 2.5 bar, not read from the transmitter.
+					Assert.Equal(2.5, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.SensorP.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+	}
+}
