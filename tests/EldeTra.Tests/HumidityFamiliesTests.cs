@@ -14,7 +14,9 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
+using EldeTra.MVVM.DP30V1;
 using EldeTra.MVVM.RotronicHygroGen;
+using EldeTra.MVVM.Vaisala;
 using EldeTra.MVVM.Vaisala.DMT1xx;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
@@ -159,6 +161,14 @@ namespace EldeTra.Tests
 
 			protected abstract string Answer(string request);
 
+			/// <summary>
+			/// What the instrument sends unprompted whenever nothing came for 100 ms; null for nothing.
+			/// </summary>
+			protected virtual string Unprompted()
+			{
+				return null;
+			}
+
 			private void Serve()
 			{
 				var request = new StringBuilder();
@@ -171,6 +181,11 @@ namespace EldeTra.Tests
 					}
 					catch (TimeoutException)
 					{
+						string output = Unprompted();
+						if (output != null)
+						{
+							_port.Write(output);
+						}
 						continue;
 					}
 					if (b != '\r')
@@ -203,6 +218,52 @@ namespace EldeTra.Tests
 				_socat.Dispose();
 				File.Delete(ProgramEnd);
 				File.Delete(_deviceEnd);
+			}
+		}
+
+		/// <summary>
+		/// Stand-in Vaisala HMT330 transmitter: "VERS" gives the model and firmware, "?" the
+		/// multi-line settings list with the serial number, "SEND" one reading of relative humidity,
+		/// temperature and dew point in the form "RH=..;T=..;Tdf=..".
+		/// </summary>
+		private sealed class Hmt330 : PtyInstrument
+		{
+			public const string Serial = "J0530008";
+
+			public Hmt330() : base(9600)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				switch (request)
+				{
+					case "VERS": return "HMT330 / 5.16";
+					case "?": return "HMT330 / 5.16\r\nSerial number  : " + Serial + "\r\nBatch number   : H2150029\r\nOutput units   : metric";
+					case "SEND": return "RH=45.20;T=23.10;Tdf=10.50";
+					default: return null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Stand-in DP30 dew point mirror: it sends its readings unprompted, "*" and the signed dew
+		/// point with a CR, each time an older reading (-13.00) and the newest (-12.34).
+		/// </summary>
+		private sealed class Dp30 : PtyInstrument
+		{
+			public Dp30() : base(9600)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				return null;
+			}
+
+			protected override string Unprompted()
+			{
+				return "*-13.00\r*-12.34\r";
 			}
 		}
 
@@ -333,6 +394,50 @@ namespace EldeTra.Tests
 					Assert.Equal(3.0, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Status.ToString()));
 					// The line pressure is the set 2.5 bar, not read from the transmitter.
 					Assert.Equal(2.5, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.SensorP.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VaisalaHMT330_ReadsItsSerialFromTheSettingsList_AndHumidityTemperatureDewPoint()
+		{
+			using (var device = new Hmt330())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.HMT330), device.ProgramEnd, "HMT330");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<Vaisala_HMT330>(reader);
+					Assert.Equal(Hmt330.Serial, reader.ConcreteComm.Serial);
+					Assert.Equal("HMT330 / 5.16", reader.ConcreteComm.Version);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HMT330, Hmt330.Serial)];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()), 45.2)), string.Join(" | ", device.Requests));
+					Assert.Equal(23.1, data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString()), 9);
+					Assert.Equal(10.5, data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void DP30_TakesTheNewestOfTheReadingsItSentUnprompted()
+		{
+			using (var device = new Dp30())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.MBWDP30V1), device.ProgramEnd, "DP30V1", "DP30-17", "");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<MDP30V1Reader>(reader);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.MBWDP30V1, "DP30-17")];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentDP30V1Key.DewPoint.ToString()), -12.34)));
 				}
 				finally
 				{

@@ -45,7 +45,11 @@ namespace EldeTra.MVVM.DP30V1
                 MBasicInstrumentChannel.TypeE.MeasuredValue
                 ));
 
-            AddMiniTerm();
+            // The menu exists only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddMiniTerm();
+            }
         }
 
         protected override void DoAdditionalWork()

@@ -93,7 +93,7 @@ namespace EldeTra.MVVM.Vaisala
                 if (r.Contains("Serial"))
                 {
                     // Throws if a "Serial" line has no colon.
-                    ConcreteComm.Serial = r.Split(':')[1];
+                    ConcreteComm.Serial = r.Split(':')[1].Trim();
                 }
             }
 
