@@ -18,6 +18,7 @@ using EldeTra.MVVM.DP30V1;
 using EldeTra.MVVM.RotronicHygroGen;
 using EldeTra.MVVM.Vaisala;
 using EldeTra.MVVM.Vaisala.DMT1xx;
+using EldeTra.MVVM.Vaisala.DPT14x;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -268,7 +269,7 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Stand-in Vaisala DMT143 dew point transmitter: "vers", "snum", "form" (shows the output
+		/// Stand-in Vaisala DMT143 dew point transmitter (read by the DMT1xx and the DPT14x readers): "vers", "snum", "form" (shows the output
 		/// form) and "form x" (sets it); "send" outputs the dew point -40.00 °C and the status "H"
 		/// (purge) in the form set: with "Tdf" and "STAT" as "-40.00 | H", otherwise in its own
 		/// factory form.
@@ -394,6 +395,30 @@ namespace EldeTra.Tests
 					Assert.Equal(3.0, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Status.ToString()));
 					// The line pressure is the set 2.5 bar, not read from the transmitter.
 					Assert.Equal(2.5, data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.SensorP.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VaisalaDPT14x_SetsItsOutputForm_ReadsTheSerial_DewPointAndStatus()
+		{
+			using (var device = new Dmt143())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DPT14x), device.ProgramEnd, "DPT14x");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<MVaisalaDpt14xReader>(reader);
+					Assert.Equal(Dmt143.Serial, reader.ConcreteComm.Serial);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.DPT14x, Dmt143.Serial)];
+					// "H": purge active.
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.FP_DP.ToString()), -40.0)
+						&& data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Status.ToString()) == 3.0), string.Join(" | ", device.Requests));
+					Assert.Equal(2.5, data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.SensorP.ToString()), 9);
 				}
 				finally
 				{

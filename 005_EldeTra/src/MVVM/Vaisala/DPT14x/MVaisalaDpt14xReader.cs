@@ -109,6 +109,15 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
             Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.SensorP.ToString(), new OwnerInfo(this), Physics.CategoryE.Pressure, Physics.UnitE.PressureInBar, Physics.UnitE.PressureInBar, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             Data.Channels.Add(new MBasicInstrumentChannel(InstrumentVaisalaDPT14xKey.Status.ToString(), new OwnerInfo(this), Physics.CategoryE.AbsHumidity, Physics.UnitE.DimensionlessWithNoFactor, Physics.UnitE.DimensionlessWithNoFactor, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
+            // The menu exists only where the program's main window is.
+            if (Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
         #region Methods
