@@ -157,6 +157,11 @@ namespace EldeTra.Tests
 
 		public InstrumentFamiliesTests()
 		{
+			PrepareApplicationDirectory();
+		}
+
+		internal static void PrepareApplicationDirectory()
+		{
 			// What the installed program has at its start: the application directory with the settings and
 			// the English language file the texts are looked up in.
 			string dir;
@@ -174,7 +179,7 @@ namespace EldeTra.Tests
 			}
 		}
 
-		private static MBasicInstrumentReader Connect(ConcreteCommunication iosp)
+		internal static MBasicInstrumentReader Connect(ConcreteCommunication iosp)
 		{
 			Controller.Instance.ConnectNewInstrument(iosp);
 			MBasicInstrumentReader reader;
@@ -182,13 +187,13 @@ namespace EldeTra.Tests
 			return reader;
 		}
 
-		private static bool Near(double value, double expected)
+		internal static bool Near(double value, double expected)
 		{
 			return Math.Abs(value - expected) < 1e-9;
 		}
 
 		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
-		private static bool Until(MBasicInstrumentReader reader, Func<bool> done, double seconds = 10)
+		internal static bool Until(MBasicInstrumentReader reader, Func<bool> done, double seconds = 10)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!done() && DateTime.Now < end)

@@ -314,8 +314,13 @@ namespace EldeTra.MVVM.Basic
                 var msg = ex.Message.LocationAndMessage();
                 Logger.Error(msg);
                 Console.WriteLine(msg);
-                MessageBox.Show(msg, "Error on saving settings");
+                ShowLoadError(msg);
             }
+        }
+
+        private static void ShowLoadError(string msg)
+        {
+            MessageBox.Show(msg, "Error on saving settings");
         }
 
         /// <summary>

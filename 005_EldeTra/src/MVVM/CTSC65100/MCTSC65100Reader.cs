@@ -243,14 +243,21 @@ namespace EldeTra.MVVM.CTSC65100
                 MBasicInstrumentChannel.TypeE.SetPointWithRemoteAccess));
 
 
-            // The menu is added before PData.Initialize and the control view after it.
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(this.UC, this, CreateTree(), null, this.PostActionHandler));
-
             PData.Initialize();
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new MVVM.Instruments.CTSC65100.VCTSC65100Control(new VMCTSC65100Control(this)));
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
 
             Initialize(key);
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(this.UC, this, CreateTree(), null, this.PostActionHandler));
+            UC.AddContent(InstrumentView.ContentSection.Section3, new MVVM.Instruments.CTSC65100.VCTSC65100Control(new VMCTSC65100Control(this)));
         }
 
         private void Initialize(InstrumentCommunications.KeyE key)

@@ -120,6 +120,17 @@ namespace EldeTra.MVVM.FCR
         {
             VmFCRInstrument vm = new VmFCRInstrument(this);
 
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews(vm);
+            }
+
+            Initialize();
+        }
+
+        private void AddViews(VmFCRInstrument vm)
+        {
             UC = new InstrumentView(this);
 
             VmFCRAddContentControlPanel vmUserControl = new VmFCRAddContentControlPanel(vm);
@@ -129,7 +140,6 @@ namespace EldeTra.MVVM.FCR
             UC.AddContent(InstrumentView.ContentSection.Section3, vUserControl);
 
             AddMiniTerm();
-            Initialize();
         }
         void Initialize()
         {

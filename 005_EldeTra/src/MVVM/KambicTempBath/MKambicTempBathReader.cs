@@ -85,11 +85,19 @@ namespace EldeTra.MVVM.KambicTempBath
       _profilerMode = profilerMode;
       
       Initialize();
-      
-      var menu = new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler);
-      UC.AddContent(InstrumentView.ContentSection.Section3, menu);
 
       PData.Initialize(null, false);
+      // The views exist only where the program's main window is.
+      if (Core.Controller.Instance.HasMainWindow)
+      {
+        AddViews();
+      }
+    }
+
+    private void AddViews()
+    {
+      var menu = new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler);
+      UC.AddContent(InstrumentView.ContentSection.Section3, menu);
       UC.AddContent(InstrumentView.ContentSection.Section3, new VKambicTempBathControl(new VMKambicTempBathControl(this)), false);
     }
 

@@ -91,10 +91,18 @@ namespace EldeTra.MVVM.KambicTempChamber
             data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.RH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
             data.Channels.Add(new MBasicInstrumentChannel(KambicTempChamberKey.SetPtRH.ToString(), new OwnerInfo(this), Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
-            // The menu is added before PData.Initialize and the settings control after it. Keep
-            // this order so the settings view model sees initialized profiler data.
-            UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));       // Menu tree
+            // PData is initialized before the settings control is built, so the settings view model
+            // sees initialized profiler data. The views exist only where the program's main window is.
             PData.Initialize(null, false);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));       // Menu tree
             UC.AddContent(ContentSection.Section3, new VKambicTempChamberControl(new VMKambicTempChamberControl(this)), false);      // Settings
         }
 

@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.CTSC65100;
+using EldeTra.MVVM.FCR;
+using EldeTra.MVVM.KambicTempBath;
+using EldeTra.MVVM.KambicTempChamber;
+using EldeTra.MVVM.Settings;
+using Xunit;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The temperature baths and chambers as the program joins them: Controller.ConnectNewInstrument
+	/// creates the family's reader, whose reading cycle talks to a stand-in device at the far end of
+	/// a socat pty pair and puts the values into Controller.BasicDatas; a set point written through
+	/// the reader reaches the stand-in. Families: Kambic baths, Kambic chambers, CTS C-65/100, Shinko FCR.
+	/// </summary>
+	[Collection("Controller")]
+	public class BathFamiliesTests
+	{
+		#region stand-in devices
+
+		/// <summary>
+		/// A device at the far end of a socat pty pair: collects the bytes the program sends until
+		/// a request is complete, records it (Latin-1 text) and writes the answer, if any.
+		/// </summary>
+		private abstract class PtyDevice : IDisposable
+		{
+			private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private readonly string _deviceEnd;
+			private volatile bool _stop;
+
+			/// <summary>The program's end of the pair.</summary>
+			public string ProgramEnd { get; }
+
+			/// <summary>Requests as received, in order; lock it to read.</summary>
+			public List<string> Requests { get; } = new List<string>();
+
+			protected PtyDevice(string name)
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				_deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			/// <summary>Whether the bytes received so far make a whole request.</summary>
+			protected abstract bool IsComplete(List<byte> request);
+
+			/// <summary>The answer to a whole request, or null for none.</summary>
+			protected abstract byte[] Answer(byte[] request);
+
+			protected static byte[] Text(string text)
+			{
+				return Latin1.GetBytes(text);
+			}
+
+			protected static string Text(byte[] bytes)
+			{
+				return Latin1.GetString(bytes);
+			}
+
+			private void Serve()
+			{
+				var request = new List<byte>();
+				while (!_stop)
+				{
+					int b;
+					try
+					{
+						b = _port.ReadByte();
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					request.Add((byte)b);
+					if (!IsComplete(request))
+					{
+						continue;
+					}
+					byte[] answer;
+					lock (Requests)
+					{
+						Requests.Add(Text(request.ToArray()));
+						answer = Answer(request.ToArray());
+					}
+					request.Clear();
+					if (answer != null)
+					{
+						_port.Write(answer, 0, answer.Length);
+					}
+				}
+			}
+
+			public bool Received(string request)
+			{
+				lock (Requests)
+				{
+					return Requests.Contains(request);
+				}
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.WaitForExit();
+				_socat.Dispose();
+				File.Delete(ProgramEnd);
+				File.Delete(_deviceEnd);
+			}
+		}
+
+		/// <summary>
+		/// Kambic bath or chamber: CR-terminated text commands (CR LF from the TK50 chamber), answers
+		/// ending in CR LF. "ID?" gives the identification; "TX_ALL" the values in the layout of the
+		/// model (Layout), "TXD" the short layout (only where TxdOnly is set, which leaves "TX_ALL"
+		/// unanswered); "SETTEMP=x" and "SETRH=x" set the set points and are answered with "OK".
+		/// The actual temperature lies 0.13 below its set point, the humidity 0.2 above its one.
+		/// </summary>
+		private sealed class KambicDevice : PtyDevice
+		{
+			public enum LayoutE { OB72V315, Chamber }
+
+			private readonly LayoutE _layout;
+			private readonly bool _txdOnly;
+
+			public double TSet = 25.0;
+			public double RhSet = 45.0;
+
+			public KambicDevice(LayoutE layout, bool txdOnly = false) : base("kambic")
+			{
+				_layout = layout;
+				_txdOnly = txdOnly;
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request[request.Count - 1] == '\r';
+			}
+
+			private static string F(double value)
+			{
+				return value.ToString("0.00", CultureInfo.InvariantCulture);
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				string command = Text(request).Trim();
+				string answer = null;
+				Match set = Regex.Match(command, @"^(SETTEMP|SETRH)=([-+\d.]+)$");
+				if (set.Success)
+				{
+					double value = double.Parse(set.Groups[2].Value, CultureInfo.InvariantCulture);
+					if (set.Groups[1].Value == "SETTEMP")
+						TSet = value;
+					else
+						RhSet = value;
+					answer = "OK";
+				}
+				else if (command == "ID?")
+					answer = "ID=KB-0815 FW V1.02";
+				else if (command == "TX_ALL" && !_txdOnly && _layout == LayoutE.OB72V315)
+					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} T2={F(TSet - 0.5)} Pc=1.00 PWR=12.5% X1=0.10 X2=0.20 Stir=50 Slop=0.10 RUN=1 PON=1 K1=1.00 K2=2.00";
+				else if (command == "TX_ALL" && !_txdOnly && _layout == LayoutE.Chamber)
+					answer = $"T={F(TSet - 0.13)} Rhc={F(RhSet + 0.2)} Tset={F(TSet)} RhSet={F(RhSet)} RUN=1";
+				else if (command == "TXD" && _txdOnly)
+					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} PWR=32 Stir=50 Slop=10 Delt=0.005 RUN=1";
+				return answer == null ? null : Text(answer + "\r\n");
+			}
+		}
+
+		/// <summary>
+		/// CTS C-65/100 chamber: frames STX, address, data, checksum, ETX; every byte from the address
+		/// to the last data byte has bit 7 set, the checksum is their XOR. "A" + channel reads the
+		/// actual value and set point of an analog channel (0 temperature, 1 humidity), "a" + channel
+		/// + " " + five characters writes its set point; frames with a wrong checksum get no answer.
+		/// The actual value lies 0.5 below its set point.
+		/// </summary>
+		private sealed class CtsDevice : PtyDevice
+		{
+			public readonly double[] SetPoints = { 23.5, 40.0 };
+
+			public CtsDevice() : base("cts")
+			{
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request[request.Count - 1] == 0x03 && request.Count >= 5;
+			}
+
+			private static byte[] Frame(string data)
+			{
+				List<byte> frame = new List<byte> { 0x02 };
+				byte xor = 0;
+				foreach (byte b in Text(data))
+				{
+					frame.Add((byte)(b | 0x80));
+					xor ^= (byte)(b | 0x80);
+				}
+				frame.Add(xor);
+				frame.Add(0x03);
+				return frame.ToArray();
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				int n = request.Length;
+				byte xor = 0;
+				for (int i = 1; i < n - 2; i++)
+				{
+					xor ^= request[i];
+				}
+				if (request[0] != 0x02 || xor != request[n - 2])
+					return null;
+				string data = new string(request.Skip(1).Take(n - 3).Select(b => (char)(b & 0x7F)).ToArray());
+				string address = data.Substring(0, 1);
+				int channel = data[2] - '0';
+				if (data[1] == 'A' && channel >= 0 && channel < SetPoints.Length)
+				{
+					return Frame(address + data.Substring(1, 2) + " " + Five(SetPoints[channel] - 0.5) + " " + Five(SetPoints[channel]));
+				}
+				if (data[1] == 'a' && channel >= 0 && channel < SetPoints.Length && data.Length == 9)
+				{
+					SetPoints[channel] = double.Parse(data.Substring(4), CultureInfo.InvariantCulture);
+					return Frame(address + "a");
+				}
+				return null;
+			}
+
+			private static string Five(double value)
+			{
+				return value.ToString("00.0", CultureInfo.InvariantCulture).PadLeft(5);
+			}
+		}
+
+		/// <summary>
+		/// Shinko FCR controller: frames STX, address, sub address, command type (0x20 read, 0x50
+		/// write), data item (4 characters: "0001" set value, "0080" process value), [data (4 hex
+		/// characters)], checksum (two's complement of the byte sum from the address to the last
+		/// data character, as 2 hex characters), ETX. A read is answered with the item and its value
+		/// in 4 hex characters; a write of "0001" sets the set value. The process value lies 2 below
+		/// the set value.
+		/// </summary>
+		private sealed class FcrDevice : PtyDevice
+		{
+			public int SetValue = 25;
+
+			public FcrDevice() : base("fcr")
+			{
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request[request.Count - 1] == 0x03;
+			}
+
+			private static string Checksum(byte[] bytes, int start, int end)
+			{
+				int sum = 0;
+				for (int i = start; i < end; i++)
+				{
+					sum += bytes[i];
+				}
+				return ((byte)(-sum)).ToString("X2");
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				int n = request.Length;
+				if (request[0] != 0x02 || n < 11 || Checksum(request, 1, n - 3) != Text(new[] { request[n - 3], request[n - 2] }))
+					return null;
+				string item = Text(request.Skip(4).Take(4).ToArray());
+				string reply;
+				if (request[3] == 0x20 && n == 11 && (item == "0001" || item == "0080"))
+				{
+					int value = item == "0001" ? SetValue : SetValue - 2;
+					reply = "\x02\x20\x21\x20" + item + value.ToString("X4");
+				}
+				else if (request[3] == 0x50 && n == 15 && item == "0001")
+				{
+					SetValue = int.Parse(Text(request.Skip(8).Take(4).ToArray()), NumberStyles.AllowHexSpecifier);
+					reply = "\x02\x20\x21\x50" + item + "\x06";
+				}
+				else
+				{
+					return null;
+				}
+				byte[] bytes = Text(reply);
+				return Text(reply + Checksum(bytes, 1, bytes.Length) + "\x03");
+			}
+		}
+
+		#endregion
+
+		public BathFamiliesTests()
+		{
+			InstrumentFamiliesTests.PrepareApplicationDirectory();
+			// The program's start (MainWindow) loads the settings before any reader exists; a reader's
+			// view model that meets them unloaded would load them from inside their own constructor.
+			Assert.NotNull(MGeckoSettings.Instance);
+		}
+
+		private static ConcreteCommunication SerialConnection(InstrumentCommunications.KeyE key, PtyDevice device, string serial)
+		{
+			return new ConcreteCommunication(InstrumentCommunications.GetSerialIC(key), device.ProgramEnd, key.ToString(), serial, "");
+		}
+
+		/// <summary>The instrument's data as the program keeps it.</summary>
+		private static MBasicInstrumentData DataOf(MBasicInstrumentReader reader)
+		{
+			MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(reader.ConcreteComm.Communication.Key, reader.ConcreteComm.Serial)];
+			Assert.Same(reader.Data, data);
+			return data;
+		}
+
+		private static bool Reads(MBasicInstrumentReader reader, string key, double expected)
+		{
+			return InstrumentFamiliesTests.Until(reader, () => InstrumentFamiliesTests.Near(DataOf(reader).GetValueInUnitMachine(key), expected));
+		}
+
+		[Fact]
+		public void KambicBath_IsConnectedByTheController_ReadsItsValues_AndTakesASetPoint()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.OB72V315))
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicOB7_2_315, device, "OB72-1");
+				MKambicTempBathReader reader = Assert.IsType<MKambicTempBathReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, InstrumentKambicKey.Temperature.ToString(), 24.87));
+					MBasicInstrumentData data = DataOf(reader);
+					Assert.Equal(25.0, data.GetValueInUnitMachine(InstrumentKambicKey.SetPtTemperature.ToString()), 9);
+					Assert.Equal(12.5, data.GetValueInUnitMachine(InstrumentKambicKey.HeatingPower.ToString()), 9);
+					Assert.Equal(50, data.GetValueInUnitMachine(InstrumentKambicKey.StirringSpeedSet.ToString()), 9);
+					Assert.Equal(0.1, data.GetValueInUnitMachine(InstrumentKambicKey.Slope.ToString()), 9);
+					Assert.Equal(1, data.GetValueInUnitMachine(InstrumentKambicKey.ActualStatus.ToString()), 9);
+
+					reader.SendSetPt(InstrumentKambicKey.SetPtTemperature, 31.5);
+					Assert.True(device.Received("SETTEMP=31.5\r"));
+					Assert.True(Reads(reader, InstrumentKambicKey.SetPtTemperature.ToString(), 31.5));
+					Assert.Equal(31.37, data.GetValueInUnitMachine(InstrumentKambicKey.Temperature.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void KambicBathGeneric_TakesItsSerialFromTheId_AndFallsBackToTxdWhereTxAllIsNotAnswered()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.OB72V315, txdOnly: true))
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicBathGeneric, device, "");
+				MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
+				try
+				{
+					Assert.Equal("KB-0815", reader.ConcreteComm.Serial);
+					Assert.True(Reads(reader, InstrumentKambicKey.HeatingPower.ToString(), 32));
+					Assert.True(device.Received("TX_ALL\r"));
+					Assert.Equal(25.0, DataOf(reader).GetValueInUnitMachine(InstrumentKambicKey.SetPtTemperature.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void KambicChamber_IsConnectedByTheController_ReadsTemperatureAndHumidity_AndTakesBothSetPoints()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.Chamber))
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicChamberGeneric, device, "TK-1");
+				MKambicTempChamberReader reader = Assert.IsType<MKambicTempChamberReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, KambicTempChamberKey.RH.ToString(), 45.2));
+					MBasicInstrumentData data = DataOf(reader);
+					Assert.Equal(24.87, data.GetValueInUnitMachine(KambicTempChamberKey.Temperature.ToString()), 9);
+					Assert.Equal(25.0, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtTemperature.ToString()), 9);
+					Assert.Equal(45.0, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtRH.ToString()), 9);
+
+					reader.SendSetPt(KambicTempChamberKey.SetPtTemperature, -10.5);
+					reader.SendSetPt(KambicTempChamberKey.SetPtRH, 60);
+					Assert.True(Reads(reader, KambicTempChamberKey.RH.ToString(), 60.2));
+					Assert.Equal(-10.5, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtTemperature.ToString()), 9);
+					Assert.True(device.Received("SETTEMP=-10.5\r") && device.Received("SETRH=60\r"));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void CtsC65100_IsConnectedByTheController_ReadsBothAnalogChannels_AndTakesASetPoint()
+		{
+			using (var device = new CtsDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.CTSC65100, device, "CTS-1");
+				MCTSC65100Reader reader = Assert.IsType<MCTSC65100Reader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, CTSC65100Key.ActualRH.ToString(), 39.5));
+					MBasicInstrumentData data = DataOf(reader);
+					Assert.Equal(23.0, data.GetValueInUnitMachine(CTSC65100Key.ActualTemperature.ToString()), 9);
+					Assert.Equal(23.5, data.GetValueInUnitMachine(CTSC65100Key.SetPtTemperature.ToString()), 9);
+					Assert.Equal(40.0, data.GetValueInUnitMachine(CTSC65100Key.SetPtRH.ToString()), 9);
+
+					reader.SendSetPt(CTSC65100Key.SetPtTemperature, -12.5);
+					Assert.Equal(-12.5, device.SetPoints[0], 9);
+					Assert.True(Reads(reader, CTSC65100Key.ActualTemperature.ToString(), -13.0));
+					Assert.Equal(-12.5, data.GetValueInUnitMachine(CTSC65100Key.SetPtTemperature.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void ShinkoFcr_IsConnectedByTheController_ReadsProcessAndSetValue_AndTakesASetPointFromAScript()
+		{
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-1");
+				MFCRReader reader = Assert.IsType<MFCRReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), 23));
+					MBasicInstrumentData data = DataOf(reader);
+					Assert.Equal(25, data.GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetRead.ToString()), 9);
+					Assert.Equal(25, data.GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetLocal.ToString()), 9);
+
+					Assert.True(reader.SetPoints[InstrumentFCRKey.TemperatureSetLocal.ToString()].Set(60.7));
+					Assert.Equal(60, device.SetValue);
+					Assert.True(Reads(reader, InstrumentFCRKey.TemperatureSetRead.ToString(), 60));
+					Assert.Equal(58, data.GetValueInUnitMachine(InstrumentFCRKey.Temperature.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+	}
+}
