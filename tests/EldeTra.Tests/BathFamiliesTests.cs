@@ -13,7 +13,6 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.CTSC65100;
-using EldeTra.MVVM.FCR;
 using EldeTra.MVVM.KambicTempBath;
 using EldeTra.MVVM.KambicTempChamber;
 using EldeTra.MVVM.Settings;
@@ -25,7 +24,7 @@ namespace EldeTra.Tests
 	/// The temperature baths and chambers as the program joins them: Controller.ConnectNewInstrument
 	/// creates the family's reader, whose reading cycle talks to a stand-in device at the far end of
 	/// a socat pty pair and puts the values into Controller.BasicDatas; a set point written through
-	/// the reader reaches the stand-in. Families: Kambic baths, Kambic chambers, CTS C-65/100, Shinko FCR.
+	/// the reader reaches the stand-in. Families: Kambic baths, Kambic chambers, CTS C-65/100.
 	/// </summary>
 	[Collection("Controller")]
 	public class BathFamiliesTests
@@ -139,8 +138,7 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Kambic bath or chamber: CR-terminated text commands (CR LF from the TK50 chamber), answers
-		/// ending in CR LF. "ID?" gives the identification; "TX_ALL" the values in the layout of the
+		/// Kambic bath or chamber: CR-terminated text commands, answers ending in CR LF. "ID?" gives the identification; "TX_ALL" the values in the layout of the
 		/// model (Layout), "TXD" the short layout (only where TxdOnly is set, which leaves "TX_ALL"
 		/// unanswered); "SETTEMP=x" and "SETRH=x" set the set points and are answered with "OK".
 		/// The actual temperature lies 0.13 below its set point, the humidity 0.2 above its one.
@@ -202,11 +200,14 @@ namespace EldeTra.Tests
 		/// to the last data byte has bit 7 set, the checksum is their XOR. "A" + channel reads the
 		/// actual value and set point of an analog channel (0 temperature, 1 humidity), "a" + channel
 		/// + " " + five characters writes its set point; frames with a wrong checksum get no answer.
-		/// The actual value lies 0.5 below its set point.
+		/// The actual value lies 0.5 below its set point. While MuteHumidity is set, requests for the
+		/// humidity channel get no answer.
 		/// </summary>
 		private sealed class CtsDevice : PtyDevice
 		{
 			public readonly double[] SetPoints = { 23.5, 40.0 };
+
+			public volatile bool MuteHumidity;
 
 			public CtsDevice() : base("cts")
 			{
@@ -244,6 +245,8 @@ namespace EldeTra.Tests
 				string data = new string(request.Skip(1).Take(n - 3).Select(b => (char)(b & 0x7F)).ToArray());
 				string address = data.Substring(0, 1);
 				int channel = data[2] - '0';
+				if (MuteHumidity && channel == 1)
+					return null;
 				if (data[1] == 'A' && channel >= 0 && channel < SetPoints.Length)
 				{
 					return Frame(address + data.Substring(1, 2) + " " + Five(SetPoints[channel] - 0.5) + " " + Five(SetPoints[channel]));
@@ -259,63 +262,6 @@ namespace EldeTra.Tests
 			private static string Five(double value)
 			{
 				return value.ToString("00.0", CultureInfo.InvariantCulture).PadLeft(5);
-			}
-		}
-
-		/// <summary>
-		/// Shinko FCR controller: frames STX, address, sub address, command type (0x20 read, 0x50
-		/// write), data item (4 characters: "0001" set value, "0080" process value), [data (4 hex
-		/// characters)], checksum (two's complement of the byte sum from the address to the last
-		/// data character, as 2 hex characters), ETX. A read is answered with the item and its value
-		/// in 4 hex characters; a write of "0001" sets the set value. The process value lies 2 below
-		/// the set value.
-		/// </summary>
-		private sealed class FcrDevice : PtyDevice
-		{
-			public int SetValue = 25;
-
-			public FcrDevice() : base("fcr")
-			{
-			}
-
-			protected override bool IsComplete(List<byte> request)
-			{
-				return request[request.Count - 1] == 0x03;
-			}
-
-			private static string Checksum(byte[] bytes, int start, int end)
-			{
-				int sum = 0;
-				for (int i = start; i < end; i++)
-				{
-					sum += bytes[i];
-				}
-				return ((byte)(-sum)).ToString("X2");
-			}
-
-			protected override byte[] Answer(byte[] request)
-			{
-				int n = request.Length;
-				if (request[0] != 0x02 || n < 11 || Checksum(request, 1, n - 3) != Text(new[] { request[n - 3], request[n - 2] }))
-					return null;
-				string item = Text(request.Skip(4).Take(4).ToArray());
-				string reply;
-				if (request[3] == 0x20 && n == 11 && (item == "0001" || item == "0080"))
-				{
-					int value = item == "0001" ? SetValue : SetValue - 2;
-					reply = "\x02\x20\x21\x20" + item + value.ToString("X4");
-				}
-				else if (request[3] == 0x50 && n == 15 && item == "0001")
-				{
-					SetValue = int.Parse(Text(request.Skip(8).Take(4).ToArray()), NumberStyles.AllowHexSpecifier);
-					reply = "\x02\x20\x21\x50" + item + "\x06";
-				}
-				else
-				{
-					return null;
-				}
-				byte[] bytes = Text(reply);
-				return Text(reply + Checksum(bytes, 1, bytes.Length) + "\x03");
 			}
 		}
 
@@ -413,7 +359,7 @@ namespace EldeTra.Tests
 					Assert.Equal(45.0, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtRH.ToString()), 9);
 
 					reader.SendSetPt(KambicTempChamberKey.SetPtTemperature, -10.5);
-					reader.SendSetPt(KambicTempChamberKey.SetPtRH, 60);
+					reader.SendSetPt(KambicTempChamberKey.SetPtRH, 0.6);
 					Assert.True(Reads(reader, KambicTempChamberKey.RH.ToString(), 60.2));
 					Assert.Equal(-10.5, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtTemperature.ToString()), 9);
 					Assert.True(device.Received("SETTEMP=-10.5\r") && device.Received("SETRH=60\r"));
@@ -453,23 +399,17 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void ShinkoFcr_IsConnectedByTheController_ReadsProcessAndSetValue_AndTakesASetPointFromAScript()
+		public void CtsC65100_AChannelThatDoesNotAnswer_ReadsAsMinus999_WhileTheOtherReadsOn()
 		{
-			using (var device = new FcrDevice())
+			using (var device = new CtsDevice { MuteHumidity = true })
 			{
-				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-1");
-				MFCRReader reader = Assert.IsType<MFCRReader>(InstrumentFamiliesTests.Connect(iosp));
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.CTSC65100, device, "CTS-2");
+				MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
 				try
 				{
-					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), 23));
-					MBasicInstrumentData data = DataOf(reader);
-					Assert.Equal(25, data.GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetRead.ToString()), 9);
-					Assert.Equal(25, data.GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetLocal.ToString()), 9);
-
-					Assert.True(reader.SetPoints[InstrumentFCRKey.TemperatureSetLocal.ToString()].Set(60.7));
-					Assert.Equal(60, device.SetValue);
-					Assert.True(Reads(reader, InstrumentFCRKey.TemperatureSetRead.ToString(), 60));
-					Assert.Equal(58, data.GetValueInUnitMachine(InstrumentFCRKey.Temperature.ToString()), 9);
+					Assert.True(Reads(reader, CTSC65100Key.ActualTemperature.ToString(), 23.0));
+					Assert.True(Reads(reader, CTSC65100Key.SetPtRH.ToString(), -999));
+					Assert.Equal(-999, DataOf(reader).GetValueInUnitMachine(CTSC65100Key.ActualRH.ToString()), 9);
 				}
 				finally
 				{

@@ -26,6 +26,13 @@ namespace EldeTra.MVVM.CTSC65100
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private static object _lockObject = new object();
 
+        /// <summary>
+        /// Every frame byte from the address on has bit 7 set; a single-byte encoding that maps each
+        /// byte to one character (Latin-1) carries them unchanged, which the system's default
+        /// encoding does not where it is UTF-8 or a multi-byte code page.
+        /// </summary>
+        private static readonly Encoding WireEncoding = Encoding.GetEncoding("iso-8859-1");
+
         public override void RegisterSetPoints(Dictionary<string, ISetPt> setPoints)
         {
             SetPoints.Add(CTSC65100Key.SetPtTemperature.ToString(), new SetPoint(CTSC65100Key.SetPtTemperature.ToString(), this));
@@ -314,21 +321,22 @@ namespace EldeTra.MVVM.CTSC65100
                     // a single reply, so the actual and setpoint channels are always updated as a
                     // pair.
                     var bytes = CTSC65100Communication.CreateReadAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.TemperatureInC);
-                    // The request bytes pass through Encoding.Default as a string and back, and
+                    // The request bytes pass through WireEncoding as a string and back, and
                     // the port encoding is set to the same encoding on the next line, so both
                     // conversions must use the same encoding for the bytes to reach the wire
                     // unchanged.
-                    var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
-                    SerialPort.SetEncoding(Encoding.Default);
+                    var message = WireEncoding.GetString(bytes.ToArray(), 0, bytes.Count);
+                    SerialPort.SetEncoding(WireEncoding);
                     // The reply ends at ETX (0x03) and the read gives up after 1000; a timeout or
                     // parse error lands in the catch below.
                     var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                     var actual = 0.0d;
                     var setPoint = 0.0d;
-                    CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response)), out actual, out setPoint);
+                    CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(WireEncoding.GetBytes(response)), out actual, out setPoint);
 
                     _data.SetValueInUnitMachine(CTSC65100Key.ActualTemperature.ToString(), actual);
                     _data.SetValueInUnitMachine(CTSC65100Key.SetPtTemperature.ToString(), setPoint);
+                    temp = setPoint;
                 }
                 catch (Exception)
                 {
@@ -343,15 +351,16 @@ namespace EldeTra.MVVM.CTSC65100
                 try
                 {
                     var bytes = CTSC65100Communication.CreateReadAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.RHInPercent);
-                    var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
-                    SerialPort.SetEncoding(Encoding.Default);
+                    var message = WireEncoding.GetString(bytes.ToArray(), 0, bytes.Count);
+                    SerialPort.SetEncoding(WireEncoding);
                     var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                     var actual = 0.0d;
                     var setPoint = 0.0d;
-                    CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response)), out actual, out setPoint);
+                    CTSC65100Communication.ParseReadAnalogResponse(new List<byte>(WireEncoding.GetBytes(response)), out actual, out setPoint);
 
                     _data.SetValueInUnitMachine(CTSC65100Key.ActualRH.ToString(), actual);
                     _data.SetValueInUnitMachine(CTSC65100Key.SetPtRH.ToString(), setPoint);
+                    rh = setPoint;
                 }
                 catch (Exception)
                 {
@@ -425,15 +434,15 @@ namespace EldeTra.MVVM.CTSC65100
                     case CTSC65100Commands.SetTemperature:
                         {
                             var bytes = CTSC65100Communication.CreateWriteAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.TemperatureInC, this.TemperatureSetPt);
-                            var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
-                            SerialPort.SetEncoding(Encoding.Default);
+                            var message = WireEncoding.GetString(bytes.ToArray(), 0, bytes.Count);
+                            SerialPort.SetEncoding(WireEncoding);
                             // The last argument differs from the polling reads (true there, false
                             // here); the reply still ends at ETX with a 1000 timeout.
                             var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, false);
                             // The setpoint channel is updated only when the device acknowledges
                             // the write, so a rejected or failed write leaves the last polled
                             // value in place.
-                            if (CTSC65100Communication.IsWriteAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response))))
+                            if (CTSC65100Communication.IsWriteAnalogResponse(new List<byte>(WireEncoding.GetBytes(response))))
                             {
                                 _data.SetValueInUnitMachine(CTSC65100Key.SetPtTemperature.ToString(), this.TemperatureSetPt);
                             }
@@ -442,10 +451,10 @@ namespace EldeTra.MVVM.CTSC65100
                     case CTSC65100Commands.SetRH:
                         {
                             var bytes = CTSC65100Communication.CreateWriteAnalogRequest(this.Address, CTSC65100Communication.AnalogChannelE.RHInPercent, this.RHSetPt);
-                            var message = Encoding.Default.GetString(bytes.ToArray(), 0, bytes.Count);
-                            SerialPort.SetEncoding(Encoding.Default);
+                            var message = WireEncoding.GetString(bytes.ToArray(), 0, bytes.Count);
+                            SerialPort.SetEncoding(WireEncoding);
                             var response = SerialPort.WriteAndRead(message, "", ((char)0x03).ToString(), 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, false);
-                            if (CTSC65100Communication.IsWriteAnalogResponse(new List<byte>(Encoding.Default.GetBytes(response))))
+                            if (CTSC65100Communication.IsWriteAnalogResponse(new List<byte>(WireEncoding.GetBytes(response))))
                             {
                                 _data.SetValueInUnitMachine(CTSC65100Key.SetPtRH.ToString(), this.RHSetPt);
                             }

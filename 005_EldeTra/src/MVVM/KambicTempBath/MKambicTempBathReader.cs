@@ -394,7 +394,7 @@ namespace EldeTra.MVVM.KambicTempBath
     private void ReadInfoGeneric()
     {
       //Try to read more detailed information from device
-      string res = SerialPort.WriteAndRead("TX_ALL", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000);
+      string res = SerialPort.WriteAndRead("TX_ALL", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnNullString);
       // TXD is the fallback when TX_ALL gives an empty answer or none at all. Both replies use the
       // same key=value tokens, so the parsing below applies to either one.
       if (string.IsNullOrEmpty(res))
