@@ -138,10 +138,12 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Kambic bath or chamber: CR-terminated text commands, answers ending in CR LF. "ID?" gives the identification; "TX_ALL" the values in the layout of the
-		/// model (Layout), "TXD" the short layout (only where TxdOnly is set, which leaves "TX_ALL"
-		/// unanswered); "SETTEMP=x" and "SETRH=x" set the set points and are answered with "OK".
-		/// The actual temperature lies 0.13 below its set point, the humidity 0.2 above its one.
+		/// Kambic bath or chamber: CR-terminated text commands, answers ending in CR LF. "ID?" gives
+		/// the identification; "TX_ALL" the values in the layout of the model (Layout), "TXD" the
+		/// short layout, the chamber's with the "Tk" label of the second version (only where txdOnly
+		/// is set, which leaves "TX_ALL" unanswered); "SETTEMP=x" and "SETRH=x" set the set points
+		/// and are answered with "OK". The actual temperature lies 0.13 below its set point, the
+		/// humidity 0.2 above its one.
 		/// </summary>
 		private sealed class KambicDevice : PtyDevice
 		{
@@ -189,8 +191,10 @@ namespace EldeTra.Tests
 					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} T2={F(TSet - 0.5)} Pc=1.00 PWR=12.5% X1=0.10 X2=0.20 Stir=50 Slop=0.10 RUN=1 PON=1 K1=1.00 K2=2.00";
 				else if (command == "TX_ALL" && !_txdOnly && _layout == LayoutE.Chamber)
 					answer = $"T={F(TSet - 0.13)} Rhc={F(RhSet + 0.2)} Tset={F(TSet)} RhSet={F(RhSet)} RUN=1";
-				else if (command == "TXD" && _txdOnly)
+				else if (command == "TXD" && _txdOnly && _layout == LayoutE.OB72V315)
 					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} PWR=32 Stir=50 Slop=10 Delt=0.005 RUN=1";
+				else if (command == "TXD" && _txdOnly && _layout == LayoutE.Chamber)
+					answer = $"Tk={F(TSet - 0.13)} Rhc={F(RhSet + 0.2)} Tset={F(TSet)} RhSet={F(RhSet)} RUN=1";
 				return answer == null ? null : Text(answer + "\r\n");
 			}
 		}
@@ -363,6 +367,26 @@ namespace EldeTra.Tests
 					Assert.True(Reads(reader, KambicTempChamberKey.RH.ToString(), 60.2));
 					Assert.Equal(-10.5, data.GetValueInUnitMachine(KambicTempChamberKey.SetPtTemperature.ToString()), 9);
 					Assert.True(device.Received("SETTEMP=-10.5\r") && device.Received("SETRH=60\r"));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void KambicChamberGeneric_FallsBackToTxd_AndReadsTheTemperatureUnderTheTkLabel()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.Chamber, txdOnly: true))
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicChamberGeneric, device, "TK-2");
+				MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
+				try
+				{
+					Assert.True(Reads(reader, KambicTempChamberKey.Temperature.ToString(), 24.87));
+					Assert.Equal(45.2, DataOf(reader).GetValueInUnitMachine(KambicTempChamberKey.RH.ToString()), 9);
+					Assert.True(device.Received("TX_ALL\r") && device.Received("TXD\r"));
 				}
 				finally
 				{
