@@ -157,6 +157,11 @@ namespace EldeTra.Tests
 
 		public InstrumentFamiliesTests()
 		{
+			PrepareApplicationDirectory();
+		}
+
+		internal static void PrepareApplicationDirectory()
+		{
 			// What the installed program has at its start: the application directory with the settings and
 			// the English language file the texts are looked up in.
 			string dir;

@@ -85,11 +85,19 @@ namespace EldeTra.MVVM.KambicTempBath
       _profilerMode = profilerMode;
       
       Initialize();
-      
-      var menu = new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler);
-      UC.AddContent(InstrumentView.ContentSection.Section3, menu);
 
       PData.Initialize(null, false);
+      // The views exist only where the program's main window is.
+      if (Core.Controller.Instance.HasMainWindow)
+      {
+        AddViews();
+      }
+    }
+
+    private void AddViews()
+    {
+      var menu = new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler);
+      UC.AddContent(InstrumentView.ContentSection.Section3, menu);
       UC.AddContent(InstrumentView.ContentSection.Section3, new VKambicTempBathControl(new VMKambicTempBathControl(this)), false);
     }
 
@@ -386,7 +394,7 @@ namespace EldeTra.MVVM.KambicTempBath
     private void ReadInfoGeneric()
     {
       //Try to read more detailed information from device
-      string res = SerialPort.WriteAndRead("TX_ALL", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000);
+      string res = SerialPort.WriteAndRead("TX_ALL", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnNullString);
       // TXD is the fallback when TX_ALL gives an empty answer or none at all. Both replies use the
       // same key=value tokens, so the parsing below applies to either one.
       if (string.IsNullOrEmpty(res))
