@@ -50,29 +50,7 @@ namespace EldeTra.MVVM.Virtual.Type1
             dlg.ShowDialog();
             if (vm.Selected.IsComplete)
             {
-                _owner.Pressure1 = vm.Selected.Pressure1;
-                _owner.Pressure2 = vm.Selected.Pressure2;
-                _owner.Temperature = vm.Selected.Temperature;
-                // Reads, history and channels are cleared before the new channels are added, so
-                // old values are not mixed with the new channel set.
-                _owner.SingleRead.Clear();
-                _owner.Data.History.Clear();
-                _owner.DV.HistoryCleared();
-                _owner.Data.Channels.Clear();
-                // Each mirrored channel reuses the source channel's key, which DoAdditionalWork
-                // relies on to write values under the same key.
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure1.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Pressure2.Key, new OwnerInfo(_owner), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(vm.Selected.Temperature.Key, new OwnerInfo(_owner), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.PressureInTorr));
-
-                string addKey = "AdditionResult";
-                // Result channel is not physical and has no unit; the calculated value writes into
-                // it under this same key.
-                _owner.Data.Channels.Add(new MBasicInstrumentChannel(addKey, new OwnerInfo(_owner), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor));
-                _owner.Data.AddCalculatedValue(new MVirtualType1CalculatedValue1(vm.Selected, addKey, _owner.Data));
-
-                // Refreshes the view's key list after the channel set has been rebuilt.
-                _owner.DV.UpdateKeyList();
+                _owner.ApplySettings(vm.Selected);
             }
         }
 

@@ -50,7 +50,47 @@ namespace EldeTra.MVVM.Virtual.Type1
             Pressure1 = new MVirtualType1Settings.Selection();
             Pressure2 = new MVirtualType1Settings.Selection();
             Temperature = new MVirtualType1Settings.Selection();
+            // The settings view exists only where the program's main window is.
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentConfigurationView(UC, this));
+        }
+
+        /// <summary>
+        /// Takes a complete selection from the settings dialog: the mirrored channels are rebuilt
+        /// with the source channels' keys, plus the result channel with its calculated value.
+        /// </summary>
+        public void ApplySettings(MVirtualType1Settings selected)
+        {
+            Pressure1 = selected.Pressure1;
+            Pressure2 = selected.Pressure2;
+            Temperature = selected.Temperature;
+            // Reads, history and channels are cleared before the new channels are added, so
+            // old values are not mixed with the new channel set.
+            SingleRead.Clear();
+            Data.History.Clear();
+            DV.HistoryCleared();
+            Data.Channels.Clear();
+            // Each mirrored channel reuses the source channel's key, which DoAdditionalWork
+            // relies on to write values under the same key.
+            Data.Channels.Add(new MBasicInstrumentChannel(selected.Pressure1.Key, new OwnerInfo(this), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
+            Data.Channels.Add(new MBasicInstrumentChannel(selected.Pressure2.Key, new OwnerInfo(this), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
+            Data.Channels.Add(new MBasicInstrumentChannel(selected.Temperature.Key, new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius));
+
+            string addKey = "AdditionResult";
+            // Result channel is not physical and has no unit; the calculated value writes into
+            // it under this same key.
+            Data.Channels.Add(new MBasicInstrumentChannel(addKey, new OwnerInfo(this), CategoryE.Dimensionless, UnitE.DimensionlessWithNoFactor, UnitE.DimensionlessWithNoFactor));
+            Data.AddCalculatedValue(new MVirtualType1CalculatedValue1(selected, addKey, Data));
+
+            // Refreshes the view's key list after the channel set has been rebuilt.
+            DV.UpdateKeyList();
         }
 
 
