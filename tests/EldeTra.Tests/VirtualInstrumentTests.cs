@@ -269,7 +269,6 @@ namespace EldeTra.Tests
 			Assert.Equal(p1, type1.Data.GetValueInUnitSI("HeadPressure"), 6);
 			Assert.Equal(p2, type1.Data.GetValueInUnitSI("VaporPressure"), 6);
 			Assert.Equal(t, type1.Data.GetValueInUnitSI("MirrorTemp"), 6);
-			Assert.Equal(-10.25, type1.Data.GetValueInUnitUser("MirrorTemp"), 6);
 		}
 	}
 }

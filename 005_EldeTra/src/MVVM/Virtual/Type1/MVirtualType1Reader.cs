@@ -81,7 +81,7 @@ namespace EldeTra.MVVM.Virtual.Type1
             // relies on to write values under the same key.
             Data.Channels.Add(new MBasicInstrumentChannel(selected.Pressure1.Key, new OwnerInfo(this), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
             Data.Channels.Add(new MBasicInstrumentChannel(selected.Pressure2.Key, new OwnerInfo(this), CategoryE.Pressure, UnitE.PressureInBar, UnitE.PressureInTorr));
-            Data.Channels.Add(new MBasicInstrumentChannel(selected.Temperature.Key, new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.TemperatureInCelsius));
+            Data.Channels.Add(new MBasicInstrumentChannel(selected.Temperature.Key, new OwnerInfo(this), CategoryE.Temperature, UnitE.TemperatureInCelsius, UnitE.PressureInTorr));
 
             string addKey = "AdditionResult";
             // Result channel is not physical and has no unit; the calculated value writes into
