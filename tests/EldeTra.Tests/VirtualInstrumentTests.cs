@@ -17,6 +17,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.Type1;
 using EldeTra.MVVM.Virtual.VirtualBase;
+using EldeTra.MVVM.Virtual.VirtualLRS;
 using EldeTra.MVVM.Virtual.VirtualPPT;
 using Xunit;
 
@@ -27,7 +28,7 @@ namespace EldeTra.Tests
 	/// ConnectNewInstrument (or ActivateVirtualInstrument, the main window's button) create the
 	/// reader, its slots are bound to channels of another connected instrument as the settings
 	/// dialogs bind them, and its reading cycle computes its channels from that instrument's data.
-	/// The source is a DRASATIX 973 dew point mirror, a stand-in on a socat pty pair.
+	/// The source is a DRASATIX 473 dew point mirror, a stand-in on a socat pty pair.
 	/// </summary>
 	[Collection("Controller")]
 	public class VirtualInstrumentTests : IDisposable
@@ -35,13 +36,13 @@ namespace EldeTra.Tests
 		#region Stand-in
 
 		/// <summary>
-		/// Stand-in 973 at the far end of a socat pty pair, lines ending with CR LF. It answers
-		/// "sn?", "id?", "idn?" and "version?", the head pressure "p?" and vapour pressure "vp?" in
-		/// hPa and the mirror temperature "tm?" in °C from its fields, and every other query with 0.
+		/// Stand-in 473 at the far end of a socat pty pair, lines ending with CR LF. It answers
+		/// "sn?", "id?", "idn?" and "version?", the head pressure "p?" and ambient pressure "pa?" in
+		/// mbar and the mirror temperature "tm?" in °C from its fields, and every other query with 0.
 		/// </summary>
-		private sealed class Mirror973 : IDisposable
+		private sealed class Mirror473 : IDisposable
 		{
-			public const string Serial = "973-4711";
+			public const string Serial = "473-4711";
 
 			private readonly Process _socat;
 			private readonly SerialPort _port;
@@ -51,16 +52,16 @@ namespace EldeTra.Tests
 
 			public string ProgramEnd { get; }
 
-			public double HeadPressureInHPa = 1013.25;
-			public double VaporPressureInHPa = 12.5;
+			public double HeadPressureInMbar = 3000;
+			public double AmbientPressureInMbar = 1013.25;
 			public double MirrorTempInC = -10.25;
 
-			public Mirror973()
+			public Mirror473()
 			{
 				DrasatixWpfToolsTests.PtyShim.Install();
 				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-				ProgramEnd = Path.Combine(Path.GetTempPath(), "eldetra-973-" + id + "-a");
-				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-973-" + id + "-b");
+				ProgramEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-a");
+				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-b");
 				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
 				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
 				{
@@ -90,10 +91,10 @@ namespace EldeTra.Tests
 					{
 						case "sn?": answer = Serial; break;
 						case "id?":
-						case "idn?": answer = "973"; break;
+						case "idn?": answer = "473"; break;
 						case "version?": answer = "2.1"; break;
-						case "p?": answer = Number(HeadPressureInHPa); break;
-						case "vp?": answer = Number(VaporPressureInHPa); break;
+						case "p?": answer = Number(HeadPressureInMbar); break;
+						case "pa?": answer = Number(AmbientPressureInMbar); break;
 						case "tm?": answer = Number(MirrorTempInC); break;
 						default: answer = request.EndsWith("?") ? "0" : null; break;
 					}
@@ -124,12 +125,12 @@ namespace EldeTra.Tests
 
 		#endregion
 
-		private readonly Mirror973 _mirror;
+		private readonly Mirror473 _mirror;
 		private readonly ConcreteCommunication _mirrorIosp;
 		private readonly List<ConcreteCommunication> _connected = new List<ConcreteCommunication>();
 
 		/// <summary>
-		/// The 973 is connected for each test, with its readings in; everything connected is
+		/// The 473 is connected for each test, with its readings in; everything connected is
 		/// disconnected after it.
 		/// </summary>
 		public VirtualInstrumentTests()
@@ -148,8 +149,8 @@ namespace EldeTra.Tests
 				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
 			}
 
-			_mirror = new Mirror973();
-			_mirrorIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX973), _mirror.ProgramEnd, "973", Mirror973.Serial, "");
+			_mirror = new Mirror473();
+			_mirrorIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX473), _mirror.ProgramEnd, "473", Mirror473.Serial, "");
 			MBasicInstrumentReader mirror = Connect(_mirrorIosp);
 			Assert.True(Until(() => Near(mirror.Data.GetValueInUnitSI("MirrorTemp"), _mirror.MirrorTempInC), 10, mirror));
 		}
@@ -190,52 +191,103 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// A PPT device connected as the program connects a virtual device, with the slots it
-		/// offers refreshed as its settings dialog does.
+		/// A virtual device connected as the program connects one, with the slots it offers
+		/// refreshed as its settings dialog does.
 		/// </summary>
-		private MVirtualPPTReader ConnectPpt()
+		private T ConnectVirtual<T>(InstrumentCommunications.KeyE key) where T : MBasicInstrumentReader, IVirtualReader
 		{
-			ConcreteCommunication iosp = Controller.Instance.AddVirtualDevice(InstrumentCommunications.GetVirtualIC(InstrumentCommunications.KeyE.VirtualDevicePpt), VirtualSerialNumber.GetUnique());
-			var ppt = (MVirtualPPTReader)Connect(iosp);
-			new VMVirtualBaseSettings(ppt.Model);
-			return ppt;
+			ConcreteCommunication iosp = Controller.Instance.AddVirtualDevice(InstrumentCommunications.GetVirtualIC(key), VirtualSerialNumber.GetUnique());
+			var reader = (T)Connect(iosp);
+			new VMVirtualBaseSettings(reader.Model);
+			return reader;
 		}
 
 		/// <summary>
-		/// Binds the slot as the user does in the settings dialog: the 973's channel from the
+		/// Saturation vapour pressure over ice in Pa (t in °C) and its enhancement factor in air
+		/// at p (Pa), the formulas with the coefficients HumidityCalc uses.
+		/// </summary>
+		private static double EsIce(double t)
+		{
+			double k = t + 273.15;
+			return Math.Exp(-5866.6426 / k + 22.32870244 + 0.0139387003 * k - 3.4262402E-05 * k * k + 2.7040955E-08 * k * k * k + 0.67063522 * Math.Log(k));
+		}
+
+		private static double FIce(double p, double t)
+		{
+			double es = EsIce(t);
+			double alpha = 0.00036444900 + 0.0000293675850 * t + 0.00000048874766 * t * t + 0.0000000043669918 * t * t * t;
+			double beta = Math.Exp(-10.727100 + 0.076215115 * t - 0.00017490155 * t * t + 0.0000024668279 * t * t * t);
+			return Math.Exp(alpha * (1 - es / p) + beta * (p / es - 1));
+		}
+
+		/// <summary>
+		/// Frost point at the ambient pressure of gas saturated over ice at the saturator's
+		/// temperature and pressure: the mole fraction of water, f·es/p, is the same in both.
+		/// </summary>
+		private static double FrostPoint(double satTemp, double satPress, double ambPress)
+		{
+			double moleFraction = FIce(satPress, satTemp) * EsIce(satTemp) / satPress;
+			double low = -100, high = satTemp;
+			for (int i = 0; i < 100; i++)
+			{
+				double mid = (low + high) / 2;
+				if (FIce(ambPress, mid) * EsIce(mid) / ambPress < moleFraction) { low = mid; } else { high = mid; }
+			}
+			return (low + high) / 2;
+		}
+
+		/// <summary>
+		/// Binds the slot as the user does in the settings dialog: the 473's channel from the
 		/// slot's candidates.
 		/// </summary>
 		private static void Bind(IVirtualReader reader, string title, string channelKey)
 		{
 			MVirtualBaseSettings.Selected slot = reader.Model.SelectedChannels.Single(c => c.Title == title);
-			slot.Channel = slot.AvailableChannels.Single(s => s.Channel.Key == channelKey && s.Channel.Owner.Serial == Mirror973.Serial).Channel;
+			slot.Channel = slot.AvailableChannels.Single(s => s.Channel.Key == channelKey && s.Channel.Owner.Serial == Mirror473.Serial).Channel;
 		}
 
 		[Fact]
 		public void Ppt_ComputesSumAndAverageOfTwoPressuresAndATemperatureOfAnotherInstrument()
 		{
-			MVirtualPPTReader ppt = ConnectPpt();
+			var ppt = ConnectVirtual<MVirtualPPTReader>(InstrumentCommunications.KeyE.VirtualDevicePpt);
 			Bind(ppt, "Pressure 1", "HeadPressure");
-			Bind(ppt, "Pressure 2", "VaporPressure");
+			Bind(ppt, "Pressure 2", "AmbientPressure");
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 0.5;
 			ppt.Model.Constants.Single(c => c.Title == "Factor 2").Value = 2;
 
 			// In SI units: pascal and degrees Celsius (the program's SI temperature).
-			double sum = _mirror.HeadPressureInHPa * 100 + _mirror.VaporPressureInHPa * 100 + _mirror.MirrorTempInC;
+			double sum = _mirror.HeadPressureInMbar * 100 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
 			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5), 10, ppt), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(sum * 2 / 3, ppt.Data.GetValueInUnitSI("AverageResult"), 6);
 
 			// A new reading of the source comes through in the next cycle.
-			_mirror.HeadPressureInHPa = 950;
-			double newSum = 95000 + _mirror.VaporPressureInHPa * 100 + _mirror.MirrorTempInC;
+			_mirror.HeadPressureInMbar = 2500;
+			double newSum = 250000 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
 			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AverageResult"), newSum * 2 / 3), 10, ppt));
+		}
+
+		[Fact]
+		public void Lrs_ComputesTheReferenceFrostPointOfTheSaturatorAtAmbientPressure()
+		{
+			var lrs = ConnectVirtual<MVirtualLRSReader>(InstrumentCommunications.KeyE.VirtualDeviceLRScal);
+			Bind(lrs, "Saturator Temperature", "MirrorTemp");
+			Bind(lrs, "Saturator Pressure abs.", "HeadPressure");
+			Bind(lrs, "Ambient Pressure", "AmbientPressure");
+			// The correction is entered in mbar, like the constant's unit says.
+			lrs.Model.Constants.Single(c => c.Title == "Sat Pressure Correction").Value = 2;
+
+			double satPress = (_mirror.HeadPressureInMbar + 2) * 100;
+			double expected = FrostPoint(_mirror.MirrorTempInC, satPress, _mirror.AmbientPressureInMbar * 100);
+			string key = CommonChannelKey.ReferenceFrostpoint.ToString();
+			Assert.True(Until(() => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01, 10, lrs), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
+			Assert.Equal(satPress, lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), 6);
 		}
 
 		[Fact]
 		public void Ppt_WithAnUnboundSlot_GivesTheErrorValue()
 		{
-			MVirtualPPTReader ppt = ConnectPpt();
+			var ppt = ConnectVirtual<MVirtualPPTReader>(InstrumentCommunications.KeyE.VirtualDevicePpt);
 			Bind(ppt, "Pressure 1", "HeadPressure");
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 1;
@@ -258,16 +310,16 @@ namespace EldeTra.Tests
 			var current = new MVirtualType1Settings { Pressure1 = type1.Pressure1, Pressure2 = type1.Pressure2, Temperature = type1.Temperature };
 			var vm = new VMVirtualType1Settings(type1.ConcreteComm.LabelExt, type1.ConcreteComm.Serial, current);
 			Assert.True(vm.HasSelection);
-			vm.Selected.Pressure1 = vm.PressureKeyList.Single(s => s.Serial == Mirror973.Serial && s.Key == "HeadPressure");
-			vm.Selected.Pressure2 = vm.PressureKeyList.Single(s => s.Serial == Mirror973.Serial && s.Key == "VaporPressure");
-			vm.Selected.Temperature = vm.TemperatureKeyList.Single(s => s.Serial == Mirror973.Serial && s.Key == "MirrorTemp");
+			vm.Selected.Pressure1 = vm.PressureKeyList.Single(s => s.Serial == Mirror473.Serial && s.Key == "HeadPressure");
+			vm.Selected.Pressure2 = vm.PressureKeyList.Single(s => s.Serial == Mirror473.Serial && s.Key == "AmbientPressure");
+			vm.Selected.Temperature = vm.TemperatureKeyList.Single(s => s.Serial == Mirror473.Serial && s.Key == "MirrorTemp");
 			Assert.True(vm.Selected.IsComplete);
 			type1.ApplySettings(vm.Selected);
 
-			double p1 = _mirror.HeadPressureInHPa * 100, p2 = _mirror.VaporPressureInHPa * 100, t = _mirror.MirrorTempInC;
+			double p1 = _mirror.HeadPressureInMbar * 100, p2 = _mirror.AmbientPressureInMbar * 100, t = _mirror.MirrorTempInC;
 			Assert.True(Until(() => Near(type1.Data.GetValueInUnitSI("AdditionResult"), p1 + p2 + t), 10, type1), type1.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(p1, type1.Data.GetValueInUnitSI("HeadPressure"), 6);
-			Assert.Equal(p2, type1.Data.GetValueInUnitSI("VaporPressure"), 6);
+			Assert.Equal(p2, type1.Data.GetValueInUnitSI("AmbientPressure"), 6);
 			Assert.Equal(t, type1.Data.GetValueInUnitSI("MirrorTemp"), 6);
 		}
 	}

@@ -125,8 +125,8 @@ namespace EldeTra.MVVM.Virtual.VirtualLRS
             channel = GetChannel("Saturator Pressure abs.");
             satPressure = (channel != null) ? channel.Owner.Reader.Data.GetValueInUnitSI(channel.Key) : InvalidValue;
 
-            // Read Constants
-            presCorrection = (double)GetConstant("Sat Pressure Correction").Value;
+            // Read Constants; the correction is entered in mbar, the pressures are in SI (Pa).
+            presCorrection = Physics.UnitMan.Instance.ToSI((double)GetConstant("Sat Pressure Correction").Value, Physics.UnitE.PressureInMilliBar);
 
             // Correct Saturator Pressure
             var satPressureCorrected = (satPressure > InvalidValue) && (presCorrection > InvalidValue) ?
