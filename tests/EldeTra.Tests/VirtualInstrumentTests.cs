@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -9,8 +8,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -143,10 +140,11 @@ namespace EldeTra.Tests
 				Directory.CreateDirectory(dir);
 				Directories.ApplicationDirectory = dir;
 			}
+			// The language file the program ships beside its exe, as at its start.
 			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
 			if (!File.Exists(english))
 			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Language", "English.lng"), english);
 			}
 
 			_mirror = new Mirror473();
@@ -161,6 +159,8 @@ namespace EldeTra.Tests
 			{
 				Controller.Instance.DisconnectInstrument(iosp);
 			}
+			// A disconnected serial instrument goes to the scanner's list, which it never came from.
+			Controller.Instance.AvailableInstruments.Remove(_mirrorIosp);
 			_mirror.Dispose();
 		}
 
