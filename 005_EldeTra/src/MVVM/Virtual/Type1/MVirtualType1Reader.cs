@@ -68,6 +68,9 @@ namespace EldeTra.MVVM.Virtual.Type1
         /// </summary>
         public void ApplySettings(MVirtualType1Settings selected)
         {
+            // The reading cycle is held while the channel set is rebuilt, so it never runs over
+            // channels and calculated values being replaced.
+            Stop();
             Pressure1 = selected.Pressure1;
             Pressure2 = selected.Pressure2;
             Temperature = selected.Temperature;
@@ -91,6 +94,7 @@ namespace EldeTra.MVVM.Virtual.Type1
 
             // Refreshes the view's key list after the channel set has been rebuilt.
             DV.UpdateKeyList();
+            State = StateE.Ready;
         }
 
 

@@ -93,7 +93,8 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 
 			// Both constants are cast from double?, so a missing constant throws here instead of
 			// falling back to -999.
-			var corrPSat = (double)GetConstant("Sat Pressure Correction");
+			// The correction is entered in hPa, the pressures are in SI (Pa).
+			var corrPSat = Physics.UnitMan.Instance.ToSI((double)GetConstant("Sat Pressure Correction"), Physics.UnitE.PressureInHectoPascal);
 			var ratioSatHead = (double)GetConstant("Head P / Sat Outlet");
 
 			// The comparisons are strict, so any input exactly equal to -999 makes the sum -999.
