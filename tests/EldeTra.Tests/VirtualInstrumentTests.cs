@@ -258,8 +258,8 @@ namespace EldeTra.Tests
 
 			// In SI units: pascal and degrees Celsius (the program's SI temperature).
 			double sum = _mirror.HeadPressureInMbar * 100 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
-			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5), 10, ppt), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
-			Assert.Equal(sum * 2 / 3, ppt.Data.GetValueInUnitSI("AverageResult"), 6);
+			// Both are filled at the end of the same cycle.
+			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5) && Near(ppt.Data.GetValueInUnitSI("AverageResult"), sum * 2 / 3), 10, ppt), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 
 			// A new reading of the source comes through in the next cycle.
 			_mirror.HeadPressureInMbar = 2500;
@@ -292,8 +292,7 @@ namespace EldeTra.Tests
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 1;
 
-			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") == -999, 10, ppt));
-			Assert.Equal(-999, ppt.Data.GetValueInUnitSI("AverageResult"));
+			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10, ppt));
 		}
 
 		[Fact]
