@@ -280,8 +280,7 @@ namespace EldeTra.Tests
 			double satPress = (_mirror.HeadPressureInMbar + 2) * 100;
 			double expected = FrostPoint(_mirror.MirrorTempInC, satPress, _mirror.AmbientPressureInMbar * 100);
 			string key = CommonChannelKey.ReferenceFrostpoint.ToString();
-			Assert.True(Until(() => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01, 10, lrs), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
-			Assert.Equal(satPress, lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), 6);
+			Assert.True(Until(() => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10, lrs), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
 		}
 
 		[Fact]
@@ -289,9 +288,13 @@ namespace EldeTra.Tests
 		{
 			var ppt = ConnectVirtual<MVirtualPPTReader>(InstrumentCommunications.KeyE.VirtualDevicePpt);
 			Bind(ppt, "Pressure 1", "HeadPressure");
+			Bind(ppt, "Pressure 2", "AmbientPressure");
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 1;
+			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") > 0, 10, ppt));
 
+			// The slot loses its channel, as when the dialog no longer finds it.
+			ppt.Model.SelectedChannels.Single(c => c.Title == "Pressure 2").Channel = null;
 			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10, ppt));
 		}
 
