@@ -7,8 +7,8 @@ namespace EldeTra.Core
     /// <summary>
     /// The chart of the main window: which channels it shows (GraphChannelConfig, edited through
     /// ChannelConfigViewModel), their series (Sgm), the legend (Ucvm) and the chart control in the
-    /// middle panel. Without a main window there is no chart, and the Graph* calls of the
-    /// instruments (Controller.cs) do nothing.
+    /// middle panel. The channels and their series exist from the controller's start on, also
+    /// without a main window; the legend and the chart control only with it.
     /// </summary>
     internal partial class Controller
     {
@@ -23,13 +23,21 @@ namespace EldeTra.Core
         public uc_chartViewModel Ucvm { get; private set; }
 
         /// <summary>
-        /// Builds the chart into the panel.
+        /// The chart's channels and series; run once the controller is set (Instance), since the
+        /// channel view model reads it.
         /// </summary>
-        partial void InitializeChart(DockPanel panel)
+        partial void InitializeChartModel()
         {
             GraphChannelConfig = new MGraphChannelConfig();
             ChannelConfigViewModel = new VMGraphChannelConfig();
             Sgm = new MGraphSci(GraphChannelConfig);
+        }
+
+        /// <summary>
+        /// Builds the chart into the panel.
+        /// </summary>
+        partial void InitializeChart(DockPanel panel)
+        {
             Ucvm = new uc_chartViewModel() { SciGraphModel = Sgm };
             uc_chart chart = new uc_chart(Ucvm);
             _chart = chart;
@@ -101,9 +109,14 @@ namespace EldeTra.Core
         {
             if (_chart != null)
             {
-                uc_chart chart = (uc_chart)_chart;
-                chart.Dispatcher.Invoke(() => chart.Initialize(Sgm));
+                InitializeChartControl();
             }
+        }
+
+        private void InitializeChartControl()
+        {
+            uc_chart chart = (uc_chart)_chart;
+            chart.Dispatcher.Invoke(() => chart.Initialize(Sgm));
         }
     }
 }

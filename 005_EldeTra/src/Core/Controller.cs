@@ -42,6 +42,7 @@ namespace EldeTra.Core
                 {
                     _instance = new Controller();
                     _instance.LoadFeatureSettings();
+                    _instance.InitializeChartModel();
                 }
                 return _instance;
             }
@@ -203,8 +204,10 @@ namespace EldeTra.Core
         }
 
         /// <summary>
-        /// Chart side (Controller.Graph.cs); without a chart nothing happens.
+        /// Chart side (Controller.Graph.cs); without a chart control only the channels' series
+        /// are kept.
         /// </summary>
+        partial void InitializeChartModel();
         partial void InitializeChart(DockPanel panel);
         partial void LoadChartHistory(bool reload);
         partial void UpdateChartChannels();

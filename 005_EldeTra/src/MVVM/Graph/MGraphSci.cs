@@ -66,7 +66,15 @@ namespace EldeTra.MVVM.Graph
             /// </summary>
             public Int32 FifoSize { get; set; }
 
-            public System.Windows.Media.Color ChannelColor { get; set; }
+            /// <summary>
+            /// Kept untyped (a Color once set), so a channel loads where WPF is absent.
+            /// </summary>
+            private object _channelColor;
+            public System.Windows.Media.Color ChannelColor
+            {
+                get { return _channelColor == null ? default(Color) : (Color)_channelColor; }
+                set { _channelColor = value; }
+            }
 
             public string Unit { get; set; }
 
@@ -184,46 +192,52 @@ namespace EldeTra.MVVM.Graph
             /// </summary>
             public void ChangeColor(int colorIdx)
             {
-                if (colorIdx < colors.Count)
+                if (colorIdx < Palette.colors.Count)
                 {
-                    ChannelColor = colors[colorIdx];
+                    ChannelColor = Palette.colors[colorIdx];
                 }
                 else
                 {
                     // in case we have more channels than colors
-                    ChannelColor = Color.FromArgb(255, (byte)rnd.Next(255), (byte)rnd.Next(255), (byte)rnd.Next(255));
+                    ChannelColor = Color.FromArgb(255, (byte)Palette.rnd.Next(255), (byte)Palette.rnd.Next(255), (byte)Palette.rnd.Next(255));
                 }
             }
             #endregion nested class
 
             private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
-            static private readonly IList<Color> colors = new[]
-                                               {
-                                                   System.Windows.Media.Colors.White,
-                                                   System.Windows.Media.Colors.Yellow,
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 0x00, 0x80, 0x80),   // teal
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 176, 196, 222),      // light steel
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 255, 182, 193),      // light pink
-                                                   System.Windows.Media.Colors.Purple,
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 245, 222, 179),      // wheat                                                   
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 173, 216, 230),      // light blue
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 250, 128, 114),      // salmon
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 144, 238, 144),      // light green
-                                                   System.Windows.Media.Colors.Orange,
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 192, 192, 192),      // silver                                                     
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 255, 99, 71),        // tomato
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 205, 133, 63),       // peru
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 64, 224, 208),       // tourquoise
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       // sandy brown 
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
-                                                   System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
-                                               };
+            /// <summary>
+            /// The line colours, in a class of their own so a channel loads where WPF is absent.
+            /// </summary>
+            private static class Palette
+            {
+                internal static readonly IList<Color> colors = new[]
+                                                   {
+                                                       System.Windows.Media.Colors.White,
+                                                       System.Windows.Media.Colors.Yellow,
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 0x00, 0x80, 0x80),   // teal
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 176, 196, 222),      // light steel
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 255, 182, 193),      // light pink
+                                                       System.Windows.Media.Colors.Purple,
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 245, 222, 179),      // wheat                                                   
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 173, 216, 230),      // light blue
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 250, 128, 114),      // salmon
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 144, 238, 144),      // light green
+                                                       System.Windows.Media.Colors.Orange,
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 192, 192, 192),      // silver                                                     
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 255, 99, 71),        // tomato
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 205, 133, 63),       // peru
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 64, 224, 208),       // tourquoise
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       // sandy brown 
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
+                                                       System.Windows.Media.Color.FromArgb(0xFF, 244, 164, 96),       
+                                                   };
 
 
-            static private System.Random rnd = new System.Random();
+                internal static System.Random rnd = new System.Random();
+            }
         };
 
         #endregion Properties
@@ -243,15 +257,18 @@ namespace EldeTra.MVVM.Graph
 
         /// <summary>
         /// Y1 is rebuilt before Y2 because the Y2 colour offset is the Y1 count after its update.
+        /// The lines are coloured only where the chart is drawn (with the main window).
         /// </summary>
         public void UpdateChannels()
         {
             // channels for graph display
             UpdateChannelCollection(YAxisChannelCollection, Controller.Instance.ChannelConfigViewModel.GraphChannelConfig.ChannelsY00);
-            UpdateColors(YAxisChannelCollection, 0);
-
             UpdateChannelCollection(Y2AxisChannelCollection, Controller.Instance.ChannelConfigViewModel.GraphChannelConfig.ChannelsY01);
-            UpdateColors(Y2AxisChannelCollection, YAxisChannelCollection.Count);
+            if (Controller.Instance.HasMainWindow)
+            {
+                UpdateColors(YAxisChannelCollection, 0);
+                UpdateColors(Y2AxisChannelCollection, YAxisChannelCollection.Count);
+            }
 
             UpdateUserUnits(YAxisChannelCollection);
             UpdateUserUnits(Y2AxisChannelCollection);

@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Input;
+using DRASATIX.WPF.Tools.Environment;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Graph;
+using Xunit;
+using static DRASATIX.WPF.Tools.Physics.Physics;
+
+namespace EldeTra.Tests
+{
+	/// <summary>
+	/// The chart's channels without its window: an instrument's completed data sets reach the series
+	/// of the channels chosen for the chart (MGraphSci, as Controller joins it). The chart control,
+	/// its legend view model (uc_chartViewModel) and the main view model (DataView.View) hold WPF
+	/// types (colours, brushes, controls), so they are not loaded here; the series' data ranges are
+	/// what the chart's axes take.
+	/// </summary>
+	[Collection("Controller")]
+	public class ChartTests
+	{
+		/// <summary>
+		/// An instrument whose channels come from its descriptor (Fensor HG-201), reached through no
+		/// port, so the tests complete its data sets.
+		/// </summary>
+		private sealed class HandedReader : MBasicInstrumentReader
+		{
+			public HandedReader(MBasicInstrumentData data, ConcreteCommunication iosp)
+				: base(data, iosp, false, false, true)
+			{
+			}
+		}
+
+		private static readonly string Temperature = FensorHG201Key.ActualTemperature.ToString();
+		private static readonly string Humidity = FensorHG201Key.ActualHumidity.ToString();
+
+		private readonly List<UniqueKey> _keys = new List<UniqueKey>();
+
+		public ChartTests()
+		{
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id, "app");
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Language", "English.lng"), english);
+			}
+		}
+
+		/// <summary>
+		/// Reader and data of an instrument, registered as Controller.ConnectNewInstrument does.
+		/// </summary>
+		private MBasicInstrumentReader Connect(string serial)
+		{
+			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
+			var reader = new HandedReader(new MBasicInstrumentData(), iosp);
+			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
+			Controller.Instance.BasicDatas[key] = reader.Data;
+			Controller.Instance.ObservableBasicDatas.Add(reader.Data);
+			_keys.Add(key);
+			return reader;
+		}
+
+		/// <summary>
+		/// What the user does in the chart's channel dialog: picks the instrument, moves the channels
+		/// to an axis; closing the dialog hands them to the chart (ShowGraphChannelConfig).
+		/// </summary>
+		private static void Select(MBasicInstrumentData data, Func<VMGraphChannelConfig, ICommand> axis, params string[] channelKeys)
+		{
+			VMGraphChannelConfig vm = Controller.Instance.ChannelConfigViewModel;
+			vm.SelectedBasicInstrumentData = data;
+			vm.RelayCommandInstrumentSelected.Execute(null);
+			axis(vm).Execute(vm.ChannelsOverview.Where(c => channelKeys.Contains(c.BasicInstrumentChannel.Key)).ToList());
+			Controller.Instance.GraphUpdateKeys();
+		}
+
+		/// <summary>
+		/// One complete data set of the instrument: every channel at its value (user unit).
+		/// </summary>
+		private static void Read(MBasicInstrumentReader reader, double temperature, double humidity)
+		{
+			reader.Data.SetValueInUnitUser(Temperature, temperature);
+			reader.Data.SetValueInUnitUser(Humidity, humidity);
+			reader.Data.DataSetComplete();
+		}
+
+		private static MGraphSci.SciChannel Shown(IEnumerable<MGraphSci.SciChannel> axis, MBasicInstrumentReader reader, string channelKey)
+		{
+			return axis.Single(c => c.GraphChannel.BasicInstrumentData == reader.Data && c.GraphChannel.BasicInstrumentChannel.Key == channelKey);
+		}
+
+		private void CleanUp()
+		{
+			Controller controller = Controller.Instance;
+			controller.GraphChannelConfig.ChannelsY00.Clear();
+			controller.GraphChannelConfig.ChannelsY01.Clear();
+			controller.GraphUpdateKeys();
+			foreach (UniqueKey key in _keys)
+			{
+				controller.ObservableBasicDatas.Remove(controller.BasicDatas[key]);
+				controller.BasicDatas.Remove(key);
+			}
+		}
+
+		[Fact]
+		public void DataSets_AppearInTheSeriesOfTheSelectedChannels_InOrderWithTheirTimes()
+		{
+			Controller controller = Controller.Instance;
+			try
+			{
+				MBasicInstrumentReader reader = Connect("HG-7001");
+				// The data view lists every channel of the instrument.
+				Assert.Equal(reader.Data.Channels.Select(c => c.Key).OrderBy(k => k), reader.DV.AllValues.Select(v => v.Key).OrderBy(k => k));
+
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY2, Humidity);
+				Read(reader, 20.5, 40.0);
+				Read(reader, 21.0, 42.5);
+				Read(reader, 19.5, 41.0);
+
+				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
+				MGraphSci.SciChannel humidity = Shown(controller.Sgm.Y2AxisChannelCollection, reader, Humidity);
+				Assert.Single(controller.Sgm.YAxisChannelCollection);
+				Assert.Single(controller.Sgm.Y2AxisChannelCollection);
+				Assert.Equal("°C", temperature.Unit);
+
+				DateTime[] times = reader.Data.History.GetAll().Select(d => d.TimeStamp).ToArray();
+				Assert.Equal(new[] { 20.5, 21.0, 19.5 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal(times, temperature.Series.XValues);
+				Assert.Equal(new[] { 40.0, 42.5, 41.0 }, humidity.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal(times, humidity.Series.XValues);
+
+				// The ranges the axes take: time from first to last data set, values from lowest to highest.
+				Assert.Equal(times.First(), temperature.Series.XRange.Min);
+				Assert.Equal(times.Last(), temperature.Series.XRange.Max);
+				Assert.Equal(19.5, (double)temperature.Series.YRange.Min, 6);
+				Assert.Equal(21.0, (double)temperature.Series.YRange.Max, 6);
+				Assert.Equal(21.0 - 19.5, (double)temperature.Series.YRange.Max - (double)temperature.Series.YRange.Min, 6);
+				// The data view shows the last value.
+				Assert.Equal(19.5, reader.DV.AllValues.Single(v => v.Key == Temperature).Actual, 6);
+			}
+			finally
+			{
+				CleanUp();
+			}
+		}
+
+		[Fact]
+		public void ChannelTakenOffTheChart_LosesItsSeries_OthersKeepTheirPoints()
+		{
+			Controller controller = Controller.Instance;
+			try
+			{
+				MBasicInstrumentReader first = Connect("HG-7002");
+				MBasicInstrumentReader second = Connect("HG-7003");
+				Select(first.Data, vm => vm.RelayCommandAddChannelToY1, Temperature, Humidity);
+				Select(second.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
+				Read(first, 20.0, 40.0);
+				Read(second, 30.0, 50.0);
+				Assert.Equal(3, controller.Sgm.YAxisChannelCollection.Count);
+
+				VMGraphChannelConfig vm2 = controller.ChannelConfigViewModel;
+				vm2.RelayCommandRemoveChannelFromY1.Execute(controller.GraphChannelConfig.ChannelsY00.Where(c => c.BasicInstrumentData == first.Data && c.BasicInstrumentChannel.Key == Humidity).ToList());
+				controller.GraphUpdateKeys();
+
+				Assert.Equal(2, controller.Sgm.YAxisChannelCollection.Count);
+				Assert.DoesNotContain(controller.Sgm.YAxisChannelCollection, c => c.GraphChannel.BasicInstrumentChannel.Key == Humidity);
+				Assert.Equal(new[] { 20.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal(new[] { 30.0 }, Shown(controller.Sgm.YAxisChannelCollection, second, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
+
+				// A removed channel's values no longer reach the chart; the remaining ones do.
+				Read(first, 22.0, 44.0);
+				Assert.Equal(new[] { 20.0, 22.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Empty(controller.Sgm.Y2AxisChannelCollection);
+			}
+			finally
+			{
+				CleanUp();
+			}
+		}
+
+		[Fact]
+		public void Series_KeepOnlyTheNewestDataSets_UpToTheConfiguredNumberOfPoints()
+		{
+			Controller controller = Controller.Instance;
+			var measurement = controller.FeatureSet.WorkflowSettings.Measurement;
+			int points = measurement.NumOfDataPoints;
+			try
+			{
+				measurement.NumOfDataPoints = 3;
+				MBasicInstrumentReader reader = Connect("HG-7004");
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
+				foreach (double value in new[] { 10.0, 11.0, 12.0, 13.0, 14.0 })
+				{
+					Read(reader, value, 40.0);
+				}
+
+				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
+				Assert.Equal(new[] { 12.0, 13.0, 14.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal(12.0, (double)temperature.Series.YRange.Min, 6);
+			}
+			finally
+			{
+				measurement.NumOfDataPoints = points;
+				CleanUp();
+			}
+		}
+
+		[Fact]
+		public void UserUnitChange_ShowsTheSeriesAndItsCaptionInTheNewUnit()
+		{
+			Controller controller = Controller.Instance;
+			UnitE before = UnitMan.Instance.GetAssignedUserUnit(CategoryE.Temperature, UnitE.TemperatureInCelsius);
+			try
+			{
+				UnitMan.Instance.SetUserUnit(UnitE.TemperatureInCelsius, "Global");
+				MBasicInstrumentReader reader = Connect("HG-7005");
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
+				Read(reader, 20.0, 40.0);
+				Read(reader, 100.0, 40.0);
+
+				// As the unit menu of an instrument view does it.
+				UnitMan.Instance.SetUserUnit(UnitE.TemperatureInFahrenheit, "Global");
+				controller.UpdateUserUnits();
+
+				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
+				Assert.Equal(new[] { 68.0, 212.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal("°F", temperature.Unit);
+			}
+			finally
+			{
+				UnitMan.Instance.SetUserUnit(before, "Global");
+				CleanUp();
+			}
+		}
+	}
+}
