@@ -147,7 +147,6 @@ namespace EldeTra.Tests
 				Assert.Equal(times.Last(), temperature.Series.XRange.Max);
 				Assert.Equal(19.5, (double)temperature.Series.YRange.Min, 6);
 				Assert.Equal(21.0, (double)temperature.Series.YRange.Max, 6);
-				Assert.Equal(21.0 - 19.5, (double)temperature.Series.YRange.Max - (double)temperature.Series.YRange.Min, 6);
 				// The data view shows the last value.
 				Assert.Equal(19.5, reader.DV.AllValues.Single(v => v.Key == Temperature).Actual, 6);
 			}
@@ -184,6 +183,37 @@ namespace EldeTra.Tests
 				Read(first, 22.0, 44.0);
 				Assert.Equal(new[] { 20.0, 22.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
 				Assert.Empty(controller.Sgm.Y2AxisChannelCollection);
+			}
+			finally
+			{
+				CleanUp();
+			}
+		}
+
+		[Fact]
+		public void ClearingTheChart_EmptiesItsSeriesAndTheInstrumentsHistory_LaterDataSetsStartAfresh()
+		{
+			Controller controller = Controller.Instance;
+			try
+			{
+				MBasicInstrumentReader reader = Connect("HG-7006");
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
+				Select(reader.Data, vm => vm.RelayCommandAddChannelToY2, Humidity);
+				Read(reader, 20.0, 40.0);
+				Read(reader, 21.0, 41.0);
+
+				// The chart's "Clear graph data".
+				controller.GraphClearHistory();
+
+				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
+				MGraphSci.SciChannel humidity = Shown(controller.Sgm.Y2AxisChannelCollection, reader, Humidity);
+				Assert.Equal(0, temperature.Series.Count);
+				Assert.Equal(0, humidity.Series.Count);
+				Assert.True(reader.Data.History.IsEmpty);
+
+				Read(reader, 25.0, 45.0);
+				Assert.Equal(new[] { 25.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal(new[] { 45.0 }, humidity.Series.YValues.Select(v => Math.Round(v, 6)));
 			}
 			finally
 			{
