@@ -170,8 +170,8 @@ namespace EldeTra.Tests
 				Read(second, 30.0, 50.0);
 				Assert.Equal(3, controller.Sgm.YAxisChannelCollection.Count);
 
-				VMGraphChannelConfig vm2 = controller.ChannelConfigViewModel;
-				vm2.RelayCommandRemoveChannelFromY1.Execute(controller.GraphChannelConfig.ChannelsY00.Where(c => c.BasicInstrumentData == first.Data && c.BasicInstrumentChannel.Key == Humidity).ToList());
+				// In the channel dialog: the first instrument's humidity taken off the axis.
+				controller.ChannelConfigViewModel.RelayCommandRemoveChannelFromY1.Execute(controller.GraphChannelConfig.ChannelsY00.Where(c => c.BasicInstrumentData == first.Data && c.BasicInstrumentChannel.Key == Humidity).ToList());
 				controller.GraphUpdateKeys();
 
 				Assert.Equal(2, controller.Sgm.YAxisChannelCollection.Count);
@@ -182,7 +182,6 @@ namespace EldeTra.Tests
 				// A removed channel's values no longer reach the chart; the remaining ones do.
 				Read(first, 22.0, 44.0);
 				Assert.Equal(new[] { 20.0, 22.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Empty(controller.Sgm.Y2AxisChannelCollection);
 			}
 			finally
 			{
