@@ -101,8 +101,9 @@ namespace EldeTra.MVVM.ProfilerNew
                     step.SetPoint.Properties[(int)PropertyKeysE.Start].Value =
                             startDate;
                     // Each start is the previous start plus its duration. For example, 10:00:00
-                    // with 2 min and 30 s gives the next step 10:02:30.
-                    startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
+                    // with 1 h, 2 min and 30 s gives the next step 11:02:30.
+                    startDate = startDate.AddHours(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInHours].Value))
+                        .AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
                         .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
                 }
             }
@@ -121,7 +122,8 @@ namespace EldeTra.MVVM.ProfilerNew
                 MSetPointBase.StatusE.Initialized;
                 step.SetPoint.Properties[(int)PropertyKeysE.Start].Value =
                         startDate;
-                startDate = startDate.AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
+                startDate = startDate.AddHours(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInHours].Value))
+                        .AddMinutes(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value))
                         .AddSeconds(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
             }
         }
@@ -426,7 +428,7 @@ namespace EldeTra.MVVM.ProfilerNew
                     // Calculate the due time or reactivation time
                     DateTime time =
                             (DateTime)step.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
-                    time = time.AddMinutes(
+                    time = time.AddHours(Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInHours].Value)).AddMinutes(
                         Convert.ToDouble(step.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value)
                     )
                         .AddSeconds(
@@ -453,6 +455,10 @@ namespace EldeTra.MVVM.ProfilerNew
         }
         private async void _timer_Tick(object sender, EventArgs e)
         {
+            // The timer waits while this tick tells the readers; the SetupTimer call at the end
+            // rearms it. Otherwise it keeps firing during the awaits below and a later tick
+            // would run alongside this one.
+            _timer.Stop();
             // Check if the profile is without a Timestamp and with only Duration
             if (TimeTable.Steps.Count > 0 && TimeTable.Steps[0].SetPoint == null)
             {
@@ -484,8 +490,10 @@ namespace EldeTra.MVVM.ProfilerNew
                 }
 
                 //Find All the step to Do
-                stepsToComplete = TimeTable.Steps.Where(s => (StatusE)s.Record.GetProperty(PropertyKeysE.Status).Value == StatusE.NotReady
-                                     && (DateTime)s.Record.GetProperty(PropertyKeysE.Start).Value <= DateTime.Now);
+                // Taken as a list here: a step that falls due while the reader is told waits for
+                // the next tick (which a Pause or Stop meanwhile holds back).
+                stepsToComplete = TimeTable.Steps.Where(s => (StepStatusE)s.Record.GetProperty(PropertyKeysE.Status).Value == StepStatusE.Initialized
+                                     && (DateTime)s.Record.GetProperty(PropertyKeysE.Start).Value <= DateTime.Now).ToList();
                 foreach (var step in stepsToComplete)
                 {
 
@@ -503,35 +511,16 @@ namespace EldeTra.MVVM.ProfilerNew
             else
             {
 
-                //Find All the step to Do
-                var stepsToStart = TimeTable.Steps.Where(s =>
-                    (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Initialized
-                    && (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value <= DateTime.Now);
-                foreach (var step in stepsToStart)
-                {
-                    // save the index of the step and  update the value of the step
-                    int index = TimeTable.Steps.IndexOf(step);
-                    // Set-point steps carry no adapter record (MTimeTable leaves Record null).
-                    if (step.Record != null)
-                    {
-                        step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Running;
-                        step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
-                            LanguageMan.Instance.GetText(StepStatusE.Running.ToString());
-                    }
-                    // connect
-                    await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
-                    // The set-point status moves to Running only after the reader has been
-                    // notified, while the record status is changed before the notification.
-                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Running;
-                }
                 //Check for Steps to stop if it's completely elapsed time
-                stepsToStart = TimeTable.Steps.Where(s =>
+                // Ended steps are completed before the next ones start (as for adapter steps), so
+                // a step's end notification never reaches the reader after the next step's start.
+                var stepsToStart = TimeTable.Steps.Where(s =>
                 {
                     if ((int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Running)
                     {
                         DateTime reactivationTime =
                                     (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value;
-                        reactivationTime = reactivationTime.AddMinutes(
+                        reactivationTime = reactivationTime.AddHours(Convert.ToDouble(s.SetPoint.Properties[(int)PropertyKeysE.DurationInHours].Value)).AddMinutes(
                                     Convert.ToDouble(s.SetPoint.Properties[(int)PropertyKeysE.DurationInMin].Value)
                                 )
                                     .AddSeconds(
@@ -551,16 +540,39 @@ namespace EldeTra.MVVM.ProfilerNew
                         step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
                             LanguageMan.Instance.GetText(StepStatusE.Completed.ToString());
                     }
+                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Completed;
                     // connect
                     await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
-                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Completed;
+                }
+                //Find All the step to Do
+                // Taken as a list here: a step that falls due while the readers are told waits for
+                // the next tick, which first completes the step before it.
+                stepsToStart = TimeTable.Steps.Where(s =>
+                    (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Initialized
+                    && (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value <= DateTime.Now).ToList();
+                foreach (var step in stepsToStart)
+                {
+                    // save the index of the step and  update the value of the step
+                    int index = TimeTable.Steps.IndexOf(step);
+                    // Set-point steps carry no adapter record (MTimeTable leaves Record null).
+                    if (step.Record != null)
+                    {
+                        step.Record.GetProperty(PropertyKeysE.Status).Value = StepStatusE.Running;
+                        step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
+                            LanguageMan.Instance.GetText(StepStatusE.Running.ToString());
+                    }
+                    // The status moves on before the reader is notified: the timer keeps ticking
+                    // while the reader works, and a step still Initialized would be started again.
+                    step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Running;
+                    // connect
+                    await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
                 }
             }
 
             // Each tick rearms the timer for the next start or end, or stops it once nothing is
-            // queued or running. Without this the timer would keep firing at the previous
-            // interval.
-            SetupTimer();
+            // queued or running. A Pause or Stop made while the readers were being told keeps the
+            // timer stopped.
+            if (Status == StatusE.Started) SetupTimer();
 
         }
     }
