@@ -28,8 +28,11 @@ namespace EldeTra.Tests
 	/// Setpoint programs run by ProfilerNew's Profiler (the model behind VMProfiler's Start/Next/Pause/Stop/Open/Save),
 	/// with a program adapter (ProfilerDataFluke7011) or the reader's own set-point rows, and a reader of the test's own
 	/// at the reader boundary (VMProfiler itself holds WPF types). The profiler's DispatcherTimer belongs to the thread
-	/// that first starts it, so every timed test runs on one thread that pumps its dispatcher.
+	/// that first starts it, so every timed test runs on one thread that pumps its dispatcher. (Mono's DispatcherTimer
+	/// posts its ticks from a thread-pool timer, so a tick posted before Stop may still run; the reader therefore
+	/// notes each step when it is told, not when it is done with it.)
 	/// </summary>
+	[Collection("Controller")]
 	public class ProfilerTests
 	{
 		#region program steps the way VMProfiler drives them
@@ -250,7 +253,7 @@ namespace EldeTra.Tests
 			public int Delay;
 			public volatile int Entered;
 
-			/// <summary>"setpoint/index", with the row's status when asked, in the order the steps were told.</summary>
+			/// <summary>"setpoint/index", with the row's status when asked, in the order the profiler told them.</summary>
 			public string[] Told(bool withStatus = false)
 			{
 				lock (_told)
@@ -281,13 +284,10 @@ namespace EldeTra.Tests
 				lock (_told)
 				{
 					Times.Add(DateTime.Now);
+					_told.Add(value.ToString(CultureInfo.InvariantCulture) + "/" + index + status);
 				}
 				Entered++;
 				Thread.Sleep(Delay);
-				lock (_told)
-				{
-					_told.Add(value.ToString(CultureInfo.InvariantCulture) + "/" + index + status);
-				}
 				return true;
 			}
 		}

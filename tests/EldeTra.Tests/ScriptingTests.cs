@@ -1,19 +1,33 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using DRASATIX.WPF.Tools.Communication;
+using DRASATIX.WPF.Tools.Environment;
+using DRASATIX.WPF.Tools.File;
+using DRASATIX.WPF.Tools.Language;
+using EldeTra.Core;
+using EldeTra.DataView;
+using EldeTra.instruments;
+using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
+using EldeTra.MVVM.Instruments._Shared.Scripting.Action;
+using ScriptConfiguration = EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using Xunit;
 
 namespace EldeTra.Tests
 {
 	/// <summary>
-	/// Scripting area: instrument configuration backup (FileStorage).
+	/// Scripting area: scripts reaching a connected instrument's reader, instrument configuration
+	/// backup (FileStorage).
 	/// </summary>
+	[Collection("Controller")]
 	public class ScriptingTests
 	{
 		#region Stand-ins
@@ -79,6 +93,82 @@ namespace EldeTra.Tests
 					else if (request.StartsWith("getfile=") && Files.TryGetValue(request.Substring(8), out string[] lines))
 						foreach (string line in lines)
 							_port.Write(line + "\r\n");
+				}
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Stand-in Fluke 7011 bath on the far end of a socat pty pair (CR-terminated requests): "t"
+		/// answers the bath temperature, "s" the set point, "s=x" sets it (no answer), "sa" and "u"
+		/// the configuration the reader checks; the temperature moves halfway to the set point on
+		/// each "t".
+		/// </summary>
+		private sealed class Bath : IDisposable
+		{
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+			private double _temperature = 20.0;
+
+			public string ProgramEnd { get; }
+			public double SetPoint { get; private set; } = 20.0;
+
+			public Bath()
+			{
+				PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-bath-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 2400) { ReadTimeout = 100 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				while (!_stop)
+				{
+					string request;
+					try
+					{
+						request = _port.ReadTo("\r");
+					}
+					catch (TimeoutException)
+					{
+						continue;
+					}
+					string answer = null;
+					if (request == "t")
+					{
+						_temperature += (SetPoint - _temperature) / 2;
+						answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", _temperature);
+					}
+					else if (request == "s")
+						answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
+					else if (request.StartsWith("s="))
+						SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
+					else if (request == "sa")
+						answer = "sa: 0";
+					else if (request == "u")
+						answer = "u: c";
+					if (answer != null)
+						_port.Write(answer + "\r\n");
 				}
 			}
 
@@ -167,6 +257,94 @@ namespace EldeTra.Tests
 			LockableSerialPort port = new LockableSerialPort(device.ProgramEnd, 9600, 300, 300);
 			Assert.True(port.Open("test"));
 			return port;
+		}
+
+		#endregion
+
+		#region Scripts reaching a reader
+
+		/// <summary>
+		/// What the installed program has at its start: the application directory with the settings
+		/// and the English language file the texts are looked up in.
+		/// </summary>
+		private static void EnsureApplicationDirectory()
+		{
+			string dir;
+			try { dir = Directories.ApplicationDirectory; }
+			catch (Exception)
+			{
+				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
+				Directory.CreateDirectory(dir);
+				Directories.ApplicationDirectory = dir;
+			}
+			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
+			if (!File.Exists(english))
+			{
+				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
+			}
+		}
+
+		private static bool Until(Func<bool> done, double seconds = 10)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done() && DateTime.Now < end)
+			{
+				Thread.Sleep(50);
+			}
+			return done();
+		}
+
+		/// <summary>
+		/// An action script (what VMScripting loads and runs) and ScriptNRun's channel instructions
+		/// (ChannelSet/ChannelGet, which ControllerHost hands to the controller) both reach the set
+		/// point the connected instrument's reader registered.
+		/// </summary>
+		[Fact]
+		public void Scripts_SetAConnectedInstrumentsSetPoint_ThroughItsReader()
+		{
+			EnsureApplicationDirectory();
+			using (Bath bath = new Bath())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-S");
+				Controller.Instance.ConnectNewInstrument(iosp);
+				string file = Path.Combine(Path.GetTempPath(), "eldetra-script-" + Guid.NewGuid().ToString("N") + ".xml");
+				try
+				{
+					MBasicInstrumentReader reader;
+					Assert.True(Controller.Instance.BasicReaders.TryGetValue(UniqueKey.Get(iosp.Communication.Key, iosp.Serial), out reader));
+					Assert.True(reader.SetPoints.ContainsKey("SetPtTemperature"));
+
+					// VMScripting: the script file is loaded (LoadConfig) and its sequence run (the worker).
+					var config = new ScriptConfiguration();
+					config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Bath", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-S" } });
+					config.Actions.Add(new ScriptConfiguration.SetPt { StepId = 1, NextStepId = 2, Channel = "[Bath][SetPtTemperature]", Value = 35.5 });
+					FileSerializerBase.Serialize(config, file);
+					ScriptConfiguration loaded = FileSerializerBase.Deserialize<ScriptConfiguration>(file);
+					loaded.OrderStepIds();
+					loaded.UpdateActions();
+					var sequence = new ActionSequence(loaded);
+					sequence.Execute();
+
+					Assert.Equal(ActionBase.StateE.Completed, sequence.State.Content);
+					Assert.Equal(ActionBase.StateE.Completed, sequence.ActionList.Single().State.Content);
+					Assert.True(Until(() => bath.SetPoint == 35.5), "bath set point " + bath.SetPoint);
+
+					// ScriptNRun: "ChannelSet" and "ChannelGet" by instrument key and serial.
+					Assert.True(Controller.Instance.ChannelSet("Fluke7011", "F7011-S", "SetPtTemperature", 21.5.ToString()));
+					Assert.True(Until(() => bath.SetPoint == 21.5), "bath set point " + bath.SetPoint);
+					Assert.False(Controller.Instance.ChannelSet("Fluke7011", "F7011-X", "SetPtTemperature", "1"));
+					// "ChannelGet" reads the reader's channel; a channel the instrument lacks is refused.
+					string value = "";
+					Assert.True(Controller.Instance.ChannelGet("Fluke7011", "F7011-S", "SetPtTemperature", ref value, "Actual"));
+					Assert.Equal(reader.GetChannelValue("SetPtTemperature").ToString(), value);
+					Assert.False(Controller.Instance.ChannelGet("Fluke7011", "F7011-S", "NoSuchChannel", ref value, "Actual"));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+					File.Delete(file);
+				}
+			}
 		}
 
 		#endregion

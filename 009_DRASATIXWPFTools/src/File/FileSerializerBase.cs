@@ -30,9 +30,14 @@ namespace DRASATIX.WPF.Tools.File
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
+                ShowError(ex);
             }
 
+        }
+
+        private static void ShowError(Exception ex)
+        {
+            System.Windows.MessageBox.Show("TODO EXCEPTION:" + System.Environment.NewLine + ex.Message);
         }
 
         /// <summary>

@@ -510,6 +510,10 @@ namespace EldeTra.MVVM.ProfilerNew
             // If it has a Timestamp
             else
             {
+                // Ends and starts are judged at the same moment: a step's end and the next step's
+                // start share one time, and a clock read in between could start the next step
+                // while the previous one still runs.
+                DateTime now = DateTime.Now;
 
                 //Check for Steps to stop if it's completely elapsed time
                 // Ended steps are completed before the next ones start (as for adapter steps), so
@@ -525,7 +529,7 @@ namespace EldeTra.MVVM.ProfilerNew
                                 )
                                     .AddSeconds(
                                         Convert.ToDouble(s.SetPoint.Properties[(int)PropertyKeysE.DurationInSec].Value));
-                        return reactivationTime <= DateTime.Now;
+                        return reactivationTime <= now;
                     }
                     return false;
                 });
@@ -545,11 +549,9 @@ namespace EldeTra.MVVM.ProfilerNew
                     await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
                 }
                 //Find All the step to Do
-                // Taken as a list here: a step that falls due while the readers are told waits for
-                // the next tick, which first completes the step before it.
                 stepsToStart = TimeTable.Steps.Where(s =>
                     (int)s.SetPoint.Properties[(int)PropertyKeysE.Status].Value == (int)MSetPointBase.StatusE.Initialized
-                    && (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value <= DateTime.Now).ToList();
+                    && (DateTime)s.SetPoint.Properties[(int)PropertyKeysE.Start].Value <= now);
                 foreach (var step in stepsToStart)
                 {
                     // save the index of the step and  update the value of the step
