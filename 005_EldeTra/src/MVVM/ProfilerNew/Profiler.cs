@@ -563,8 +563,8 @@ namespace EldeTra.MVVM.ProfilerNew
                         step.Record.GetProperty(PropertyKeysE.StatusString.ToString()).Value =
                             LanguageMan.Instance.GetText(StepStatusE.Running.ToString());
                     }
-                    // The status moves on before the reader is notified: the timer keeps ticking
-                    // while the reader works, and a step still Initialized would be started again.
+                    // The status moves on before the reader is notified (as the record's does), so
+                    // no later pass takes the step for one still queued and starts it again.
                     step.SetPoint.Properties[(int)PropertyKeysE.Status].Value = MSetPointBase.StatusE.Running;
                     // connect
                     await Task.Run(() => step.Reader.Profiler_NotificationReceived(step.SetPoint, index, step));
