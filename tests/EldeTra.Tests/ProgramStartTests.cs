@@ -223,7 +223,9 @@ namespace EldeTra.Tests
 		[Fact]
 		public void Controller_ConnectionListsStartEmpty_AndAnUnknownSerialIsNotConnected()
 		{
-			Controller controller = Controller.Instance;
+			// A controller as the program's start makes it: the singleton may already hold what
+			// other tests connected.
+			Controller controller = (Controller)Activator.CreateInstance(typeof(Controller), true);
 
 			Assert.Empty(controller.InstrumentsConnected);
 			Assert.Empty(controller.AvailableInstruments);

@@ -341,7 +341,8 @@ namespace EldeTra.Tests
 				}
 				finally
 				{
-					Controller.Instance.DisconnectInstrument(iosp);
+					Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, iosp.Serial));
+					Controller.Instance.AvailableInstruments.Remove(iosp);
 					File.Delete(file);
 				}
 			}
