@@ -283,11 +283,12 @@ namespace EldeTra.Tests
 						Assert.Equal("1.07", found.Version);
 
 						// 35.0 %RH and 20.0 °C with the control on: the stand-in sends tenths.
-						Assert.True(Until(() => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0), 10, reader));
-						Assert.Equal(35.0, data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()), 6);
-						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 6);
-						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.SetPtTemperature.ToString()), 6);
-						Assert.Equal(1.0, data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 6);
+						// The channels are read one after another, so the test waits for a cycle that holds them all.
+						Assert.True(Until(() => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0)
+							&& Near(data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()), 35.0)
+							&& Near(data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0)
+							&& Near(data.GetValueInUnitUser(FensorHG201Key.SetPtTemperature.ToString()), 20.0)
+							&& Near(data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 1.0), 10, reader));
 						Assert.True(Until(() => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10, reader));
 						Assert.Contains(controller.GetAllChannelsFlat(), c => c.Key == FensorHG201Key.ActualHumidity.ToString());
 					}
