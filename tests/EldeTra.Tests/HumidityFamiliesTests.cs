@@ -334,9 +334,10 @@ namespace EldeTra.Tests
 					// The serial is read at connection: system and controller serial.
 					Assert.Equal("12345-678", reader.ConcreteComm.Serial);
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HygroGen, "12345-678")];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()), 23.5)));
-					Assert.Equal(1.0, data.GetValueInUnitUser(RotronicHygroGenKey.TemperatureStable.ToString()));
-					Assert.Equal(0.0, data.GetValueInUnitUser(RotronicHygroGenKey.RHStable.ToString()));
+					// The channels are read one after another: a cycle that holds them all is waited for.
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()), 23.5)
+						&& data.GetValueInUnitUser(RotronicHygroGenKey.TemperatureStable.ToString()) == 1.0
+						&& data.GetValueInUnitUser(RotronicHygroGenKey.RHStable.ToString()) == 0.0));
 
 					// Set points are written from another thread while the cycles run back to back;
 					// the control panel sends them in SI: 0.55 is 55 %rH.
