@@ -472,13 +472,35 @@ namespace EldeTra.MVVM.G1P
 
             if (exceptionList.Count > 0)
             {
-                MessageBox.Show(string.Join(Environment.NewLine, exceptionList) + Environment.NewLine + "Please disconnect and connect G1P again!", "G1P initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowInitError(exceptionList);
             }
 
-            // Adds the instrument menu. Actions chosen in it are routed to PostActionHandler.
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // Adds the instrument menu, only where the main window is. Actions chosen in it are
+            // routed to PostActionHandler.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddMenu();
+            }
 
             PData.Initialize(null, false);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private static void ShowInitError(List<string> exceptionList)
+        {
+            MessageBox.Show(string.Join(Environment.NewLine, exceptionList) + Environment.NewLine + "Please disconnect and connect G1P again!", "G1P initialization error", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private void AddMenu()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new VG1PControl(new VMG1PControl(this)), false);
         }
 

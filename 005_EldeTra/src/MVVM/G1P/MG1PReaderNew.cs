@@ -312,12 +312,33 @@ namespace EldeTra.MVVM.G1P
             // holds the serial lock.
             if (ackInitList.Count > 0)
             {
-                MessageBox.Show(string.Join(Environment.NewLine, ackInitList) + Environment.NewLine + "Please disconnect and connect G1P again!", "G1P initialization error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowInitError(ackInitList);
             }
             // The menu is added before PData is initialized and the control view is added last.
-            // The control view's view model receives this reader.
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // The control view's view model receives this reader. Views only where the main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddMenu();
+            }
             PData.Initialize(null, false);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private static void ShowInitError(List<string> ackInitList)
+        {
+            MessageBox.Show(string.Join(Environment.NewLine, ackInitList) + Environment.NewLine + "Please disconnect and connect G1P again!", "G1P initialization error", MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
+
+        private void AddMenu()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new VG1PControlNew(new VMG1PControlNew(this)), false);
         }
 
@@ -907,6 +928,11 @@ namespace EldeTra.MVVM.G1P
 
         #region "Saturation pressure control specific"
 
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
+        }
+
         public double SetPtSatPressInUnitMachineLocal
         {
             get;
@@ -935,7 +961,7 @@ namespace EldeTra.MVVM.G1P
             string res = Convert.ToString(val, CultureInfo.CreateSpecificCulture("en-US"));
             if (string.IsNullOrEmpty(res))
             {
-                MessageBox.Show(res);
+                ShowMessage(res);
             }
 
             lock (_lockObject)

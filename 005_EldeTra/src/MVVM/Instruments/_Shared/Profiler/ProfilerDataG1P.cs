@@ -10,8 +10,8 @@ using System.Xml.Serialization;
 namespace EldeTra.MVVM.Instruments._Shared.Profiler
 {
   /// <summary>
-  /// Custom fields, in order: control mode, setpoint, Use2Pressure, pre-saturator temperature and
-  /// flow. Use2Pressure is a double with default 0.0.
+  /// Custom fields, in order: control mode, setpoint, Use2Pressure, pre-saturator temperature,
+  /// heaters (MG1PReader sends it to the HB1 heaters) and flow. Use2Pressure is a double with default 0.0.
   /// </summary>
   public class ProfilerDataG1P : ProfilerDataBase
   {
@@ -26,6 +26,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Profiler
       retVal.Add(new ObservableProperty<double>() { Name = PropertyKeysE.ControlValue.ToString(), Content = 1.0 });
       retVal.Add(new ObservableProperty<double>() { Name = PropertyKeysE.Use2Pressure.ToString(), Content = 0.0 });
       retVal.Add(new ObservableProperty<double>() { Name = PropertyKeysE.PreSatTemperature.ToString(), Content = 30.0 });
+      retVal.Add(new ObservableProperty<double>() { Name = PropertyKeysE.Heaters.ToString(), Content = 30.0 });
       retVal.Add(new ObservableProperty<double>() { Name = PropertyKeysE.Flow.ToString(), Content = 1.0 });
 
 
