@@ -35,7 +35,7 @@ namespace EldeTra.Tests
 		/// A device at the far end of a socat pty pair: collects the bytes the program sends until
 		/// a request is complete, records it (Latin-1 text) and writes the answer, if any.
 		/// </summary>
-		private abstract class PtyDevice : IDisposable
+		internal abstract class PtyDevice : IDisposable
 		{
 			private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
 			private readonly Process _socat;

@@ -38,7 +38,7 @@ namespace EldeTra.Tests
 		#region program steps the way VMProfiler drives them
 
 		/// <summary>VMProfiler.OnRunRelayCommandStart, not paused, start now.</summary>
-		private static void Start(ProbeReader reader, SetPointRows rows, IProfilerData data)
+		internal static void Start(MBasicInstrumentReaderWithProfiler reader, SetPointRows rows, IProfilerData data)
 		{
 			data?.DoStartAtTime(false, DateTime.Now, -1);
 			Profiler.Instance.Setup(reader, rows, data);
@@ -293,7 +293,7 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>Runs the dispatcher of this thread until done() or the time is up.</summary>
-		private static void PumpUntil(Func<bool> done, double seconds)
+		internal static void PumpUntil(Func<bool> done, double seconds)
 		{
 			var frame = new DispatcherFrame();
 			var poll = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(20) };
@@ -320,7 +320,7 @@ namespace EldeTra.Tests
 			return thread;
 		}
 
-		private static void OnProfilerThread(Action body)
+		internal static void OnProfilerThread(Action body)
 		{
 			EnsureLanguage();
 			Exception failure = null;
