@@ -133,13 +133,29 @@ namespace EldeTra.MVVM.G1
                     break;
             }
 
-            // Display additional control buttons
-            UC.AddContent(InstrumentView.ContentSection.Section3,
-                new AddContentMenu(UC, this, CreateTree(),
-                    null, PostActionHandler));
+            // Display additional control buttons, only where the main window is
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddMenu();
+            }
 
             PData.Initialize();
             
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddMenu()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3,
+                new AddContentMenu(UC, this, CreateTree(),
+                    null, PostActionHandler));
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new VG1ControlNew(new VMG1ControlNew(this)), false);
         }
 
@@ -562,6 +578,11 @@ namespace EldeTra.MVVM.G1
         
         public double SetPtSatPressInUnitMachineLocal { get; set; }
 
+        private static void ShowMessage(string text)
+        {
+            MessageBox.Show(text);
+        }
+
         /// <summary>
         /// Rounds to five decimals in the machine unit before sending. A null reply triggers an
         /// error-code query that ignores exceptions, so logging cannot throw.
@@ -577,7 +598,7 @@ namespace EldeTra.MVVM.G1
             var valueText = Convert.ToString(valueInUnitMachine, CultureInfo.CreateSpecificCulture("en-US"));
 
             if (string.IsNullOrEmpty(valueText))
-                MessageBox.Show(valueText);
+                ShowMessage(valueText);
 
             lock (_lockObject)
             {
