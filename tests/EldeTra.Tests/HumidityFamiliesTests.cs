@@ -463,7 +463,9 @@ namespace EldeTra.Tests
 				{
 					Assert.IsType<MDP30V1Reader>(reader);
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.MBWDP30V1, "DP30-17")];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentDP30V1Key.DewPoint.ToString()), -12.34)));
+					// Each cycle takes what arrived since the last one, which may be nothing or part of a
+					// burst: the newest complete reading stands only until the next cycle.
+					Assert.True(SpinWait.SpinUntil(() => Near(data.GetValueInUnitMachine(InstrumentDP30V1Key.DewPoint.ToString()), -12.34), 10000));
 				}
 				finally
 				{
