@@ -23,7 +23,7 @@ namespace EldeTra.Tests
 		/// checksum or for another address, and answers commands 11, 3, 38, 196, 235 and 236 from
 		/// its own state (setpoint held in l/min, full scale 100 l/min; the flow is at setpoint).
 		/// </summary>
-		private sealed class FlowController : IDisposable
+		internal sealed class FlowController : IDisposable
 		{
 			public const int SerialNumber = 12345678;
 			private const double FullScale = 100;

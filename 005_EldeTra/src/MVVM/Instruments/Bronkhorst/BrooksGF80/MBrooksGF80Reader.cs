@@ -238,6 +238,17 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             //setup channels
             SetupChannels();
 
+            // Profiler data is initialized before the menu and the control view are attached,
+            // which are built only where the program's main window is.
+            PData.Initialize(null, false);
+            if (Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             //link submenu tree to UC menu
 
             // create submenu content
@@ -245,9 +256,6 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
                                                                                     CreateTree(),
                                                                                     null,
                                                                                     new Action<NaviItem.ReasonE, object, Type>(PostActionHandler)));
-            // Profiler data is initialized after the menu is added and before the control view is
-            // attached.
-            PData.Initialize(null, false);
             UC.AddContent(InstrumentView.ContentSection.Section3, new VBrooksGF80Control(new VMBrooksGF80Control(this)), false);
         }
 
