@@ -1,10 +1,13 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80;
+using EldeTra.MVVM.Instruments.Bronkhorst.ELFlow;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -18,6 +21,68 @@ namespace EldeTra.Tests
 	[Collection("Controller")]
 	public class FlowFamiliesTests
 	{
+		#region stand-in instruments
+
+		/// <summary>
+		/// Stand-in Bronkhorst EL-FLOW F-131M on node 0x80, ASCII protocol lines ":LL" + hex bytes:
+		/// command 04 reads a parameter (the second process/parameter pair; the type in the parameter's top bits:
+		/// 0x20 integer, 0x40 float, 0x60 string) and gets command 02 with its value; command 01
+		/// writes the set point (process 01, parameter 0x21, 0..32000) and gets the status ":0480000005".
+		/// The flow follows the set point at once: measure = set point, flow = set point / 32000 * 10 l/min.
+		/// </summary>
+		private sealed class ElFlow : HumidityFamiliesTests.PtyInstrument
+		{
+			public const string Serial = "M21212345A";
+			public volatile int SetPoint = 8000;
+
+			public ElFlow() : base(38400)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				// The reader's lines end with CR LF twice: an empty line between the requests.
+				if (request.Length < 11)
+					return null;
+				string command = request.Substring(5, 2), process = request.Substring(7, 2), parameter = request.Substring(9, 2);
+				if (command == "01" && process == "01" && parameter == "21")
+				{
+					SetPoint = int.Parse(request.Substring(11, 4), NumberStyles.HexNumber);
+					return ":0480000005\r\n";
+				}
+				if (command != "04")
+					return null;
+				// The parameter read is the second pair; the first tells where the answer goes.
+				process = request.Substring(11, 2);
+				parameter = request.Substring(13, 2);
+				string data;
+				switch (process + parameter)
+				{
+					case "0120": data = SetPoint.ToString("X4"); break;
+					case "0121": data = SetPoint.ToString("X4"); break;
+					case "2140": data = Float(SetPoint / 32000.0 * 10); break;
+					case "2147": data = Float(21.5); break;
+					case "7163": data = Text(Serial); break;
+					case "7162": data = Text("F-131M-AGD-22-V"); break;
+					default: return null;
+				}
+				string body = "8002" + process + parameter + data;
+				return ":" + (body.Length / 2).ToString("X2") + body + "\r\n";
+			}
+
+			private static string Float(double value)
+			{
+				return BitConverter.ToInt32(BitConverter.GetBytes((float)value), 0).ToString("X8");
+			}
+
+			private static string Text(string text)
+			{
+				return text.Length.ToString("X2") + string.Concat(Encoding.ASCII.GetBytes(text).Select(b => b.ToString("X2")));
+			}
+		}
+
+		#endregion
+
 		public FlowFamiliesTests()
 		{
 			// The application directory and the English language file, as for the other families.
@@ -52,6 +117,34 @@ namespace EldeTra.Tests
 					reader.SendSetPt(BrooksGF80Key.SetPtFlow, 0.5);
 					Assert.True(Until(reader, () => Math.Abs(data.GetValueInUnitMachine(BrooksGF80Key.SetPtFlow.ToString()) - 0.5) < 1e-5
 						&& Math.Abs(data.GetValueInUnitMachine(BrooksGF80Key.FlowRate.ToString()) - 0.5) < 1e-5));
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void BronkhorstElFlow_ReadsSerialMeasureFlowAndTemperature_AndASetPointReachesIt()
+		{
+			using (var device = new ElFlow())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.ElFlow), device.ProgramEnd, "ELFlow");
+				var reader = (MElFlowReader)Connect(iosp);
+				try
+				{
+					Assert.Equal(ElFlow.Serial, iosp.Serial);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.ElFlow, ElFlow.Serial)];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Temperature.ToString()), 21.5)), string.Join(" | ", device.Requests));
+
+					// Flow in SI is l/min: 1.25 l/min is 4000 of 32000; the flow follows.
+					reader.SendSetPt(BronkhorstELFlowKey.SetPtFlow, 1.25);
+					Assert.Equal(4000, device.SetPoint);
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.FMeasure.ToString()), 1.25)
+						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString()), 12.5)
+						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString()), 1.25)));
+					Assert.Equal(4000, device.SetPoint);
 				}
 				finally
 				{

@@ -128,7 +128,7 @@ namespace EldeTra.Tests
 		/// Stand-in serial instrument on the far end of a socat pty pair: reads requests ending with
 		/// CR and answers each with Answer's reply and a CR (none for null).
 		/// </summary>
-		private abstract class PtyInstrument : IDisposable
+		internal abstract class PtyInstrument : IDisposable
 		{
 			private readonly Process _socat;
 			private readonly SerialPort _port;

@@ -205,7 +205,11 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
 
             SerialPort.Unlock("ElFlow");
 
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // The menu and the controller view are built only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddMenu();
+            }
             // The controller UI, profiler data and setpoint channel are set up only when the tag
             // identifies an F-131M. Other devices stay read-only.
             if (deviceTag.ToLower().Contains("F-131M".ToLower()))
@@ -213,11 +217,24 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
                 SetupChannels(true);
 
                 PData.Initialize();
-                UC.AddContent(InstrumentView.ContentSection.Section3, new VBronkhorstELFlowControl(new VMBronkhorstELFlowControl(this)), false);
+                if (Core.Controller.Instance.HasMainWindow)
+                {
+                    AddControlView();
+                }
                 // Initialize runs last so the setpoint cache reloads from the channel added just
                 // above.
                 Initialize();
             }
+        }
+
+        private void AddMenu()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        private void AddControlView()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new VBronkhorstELFlowControl(new VMBronkhorstELFlowControl(this)), false);
         }
 
        #endregion
