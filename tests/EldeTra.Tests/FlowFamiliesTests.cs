@@ -1,13 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80;
 using EldeTra.MVVM.Instruments.Bronkhorst.ELFlow;
+using EldeTra.MVVM.VoegtlinGasFlowMeter;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -81,6 +87,92 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in vögtlin gas flow meter on Modbus RTU address 7 (the far end of a socat pty pair):
+		/// function 03 (read holding registers) at 30, 2 registers, gives its 32-bit serial number; at 0,
+		/// 4 registers, the flow and the temperature as big-endian floats. Other addresses get no answer.
+		/// </summary>
+		private sealed class VoegtlinMeter : IDisposable
+		{
+			public const byte Address = 7;
+			public const int Serial = 123456;
+			private readonly Process _socat;
+			private readonly SerialPort _port;
+			private readonly Thread _thread;
+			private volatile bool _stop;
+
+			public string ProgramEnd { get; }
+
+			public VoegtlinMeter()
+			{
+				DrasatixWpfToolsTests.PtyShim.Install();
+				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-voeg-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				ProgramEnd = baseName + "-a";
+				string deviceEnd = baseName + "-b";
+				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
+				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
+				{
+					Thread.Sleep(50);
+				}
+				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 20 };
+				_port.Open();
+				_thread = new Thread(Serve) { IsBackground = true };
+				_thread.Start();
+			}
+
+			private void Serve()
+			{
+				var request = new List<byte>();
+				while (!_stop)
+				{
+					try
+					{
+						request.Add((byte)_port.ReadByte());
+					}
+					catch (TimeoutException)
+					{
+						request.Clear();
+						continue;
+					}
+					if (request.Count < 8)
+						continue;
+					byte[] reply = Answer(request);
+					request.Clear();
+					if (reply != null)
+					{
+						_port.Write(reply, 0, reply.Length);
+					}
+				}
+			}
+
+			private static byte[] Answer(List<byte> request)
+			{
+				if (request[0] != Address || request[1] != 0x03)
+					return null;
+				int register = request[2] << 8 | request[3], count = request[5];
+				var reply = new List<byte> { Address, 0x03, (byte)(2 * count) };
+				if (register == 30 && count == 2)
+					reply.AddRange(BitConverter.GetBytes(Serial).AsEnumerable().Reverse());
+				else if (register == 0 && count == 4)
+					reply.AddRange(BitConverter.GetBytes(12.5f).AsEnumerable().Reverse().Concat(BitConverter.GetBytes(22.25f).AsEnumerable().Reverse()));
+				else
+					return null;
+				// The CRC is not checked by the reader.
+				reply.AddRange(new byte[] { 0, 0 });
+				return reply.ToArray();
+			}
+
+			public void Dispose()
+			{
+				_stop = true;
+				_thread.Join();
+				_port.Close();
+				try { _socat.Kill(); } catch (InvalidOperationException) { }
+				_socat.WaitForExit();
+				_socat.Dispose();
+			}
+		}
+
 		#endregion
 
 		public FlowFamiliesTests()
@@ -145,6 +237,29 @@ namespace EldeTra.Tests
 						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString()), 12.5)
 						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString()), 1.25)));
 					Assert.Equal(4000, device.SetPoint);
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VoegtlinGasFlowMeter_FindsTheMeterOnTheModbusLine_AndReadsItsFlowAndTemperature()
+		{
+			using (var device = new VoegtlinMeter())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.VoegtlinGasFlowMeter), device.ProgramEnd, "VoegtlinGasFlowMeter", "line1", "");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<MVoegtlinGasFlowReader>(reader);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VoegtlinGasFlowMeter, "line1")];
+					// One flow and one temperature channel for the meter found, named by its serial.
+					Assert.Equal(new[] { "SN_123456_Temperature", "SN_123456_Flow" }, data.Channels.Select(c => c.Key));
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitSI("SN_123456_Flow"), 12.5)));
+					Assert.Equal(22.25, data.GetValueInUnitSI("SN_123456_Temperature"), 9);
 				}
 				finally
 				{
