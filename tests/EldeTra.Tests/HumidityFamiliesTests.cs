@@ -126,15 +126,16 @@ namespace EldeTra.Tests
 
 		/// <summary>
 		/// Stand-in serial instrument on the far end of a socat pty pair: reads requests ending with
-		/// CR and answers each with Answer's reply and a CR (none for null).
+		/// CR (or the end given) and answers each with Answer's reply and that end (none for null).
 		/// </summary>
-		private abstract class PtyInstrument : IDisposable
+		internal abstract class PtyInstrument : IDisposable
 		{
 			private readonly Process _socat;
-			private readonly SerialPort _port;
+			protected readonly SerialPort _port;
 			private readonly Thread _thread;
 			private readonly string _deviceEnd;
-			private volatile bool _stop;
+			private readonly char _end;
+			protected volatile bool _stop;
 
 			/// <summary>
 			/// The program's end of the pair.
@@ -143,8 +144,9 @@ namespace EldeTra.Tests
 
 			public List<string> Requests { get; } = new List<string>();
 
-			protected PtyInstrument(int baudRate)
+			protected PtyInstrument(int baudRate, char end = '\r')
 			{
+				_end = end;
 				DrasatixWpfToolsTests.PtyShim.Install();
 				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-hum-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 				ProgramEnd = baseName + "-a";
@@ -170,7 +172,10 @@ namespace EldeTra.Tests
 				return null;
 			}
 
-			private void Serve()
+			/// <summary>
+			/// Serves requests until disposed; an instrument with frames of its own reads them itself.
+			/// </summary>
+			protected virtual void Serve()
 			{
 				var request = new StringBuilder();
 				while (!_stop)
@@ -189,7 +194,7 @@ namespace EldeTra.Tests
 						}
 						continue;
 					}
-					if (b != '\r')
+					if (b != _end)
 					{
 						request.Append((char)b);
 						continue;
@@ -204,7 +209,7 @@ namespace EldeTra.Tests
 					}
 					if (answer != null)
 					{
-						_port.Write(answer + "\r");
+						_port.Write(answer + _end);
 					}
 				}
 			}

@@ -61,6 +61,9 @@ namespace EldeTra.MVVM.HP34401A
         private MHP34401AReader(ConcreteCommunication iosp, MBasicInstrumentData data, Boolean debugMode)
             : base(data, iosp, debugMode, false, true)
         {
+            // Communication is suppressed in the base, so the reader takes its port itself.
+            this.SerialPort = Core.Scanning.SerialCom.SerialPortManager.Instance.Get(this.ConcreteComm.PortName);
+
             // The port is closed before changing framing, then reopened so the settings take
             // effect: 7 data bits, even parity, two stop bits.
             this.SerialPort.Close(nameof(MHP34401AReader));
@@ -90,6 +93,15 @@ namespace EldeTra.MVVM.HP34401A
             id = "Current";
             data.Channels.Add(new MBasicInstrumentChannel(id, new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInAmperes, Physics.UnitE.VoltageInVolts, false, "", 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
 
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(),null, PostActionHandler));
         }
 

@@ -118,9 +118,18 @@ namespace EldeTra.MVVM.VaisalaHMP9
                             EldeTra.MVVM.Basic.MBasicInstrumentChannel.TypeE.MeasuredValue));
             }
 
+            // The views exist only where the program's main window is.
+            if (Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+
+        }
+
+        private void AddViews()
+        {
             // Replace default menu with our own custom menu
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, new Action<NaviItem.ReasonE, object, Type>(PostActionHandler)));
-
         }
 
 
