@@ -170,6 +170,8 @@ namespace EldeTra.Tests
 		public MeterFamiliesTests()
 		{
 			PrepareApplicationDirectory();
+			// The program's start loads the settings before any reader exists (as for the baths).
+			Assert.NotNull(MVVM.Settings.MGeckoSettings.Instance);
 		}
 
 		private static void Disconnect(ConcreteCommunication iosp, string serial)
