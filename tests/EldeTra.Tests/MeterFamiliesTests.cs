@@ -237,5 +237,26 @@ namespace EldeTra.Tests
 				}
 			}
 		}
+
+		[Theory]
+		[InlineData(InstrumentCommunications.KeyE.HP3458A)]
+		[InlineData(InstrumentCommunications.KeyE.Fluke8558A)]
+		public void VisaMeters_WithoutAnInstrumentBus_AreConnected_AndPublishTheFailureMarker(InstrumentCommunications.KeyE key)
+		{
+			// These meters are read through a VISA session (GPIB / USB), not the serial port the
+			// descriptor names; with no VISA bus the session stays closed and each cycle fails.
+			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(key), "/dev/null", key.ToString(), "DMM-1", "");
+			MBasicInstrumentReader reader = Connect(iosp);
+			try
+			{
+				MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(key, "DMM-1")];
+				Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine("DC_Current"), -999.999)));
+				Assert.Equal(-999.999, data.GetValueInUnitMachine("PD_Equiv"), 9);
+			}
+			finally
+			{
+				Disconnect(iosp, "DMM-1");
+			}
+		}
 	}
 }

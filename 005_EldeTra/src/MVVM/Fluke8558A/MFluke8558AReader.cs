@@ -58,7 +58,11 @@ namespace EldeTra.MVVM.Fluke8558A
 
 
             // Add the content menu
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
 
      
 
@@ -104,14 +108,37 @@ namespace EldeTra.MVVM.Fluke8558A
                 }
                 catch (InvalidCastException)
                 {
-                    MessageBox.Show("Resource selected must be a message-based session");
+                    ShowError("Resource selected must be a message-based session");
                 }
                 catch (Exception exp)
                 {
-                    MessageBox.Show(exp.Message);
+                    ShowError(exp.Message);
                 }
             }
         }
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        /// <summary>
+        /// The error is logged, and shown in a dialog where the main window is. The dialog is
+        /// shown by a method of its own, so the reader also runs where WPF is absent.
+        /// </summary>
+        private void ShowError(string message)
+        {
+            Logger.Error(message);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                ShowDialog(message);
+            }
+        }
+
+        private static void ShowDialog(string message)
+        {
+            MessageBox.Show(message);
+        }
+
         private void CloseSession()
         {
             mbSession.Dispose();
@@ -129,7 +156,7 @@ namespace EldeTra.MVVM.Fluke8558A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
         }
 
@@ -177,7 +204,7 @@ namespace EldeTra.MVVM.Fluke8558A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
             return stringRead;
         }
@@ -221,7 +248,7 @@ namespace EldeTra.MVVM.Fluke8558A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
             return stringRead;
         }

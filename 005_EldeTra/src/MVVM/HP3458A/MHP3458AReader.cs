@@ -68,7 +68,11 @@ namespace EldeTra.MVVM.HP3458A
                 data.Channels.Add(new MBasicInstrumentChannel(key, new OwnerInfo(this), Physics.CategoryE.Voltage, Physics.UnitE.VoltageInVolts, Physics.UnitE.VoltageInVolts, false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
             }
             // Append AddContent item
-            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+            // The views exist only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
         }
 
         protected override void DoAdditionalWork()
@@ -118,13 +122,36 @@ namespace EldeTra.MVVM.HP3458A
                 }
                 catch (InvalidCastException)
                 {
-                    MessageBox.Show("Resource selected must be a message-based session");
+                    ShowError("Resource selected must be a message-based session");
                 }
                 catch (Exception exp)
                 {
-                    MessageBox.Show(exp.Message);
+                    ShowError(exp.Message);
                 }
             }
+        }
+
+        private void AddViews()
+        {
+            UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        /// <summary>
+        /// The error is logged, and shown in a dialog where the main window is. The dialog is
+        /// shown by a method of its own, so the reader also runs where WPF is absent.
+        /// </summary>
+        private void ShowError(string message)
+        {
+            Logger.Error(message);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                ShowDialog(message);
+            }
+        }
+
+        private static void ShowDialog(string message)
+        {
+            MessageBox.Show(message);
         }
 
         private void CloseSession()
@@ -144,7 +171,7 @@ namespace EldeTra.MVVM.HP3458A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
         }
 
@@ -205,7 +232,7 @@ namespace EldeTra.MVVM.HP3458A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
 
             return answer;
@@ -264,7 +291,7 @@ namespace EldeTra.MVVM.HP3458A
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message);
+                ShowError(exp.Message);
             }
 
             return answer;
