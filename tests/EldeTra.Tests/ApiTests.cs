@@ -38,70 +38,31 @@ namespace EldeTra.Tests
 		/// Stand-in Fluke 7011 bath on a socat pty pair: "t" answers the temperature, "s" the set
 		/// point, "s=x" sets it; "sa" and "u" answer the configuration the reader checks.
 		/// </summary>
-		public sealed class FlukeBath : IDisposable
+		public sealed class FlukeBath : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
 			public double Temperature { get; set; } = 21.5;
 			public double SetPoint { get; set; } = 20.0;
 
-			public FlukeBath()
+			public FlukeBath() : base("api", 2400)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-api-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 2400) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
-				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = null;
-					if (request == "t")
-						answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", Temperature);
-					else if (request == "s")
-						answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
-					else if (request.StartsWith("s="))
-						SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
-					else if (request == "sa")
-						answer = "sa: 0";
-					else if (request == "u")
-						answer = "u: c";
-					if (answer != null)
-						_port.Write(answer + "\r\n");
-				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
+				string request = Port.ReadTo("\r");
+				string answer = null;
+				if (request == "t")
+					answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", Temperature);
+				else if (request == "s")
+					answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
+				else if (request.StartsWith("s="))
+					SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
+				else if (request == "sa")
+					answer = "sa: 0";
+				else if (request == "u")
+					answer = "u: c";
+				if (answer != null)
+					Port.Write(answer + "\r\n");
 			}
 		}
 

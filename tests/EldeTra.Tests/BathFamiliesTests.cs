@@ -35,36 +35,16 @@ namespace EldeTra.Tests
 		/// A device at the far end of a socat pty pair: collects the bytes the program sends until
 		/// a request is complete, records it (Latin-1 text) and writes the answer, if any.
 		/// </summary>
-		private abstract class PtyDevice : IDisposable
+		private abstract class PtyDevice : Tests.PtyDevice
 		{
 			private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
-
-			/// <summary>The program's end of the pair.</summary>
-			public string ProgramEnd { get; }
+			private readonly List<byte> _request = new List<byte>();
 
 			/// <summary>Requests as received, in order; lock it to read.</summary>
 			public List<string> Requests { get; } = new List<string>();
 
-			protected PtyDevice(string name)
+			protected PtyDevice(string name) : base(name, 9600)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				_deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
 			/// <summary>Whether the bytes received so far make a whole request.</summary>
@@ -83,36 +63,23 @@ namespace EldeTra.Tests
 				return Latin1.GetString(bytes);
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				var request = new List<byte>();
-				while (!_stop)
+				_request.Add((byte)Port.ReadByte());
+				if (!IsComplete(_request))
 				{
-					int b;
-					try
-					{
-						b = _port.ReadByte();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					request.Add((byte)b);
-					if (!IsComplete(request))
-					{
-						continue;
-					}
-					byte[] answer;
-					lock (Requests)
-					{
-						Requests.Add(Text(request.ToArray()));
-						answer = Answer(request.ToArray());
-					}
-					request.Clear();
-					if (answer != null)
-					{
-						_port.Write(answer, 0, answer.Length);
-					}
+					return;
+				}
+				byte[] answer;
+				lock (Requests)
+				{
+					Requests.Add(Text(_request.ToArray()));
+					answer = Answer(_request.ToArray());
+				}
+				_request.Clear();
+				if (answer != null)
+				{
+					Port.Write(answer, 0, answer.Length);
 				}
 			}
 
@@ -122,18 +89,6 @@ namespace EldeTra.Tests
 				{
 					return Requests.Contains(request);
 				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
 			}
 		}
 

@@ -23,22 +23,16 @@ namespace EldeTra.Tests
 		/// checksum or for another address, and answers commands 11, 3, 38, 196, 235 and 236 from
 		/// its own state (setpoint held in l/min, full scale 100 l/min; the flow is at setpoint).
 		/// </summary>
-		private sealed class FlowController : IDisposable
+		private sealed class FlowController : PtyDevice
 		{
 			public const int SerialNumber = 12345678;
 			private const double FullScale = 100;
 			private static readonly Dictionary<byte, double> PerLiterPerMinute = new Dictionary<byte, double> { { 17, 1 }, { 138, 60 }, { 171, 1000 } };
 
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
 			private readonly byte[] _address = { 0x0A, 0x64, SerialNumber >> 16 & 0xFF, SerialNumber >> 8 & 0xFF, SerialNumber & 0xFF };
-			private volatile bool _stop;
 			private double _setPoint;
 			private byte _unit = 17;
 			private bool _configChanged;
-
-			public string ProgramEnd { get; }
 
 			/// <summary>
 			/// The next reply goes out with its checksum damaged.
@@ -47,52 +41,30 @@ namespace EldeTra.Tests
 
 			public IEnumerable<byte> LongAddress => new[] { (byte)(_address[0] | 0x80) }.Concat(_address.Skip(1));
 
-			public FlowController()
+			public FlowController() : base("gf80", 9600)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-gf80-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				int b;
+				while ((b = Port.ReadByte()) == 0xFF)
 				{
-					try
-					{
-						int b;
-						while ((b = _port.ReadByte()) == 0xFF)
-						{
-						}
-						List<byte> frame = new List<byte> { (byte)b };
-						for (int i = 0; i < ((b & 0x80) != 0 ? 7 : 3); i++)
-						{
-							frame.Add((byte)_port.ReadByte());
-						}
-						int count = frame[frame.Count - 1];
-						for (int i = 0; i <= count; i++)
-						{
-							frame.Add((byte)_port.ReadByte());
-						}
-						byte[] reply = Answer(frame);
-						if (reply != null)
-						{
-							_port.Write(reply, 0, reply.Length);
-						}
-					}
-					catch (TimeoutException)
-					{
-					}
+				}
+				List<byte> frame = new List<byte> { (byte)b };
+				for (int i = 0; i < ((b & 0x80) != 0 ? 7 : 3); i++)
+				{
+					frame.Add((byte)Port.ReadByte());
+				}
+				int count = frame[frame.Count - 1];
+				for (int i = 0; i <= count; i++)
+				{
+					frame.Add((byte)Port.ReadByte());
+				}
+				byte[] reply = Answer(frame);
+				if (reply != null)
+				{
+					Port.Write(reply, 0, reply.Length);
 				}
 			}
 
@@ -167,15 +139,6 @@ namespace EldeTra.Tests
 			private static double ToFloat(List<byte> data, int index)
 			{
 				return BitConverter.ToSingle(data.GetRange(index, 4).AsEnumerable().Reverse().ToArray(), 0);
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
 			}
 		}
 

@@ -50,15 +50,8 @@ namespace EldeTra.Tests
 		/// written to that channel). JSON telegrams: GetParams of the channel states (channel 1
 		/// enabled, legacy). Anything else gets no answer.
 		/// </summary>
-		private sealed class T12Device : IDisposable
+		private sealed class T12Device : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
-
 			/// <summary>
 			/// Resistance of each probe channel in ohms.
 			/// </summary>
@@ -69,42 +62,17 @@ namespace EldeTra.Tests
 			/// </summary>
 			public readonly ConcurrentDictionary<string, string> Coefficients = new ConcurrentDictionary<string, string>();
 
-			public T12Device()
+			public T12Device() : base("t12", 115200)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-t12-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				// The program ends its GetParams line with the platform's new line.
+				string answer = Answer(Port.ReadTo("\n").TrimEnd('\r'));
+				if (answer != null)
 				{
-					string request;
-					try
-					{
-						// The program ends its GetParams line with the platform's new line.
-						request = _port.ReadTo("\n").TrimEnd('\r');
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = Answer(request);
-					if (answer != null)
-					{
-						_port.Write(answer + "\r\n");
-					}
+					Port.Write(answer + "\r\n");
 				}
 			}
 
@@ -177,15 +145,6 @@ namespace EldeTra.Tests
 					return "nan";
 				double[] c = names.Select(n => double.Parse(Coefficients[$"CH{ch}.LEGACY.CVD.{n}"], CultureInfo.InvariantCulture)).ToArray();
 				return CvdAboveZero(ohms, c[0], c[1], c[2]).ToString("R", CultureInfo.InvariantCulture);
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
 			}
 		}
 

@@ -113,64 +113,24 @@ namespace EldeTra.Tests
 		/// Stand-in instrument on the far end of a socat pty pair: answers "sn?" with its serial
 		/// number, "add=a,b" with the sum, "echo=x" with x; "mute?" gets no answer.
 		/// </summary>
-		private sealed class SerialDevice : IDisposable
+		private sealed class SerialDevice : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
-
-			public SerialDevice()
+			public SerialDevice() : base("dev", 9600)
 			{
-				PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 100, NewLine = "\r\n" };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
-				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r\n");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = null;
-					if (request == "sn?")
-						answer = "12-3456";
-					else if (request.StartsWith("add="))
-						answer = request.Substring(4).Split(',').Select(int.Parse).Sum().ToString();
-					else if (request.StartsWith("echo="))
-						answer = request.Substring(5);
-					if (answer != null)
-						_port.Write(answer + "\r\n");
-				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
+				string request = Port.ReadTo("\r\n");
+				string answer = null;
+				if (request == "sn?")
+					answer = "12-3456";
+				else if (request.StartsWith("add="))
+					answer = request.Substring(4).Split(',').Select(int.Parse).Sum().ToString();
+				else if (request.StartsWith("echo="))
+					answer = request.Substring(5);
+				if (answer != null)
+					Port.Write(answer + "\r\n");
 			}
 		}
 

@@ -128,36 +128,14 @@ namespace EldeTra.Tests
 		/// Stand-in serial instrument on the far end of a socat pty pair: reads requests ending with
 		/// CR and answers each with Answer's reply and a CR (none for null).
 		/// </summary>
-		private abstract class PtyInstrument : IDisposable
+		private abstract class PtyInstrument : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
-
-			/// <summary>
-			/// The program's end of the pair.
-			/// </summary>
-			public string ProgramEnd { get; }
+			private readonly StringBuilder _request = new StringBuilder();
 
 			public List<string> Requests { get; } = new List<string>();
 
-			protected PtyInstrument(int baudRate)
+			protected PtyInstrument(int baudRate) : base("hum", baudRate)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-hum-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				_deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, baudRate) { ReadTimeout = 100, Encoding = Encoding.ASCII };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
 			protected abstract string Answer(string request);
@@ -170,55 +148,39 @@ namespace EldeTra.Tests
 				return null;
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				var request = new StringBuilder();
-				while (!_stop)
+				int b;
+				try
 				{
-					int b;
-					try
-					{
-						b = _port.ReadByte();
-					}
-					catch (TimeoutException)
-					{
-						string output = Unprompted();
-						if (output != null)
-						{
-							_port.Write(output);
-						}
-						continue;
-					}
-					if (b != '\r')
-					{
-						request.Append((char)b);
-						continue;
-					}
-					string text = request.ToString().Trim();
-					request.Clear();
-					string answer;
-					lock (Requests)
-					{
-						Requests.Add(text);
-						answer = Answer(text);
-					}
-					if (answer != null)
-					{
-						_port.Write(answer + "\r");
-					}
+					b = Port.ReadByte();
 				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
+				catch (TimeoutException)
+				{
+					string output = Unprompted();
+					if (output != null)
+					{
+						Port.Write(output);
+					}
+					return;
+				}
+				if (b != '\r')
+				{
+					_request.Append((char)b);
+					return;
+				}
+				string text = _request.ToString().Trim();
+				_request.Clear();
+				string answer;
+				lock (Requests)
+				{
+					Requests.Add(text);
+					answer = Answer(text);
+				}
+				if (answer != null)
+				{
+					Port.Write(answer + "\r");
+				}
 			}
 		}
 

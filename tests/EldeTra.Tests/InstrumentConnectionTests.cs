@@ -41,21 +41,12 @@ namespace EldeTra.Tests
 		/// value halfway to its set point. Other commands, and everything while Mute is set, get no
 		/// answer.
 		/// </summary>
-		private sealed class FensorHG201Device : IDisposable
+		private sealed class FensorHG201Device : PtyDevice
 		{
 			public const string Serial = "HG201-0815";
 
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
+			private readonly StringBuilder _command = new StringBuilder();
 			private double _rh = 350, _rhSet = 350, _t = 200, _tSet = 200, _ctrl = 1;
-
-			/// <summary>
-			/// The program's end of the pair.
-			/// </summary>
-			public string ProgramEnd { get; }
 
 			public volatile bool Mute;
 
@@ -64,20 +55,8 @@ namespace EldeTra.Tests
 			/// <param name="listed">link the program's end where Mono lists serial ports
 			/// (/dev/ttyUSB*), so the scanner probes it</param>
 			public FensorHG201Device(bool listed)
+				: base("hg201", 9600, listed ? "/dev/ttyUSBeldetra" + Guid.NewGuid().ToString("N").Substring(0, 8) : null)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-				ProgramEnd = listed ? "/dev/ttyUSBeldetra" + id : Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-a");
-				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-b");
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100, Encoding = Encoding.ASCII };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
 			public double RhSet
@@ -85,37 +64,25 @@ namespace EldeTra.Tests
 				get { lock (Requests) { return _rhSet; } }
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				var command = new StringBuilder();
-				while (!_stop)
+				int b = Port.ReadByte();
+				if (b != '\r')
 				{
-					int b;
-					try
-					{
-						b = _port.ReadByte();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					if (b != '\r')
-					{
-						command.Append((char)b);
-						continue;
-					}
-					string request = command.ToString().Trim();
-					command.Clear();
-					string answer;
-					lock (Requests)
-					{
-						Requests.Add(request);
-						answer = Mute ? null : Answer(request);
-					}
-					if (answer != null)
-					{
-						_port.Write(answer + "\r");
-					}
+					_command.Append((char)b);
+					return;
+				}
+				string request = _command.ToString().Trim();
+				_command.Clear();
+				string answer;
+				lock (Requests)
+				{
+					Requests.Add(request);
+					answer = Mute ? null : Answer(request);
+				}
+				if (answer != null)
+				{
+					Port.Write(answer + "\r");
 				}
 			}
 
@@ -163,19 +130,6 @@ namespace EldeTra.Tests
 			private static string Tenths(double value)
 			{
 				return Math.Round(value).ToString(CultureInfo.InvariantCulture);
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				// Killed, socat leaves its links behind; a stale one would stay in the port list.
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
 			}
 		}
 

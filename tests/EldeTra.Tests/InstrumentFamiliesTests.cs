@@ -39,63 +39,33 @@ namespace EldeTra.Tests
 		/// oldest sample of the measurement buffer (pressure raw 126 = 0x7E, so the reply carries a stuffed
 		/// byte; temperature 23.5 C) in stuffed frames with status 0.
 		/// </summary>
-		private sealed class SensirionKit : IDisposable
+		private sealed class SensirionKit : PtyDevice
 		{
 			public const string PartName = "SDP31xxx00000000000A1B2C";
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
+			private List<byte> _frame;
 
-			public string ProgramEnd { get; }
-
-			public SensirionKit()
+			public SensirionKit() : base("ekp5", 115200)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-ekp5-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				List<byte> frame = null;
-				while (!_stop)
+				int b = Port.ReadByte();
+				if (b != 0x7E)
 				{
-					int b;
-					try
-					{
-						b = _port.ReadByte();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					if (b != 0x7E)
-					{
-						frame?.Add((byte)b);
-						continue;
-					}
-					if (frame == null || frame.Count == 0)
-					{
-						frame = new List<byte>();
-						continue;
-					}
-					byte[] reply = Answer(Unstuff(frame));
-					frame = null;
-					if (reply != null)
-					{
-						_port.Write(reply, 0, reply.Length);
-					}
+					_frame?.Add((byte)b);
+					return;
+				}
+				if (_frame == null || _frame.Count == 0)
+				{
+					_frame = new List<byte>();
+					return;
+				}
+				byte[] reply = Answer(Unstuff(_frame));
+				_frame = null;
+				if (reply != null)
+				{
+					Port.Write(reply, 0, reply.Length);
 				}
 			}
 
@@ -141,15 +111,6 @@ namespace EldeTra.Tests
 				}
 				stuffed.Add(0x7E);
 				return stuffed.ToArray();
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
 			}
 		}
 

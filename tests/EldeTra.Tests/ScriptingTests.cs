@@ -37,72 +37,33 @@ namespace EldeTra.Tests
 		/// from its settings and "getfile=&lt;path&gt;" with the lines of that file, then goes
 		/// silent; an unknown file gets no answer.
 		/// </summary>
-		private sealed class SerialDevice : IDisposable
+		private sealed class SerialDevice : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
 			public string Id { get; set; } = "DRASATIX 373LX";
 			public string Sn { get; set; } = "12-3456";
 			public Dictionary<string, string[]> Files { get; } = new Dictionary<string, string[]>();
 			public List<string> Requests { get; } = new List<string>();
 
-			public SerialDevice()
+			public SerialDevice() : base("scr", 9600)
 			{
-				PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-scr-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 100, NewLine = "\r\n" };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				string request = Port.ReadTo("\r\n");
+				lock (Requests)
 				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r\n");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					lock (Requests)
-					{
-						Requests.Add(request);
-					}
-					if (request == "id?")
-						_port.Write(Id + "\r\n");
-					else if (request == "idn?")
-						_port.Write(Id + " " + Sn + "\r\n");
-					else if (request == "sn?")
-						_port.Write(Sn + "\r\n");
-					else if (request.StartsWith("getfile=") && Files.TryGetValue(request.Substring(8), out string[] lines))
-						foreach (string line in lines)
-							_port.Write(line + "\r\n");
+					Requests.Add(request);
 				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
+				if (request == "id?")
+					Port.Write(Id + "\r\n");
+				else if (request == "idn?")
+					Port.Write(Id + " " + Sn + "\r\n");
+				else if (request == "sn?")
+					Port.Write(Sn + "\r\n");
+				else if (request.StartsWith("getfile=") && Files.TryGetValue(request.Substring(8), out string[] lines))
+					foreach (string line in lines)
+						Port.Write(line + "\r\n");
 			}
 		}
 
@@ -112,125 +73,35 @@ namespace EldeTra.Tests
 		/// the configuration the reader checks; the temperature moves halfway to the set point on
 		/// each "t".
 		/// </summary>
-		private sealed class Bath : IDisposable
+		private sealed class Bath : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
 			private double _temperature = 20.0;
 
-			public string ProgramEnd { get; }
 			public double SetPoint { get; private set; } = 20.0;
 
-			public Bath()
+			public Bath() : base("bath", 2400)
 			{
-				PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-bath-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 2400) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				string request = Port.ReadTo("\r");
+				string answer = null;
+				if (request == "t")
 				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = null;
-					if (request == "t")
-					{
-						_temperature += (SetPoint - _temperature) / 2;
-						answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", _temperature);
-					}
-					else if (request == "s")
-						answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
-					else if (request.StartsWith("s="))
-						SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
-					else if (request == "sa")
-						answer = "sa: 0";
-					else if (request == "u")
-						answer = "u: c";
-					if (answer != null)
-						_port.Write(answer + "\r\n");
+					_temperature += (SetPoint - _temperature) / 2;
+					answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", _temperature);
 				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
-			}
-		}
-
-		/// <summary>
-		/// Mono's SerialPort sets DTR/RTS through the modem-line ioctls, which a pty refuses; this
-		/// seccomp filter answers those ioctls (TIOCMGET..TIOCMSET) with success for this test
-		/// process only (as in DrasatixWpfToolsTests).
-		/// </summary>
-		private static class PtyShim
-		{
-			[StructLayout(LayoutKind.Sequential)]
-			private struct SockFilter { public ushort Code; public byte Jt; public byte Jf; public uint K; }
-
-			[StructLayout(LayoutKind.Sequential)]
-			private struct SockFprog { public ushort Len; public IntPtr Filter; }
-
-			[DllImport("libc", SetLastError = true)]
-			private static extern int prctl(int option, ulong arg2, ulong arg3, ulong arg4, ulong arg5);
-
-			[DllImport("libc", SetLastError = true)]
-			private static extern int syscall(long number, uint operation, uint flags, ref SockFprog prog);
-
-			private static bool _installed;
-
-			public static void Install()
-			{
-				lock (typeof(PtyShim))
-				{
-					if (_installed)
-						return;
-					bool arm64 = RuntimeInformation.ProcessArchitecture == Architecture.Arm64;
-					uint auditArch = arm64 ? 0xC00000B7u : 0xC000003Eu;
-					uint ioctlNr = arm64 ? 29u : 16u;
-					SockFilter[] filter =
-					{
-						new SockFilter { Code = 0x20, K = 4 },
-						new SockFilter { Code = 0x15, Jf = 6, K = auditArch },
-						new SockFilter { Code = 0x20, K = 0 },
-						new SockFilter { Code = 0x15, Jf = 4, K = ioctlNr },
-						new SockFilter { Code = 0x20, K = 24 },
-						new SockFilter { Code = 0x35, Jf = 2, K = 0x5415 },
-						new SockFilter { Code = 0x25, Jt = 1, K = 0x5418 },
-						new SockFilter { Code = 0x06, K = 0x00050000u },
-						new SockFilter { Code = 0x06, K = 0x7fff0000u }
-					};
-					GCHandle handle = GCHandle.Alloc(filter, GCHandleType.Pinned);
-					SockFprog prog = new SockFprog { Len = (ushort)filter.Length, Filter = handle.AddrOfPinnedObject() };
-					Assert.Equal(0, prctl(38, 1, 0, 0, 0));
-					Assert.Equal(0, syscall(arm64 ? 277 : 317, 1, 1, ref prog));
-					handle.Free();
-					_installed = true;
-				}
+				else if (request == "s")
+					answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
+				else if (request.StartsWith("s="))
+					SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
+				else if (request == "sa")
+					answer = "sa: 0";
+				else if (request == "u")
+					answer = "u: c";
+				if (answer != null)
+					Port.Write(answer + "\r\n");
 			}
 		}
 

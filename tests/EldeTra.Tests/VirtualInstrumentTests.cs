@@ -37,86 +37,42 @@ namespace EldeTra.Tests
 		/// "sn?", "id?", "idn?" and "version?", the head pressure "p?" and ambient pressure "pa?" in
 		/// mbar and the mirror temperature "tm?" in °C from its fields, and every other query with 0.
 		/// </summary>
-		private sealed class Mirror473 : IDisposable
+		private sealed class Mirror473 : PtyDevice
 		{
 			public const string Serial = "473-4711";
-
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
 
 			public double HeadPressureInMbar = 3000;
 			public double AmbientPressureInMbar = 1013.25;
 			public double MirrorTempInC = -10.25;
 
-			public Mirror473()
+			public Mirror473() : base("473", 9600)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-				ProgramEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-a");
-				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-b");
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100, Encoding = Encoding.ASCII };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				string request = Port.ReadTo("\r\n").Trim();
+				string answer;
+				switch (request)
 				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r\n").Trim();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer;
-					switch (request)
-					{
-						case "sn?": answer = Serial; break;
-						case "id?":
-						case "idn?": answer = "473"; break;
-						case "version?": answer = "2.1"; break;
-						case "p?": answer = Number(HeadPressureInMbar); break;
-						case "pa?": answer = Number(AmbientPressureInMbar); break;
-						case "tm?": answer = Number(MirrorTempInC); break;
-						default: answer = request.EndsWith("?") ? "0" : null; break;
-					}
-					if (answer != null)
-					{
-						_port.Write(answer + "\r\n");
-					}
+					case "sn?": answer = Serial; break;
+					case "id?":
+					case "idn?": answer = "473"; break;
+					case "version?": answer = "2.1"; break;
+					case "p?": answer = Number(HeadPressureInMbar); break;
+					case "pa?": answer = Number(AmbientPressureInMbar); break;
+					case "tm?": answer = Number(MirrorTempInC); break;
+					default: answer = request.EndsWith("?") ? "0" : null; break;
+				}
+				if (answer != null)
+				{
+					Port.Write(answer + "\r\n");
 				}
 			}
 
 			private static string Number(double value)
 			{
 				return value.ToString(CultureInfo.InvariantCulture);
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
 			}
 		}
 
