@@ -21,6 +21,7 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -166,18 +167,6 @@ namespace EldeTra.Tests
 			}
 		}
 
-		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
-		private bool Until(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (!done() && DateTime.Now < end)
-			{
-				_connected.Reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		private string BathPath
 		{
 			get { return "instrument/Fluke7011/" + ConnectedBath.Serial + "/channel/"; }
@@ -206,7 +195,7 @@ namespace EldeTra.Tests
 		[Fact]
 		public void ChannelRoutes_GiveTheValuesTheReaderRead()
 		{
-			Assert.True(Until(() => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()) == 21.5));
+			Assert.True(Until(_connected.Reader, () => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()) == 21.5));
 			WithApi(url =>
 			{
 				Assert.Equal(HttpStatusCode.OK, Get(url + BathPath + "ActualTemperature", out JToken channel));
@@ -229,8 +218,8 @@ namespace EldeTra.Tests
 			{
 				Assert.Equal(HttpStatusCode.OK, Get(url + BathPath + "SetPtTemperature/set/35.5", out JToken result));
 				Assert.Equal("Success", (string)result["State"]);
-				Assert.True(Until(() => _connected.Bath.SetPoint == 35.5));
-				Assert.True(Until(() => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()) == 35.5));
+				Assert.True(Until(_connected.Reader, () => _connected.Bath.SetPoint == 35.5));
+				Assert.True(Until(_connected.Reader, () => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()) == 35.5));
 			});
 		}
 

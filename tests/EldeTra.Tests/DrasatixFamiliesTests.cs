@@ -22,6 +22,7 @@ using EldeTra.MVVM._Lib;
 using Newtonsoft.Json;
 using TelegramLib;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -280,18 +281,6 @@ namespace EldeTra.Tests
 			return reader;
 		}
 
-		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
-		private static bool Until(MVVM.Basic.MBasicInstrumentReader reader, Func<bool> done, double seconds = 15)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		[Fact]
 		public void T12_ReadsItsProbeChannels_WithTheConfiguredProbesCoefficients()
 		{
@@ -306,7 +295,7 @@ namespace EldeTra.Tests
 					Assert.Equal((60.0012, 139.9987), (reader.T12SettingsObj.RefOhmsLo, reader.T12SettingsObj.RefOhmsHi));
 
 					double expected = CvdAboveZero(109.73, probe.R0, probe.A, probe.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
 					Assert.Equal(109.73, reader.Data.GetValueInUnitUser("ch1ohms"));
 					Assert.Equal("0.0039085", device.Coefficients["CH1.LEGACY.CVD.A"]);
 					Assert.Equal("-4.2E-12", device.Coefficients["CH1.LEGACY.CVD.C"]);
@@ -373,7 +362,7 @@ namespace EldeTra.Tests
 					Assert.Equal(stored.GUID, probe.GUID);
 					Assert.Equal(stored.A, probe.A);
 					Assert.Equal("new Probe", reader.ChannelsForDisplay[1].Probe.Label);
-					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02"));
+					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02", 15));
 
 					// The configuration view reports an edit of the selected probe for each channel it is on.
 					reader.ChannelsForDisplay[2].Probe = probe;
@@ -385,7 +374,7 @@ namespace EldeTra.Tests
 
 					// The reader sees the probe changed and writes its coefficients again.
 					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
 					Assert.Equal("99.98", device.Coefficients["CH1.LEGACY.CVD.R0"]);
 				}
 				finally

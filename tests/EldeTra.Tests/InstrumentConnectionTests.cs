@@ -18,6 +18,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.FensorHG201;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -154,20 +155,6 @@ namespace EldeTra.Tests
 			}
 		}
 
-		private static bool Until(Func<bool> done, double seconds, MBasicInstrumentReader reader = null)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				if (reader != null)
-				{
-					reader.ForceRead = true;
-				}
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		private static bool Near(double value, double expected)
 		{
 			return Math.Abs(value - expected) < 1e-6;
@@ -214,7 +201,7 @@ namespace EldeTra.Tests
 
 					controller.Scanner.Run();
 					ConcreteCommunication found = null;
-					Assert.True(Until(() => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
+					Assert.True(Until(null, () => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
 					Assert.Equal(InstrumentCommunications.KeyE.FensorHG201, found.Communication.Key);
 					Assert.Equal(FensorHG201Device.Serial, found.Serial);
 					Assert.Equal("Fensor HG-201", found.Id);
@@ -237,12 +224,12 @@ namespace EldeTra.Tests
 						Assert.Equal("1.07", found.Version);
 
 						// 35.0 %RH and 20.0 °C with the control on: the stand-in sends tenths.
-						Assert.True(Until(() => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0), 10, reader));
+						Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0), 10));
 						Assert.Equal(35.0, data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()), 6);
 						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 6);
 						Assert.Equal(20.0, data.GetValueInUnitUser(FensorHG201Key.SetPtTemperature.ToString()), 6);
 						Assert.Equal(1.0, data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 6);
-						Assert.True(Until(() => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10, reader));
+						Assert.True(Until(reader, () => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10));
 						Assert.Contains(controller.GetAllChannelsFlat(), c => c.Key == FensorHG201Key.ActualHumidity.ToString());
 					}
 					finally
@@ -277,8 +264,8 @@ namespace EldeTra.Tests
 					reader.SendSetPt(FensorHG201Key.SetPtHumidity, 0.555);
 
 					Assert.Equal(555, device.RhSet, 6);
-					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10, reader));
-					Assert.True(Until(() => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10, reader));
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10));
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10));
 				}
 				finally
 				{
@@ -298,11 +285,11 @@ namespace EldeTra.Tests
 				try
 				{
 					string key = FensorHG201Key.ActualHumidity.ToString();
-					Assert.True(Until(() => reader.Data.GetValueInUnitSI(key) == -999, 20, reader));
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitSI(key) == -999, 20));
 					Assert.Equal("", iosp.Version);
 
 					device.Mute = false;
-					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(key), 35.0), 20, reader));
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(key), 35.0), 20));
 				}
 				finally
 				{
@@ -337,7 +324,7 @@ namespace EldeTra.Tests
 					Assert.NotSame(reader, loaded);
 					Assert.Equal(device.ProgramEnd, loaded.ConcreteComm.PortName);
 					Assert.Contains(loaded.ConcreteComm, controller.InstrumentsConnected);
-					Assert.True(Until(() => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10, loaded));
+					Assert.True(Until(loaded, () => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10));
 				}
 				finally
 				{

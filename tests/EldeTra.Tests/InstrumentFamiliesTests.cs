@@ -153,13 +153,16 @@ namespace EldeTra.Tests
 			return Math.Abs(value - expected) < 1e-9;
 		}
 
-		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
+		/// <summary>Waits (for reading cycles of the reader, if any) until the condition holds or the time is up.</summary>
 		internal static bool Until(MBasicInstrumentReader reader, Func<bool> done, double seconds = 10)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!done() && DateTime.Now < end)
 			{
-				reader.ForceRead = true;
+				if (reader != null)
+				{
+					reader.ForceRead = true;
+				}
 				Thread.Sleep(50);
 			}
 			return done();

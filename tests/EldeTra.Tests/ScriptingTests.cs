@@ -20,6 +20,7 @@ using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action;
 using ScriptConfiguration = EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -155,16 +156,6 @@ namespace EldeTra.Tests
 			}
 		}
 
-		private static bool Until(Func<bool> done, double seconds = 10)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		/// <summary>
 		/// An action script (what VMScripting loads and runs) and ScriptNRun's channel instructions
 		/// (ChannelSet/ChannelGet, which ControllerHost hands to the controller) both reach the set
@@ -198,11 +189,11 @@ namespace EldeTra.Tests
 
 					Assert.Equal(ActionBase.StateE.Completed, sequence.State.Content);
 					Assert.Equal(ActionBase.StateE.Completed, sequence.ActionList.Single().State.Content);
-					Assert.True(Until(() => bath.SetPoint == 35.5), "bath set point " + bath.SetPoint);
+					Assert.True(Until(null, () => bath.SetPoint == 35.5), "bath set point " + bath.SetPoint);
 
 					// ScriptNRun: "ChannelSet" and "ChannelGet" by instrument key and serial.
 					Assert.True(Controller.Instance.ChannelSet("Fluke7011", "F7011-S", "SetPtTemperature", 21.5.ToString()));
-					Assert.True(Until(() => bath.SetPoint == 21.5), "bath set point " + bath.SetPoint);
+					Assert.True(Until(null, () => bath.SetPoint == 21.5), "bath set point " + bath.SetPoint);
 					Assert.False(Controller.Instance.ChannelSet("Fluke7011", "F7011-X", "SetPtTemperature", "1"));
 					// "ChannelGet" reads the reader's channel; a channel the instrument lacks is refused.
 					string value = "";

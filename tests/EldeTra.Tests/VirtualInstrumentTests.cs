@@ -17,6 +17,7 @@ using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual.VirtualLRS;
 using EldeTra.MVVM.Virtual.VirtualPPT;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -106,7 +107,7 @@ namespace EldeTra.Tests
 			_mirror = new Mirror473();
 			_mirrorIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX473), _mirror.ProgramEnd, "473", Mirror473.Serial, "");
 			MBasicInstrumentReader mirror = Connect(_mirrorIosp);
-			Assert.True(Until(() => Near(mirror.Data.GetValueInUnitSI("MirrorTemp"), _mirror.MirrorTempInC), 10, mirror));
+			Assert.True(Until(mirror, () => Near(mirror.Data.GetValueInUnitSI("MirrorTemp"), _mirror.MirrorTempInC), 10));
 		}
 
 		public void Dispose()
@@ -128,17 +129,6 @@ namespace EldeTra.Tests
 			Assert.NotNull(reader);
 			_connected.Insert(0, iosp);
 			return reader;
-		}
-
-		private static bool Until(Func<bool> done, double seconds, MBasicInstrumentReader reader)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
 		}
 
 		private static bool Near(double value, double expected)
@@ -215,12 +205,12 @@ namespace EldeTra.Tests
 			// In SI units: pascal and degrees Celsius (the program's SI temperature).
 			double sum = _mirror.HeadPressureInMbar * 100 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
 			// Both are filled at the end of the same cycle.
-			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5) && Near(ppt.Data.GetValueInUnitSI("AverageResult"), sum * 2 / 3), 10, ppt), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5) && Near(ppt.Data.GetValueInUnitSI("AverageResult"), sum * 2 / 3), 10), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 
 			// A new reading of the source comes through in the next cycle.
 			_mirror.HeadPressureInMbar = 2500;
 			double newSum = 250000 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
-			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AverageResult"), newSum * 2 / 3), 10, ppt));
+			Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AverageResult"), newSum * 2 / 3), 10));
 		}
 
 		[Fact]
@@ -236,7 +226,7 @@ namespace EldeTra.Tests
 			double satPress = (_mirror.HeadPressureInMbar + 2) * 100;
 			double expected = FrostPoint(_mirror.MirrorTempInC, satPress, _mirror.AmbientPressureInMbar * 100);
 			string key = CommonChannelKey.ReferenceFrostpoint.ToString();
-			Assert.True(Until(() => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10, lrs), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(lrs, () => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
 		}
 
 		[Fact]
@@ -247,11 +237,11 @@ namespace EldeTra.Tests
 			Bind(ppt, "Pressure 2", "AmbientPressure");
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 1;
-			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") > 0, 10, ppt));
+			Assert.True(Until(ppt, () => ppt.Data.GetValueInUnitSI("AdditionResult") > 0, 10));
 
 			// The slot loses its channel, as when the dialog no longer finds it.
 			ppt.Model.SelectedChannels.Single(c => c.Title == "Pressure 2").Channel = null;
-			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10, ppt));
+			Assert.True(Until(ppt, () => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10));
 		}
 
 		[Fact]
@@ -275,7 +265,7 @@ namespace EldeTra.Tests
 			type1.ApplySettings(vm.Selected);
 
 			double p1 = _mirror.HeadPressureInMbar * 100, p2 = _mirror.AmbientPressureInMbar * 100, t = _mirror.MirrorTempInC;
-			Assert.True(Until(() => Near(type1.Data.GetValueInUnitSI("AdditionResult"), p1 + p2 + t), 10, type1), type1.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(type1, () => Near(type1.Data.GetValueInUnitSI("AdditionResult"), p1 + p2 + t), 10), type1.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(p1, type1.Data.GetValueInUnitSI("HeadPressure"), 6);
 			Assert.Equal(p2, type1.Data.GetValueInUnitSI("AmbientPressure"), 6);
 			Assert.Equal(t, type1.Data.GetValueInUnitSI("MirrorTemp"), 6);
