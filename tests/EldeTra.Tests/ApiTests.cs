@@ -1,16 +1,9 @@
 using System;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -81,23 +74,9 @@ namespace EldeTra.Tests
 
 			public ConnectedBath()
 			{
-				string dir;
-				try { dir = Directories.ApplicationDirectory; }
-				catch (Exception)
-				{
-					dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-					Directory.CreateDirectory(dir);
-					Directories.ApplicationDirectory = dir;
-				}
-
-				// What the installed program has at its start: the English language file the reader's
-				// texts are looked up in.
-				string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-				if (!File.Exists(english))
-				{
-					FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-				}
-
+				// What the installed program has at its start: the application directory and the English
+				// language file the reader's texts are looked up in.
+				PrepareApplicationDirectory();
 				Iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), Bath.ProgramEnd, "7011", Serial);
 				Controller.Instance.ConnectNewInstrument(Iosp);
 				Reader = Controller.Instance.BasicReaders[UniqueKey.Get(InstrumentCommunications.KeyE.Fluke7011, Serial)];

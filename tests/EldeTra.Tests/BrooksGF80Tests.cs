@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Threading;
 using DRASATIX.WPF.Tools.Communication;
 using Xunit;
 using Brooks = BrooksGF80Communication.BrooksGF80Communication;

@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -210,21 +204,7 @@ namespace EldeTra.Tests
 
 		public DrasatixFamiliesTests()
 		{
-			// What the installed program has at its start: the application directory with the settings and
-			// the English language file the texts are looked up in.
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
+			PrepareApplicationDirectory();
 			// The T12's channels: temperature and resistance of probe channel 1.
 			FileSerializerBase.Serialize(new GenericChannels()
 			{

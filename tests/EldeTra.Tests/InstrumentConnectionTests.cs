@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -138,21 +130,7 @@ namespace EldeTra.Tests
 
 		public InstrumentConnectionTests()
 		{
-			// What the installed program has at its start: the application directory with the
-			// settings and the English language file the texts are looked up in.
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
+			PrepareApplicationDirectory();
 		}
 
 		private static bool Near(double value, double expected)

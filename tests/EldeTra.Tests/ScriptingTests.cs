@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Threading;
 using DRASATIX.WPF.Tools.Communication;
-using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -136,27 +129,6 @@ namespace EldeTra.Tests
 		#region Scripts reaching a reader
 
 		/// <summary>
-		/// What the installed program has at its start: the application directory with the settings
-		/// and the English language file the texts are looked up in.
-		/// </summary>
-		private static void EnsureApplicationDirectory()
-		{
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
-		}
-
-		/// <summary>
 		/// An action script (what VMScripting loads and runs) and ScriptNRun's channel instructions
 		/// (ChannelSet/ChannelGet, which ControllerHost hands to the controller) both reach the set
 		/// point the connected instrument's reader registered.
@@ -164,7 +136,7 @@ namespace EldeTra.Tests
 		[Fact]
 		public void Scripts_SetAConnectedInstrumentsSetPoint_ThroughItsReader()
 		{
-			EnsureApplicationDirectory();
+			PrepareApplicationDirectory();
 			using (Bath bath = new Bath())
 			{
 				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-S");
