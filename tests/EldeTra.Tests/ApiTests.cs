@@ -1,16 +1,9 @@
 using System;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -21,6 +14,7 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -38,70 +32,31 @@ namespace EldeTra.Tests
 		/// Stand-in Fluke 7011 bath on a socat pty pair: "t" answers the temperature, "s" the set
 		/// point, "s=x" sets it; "sa" and "u" answer the configuration the reader checks.
 		/// </summary>
-		public sealed class FlukeBath : IDisposable
+		public sealed class FlukeBath : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
 			public double Temperature { get; set; } = 21.5;
 			public double SetPoint { get; set; } = 20.0;
 
-			public FlukeBath()
+			public FlukeBath() : base("api", 2400)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-api-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 2400) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
-				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r");
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = null;
-					if (request == "t")
-						answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", Temperature);
-					else if (request == "s")
-						answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
-					else if (request.StartsWith("s="))
-						SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
-					else if (request == "sa")
-						answer = "sa: 0";
-					else if (request == "u")
-						answer = "u: c";
-					if (answer != null)
-						_port.Write(answer + "\r\n");
-				}
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
+				string request = Port.ReadTo("\r");
+				string answer = null;
+				if (request == "t")
+					answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", Temperature);
+				else if (request == "s")
+					answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
+				else if (request.StartsWith("s="))
+					SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
+				else if (request == "sa")
+					answer = "sa: 0";
+				else if (request == "u")
+					answer = "u: c";
+				if (answer != null)
+					Port.Write(answer + "\r\n");
 			}
 		}
 
@@ -119,23 +74,9 @@ namespace EldeTra.Tests
 
 			public ConnectedBath()
 			{
-				string dir;
-				try { dir = Directories.ApplicationDirectory; }
-				catch (Exception)
-				{
-					dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-					Directory.CreateDirectory(dir);
-					Directories.ApplicationDirectory = dir;
-				}
-
-				// What the installed program has at its start: the English language file the reader's
-				// texts are looked up in.
-				string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-				if (!File.Exists(english))
-				{
-					FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-				}
-
+				// What the installed program has at its start: the application directory and the English
+				// language file the reader's texts are looked up in.
+				PrepareApplicationDirectory();
 				Iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), Bath.ProgramEnd, "7011", Serial);
 				Controller.Instance.ConnectNewInstrument(Iosp);
 				Reader = Controller.Instance.BasicReaders[UniqueKey.Get(InstrumentCommunications.KeyE.Fluke7011, Serial)];
@@ -205,18 +146,6 @@ namespace EldeTra.Tests
 			}
 		}
 
-		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
-		private bool Until(Func<bool> done)
-		{
-			DateTime end = DateTime.Now.AddSeconds(10);
-			while (!done() && DateTime.Now < end)
-			{
-				_connected.Reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		private string BathPath
 		{
 			get { return "instrument/Fluke7011/" + ConnectedBath.Serial + "/channel/"; }
@@ -245,7 +174,7 @@ namespace EldeTra.Tests
 		[Fact]
 		public void ChannelRoutes_GiveTheValuesTheReaderRead()
 		{
-			Assert.True(Until(() => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()) == 21.5));
+			Assert.True(Until(_connected.Reader, () => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString()) == 21.5));
 			WithApi(url =>
 			{
 				Assert.Equal(HttpStatusCode.OK, Get(url + BathPath + "ActualTemperature", out JToken channel));
@@ -268,8 +197,8 @@ namespace EldeTra.Tests
 			{
 				Assert.Equal(HttpStatusCode.OK, Get(url + BathPath + "SetPtTemperature/set/35.5", out JToken result));
 				Assert.Equal("Success", (string)result["State"]);
-				Assert.True(Until(() => _connected.Bath.SetPoint == 35.5));
-				Assert.True(Until(() => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()) == 35.5));
+				Assert.True(Until(_connected.Reader, () => _connected.Bath.SetPoint == 35.5));
+				Assert.True(Until(_connected.Reader, () => _connected.Reader.Data.GetValueInUnitUser(Fluke7011Key.SetPtTemperature.ToString()) == 35.5));
 			});
 		}
 

@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -22,6 +16,7 @@ using EldeTra.MVVM._Lib;
 using Newtonsoft.Json;
 using TelegramLib;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -50,15 +45,8 @@ namespace EldeTra.Tests
 		/// written to that channel). JSON telegrams: GetParams of the channel states (channel 1
 		/// enabled, legacy). Anything else gets no answer.
 		/// </summary>
-		private sealed class T12Device : IDisposable
+		private sealed class T12Device : PtyDevice
 		{
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
-
 			/// <summary>
 			/// Resistance of each probe channel in ohms.
 			/// </summary>
@@ -69,42 +57,17 @@ namespace EldeTra.Tests
 			/// </summary>
 			public readonly ConcurrentDictionary<string, string> Coefficients = new ConcurrentDictionary<string, string>();
 
-			public T12Device()
+			public T12Device() : base("t12", 115200)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-t12-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 115200) { ReadTimeout = 100 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				// The program ends its GetParams line with the platform's new line.
+				string answer = Answer(Port.ReadTo("\n").TrimEnd('\r'));
+				if (answer != null)
 				{
-					string request;
-					try
-					{
-						// The program ends its GetParams line with the platform's new line.
-						request = _port.ReadTo("\n").TrimEnd('\r');
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer = Answer(request);
-					if (answer != null)
-					{
-						_port.Write(answer + "\r\n");
-					}
+					Port.Write(answer + "\r\n");
 				}
 			}
 
@@ -178,15 +141,6 @@ namespace EldeTra.Tests
 				double[] c = names.Select(n => double.Parse(Coefficients[$"CH{ch}.LEGACY.CVD.{n}"], CultureInfo.InvariantCulture)).ToArray();
 				return CvdAboveZero(ohms, c[0], c[1], c[2]).ToString("R", CultureInfo.InvariantCulture);
 			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.Dispose();
-			}
 		}
 
 		#endregion
@@ -250,21 +204,7 @@ namespace EldeTra.Tests
 
 		public DrasatixFamiliesTests()
 		{
-			// What the installed program has at its start: the application directory with the settings and
-			// the English language file the texts are looked up in.
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
+			PrepareApplicationDirectory();
 			// The T12's channels: temperature and resistance of probe channel 1.
 			FileSerializerBase.Serialize(new GenericChannels()
 			{
@@ -321,18 +261,6 @@ namespace EldeTra.Tests
 			return reader;
 		}
 
-		/// <summary>Waits for reading cycles until the condition holds or the time is up.</summary>
-		private static bool Until(MVVM.Basic.MBasicInstrumentReader reader, Func<bool> done, double seconds = 15)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
-		}
-
 		[Fact]
 		public void T12_ReadsItsProbeChannels_WithTheConfiguredProbesCoefficients()
 		{
@@ -347,7 +275,7 @@ namespace EldeTra.Tests
 					Assert.Equal((60.0012, 139.9987), (reader.T12SettingsObj.RefOhmsLo, reader.T12SettingsObj.RefOhmsHi));
 
 					double expected = CvdAboveZero(109.73, probe.R0, probe.A, probe.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
 					Assert.Equal(109.73, reader.Data.GetValueInUnitUser("ch1ohms"));
 					Assert.Equal("0.0039085", device.Coefficients["CH1.LEGACY.CVD.A"]);
 					Assert.Equal("-4.2E-12", device.Coefficients["CH1.LEGACY.CVD.C"]);
@@ -414,7 +342,7 @@ namespace EldeTra.Tests
 					Assert.Equal(stored.GUID, probe.GUID);
 					Assert.Equal(stored.A, probe.A);
 					Assert.Equal("new Probe", reader.ChannelsForDisplay[1].Probe.Label);
-					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02"));
+					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02", 15));
 
 					// The configuration view reports an edit of the selected probe for each channel it is on.
 					reader.ChannelsForDisplay[2].Probe = probe;
@@ -426,7 +354,7 @@ namespace EldeTra.Tests
 
 					// The reader sees the probe changed and writes its coefficients again.
 					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
 					Assert.Equal("99.98", device.Coefficients["CH1.LEGACY.CVD.R0"]);
 				}
 				finally

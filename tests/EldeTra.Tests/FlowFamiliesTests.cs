@@ -200,7 +200,7 @@ namespace EldeTra.Tests
 					reader.SerialNumber = BrooksGF80Tests.FlowController.SerialNumber;
 					UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.BrooksGF80, BrooksGF80Tests.FlowController.SerialNumber.ToString());
 					Assert.True(Until(reader, () => Controller.Instance.BasicDatas.ContainsKey(key)
-						&& Near(Controller.Instance.BasicDatas[key].GetValueInUnitMachine(BrooksGF80Key.Temperature.ToString()), 21.5)));
+						&& Near(Controller.Instance.BasicDatas[key].GetValueInUnitMachine(BrooksGF80Key.Temperature.ToString()), 21.5), 30));
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[key];
 					Assert.Same(reader, Controller.Instance.BasicReaders[key]);
 					Assert.Equal(0.0, data.GetValueInUnitMachine(BrooksGF80Key.FlowRate.ToString()));
@@ -208,7 +208,7 @@ namespace EldeTra.Tests
 					// Flow in SI is l/min; the stand-in's flow is at its set point at once.
 					reader.SendSetPt(BrooksGF80Key.SetPtFlow, 0.5);
 					Assert.True(Until(reader, () => Math.Abs(data.GetValueInUnitMachine(BrooksGF80Key.SetPtFlow.ToString()) - 0.5) < 1e-5
-						&& Math.Abs(data.GetValueInUnitMachine(BrooksGF80Key.FlowRate.ToString()) - 0.5) < 1e-5));
+						&& Math.Abs(data.GetValueInUnitMachine(BrooksGF80Key.FlowRate.ToString()) - 0.5) < 1e-5, 30));
 				}
 				finally
 				{

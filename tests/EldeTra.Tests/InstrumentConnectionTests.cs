@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Globalization;
-using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using DRASATIX.WPF.Tools.Environment;
-using DRASATIX.WPF.Tools.File;
-using DRASATIX.WPF.Tools.Language;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -18,6 +10,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.FensorHG201;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -41,21 +34,12 @@ namespace EldeTra.Tests
 		/// value halfway to its set point. Other commands, and everything while Mute is set, get no
 		/// answer.
 		/// </summary>
-		private sealed class FensorHG201Device : IDisposable
+		private sealed class FensorHG201Device : PtyDevice
 		{
 			public const string Serial = "HG201-0815";
 
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
+			private readonly StringBuilder _command = new StringBuilder();
 			private double _rh = 350, _rhSet = 350, _t = 200, _tSet = 200, _ctrl = 1;
-
-			/// <summary>
-			/// The program's end of the pair.
-			/// </summary>
-			public string ProgramEnd { get; }
 
 			public volatile bool Mute;
 
@@ -64,20 +48,8 @@ namespace EldeTra.Tests
 			/// <param name="listed">link the program's end where Mono lists serial ports
 			/// (/dev/ttyUSB*), so the scanner probes it</param>
 			public FensorHG201Device(bool listed)
+				: base("hg201", 9600, listed ? "/dev/ttyUSBeldetra" + Guid.NewGuid().ToString("N").Substring(0, 8) : null)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-				ProgramEnd = listed ? "/dev/ttyUSBeldetra" + id : Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-a");
-				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-hg201-" + id + "-b");
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100, Encoding = Encoding.ASCII };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
 			public double RhSet
@@ -85,37 +57,25 @@ namespace EldeTra.Tests
 				get { lock (Requests) { return _rhSet; } }
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				var command = new StringBuilder();
-				while (!_stop)
+				int b = Port.ReadByte();
+				if (b != '\r')
 				{
-					int b;
-					try
-					{
-						b = _port.ReadByte();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					if (b != '\r')
-					{
-						command.Append((char)b);
-						continue;
-					}
-					string request = command.ToString().Trim();
-					command.Clear();
-					string answer;
-					lock (Requests)
-					{
-						Requests.Add(request);
-						answer = Mute ? null : Answer(request);
-					}
-					if (answer != null)
-					{
-						_port.Write(answer + "\r");
-					}
+					_command.Append((char)b);
+					return;
+				}
+				string request = _command.ToString().Trim();
+				_command.Clear();
+				string answer;
+				lock (Requests)
+				{
+					Requests.Add(request);
+					answer = Mute ? null : Answer(request);
+				}
+				if (answer != null)
+				{
+					Port.Write(answer + "\r");
 				}
 			}
 
@@ -164,54 +124,13 @@ namespace EldeTra.Tests
 			{
 				return Math.Round(value).ToString(CultureInfo.InvariantCulture);
 			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				// Killed, socat leaves its links behind; a stale one would stay in the port list.
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
-			}
 		}
 
 		#endregion
 
 		public InstrumentConnectionTests()
 		{
-			// What the installed program has at its start: the application directory with the
-			// settings and the English language file the texts are looked up in.
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
-		}
-
-		private static bool Until(Func<bool> done, double seconds, MBasicInstrumentReader reader = null)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				if (reader != null)
-				{
-					reader.ForceRead = true;
-				}
-				Thread.Sleep(50);
-			}
-			return done();
+			PrepareApplicationDirectory();
 		}
 
 		private static bool Near(double value, double expected)
@@ -260,7 +179,7 @@ namespace EldeTra.Tests
 
 					controller.Scanner.Run();
 					ConcreteCommunication found = null;
-					Assert.True(Until(() => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
+					Assert.True(Until(null, () => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
 					Assert.Equal(InstrumentCommunications.KeyE.FensorHG201, found.Communication.Key);
 					Assert.Equal(FensorHG201Device.Serial, found.Serial);
 					Assert.Equal("Fensor HG-201", found.Id);
@@ -284,12 +203,12 @@ namespace EldeTra.Tests
 
 						// 35.0 %RH and 20.0 °C with the control on: the stand-in sends tenths.
 						// The channels are read one after another, so the test waits for a cycle that holds them all.
-						Assert.True(Until(() => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0)
+						Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 35.0)
 							&& Near(data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()), 35.0)
 							&& Near(data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0)
 							&& Near(data.GetValueInUnitUser(FensorHG201Key.SetPtTemperature.ToString()), 20.0)
-							&& Near(data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 1.0), 10, reader));
-						Assert.True(Until(() => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10, reader));
+							&& Near(data.GetValueInUnitUser(FensorHG201Key.SetPtControl.ToString()), 1.0), 10));
+						Assert.True(Until(reader, () => Near(reader.DV.AllValues.First(v => v.Key == FensorHG201Key.ActualTemperature.ToString()).Actual, 20.0), 10));
 						Assert.Contains(controller.GetAllChannelsFlat(), c => c.Key == FensorHG201Key.ActualHumidity.ToString());
 					}
 					finally
@@ -324,8 +243,8 @@ namespace EldeTra.Tests
 					reader.SendSetPt(FensorHG201Key.SetPtHumidity, 0.555);
 
 					Assert.Equal(555, device.RhSet, 6);
-					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10, reader));
-					Assert.True(Until(() => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10, reader));
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10));
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10));
 				}
 				finally
 				{
@@ -345,11 +264,11 @@ namespace EldeTra.Tests
 				try
 				{
 					string key = FensorHG201Key.ActualHumidity.ToString();
-					Assert.True(Until(() => reader.Data.GetValueInUnitSI(key) == -999, 20, reader));
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitSI(key) == -999, 20));
 					Assert.Equal("", iosp.Version);
 
 					device.Mute = false;
-					Assert.True(Until(() => Near(reader.Data.GetValueInUnitUser(key), 35.0), 20, reader));
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(key), 35.0), 20));
 				}
 				finally
 				{
@@ -384,7 +303,7 @@ namespace EldeTra.Tests
 					Assert.NotSame(reader, loaded);
 					Assert.Equal(device.ProgramEnd, loaded.ConcreteComm.PortName);
 					Assert.Contains(loaded.ConcreteComm, controller.InstrumentsConnected);
-					Assert.True(Until(() => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10, loaded));
+					Assert.True(Until(loaded, () => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10));
 				}
 				finally
 				{

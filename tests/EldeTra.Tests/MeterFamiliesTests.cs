@@ -99,16 +99,15 @@ namespace EldeTra.Tests
 			protected override void Serve()
 			{
 				var request = new List<byte>();
-				while (!_stop)
+				while (true)
 				{
 					try
 					{
-						request.Add((byte)_port.ReadByte());
+						request.Add((byte)Port.ReadByte());
 					}
 					catch (TimeoutException)
 					{
-						request.Clear();
-						continue;
+						return;
 					}
 					// Identification requests have 7 bytes, register reads 8.
 					if ((request.Count == 7 && request[1] == 0x2B) || request.Count == 8)
@@ -121,7 +120,7 @@ namespace EldeTra.Tests
 						request.Clear();
 						if (reply != null)
 						{
-							_port.Write(reply, 0, reply.Length);
+							Port.Write(reply, 0, reply.Length);
 						}
 					}
 				}

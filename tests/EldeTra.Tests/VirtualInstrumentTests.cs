@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Text;
-using System.Threading;
 using DRASATIX.WPF.Tools.Environment;
 using EldeTra.Core;
 using EldeTra.DataView;
@@ -17,6 +14,7 @@ using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual.VirtualLRS;
 using EldeTra.MVVM.Virtual.VirtualPPT;
 using Xunit;
+using static EldeTra.Tests.InstrumentFamiliesTests;
 
 namespace EldeTra.Tests
 {
@@ -37,86 +35,42 @@ namespace EldeTra.Tests
 		/// "sn?", "id?", "idn?" and "version?", the head pressure "p?" and ambient pressure "pa?" in
 		/// mbar and the mirror temperature "tm?" in °C from its fields, and every other query with 0.
 		/// </summary>
-		private sealed class Mirror473 : IDisposable
+		private sealed class Mirror473 : PtyDevice
 		{
 			public const string Serial = "473-4711";
-
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private readonly string _deviceEnd;
-			private volatile bool _stop;
-
-			public string ProgramEnd { get; }
 
 			public double HeadPressureInMbar = 3000;
 			public double AmbientPressureInMbar = 1013.25;
 			public double MirrorTempInC = -10.25;
 
-			public Mirror473()
+			public Mirror473() : base("473", 9600)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-				ProgramEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-a");
-				_deviceEnd = Path.Combine(Path.GetTempPath(), "eldetra-473-" + id + "-b");
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={_deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(_deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(_deviceEnd, 9600) { ReadTimeout = 100, Encoding = Encoding.ASCII };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				while (!_stop)
+				string request = Port.ReadTo("\r\n").Trim();
+				string answer;
+				switch (request)
 				{
-					string request;
-					try
-					{
-						request = _port.ReadTo("\r\n").Trim();
-					}
-					catch (TimeoutException)
-					{
-						continue;
-					}
-					string answer;
-					switch (request)
-					{
-						case "sn?": answer = Serial; break;
-						case "id?":
-						case "idn?": answer = "473"; break;
-						case "version?": answer = "2.1"; break;
-						case "p?": answer = Number(HeadPressureInMbar); break;
-						case "pa?": answer = Number(AmbientPressureInMbar); break;
-						case "tm?": answer = Number(MirrorTempInC); break;
-						default: answer = request.EndsWith("?") ? "0" : null; break;
-					}
-					if (answer != null)
-					{
-						_port.Write(answer + "\r\n");
-					}
+					case "sn?": answer = Serial; break;
+					case "id?":
+					case "idn?": answer = "473"; break;
+					case "version?": answer = "2.1"; break;
+					case "p?": answer = Number(HeadPressureInMbar); break;
+					case "pa?": answer = Number(AmbientPressureInMbar); break;
+					case "tm?": answer = Number(MirrorTempInC); break;
+					default: answer = request.EndsWith("?") ? "0" : null; break;
+				}
+				if (answer != null)
+				{
+					Port.Write(answer + "\r\n");
 				}
 			}
 
 			private static string Number(double value)
 			{
 				return value.ToString(CultureInfo.InvariantCulture);
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
-				File.Delete(ProgramEnd);
-				File.Delete(_deviceEnd);
 			}
 		}
 
@@ -150,7 +104,7 @@ namespace EldeTra.Tests
 			_mirror = new Mirror473();
 			_mirrorIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX473), _mirror.ProgramEnd, "473", Mirror473.Serial, "");
 			MBasicInstrumentReader mirror = Connect(_mirrorIosp);
-			Assert.True(Until(() => Near(mirror.Data.GetValueInUnitSI("MirrorTemp"), _mirror.MirrorTempInC), 10, mirror));
+			Assert.True(Until(mirror, () => Near(mirror.Data.GetValueInUnitSI("MirrorTemp"), _mirror.MirrorTempInC), 10));
 		}
 
 		public void Dispose()
@@ -172,17 +126,6 @@ namespace EldeTra.Tests
 			Assert.NotNull(reader);
 			_connected.Insert(0, iosp);
 			return reader;
-		}
-
-		private static bool Until(Func<bool> done, double seconds, MBasicInstrumentReader reader)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done() && DateTime.Now < end)
-			{
-				reader.ForceRead = true;
-				Thread.Sleep(50);
-			}
-			return done();
 		}
 
 		private static bool Near(double value, double expected)
@@ -259,12 +202,12 @@ namespace EldeTra.Tests
 			// In SI units: pascal and degrees Celsius (the program's SI temperature).
 			double sum = _mirror.HeadPressureInMbar * 100 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
 			// Both are filled at the end of the same cycle.
-			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5) && Near(ppt.Data.GetValueInUnitSI("AverageResult"), sum * 2 / 3), 10, ppt), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AdditionResult"), sum * 0.5) && Near(ppt.Data.GetValueInUnitSI("AverageResult"), sum * 2 / 3), 10), ppt.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 
 			// A new reading of the source comes through in the next cycle.
 			_mirror.HeadPressureInMbar = 2500;
 			double newSum = 250000 + _mirror.AmbientPressureInMbar * 100 + _mirror.MirrorTempInC;
-			Assert.True(Until(() => Near(ppt.Data.GetValueInUnitSI("AverageResult"), newSum * 2 / 3), 10, ppt));
+			Assert.True(Until(ppt, () => Near(ppt.Data.GetValueInUnitSI("AverageResult"), newSum * 2 / 3), 10));
 		}
 
 		[Fact]
@@ -280,7 +223,7 @@ namespace EldeTra.Tests
 			double satPress = (_mirror.HeadPressureInMbar + 2) * 100;
 			double expected = FrostPoint(_mirror.MirrorTempInC, satPress, _mirror.AmbientPressureInMbar * 100);
 			string key = CommonChannelKey.ReferenceFrostpoint.ToString();
-			Assert.True(Until(() => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10, lrs), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(lrs, () => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
 		}
 
 		[Fact]
@@ -291,11 +234,11 @@ namespace EldeTra.Tests
 			Bind(ppt, "Pressure 2", "AmbientPressure");
 			Bind(ppt, "Temperature", "MirrorTemp");
 			ppt.Model.Constants.Single(c => c.Title == "Factor 1").Value = 1;
-			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") > 0, 10, ppt));
+			Assert.True(Until(ppt, () => ppt.Data.GetValueInUnitSI("AdditionResult") > 0, 10));
 
 			// The slot loses its channel, as when the dialog no longer finds it.
 			ppt.Model.SelectedChannels.Single(c => c.Title == "Pressure 2").Channel = null;
-			Assert.True(Until(() => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10, ppt));
+			Assert.True(Until(ppt, () => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10));
 		}
 
 		[Fact]
@@ -319,7 +262,7 @@ namespace EldeTra.Tests
 			type1.ApplySettings(vm.Selected);
 
 			double p1 = _mirror.HeadPressureInMbar * 100, p2 = _mirror.AmbientPressureInMbar * 100, t = _mirror.MirrorTempInC;
-			Assert.True(Until(() => Near(type1.Data.GetValueInUnitSI("AdditionResult"), p1 + p2 + t), 10, type1), type1.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
+			Assert.True(Until(type1, () => Near(type1.Data.GetValueInUnitSI("AdditionResult"), p1 + p2 + t), 10), type1.Data.GetValueInUnitSI("AdditionResult").ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(p1, type1.Data.GetValueInUnitSI("HeadPressure"), 6);
 			Assert.Equal(p2, type1.Data.GetValueInUnitSI("AmbientPressure"), 6);
 			Assert.Equal(t, type1.Data.GetValueInUnitSI("MirrorTemp"), 6);
