@@ -342,19 +342,8 @@ namespace EldeTra.Tests
 		/// </summary>
 		private static void EnsureLanguage()
 		{
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				FileSerializerBase.Serialize(new Language("English", new ObservableCollection<Translation>()), english);
-			}
+			// What the program's start does: the application directory with the shipped language file.
+			InstrumentFamiliesTests.PrepareApplicationDirectory();
 		}
 
 		#endregion

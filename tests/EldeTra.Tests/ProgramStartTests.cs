@@ -37,21 +37,8 @@ namespace EldeTra.Tests
 
 		public ProgramStartTests()
 		{
-			// What App.Application_Startup does: the application directory, here a temporary one, with
-			// the language file the program ships beside its exe.
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id, "app");
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Language", "English.lng"), english);
-			}
+			// What the program's start does: the application directory with the shipped language file.
+			InstrumentFamiliesTests.PrepareApplicationDirectory();
 		}
 
 		private static string NewTempDir()

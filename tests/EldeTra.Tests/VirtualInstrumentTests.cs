@@ -86,20 +86,8 @@ namespace EldeTra.Tests
 		/// </summary>
 		public VirtualInstrumentTests()
 		{
-			string dir;
-			try { dir = Directories.ApplicationDirectory; }
-			catch (Exception)
-			{
-				dir = Path.Combine(Path.GetTempPath(), "EldeTra.Tests-" + Process.GetCurrentProcess().Id);
-				Directory.CreateDirectory(dir);
-				Directories.ApplicationDirectory = dir;
-			}
-			// The language file the program ships beside its exe, as at its start.
-			string english = Path.Combine(dir, "Settings\\Language\\English.lng");
-			if (!File.Exists(english))
-			{
-				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", "Language", "English.lng"), english);
-			}
+			// What the program's start does: the application directory with the shipped language file.
+			InstrumentFamiliesTests.PrepareApplicationDirectory();
 
 			_mirror = new Mirror473();
 			_mirrorIosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX473), _mirror.ProgramEnd, "473", Mirror473.Serial, "");
