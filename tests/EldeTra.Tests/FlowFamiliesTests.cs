@@ -258,8 +258,7 @@ namespace EldeTra.Tests
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VoegtlinGasFlowMeter, "line1")];
 					// One flow and one temperature channel for the meter found, named by its serial.
 					Assert.Equal(new[] { "SN_123456_Temperature", "SN_123456_Flow" }, data.Channels.Select(c => c.Key));
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitSI("SN_123456_Flow"), 12.5)));
-					Assert.Equal(22.25, data.GetValueInUnitSI("SN_123456_Temperature"), 9);
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitSI("SN_123456_Flow"), 12.5) && Near(data.GetValueInUnitSI("SN_123456_Temperature"), 22.25)));
 				}
 				finally
 				{

@@ -108,8 +108,8 @@ namespace EldeTra.Tests
 					Assert.IsType<MG1PReaderNew>(reader);
 					Assert.Equal("1", device["airon"]);
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.MBWG1P, G1PDevice.Serial)];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(G1PKey.SATPRESSURE.ToString()), 950.5)), string.Join(" | ", device.Requests));
-					Assert.Equal(1013.25, data.GetValueInUnitMachine(G1PKey.CHAMBERPRESSURE.ToString()), 9);
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(G1PKey.SATPRESSURE.ToString()), 950.5)
+						&& Near(data.GetValueInUnitMachine(G1PKey.CHAMBERPRESSURE.ToString()), 1013.25)), string.Join(" | ", device.Requests));
 					// The run flag the reader set at connection, read back from the generator.
 					Assert.Equal(1.0, data.GetValueInUnitMachine(G1PKey.FPIDRun.ToString()));
 				}

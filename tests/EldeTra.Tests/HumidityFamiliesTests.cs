@@ -403,9 +403,10 @@ namespace EldeTra.Tests
 					Assert.Equal(Hmt330.Serial, reader.ConcreteComm.Serial);
 					Assert.Equal("HMT330 / 5.16", reader.ConcreteComm.Version);
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HMT330, Hmt330.Serial)];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()), 45.2)), string.Join(" | ", device.Requests));
-					Assert.Equal(23.1, data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString()), 9);
-					Assert.Equal(10.5, data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString()), 9);
+					// The cycle stores the three values one after another: wait until all three stand.
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()), 45.2)
+						&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString()), 23.1)
+						&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString()), 10.5)), string.Join(" | ", device.Requests));
 				}
 				finally
 				{

@@ -211,8 +211,8 @@ namespace EldeTra.Tests
 					Assert.IsType<SensirionEKP5SDPx>(reader);
 					// The serial is the part name's last 16 characters, read as hex.
 					Assert.Equal("662316", reader.ConcreteComm.Serial);
-					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.Temperature.ToString()), 23.5)));
-					Assert.Equal(2.1, reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.DifferentialPressure.ToString()), 9);
+					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.Temperature.ToString()), 23.5)
+						&& Near(reader.Data.GetValueInUnitMachine(SensirionEKP5SDPxKey.DifferentialPressure.ToString()), 2.1)));
 				}
 				finally
 				{

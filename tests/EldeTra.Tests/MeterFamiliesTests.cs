@@ -190,9 +190,9 @@ namespace EldeTra.Tests
 				{
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VaisalaHMP9, "HMP9-bus")];
 					string prefix = "SN_" + Hmp9.Serial + "_";
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(prefix + "RH"), 41.5)), string.Join(" | ", probe.Requests));
-					Assert.Equal(22.25, data.GetValueInUnitMachine(prefix + "Temperature"), 6);
-					Assert.Equal(8.5, data.GetValueInUnitMachine(prefix + "DPFP"), 6);
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(prefix + "RH"), 41.5)
+						&& Math.Abs(data.GetValueInUnitMachine(prefix + "Temperature") - 22.25) < 1e-6
+						&& Math.Abs(data.GetValueInUnitMachine(prefix + "DPFP") - 8.5) < 1e-6), string.Join(" | ", probe.Requests));
 				}
 				finally
 				{
@@ -211,9 +211,8 @@ namespace EldeTra.Tests
 				try
 				{
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HP34401A, "Undefined")];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine("Value"), 1.2345)), string.Join(" | ", meter.Requests));
-					Assert.Equal(1.2345, data.GetValueInUnitMachine("Voltage"), 9);
-					Assert.Equal(1.0, data.GetValueInUnitMachine("MeasureMode"));
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine("Value"), 1.2345) && Near(data.GetValueInUnitMachine("Voltage"), 1.2345)
+						&& data.GetValueInUnitMachine("MeasureMode") == 1.0), string.Join(" | ", meter.Requests));
 
 					// An empty reply: the failure marker, and the meter is reset and configured anew.
 					int resets;
