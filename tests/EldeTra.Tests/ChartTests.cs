@@ -25,18 +25,6 @@ namespace EldeTra.Tests
 	[Collection("Controller")]
 	public class ChartTests
 	{
-		/// <summary>
-		/// An instrument whose channels come from its descriptor (Fensor HG-201), reached through no
-		/// port, so the tests complete its data sets.
-		/// </summary>
-		private sealed class HandedReader : MBasicInstrumentReader
-		{
-			public HandedReader(MBasicInstrumentData data, ConcreteCommunication iosp)
-				: base(data, iosp, false, false, true)
-			{
-			}
-		}
-
 		private static readonly string Temperature = FensorHG201Key.ActualTemperature.ToString();
 		private static readonly string Humidity = FensorHG201Key.ActualHumidity.ToString();
 
@@ -54,7 +42,7 @@ namespace EldeTra.Tests
 		private MBasicInstrumentReader Connect(string serial)
 		{
 			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
-			var reader = new HandedReader(new MBasicInstrumentData(), iosp);
+			var reader = new ProgramStartTests.HandedReader(new MBasicInstrumentData(), iosp);
 			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
 			Controller.Instance.BasicDatas[key] = reader.Data;
 			Controller.Instance.ObservableBasicDatas.Add(reader.Data);

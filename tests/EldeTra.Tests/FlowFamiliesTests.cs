@@ -181,12 +181,6 @@ namespace EldeTra.Tests
 			PrepareApplicationDirectory();
 		}
 
-		private static void Disconnect(ConcreteCommunication iosp)
-		{
-			Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, iosp.Serial));
-			Controller.Instance.AvailableInstruments.Remove(iosp);
-		}
-
 		[Fact]
 		public void BrooksGF80_FindsTheControllerByTheSerialEntered_ReadsFlowAndTemperature_AndASetPointReachesIt()
 		{

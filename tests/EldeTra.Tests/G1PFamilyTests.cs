@@ -85,12 +85,6 @@ namespace EldeTra.Tests
 			return new ConcreteCommunication(InstrumentCommunications.GetSerialIC(key), device.ProgramEnd, "G1P", G1PDevice.Serial, "");
 		}
 
-		private static void Disconnect(ConcreteCommunication iosp)
-		{
-			Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, iosp.Serial));
-			Controller.Instance.AvailableInstruments.Remove(iosp);
-		}
-
 		private static double Value(G1PDevice device, string name)
 		{
 			return double.Parse(device[name] ?? "NaN", CultureInfo.InvariantCulture);

@@ -138,14 +138,6 @@ namespace EldeTra.Tests
 			return Math.Abs(value - expected) < 1e-6;
 		}
 
-		private static MBasicInstrumentReader Connect(ConcreteCommunication iosp)
-		{
-			Controller.Instance.ConnectNewInstrument(iosp);
-			MBasicInstrumentReader reader = Controller.Instance.BasicReaders.Values.FirstOrDefault(r => r.ConcreteComm == iosp);
-			Assert.NotNull(reader);
-			return reader;
-		}
-
 		private static ConcreteCommunication SerialConnection(FensorHG201Device device)
 		{
 			return new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), device.ProgramEnd, "Fensor HG-201", FensorHG201Device.Serial, "");

@@ -147,6 +147,17 @@ namespace EldeTra.Tests
 			return reader;
 		}
 
+		/// <summary>
+		/// Disconnects the instrument (by the serial it was registered under, the connection's own if
+		/// none is given) and takes it off the scanner's list of available instruments, to which a
+		/// disconnected serial instrument returns.
+		/// </summary>
+		internal static void Disconnect(ConcreteCommunication iosp, string serial = null)
+		{
+			Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, serial ?? iosp.Serial));
+			Controller.Instance.AvailableInstruments.Remove(iosp);
+		}
+
 		internal static bool Near(double value, double expected)
 		{
 			return Math.Abs(value - expected) < 1e-9;

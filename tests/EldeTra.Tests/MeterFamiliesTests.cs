@@ -173,12 +173,6 @@ namespace EldeTra.Tests
 			Assert.NotNull(MVVM.Settings.MGeckoSettings.Instance);
 		}
 
-		private static void Disconnect(ConcreteCommunication iosp, string serial)
-		{
-			Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, serial));
-			Controller.Instance.AvailableInstruments.Remove(iosp);
-		}
-
 		[Fact]
 		public void VaisalaHMP9_FindsTheProbeByItsAddress_AndReadsHumidityTemperatureAndDewPointUnderItsSerial()
 		{

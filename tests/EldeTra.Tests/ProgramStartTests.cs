@@ -25,9 +25,10 @@ namespace EldeTra.Tests
 	{
 		/// <summary>
 		/// Owner of the channel data the tests hand the data log: an instrument whose channels come from
-		/// its descriptor (Fensor HG-201), reached through no port, so the tests set its values.
+		/// its descriptor (Fensor HG-201), reached through no port, so the tests set its values (the
+		/// chart tests too).
 		/// </summary>
-		private sealed class HandedReader : MBasicInstrumentReader
+		internal sealed class HandedReader : MBasicInstrumentReader
 		{
 			public HandedReader(MBasicInstrumentData data, ConcreteCommunication iosp)
 				: base(data, iosp, false, false, true)

@@ -521,6 +521,24 @@ namespace EldeTra.MVVM.Basic
             }
         }
 
+        /// <summary>
+        /// The error is logged, and shown in a dialog where the main window is. The dialog is
+        /// shown by a method of its own, so the reader also runs where WPF is absent.
+        /// </summary>
+        protected void ShowError(string message)
+        {
+            Logger.Error(GetType().Name + ": " + message);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                ShowDialog(message);
+            }
+        }
+
+        private static void ShowDialog(string message)
+        {
+            System.Windows.MessageBox.Show(message);
+        }
+
         private void ReadingLoop()
         {
             while (!_stopReading)

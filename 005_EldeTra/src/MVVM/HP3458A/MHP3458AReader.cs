@@ -136,24 +136,6 @@ namespace EldeTra.MVVM.HP3458A
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
 
-        /// <summary>
-        /// The error is logged, and shown in a dialog where the main window is. The dialog is
-        /// shown by a method of its own, so the reader also runs where WPF is absent.
-        /// </summary>
-        private void ShowError(string message)
-        {
-            Logger.Error(message);
-            if (Core.Controller.Instance.HasMainWindow)
-            {
-                ShowDialog(message);
-            }
-        }
-
-        private static void ShowDialog(string message)
-        {
-            MessageBox.Show(message);
-        }
-
         private void CloseSession()
         {
             mbSession.Dispose();
