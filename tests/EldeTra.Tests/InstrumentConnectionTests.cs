@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Serialization;
+using DRASATIX.WPF.Tools.Environment;
 using EldeTra.Core;
+using EldeTra.Core.Scannig;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
@@ -143,35 +147,59 @@ namespace EldeTra.Tests
 			return new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), device.ProgramEnd, "Fensor HG-201", FensorHG201Device.Serial, "");
 		}
 
-		[Fact]
-		public void Scanner_FindsTheInstrumentOnAListedPortByItsIdentification_AndItsReaderFillsTheData()
+		/// <summary>
+		/// Runs the scanner with only the given instruments supported and only the stand-in's port
+		/// scanned (as set in the feature settings) until the stand-in is among the available
+		/// instruments, hands that to the check, and puts the settings back.
+		/// </summary>
+		private static void Scan(FensorHG201Device device, Action<ConcreteCommunication> check, params InstrumentCommunications.KeyE[] supportedKeys)
 		{
 			Controller controller = Controller.Instance;
 			FeatureSettings featureSet = controller.FeatureSet;
 			List<FeatureSettings.ComSettings.SerialPortInfo> portInfos = featureSet.CommunicationSettings.SerialPortInfos.ToList();
 			Dictionary<FeatureSettings.InstrumentInfo, bool> supported = featureSet.InstrumentInfos.ToDictionary(i => i, i => i.Enabled);
 			bool quaneNexScan = featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan;
+			try
+			{
+				foreach (FeatureSettings.InstrumentInfo info in featureSet.InstrumentInfos)
+				{
+					info.Enabled = supportedKeys.Any(k => k.ToString() == info.Id);
+				}
+				InstrumentCommunications.GetSupported(controller.KnownCommunications);
+				featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = false;
+				foreach (string port in DRASATIX.WPF.Tools.Communication.LockableSerialPort.GetPortNamesExtended(true, "").Where(p => p != device.ProgramEnd))
+				{
+					featureSet.CommunicationSettings.SerialPortInfos.Add(new FeatureSettings.ComSettings.SerialPortInfo { PortName = port, Enabled = false });
+				}
+
+				controller.Scanner.Run();
+				ConcreteCommunication found = null;
+				Assert.True(Until(null, () => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
+				check(found);
+			}
+			finally
+			{
+				controller.Scanner.Cancel();
+				foreach (KeyValuePair<FeatureSettings.InstrumentInfo, bool> info in supported)
+				{
+					info.Key.Enabled = info.Value;
+				}
+				InstrumentCommunications.GetSupported(controller.KnownCommunications);
+				featureSet.CommunicationSettings.SerialPortInfos = portInfos;
+				featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = quaneNexScan;
+			}
+		}
+
+		[Fact]
+		public void Scanner_FindsTheInstrumentOnAListedPortByItsIdentification_AndItsReaderFillsTheData()
+		{
+			Controller controller = Controller.Instance;
 			using (var device = new FensorHG201Device(true))
 			{
-				try
+				// The two Fensor generators are supported: they share the ":ID?" probe, the answer
+				// tells them apart.
+				Scan(device, found =>
 				{
-					// As set in the feature settings: the two Fensor generators are supported (they
-					// share the ":ID?" probe, the answer tells them apart) and only the stand-in's
-					// port is scanned.
-					foreach (FeatureSettings.InstrumentInfo info in featureSet.InstrumentInfos)
-					{
-						info.Enabled = info.Id == InstrumentCommunications.KeyE.FensorHG101.ToString() || info.Id == InstrumentCommunications.KeyE.FensorHG201.ToString();
-					}
-					InstrumentCommunications.GetSupported(controller.KnownCommunications);
-					featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = false;
-					foreach (string port in DRASATIX.WPF.Tools.Communication.LockableSerialPort.GetPortNamesExtended(true, "").Where(p => p != device.ProgramEnd))
-					{
-						featureSet.CommunicationSettings.SerialPortInfos.Add(new FeatureSettings.ComSettings.SerialPortInfo { PortName = port, Enabled = false });
-					}
-
-					controller.Scanner.Run();
-					ConcreteCommunication found = null;
-					Assert.True(Until(null, () => (found = controller.AvailableInstruments.FirstOrDefault(i => i.PortName == device.ProgramEnd)) != null, 30), string.Join(" | ", device.Requests));
 					Assert.Equal(InstrumentCommunications.KeyE.FensorHG201, found.Communication.Key);
 					Assert.Equal(FensorHG201Device.Serial, found.Serial);
 					Assert.Equal("Fensor HG-201", found.Id);
@@ -207,17 +235,71 @@ namespace EldeTra.Tests
 					{
 						controller.DisconnectInstrument(found);
 					}
+				}, InstrumentCommunications.KeyE.FensorHG101, InstrumentCommunications.KeyE.FensorHG201);
+			}
+		}
+
+		[Fact]
+		public void Scanner_ProbesTheInstrumentTheOrderFileRanksFirst_BeforeTheOthers()
+		{
+			var orderFile = new ScanOrderFile();
+			ScanOrderData previous = orderFile.Deserialize();
+			using (var device = new FensorHG201Device(true))
+			{
+				try
+				{
+					// The G1 generator comes first among the supported instruments, and both probe
+					// at 9600 baud; the order file ranks the HG-201 first on the stand-in's port.
+					var order = new ScanOrderData();
+					order.InstrumentInfos.Add(new ScanOrderData.InstrumentInfo { Key = InstrumentCommunications.KeyE.FensorHG201, Connection = device.ProgramEnd, LastDetection = DateTime.Now });
+					orderFile.Serialize(order);
+
+					Scan(device, found =>
+					{
+						Assert.Equal(InstrumentCommunications.KeyE.FensorHG201, found.Communication.Key);
+						Controller.Instance.AvailableInstruments.Remove(found);
+					}, InstrumentCommunications.KeyE.MBWG1, InstrumentCommunications.KeyE.FensorHG201);
+
+					// The HG-201's connect string and identification request come before the G1's.
+					lock (device.Requests)
+					{
+						Assert.Equal(new[] { ":SN?", ":ID?" }, device.Requests.Take(2));
+					}
 				}
 				finally
 				{
-					controller.Scanner.Cancel();
-					foreach (KeyValuePair<FeatureSettings.InstrumentInfo, bool> info in supported)
-					{
-						info.Key.Enabled = info.Value;
-					}
-					InstrumentCommunications.GetSupported(controller.KnownCommunications);
-					featureSet.CommunicationSettings.SerialPortInfos = portInfos;
-					featureSet.WorkflowSettings.Scanner.EnableQuaneNexScan = quaneNexScan;
+					orderFile.Serialize(previous);
+				}
+			}
+		}
+
+		[Fact]
+		public void LoadConnections_WhoseFirstEntrysPortIsGone_StillConnectsTheNextOne()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				Controller controller = Controller.Instance;
+				// The first saved connection is a G1 generator whose port is gone; its reader cannot
+				// be created.
+				var saved = new SavedConnections();
+				saved.Connections.Add(new SavedConnections.Connection { Key = InstrumentCommunications.KeyE.MBWG1, CommunicationType = InstrumentCommunicationType.Serial, PortName = device.ProgramEnd + "-gone", Serial = "G1-0001", BaudRate = 9600 });
+				saved.Connections.Add(new SavedConnections.Connection { Key = InstrumentCommunications.KeyE.FensorHG201, CommunicationType = InstrumentCommunicationType.Serial, PortName = device.ProgramEnd, Id = "Fensor HG-201", Serial = FensorHG201Device.Serial, BaudRate = 9600 });
+				using (var writer = new StreamWriter($@"{Directories.ApplicationDirectory}\Settings\GeckoConnections.xml"))
+				{
+					new XmlSerializer(typeof(SavedConnections)).Serialize(writer, saved);
+				}
+
+				controller.LoadConnections();
+				UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, FensorHG201Device.Serial);
+				try
+				{
+					Assert.False(controller.BasicReaders.ContainsKey(UniqueKey.Get(InstrumentCommunications.KeyE.MBWG1, "G1-0001")));
+					Assert.True(controller.BasicReaders.ContainsKey(key));
+					Assert.True(Until(controller.BasicReaders[key], () => Near(controller.BasicDatas[key].GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0), 10));
+				}
+				finally
+				{
+					controller.DisconnectInstrument(key);
 				}
 			}
 		}

@@ -90,7 +90,15 @@ namespace EldeTra.Core
             }
 
             var data = new MBasicInstrumentData();
-            MBasicInstrumentReader reader = CreateReader(iosp, data);
+            MBasicInstrumentReader reader = null;
+            try
+            {
+                reader = CreateReader(iosp, data);
+            }
+            catch (Exception ex)
+            {
+                ConnectionsLogger.Error(ex, "Creating the reader of " + iosp.LabelCombined + " on " + iosp.PortName);
+            }
             if (reader == null)
             {
                 ConnectionsLogger.Error("Could not connect " + iosp.LabelCombined + " on " + iosp.PortName);

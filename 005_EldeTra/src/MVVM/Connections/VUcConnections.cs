@@ -12,8 +12,8 @@ namespace EldeTra.MVVM.Connections
         public VUcConnections()
         {
             InitializeComponent();
-            // Passing true to the view model's constructor is presumably intended to load sample
-            // rows.
+            // Each list's first synchronization clears the sample rows that true loads, so the
+            // panel shows the controller's lists.
             DataContext = new VMConnections(true);
         }
 

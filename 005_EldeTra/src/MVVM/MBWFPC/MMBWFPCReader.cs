@@ -53,18 +53,18 @@ namespace EldeTra.MVVM.MBWFPC
 			: base(iosp, data, debugMode, true, false, false)
 		{
 			_profilerMode = profilerMode;
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsRunning.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsRunning.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor));
 
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtFlow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
 
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Flow.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Flow, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Coordinate.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Coordinate.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor));
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.SetPtPressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
 
 			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.Pressure.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Pressure, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar));
 
-			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Unknown, DRASATIX.WPF.Tools.Physics.Physics.UnitE.Unknown));
+			data.Channels.Add(new MBasicInstrumentChannel(MBWFPCKey.IsMeasureLoopOk.ToString(), new OwnerInfo(this), DRASATIX.WPF.Tools.Physics.Physics.CategoryE.Dimensionless, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessWithNoFactor));
 
 			PData.Initialize();
 			// The views exist only where the program's main window is.

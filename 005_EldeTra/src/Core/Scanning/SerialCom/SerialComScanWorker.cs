@@ -200,22 +200,23 @@ namespace EldeTra.Core.Scanning.SerialCom
             }
 
             /// <summary>
-            /// Final order: 115200 baud entries first, then 9600 baud entries, then the rest.
+            /// Final order: 115200 baud entries first, then 9600 baud entries, then the rest, each group
+            /// in its given order.
             /// </summary>
             public static void MoveListItemToBegin(List<ConnectionInfo> infos)
             {
                 // If 9600 Baud instrument exists, try those before others
-                var entries9600 = infos.Where(i => i.Baudrate == 9600);
-                for (int j = 0; j < entries9600.Count(); j++)
+                var entries9600 = infos.Where(i => i.Baudrate == 9600).ToList();
+                for (int j = entries9600.Count - 1; j >= 0; j--)
                 {
-                    MoveListItemToBegin(infos, entries9600.ElementAt(j));
+                    MoveListItemToBegin(infos, entries9600[j]);
                 }
 
                 // If 115200 Baud instrument exists, try those even before the 9600 Baud ones
-                var entries115200 = infos.Where(i => i.Baudrate == 115200);
-                for (int j = 0; j < entries115200.Count(); j++)
+                var entries115200 = infos.Where(i => i.Baudrate == 115200).ToList();
+                for (int j = entries115200.Count - 1; j >= 0; j--)
                 {
-                    MoveListItemToBegin(infos, entries115200.ElementAt(j));
+                    MoveListItemToBegin(infos, entries115200[j]);
                 }
             }
 
