@@ -146,6 +146,18 @@ namespace EldeTra.MVVM.Basic
         private volatile bool _stopReading;
         private bool _setPointsRegistered;
 
+        /// <summary>
+        /// Shortest reading cycle, start to start.
+        /// </summary>
+        private const double MinimumCycleInS = 0.1;
+
+        /// <summary>
+        /// Whether the subclass completed the data set (and then told the listeners) in this
+        /// cycle, on the reading thread.
+        /// </summary>
+        private bool _dataSetCompletedInCycle;
+        private bool _updateRaisedInCycle;
+
         #endregion
 
         #region Construction
@@ -456,6 +468,10 @@ namespace EldeTra.MVVM.Basic
 
         protected void OnDataUpdateComplete()
         {
+            if (_dataSetCompletedInCycle && Thread.CurrentThread == _readingThread)
+            {
+                _updateRaisedInCycle = true;
+            }
             EvtDataUpdateComplete?.Invoke();
         }
 
@@ -539,26 +555,45 @@ namespace EldeTra.MVVM.Basic
             System.Windows.MessageBox.Show(message);
         }
 
+        /// <summary>
+        /// After each cycle the loop waits the read interval of the settings (zero: none); a cycle
+        /// that took less than MinimumCycleInS (one without I/O) is stretched to it, so it does not
+        /// spin. Cycles with real I/O take longer and keep their timing.
+        /// </summary>
         private void ReadingLoop()
         {
             while (!_stopReading)
             {
+                DateTime start = DateTime.UtcNow;
                 if (State == StateE.Ready)
                 {
                     ReadCycle();
                 }
 
                 double intervalInS = MGeckoSettings.Instance.MSettingsData.Common.ReadFromInstrumentInS;
-                _wakeUp.WaitOne(TimeSpan.FromSeconds(Math.Max(0, intervalInS)));
+                double restOfMinimumInS = MinimumCycleInS - (DateTime.UtcNow - start).TotalSeconds;
+                _wakeUp.WaitOne(TimeSpan.FromSeconds(Math.Max(0, Math.Max(intervalInS, restOfMinimumInS))));
             }
         }
 
         /// <summary>
         /// One reading: the descriptor's requests, the subclass's work, then the completed data
-        /// set goes into the history and the listeners are told.
+        /// set goes into the history and the listeners are told. A subclass that completes the
+        /// data set itself in DoAdditionalWork (and tells the listeners) is not followed by a
+        /// second data set (or a second notice).
         /// </summary>
         private void ReadCycle()
         {
+            _dataSetCompletedInCycle = false;
+            _updateRaisedInCycle = false;
+            MBasicInstrumentData.NewValuesEventHandler completed = (sender, args) =>
+            {
+                if (Thread.CurrentThread == _readingThread)
+                {
+                    _dataSetCompletedInCycle = true;
+                }
+            };
+            _data.NewValues += completed;
             try
             {
                 if (!_skipReadingValuesByBasicInstrumentReader && _comm != null)
@@ -572,14 +607,25 @@ namespace EldeTra.MVVM.Basic
             {
                 Logger.Error("Reading " + ConcreteComm.LabelCombined + ": " + ex.Message);
             }
+            finally
+            {
+                _data.NewValues -= completed;
+            }
 
             if (_stopReading)
             {
                 return;
             }
 
-            _data.DataSetComplete();
-            OnDataUpdateComplete();
+            if (!_dataSetCompletedInCycle)
+            {
+                _data.DataSetComplete();
+                OnDataUpdateComplete();
+            }
+            else if (!_updateRaisedInCycle)
+            {
+                OnDataUpdateComplete();
+            }
         }
 
         /// <summary>
