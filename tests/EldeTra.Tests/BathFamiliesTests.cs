@@ -1,17 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using DRASATIX.WPF.Tools.Communication;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.CTSC65100;
+using EldeTra.MVVM.FCR;
 using EldeTra.MVVM.KambicTempBath;
 using EldeTra.MVVM.KambicTempChamber;
 using EldeTra.MVVM.Settings;
+using NLog;
+using NLog.Config;
+using NLog.Targets;
 using Xunit;
 
 namespace EldeTra.Tests
@@ -20,7 +26,8 @@ namespace EldeTra.Tests
 	/// The temperature baths and chambers as the program joins them: Controller.ConnectNewInstrument
 	/// creates the family's reader, whose reading cycle talks to a stand-in device at the far end of
 	/// a socat pty pair and puts the values into Controller.BasicDatas; a set point written through
-	/// the reader reaches the stand-in. Families: Kambic baths, Kambic chambers, CTS C-65/100.
+	/// the reader reaches the stand-in. Families: Kambic baths, Kambic chambers, CTS C-65/100, Shinko
+	/// FCR.
 	/// </summary>
 	[Collection("Controller")]
 	public class BathFamiliesTests
@@ -220,6 +227,63 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Shinko FCR controller: frames STX, address " !", command (" " reads, "P" writes), data
+		/// item (0001 set point, 0080 process value), for a write the value, a checksum (two hex
+		/// digits: two's complement of the byte sum from the address on) and ETX; values are four
+		/// hex digits in 16-bit two's complement. A read is answered with the item and its value in
+		/// the same layout, a write sets the set point and is acknowledged; frames with a wrong
+		/// checksum get no answer. The process value lies 1 below the set point.
+		/// </summary>
+		private sealed class FcrDevice : PtyDevice
+		{
+			public volatile int SetPoint = 25;
+
+			/// <summary>Reads of the process value, one in each reading cycle.</summary>
+			public volatile int ProcessValueReads;
+
+			public FcrDevice() : base("fcr")
+			{
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request[request.Count - 1] == 0x03;
+			}
+
+			private static string Checksum(string body)
+			{
+				return ((byte)-body.Sum(c => c)).ToString("X2");
+			}
+
+			private static byte[] Frame(string body)
+			{
+				return Text("\x02" + body + Checksum(body) + "\x03");
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				string frame = Text(request);
+				if (frame[0] != 0x02 || frame.Length < 11)
+					return null;
+				string body = frame.Substring(1, frame.Length - 4);
+				if (Checksum(body) != frame.Substring(frame.Length - 3, 2))
+					return null;
+				string item = body.Substring(3, 4);
+				if (body[2] == 'P' && item == "0001" && body.Length == 11)
+				{
+					SetPoint = (short)Convert.ToUInt16(body.Substring(7), 16);
+					return Frame(body.Substring(0, 7));
+				}
+				if (body[2] != ' ' || (item != "0001" && item != "0080"))
+					return null;
+				if (item == "0080")
+					ProcessValueReads++;
+				int value = item == "0001" ? SetPoint : SetPoint - 1;
+				return Frame(body + ((ushort)value).ToString("X4"));
+			}
+		}
+
 		#endregion
 
 		public BathFamiliesTests()
@@ -241,6 +305,40 @@ namespace EldeTra.Tests
 			MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(reader.ConcreteComm.Communication.Key, reader.ConcreteComm.Serial)];
 			Assert.Same(reader.Data, data);
 			return data;
+		}
+
+		/// <summary>
+		/// Connects the Shinko FCR, which reopens the port its base opened with 7 data bits and even
+		/// parity. A pty keeps 8 data bits without parity whatever is asked, and the C library takes
+		/// a framing that did not take for an error unless something else changed with it; so once
+		/// the base has opened the port (its log line), the pty is set to another speed, which the
+		/// reopening sets back.
+		/// </summary>
+		private static MBasicInstrumentReader ConnectFcr(ConcreteCommunication iosp)
+		{
+			bool speedChanged = false;
+			var opened = new MethodCallTarget("BathFamiliesTests", (e, args) =>
+			{
+				if (!speedChanged && e.FormattedMessage.StartsWith(iosp.PortName + " opened"))
+				{
+					speedChanged = true;
+					using (var port = new SerialPort(iosp.PortName, 19200))
+					{
+						port.Open();
+					}
+				}
+			});
+			LoggingConfiguration config = LogManager.Configuration;
+			config.AddRuleForOneLevel(LogLevel.Debug, opened, typeof(LockableSerialPort).FullName);
+			LogManager.Configuration = config;
+			try
+			{
+				return InstrumentFamiliesTests.Connect(iosp);
+			}
+			finally
+			{
+				LogManager.Configuration.RemoveTarget("BathFamiliesTests");
+			}
 		}
 
 		private static bool Reads(MBasicInstrumentReader reader, string key, double expected)
@@ -343,6 +441,49 @@ namespace EldeTra.Tests
 				{
 					Controller.Instance.DisconnectInstrument(iosp);
 				}
+			}
+		}
+
+		[Fact]
+		public void ShinkoFcr_ANegativeSetPointReachesTheController_AndReadsBackNegative()
+		{
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-1");
+				MBasicInstrumentReader reader = Assert.IsType<MFCRReader>(ConnectFcr(iosp));
+				try
+				{
+					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), 24));
+
+					Assert.True(reader.SetPt(InstrumentFCRKey.TemperatureSetLocal.ToString(), -5));
+					Assert.Equal(-5, device.SetPoint);
+					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), -6));
+					Assert.Equal(-5, DataOf(reader).GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetRead.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void ShinkoFcr_CompletingItsOwnDataSet_StoresOneDataSetPerReadingCycle()
+		{
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-2");
+				MBasicInstrumentReader reader = ConnectFcr(iosp);
+				try
+				{
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => device.ProcessValueReads >= 5));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+				// The reading has ended: as many data sets as cycles (each reads the process value once).
+				Assert.Equal(device.ProcessValueReads, reader.Data.History.Count);
 			}
 		}
 

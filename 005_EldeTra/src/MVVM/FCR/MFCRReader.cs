@@ -213,10 +213,11 @@ namespace EldeTra.MVVM.FCR
             }
 
             // Only a 15-byte reply is parsed: the four ASCII hex characters at bytes 8 to 11 give
-            // an unsigned whole number. Any other length leaves -999.
+            // a whole number in 16-bit two's complement ("FFFB" is -5). Any other length leaves
+            // -999.
             if (ret != null && ret.Length == 15)
             {
-                val = uint.Parse(
+                val = (short)ushort.Parse(
                                 System.Convert.ToChar(ret[8]).ToString() +
                                 System.Convert.ToChar(ret[9]).ToString() +
                                 System.Convert.ToChar(ret[10]).ToString() +
@@ -244,7 +245,7 @@ namespace EldeTra.MVVM.FCR
 
             if (ret != null && ret.Length == 15)
             {
-                val = uint.Parse(
+                val = (short)ushort.Parse(
                                 System.Convert.ToChar(ret[8]).ToString() +
                                 System.Convert.ToChar(ret[9]).ToString() +
                                 System.Convert.ToChar(ret[10]).ToString() +
@@ -283,10 +284,10 @@ namespace EldeTra.MVVM.FCR
                         byte[] cmd = new byte[] { 0x02, 0x20, 0x21, 0x50, 0x30, 0x30, 0x30, 0x31, 0x30, 0x30, 0x35, 0x35, 0x45, 0x34, 0x03 };
 
                         // The set point is truncated to an integer and written as four hex digits,
-                        // e.g. 25.7 gives 25, "0019". Negative values yield eight digits, and only
-                        // the first four are used.
+                        // e.g. 25.7 gives 25, "0019"; negative values in 16-bit two's complement,
+                        // e.g. -5 gives "FFFB".
                         int setTempInt = (int)TemperatureSetPt;
-                        var setTempHex = setTempInt.ToString("X4");
+                        var setTempHex = ((ushort)setTempInt).ToString("X4");
                         List<byte> setTempAsciiInBytes = new List<byte>();
                         foreach (var chh in setTempHex)
                         {

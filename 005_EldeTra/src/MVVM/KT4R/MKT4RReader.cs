@@ -392,10 +392,10 @@ namespace EldeTra.MVVM.KT4R
             // Read: Set-point temperature (register 0x0001)
             string resultString = this.SerialPort.WriteAndRead(testStr, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             // A valid reply is exactly 15 characters; characters 7–10 hold the register value as
-            // four hex digits. Any other length keeps -999.
+            // four hex digits, in 16-bit two's complement. Any other length keeps -999.
             if ((resultString != null) && (resultString.Length == 15))
             {
-                temperatureSet = Int32.Parse(Convert.ToChar(resultString[7]).ToString() + Convert.ToChar(resultString[8]).ToString() + Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString(), NumberStyles.AllowHexSpecifier);
+                temperatureSet = (short)Int32.Parse(Convert.ToChar(resultString[7]).ToString() + Convert.ToChar(resultString[8]).ToString() + Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString(), NumberStyles.AllowHexSpecifier);
             }
 
             _data.SetValueInUnitMachine(InstrumentKT4RKey.TemperatureSetRead.ToString(), temperatureSet);
@@ -417,7 +417,7 @@ namespace EldeTra.MVVM.KT4R
             resultString = this.SerialPort.WriteAndRead(testStrT, "\r\n", "\r\n", 1, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
             if ((resultString != null) && (resultString.Length == 15))
             {
-                temperature = Int32.Parse(Convert.ToChar(resultString[7]).ToString() + Convert.ToChar(resultString[8]).ToString() + Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString(), NumberStyles.AllowHexSpecifier);
+                temperature = (short)Int32.Parse(Convert.ToChar(resultString[7]).ToString() + Convert.ToChar(resultString[8]).ToString() + Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString(), NumberStyles.AllowHexSpecifier);
             }
 
             _data.SetValueInUnitMachine(InstrumentKT4RKey.Temperature.ToString(), temperature);
@@ -440,11 +440,11 @@ namespace EldeTra.MVVM.KT4R
                 this.SerialPort.Lock("KT4R-ExecuteCommand");
 
                 // The device takes whole degrees; for example, 25.6 is rounded to 26 and sent as
-                // "001A". Negative values would give 8 hex digits.
+                // "001A"; negative values in 16-bit two's complement, e.g. -5 as "FFFB".
                 TemperatureSetPt = Math.Round(TemperatureSetPt, 0);
-                string asHex = ((int)TemperatureSetPt).ToString("X4");
+                string asHex = ((ushort)(int)TemperatureSetPt).ToString("X4");
                 string text = ":01060001"+asHex;
-                uint temperatureSet = 999;
+                int temperatureSet = 999;
 
                 string testCRC = CalculateLRC8BitAsString(HexStringToByteArray(text, 1, text.Count() - 1).ToList(), 0, 6);
                 text = text + testCRC;
@@ -454,7 +454,7 @@ namespace EldeTra.MVVM.KT4R
                 resultString = this.SerialPort.WriteAndRead(text, "\r\n", "\r\n", 3, 200, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
                 if ((resultString != null) && (resultString.Length == 17))
                 {
-                    temperatureSet = uint.Parse(Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString() + Convert.ToChar(resultString[11]).ToString() + Convert.ToChar(resultString[12]).ToString(), NumberStyles.AllowHexSpecifier);
+                    temperatureSet = (short)uint.Parse(Convert.ToChar(resultString[9]).ToString() + Convert.ToChar(resultString[10]).ToString() + Convert.ToChar(resultString[11]).ToString() + Convert.ToChar(resultString[12]).ToString(), NumberStyles.AllowHexSpecifier);
                     _data.SetValueInUnitMachine(InstrumentKT4RKey.TemperatureSetRead.ToString(), temperatureSet);
                     _data.SetValueInUnitMachine(InstrumentKT4RKey.TemperatureSetLocal.ToString(), temperatureSet);                    
                 }
