@@ -269,6 +269,27 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in EdgeTech DewMaster: it sends its readings unprompted, two lines at a time, each
+		/// "DP=", the dew point, "C AT=", the air temperature, "C RH=", the humidity and "%" with a CR.
+		/// </summary>
+		private sealed class DewMaster : PtyInstrument
+		{
+			public DewMaster() : base(9600)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				return null;
+			}
+
+			protected override string Unprompted()
+			{
+				return "DP=-12.34 C AT=23.45 C RH=45.6 %\rDP=-12.34 C AT=23.45 C RH=45.6 %\r";
+			}
+		}
+
 		#endregion
 
 		public HumidityFamiliesTests()
@@ -407,6 +428,27 @@ namespace EldeTra.Tests
 					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()), 45.2)
 						&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString()), 23.1)
 						&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString()), 10.5)), string.Join(" | ", device.Requests));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void EdgeTechDewMaster_ALineItSendsBecomesDewPointTemperatureAndHumidity()
+		{
+			using (var device = new DewMaster())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.EdgeTechDewMaster), device.ProgramEnd, "DewMaster", "DM-1", "");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.EdgeTechDewMaster, "DM-1")];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Dewpoint.ToString()), -12.34)
+						&& Near(data.GetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Temperature.ToString()), 23.45)
+						&& Near(data.GetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Humidity.ToString()), 45.6)));
 				}
 				finally
 				{

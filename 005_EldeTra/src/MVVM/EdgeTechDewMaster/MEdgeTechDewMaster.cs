@@ -59,6 +59,15 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
                     Physics.CategoryE.Dimensionless, Physics.UnitE.DimensionlessInPercent, Physics.UnitE.DimensionlessInPercent,
                     false, "", 1, MBasicInstrumentChannel.TypeE.MeasuredValue));
        
+            // The menu only where the program's main window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
         }
 
@@ -71,11 +80,11 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
                 // The first ReadTo may return a partial line left over after the discard. When it
                 // returns text, a second read takes the next complete line, and only that line is
                 // parsed.
-                string resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
+                string resptohelp = SerialPort.ReadTo("\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
 
                 if (!string.IsNullOrEmpty(resptohelp))
                 {
-                    resptohelp = SerialPort.ReadTo("\\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
+                    resptohelp = SerialPort.ReadTo("\r", 0, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, true, false);
                 }
 
                 if (!string.IsNullOrEmpty(resptohelp))
@@ -85,28 +94,31 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
                     double TEMP = -999;
                     double HUMI = -999;
 
-                    // In this pattern the "." is unescaped and the number groups allow no sign, so
-                    // a negative reading such as "DP=-12.3" does not match. Matching lines still
-                    // write -999 to all four channels, because the captured groups are never read.
-                    Regex r = new Regex(@".*DP\s*=\s*(?<dp>\d*.\d*)\s*C\s*AT\s*=\s*(?<temp>\d*.\d*)\s*C\s*RH\s*=\s*(?<rh>\d*.\d*).*");
-                    if (r.Match(resptohelp).Success)
+                    // In this pattern the "." is unescaped; the temperatures take an optional sign,
+                    // so a reading below zero such as "DP=-12.3" matches too. A line gives the dew
+                    // (or frost) point, temperature and humidity in the channels' units; the other
+                    // point is stored as -999.
+                    Regex r = new Regex(@".*DP\s*=\s*(?<dp>-?\d*.\d*)\s*C\s*AT\s*=\s*(?<temp>-?\d*.\d*)\s*C\s*RH\s*=\s*(?<rh>\d*.\d*).*");
+                    Match m = r.Match(resptohelp);
+                    if (m.Success)
                     {
-                        _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Dewpoint.ToString(), DP);
+                        _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Dewpoint.ToString(), m.Groups["dp"].Value);
                         _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Frostpoint.ToString(), FP);
-                        _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Temperature.ToString(), TEMP);
-                        _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Humidity.ToString(), HUMI);
+                        _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Temperature.ToString(), m.Groups["temp"].Value);
+                        _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Humidity.ToString(), m.Groups["rh"].Value);
                     }
                     else
                     {
-                        // A line carrying FP in place of DP is matched the same way and feeds the
-                        // same -999 values into the channels.
-                        Regex r2 = new Regex(@".*FP\s*=\s*(?<dp>\d*.\d*)\s*C\s*AT\s*=\s*(?<temp>\d*.\d*)\s*C\s*RH\s*=\s*(?<rh>\d*.\d*).*");
-                        if (r2.Match(resptohelp).Success)
+                        // A line carrying FP in place of DP is matched the same way; its point is
+                        // the frost point.
+                        Regex r2 = new Regex(@".*FP\s*=\s*(?<dp>-?\d*.\d*)\s*C\s*AT\s*=\s*(?<temp>-?\d*.\d*)\s*C\s*RH\s*=\s*(?<rh>\d*.\d*).*");
+                        m = r2.Match(resptohelp);
+                        if (m.Success)
                         {
                             _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Dewpoint.ToString(), DP);
-                            _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Frostpoint.ToString(), FP);
-                            _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Temperature.ToString(), TEMP);
-                            _data.SetValueInUnitSI(InstrumentEdgeTechDewMasterKey.Humidity.ToString(), HUMI);
+                            _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Frostpoint.ToString(), m.Groups["dp"].Value);
+                            _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Temperature.ToString(), m.Groups["temp"].Value);
+                            _data.SetValueInUnitMachine(InstrumentEdgeTechDewMasterKey.Humidity.ToString(), m.Groups["rh"].Value);
                         }
                     }
                 }
