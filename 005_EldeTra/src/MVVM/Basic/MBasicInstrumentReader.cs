@@ -507,9 +507,9 @@ namespace EldeTra.MVVM.Basic
 
         /// <summary>
         /// Ends the reading cycle and releases the link. Called when the instrument is
-        /// disconnected.
+        /// disconnected; a reader with a link of its own releases that too.
         /// </summary>
-        public void Stop()
+        public virtual void Stop()
         {
             _stopReading = true;
             _wakeUp.Set();

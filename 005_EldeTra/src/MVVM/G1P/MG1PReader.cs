@@ -523,7 +523,7 @@ namespace EldeTra.MVVM.G1P
         /// </summary>
         public void SendSetPt(G1PKey key, double valueInSI)
         {
-            SerialPort.Unlock("MG1PReader.SendSetPt");
+            SerialPort.Lock("MG1PReader.SendSetPt");
             try
             {
                 var channel = _data.Channels.FirstOrDefault(c => c.Key == key.ToString());

@@ -344,9 +344,8 @@ namespace EldeTra.MVVM.G1P
 
         public void SendSetPt(instruments.G1PKey key, double valueInSI)
         {
-            // This unlocks even though it never locked. The same method unlocks again at the end,
-            // so the lock and unlock calls are not balanced here.
-            SerialPort.Unlock("MG1PReaderNew.SendSetPt");
+            // Takes the port (after a reading cycle that holds it) before the set point is written.
+            SerialPort.Lock("MG1PReaderNew.SendSetPt");
             try
             {
                 // The SI value is converted into the unit machine of the channel with the same

@@ -94,6 +94,10 @@ namespace EldeTra.MVVM.KeysightB2902A
         #region Constructor
         private MKeysightB2902AReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(iosp, data, debugMode, false, false, true)
         {
+            // Communication is suppressed in the base, so the reader takes its port itself; the set
+            // points lock it.
+            this.SerialPort = Core.Scanning.SerialCom.SerialPortManager.Instance.Get(this.ConcreteComm.PortName);
+
             // Runs before the channels are registered. If initialisation fails, _driver may stay
             // null or only partly set up, and the null checks in DoAdditionalWork and SetCurrent
             // cover that case.
@@ -168,9 +172,8 @@ namespace EldeTra.MVVM.KeysightB2902A
 
         public void SendSetPt(KeysightB2902AKey key, double valueInSI)
         {
-            // This call unlocks the port instead of locking it, then unlocks again at the end.
-            // Callers such as Profiler_NotificationReceived lock before calling this method.
-            SerialPort.Unlock("MKeysightB2902AReader.SendSetPt");
+            // Takes the port (after a reading cycle that holds it) before the set point is written.
+            SerialPort.Lock("MKeysightB2902AReader.SendSetPt");
             try
             {
                 //Get unit machine from passed in key

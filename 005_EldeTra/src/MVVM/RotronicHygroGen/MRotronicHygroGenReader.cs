@@ -271,6 +271,18 @@ namespace EldeTra.MVVM.RotronicHygroGen
             }
         }
 
+        /// <summary>
+        /// Ends the reading cycle, then closes the reader's socket.
+        /// </summary>
+        public override void Stop()
+        {
+            base.Stop();
+            if (_client != null)
+            {
+                _client.Close();
+            }
+        }
+
         protected override void DoAdditionalWork()
         {
             // When the socket is not connected the whole cycle is skipped and no channel is
@@ -433,9 +445,9 @@ namespace EldeTra.MVVM.RotronicHygroGen
 
             lock (_lockObject)
             {
-                // This path writes through the serial port rather than the socket used by the
-                // other setters, and errors are thrown to the caller.
-                SerialPort.WriteAndRead(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException);
+                // Written through the socket, as the other setters are.
+                string answer = "";
+                _client.SendAndReceive(":SETCTRL=" + Convert.ToString(_controlInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")) + ConcreteComm.Communication.TerminatorSend, ref answer);
             }
         }
 

@@ -62,6 +62,20 @@ namespace EldeTra.MVVM.RotronicHygroGen
         }
 
         /// <summary>
+        /// Closes the connection, after an exchange that is under way.
+        /// </summary>
+        public void Close()
+        {
+            lock (_exchange)
+            {
+                if (_socket != null)
+                {
+                    _socket.Close();
+                }
+            }
+        }
+
+        /// <summary>
         /// Sends the request as it is and waits for one reply line; the reply comes without its
         /// terminator. False when nothing could be sent or no complete line came in time.
         /// </summary>
