@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Controls;
+using DRASATIX.WPF.Tools.Physics;
+using EldeTra.Data;
 using EldeTra.DataView;
 using EldeTra.MVVM.Graph;
 
@@ -70,16 +75,56 @@ namespace EldeTra.Core
         }
 
         /// <summary>
-        /// The series are filled again from the instruments' history (which holds as many
-        /// readings as a series), so they show the new reading in the current user unit; then the
-        /// axes follow the graph options.
+        /// With reload (a unit change) the series are filled again from the instruments' history,
+        /// in the current user unit; otherwise a series not loaded yet takes the history and a
+        /// loaded one the data sets stored after its last point. Then the axes follow the graph
+        /// options.
         /// </summary>
         partial void LoadChartHistory(bool reload)
         {
             if (Sgm != null)
             {
-                Sgm.LoadHistory(true);
+                // Readers' threads come here with each data set.
+                lock (Sgm)
+                {
+                    Sgm.LoadHistory(reload);
+                    if (!reload)
+                    {
+                        foreach (MGraphSci.SciChannel channel in Sgm.YAxisChannelCollection.Concat(Sgm.Y2AxisChannelCollection))
+                        {
+                            AppendNewDataSets(channel);
+                        }
+                    }
+                }
                 RescaleChart();
+            }
+        }
+
+        /// <summary>
+        /// Appends the data sets of the channel's instrument that are newer than the series' last
+        /// point, converted as SciChannel.LoadHistory does.
+        /// </summary>
+        private static void AppendNewDataSets(MGraphSci.SciChannel channel)
+        {
+            RingBufferValueDictionary history = channel.GraphChannel.BasicInstrumentData.History;
+            string key = channel.GraphChannel.BasicInstrumentChannel.Key;
+            IList<DateTime> times = channel.Series.XValues;
+            DateTime last = times.Count > 0 ? times[times.Count - 1] : DateTime.MinValue;
+            int first = history.Count;
+            while (first > 0 && history[first - 1].TimeStamp > last)
+            {
+                first--;
+            }
+
+            Physics.UnitE from = channel.GraphChannel.BasicInstrumentChannel.UnitMachine;
+            Physics.UnitE to = Physics.UnitMan.Instance.GetAssignedUserUnit(Physics.UnitMan.Instance.GetCategory(from), from);
+            for (int i = first; i < history.Count; i++)
+            {
+                ValueDictionary item = history[i];
+                if (item.ContainsKey(key))
+                {
+                    channel.Series.Append(item.TimeStamp, to != Physics.UnitE.DimensionlessWithNoFactor ? Physics.UnitMan.Instance.FromSI(item[key], to) : -991);
+                }
             }
         }
 
