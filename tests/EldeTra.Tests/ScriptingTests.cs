@@ -10,6 +10,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
+using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action;
 using ScriptConfiguration = EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using Xunit;
@@ -177,6 +178,58 @@ namespace EldeTra.Tests
 				{
 					Controller.Instance.DisconnectInstrument(UniqueKey.Get(iosp.Communication.Key, iosp.Serial));
 					Controller.Instance.AvailableInstruments.Remove(iosp);
+					File.Delete(file);
+				}
+			}
+		}
+
+		/// <summary>
+		/// An action script's links and texts: a step whose instrument is not connected follows its
+		/// "if failed" link; a Condition's Logic and a Log's Format edited after the sequence was
+		/// built take effect, "[Bath][Channel.Average]" and ".StdDeviation" give the reader's
+		/// statistics; Stop during a Wait ends the run at once.
+		/// </summary>
+		[Fact]
+		public void ActionScript_FollowsFailedLinks_UsesEditedTextsAndStopsDuringAWait()
+		{
+			PrepareApplicationDirectory();
+			using (Bath bath = new Bath())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-S");
+				MBasicInstrumentReader reader = Connect(iosp);
+				string file = Path.Combine(Path.GetTempPath(), "eldetra-log-" + Guid.NewGuid().ToString("N") + ".txt");
+				try
+				{
+					Assert.True(Until(reader, () => reader.GetChannelValue("ActualTemperature") == 20), "no temperature");
+					var config = new ScriptConfiguration();
+					config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Bath", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-S" } });
+					config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Absent", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-X" } });
+					config.Actions.Add(new ScriptConfiguration.SetPt { StepId = 1, NextStepId = 9, NextStepIdIfFailed = 2, Channel = "[Absent][SetPtTemperature]", Value = 30 });
+					var condition = new ScriptConfiguration.Condition { StepId = 2, NextStepId = 3, NextStepIdIfFailed = 9, NextStepIdIfConditionFalse = 9, Logic = "[Bath][ActualTemperature] > 100" };
+					var log = new ScriptConfiguration.Log { StepId = 3, NextStepId = 4, NextStepIdIfFailed = 9, FilePath = file, Format = "[Bath][ActualTemperature]" };
+					config.Actions.Add(condition);
+					config.Actions.Add(log);
+					config.Actions.Add(new ScriptConfiguration.Wait { StepId = 4, NextStepId = 9, NextStepIdIfFailed = 9, WaitInMin = 10 });
+					config.UpdateActions();
+					var sequence = new ActionSequence(config);
+					// Edited in the open window after the steps were built.
+					condition.Logic = "[Bath][SetPtTemperature] < 25";
+					log.Format = "[Bath][ActualTemperature.Average] [Bath][ActualTemperature.StdDeviation]";
+
+					var worker = new System.Threading.Thread(() => sequence.Execute()) { IsBackground = true };
+					worker.Start();
+					ActionBase wait = sequence.ActionList[3];
+					Assert.True(Until(null, () => wait.State.Content == ActionBase.StateE.Running), "wait not reached: " + string.Join(",", sequence.ActionList.Select(a => a.State.Content)));
+					// The bath stays at 20 °C, so the statistics stand still.
+					Assert.Equal(new[] { reader.GetChannelValue("ActualTemperature", ValueTypeE.Average) + " " + reader.GetChannelValue("ActualTemperature", ValueTypeE.StdDeviation) }, File.ReadAllLines(file));
+					sequence.Cancel();
+					Assert.True(worker.Join(3000), "the run sleeps out the wait");
+					Assert.Equal(new[] { ActionBase.StateE.Erroneous, ActionBase.StateE.Completed, ActionBase.StateE.Completed, ActionBase.StateE.Cancelled }, sequence.ActionList.Select(a => a.State.Content).ToArray());
+					Assert.Equal(ActionBase.StateE.Cancelled, sequence.State.Content);
+				}
+				finally
+				{
+					Disconnect(iosp);
 					File.Delete(file);
 				}
 			}

@@ -145,7 +145,11 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
             {
                 foreach (var key in keys)
                 {
-                    double value = reader.GetPt( key);
+                    // A ".Average" or ".StdDeviation" suffix (any ValueTypeE) picks the value type.
+                    int dot = key.LastIndexOf('.');
+                    double value = dot > 0 && Enum.IsDefined(typeof(ValueTypeE), key.Substring(dot + 1))
+                        ? reader.GetPt(key.Substring(0, dot), (ValueTypeE)Enum.Parse(typeof(ValueTypeE), key.Substring(dot + 1)))
+                        : reader.GetPt(key);
                     // value.ToString() uses the current culture, so the decimal separator depends
                     // on the machine settings.
                     solvedPairs.Add(CreateSubstituteString(mappedName, key), value.ToString());

@@ -80,7 +80,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
 
         /// <summary>
         /// Marks the step Running, runs it, then picks the final state. Error in the result always
-        /// wins over a pause or cancel set meanwhile.
+        /// wins over a pause or cancel set meanwhile, and sends the run to NextStepIdIfFailed.
         /// </summary>
         public ActionResult Execute(MBasicInstrumentReader reader)
         {
@@ -89,6 +89,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
             if (result.State == ActionResult.StateE.Error)
             {
                 State.Content = StateE.Erroneous;
+                result.NextStepId = Config.NextStepIdIfFailed;
             }
             else
             {

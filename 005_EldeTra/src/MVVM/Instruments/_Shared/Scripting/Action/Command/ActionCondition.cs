@@ -33,8 +33,8 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             try
             {
                 // Aliases in the logic text are replaced by current channel values before the text
-                // is compiled.
-                var mappedAliases = Tools.SolveChannels(Config.MappedNames, Config.InstrumentsChannels);
+                // is compiled; the channels are taken from the current Logic, so edits count.
+                var mappedAliases = Tools.SolveChannels(Config.MappedNames, Tools.GetInstrumentChannels(Config.Logic));
                 string expression = Tools.ReplaceAlias(Config.Logic, mappedAliases, Config.MappedNames);
 
                 CompiledExpression compiledExpression = new CompiledExpression(expression);

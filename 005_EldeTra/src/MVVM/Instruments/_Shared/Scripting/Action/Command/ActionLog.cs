@@ -30,7 +30,8 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
 
             try
             {
-                var mappedAliases = Tools.SolveChannels(Config.MappedNames, Config.InstrumentsChannels);
+                // The channels are taken from the current Format, so edits count.
+                var mappedAliases = Tools.SolveChannels(Config.MappedNames, Tools.GetInstrumentChannels(Config.Format));
                 string message = Tools.ReplaceAlias(Config.Format, mappedAliases, Config.MappedNames);
 
                 // With no file path set, the message is built but not written, and the step still

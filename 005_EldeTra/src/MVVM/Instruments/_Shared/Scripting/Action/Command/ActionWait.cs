@@ -49,9 +49,12 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
                     }
                 }
                 // Sleeps the sub-second remainder left by the loop, or the whole span when it was
-                // under one second; after a cancel this still sleeps what was left, and a negative
-                // span makes Sleep throw, which routes to NextStepIdIfFailed.
-                Thread.Sleep(waitTs);
+                // under one second; after a cancel it is skipped. A negative span makes Sleep throw,
+                // which routes to NextStepIdIfFailed.
+                if (State.Content != ActionBase.StateE.Cancelled)
+                {
+                    Thread.Sleep(waitTs);
+                }
 
                 Result = CheckExecution(reader);
                 Result.NextStepId = Config.NextStepId;
