@@ -93,21 +93,53 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void CreateOrUpdateEquipment_PostsANewSerialAndPutsAKnownOne()
+		public void CreateOrUpdateEquipment_PostsANewSerialWithItsFieldsAndPutsAKnownOne()
 		{
 			using (var server = new FakeBriraBexServer())
 			{
 				var errors = new List<string>();
-				int created = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", EquipmentMBWNR = 9 }, ref errors);
-				int updated = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", LaborNr = "L9" }, ref errors);
+				int created = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", EquipmentMBWNR = 9, SN = "09-0009", LaborNr = "L8" }, ref errors);
 
-				Assert.Equal(created, updated);
+				// The POST takes the serial and the MBWNR, the PUT that follows the other fields.
 				JObject record = server.Records["equipment"].Single();
-				Assert.Equal("L9", (string)record["LaborNr"]);
 				Assert.Equal(9, (int)record["EquipmentMBWNR"]);
-				Assert.Equal(new[] { "GET", "POST", "GET", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
+				Assert.Equal("09-0009", (string)record["SN"]);
+				Assert.Equal("L8", (string)record["LaborNr"]);
+				Assert.Equal(new[] { "GET", "POST", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
+
+				int updated = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", LaborNr = "L9" }, ref errors);
+				Assert.Equal(created, updated);
+				Assert.Equal("L9", (string)server.Records["equipment"].Single()["LaborNr"]);
+				Assert.Equal(new[] { "GET", "POST", "PUT", "GET", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
 				Assert.Equal("PUT api/equipment/" + created, server.Requests.Last());
 				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void DBCreate_StoresTheModuleFilesEquipmentWithSerialAndMbwnr()
+		{
+			using (var server = new FakeBriraBexServer())
+			{
+				string file = Path.GetTempFileName();
+				try
+				{
+					// A module file as the templates are written: one field a line.
+					File.WriteAllLines(file, new[] { "{", "\"Key\": \"TempProbeModule\",", "\"Employee\": \"T\",", "\"TempProbeModules\": [{ \"MBWNR\": 4711, \"SN\": \"21-0042\", \"ManufacturerSN\": \"M-42\" }]", "}" });
+					var errors = new List<string>();
+					// What the script's DBCreate instruction runs.
+					Assert.True(EldeTra.MVVM.MiniTerm.DBDataBase.FromFile(file, ref errors).Exectue(server.Url, ref errors));
+
+					JObject record = server.Records["equipment"].Single();
+					Assert.Equal("M-42", (string)record["ManufacturerSN"]);
+					Assert.Equal(4711, (int)record["EquipmentMBWNR"]);
+					Assert.Equal("21-0042", (string)record["SN"]);
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					File.Delete(file);
+				}
 			}
 		}
 
@@ -167,7 +199,7 @@ namespace EldeTra.Tests
 		/// as JSON records, filters GETs by their exact[...]/filter[...] arguments, gives POSTed records
 		/// an id, merges PUTs into the record with that id, and answers errors as {"errors":[...]}.
 		/// </summary>
-		private sealed class FakeBriraBexServer : IDisposable
+		internal sealed class FakeBriraBexServer : IDisposable
 		{
 			// resource name -> id field, field a POST must carry
 			private static readonly Dictionary<string, string[]> Resources = new Dictionary<string, string[]>

@@ -47,7 +47,15 @@ namespace BriraBex.Custom
                 if (response == null || response.Data == null || response.Data.Length == 0)
                     id = null;
                 else
+                {
                     id = response.Data[0].EquipmentID;
+
+                    // The POST carries only the serial and the MBWNR; the other fields follow
+                    // with the PUT the update below sends.
+                    var update = new PUTEquipment(apiServer).Send(id, new PUTEquipment.DataRequest(equipment), ref errors);
+                    if (update == null || update.Errors != null)
+                        id = null;
+                }
             }
 
             // One item, update it

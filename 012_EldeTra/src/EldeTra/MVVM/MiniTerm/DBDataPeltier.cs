@@ -42,8 +42,8 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one POSTorPUTEquipmentDataReq per entry, using only ManufacturerSN and SN. TempProbeID
-        /// is not passed on.
+        /// Produces one POSTorPUTEquipmentDataReq per entry, using ManufacturerSN, SN and MBWNR.
+        /// TempProbeID is not passed on.
         /// </summary>
         public override List<object> ConvertToJobs()
         {
@@ -54,7 +54,8 @@ namespace EldeTra.MVVM.MiniTerm
                 POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
-                    SN = item.SN
+                    SN = item.SN,
+                    EquipmentMBWNR = item.MBWNR
                 };
                 jobs.Add(commandPost);
             }

@@ -47,8 +47,8 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Produces one POSTorPUTEquipmentDataReq per entry, in list order, using only ManufacturerSN and
-        /// SN.
+        /// Produces one POSTorPUTEquipmentDataReq per entry, in list order, using ManufacturerSN, SN
+        /// and MBWNR.
         /// </summary>
         public override List<object> ConvertToJobs()
         {
@@ -59,7 +59,8 @@ namespace EldeTra.MVVM.MiniTerm
                 POSTorPUTEquipmentDataReq commandPost = new POSTorPUTEquipmentDataReq()
                 {
                     ManufacturerSN = item.ManufacturerSN,
-                    SN = item.SN
+                    SN = item.SN,
+                    EquipmentMBWNR = item.MBWNR
                 };
                 jobs.Add(commandPost);
             }
