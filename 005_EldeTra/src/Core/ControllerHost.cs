@@ -10,8 +10,8 @@ namespace EldeTra.Core
     /// <summary>
     /// Serves the interfaces whose members take a window for the controller: the settings views
     /// (ISettingsNotification) and ScriptNRun (IController4ScriptNRun) report to it, and it hands
-    /// every call on to the controller. A class implementing them cannot be loaded where WPF is
-    /// absent, so they are kept off the Controller itself.
+    /// every call on to the controller. They take the window as object, so this host also loads
+    /// where WPF is absent (a MiniTerm script reaching the instruments).
     /// </summary>
     internal class ControllerHost : ISettingsNotification, IController4ScriptNRun
     {
@@ -22,17 +22,17 @@ namespace EldeTra.Core
             _controller = controller;
         }
 
-        public void SettingsChanged(Window source, Reason reason)
+        public void SettingsChanged(object source, Reason reason)
         {
-            _controller.SettingsChanged(source, reason);
+            _controller.SettingsChanged((Window)source, reason);
         }
 
         /// <summary>
         /// ScriptNRun's reasons carry the names of the settings' reasons.
         /// </summary>
-        public void SettingsChanged(Window source, Gecko4ScriptNRun.Reason reason)
+        public void SettingsChanged(object source, Gecko4ScriptNRun.Reason reason)
         {
-            _controller.SettingsChanged(source, (Reason)Enum.Parse(typeof(Reason), reason.ToString()));
+            _controller.SettingsChanged((Window)source, (Reason)Enum.Parse(typeof(Reason), reason.ToString()));
         }
 
         public string GetLogPath()

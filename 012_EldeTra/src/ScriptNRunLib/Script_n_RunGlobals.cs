@@ -14,7 +14,11 @@ namespace ScriptNRunLib
     public interface IController4ScriptNRun
     {
         string GetLogPath();
-        void SettingsChanged(Window source, Reason reason);
+        /// <summary>
+        /// source is the window that reports (a Window) or null; typed as object so that a class
+        /// implementing this also loads where WPF is absent.
+        /// </summary>
+        void SettingsChanged(object source, Reason reason);
         void DataLoggerSetup();
         /// <summary>
         /// Returns false when nothing was added; header and line receive the report text that was

@@ -4,7 +4,11 @@ namespace EldeTra.MVVM.Settings
 {
 	public interface ISettingsNotification
 	{
-		void SettingsChanged(Window source, Reason reason);
+		/// <summary>
+		/// source is the window that reports (a Window) or null; typed as object so that a class
+		/// implementing this also loads where WPF is absent.
+		/// </summary>
+		void SettingsChanged(object source, Reason reason);
 	}
 
 	/// <summary>

@@ -20,6 +20,26 @@ namespace EldeTra.MVVM.MiniTerm
         private static String EscapeStartMark = "[ESM]";
         private static String EscapeSeparator = "[ES]";
         private static String EscapeEndMark = "[EEM]";
+
+        private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// A script error: logged, and shown in a dialog where the main window is. The dialog is
+        /// shown by a method of its own, so scripts also run where WPF is absent.
+        /// </summary>
+        public static void ShowError(string text, string caption)
+        {
+            Logger.Error(caption + ": " + text);
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                ShowErrorDialog(text, caption);
+            }
+        }
+
+        private static void ShowErrorDialog(string text, string caption)
+        {
+            MessageBox.Show(text, caption, MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
         public abstract class ParamInfoBase : INotifyPropertyChanged
         {
             protected Enum _key;
@@ -592,7 +612,7 @@ namespace EldeTra.MVVM.MiniTerm
                                 os += Environment.NewLine;
                             os += String.Format("{0}: {1}", o.Key, o.Value);
                         }
-                        MessageBox.Show("Command: " + c.Command + Environment.NewLine + "Unsupported options:" + Environment.NewLine + os, "Command option error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        ShowError("Command: " + c.Command + Environment.NewLine + "Unsupported options:" + Environment.NewLine + os, "Command option error");
                         return false;
                     }
                     return true;
@@ -703,7 +723,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception e)
             {
-                MessageBox.Show("Exception occurred" + Environment.NewLine + "Key: " + key + Environment.NewLine + "Value: " + value + Environment.NewLine + e.Message, "MiniTerm: IsGeneric", MessageBoxButton.OK, MessageBoxImage.Hand);
+                ShowError("Exception occurred" + Environment.NewLine + "Key: " + key + Environment.NewLine + "Value: " + value + Environment.NewLine + e.Message, "MiniTerm: IsGeneric");
             }
 
             return false;

@@ -431,7 +431,7 @@ namespace EldeTra.MVVM.MiniTerm
       bool bResult = value.Contains("[" + key + "]");
       if (bResult == true && showMessageBox == true)
       {
-        MessageBox.Show("Dead loop in variable replacment" + Environment.NewLine + "Name: " + key + Environment.NewLine + "Value: " + value, "Error in script", MessageBoxButton.OK, MessageBoxImage.Hand);
+        InstructionBase.ShowError("Dead loop in variable replacment" + Environment.NewLine + "Name: " + key + Environment.NewLine + "Value: " + value, "Error in script");
       }
       return bResult;
     }
@@ -618,7 +618,7 @@ namespace EldeTra.MVVM.MiniTerm
               // proves the substitution would repeat forever.
               if (visitedList.Contains(replacedVariableKeyByVariableValue) == true)
               {
-                MessageBox.Show("Dead loop in variable replacment" + Environment.NewLine + "Value: " + variableKey + Environment.NewLine + "Dead loop: " + debugString, "Error in script", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError("Dead loop in variable replacment" + Environment.NewLine + "Value: " + variableKey + Environment.NewLine + "Dead loop: " + debugString, "Error in script");
                 return variableKey;
               }
               visitedList.Add(replacedVariableKeyByVariableValue);
@@ -724,10 +724,10 @@ namespace EldeTra.MVVM.MiniTerm
             case InstructionBase.ParseResultE.Detected:
               continue;
             case InstructionBase.ParseResultE.DetectedButErronous:
-              MessageBox.Show(string.Format("Parsing error in line. Line as command detected but command contains erroneous entries.{0}{1}{2}Erroneous line is ignored!", Environment.NewLine, entry.ToString(), Environment.NewLine), "ScriptNRun error", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError(string.Format("Parsing error in line. Line as command detected but command contains erroneous entries.{0}{1}{2}Erroneous line is ignored!", Environment.NewLine, entry.ToString(), Environment.NewLine), "ScriptNRun error");
               continue;
             default:
-              MessageBox.Show(string.Format("Parsing error in line. Line not detected as command.{0}{1}{2}Erroneous line is ignored!", Environment.NewLine, entry.ToString(), Environment.NewLine), "ScriptNRun error", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError(string.Format("Parsing error in line. Line not detected as command.{0}{1}{2}Erroneous line is ignored!", Environment.NewLine, entry.ToString(), Environment.NewLine), "ScriptNRun error");
               continue;
           }
         }
@@ -774,7 +774,7 @@ namespace EldeTra.MVVM.MiniTerm
 
       if (File.Exists(filePath) == false)
       {
-        MessageBox.Show("Could not read include file: " + filePath, "Include file error", MessageBoxButton.OK, MessageBoxImage.Hand);
+        InstructionBase.ShowError("Could not read include file: " + filePath, "Include file error");
         return hash;
       }
 
@@ -1069,9 +1069,11 @@ namespace EldeTra.MVVM.MiniTerm
         Instructions.Add(instructionDBIsAvailable);
         return InstructionBase.ParseResultE.Detected;
       }
-      else if (InstructionDBCreateEquipment.IsCommand(this, line, lineNr, out instructionDBCreateEquipment, "{", ":", "}") == true)
+      // The longer names first: the command pattern has no word end, so "!dbcreateequipment"
+      // also matches their lines.
+      else if (InstructionDBCreateEquipmentChannelCoeffs.IsCommand(this, line, lineNr, out instructionDBCreateEquipmentChannelCoeffs, "{", ":", "}") == true)
       {
-        Instructions.Add(instructionDBCreateEquipment);
+        Instructions.Add(instructionDBCreateEquipmentChannelCoeffs);
         return InstructionBase.ParseResultE.Detected;
       }
       else if (InstructionDBCreateEquipmentChannels.IsCommand(this, line, lineNr, out instructionDBCreateEquipmentChannels, "{", ":", "}") == true)
@@ -1079,9 +1081,9 @@ namespace EldeTra.MVVM.MiniTerm
         Instructions.Add(instructionDBCreateEquipmentChannels);
         return InstructionBase.ParseResultE.Detected;
       }
-      else if (InstructionDBCreateEquipmentChannelCoeffs.IsCommand(this, line, lineNr, out instructionDBCreateEquipmentChannelCoeffs, "{", ":", "}") == true)
+      else if (InstructionDBCreateEquipment.IsCommand(this, line, lineNr, out instructionDBCreateEquipment, "{", ":", "}") == true)
       {
-        Instructions.Add(instructionDBCreateEquipmentChannelCoeffs);
+        Instructions.Add(instructionDBCreateEquipment);
         return InstructionBase.ParseResultE.Detected;
       }
       else if (InstructionDBUpdateEquipment.IsCommand(this, line, lineNr, out instructionDBUpdateEquipment, "{", ":", "}") == true)
@@ -1186,21 +1188,28 @@ namespace EldeTra.MVVM.MiniTerm
         ReportDebug(true, report, Progress);
       }
 
-      if (IsDebugEnabled(DebugE.Variable) == true)
+      if (IsDebugEnabled(DebugE.Variable) == true && EldeTra.Core.Controller.Instance.HasMainWindow)
       {
-        Application.Current.Dispatcher.Invoke((Action)delegate  // <--- WPF Thread so marshal the operation back onto it
-        {
-          if (_viewVariableDebug == null)
-          {
-            _viewVariableDebug = new VMiniTermVariableDebug();
-            _viewVariableDebug.Show();
-          }
-          _viewVariableDebug.GetViewModel().UpdateVariables(ExtendedVariableMap);
-        });
+        InvokeOnDispatcher(ShowVariableDebug);
       }
     }
 
-    VMiniTermVariableDebug _viewVariableDebug = null;
+    /// <summary>
+    /// View work: shows the variables in their debug window, opened at first use.
+    /// </summary>
+    void ShowVariableDebug()
+    {
+      if (_viewVariableDebug == null)
+      {
+        VMiniTermVariableDebug view = new VMiniTermVariableDebug();
+        view.Show();
+        _viewVariableDebug = view;
+      }
+      ((VMiniTermVariableDebug)_viewVariableDebug).GetViewModel().UpdateVariables(ExtendedVariableMap);
+    }
+
+    // Held as object: a field of a window type keeps the class from loading where WPF is absent.
+    object _viewVariableDebug = null;
 
     public bool FormatScript(bool ignoreInclude, bool multiline, bool tabs, bool ignoreEmpties)
     {
@@ -1244,6 +1253,136 @@ namespace EldeTra.MVVM.MiniTerm
 #endregion
 
     #region Script execution
+    /// <summary>
+    /// Runs the action on the UI thread where the main window is, elsewhere on this thread. The
+    /// dispatcher is reached by a method of its own, so the script also runs where WPF is absent.
+    /// </summary>
+    void InvokeOnUiThread(Action action)
+    {
+      if (EldeTra.Core.Controller.Instance.HasMainWindow)
+      {
+        InvokeOnDispatcher(action);
+      }
+      else
+      {
+        action();
+      }
+    }
+
+    static void InvokeOnDispatcher(Action action)
+    {
+      Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, action);
+    }
+
+    /// <summary>
+    /// View work: lays the monitor document out as an A4 page.
+    /// </summary>
+    void SetResponseTextPage()
+    {
+      FlowDocument responseText = (FlowDocument)_data.GetResponseText();
+      responseText.PagePadding = new Thickness(10);
+      responseText.ColumnGap = 0;
+      // A4 size in WPF units: 210 mm × 96 / 25.4 ≈ 793.7 and 297 mm ≈ 1122.5.
+      responseText.PageWidth = 210.0 * 96.0 / 25.4;
+      responseText.PageHeight = 297.0 * 96.0 / 25.4;
+      responseText.ColumnWidth = responseText.PageWidth - responseText.PagePadding.Left - responseText.PagePadding.Right;    
+    }
+
+    /// <summary>
+    /// Shows the user input dialog and waits until it is closed; gives its result's name.
+    /// </summary>
+    string ShowUserInput(string title, string group, bool showCollapseExpand, bool showUnSelect)
+    {
+      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput vvv = null;
+
+      InvokeOnUiThread(delegate {
+        vvv = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, showCollapseExpand, showUnSelect);
+        vvv.Show();
+      });
+      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(vvv);
+      return vvv.DialogResult.ToString();
+    }
+
+    /// <summary>
+    /// Shows the message box the instruction describes and gives the name of its result; the
+    /// result also goes to the variable, when one is named.
+    /// </summary>
+    string ShowMessageBox(string content, string title, string buttonString, string imageString, string defaultResultString, string optionsString, string variable)
+    {
+      MessageBoxResult messageBoxResult = MessageBoxResult.None;
+      InvokeOnUiThread((Action)delegate
+      {
+        MessageBoxButton button = MessageBoxButton.OK;
+
+        MessageBoxImage image = MessageBoxImage.Asterisk;
+
+        MessageBoxResult defaultResult = MessageBoxResult.OK;
+
+        MessageBoxOptions options = MessageBoxOptions.None;
+
+        if (string.IsNullOrEmpty(buttonString) == false)
+        {
+          MessageBoxButton selectedButton = InstructionMessageBox.ToButton(buttonString);
+          if (selectedButton > MessageBoxButton.OK)
+          {
+            button = selectedButton;
+          }
+        }
+
+        if (string.IsNullOrEmpty(imageString) == false)
+        {
+          MessageBoxImage selectedImage = InstructionMessageBox.ToImage(imageString);
+          if (selectedImage > MessageBoxImage.None)
+          {
+            image = selectedImage;
+          }
+        }
+
+        if (string.IsNullOrEmpty(defaultResultString) == false)
+        {
+          MessageBoxResult selectedResult = InstructionMessageBox.ToResult(defaultResultString);
+          if (selectedResult > MessageBoxResult.None)
+          {
+            defaultResult = selectedResult;
+          }
+        }
+
+        if (string.IsNullOrEmpty(optionsString) == false)
+        {
+          MessageBoxOptions selctedOptions = InstructionMessageBox.ToOptions(optionsString);
+          if (selctedOptions > MessageBoxOptions.None)
+          {
+            options = selctedOptions;
+          }
+        }
+
+        messageBoxResult = MessageBox.Show(content, title, button, image, defaultResult, options);
+        if (string.IsNullOrEmpty(variable) == false)
+        {
+          UpdateVariableMap(variable, messageBoxResult.ToString());
+        }
+      });
+      return messageBoxResult.ToString();
+    }
+
+    /// <summary>
+    /// Shows the custom message box of the instruction and waits until it is closed; gives the
+    /// button text chosen.
+    /// </summary>
+    string ShowCustomMessageBox(InstructionCustomMessageBox instr)
+    {
+      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMCustomMessageBox vm = null;
+      EldeTra.MVVM.Instruments._Shared.MiniTerm.VCustomMessageBox v = null;
+      InvokeOnUiThread(delegate {
+        vm = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMCustomMessageBox(_data.GetOwnerVM());
+        vm.Model.Setup(this, instr.Text, instr.ButtonLeft, instr.ButtonMiddle, instr.ButtonRight);
+        v = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VCustomMessageBox(vm);
+        v.Show();  
+      });
+      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(v);
+      return vm.Result;
+    }
+
     public IProgress<VMMiniTerm.ReportInfoBase> Progress { get; set; } = null;
 
     /// <summary>
@@ -1293,15 +1432,10 @@ namespace EldeTra.MVVM.MiniTerm
       }
 
       //Clear view before we start
-      Application.Current.Dispatcher.Invoke((Action)delegate
+      if (EldeTra.Core.Controller.Instance.HasMainWindow)
       {
-        _data.GetResponseText().PagePadding = new Thickness(10);
-        _data.GetResponseText().ColumnGap = 0;
-        // A4 size in WPF units: 210 mm × 96 / 25.4 ≈ 793.7 and 297 mm ≈ 1122.5.
-        _data.GetResponseText().PageWidth = 210.0 * 96.0 / 25.4;
-        _data.GetResponseText().PageHeight = 297.0 * 96.0 / 25.4;
-        _data.GetResponseText().ColumnWidth = _data.GetResponseText().PageWidth - _data.GetResponseText().PagePadding.Left - _data.GetResponseText().PagePadding.Right;    
-      });
+        InvokeOnDispatcher(SetResponseTextPage);
+      }
 
       int instructionCounter = 0;
       // Only instruction commands and calculations count toward the "[n/max]" progress prefix.
@@ -1415,7 +1549,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             else
             {
-              MessageBox.Show("Invalid variable value. Frequency = " + sfrequency + " Hz, Duration = " + sduration + " ms", "Error in command " + instruction.InstructionName, MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid variable value. Frequency = " + sfrequency + " Hz, Duration = " + sduration + " ms", "Error in command " + instruction.InstructionName);
             }
 
             ++i;
@@ -1494,7 +1628,7 @@ namespace EldeTra.MVVM.MiniTerm
             catch (Exception)
             {
               UpdateVariableMap(variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s) directorypath: " + directoryPath + "/ deleteifexistent: " + deleteIfExistent + "/ createifnotexistent: " + createIfNotExistent + "/ variable: " + variable + "/ actiontrue: " + actionTrue + "/ actionfalse: " + actionFalse, "Error in command fileexists", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s) directorypath: " + directoryPath + "/ deleteifexistent: " + deleteIfExistent + "/ createifnotexistent: " + createIfNotExistent + "/ variable: " + variable + "/ actiontrue: " + actionTrue + "/ actionfalse: " + actionFalse, "Error in command fileexists");
             }
             if (progress != null)
             {
@@ -1560,7 +1694,7 @@ namespace EldeTra.MVVM.MiniTerm
             catch (Exception)
             {
               UpdateVariableMap(variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s) filepath: " + filePath + "/ copytopath: " + copyToPath + "/ deleteifexistent: " + deleteIfExistent + "/ variable: " + variable + "/ actiontrue: " + actionTrue + "/ actionfalse: " + actionFalse, "Error in command fileexists", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s) filepath: " + filePath + "/ copytopath: " + copyToPath + "/ deleteifexistent: " + deleteIfExistent + "/ variable: " + variable + "/ actiontrue: " + actionTrue + "/ actionfalse: " + actionFalse, "Error in command fileexists");
             }
             if (progress != null)
             {
@@ -1632,7 +1766,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception)
             {
-              MessageBox.Show("Invalid value(s) hours: " + sh + "/ mins: " + smin + "/ secs: " + ss + "/ msecs: " + sms, "Error in command wait", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s) hours: " + sh + "/ mins: " + smin + "/ secs: " + ss + "/ msecs: " + sms, "Error in command wait");
             }
             if (IsTraceEnabled(TraceE.Common) == true && progress != null)
             {
@@ -1645,7 +1779,7 @@ namespace EldeTra.MVVM.MiniTerm
             int spent = 0;
             if (duration > 1000)
             {
-              Application.Current.Dispatcher.Invoke((Action)delegate
+              InvokeOnUiThread((Action)delegate
               {
                 _data.SetSkipAction(false);
                 _data.SetProgressMax(duration);
@@ -1659,7 +1793,7 @@ namespace EldeTra.MVVM.MiniTerm
                 sleepingTimeInMs = duration > 1000 ? 1000 : duration;
                 System.Threading.Thread.Sleep(sleepingTimeInMs);
                 spent += sleepingTimeInMs;
-                Application.Current.Dispatcher.Invoke((Action)delegate
+                InvokeOnUiThread((Action)delegate
                 {
                   _data.SetProgressValue(spent);
                   _data.SetProgressText(string.Format("{0}/{1} seconds (click to skip action)", Convert.ToInt32(_data.GetProgressValue() / 1000), Convert.ToInt32(_data.GetProgressMax() / 1000)));
@@ -1668,7 +1802,7 @@ namespace EldeTra.MVVM.MiniTerm
                 duration -= sleepingTimeInMs;
               }
 
-              Application.Current.Dispatcher.Invoke((Action)delegate
+              InvokeOnUiThread((Action)delegate
               {
                 UpdateVariableMap(instructionTimeElapsedInSec, Convert.ToInt32(_data.GetProgressValue() / 1000).ToString());
                 if (_data.GetSkipAction() == true)
@@ -1724,7 +1858,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception)
             {
-              MessageBox.Show("Invalid variable: " + variable, "Error in command stopwatch", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid variable: " + variable, "Error in command stopwatch");
             }
             if (IsTraceEnabled(TraceE.Common) == true && progress != null)
             {
@@ -1743,7 +1877,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception)
             {
-              MessageBox.Show("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)", InstructionGeckoCreateNewLogFolder.COMMAND + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)", InstructionGeckoCreateNewLogFolder.COMMAND + ": Error(s)");
             }
             ++i;
             continue;
@@ -1756,7 +1890,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception)
             {
-              MessageBox.Show("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)", InstructionGeckoCreateNewLogFolder.COMMAND + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)", InstructionGeckoCreateNewLogFolder.COMMAND + ": Error(s)");
             }
             ++i;
             continue;
@@ -1805,7 +1939,7 @@ namespace EldeTra.MVVM.MiniTerm
             }
             catch (Exception)
             {
-              MessageBox.Show("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Command not supported by ScriptNRun. Make sure script is started by Gecko-MiniTerm!" + Environment.NewLine + "Value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -1873,7 +2007,7 @@ namespace EldeTra.MVVM.MiniTerm
             Script.ResultE result1 = Script.ResultE.FAILED;
             if (_serialPorts.ContainsKey(instr.Alias) == true)
             {
-              MessageBox.Show("Serialport with alias " + instr.Alias + " exists already", "Error in command rs232", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Serialport with alias " + instr.Alias + " exists already", "Error in command rs232");
               UpdateVariableMap(instr.Variable, result1.ToString());
               if (string.IsNullOrEmpty(instr.ActionFalse) == false)
               {
@@ -1930,7 +2064,7 @@ namespace EldeTra.MVVM.MiniTerm
             Script.ResultE result1 = Script.ResultE.FAILED;
             if (_serialPorts.ContainsKey(instr.Alias) == true)
             {
-              MessageBox.Show("TCP with alias " + instr.Alias + " exists already", "Error in command TCP", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("TCP with alias " + instr.Alias + " exists already", "Error in command TCP");
               UpdateVariableMap(instr.Variable, result1.ToString());
               if (string.IsNullOrEmpty(instr.ActionFalse) == false)
               {
@@ -2495,7 +2629,7 @@ namespace EldeTra.MVVM.MiniTerm
               // Example: order 2 gives 3 coefficients, so 4 names are needed.
               if (splitted.Count() - 1 < p.Count())
               {
-                MessageBox.Show("Polyorder " + polyOrder + " needs the same amout of variables to write", "PolynomialFit: Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError("Polyorder " + polyOrder + " needs the same amout of variables to write", "PolynomialFit: Error");
               }
               else
               {
@@ -2587,16 +2721,11 @@ namespace EldeTra.MVVM.MiniTerm
             string actionCancel = ReplaceVariableKeyByVariableValue(instr.ActionCancel, false);
             string actionOk = ReplaceVariableKeyByVariableValue(instr.ActionOK, false);
             string report = "";
-            EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput vvv = null;
-
-            Application.Current.Dispatcher.Invoke(delegate {
-              vvv = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, IsTrue(showCollapseExpand), IsTrue(showUnSelect));
-              vvv.Show();
-            });
-            DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(vvv);
+            // The dialog is shown by a method of its own, so the script also runs where WPF is absent.
+            string dialogResult = ShowUserInput(title, group, IsTrue(showCollapseExpand), IsTrue(showUnSelect));
             if (string.IsNullOrEmpty(variable) == false)
             {
-              UpdateVariableMap(variable, vvv.DialogResult.ToString());
+              UpdateVariableMap(variable, dialogResult);
             }
 
             if (progress != null && string.IsNullOrEmpty(report) == false)
@@ -2608,11 +2737,11 @@ namespace EldeTra.MVVM.MiniTerm
               result = false;
               break;
             }
-            else if (vvv.DialogResult == EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput.ResultE.Cancel && string.IsNullOrEmpty(actionCancel) == false)
+            else if (dialogResult == nameof(EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput.ResultE.Cancel) && string.IsNullOrEmpty(actionCancel) == false)
             {
               Goto(Instructions, actionCancel, ref i, ref findLabel);
             }
-            else if (vvv.DialogResult == EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput.ResultE.OK && string.IsNullOrEmpty(actionOk) == false)
+            else if (dialogResult == nameof(EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput.ResultE.OK) && string.IsNullOrEmpty(actionOk) == false)
             {
               Goto(Instructions, actionOk, ref i, ref findLabel);
             }
@@ -2637,59 +2766,8 @@ namespace EldeTra.MVVM.MiniTerm
             string actionNone = ReplaceVariableKeyByVariableValue(instr.ActionNone, false);
             string report = "";
 
-            MessageBoxResult messageBoxResult = MessageBoxResult.None;
-            Application.Current.Dispatcher.Invoke((Action)delegate
-            {
-              MessageBoxButton button = MessageBoxButton.OK;
-
-              MessageBoxImage image = MessageBoxImage.Asterisk;
-
-              MessageBoxResult defaultResult = MessageBoxResult.OK;
-
-              MessageBoxOptions options = MessageBoxOptions.None;
-
-              if (string.IsNullOrEmpty(buttonString) == false)
-              {
-                MessageBoxButton selectedButton = InstructionMessageBox.ToButton(buttonString);
-                if (selectedButton > MessageBoxButton.OK)
-                {
-                  button = selectedButton;
-                }
-              }
-
-              if (string.IsNullOrEmpty(imageString) == false)
-              {
-                MessageBoxImage selectedImage = InstructionMessageBox.ToImage(imageString);
-                if (selectedImage > MessageBoxImage.None)
-                {
-                  image = selectedImage;
-                }
-              }
-
-              if (string.IsNullOrEmpty(defaultResultString) == false)
-              {
-                MessageBoxResult selectedResult = InstructionMessageBox.ToResult(defaultResultString);
-                if (selectedResult > MessageBoxResult.None)
-                {
-                  defaultResult = selectedResult;
-                }
-              }
-
-              if (string.IsNullOrEmpty(optionsString) == false)
-              {
-                MessageBoxOptions selctedOptions = InstructionMessageBox.ToOptions(optionsString);
-                if (selctedOptions > MessageBoxOptions.None)
-                {
-                  options = selctedOptions;
-                }
-              }
-
-              messageBoxResult = MessageBox.Show(content, title, button, image, defaultResult, options);
-              if (string.IsNullOrEmpty(variable) == false)
-              {
-                UpdateVariableMap(variable, messageBoxResult.ToString());
-              }
-            });
+            // The dialog is shown by a method of its own, so the script also runs where WPF is absent.
+            string messageBoxResult = ShowMessageBox(content, title, buttonString, imageString, defaultResultString, optionsString, variable);
             if (progress != null && string.IsNullOrEmpty(report) == false)
             {
               if (progress != null)
@@ -2699,23 +2777,23 @@ namespace EldeTra.MVVM.MiniTerm
               result = false;
               break;
             }
-            else if (messageBoxResult == MessageBoxResult.Cancel && string.IsNullOrEmpty(actionCancel) == false)
+            else if (messageBoxResult == nameof(MessageBoxResult.Cancel) && string.IsNullOrEmpty(actionCancel) == false)
             {
               Goto(Instructions, actionCancel, ref i, ref findLabel);
             }
-            else if (messageBoxResult == MessageBoxResult.OK && string.IsNullOrEmpty(actionOk) == false)
+            else if (messageBoxResult == nameof(MessageBoxResult.OK) && string.IsNullOrEmpty(actionOk) == false)
             {
               Goto(Instructions, actionOk, ref i, ref findLabel);
             }
-            else if (messageBoxResult == MessageBoxResult.Yes && string.IsNullOrEmpty(actionYes) == false)
+            else if (messageBoxResult == nameof(MessageBoxResult.Yes) && string.IsNullOrEmpty(actionYes) == false)
             {
               Goto(Instructions, actionYes, ref i, ref findLabel);
             }
-            else if (messageBoxResult == MessageBoxResult.No && string.IsNullOrEmpty(actionNo) == false)
+            else if (messageBoxResult == nameof(MessageBoxResult.No) && string.IsNullOrEmpty(actionNo) == false)
             {
               Goto(Instructions, actionNo, ref i, ref findLabel);
             }
-            else if (messageBoxResult == MessageBoxResult.None && string.IsNullOrEmpty(actionNone) == false)
+            else if (messageBoxResult == nameof(MessageBoxResult.None) && string.IsNullOrEmpty(actionNone) == false)
             {
               Goto(Instructions, actionNone, ref i, ref findLabel);
             }
@@ -2728,16 +2806,8 @@ namespace EldeTra.MVVM.MiniTerm
             instr.ResolveVariables(this, progress);
             Boolean.TryParse(GetVariable(_groupApplication, _variableTrace).Params.GetValue(SetVariableE.Value), out bool debug);
 
-            EldeTra.MVVM.Instruments._Shared.MiniTerm.VMCustomMessageBox vm = null;
-            EldeTra.MVVM.Instruments._Shared.MiniTerm.VCustomMessageBox v = null;
-            Application.Current.Dispatcher.Invoke(delegate {
-              vm = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMCustomMessageBox(_data.GetOwnerVM());
-              vm.Model.Setup(this, instr.Text, instr.ButtonLeft, instr.ButtonMiddle, instr.ButtonRight);
-              v = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VCustomMessageBox(vm);
-              v.Show();  
-            });
-            DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(v);
-            String result1 = vm.Result;
+            // The dialog is shown by a method of its own, so the script also runs where WPF is absent.
+            String result1 = ShowCustomMessageBox(instr);
             if (result1 != null && string.IsNullOrEmpty(instr.Variable) == false)
             {
               UpdateVariableMap(instr.Variable, result1.ToString());
@@ -2764,18 +2834,19 @@ namespace EldeTra.MVVM.MiniTerm
             string file = ReplaceVariableKeyByVariableValue(instr.File, false);
             string report = "";
 
-            Application.Current.Dispatcher.Invoke((Action)delegate
+            InvokeOnUiThread((Action)delegate
             {
               if (File.Exists(file) == true)
               {
                 File.Delete(file);
               }
-              FlowDocument clone = VMMiniTerm.CloneContent(_data.GetResponseText());
+              FlowDocument responseText = (FlowDocument)_data.GetResponseText();
+              FlowDocument clone = VMMiniTerm.CloneContent(responseText);
               clone.PagePadding = new Thickness(50);
               clone.ColumnGap = 0;
               clone.PageWidth = 210.0 * 96.0 / 25.4;
               clone.PageHeight = 297.0 * 96.0 / 25.4;
-              clone.ColumnWidth = _data.GetResponseText().PageWidth - _data.GetResponseText().PagePadding.Left - _data.GetResponseText().PagePadding.Right;
+              clone.ColumnWidth = responseText.PageWidth - responseText.PagePadding.Left - responseText.PagePadding.Right;
               DRASATIX.WPF.Tools.FileFormat.PDF.Export(ref clone, file);
             });
 
@@ -3206,13 +3277,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3239,13 +3310,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3273,13 +3344,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3313,13 +3384,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3346,13 +3417,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3379,13 +3450,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3427,13 +3498,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3469,13 +3540,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3511,13 +3582,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3549,13 +3620,13 @@ namespace EldeTra.MVVM.MiniTerm
               }
               if (showErrors == true && errors.Count > 0)
               {
-                MessageBox.Show(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+                InstructionBase.ShowError(string.Join(Environment.NewLine, errors), instr.InstructionName + ": Error(s)");
               }
             }
             catch (Exception)
             {
               UpdateVariableMap(instr.Variable, false.ToString().ToLower());
-              MessageBox.Show("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)", MessageBoxButton.OK, MessageBoxImage.Hand);
+              InstructionBase.ShowError("Invalid value(s)" + Environment.NewLine + instr.ToParameterOutput(true), instr.InstructionName + ": Error(s)");
             }
             ++i;
             continue;
@@ -3687,7 +3758,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
         catch (Exception ex)
         {
-          MessageBox.Show("Exception occurred!" + Environment.NewLine + ex.Message, "MiniTerm: Script", MessageBoxButton.OK, MessageBoxImage.Hand);
+          InstructionBase.ShowError("Exception occurred!" + Environment.NewLine + ex.Message, "MiniTerm: Script");
           result = false;
           break;
         }

@@ -140,7 +140,6 @@ namespace EldeTra.MVVM.MiniTerm
             this.SendCommand = new RelayCommand(this.ExecuteSend, this.CanExecuteSend);
 
             this.RelayCommandCloseMiniTerm = new RelayCommand(OnRunRelayCommandCloseMiniTerm, CanExecuteRelayCommandCloseMiniTerm);
-            this.RelayCommandShowMiniTerm = new RelayCommand<Control>(OnRunRelayCommandShowMiniTerm, CanExecuteRelayCommandShowMiniTerm);
 
             this.SelectScriptFileCommand = new RelayCommand(this.ExecuteSelectScriptFileCommand, this.CanExecuteSelectScriptFileCommand);
             this.RunScriptFileCommand = new RelayCommand(this.ExecuteRunScriptFileCommand, this.CanExecuteRunScriptFileCommand);
@@ -154,6 +153,22 @@ namespace EldeTra.MVVM.MiniTerm
             // _isLargeView is never loaded from _config, so at this point it is still false and
             // auto clear starts enabled.
             IsAutoClearEnabled = !_isLargeView;
+
+            // The command that places the tool window and the monitor document are view work,
+            // made only where the main window is.
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                InitializeView();
+            }
+        }
+
+        private void InitializeView()
+        {
+            this.RelayCommandShowMiniTerm = new RelayCommand<Control>(OnRunRelayCommandShowMiniTerm, CanExecuteRelayCommandShowMiniTerm);
+            if (_responseText == null)
+            {
+                _responseText = new FlowDocument();
+            }
         }
 
         private bool CanExecuteRelayCommandCloseMiniTerm()
@@ -163,9 +178,9 @@ namespace EldeTra.MVVM.MiniTerm
 
         private void OnRunRelayCommandCloseMiniTerm()
         {
-            if (_mt != null && _mt.IsLoaded)
+            if (_mt != null && ToolWindow.IsLoaded)
             {
-                _mt.Close();
+                ToolWindow.Close();
             }
         }
 
@@ -180,17 +195,17 @@ namespace EldeTra.MVVM.MiniTerm
         /// </summary>
         public void ShowMiniTerm()
         {
-            if (_mt == null || (_mt != null && _mt.IsLoaded == false))
+            if (_mt == null || (_mt != null && ToolWindow.IsLoaded == false))
             {
                 _mt = new VMiniTermToolWindow(this);
 
-                _mt.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                ToolWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
 
-                _mt.Show();
+                ToolWindow.Show();
             }
             else
             {
-                _mt.Focus();
+                ToolWindow.Focus();
             }
         }
 
@@ -199,20 +214,20 @@ namespace EldeTra.MVVM.MiniTerm
             UserControl tabItemOrExpander = VisualTree.FindParent<UserControl>(control);
             Point uiRelativePosition = tabItemOrExpander.PointToScreen(new Point(0, 0));
 
-            if (_mt == null || (_mt != null && _mt.IsLoaded == false))
+            if (_mt == null || (_mt != null && ToolWindow.IsLoaded == false))
             {
                 _mt = new VMiniTermToolWindow(this);
 
                 // The window is placed 19 units below the top of the enclosing UserControl and
                 // centred horizontally on it.
-                _mt.Top = uiRelativePosition.Y + 19;
-                _mt.Left = uiRelativePosition.X + tabItemOrExpander.ActualWidth / 2 - _mt.Width / 2;
+                ToolWindow.Top = uiRelativePosition.Y + 19;
+                ToolWindow.Left = uiRelativePosition.X + tabItemOrExpander.ActualWidth / 2 - ToolWindow.Width / 2;
 
-                _mt.Show();
+                ToolWindow.Show();
             }
             else
             {
-                _mt.Focus();
+                ToolWindow.Focus();
             }
         }
 
@@ -302,7 +317,18 @@ namespace EldeTra.MVVM.MiniTerm
             }
         }
 
-        public Window MiniTermWindow { get; set; }
+        // The windows, the monitor document and the command taking a control are held as object: a
+        // field of a WPF type keeps the class from loading where WPF is absent.
+        private object _miniTermWindow;
+
+        /// <summary>
+        /// The window the MiniTerm's dialogs take as their owner.
+        /// </summary>
+        public Window MiniTermWindow
+        {
+            get { return (Window)_miniTermWindow; }
+            set { _miniTermWindow = value; }
+        }
 
         public MMiniTermStorage MiniTermStorage { get; set; }
 
@@ -366,7 +392,7 @@ namespace EldeTra.MVVM.MiniTerm
 
             // _mt is only set once the tool window has been shown, so sending requires an open
             // window.
-            _mt.SelectRequest();
+            ToolWindow.SelectRequest();
         }
 
         private ObservableCollection<string> _history;
@@ -386,7 +412,12 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
 
-        private VMiniTermToolWindow _mt;
+        private object _mt;
+
+        private VMiniTermToolWindow ToolWindow
+        {
+            get { return (VMiniTermToolWindow)_mt; }
+        }
 
         private bool _standalone;
         public bool IsStandalone
@@ -500,7 +531,12 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         public RelayCommand RelayCommandCloseMiniTerm { get; private set; }
-        public RelayCommand<Control> RelayCommandShowMiniTerm { get; private set; }
+        private object _relayCommandShowMiniTerm;
+        public RelayCommand<Control> RelayCommandShowMiniTerm
+        {
+            get { return (RelayCommand<Control>)_relayCommandShowMiniTerm; }
+            private set { _relayCommandShowMiniTerm = value; }
+        }
         public RelayCommand SelectScriptFileCommand { get; private set; }
         public RelayCommand RunScriptFileCommand { get; private set; }
         public RelayCommand ClearScriptMonitorCommand { get; private set; }
@@ -545,10 +581,10 @@ namespace EldeTra.MVVM.MiniTerm
             }
         }
 
-        private FlowDocument _responseText = new FlowDocument();
+        private object _responseText;
         public FlowDocument ResponseText
         {
-            get => this._responseText;
+            get => (FlowDocument)this._responseText;
             set
             {
                 this._responseText = value;
@@ -625,9 +661,9 @@ namespace EldeTra.MVVM.MiniTerm
             return DelayBetweenCommandsInMs;
         }
 
-        public FlowDocument GetResponseText()
+        public object GetResponseText()
         {
-            return ResponseText;
+            return _responseText;
         }
 
         private bool _skipAction = false;

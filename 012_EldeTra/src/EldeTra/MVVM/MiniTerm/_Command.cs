@@ -251,7 +251,11 @@ namespace EldeTra.MVVM.MiniTerm
   {
     int GetDelayBetweenCommandsInMs();
 
-    FlowDocument GetResponseText();
+    /// <summary>
+    /// The monitor document, a FlowDocument, or null where the host has no view. Typed as object
+    /// so that a host also loads where WPF is absent.
+    /// </summary>
+    object GetResponseText();
 
     bool GetSkipAction();
 
