@@ -13,6 +13,7 @@ using EldeTra.MVVM.Virtual.Type1;
 using EldeTra.MVVM.Virtual.VirtualBase;
 using EldeTra.MVVM.Virtual.VirtualLRS;
 using EldeTra.MVVM.Virtual.VirtualPPT;
+using EldeTra.MVVM.Virtual.VirtualPython;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -227,6 +228,29 @@ namespace EldeTra.Tests
 			// The slot loses its channel, as when the dialog no longer finds it.
 			ppt.Model.SelectedChannels.Single(c => c.Title == "Pressure 2").Channel = null;
 			Assert.True(Until(ppt, () => ppt.Data.GetValueInUnitSI("AdditionResult") == -999 && ppt.Data.GetValueInUnitSI("AverageResult") == -999, 10));
+		}
+
+		[Fact]
+		public void Python_ComputesItsResultFromAnotherInstrumentsChannel_ThroughTheShippedExampleScript()
+		{
+			// The example ships beside the exe; the device copies it from the help folder of the current
+			// directory, which the program's start makes the application directory.
+			const string helpFolder = @".\help\instruments\DRASATIX_VDPython";
+			Directory.CreateDirectory(helpFolder);
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "instruments", "DRASATIX_VDPython", "VDPython_Example.py"), Path.Combine(helpFolder, "VDPython_Example.py"), true);
+
+			var python = ConnectVirtual<MVirtualPythonReader>(InstrumentCommunications.KeyE.VirtualDevicePython);
+			try
+			{
+				Bind(python, "Channel 1", "MirrorTemp");
+				python.Model.Constants.Single(c => c.Title == "Constant 1").Value = 30.5;
+				Assert.True(Until(python, () => Near(python.Data.GetValueInUnitSI("Result"), _mirror.MirrorTempInC + 30.5), 10), python.Data.GetValueInUnitSI("Result").ToString(CultureInfo.InvariantCulture));
+			}
+			finally
+			{
+				// The device's own copy of the script.
+				File.Delete(Path.Combine(python.SettingsFolder, "VDPython_" + python.ConcreteComm.Serial + ".py"));
+			}
 		}
 
 		[Fact]

@@ -61,7 +61,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
             {
                 // not there, copy example file from help folder
                 string source = Path.Combine(HelpFolder, "VDPython_Example.py");
-                // A failed copy only shows a message. Construction carries on, and the File.Exists
+                // A failed copy only reports an error. Construction carries on, and the File.Exists
                 // check below then chooses the default channels.
                 try
                 {
@@ -69,7 +69,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show("Could not copy example python script from" + Environment.NewLine + source + Environment.NewLine + "to" + Environment.NewLine + path + Environment.NewLine + "Is the source file missing?", "VDPython - Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowError("Could not copy example python script from" + Environment.NewLine + source + Environment.NewLine + "to" + Environment.NewLine + path + Environment.NewLine + "Is the source file missing?");
                 }
             }
 
@@ -188,8 +188,35 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
                 Data.AddCalculatedValue(new MVirtualPythonCalculatedValueDeviation(this, "Result"));
             }
 
-            // The menu is added only after all channels exist.
+            // The menu is added only after all channels exist, and only where the program's main
+            // window is.
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                AddViews();
+            }
+        }
+
+        private void AddViews()
+        {
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
+        }
+
+        /// <summary>
+        /// The error is logged, and shown in a dialog where the main window is. The dialog is
+        /// shown by a method of its own, so the reader also runs where WPF is absent.
+        /// </summary>
+        private static void ShowError(string message)
+        {
+            Logger.Error(message);
+            if (Core.Controller.Instance.HasMainWindow)
+            {
+                ShowDialog(message);
+            }
+        }
+
+        private static void ShowDialog(string message)
+        {
+            MessageBox.Show(message, "VDPython - Error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
