@@ -4,13 +4,16 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Physics;
+using DRASATIX.WPF.Tools.UserControls.SmartDevice;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Instruments.Basic;
 using EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2;
+using EldeTra.MVVM.MainWindow;
 using EldeTra.MVVM.T12;
 using EldeTra.MVVM._Lib;
 using Newtonsoft.Json;
@@ -42,8 +45,9 @@ namespace EldeTra.Tests
 		/// "CHn.LEGACY.CVD.X=v" (stores the probe coefficient and echoes it), "CHn.LEGACY.CVD.X?",
 		/// "|Q|GetParams(a,b)" (answers "|R|GetParams(a,b|va,vb)": "chn.ohms" is the resistance of
 		/// the channel, "chn.temp" its temperature by Callendar-Van Dusen with the coefficients
-		/// written to that channel). JSON telegrams: GetParams of the channel states (channel 1
-		/// enabled, legacy). Anything else gets no answer.
+		/// written to that channel), "Boards?" and "@src;id@BoardLabel?" from Boards. JSON
+		/// telegrams: GetParams of the channel states (channel 1 enabled, legacy); to a board, the
+		/// smart probes on its ports. Anything else gets no answer.
 		/// </summary>
 		private sealed class T12Device : PtyDevice
 		{
@@ -56,6 +60,16 @@ namespace EldeTra.Tests
 			/// Probe coefficients as written by the program, e.g. "CH1.LEGACY.CVD.R0" -> "100.02".
 			/// </summary>
 			public readonly ConcurrentDictionary<string, string> Coefficients = new ConcurrentDictionary<string, string>();
+
+			/// <summary>
+			/// Boards by id, with their labels.
+			/// </summary>
+			public readonly ConcurrentDictionary<string, string> Boards = new ConcurrentDictionary<string, string>();
+
+			/// <summary>
+			/// Parameters of the smart probe on each port of a board, e.g. "ui1" -> "model" -> "Pt100s".
+			/// </summary>
+			public readonly ConcurrentDictionary<string, Dictionary<string, string>> SmartProbes = new ConcurrentDictionary<string, Dictionary<string, string>>();
 
 			public T12Device() : base("t12", 115200)
 			{
@@ -76,7 +90,7 @@ namespace EldeTra.Tests
 				if (request == "fwver?")
 					return "1.0.3";
 				if (request == "Boards?")
-					return "";
+					return string.Join(";", Boards.Keys);
 				if (request == "rrl?")
 					return "60.0012";
 				if (request == "rrh?")
@@ -92,6 +106,9 @@ namespace EldeTra.Tests
 				m = Regex.Match(request, @"^(CH\d+\.LEGACY\.CVD\.(R0|A|B|C))\?$");
 				if (m.Success)
 					return Coefficients.TryGetValue(m.Groups[1].Value, out string v) ? v : "0";
+				m = Regex.Match(request, @"^@([^;]*);([^@]*)@BoardLabel\?$");
+				if (m.Success && Boards.TryGetValue(m.Groups[2].Value, out string label))
+					return "@" + m.Groups[2].Value + ";" + m.Groups[1].Value + "@" + label;
 				m = Regex.Match(request, @"^\|Q\|GetParams\((.*)\)$");
 				if (m.Success)
 				{
@@ -107,7 +124,13 @@ namespace EldeTra.Tests
 
 			private Telegram AnswerTelegram(Telegram request)
 			{
-				DataGetParamsReqV1 req = (DataGetParamsReqV1)request.Payload.Data;
+				DataBase res = request.Payload.Data is DataGetParamsReqV1 req ? AnswerGetParams(req) : AnswerSmartProbes(request.Control.Destination, request.Payload.Data);
+				MessageV1 message = new MessageV1(MessageV1.MsgTypeE.Response, request.Payload.Key, res) { Reference = request.Payload.Reference };
+				return new Telegram() { Control = new ControlV0_1() { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = message };
+			}
+
+			private DataBase AnswerGetParams(DataGetParamsReqV1 req)
+			{
 				List<string> values = req.ParamIds.Select(p =>
 				{
 					Match m = Regex.Match(p, @"^ch(\d+)\.(.*)$");
@@ -121,9 +144,21 @@ namespace EldeTra.Tests
 						default: return "N/A";
 					}
 				}).ToList();
-				DataGetParamsResV1 res = new DataGetParamsResV1() { ParamIds = req.ParamIds, Result = new DataGetParamsResV1.DataGetParamsResResult() { Result = values } };
-				MessageV1 message = new MessageV1(MessageV1.MsgTypeE.Response, request.Payload.Key, res) { Reference = request.Payload.Reference };
-				return new Telegram() { Control = new ControlV0_1() { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = message };
+				return new DataGetParamsResV1() { ParamIds = req.ParamIds, Result = new DataGetParamsResV1.DataGetParamsResResult() { Result = values } };
+			}
+
+			/// <summary>
+			/// A board's smart probes: GetSmartDevices lists them by port, GetSmartDeviceInfo gives the
+			/// parameters of the port asked for, GetSmartDeviceArchitectures the models.
+			/// </summary>
+			private DataBase AnswerSmartProbes(string destination, DataBase request)
+			{
+				var probes = SmartProbes.Where(p => Boards.ContainsKey(destination)).OrderBy(p => p.Key).ToList();
+				if (request is DataGetSmartDevicesReqV1)
+					return new DataGetSmartDevicesResV1(probes.Select(p => new SmartDevice() { Model = p.Value["model"], Serial = p.Value["serialnumber"], Port = p.Key, State = "ok" }).ToList());
+				if (request is DataGetSmartDeviceInfoReqV1 info)
+					return new DataGetSmartDeviceInfoResV1(probes.Where(p => p.Key == info.Port).SelectMany(p => p.Value).Select(v => new TelegramLib.SmartDeviceInfo(v.Key, v.Value, "string", v.Key, "rw")).ToList()) { Port = info.Port };
+				return new DataGetSmartDeviceArchitecturesResV1(probes.Select(p => p.Value["model"]).Distinct().Select(m => new SmartDeviceArchitecture() { Model = m, ModelNumber = 1, Version = 1 }).ToList());
 			}
 
 			private string Value(string code)
@@ -243,7 +278,7 @@ namespace EldeTra.Tests
 				File.Delete(file);
 			}
 			// The store's folders are beside the test host (the program's start folder).
-			foreach (string dir in new[] { StaticHelper.T12ProbesPath, StaticHelper.T12Path })
+			foreach (string dir in new[] { StaticHelper.T12ProbesBackupPath, StaticHelper.T12ProbesPath, StaticHelper.T12Path })
 			{
 				if (!Directory.EnumerateFileSystemEntries(dir).Any())
 				{
@@ -327,7 +362,7 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void ChannelConfiguration_PutsStoredProbesOnTheirChannels_AndAnEditedProbeIsWrittenAgain()
+		public void ChannelConfiguration_PutsStoredProbesOnTheirChannels_AndAProbeEditedInTheEditorIsWrittenAndSaved()
 		{
 			using (T12Device device = new T12Device())
 			{
@@ -344,13 +379,16 @@ namespace EldeTra.Tests
 					Assert.Equal("new Probe", reader.ChannelsForDisplay[1].Probe.Label);
 					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02", 15));
 
-					// The configuration view reports an edit of the selected probe for each channel it is on.
+					// The editor reports an edit of a probe picked from its list for each channel with that
+					// probe, and saves the probe and the channel configuration.
 					reader.ChannelsForDisplay[2].Probe = probe;
 					List<int> reported = new List<int>();
 					VMT12ChannelConfiguration config = new VMT12ChannelConfiguration(reader, reader, (nr, p) => reported.Add(nr));
-					config.SelectedProbe = probe;
-					probe.R0 = 99.98;
+					config.SelectedProbe = config.Probes.Single(p => p.GUID == stored.GUID);
+					config.SelectedProbe.R0 = 99.98;
 					Assert.Equal(new[] { 1, 3 }, reported.Distinct().OrderBy(nr => nr));
+					Assert.Equal(99.98, StaticHelper.LoadT12Probe(Path.Combine(StaticHelper.T12ProbesPath, stored.Label + " " + stored.GUID + ".T12Probe")).R0);
+					Assert.Equal(stored.Label + " " + stored.GUID, StaticHelper.LoadT12ChannelConfiguration("T12-0002").ProbeNames[2]);
 
 					// The reader sees the probe changed and writes its coefficients again.
 					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);
@@ -406,6 +444,66 @@ namespace EldeTra.Tests
 				{
 					reader.Stop();
 				}
+			}
+		}
+
+		[Fact]
+		public void SmartDevices_ReadAll_GetsTheProbesOfTheBoardsTheReaderFound_OverTelegrams()
+		{
+			using (T12Device device = new T12Device())
+			{
+				device.Boards["T12_7"] = "Scanner";
+				device.SmartProbes["ui1"] = new Dictionary<string, string> { { "model", "Pt100s" }, { "serialnumber", "SP-11" }, { "customfield1", "L-7" } };
+				device.SmartProbes["ui2"] = new Dictionary<string, string> { { "model", "Pt100s" }, { "serialnumber", "SP-12" } };
+				MMBWT12mk2Reader reader = Connect(device, "T12-0004");
+				try
+				{
+					// As the reader's smart-device window sets it up.
+					MSmartDevices smartDevices = new MSmartDevices();
+					smartDevices.SetCommunication(reader.Comm);
+					smartDevices.SetSource(DRASATIX.WPF.Tools.Environment.Helper.GetUniqueGeckoName());
+					smartDevices.SetDestinations((TelegramCommunication.Instruments)typeof(MVVM.Instruments.DRASATIX.PF20.MMBWPF20Reader).GetField("_connectedInstruments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader));
+					TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();
+
+					Assert.True(smartDevices.ReadAll(messages, false));
+					TelegramCommunication.Instrument board = smartDevices.Instruments.Single();
+					Assert.Equal(("T12_7", "Scanner"), (board.Destination, board.BoardLabel));
+					Assert.Equal(new[] { "ui1 SP-11", "ui2 SP-12" }, board.SmartDevices.Select(d => d.Port + " " + d.Serial));
+					Assert.Equal("L-7", board.SmartDevices[0].Parameters.Single(p => p.Name == "customfield1").Value);
+					Assert.Equal(2, board.SmartDevices[1].Parameters.Count);
+					Assert.Equal("Pt100s", smartDevices.GetArchitectures("T12_7").Single().Model);
+				}
+				finally
+				{
+					reader.Stop();
+				}
+			}
+		}
+
+		[Fact]
+		public void ProbeSynchronization_RemovesAProbeDeletedOnTheServer_AndAnUnreachableServerFails()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "eldetra-sync-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			string local = Path.Combine(root, "local");
+			string server = Path.Combine(root, "server");
+			T12Probe probe = new T12Probe() { Label = "Pt100 gone" };
+			string name = probe.Label + " " + probe.GUID + ".T12Probe";
+			FileSerializerBase.SerializeObject(probe, Path.Combine(local, name));
+			// The server's Delete folder holds the mark of a probe deleted elsewhere.
+			FileSerializerBase.SerializeObject(probe, Path.Combine(Path.Combine(server, @"Delete\"), name));
+			try
+			{
+				Assert.True(FileHandlingT12Probe.Synchronize(local, server));
+				Assert.False(File.Exists(Path.Combine(local, name)));
+				Assert.False(File.Exists(Path.Combine(server, name)));
+
+				// A server folder that can't be made (below a file) is a failed run.
+				File.WriteAllText(Path.Combine(root, "file"), "");
+				Assert.False(FileHandlingT12Probe.Synchronize(local, Path.Combine(root, "file", "server")));
+			}
+			finally
+			{
+				Directory.Delete(root, true);
 			}
 		}
 	}

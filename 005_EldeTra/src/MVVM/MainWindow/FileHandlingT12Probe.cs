@@ -72,6 +72,7 @@ namespace EldeTra.MVVM.MainWindow
                 if (!Directory.Exists(localdFolder)) { Directory.CreateDirectory(localdFolder); }
                 if (!Directory.Exists(localUnreadableFolder)) { Directory.CreateDirectory(localUnreadableFolder); }
                 if (!Directory.Exists(localBackupFolder)) { Directory.CreateDirectory(localBackupFolder); }
+                if (!Directory.Exists(localDeleteFolder)) { Directory.CreateDirectory(localDeleteFolder); }
                 if (!Directory.Exists(localReactivationFolder)) { Directory.CreateDirectory(localReactivationFolder); }
 
 
@@ -183,6 +184,7 @@ namespace EldeTra.MVVM.MainWindow
             catch (Exception exception)
             {
                 Logger.Error(@"Synchronize exception: " + exception.Message);
+                ok = false;
             }
 
             return ok;
@@ -962,7 +964,7 @@ namespace EldeTra.MVVM.MainWindow
                     }
                     catch (Exception exception)
                     {
-                        MessageBox.Show(@"Could not delete " + probe.Label);
+                        ShowMessage(@"Could not delete " + probe.Label);
                     }
                 }
 
@@ -973,6 +975,14 @@ namespace EldeTra.MVVM.MainWindow
                                 sharedBackupFolder: MGeckoSettings.Instance.MSettingsData.T12.ProbeSharedBackupPath,
                                 workingBackupFolder: StaticHelper.T12ProbesBackupPath);
             }
+        }
+
+        /// <summary>
+        /// Shown by a method of its own, so saving also runs where WPF is absent.
+        /// </summary>
+        private static void ShowMessage(string message)
+        {
+            MessageBox.Show(message);
         }
 
         #endregion

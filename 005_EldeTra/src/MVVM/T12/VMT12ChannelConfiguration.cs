@@ -8,12 +8,15 @@ namespace EldeTra.MVVM.T12
     /// <summary>
     /// View model of the probe configuration view: the stored probes, the channels of the
     /// instrument, the probe selected in the list and the property-grid model it is edited
-    /// through. An edit of the selected probe is reported to probeConfigChanged once for each
-    /// channel that uses the probe.
+    /// through. An edit of the selected probe goes to each channel that uses a probe with its GUID
+    /// (reported to probeConfigChanged) and is saved with the probe store and the channel
+    /// configuration.
     /// </summary>
     public class VMT12ChannelConfiguration : INotifyPropertyChanged
     {
         private readonly Action<int, T12Probe> _probeConfigChanged;
+        private readonly IT12ChannelConfig _channelConfig;
+        private bool _saving;
 
         private T12Probe _selectedProbe;
         private T12ProbeHeader _editableProbe;
@@ -30,6 +33,7 @@ namespace EldeTra.MVVM.T12
         public VMT12ChannelConfiguration(IT12ChannelConfig channelConfig, IT12Options options, Action<int, T12Probe> probeConfigChanged)
         {
             _probeConfigChanged = probeConfigChanged;
+            _channelConfig = channelConfig;
 
             Probes = StaticHelper.LoadT12Probes() ?? new ObservableCollection<T12Probe>();
             Channels = channelConfig.ChannelsForDisplay;
@@ -76,18 +80,43 @@ namespace EldeTra.MVVM.T12
             }
         }
 
+        /// <summary>
+        /// The listed probes are copies loaded from the store, so channels are matched by GUID and
+        /// take the edited probe. Saving changes the probe's own bookkeeping (date, modified flag),
+        /// which is not taken for another edit.
+        /// </summary>
         private void SelectedProbe_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (_probeConfigChanged == null)
+            if (_saving)
             {
                 return;
             }
-            foreach (T12Channel channel in Channels)
+            T12Probe probe = (T12Probe)sender;
+            for (int i = 0; i < Channels.Count; i++)
             {
-                if (channel.Probe == sender)
+                T12Channel channel = Channels[i];
+                if (channel.Probe != null && channel.Probe.GUID == probe.GUID)
                 {
-                    _probeConfigChanged(channel.ChannelNo, (T12Probe)sender);
+                    channel.Probe = probe;
+                    if (_channelConfig != null)
+                    {
+                        _channelConfig.ChannelConfiguration.ProbeNames[i] = probe.Label + " " + probe.GUID;
+                    }
+                    _probeConfigChanged?.Invoke(channel.ChannelNo, probe);
                 }
+            }
+            _saving = true;
+            try
+            {
+                StaticHelper.SaveT12Probes(Probes, DateTime.Now);
+                if (_channelConfig != null)
+                {
+                    StaticHelper.SaveT12ChannelConfiguration(_channelConfig.ChannelConfiguration, _channelConfig.ConcreteComm.Serial);
+                }
+            }
+            finally
+            {
+                _saving = false;
             }
         }
 

@@ -49,6 +49,11 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 ShowInMonitor = showInMonitor;
                 WriteReadDelayInMs = writeReadDelayInMs;
                 ViewModel = viewModel;
+                // The folder the reader hands over replaces the dialog's placeholder.
+                if (!string.IsNullOrEmpty(instrumentConfigBackupDirectory))
+                {
+                    ViewModel.InstrumentConfigBackupDirectory = instrumentConfigBackupDirectory;
+                }
             }
         }
         private Data _data;

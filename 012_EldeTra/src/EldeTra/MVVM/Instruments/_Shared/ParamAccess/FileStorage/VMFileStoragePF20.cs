@@ -217,19 +217,22 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 		}
 
 		/// <summary>
-		/// Lets the user pick the folder. On OK the path is stored in the settings and saved; on
-		/// cancel nothing changes.
+		/// Lets the user pick the folder, starting from the one shown. On OK the path is shown and,
+		/// with a mini-terminal, stored in its settings and saved; on cancel nothing changes.
 		/// </summary>
 		public void SelectDirectory()
 		{
 			System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 			folderBrowserDialog.Description = "Please select a directory for the instrument config backup data";
-			folderBrowserDialog.SelectedPath = GeckoMiniTerm.GeckoSettings.CommonInstrumentConfigBackupDirectory;
+			folderBrowserDialog.SelectedPath = InstrumentConfigBackupDirectory;
 			if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
-				GeckoMiniTerm.GeckoSettings.CommonInstrumentConfigBackupDirectory = folderBrowserDialog.SelectedPath;
-				GeckoMiniTerm.GeckoSettings.Serialize();
-				InstrumentConfigBackupDirectory = GeckoMiniTerm.GeckoSettings.CommonInstrumentConfigBackupDirectory;
+				if (GeckoMiniTerm != null)
+				{
+					GeckoMiniTerm.GeckoSettings.CommonInstrumentConfigBackupDirectory = folderBrowserDialog.SelectedPath;
+					GeckoMiniTerm.GeckoSettings.Serialize();
+				}
+				InstrumentConfigBackupDirectory = folderBrowserDialog.SelectedPath;
 			}
 		}
 
