@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -117,6 +118,33 @@ namespace EldeTra.Tests
 				settings.MSettingsData.Common.WriteToLogInS = logInterval;
 				settings.MSettingsData.Common.AverageStddevMode = mode;
 				settings.Serialize();
+			}
+		}
+
+		[Fact]
+		public void Settings_AppliedUnitsOfTheGeneralPage_ShowTheRegisteredChannelsInThemAtOnce()
+		{
+			MSettingsData.InstrumentsGeneralParameters units = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
+			Physics.UnitE temperatureUnit = units.TemperatureUnit;
+			MBasicInstrumentData data;
+			UniqueKey key = Register("HG-4001", out data);
+			string channel = FensorHG201Key.ActualTemperature.ToString();
+			try
+			{
+				data.SetValueInUnitSI(channel, 20.0);
+				// The General page's choice, then what its Apply does (Controller.SettingsChanged).
+				units.TemperatureUnit = Physics.UnitE.TemperatureInFahrenheit;
+				MGeckoSettings.Instance.Serialize();
+				Controller.Instance.ApplySettings();
+
+				Assert.Equal(68.0, data.GetValueInUnitUser(channel), 6);
+			}
+			finally
+			{
+				units.TemperatureUnit = temperatureUnit;
+				MGeckoSettings.Instance.Serialize();
+				Controller.Instance.ApplySettings();
+				Controller.Instance.BasicDatas.Remove(key);
 			}
 		}
 
@@ -254,6 +282,25 @@ namespace EldeTra.Tests
 			{
 				File.WriteAllBytes(file, saved);
 				settings.Deserialize();
+			}
+		}
+
+		[Fact]
+		public void Settings_TheTemporaryLogPathExtension_IsNotSaved()
+		{
+			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+			string marker = "run-" + Guid.NewGuid().ToString("N");
+			try
+			{
+				common.LogPathCustomExtension = marker;
+				MGeckoSettings.Instance.Serialize();
+
+				Assert.DoesNotContain(marker, File.ReadAllText(Directories.ApplicationDirectory + "\\settings\\GeckoSettings.strm"));
+			}
+			finally
+			{
+				common.LogPathCustomExtension = null;
+				MGeckoSettings.Instance.Serialize();
 			}
 		}
 

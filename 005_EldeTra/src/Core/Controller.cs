@@ -11,6 +11,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Settings;
 using NLog;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.Core
 {
@@ -243,13 +244,21 @@ namespace EldeTra.Core
         }
 
         /// <summary>
-        /// The log and report intervals and the log folder are taken over when they changed.
+        /// The log and report intervals and the log folder are taken over when they changed; the
+        /// units of the general page become the global user units, as at the start. Internal for
+        /// the tests, which can't reach SettingsChanged (it takes the window).
         /// </summary>
-        private void ApplySettings()
+        internal void ApplySettings()
         {
             MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
             DataLogger.UpdateIfParameterHasChanged(common.WriteToLogInS, common.LogPathExtended);
             DataLogger.UpdateIfReportParameterHasChanged(common.WriteToReportInS);
+            MSettingsData.InstrumentsGeneralParameters units = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
+            foreach (UnitE unit in new[] { units.AbsHumidityUnit, units.FlowUnit, units.PressureUnit, units.TemperatureUnit, units.CurrentUnit, units.VoltageUnit })
+            {
+                UnitMan.Instance.SetUserUnit(unit, "Global");
+            }
+            UpdateUserUnits();
             GraphRescale();
         }
 

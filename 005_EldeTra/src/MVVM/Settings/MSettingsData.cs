@@ -304,10 +304,15 @@ namespace EldeTra.MVVM.Settings
             public string LogPath { get; set; }
             /// <summary>
             /// Not stored with the settings, so a custom log extension lasts only for the current
-            /// run.
+            /// run: it is static, like the start time, and so also outlives reading the settings back.
             /// </summary>
             [XmlIgnore]
-            public string LogPathCustomExtension { get; set; }
+            public string LogPathCustomExtension
+            {
+                get => _logPathCustomExtension;
+                set => _logPathCustomExtension = value;
+            }
+            static private string _logPathCustomExtension;
             static private DateTime startupDateTime = DateTime.MinValue;
             public void UpdateStartupDateTime()
             {
