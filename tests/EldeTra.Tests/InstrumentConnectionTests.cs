@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using EldeTra.Core;
@@ -9,6 +10,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.FensorHG201;
+using EldeTra.MVVM.Settings;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -241,6 +243,44 @@ namespace EldeTra.Tests
 				finally
 				{
 					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void StoredChannelCorrection_ChangesTheConnectedChannelsValue()
+		{
+			MSettingsData settings = MGeckoSettings.Instance.MSettingsData;
+			string correctionPath = settings.Common.InstrumentCorrectionPath;
+			using (var device = new FensorHG201Device(false))
+			{
+				ConcreteCommunication iosp = SerialConnection(device);
+				string folder = Path.Combine(Path.GetTempPath(), "eldetra-corrections-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+				Directory.CreateDirectory(folder);
+				try
+				{
+					// What the settings page's Save does: the correction's file in the correction
+					// folder, then the folder read again. 0.01 + 2 · 0.35 (35.0 %RH in SI) is 71.0 %RH.
+					settings.Common.InstrumentCorrectionPath = folder + "/";
+					string key = FensorHG201Key.ActualHumidity.ToString();
+					new MSettingsInstrumentCorrection(iosp.Id, FensorHG201Device.Serial, key) { A0 = 0.01, A1 = 2 }.Serialize();
+					settings.LoadInstrumentCorrections();
+
+					MBasicInstrumentReader reader = Connect(iosp);
+					try
+					{
+						Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(key), 71.0), 10));
+						Assert.True(Near(reader.Data.GetValueInUnitUser(FensorHG201Key.ActualTemperature.ToString()), 20.0));
+					}
+					finally
+					{
+						Controller.Instance.DisconnectInstrument(iosp);
+					}
+				}
+				finally
+				{
+					settings.Common.InstrumentCorrectionPath = correctionPath;
+					settings.LoadInstrumentCorrections();
 				}
 			}
 		}

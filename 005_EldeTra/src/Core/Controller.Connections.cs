@@ -10,6 +10,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
+using EldeTra.MVVM.Settings;
 using NLog;
 
 namespace EldeTra.Core
@@ -102,6 +103,14 @@ namespace EldeTra.Core
             BasicReaders[key] = reader;
             BasicDatas[key] = data;
             ObservableBasicDatas.Add(data);
+            // The channel corrections of the settings for this instrument (type and serial): each
+            // replaces its channel's value by the polynomial of it.
+            foreach (MSettingsInstrumentCorrection correction in MGeckoSettings.Instance.MSettingsData.InstrumentCorrection.Filter(reader))
+            {
+                var corrected = new MBasicInstrumentCalculatedPolynomialValue(correction.Key, data, correction.Key);
+                corrected.SetCoefficient(correction.A0, correction.A1, correction.A2, correction.A3, correction.A4, correction.A5, correction.A6);
+                data.AddCalculatedValue(corrected);
+            }
             Scanner.InstrumentHasBeenConnected(reader.ConcreteComm);
 
             ShowInstrumentView(reader);
