@@ -1,6 +1,7 @@
 namespace pelnedex
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
 
@@ -15,18 +16,20 @@ namespace pelnedex
     class WebSocketClient
     {
         private WebSocket ws = null;
-        private List<string> result = null;
+        // The receive thread adds to the trace and the message lists while Communication reads
+        // them: a BlockingCollection (a ConcurrentQueue underneath) is enumerated as a snapshot.
+        private BlockingCollection<string> result = null;
 
-        public List<string> Result
+        public BlockingCollection<string> Result
         {
             get { return result; }
         }
 
         internal DataPetitionResponse serverMessage { get; set; }
 
-        internal List<Notification> actionMessage { get; set; }
+        internal BlockingCollection<Notification> actionMessage { get; set; }
 
-        internal List<SessionNotification> sessionMessage { get; set; }
+        internal BlockingCollection<SessionNotification> sessionMessage { get; set; }
 
         internal CaptureIsAlive isAliveMessage { get; set; }
 
@@ -35,9 +38,9 @@ namespace pelnedex
         public void start(string wss)
         {
             // Initialize
-            result = new List<string>();
-            actionMessage = new List<Notification>();
-            sessionMessage = new List<SessionNotification>();
+            result = new BlockingCollection<string>();
+            actionMessage = new BlockingCollection<Notification>();
+            sessionMessage = new BlockingCollection<SessionNotification>();
             isAliveMessage = new CaptureIsAlive();
 
             // Create and Open new websocket
@@ -125,7 +128,7 @@ namespace pelnedex
         {
             // The trace is cleared before closing, so it then holds only close events raised while
             // Close runs.
-            result = new List<string>();
+            result = new BlockingCollection<string>();
             if (ws != null)
             {
                 ws.Close();
@@ -135,15 +138,15 @@ namespace pelnedex
 
         public void clearActionList()
         {
-            result = new List<string>();
-            actionMessage = new List<Notification>();
-            sessionMessage = new List<SessionNotification>();
+            result = new BlockingCollection<string>();
+            actionMessage = new BlockingCollection<Notification>();
+            sessionMessage = new BlockingCollection<SessionNotification>();
             isAliveMessage = new CaptureIsAlive();
         }
 
         private void clearList()
         {
-            result = new List<string>();
+            result = new BlockingCollection<string>();
             // Reset to an empty response so a timeout leaves _type null and no pending petition is
             // removed.
             serverMessage = new DataPetitionResponse();

@@ -174,12 +174,13 @@ namespace pelnedex
                     if (this.wsc.state == (int)webSocketState.Opened)
                     {
                         // The state is copied only after authentication, because Send checks
-                        // wsc.state and not this.state.
+                        // wsc.state and not this.state. A login the server refuses (its reply to
+                        // the authentication is an errorResponse) reports Error.
                         this.SendAuthentication();
 
-                        this.state = wsc.state;
+                        this.state = this.wsc.serverMessage._type == "errorResponse" ? (int)webSocketState.Error : wsc.state;
 
-                        return wsc.state;
+                        return this.state;
                     }
                 }
 

@@ -60,7 +60,7 @@ namespace EldeTra.Tests
 				server.Session.Push(new JObject { ["_type"] = "captureIsAlive", ["messageId"] = 9 });
 				Assert.True(SpinWait.SpinUntil(() =>
 				{
-					ProcessPendingActions(agent);
+					agent.processPendingActions();
 					Thread.Sleep(50);
 					return server.ReceivedCopy().Any(m => (string)m["_type"] == "captureIsAlive" && (long)m["messageId"] == 9);
 				}, 10000));
@@ -77,25 +77,21 @@ namespace EldeTra.Tests
 			Assert.Equal((int)webSocketState.Closed, agent.Open());
 		}
 
+		[Fact]
+		public void Open_WithAWrongPasswordReportsError()
+		{
+			using (var server = new FakeAgentServer())
+			{
+				var agent = new Communication(FakeAgentServer.AgentId, "wrong", FakeAgentServer.OrganizationId, server.Url);
+				Assert.Equal((int)webSocketState.Error, agent.Open());
+				agent.Close();
+			}
+		}
+
 		/// <summary>
 		/// Opens the agent as the program does and waits until the server's session notifications
 		/// have reached it.
 		/// </summary>
-		/// <summary>
-		/// The receive thread appends to the client's trace list while processPendingActions reads
-		/// it (a race of the library, left as it is): a pass that meets it is tried again.
-		/// </summary>
-		private static void ProcessPendingActions(Communication agent)
-		{
-			try
-			{
-				agent.processPendingActions();
-			}
-			catch (InvalidOperationException)
-			{
-			}
-		}
-
 		private static Communication OpenAgent(FakeAgentServer server)
 		{
 			var agent = new Communication(FakeAgentServer.AgentId, FakeAgentServer.Password, FakeAgentServer.OrganizationId, server.Url);
@@ -104,7 +100,7 @@ namespace EldeTra.Tests
 			Assert.True(SpinWait.SpinUntil(() =>
 			{
 				Thread.Sleep(50);
-				ProcessPendingActions(agent);
+				agent.processPendingActions();
 				return agent.sendEnable && agent.intervalInSeconds == 10;
 			}, 10000));
 			return agent;
