@@ -2,11 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.IO.Ports;
-using System.Runtime.CompilerServices;
 using System.Text;
-
-[assembly: InternalsVisibleTo("EldeTra.Tests")]
-
 
 namespace HG101Driver
 {
@@ -33,12 +29,6 @@ namespace HG101Driver
     /// of the machine.
     /// </summary>
     public static string[] PortNames { get; set; }
-
-    /// <summary>
-    /// Opens a port by name for one request and gives its stream. Tests point it at a pseudo
-    /// terminal, which Mono's SerialPort cannot open.
-    /// </summary>
-    internal static Func<string, Stream> OpenPort { get; set; } = OpenSerialPort;
 
     /// <summary>
     /// Port on which the generator answered last. Static, because every wrapper call builds a new
@@ -155,7 +145,7 @@ namespace HG101Driver
       {
         try
         {
-          using (Stream port = OpenPort(portName))
+          using (Stream port = OpenSerialPort(portName))
           {
             byte[] send = Encoding.ASCII.GetBytes(command + Terminator);
             port.Write(send, 0, send.Length);
