@@ -523,7 +523,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
             // Runs last in Update because the setters above each force Status to Valid. Machine
             // set point and compare value must agree within HasMinimalDifferenceBySignDigits; the
             // local set point plays no part here.
-            Status = Compare.HasMinimalDifferenceBySignDigits(ReadSetPtInUnitSI, LocalCompareSetPtInUnitSI, 4) ? StateE.Valid : StateE.Invalid;
+            Status = Compare.HasMinimalDifferenceBySignDigits(ReadSetPtInUnitSI, LocalCompareSetPtInUnitSI) ? StateE.Valid : StateE.Invalid;
 
             OnPropertyChanged("MappedSetPt");
             OnPropertyChanged("MappedActualValue");
@@ -540,7 +540,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
 
             // Unlike Update, this compares the given value with the local set point, not with the
             // compare key.
-            Status = Compare.HasMinimalDifferenceBySignDigits(readSetPointInSI, LocalSetPtInUnitSI, 4) ? StateE.Valid : StateE.Invalid;
+            Status = Compare.HasMinimalDifferenceBySignDigits(readSetPointInSI, LocalSetPtInUnitSI) ? StateE.Valid : StateE.Invalid;
         }
 
         public void UpdateStatus(IntToImageConverter.ReportRowImage status)
