@@ -1,3 +1,5 @@
+// Stand-in for the Nicenis library's observable base class, which no package serves; written from
+// the callers in 014's Report/.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -5,9 +7,8 @@ using System.Runtime.CompilerServices;
 namespace Nicenis.ComponentModel
 {
 	/// <summary>
-	/// Stand-in for the Nicenis library's observable base class (Nicenis is not on NuGet), written
-	/// from the callers in Report/: SetProperty stores a new value in its field and raises
-	/// PropertyChanged under the calling property's name.
+	/// Observable base: SetProperty stores a new value in its field and raises PropertyChanged
+	/// under the calling property's name.
 	/// </summary>
 	public class PropertyObservable : INotifyPropertyChanged
 	{
