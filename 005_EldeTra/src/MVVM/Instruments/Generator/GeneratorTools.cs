@@ -10,7 +10,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments.Basic;
 using DRASATIX.WPF.Tools.Command;
 // A set point's label/value pairs are 009's MSetPoint.Mapping (VMSelectionSetter takes them).
-using Mapping = DRASATIX.WPF.Tools.UserControls.SetPoint.MSetPoint.Mapping;
+using DRASATIX.WPF.Tools.UserControls.SetPoint;
 
 namespace EldeTra.MVVM.Instruments.Generator
 {
@@ -22,7 +22,7 @@ namespace EldeTra.MVVM.Instruments.Generator
             /// Setting Mappings raises only Mappings; MappedSetPt and MappedActualValue are raised
             /// on SetValue or on new instrument values.
             /// </summary>
-            public ObservableCollection<Mapping> Mappings
+            public ObservableCollection<MSetPoint.Mapping> Mappings
             {
                 get => _mappings;
                 set
@@ -61,7 +61,7 @@ namespace EldeTra.MVVM.Instruments.Generator
                 }
             }
 
-            private ObservableCollection<Mapping> items = new ObservableCollection<Mapping>();
+            private ObservableCollection<MSetPoint.Mapping> items = new ObservableCollection<MSetPoint.Mapping>();
 
             public double LimitMin { get; set; } = double.MinValue;
             public double LimitMax { get; set; } = double.MaxValue;
@@ -110,7 +110,7 @@ namespace EldeTra.MVVM.Instruments.Generator
             };
             protected VMBasicInstrument _vm;
 
-            private ObservableCollection<Mapping> _mappings = new ObservableCollection<Mapping>();
+            private ObservableCollection<MSetPoint.Mapping> _mappings = new ObservableCollection<MSetPoint.Mapping>();
 
             /// <summary>
             /// Any assignment marks the status Valid; the instrument comparison in UpdateStatus
@@ -194,6 +194,50 @@ namespace EldeTra.MVVM.Instruments.Generator
                 }
             }
 
+            public class Mapping : ObservableClass
+            {
+                /// <summary>
+                /// Returns a new collection on every call, so callers never share mapping items.
+                /// </summary>
+                public static ObservableCollection<GeneratorTools.SetPoint.Mapping> GetOnOffSelection()
+                {
+                    return new ObservableCollection<GeneratorTools.SetPoint.Mapping>()
+                    {
+                        new Mapping() {Label = "On", Value = 1},
+                        new Mapping() {Label = "Off", Value = 0}
+                    };
+                }
+
+                private string _label = "";
+                public string Label
+                {
+                    get { return _label; }
+                    set
+                    {
+                        if (value == _label)
+                            return;
+                        _label = value;
+                        RaisePropertyChanged(nameof(Label));
+                    }
+                }
+
+                private object _value = "";
+                public object Value
+                {
+                    get { return _value; }
+                    set
+                    {
+                        // Compares references because Value is object, so an equal boxed number is
+                        // still stored again and raises a change.
+                        if (value == _value)
+                            return;
+                        _value = value;
+                        RaisePropertyChanged(nameof(Value));
+                    }
+                }
+            }
+
+
             public delegate void SetPointChangedEventHandler(object sender, SetPointChangedEventArgs e);
             public event SetPointChangedEventHandler SetPointChangedEvent;
             private void OnSetPointChanged()
@@ -219,7 +263,7 @@ namespace EldeTra.MVVM.Instruments.Generator
             /// The view model must not be null: the event subscription runs before the null check
             /// that follows.
             /// </summary>
-            public SetPoint(VMBasicInstrument vm, Enum setPtKey, Enum actualValueKey, double setPt = -999, ObservableCollection<Mapping> mapping = null)
+            public SetPoint(VMBasicInstrument vm, Enum setPtKey, Enum actualValueKey, double setPt = -999, ObservableCollection<MSetPoint.Mapping> mapping = null)
             {
                 _vm = vm;
                 _vm.GetEvents().NewValues += SetPoint_NewValues;
@@ -247,7 +291,7 @@ namespace EldeTra.MVVM.Instruments.Generator
             /// not be null here either.
             /// </summary>
             public SetPoint(VMBasicInstrument vm, Enum setPtKey, Enum actualValueKey,
-                double limitMin, double limitMax, bool isInteger, double setPt = -999, ObservableCollection<Mapping> mapping = null)
+                double limitMin, double limitMax, bool isInteger, double setPt = -999, ObservableCollection<MSetPoint.Mapping> mapping = null)
             {
                 LimitMin = limitMin;
                 LimitMax = limitMax;
