@@ -773,7 +773,7 @@ namespace DRASATIX.WPF.Tools.Communication
             }
         }
 
-        private static string FailureResult(ExceptionHandlingE exceptionHandling)
+        internal static string FailureResult(ExceptionHandlingE exceptionHandling)
         {
             switch (exceptionHandling)
             {

@@ -578,19 +578,11 @@ namespace DRASATIX.WPF.Tools.Communication.Network
          {
             return ret;
          }
-         switch(exceptionHandling)
+         if(exceptionHandling == LockableSerialPort.ExceptionHandlingE.ThrowException)
          {
-            case LockableSerialPort.ExceptionHandlingE.ThrowException:
-               throw new Exception( $"TCP WriteAndRead exception: Receive timeout reached!" );
-            case LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty:
-               return string.Empty;
-            case LockableSerialPort.ExceptionHandlingE.ReturnNegativeInt:
-               return "-999";
-            case LockableSerialPort.ExceptionHandlingE.ReturnNegativeDouble:
-               return "-999.999";
-            default:
-               return null;
+            throw new Exception( $"TCP WriteAndRead exception: Receive timeout reached!" );
          }
+         return LockableSerialPort.FailureResult( exceptionHandling );
       }
 
       //---------------------------------------------------//
