@@ -20,8 +20,6 @@ namespace EldeTra.Core
     /// </summary>
     partial class Controller
     {
-        private static readonly Logger ConnectionsLogger = LogManager.GetLogger("EldeTra.Core.Controller.Connections");
-
         private Scanner _scanner;
 
         /// <summary>
@@ -85,7 +83,7 @@ namespace EldeTra.Core
             }
             if (BasicReaders.ContainsKey(UniqueKey.Get(iosp.Communication.Key, iosp.Serial)))
             {
-                ConnectionsLogger.Warn("Already connected: " + iosp.LabelCombined);
+                Logger.Warn("Already connected: " + iosp.LabelCombined);
                 return;
             }
 
@@ -93,7 +91,7 @@ namespace EldeTra.Core
             MBasicInstrumentReader reader = CreateReader(iosp, data);
             if (reader == null)
             {
-                ConnectionsLogger.Error("Could not connect " + iosp.LabelCombined + " on " + iosp.PortName);
+                Logger.Error("Could not connect " + iosp.LabelCombined + " on " + iosp.PortName);
                 return;
             }
 
@@ -278,7 +276,7 @@ namespace EldeTra.Core
                 case InstrumentCommunications.KeyE.GDHT20:
                     return MVVM.GDHT20.MGDHT20Reader.CreateObject(iosp, data, debugMode);
                 default:
-                    ConnectionsLogger.Error("No reader for " + iosp.Communication.Key);
+                    Logger.Error("No reader for " + iosp.Communication.Key);
                     return null;
             }
         }
@@ -437,7 +435,7 @@ namespace EldeTra.Core
             }
             catch (Exception ex)
             {
-                ConnectionsLogger.Error("Saving connections to " + ConnectionsFilePath + ": " + ex.Message);
+                Logger.Error("Saving connections to " + ConnectionsFilePath + ": " + ex.Message);
             }
         }
 
@@ -457,7 +455,7 @@ namespace EldeTra.Core
             }
             catch (Exception ex)
             {
-                ConnectionsLogger.Error("Loading connections from " + ConnectionsFilePath + ": " + ex.Message);
+                Logger.Error("Loading connections from " + ConnectionsFilePath + ": " + ex.Message);
                 return;
             }
 

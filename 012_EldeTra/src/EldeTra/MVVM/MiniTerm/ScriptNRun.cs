@@ -28,16 +28,17 @@ namespace EldeTra.MVVM.MiniTerm
     }
 
     /// <summary>
-    /// Each enum below names the parameter fields of one script command, so a member's name is the
-    /// key under which that field is stored.
-    /// </summary>
-    /// <summary>
     /// Parameter fields of the commands that take none, e.g. the log folder commands: any option
     /// on their line is unknown.
     /// </summary>
     public enum DummyE
     {
     }
+
+    /// <summary>
+    /// Each enum below names the parameter fields of one script command, so a member's name is the
+    /// key under which that field is stored.
+    /// </summary>
     public enum IncludeE
     {
         FilePath
