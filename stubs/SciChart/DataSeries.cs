@@ -2,7 +2,6 @@
 // FifoCapacity (then the oldest point goes), and tells its data range.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Abt.Controls.SciChart.Model.DataSeries
 {
@@ -25,8 +24,6 @@ namespace Abt.Controls.SciChart.Model.DataSeries
         where TX : IComparable
         where TY : IComparable
     {
-        IList<TX> XValues { get; }
-        IList<TY> YValues { get; }
         void Append(TX x, TY y);
         void Append(IEnumerable<TX> x, IEnumerable<TY> y);
     }
@@ -50,28 +47,6 @@ namespace Abt.Controls.SciChart.Model.DataSeries
         /// Most points kept; null keeps all.
         /// </summary>
         public int? FifoCapacity { get; set; }
-
-        public IList<TX> XValues
-        {
-            get
-            {
-                lock (_lockObj)
-                {
-                    return _xValues.ToList();
-                }
-            }
-        }
-
-        public IList<TY> YValues
-        {
-            get
-            {
-                lock (_lockObj)
-                {
-                    return _yValues.ToList();
-                }
-            }
-        }
 
         public int Count
         {

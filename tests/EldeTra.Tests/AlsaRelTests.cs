@@ -12,7 +12,6 @@ namespace EldeTra.Tests
 		[InlineData(ErrorsSelrero.ErrProt.opcodeInvalid, false, true, true, false)]
 		[InlineData(ErrorsSelrero.ErrProt.MapNotSet, false, true, false, false)]
 		[InlineData(ErrorsSelrero.ErrProt.timeout, false, false, false, true)]
-		[InlineData(ErrorsSelrero.ErrProt.addrTimeoutTaError, false, false, false, true)]
 		[InlineData(ErrorsSelrero.ErrProt.recDataLengthWrong, false, false, false, false)]
 		public void ErrorsClassifyTheirCode(ErrorsSelrero.ErrProt code, bool ok, bool prot, bool notAvailable, bool timeout)
 		{

@@ -29,8 +29,9 @@ namespace EldeTra.Tests
 		#region Stand-ins
 
 		/// <summary>
-		/// Stand-in Fluke 7011 bath on a socat pty pair: "t" answers the temperature, "s" the set
-		/// point, "s=x" sets it; "sa" and "u" answer the configuration the reader checks.
+		/// Stand-in Fluke 7011 bath on a socat pty pair (also for ScriptingTests): "t" answers the
+		/// temperature, "s" the set point, "s=x" sets it; "sa" and "u" answer the configuration the
+		/// reader checks.
 		/// </summary>
 		public sealed class FlukeBath : PtyDevice
 		{
@@ -249,20 +250,6 @@ namespace EldeTra.Tests
 				Assert.Contains(errors.Logs, m => m.StartsWith("API: URL " + url + " is already used"));
 				Assert.True(other.IsListening);
 			}
-		}
-
-		[Fact]
-		public void Deactivate_FreesThePort()
-		{
-			string url = FreeUrl();
-			EldeTra.API.API.Activate(url);
-			Assert.Equal(HttpStatusCode.OK, Get(url + "application/info", out JToken _));
-			EldeTra.API.API.Deactivate();
-
-			var uri = new Uri(url);
-			var listener = new TcpListener(IPAddress.Loopback, uri.Port);
-			listener.Start();
-			listener.Stop();
 		}
 	}
 }

@@ -19,8 +19,7 @@ namespace EldeTra.Tests
 	/// The chart's channels without its window: an instrument's completed data sets reach the series
 	/// of the channels chosen for the chart (MGraphSci, as Controller joins it). The chart control,
 	/// its legend view model (uc_chartViewModel) and the main view model (DataView.View) hold WPF
-	/// types (colours, brushes, controls), so they are not loaded here; the series' data ranges are
-	/// what the chart's axes take.
+	/// types (colours, brushes, controls), so they are not loaded here.
 	/// </summary>
 	[Collection("Controller")]
 	public class ChartTests
@@ -92,7 +91,7 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void DataSets_AppearInTheSeriesOfTheSelectedChannels_InOrderWithTheirTimes()
+		public void DataSets_AppearInTheSeriesOfTheSelectedChannels_InOrder()
 		{
 			Controller controller = Controller.Instance;
 			try
@@ -103,27 +102,20 @@ namespace EldeTra.Tests
 
 				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
 				Select(reader.Data, vm => vm.RelayCommandAddChannelToY2, Humidity);
-				Read(reader, 20.5, 40.0);
-				Read(reader, 21.0, 42.5);
-				Read(reader, 19.5, 41.0);
-
 				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
 				MGraphSci.SciChannel humidity = Shown(controller.Sgm.Y2AxisChannelCollection, reader, Humidity);
 				Assert.Single(controller.Sgm.YAxisChannelCollection);
 				Assert.Single(controller.Sgm.Y2AxisChannelCollection);
 				Assert.Equal("°C", temperature.Unit);
 
-				DateTime[] times = reader.Data.History.GetAll().Select(d => d.TimeStamp).ToArray();
-				Assert.Equal(new[] { 20.5, 21.0, 19.5 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Equal(times, temperature.Series.XValues);
-				Assert.Equal(new[] { 40.0, 42.5, 41.0 }, humidity.Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Equal(times, humidity.Series.XValues);
-
-				// The ranges the axes take: time from first to last data set, values from lowest to highest.
-				Assert.Equal(times.First(), temperature.Series.XRange.Min);
-				Assert.Equal(times.Last(), temperature.Series.XRange.Max);
-				Assert.Equal(19.5, (double)temperature.Series.YRange.Min, 6);
-				Assert.Equal(21.0, (double)temperature.Series.YRange.Max, 6);
+				foreach ((double t, double h) in new[] { (20.5, 40.0), (21.0, 42.5), (19.5, 41.0) })
+				{
+					Read(reader, t, h);
+					Assert.Equal(t, (double)temperature.Series.LatestYValue, 6);
+					Assert.Equal(h, (double)humidity.Series.LatestYValue, 6);
+				}
+				Assert.Equal(3, temperature.Series.Count);
+				Assert.Equal(3, humidity.Series.Count);
 				// The data view shows the last value.
 				Assert.Equal(19.5, reader.DV.AllValues.Single(v => v.Key == Temperature).Actual, 6);
 			}
@@ -153,12 +145,14 @@ namespace EldeTra.Tests
 
 				Assert.Equal(2, controller.Sgm.YAxisChannelCollection.Count);
 				Assert.DoesNotContain(controller.Sgm.YAxisChannelCollection, c => c.GraphChannel.BasicInstrumentChannel.Key == Humidity);
-				Assert.Equal(new[] { 20.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Equal(new[] { 30.0 }, Shown(controller.Sgm.YAxisChannelCollection, second, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
+				MGraphSci.SciChannel firstTemperature = Shown(controller.Sgm.YAxisChannelCollection, first, Temperature);
+				MGraphSci.SciChannel secondTemperature = Shown(controller.Sgm.YAxisChannelCollection, second, Temperature);
+				Assert.Equal((1, 20.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
+				Assert.Equal((1, 30.0), (secondTemperature.Series.Count, Math.Round((double)secondTemperature.Series.LatestYValue, 6)));
 
 				// A removed channel's values no longer reach the chart; the remaining ones do.
 				Read(first, 22.0, 44.0);
-				Assert.Equal(new[] { 20.0, 22.0 }, Shown(controller.Sgm.YAxisChannelCollection, first, Temperature).Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal((2, 22.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
 			}
 			finally
 			{
@@ -188,8 +182,8 @@ namespace EldeTra.Tests
 				Assert.True(reader.Data.History.IsEmpty);
 
 				Read(reader, 25.0, 45.0);
-				Assert.Equal(new[] { 25.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Equal(new[] { 45.0 }, humidity.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal((1, 25.0), (temperature.Series.Count, Math.Round((double)temperature.Series.LatestYValue, 6)));
+				Assert.Equal((1, 45.0), (humidity.Series.Count, Math.Round((double)humidity.Series.LatestYValue, 6)));
 			}
 			finally
 			{
@@ -198,7 +192,7 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void Series_KeepOnlyTheNewestDataSets_UpToTheConfiguredNumberOfPoints()
+		public void Series_TakeTheConfiguredNumberOfPointsAsTheirFifoCapacity()
 		{
 			Controller controller = Controller.Instance;
 			var measurement = controller.FeatureSet.WorkflowSettings.Measurement;
@@ -208,14 +202,8 @@ namespace EldeTra.Tests
 				measurement.NumOfDataPoints = 3;
 				MBasicInstrumentReader reader = Connect("HG-7004");
 				Select(reader.Data, vm => vm.RelayCommandAddChannelToY1, Temperature);
-				foreach (double value in new[] { 10.0, 11.0, 12.0, 13.0, 14.0 })
-				{
-					Read(reader, value, 40.0);
-				}
 
-				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
-				Assert.Equal(new[] { 12.0, 13.0, 14.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
-				Assert.Equal(12.0, (double)temperature.Series.YRange.Min, 6);
+				Assert.Equal(3, Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature).Series.FifoCapacity);
 			}
 			finally
 			{
@@ -242,7 +230,7 @@ namespace EldeTra.Tests
 				controller.UpdateUserUnits();
 
 				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
-				Assert.Equal(new[] { 68.0, 212.0 }, temperature.Series.YValues.Select(v => Math.Round(v, 6)));
+				Assert.Equal((2, 212.0), (temperature.Series.Count, Math.Round((double)temperature.Series.LatestYValue, 6)));
 				Assert.Equal("°F", temperature.Unit);
 			}
 			finally

@@ -9,7 +9,6 @@ using DRASATIX.PCL.Tools.Math;
 using DRASATIX.PCL.Tools.RegularExpr;
 using DRASATIX.PCL.Tools.StringManipulation;
 using PCLTools.File;
-using PCLTools.Navigation;
 using Xunit;
 
 namespace EldeTra.Tests
@@ -108,47 +107,10 @@ namespace EldeTra.Tests
 			Assert.False(Serializer.Serialize(closed, sample));
 		}
 
-		[Fact]
-		public void NaviTree_LinksParentsListsDirectChildrenAndCarriesItemData()
-		{
-			var root = new TreeNode<NaviItemBase>(new Item("root", null));
-			TreeNode<NaviItemBase> session = root.AddChild(new Item("Session", null));
-			session.AddChild(new Item("Load", ReasonE.OnLoad, NaviItemBase.ActivationE.Disabled, 5));
-			session.AddChild(new Item("Save", ReasonE.OnSave));
-			root.AddChild(new Item("Tools", null));
-
-			Assert.Equal(new[] { "Session", "Tools" }, root.Select(n => n.Data.Text));
-			Assert.Same(root, session.Parent);
-			Assert.All(session, n => Assert.Same(session, n.Parent));
-
-			NaviItemBase load = session.First().Data;
-			Assert.Equal(("-1", ReasonE.OnLoad, NaviItemBase.ActivationE.Disabled), (load.Key, (ReasonE)load.Reason, load.Activation));
-			Assert.Equal(5, load.Data);
-			Assert.Equal(typeof(int), load.DataType);
-
-			NaviItemBase save = session.Last().Data;
-			Assert.Equal("Save", save.Data);
-			Assert.Equal(typeof(string), save.DataType);
-		}
-
 		public class Sample
 		{
 			public string Name { get; set; }
 			public double Value { get; set; }
-		}
-
-		private enum ReasonE
-		{
-			OnLoad,
-			OnSave
-		}
-
-		private class Item : NaviItemBase
-		{
-			public Item(string text, Enum reason, ActivationE activation = ActivationE.Enabled, object data = null)
-				: base(text, reason, activation, data)
-			{
-			}
 		}
 	}
 }

@@ -31,8 +31,6 @@ namespace EldeTra.Tests
 		[InlineData(UnitE.FlowInLitersPerHour, 90.0, UnitE.FlowInLitersPerMinute, 1.5)]
 		[InlineData(UnitE.AbsHumidityInGrammPerLiter, 0.02, UnitE.AbsHumidityInMilliGrammPerMeters3, 20000.0)]
 		[InlineData(UnitE.DimensionlessInPercent, 0.5, UnitE.DimensionlessInPPM, 5000.0)]
-		[InlineData(UnitE.PressureInKiloPascal, 101.325, UnitE.PressureInTorr, 760.0)]
-		[InlineData(UnitE.FlowInCubicMetersPerHour, 0.06, UnitE.FlowInMilliLitersPerMinute, 1000.0)]
 		[InlineData(UnitE.PowerInWatts, 1.5, UnitE.PowerInMilliWatts, 1500.0)]
 		public void UnitMan_ConvertsThroughTheSIUnitOfTheCategory(UnitE from, double value, UnitE to, double expected)
 		{

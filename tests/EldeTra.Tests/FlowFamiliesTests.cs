@@ -92,56 +92,35 @@ namespace EldeTra.Tests
 		/// function 03 (read holding registers) at 30, 2 registers, gives its 32-bit serial number; at 0,
 		/// 4 registers, the flow and the temperature as big-endian floats. Other addresses get no answer.
 		/// </summary>
-		private sealed class VoegtlinMeter : IDisposable
+		private sealed class VoegtlinMeter : PtyDevice
 		{
 			public const byte Address = 7;
 			public const int Serial = 123456;
-			private readonly Process _socat;
-			private readonly SerialPort _port;
-			private readonly Thread _thread;
-			private volatile bool _stop;
+			private readonly List<byte> _request = new List<byte>();
 
-			public string ProgramEnd { get; }
-
-			public VoegtlinMeter()
+			// A pause of 20 ms ends a request.
+			public VoegtlinMeter() : base("voeg", 9600, readTimeoutInMs: 20)
 			{
-				DrasatixWpfToolsTests.PtyShim.Install();
-				string baseName = Path.Combine(Path.GetTempPath(), "eldetra-voeg-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-				ProgramEnd = baseName + "-a";
-				string deviceEnd = baseName + "-b";
-				_socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={ProgramEnd} pty,raw,echo=0,link={deviceEnd}") { UseShellExecute = false });
-				for (int i = 0; i < 100 && !(File.Exists(ProgramEnd) && File.Exists(deviceEnd)); i++)
-				{
-					Thread.Sleep(50);
-				}
-				_port = new SerialPort(deviceEnd, 9600) { ReadTimeout = 20 };
-				_port.Open();
-				_thread = new Thread(Serve) { IsBackground = true };
-				_thread.Start();
 			}
 
-			private void Serve()
+			protected override void Serve()
 			{
-				var request = new List<byte>();
-				while (!_stop)
+				try
 				{
-					try
-					{
-						request.Add((byte)_port.ReadByte());
-					}
-					catch (TimeoutException)
-					{
-						request.Clear();
-						continue;
-					}
-					if (request.Count < 8)
-						continue;
-					byte[] reply = Answer(request);
-					request.Clear();
-					if (reply != null)
-					{
-						_port.Write(reply, 0, reply.Length);
-					}
+					_request.Add((byte)Port.ReadByte());
+				}
+				catch (TimeoutException)
+				{
+					_request.Clear();
+					return;
+				}
+				if (_request.Count < 8)
+					return;
+				byte[] reply = Answer(_request);
+				_request.Clear();
+				if (reply != null)
+				{
+					Port.Write(reply, 0, reply.Length);
 				}
 			}
 
@@ -160,16 +139,6 @@ namespace EldeTra.Tests
 				// The CRC is not checked by the reader.
 				reply.AddRange(new byte[] { 0, 0 });
 				return reply.ToArray();
-			}
-
-			public void Dispose()
-			{
-				_stop = true;
-				_thread.Join();
-				_port.Close();
-				try { _socat.Kill(); } catch (InvalidOperationException) { }
-				_socat.WaitForExit();
-				_socat.Dispose();
 			}
 		}
 

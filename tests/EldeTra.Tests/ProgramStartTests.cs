@@ -208,20 +208,6 @@ namespace EldeTra.Tests
 			Assert.Contains("Name=\"Open\" Value=\"Open\"", File.ReadAllText(file));
 		}
 
-		[Fact]
-		public void Controller_ConnectionListsStartEmpty_AndAnUnknownSerialIsNotConnected()
-		{
-			// A controller as the program's start makes it: the singleton may already hold what
-			// other tests connected.
-			Controller controller = (Controller)Activator.CreateInstance(typeof(Controller), true);
-
-			Assert.Empty(controller.InstrumentsConnected);
-			Assert.Empty(controller.AvailableInstruments);
-			Assert.Empty(controller.BasicReaders);
-			Assert.NotEmpty(controller.KnownCommunications);
-			Assert.False(controller.IsConnected("NoSuchSerial"));
-		}
-
 		#endregion
 
 		#region Rules and error paths

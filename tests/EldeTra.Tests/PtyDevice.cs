@@ -8,7 +8,7 @@ namespace EldeTra.Tests
 {
 	/// <summary>
 	/// A stand-in instrument at the far end of a socat pty pair: the program opens ProgramEnd, the
-	/// stand-in reads and answers on Port (read timeout 100 ms) in Serve, which its own thread calls
+	/// stand-in reads and answers on Port (read timeout 100 ms unless given) in Serve, which its own thread calls
 	/// over and over until it is disposed; a read timeout ends just that call.
 	/// </summary>
 	public abstract class PtyDevice : IDisposable
@@ -27,7 +27,8 @@ namespace EldeTra.Tests
 		/// <param name="name">part of the links' names in the temp folder</param>
 		/// <param name="baudRate">baud rate of the device's end</param>
 		/// <param name="programEnd">where to link the program's end instead of the temp folder</param>
-		protected PtyDevice(string name, int baudRate, string programEnd = null)
+		/// <param name="readTimeoutInMs">read timeout of Port</param>
+		protected PtyDevice(string name, int baudRate, string programEnd = null, int readTimeoutInMs = 100)
 		{
 			DrasatixWpfToolsTests.PtyShim.Install();
 			string baseName = Path.Combine(Path.GetTempPath(), "eldetra-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -38,7 +39,7 @@ namespace EldeTra.Tests
 			{
 				Thread.Sleep(50);
 			}
-			Port = new SerialPort(_deviceEnd, baudRate) { ReadTimeout = 100 };
+			Port = new SerialPort(_deviceEnd, baudRate) { ReadTimeout = readTimeoutInMs };
 			Port.Open();
 			_thread = new Thread(Run) { IsBackground = true };
 			_thread.Start();

@@ -62,44 +62,6 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Stand-in Fluke 7011 bath on the far end of a socat pty pair (CR-terminated requests): "t"
-		/// answers the bath temperature, "s" the set point, "s=x" sets it (no answer), "sa" and "u"
-		/// the configuration the reader checks; the temperature moves halfway to the set point on
-		/// each "t".
-		/// </summary>
-		private sealed class Bath : PtyDevice
-		{
-			private double _temperature = 20.0;
-
-			public double SetPoint { get; private set; } = 20.0;
-
-			public Bath() : base("bath", 2400)
-			{
-			}
-
-			protected override void Serve()
-			{
-				string request = Port.ReadTo("\r");
-				string answer = null;
-				if (request == "t")
-				{
-					_temperature += (SetPoint - _temperature) / 2;
-					answer = string.Format(CultureInfo.InvariantCulture, "t: {0:F2} C", _temperature);
-				}
-				else if (request == "s")
-					answer = string.Format(CultureInfo.InvariantCulture, "set: {0:F2} C", SetPoint);
-				else if (request.StartsWith("s="))
-					SetPoint = double.Parse(request.Substring(2), CultureInfo.InvariantCulture);
-				else if (request == "sa")
-					answer = "sa: 0";
-				else if (request == "u")
-					answer = "u: c";
-				if (answer != null)
-					Port.Write(answer + "\r\n");
-			}
-		}
-
-		/// <summary>
 		/// The MiniTerm's side of a backup (IFileStorage): collects status, progress and the lines
 		/// transferred.
 		/// </summary>
@@ -137,7 +99,7 @@ namespace EldeTra.Tests
 		public void Scripts_SetAConnectedInstrumentsSetPoint_ThroughItsReader()
 		{
 			PrepareApplicationDirectory();
-			using (Bath bath = new Bath())
+			using (var bath = new ApiTests.FlukeBath())
 			{
 				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-S");
 				Controller.Instance.ConnectNewInstrument(iosp);

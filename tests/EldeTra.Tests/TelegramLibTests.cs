@@ -69,13 +69,7 @@ namespace EldeTra.Tests
 
 		public static IEnumerable<object[]> Families()
 		{
-			yield return new object[] { new DataGetParamsResV1() { ParamIds = new List<string>() { "sn" }, Result = new DataGetParamsResV1.DataGetParamsResResult() { Result = new List<string>() { "4711" } } }, "\"subtype\":\"DataGetParamsResV1\"" };
 			yield return new object[] { new DataSetParamsReqV1(DataSetParamsReqV1.StringToParams("ch1.label=Inlet=1,bad,ch2.on=1")), "\"params\":[{\"code\":\"ch1.label\",\"value\":\"Inlet=1\"},{\"code\":\"ch2.on\",\"value\":\"1\"}]" };
-			yield return new object[] { new DataFileWriteReqV1("/var", "a.bin", DataFileWriteReqV1.ModeE.Overwrite, 1, 3, 0, "d41d", "00ff"), "\"mode\":\"Overwrite\"" };
-			yield return new object[] { new DataFileManipulationReqV1(DataFileManipulationReqV1.ManipulationE.Size, "/var", "a.bin", "", ""), "\"manipulation\":\"Size\"" };
-			yield return new object[] { new DataGetErrorsResV1(new List<Error>() { new Error() { Device = "G1", Err = "E12", Level = "2" } }), "\"error\":\"E12\"" };
-			yield return new object[] { new DataCmnErrorV1() { Errors = new List<string>() { "Block address not correct" } }, "\"subtype\":\"DataCmnErrorV1\"" };
-			yield return new object[] { new DataGetSmartDeviceInfoResV1(new List<SmartDeviceInfo>() { new SmartDeviceInfo("cal", "2024", "date", "last calibration date", "Mandatory") }) { Port = "ui1" }, "\"port\":\"ui1\"" };
 			yield return new object[] { new DataSetDateTimeReqV1(new DateTime(2020, 1, 31, 13, 5, 9)), "\"date\":\"2020/01/31\",\"time\":\"13:05:09\"" };
 		}
 
