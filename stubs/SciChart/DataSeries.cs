@@ -2,6 +2,7 @@
 // FifoCapacity (then the oldest point goes), and tells its data range.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Abt.Controls.SciChart.Model.DataSeries
 {
@@ -24,6 +25,7 @@ namespace Abt.Controls.SciChart.Model.DataSeries
         where TX : IComparable
         where TY : IComparable
     {
+        IList<TX> XValues { get; }
         void Append(TX x, TY y);
         void Append(IEnumerable<TX> x, IEnumerable<TY> y);
     }
@@ -47,6 +49,17 @@ namespace Abt.Controls.SciChart.Model.DataSeries
         /// Most points kept; null keeps all.
         /// </summary>
         public int? FifoCapacity { get; set; }
+
+        public IList<TX> XValues
+        {
+            get
+            {
+                lock (_lockObj)
+                {
+                    return _xValues.ToList();
+                }
+            }
+        }
 
         public int Count
         {

@@ -155,14 +155,14 @@ namespace EldeTra.Tests
 		public void ActionScript_FollowsFailedLinks_UsesEditedTextsAndStopsDuringAWait()
 		{
 			PrepareApplicationDirectory();
-			using (Bath bath = new Bath())
+			using (var bath = new ApiTests.FlukeBath())
 			{
 				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.Fluke7011), bath.ProgramEnd, "7011", "F7011-S");
 				MBasicInstrumentReader reader = Connect(iosp);
 				string file = Path.Combine(Path.GetTempPath(), "eldetra-log-" + Guid.NewGuid().ToString("N") + ".txt");
 				try
 				{
-					Assert.True(Until(reader, () => reader.GetChannelValue("ActualTemperature") == 20), "no temperature");
+					Assert.True(Until(reader, () => reader.GetChannelValue("ActualTemperature") == 21.5), "no temperature");
 					var config = new ScriptConfiguration();
 					config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Bath", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-S" } });
 					config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Absent", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-X" } });
@@ -182,7 +182,7 @@ namespace EldeTra.Tests
 					worker.Start();
 					ActionBase wait = sequence.ActionList[3];
 					Assert.True(Until(null, () => wait.State.Content == ActionBase.StateE.Running), "wait not reached: " + string.Join(",", sequence.ActionList.Select(a => a.State.Content)));
-					// The bath stays at 20 °C, so the statistics stand still.
+					// The bath stays at 21.5 °C, so the statistics stand still.
 					Assert.Equal(new[] { reader.GetChannelValue("ActualTemperature", ValueTypeE.Average) + " " + reader.GetChannelValue("ActualTemperature", ValueTypeE.StdDeviation) }, File.ReadAllLines(file));
 					sequence.Cancel();
 					Assert.True(worker.Join(3000), "the run sleeps out the wait");

@@ -96,7 +96,7 @@ namespace EldeTra.Core
             }
             catch (Exception ex)
             {
-                ConnectionsLogger.Error(ex, "Creating the reader of " + iosp.LabelCombined + " on " + iosp.PortName);
+                Logger.Error(ex, "Creating the reader of " + iosp.LabelCombined + " on " + iosp.PortName);
             }
             if (reader == null)
             {
