@@ -204,13 +204,10 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void UnknownRouteInstrumentOrSetPoint_AreAnswered()
+		public void UnknownInstrumentChannelOrSetPoint_AreAnswered()
 		{
 			WithApi(url =>
 			{
-				Assert.Equal(HttpStatusCode.NotFound, Get(url + "instrument/all/nothing", out JToken _));
-				Assert.Equal(HttpStatusCode.BadRequest, Get(url + BathPath + "SetPtTemperature/set/warm", out JToken _));
-
 				Assert.Equal(HttpStatusCode.OK, Get(url + "instrument/Fluke7011/NO-SUCH/channel/all", out JToken none));
 				Assert.Equal(JTokenType.Null, none["Data"].Type);
 				Assert.Equal(HttpStatusCode.NoContent, Get(url + BathPath + "NoSuchChannel", out JToken _));

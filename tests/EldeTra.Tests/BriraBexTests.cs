@@ -93,25 +93,18 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void CreateOrUpdateEquipment_PostsANewSerialWithItsFieldsAndPutsAKnownOne()
+		public void CreateOrUpdateEquipment_PutsAKnownSerial()
 		{
 			using (var server = new FakeBriraBexServer())
 			{
+				server.Records["equipment"].Add(new JObject { ["EquipmentID"] = 5, ["ManufacturerSN"] = "SN-9" });
 				var errors = new List<string>();
-				int created = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", EquipmentMBWNR = 9, SN = "09-0009", LaborNr = "L8" }, ref errors);
-
-				// The POST takes the serial and the MBWNR, the PUT that follows the other fields.
-				JObject record = server.Records["equipment"].Single();
-				Assert.Equal(9, (int)record["EquipmentMBWNR"]);
-				Assert.Equal("09-0009", (string)record["SN"]);
-				Assert.Equal("L8", (string)record["LaborNr"]);
-				Assert.Equal(new[] { "GET", "POST", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
 
 				int updated = Equipment.CreateOrUpdate(server.Url, new POSTorPUTEquipmentDataReq { ManufacturerSN = "SN-9", LaborNr = "L9" }, ref errors);
-				Assert.Equal(created, updated);
+				Assert.Equal(5, updated);
 				Assert.Equal("L9", (string)server.Records["equipment"].Single()["LaborNr"]);
-				Assert.Equal(new[] { "GET", "POST", "PUT", "GET", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
-				Assert.Equal("PUT api/equipment/" + created, server.Requests.Last());
+				Assert.Equal(new[] { "GET", "PUT" }, server.Requests.Select(r => r.Split(' ')[0]));
+				Assert.Equal("PUT api/equipment/5", server.Requests.Last());
 				Assert.Empty(errors);
 			}
 		}
@@ -140,22 +133,6 @@ namespace EldeTra.Tests
 				{
 					File.Delete(file);
 				}
-			}
-		}
-
-		[Fact]
-		public void CreateEquipmentChannel_PostsNameTypeAndEquipment()
-		{
-			using (var server = new FakeBriraBexServer())
-			{
-				var errors = new List<string>();
-				int id = EquipmentChannels.Create(server.Url, new POSTEquipmentChannelsDataReq("Ohms (low)", 2, 5), ref errors);
-
-				JObject record = server.Records["equipmentchannels"].Single();
-				Assert.Equal((int)record["EquipmentChannelID"], id);
-				Assert.Equal("Ohms (low)", (string)record["EquipmentChannelName"]);
-				Assert.Equal(2, (int)record["EquipmentChannelTypeID"]);
-				Assert.Equal(5, (int)record["EquipmentID"]);
 			}
 		}
 

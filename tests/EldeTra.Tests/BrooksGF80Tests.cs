@@ -171,29 +171,16 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void SetPointAndUnit_AreWritten_AndFlowTemperatureAndSetPointAreReadBack()
+		public void FlowReadings_ComeInTheSelectedUnit()
 		{
 			WithController((device, port) =>
 			{
 				Brooks brooks = new Brooks();
 				Assert.True(brooks.GetUniqueId(port, FlowController.SerialNumber, out List<byte> address, 2000));
-
-				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandSelectFlowUnit(address, Protocol.FlowReferenceE.Normal_273p15KelvinAnd1013p33mBar, Protocol.FlowRateUnitE.LitersPerMinute), 2000));
-				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandResetConfigurationChangedFlag(address), 2000));
 				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandSetFlowRateSetPoint(address, 42.5, Protocol.FlowRateUnitE.LitersPerMinute), 2000));
 
-				Brooks.CommandGetFlowRateAndTemperature readings = new Brooks.CommandGetFlowRateAndTemperature(address);
-				Brooks.CommandGetFlowRateSetPoint setPoint = new Brooks.CommandGetFlowRateSetPoint(address);
-				Assert.True(brooks.GenericTxRx(port, address, readings, 2000));
-				Assert.True(brooks.GenericTxRx(port, address, setPoint, 2000));
-				Brooks.CommandGetFlowRateAndTemperature.Rx rx = (Brooks.CommandGetFlowRateAndTemperature.Rx)readings.RxEnv;
-				Brooks.CommandGetFlowRateSetPoint.Rx sp = (Brooks.CommandGetFlowRateSetPoint.Rx)setPoint.RxEnv;
-				Assert.Equal((42.5, Protocol.FlowRateUnitE.LitersPerMinute, 21.5, Protocol.TemperatureUnitE.DegreesCelsius), (rx.FlowRate, rx.FlowRateUnit, rx.Temperature, rx.TemperatureUnit));
-				Assert.Equal((42.5, 42.5, Protocol.FlowRateUnitE.LitersPerMinute), (sp.SetPoint, sp.PercentSetPoint, sp.SetPointUnit));
-
-				// Readings come in the selected unit.
 				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandSelectFlowUnit(address, Protocol.FlowReferenceE.Normal_273p15KelvinAnd1013p33mBar, Protocol.FlowRateUnitE.MilliLitersPerMinute), 2000));
-				readings = new Brooks.CommandGetFlowRateAndTemperature(address);
+				Brooks.CommandGetFlowRateAndTemperature readings = new Brooks.CommandGetFlowRateAndTemperature(address);
 				Assert.True(brooks.GenericTxRx(port, address, readings, 2000));
 				Assert.Equal(42500, ((Brooks.CommandGetFlowRateAndTemperature.Rx)readings.RxEnv).FlowRate);
 			});

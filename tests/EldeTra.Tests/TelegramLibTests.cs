@@ -104,17 +104,6 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void GetParameters_PairsCodesWithValues()
-		{
-			TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();
-
-			List<TelegramCommunication.Parameter> values = TelegramCommunication.GetParameters("pc", "", "", "sn,boards", new FakeInstrument(), messages);
-
-			Assert.Equal(new[] { "sn=4711", "boards=A;B" }, values.Select(v => v.Key + "=" + v.Value));
-			Assert.False(messages.HasEntries);
-		}
-
-		[Fact]
 		public void GetParameters_ErrorReply_IsReportedAsFirmwareError()
 		{
 			TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();

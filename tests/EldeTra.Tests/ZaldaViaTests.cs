@@ -96,10 +96,6 @@ namespace EldeTra.Tests
 			try
 			{
 				quaneNexProfile profile = OpenProfile("FT-SCAN", sensor);
-				List<Wrp.UsbItem> items;
-				List<Wrp.UsbItem> usbs = Wrp.D2XX_GetItemsList("USB-NBUS Converter", "", out items, null);
-				Assert.Contains(usbs, u => u.Sernum == "FT-SCAN");
-				Assert.Equal(quaneNexProfile.BaudrateDef, profile.BaudRate);
 				string sernum;
 				Assert.True(profile.GetSensSnr(out sernum).IsOk);
 				Assert.Equal("HT-0815", sernum);

@@ -202,24 +202,6 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
         }
 
         /// <summary>
-        /// The error is logged, and shown in a dialog where the main window is. The dialog is
-        /// shown by a method of its own, so the reader also runs where WPF is absent.
-        /// </summary>
-        private static void ShowError(string message)
-        {
-            Logger.Error(message);
-            if (Core.Controller.Instance.HasMainWindow)
-            {
-                ShowDialog(message);
-            }
-        }
-
-        private static void ShowDialog(string message)
-        {
-            MessageBox.Show(message, "VDPython - Error", MessageBoxButton.OK, MessageBoxImage.Error);
-        }
-
-        /// <summary>
         /// Runs on each cycle. Constants are written first, then the values copied from the
         /// selected sources.
         /// </summary>
