@@ -240,13 +240,14 @@ namespace EldeTra.Tests
 		public DrasatixFamiliesTests()
 		{
 			PrepareApplicationDirectory();
-			// The T12's channels: temperature and resistance of probe channel 1.
+			// The T12's channels: temperature and resistance of probe channel 1, keyed as the device
+			// names them.
 			FileSerializerBase.Serialize(new GenericChannels()
 			{
 				ChannelList =
 				{
-					new GenericChannel("ch1temp", true, "ch1.temp?", Physics.UnitE.TemperatureInCelsius, true),
-					new GenericChannel("ch1ohms", true, "ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("Temperature CH 01", true, "ch1.temp?", Physics.UnitE.TemperatureInCelsius, true),
+					new GenericChannel("Resistance CH 01", true, "ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
 				}
 			}, GenericChannels.GetFilePath(InstrumentCommunications.KeyE.MBWT12mk2.ToString()));
 		}
@@ -310,8 +311,8 @@ namespace EldeTra.Tests
 					Assert.Equal((60.0012, 139.9987), (reader.T12SettingsObj.RefOhmsLo, reader.T12SettingsObj.RefOhmsHi));
 
 					double expected = CvdAboveZero(109.73, probe.R0, probe.A, probe.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
-					Assert.Equal(109.73, reader.Data.GetValueInUnitUser("ch1ohms"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("Temperature CH 01") - expected) < 1e-9, 15), "CH 01: " + reader.Data.GetValueInUnitSI("Temperature CH 01"));
+					Assert.Equal(109.73, reader.Data.GetValueInUnitUser("Resistance CH 01"));
 					Assert.Equal("0.0039085", device.Coefficients["CH1.LEGACY.CVD.A"]);
 					Assert.Equal("-4.2E-12", device.Coefficients["CH1.LEGACY.CVD.C"]);
 				}
@@ -377,10 +378,13 @@ namespace EldeTra.Tests
 					Assert.Equal(stored.GUID, probe.GUID);
 					Assert.Equal(stored.A, probe.A);
 					Assert.Equal("new Probe", reader.ChannelsForDisplay[1].Probe.Label);
-					Assert.True(Until(reader, () => device.Coefficients.TryGetValue("CH1.LEGACY.CVD.R0", out string r0) && r0 == "100.02", 15));
+					// A temperature by the stored coefficients comes after a cycle that described the channels.
+					double before = CvdAboveZero(109.73, 100.02, stored.A, stored.B);
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("Temperature CH 01") - before) < 1e-9, 15));
 
 					// The editor reports an edit of a probe picked from its list for each channel with that
-					// probe, and saves the probe and the channel configuration.
+					// probe, and saves the probe and the channel configuration, every channel's probe name at its
+					// channel's index.
 					reader.ChannelsForDisplay[2].Probe = probe;
 					List<int> reported = new List<int>();
 					VMT12ChannelConfiguration config = new VMT12ChannelConfiguration(reader, reader, (nr, p) => reported.Add(nr));
@@ -388,11 +392,12 @@ namespace EldeTra.Tests
 					config.SelectedProbe.R0 = 99.98;
 					Assert.Equal(new[] { 1, 3 }, reported.Distinct().OrderBy(nr => nr));
 					Assert.Equal(99.98, StaticHelper.LoadT12Probe(Path.Combine(StaticHelper.T12ProbesPath, stored.Label + " " + stored.GUID + ".T12Probe")).R0);
-					Assert.Equal(stored.Label + " " + stored.GUID, StaticHelper.LoadT12ChannelConfiguration("T12-0002").ProbeNames[2]);
+					string name = stored.Label + " " + stored.GUID;
+					Assert.Equal(new[] { name, "Gone 123", name }, StaticHelper.LoadT12ChannelConfiguration("T12-0002").ProbeNames.Take(3));
 
 					// The reader sees the probe changed and writes its coefficients again.
 					double expected = CvdAboveZero(109.73, 99.98, stored.A, stored.B);
-					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("ch1temp") - expected) < 1e-9, 15), "ch1temp: " + reader.Data.GetValueInUnitSI("ch1temp"));
+					Assert.True(Until(reader, () => Math.Abs(reader.Data.GetValueInUnitSI("Temperature CH 01") - expected) < 1e-9, 15), "CH 01: " + reader.Data.GetValueInUnitSI("Temperature CH 01"));
 					Assert.Equal("99.98", device.Coefficients["CH1.LEGACY.CVD.R0"]);
 				}
 				finally

@@ -335,18 +335,21 @@ namespace EldeTra.Tests
 			string correctionPath = settings.Common.InstrumentCorrectionPath;
 			using (var device = new FensorHG201Device(false))
 			{
-				ConcreteCommunication iosp = SerialConnection(device);
 				string folder = Path.Combine(Path.GetTempPath(), "eldetra-corrections-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 				Directory.CreateDirectory(folder);
 				try
 				{
-					// What the settings page's Save does: the correction's file in the correction
-					// folder, then the folder read again. 0.01 + 2 · 0.35 (35.0 %RH in SI) is 71.0 %RH.
+					// What the settings page's Save does (its view model holds its WPF view, so it cannot
+					// load here): the correction under the Id of the instrument type picked, in the
+					// correction folder read again. 0.01 + 2 · 0.35 (35.0 %RH in SI) is 71.0 %RH.
 					settings.Common.InstrumentCorrectionPath = folder + "/";
 					string key = FensorHG201Key.ActualHumidity.ToString();
-					new MSettingsInstrumentCorrection(iosp.Id, FensorHG201Device.Serial, key) { A0 = 0.01, A1 = 2 }.Serialize();
+					InstrumentCommunication type = InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201);
+					new MSettingsInstrumentCorrection(type.Id, FensorHG201Device.Serial, key) { A0 = 0.01, A1 = 2 }.Serialize();
 					settings.LoadInstrumentCorrections();
 
+					// Connected by hand, as the connections page does it: no id read from the instrument.
+					ConcreteCommunication iosp = new ConcreteCommunication(type, device.ProgramEnd, "", FensorHG201Device.Serial, "");
 					MBasicInstrumentReader reader = Connect(iosp);
 					try
 					{

@@ -163,7 +163,7 @@ namespace EldeTra.MVVM.Settings
                 // equal the reader's values.
                 foreach (var item in MGeckoSettings.Instance.MSettingsData.InstrumentCorrection.Corrections)
                 {
-                    if (basicReader.ConcreteComm.Id == item.InstrumentType && basicReader.ConcreteComm.Serial == item.SN)
+                    if (basicReader.ConcreteComm.Communication.Id == item.InstrumentType && basicReader.ConcreteComm.Serial == item.SN)
                     {
                         tmp2.Add(item);
                     }

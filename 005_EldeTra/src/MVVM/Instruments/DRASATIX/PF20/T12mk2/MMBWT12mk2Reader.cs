@@ -916,8 +916,6 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20.T12mk2
                                 if (rv.Channel.CustomDescription != description)
                                 {
                                     rv.Channel.CustomDescription = description;
-
-                                    ChannelConfiguration.ProbeNames[chNr] = description;
                                     this.Data.Channels.FirstOrDefault(
                                         c => c.Key == rv.Key).Description = rv.Channel.CustomDescription;
                                     changed = true;
