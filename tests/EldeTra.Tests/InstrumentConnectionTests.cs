@@ -339,14 +339,18 @@ namespace EldeTra.Tests
 				Directory.CreateDirectory(folder);
 				try
 				{
-					// What the settings page's Save does (its view model holds its WPF view, so it cannot
-					// load here): the correction under the Id of the instrument type picked, in the
-					// correction folder read again. 0.01 + 2 · 0.35 (35.0 %RH in SI) is 71.0 %RH.
+					// Entered on the settings page: a new correction, its instrument type picked, its serial,
+					// key and coefficients, then saved. 0.01 + 2 · 0.35 (35.0 %RH in SI) is 71.0 %RH.
 					settings.Common.InstrumentCorrectionPath = folder + "/";
 					string key = FensorHG201Key.ActualHumidity.ToString();
 					InstrumentCommunication type = InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201);
-					new MSettingsInstrumentCorrection(type.Id, FensorHG201Device.Serial, key) { A0 = 0.01, A1 = 2 }.Serialize();
-					settings.LoadInstrumentCorrections();
+					var page = new VMSettingsInstrumentCorrection(null, new MSettingsInstrumentCorrection(), false);
+					page.SelectedInstrumentType = type;
+					page.Model.SN = FensorHG201Device.Serial;
+					page.Model.Key = key;
+					page.Model.A0 = 0.01;
+					page.Model.A1 = 2;
+					page.RelayCommandSave.Execute(null);
 
 					// Connected by hand, as the connections page does it: no id read from the instrument.
 					ConcreteCommunication iosp = new ConcreteCommunication(type, device.ProgramEnd, "", FensorHG201Device.Serial, "");

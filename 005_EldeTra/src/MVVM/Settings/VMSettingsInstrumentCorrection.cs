@@ -13,7 +13,7 @@ namespace EldeTra.MVVM.Settings
     /// </summary>
     public class VMSettingsInstrumentCorrection : ObservableClass
     {
-        private readonly SettingsView _view;
+        private readonly object _view;
         private InstrumentCommunication _selectedInstrumentType;
         private bool _isEdited;
 
@@ -58,10 +58,11 @@ namespace EldeTra.MVVM.Settings
         public RelayCommand RelayCommandSave { get; private set; }
         public RelayCommand RelayCommandDelete { get; private set; }
 
-        /// <param name="view">the settings view whose tree shows the corrections</param>
+        /// <param name="view">the settings view (SettingsView) whose tree shows the corrections, held as
+        /// object so that the view model also loads where WPF is absent; null where no view is</param>
         /// <param name="model">the correction; null before one is chosen</param>
         /// <param name="isSaved">the correction was read from its file</param>
-        public VMSettingsInstrumentCorrection(SettingsView view, MSettingsInstrumentCorrection model, bool isSaved)
+        public VMSettingsInstrumentCorrection(object view, MSettingsInstrumentCorrection model, bool isSaved)
         {
             _view = view;
             Model = model;
@@ -97,8 +98,17 @@ namespace EldeTra.MVVM.Settings
             IsSaved = true;
             IsEdited = false;
             MGeckoSettings.Instance.MSettingsData.LoadInstrumentCorrections();
-            _view.UpdateTreeItems();
-            _view.SelectCorrection(Model.InstrumentType, Model.SN, Model.Key);
+            if (_view != null)
+            {
+                ShowSaved();
+            }
+        }
+
+        private void ShowSaved()
+        {
+            SettingsView view = (SettingsView)_view;
+            view.UpdateTreeItems();
+            view.SelectCorrection(Model.InstrumentType, Model.SN, Model.Key);
         }
 
         private bool CanExecuteRelayCommandDelete()
@@ -112,7 +122,7 @@ namespace EldeTra.MVVM.Settings
             {
                 IsSaved = false;
                 MGeckoSettings.Instance.MSettingsData.LoadInstrumentCorrections();
-                _view.RemoveItem(new string[] { "Instruments", "Channel corrections", Model.InstrumentType, Model.SN, Model.Key }, true, "Channel corrections");
+                ((SettingsView)_view).RemoveItem(new string[] { "Instruments", "Channel corrections", Model.InstrumentType, Model.SN, Model.Key }, true, "Channel corrections");
             }
         }
     }
