@@ -12,6 +12,7 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Instruments._Shared.Scripting.Action;
+using EldeTra.MVVM.MiniTerm;
 using ScriptConfiguration = EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
@@ -59,24 +60,6 @@ namespace EldeTra.Tests
 				else if (request.StartsWith("getfile=") && Files.TryGetValue(request.Substring(8), out string[] lines))
 					foreach (string line in lines)
 						Port.Write(line + "\r\n");
-			}
-		}
-
-		/// <summary>
-		/// The MiniTerm's side of a backup (IFileStorage): collects status, progress and the lines
-		/// transferred.
-		/// </summary>
-		private sealed class BackupHost : IFileStorage
-		{
-			public ScriptNRunLib.Gecko4ScriptNRun GeckoMT { get; set; }
-			public string Status { get; set; }
-			public string Progress { get; set; }
-			public List<string> Lines { get; } = new List<string>();
-
-			public void FileTransferProgress(string report, string data)
-			{
-				Progress = report;
-				Lines.Add(data);
 			}
 		}
 
@@ -219,7 +202,10 @@ namespace EldeTra.Tests
 					Assert.Equal(new[] { "id? DRASATIX 373LX", "sn? 12-3456" }, history);
 
 					string directory = storage.GetBackupDirectory(baseDirectory, true, true);
-					BackupHost host = new BackupHost();
+					// The MiniTerm's side of the backup: its status and progress texts.
+					VMMiniTerm host = new VMMiniTerm((ScriptNRunLib.Gecko4ScriptNRun)null);
+					List<string> progress = new List<string>();
+					host.PropertyChanged += (sender, e) => { if (e.PropertyName == "Progress") progress.Add(host.Progress); };
 					storage.ReadConfigAsync(host, port, "\r\n", "\r\n", directory, false, false).Wait();
 
 					Assert.Equal(Path.Combine(baseDirectory, "DRASATIX 373LX_12-3456"), directory);
@@ -229,7 +215,7 @@ namespace EldeTra.Tests
 						Assert.Equal(file.Value, written.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
 					}
 					Assert.Equal("Finished", host.Status);
-					Assert.Equal(8, host.Lines.Count);
+					Assert.Equal(new[] { "1 lines", "2 lines", "3 lines", "1 lines", "2 lines", "1 lines", "2 lines", "3 lines", "" }, progress);
 				}
 				finally
 				{

@@ -1241,7 +1241,11 @@ namespace EldeTra.MVVM.MiniTerm
         public void FileTransferProgress(string report, string data)
         {
             Progress = report;
-            WriteResponse(data);
+            // The monitor document is view work, made only where the main window is.
+            if (EldeTra.Core.Controller.Instance.HasMainWindow)
+            {
+                WriteResponse(data);
+            }
         }
 
         public string WriteToCOM(string s, bool showInCommandView, bool showInMonitor, string prefix = "", int writeReadDelayInMs = 50)
