@@ -10,6 +10,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Graph;
+using EldeTra.MVVM.Settings;
 using Xunit;
 using static DRASATIX.WPF.Tools.Physics.Physics;
 
@@ -19,7 +20,8 @@ namespace EldeTra.Tests
 	/// The chart's channels without its window: an instrument's completed data sets reach the series
 	/// of the channels chosen for the chart (MGraphSci, as Controller joins it). The chart control,
 	/// its legend view model (uc_chartViewModel) and the main view model (DataView.View) hold WPF
-	/// types (colours, brushes, controls), so they are not loaded here.
+	/// types (colours, brushes, controls), so they are not loaded here. The instruments are stand-in
+	/// HG-201 generators on socat pty pairs, connected through Controller.ConnectNewInstrument.
 	/// </summary>
 	[Collection("Controller")]
 	public class ChartTests
@@ -27,25 +29,33 @@ namespace EldeTra.Tests
 		private static readonly string Temperature = FensorHG201Key.ActualTemperature.ToString();
 		private static readonly string Humidity = FensorHG201Key.ActualHumidity.ToString();
 
-		private readonly List<UniqueKey> _keys = new List<UniqueKey>();
+		/// <summary>
+		/// Data sets an instrument has when Connect returns: its first reading and one more.
+		/// </summary>
+		private const int AtConnect = 2;
+
+		private readonly Dictionary<MBasicInstrumentReader, ProgramStartTests.Generator> _connected = new Dictionary<MBasicInstrumentReader, ProgramStartTests.Generator>();
+		private readonly double _readInterval;
 
 		public ChartTests()
 		{
 			// What the program's start does: the application directory with the shipped language file.
 			InstrumentFamiliesTests.PrepareApplicationDirectory();
+			// The readers read when the tests tell them (Read), not on their own.
+			_readInterval = MGeckoSettings.Instance.MSettingsData.Common.ReadFromInstrumentInS;
+			MGeckoSettings.Instance.MSettingsData.Common.ReadFromInstrumentInS = 3600;
 		}
 
 		/// <summary>
-		/// Reader and data of an instrument, registered as Controller.ConnectNewInstrument does.
+		/// Reader of a stand-in HG-201, connected as the program connects an instrument, with its
+		/// AtConnect data sets in.
 		/// </summary>
 		private MBasicInstrumentReader Connect(string serial)
 		{
-			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
-			var reader = new ProgramStartTests.HandedReader(new MBasicInstrumentData(), iosp);
-			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
-			Controller.Instance.BasicDatas[key] = reader.Data;
-			Controller.Instance.ObservableBasicDatas.Add(reader.Data);
-			_keys.Add(key);
+			var generator = new ProgramStartTests.Generator();
+			MBasicInstrumentReader reader = ProgramStartTests.Connect(generator, serial);
+			_connected[reader] = generator;
+			ProgramStartTests.ReadOnce(reader);
 			return reader;
 		}
 
@@ -63,13 +73,13 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// One complete data set of the instrument: every channel at its value (user unit).
+		/// One reading of the instrument, which shows the temperature (°C) and humidity (%RH).
 		/// </summary>
-		private static void Read(MBasicInstrumentReader reader, double temperature, double humidity)
+		private void Read(MBasicInstrumentReader reader, double temperature, double humidity)
 		{
-			reader.Data.SetValueInUnitUser(Temperature, temperature);
-			reader.Data.SetValueInUnitUser(Humidity, humidity);
-			reader.Data.DataSetComplete();
+			_connected[reader].Temperature = temperature;
+			_connected[reader].Humidity = humidity;
+			ProgramStartTests.ReadOnce(reader);
 		}
 
 		private static MGraphSci.SciChannel Shown(IEnumerable<MGraphSci.SciChannel> axis, MBasicInstrumentReader reader, string channelKey)
@@ -83,11 +93,12 @@ namespace EldeTra.Tests
 			controller.GraphChannelConfig.ChannelsY00.Clear();
 			controller.GraphChannelConfig.ChannelsY01.Clear();
 			controller.GraphUpdateKeys();
-			foreach (UniqueKey key in _keys)
+			foreach (KeyValuePair<MBasicInstrumentReader, ProgramStartTests.Generator> connected in _connected)
 			{
-				controller.ObservableBasicDatas.Remove(controller.BasicDatas[key]);
-				controller.BasicDatas.Remove(key);
+				InstrumentFamiliesTests.Disconnect(connected.Key.ConcreteComm);
+				connected.Value.Dispose();
 			}
+			MGeckoSettings.Instance.MSettingsData.Common.ReadFromInstrumentInS = _readInterval;
 		}
 
 		[Fact]
@@ -114,8 +125,8 @@ namespace EldeTra.Tests
 					Assert.Equal(t, (double)temperature.Series.LatestYValue, 6);
 					Assert.Equal(h, (double)humidity.Series.LatestYValue, 6);
 				}
-				Assert.Equal(3, temperature.Series.Count);
-				Assert.Equal(3, humidity.Series.Count);
+				Assert.Equal(AtConnect + 3, temperature.Series.Count);
+				Assert.Equal(AtConnect + 3, humidity.Series.Count);
 				// The data view shows the last value.
 				Assert.Equal(19.5, reader.DV.AllValues.Single(v => v.Key == Temperature).Actual, 6);
 			}
@@ -147,12 +158,12 @@ namespace EldeTra.Tests
 				Assert.DoesNotContain(controller.Sgm.YAxisChannelCollection, c => c.GraphChannel.BasicInstrumentChannel.Key == Humidity);
 				MGraphSci.SciChannel firstTemperature = Shown(controller.Sgm.YAxisChannelCollection, first, Temperature);
 				MGraphSci.SciChannel secondTemperature = Shown(controller.Sgm.YAxisChannelCollection, second, Temperature);
-				Assert.Equal((1, 20.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
-				Assert.Equal((1, 30.0), (secondTemperature.Series.Count, Math.Round((double)secondTemperature.Series.LatestYValue, 6)));
+				Assert.Equal((AtConnect + 1, 20.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
+				Assert.Equal((AtConnect + 1, 30.0), (secondTemperature.Series.Count, Math.Round((double)secondTemperature.Series.LatestYValue, 6)));
 
 				// A removed channel's values no longer reach the chart; the remaining ones do.
 				Read(first, 22.0, 44.0);
-				Assert.Equal((2, 22.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
+				Assert.Equal((AtConnect + 2, 22.0), (firstTemperature.Series.Count, Math.Round((double)firstTemperature.Series.LatestYValue, 6)));
 			}
 			finally
 			{
@@ -230,7 +241,7 @@ namespace EldeTra.Tests
 				controller.UpdateUserUnits();
 
 				MGraphSci.SciChannel temperature = Shown(controller.Sgm.YAxisChannelCollection, reader, Temperature);
-				Assert.Equal((2, 212.0), (temperature.Series.Count, Math.Round((double)temperature.Series.LatestYValue, 6)));
+				Assert.Equal((AtConnect + 2, 212.0), (temperature.Series.Count, Math.Round((double)temperature.Series.LatestYValue, 6)));
 				Assert.Equal("°F", temperature.Unit);
 			}
 			finally

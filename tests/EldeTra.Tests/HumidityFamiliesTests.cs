@@ -187,11 +187,13 @@ namespace EldeTra.Tests
 		/// <summary>
 		/// Stand-in Vaisala HMT330 transmitter: "VERS" gives the model and firmware, "?" the
 		/// multi-line settings list with the serial number, "SEND" one reading of relative humidity,
-		/// temperature and dew point in the form "RH=..;T=..;Tdf=..".
+		/// temperature and dew point in the form "RH=..;T=..;Tdf=.." (Reading; also for ProgramStartTests).
 		/// </summary>
-		private sealed class Hmt330 : PtyInstrument
+		internal sealed class Hmt330 : PtyInstrument
 		{
 			public const string Serial = "J0530008";
+
+			public string Reading { get; set; } = "RH=45.20;T=23.10;Tdf=10.50";
 
 			public Hmt330() : base(9600)
 			{
@@ -203,7 +205,7 @@ namespace EldeTra.Tests
 				{
 					case "VERS": return "HMT330 / 5.16";
 					case "?": return "HMT330 / 5.16\r\nSerial number  : " + Serial + "\r\nBatch number   : H2150029\r\nOutput units   : metric";
-					case "SEND": return "RH=45.20;T=23.10;Tdf=10.50";
+					case "SEND": return Reading;
 					default: return null;
 				}
 			}

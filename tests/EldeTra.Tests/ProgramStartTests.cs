@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -25,15 +26,24 @@ namespace EldeTra.Tests
 	public class ProgramStartTests
 	{
 		/// <summary>
-		/// Owner of the channel data the tests hand the data log: an instrument whose channels come from
-		/// its descriptor (Fensor HG-201), reached through no port, so the tests set its values (the
-		/// chart tests too).
+		/// Stand-in Fensor HG-201 on a socat pty pair (also for the chart tests): ":T?" and ":RH?" answer
+		/// Temperature (°C) and Humidity (%RH) in tenths, as the instrument does, other requests 0;
+		/// while Failing, every request gets "ERR", a reply without a value.
 		/// </summary>
-		internal sealed class HandedReader : MBasicInstrumentReader
+		internal sealed class Generator : HumidityFamiliesTests.PtyInstrument
 		{
-			public HandedReader(MBasicInstrumentData data, ConcreteCommunication iosp)
-				: base(data, iosp, false, false, true)
+			public double Temperature = 20;
+			public double Humidity = 35;
+			public bool Failing;
+
+			public Generator() : base(9600)
 			{
+			}
+
+			protected override string Answer(string request)
+			{
+				double value = request == ":T?" ? Temperature : request == ":RH?" ? Humidity : 0;
+				return Failing ? "ERR" : Math.Round(value * 10).ToString(CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -51,34 +61,35 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>
-		/// Channel data of an instrument, registered as Controller.ConnectNewInstrument does.
+		/// The generator, connected as the program connects an instrument, once its first data set is in.
 		/// </summary>
-		private static UniqueKey Register(string serial, out MBasicInstrumentData data)
+		internal static MBasicInstrumentReader Connect(Generator generator, string serial)
 		{
-			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), "none", "HG-201", serial);
-			data = new MBasicInstrumentData();
-			new HandedReader(data, iosp);
-			UniqueKey key = UniqueKey.Get(InstrumentCommunications.KeyE.FensorHG201, serial);
-			Controller.Instance.BasicDatas[key] = data;
-			return key;
+			var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.FensorHG201), generator.ProgramEnd, "HG-201", serial);
+			MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
+			Assert.True(InstrumentFamiliesTests.Until(null, () => reader.Data.History.Count > 0), "no data set");
+			return reader;
 		}
 
 		/// <summary>
-		/// Registered channel data with two complete readings of each channel: first, then first + 2.
+		/// Has the reader read once more and waits until it has told its listeners of that data set.
+		/// The caller sets a long read interval, so the reader reads only when told.
 		/// </summary>
-		private static UniqueKey Register(string serial, double first)
+		internal static void ReadOnce(MBasicInstrumentReader reader)
 		{
-			MBasicInstrumentData data;
-			UniqueKey key = Register(serial, out data);
-			foreach (double value in new[] { first, first + 2 })
+			int count = reader.Data.History.Count + 1;
+			bool told = false;
+			MBasicInstrumentReader.EventDelegate handler = () => told |= reader.Data.History.Count >= count;
+			reader.EvtDataUpdateComplete += handler;
+			try
 			{
-				foreach (MBasicInstrumentChannel channel in data.Channels)
-				{
-					data.SetValueInUnitUser(channel.Key, value);
-				}
-				data.DataSetComplete();
+				reader.ForceRead = true;
+				Assert.True(InstrumentFamiliesTests.Until(null, () => told), "no reading");
 			}
-			return key;
+			finally
+			{
+				reader.EvtDataUpdateComplete -= handler;
+			}
 		}
 
 		private static string[] Lines(string file)
@@ -126,25 +137,27 @@ namespace EldeTra.Tests
 		{
 			MSettingsData.InstrumentsGeneralParameters units = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
 			Physics.UnitE temperatureUnit = units.TemperatureUnit;
-			MBasicInstrumentData data;
-			UniqueKey key = Register("HG-4001", out data);
 			string channel = FensorHG201Key.ActualTemperature.ToString();
-			try
+			using (var generator = new Generator())
 			{
-				data.SetValueInUnitSI(channel, 20.0);
-				// The General page's choice, then what its Apply does (Controller.SettingsChanged).
-				units.TemperatureUnit = Physics.UnitE.TemperatureInFahrenheit;
-				MGeckoSettings.Instance.Serialize();
-				Controller.Instance.ApplySettings();
+				MBasicInstrumentReader reader = Connect(generator, "HG-4001");
+				try
+				{
+					// The generator's 20.0 °C, then the General page's choice and what its Apply does
+					// (Controller.SettingsChanged).
+					units.TemperatureUnit = Physics.UnitE.TemperatureInFahrenheit;
+					MGeckoSettings.Instance.Serialize();
+					Controller.Instance.ApplySettings();
 
-				Assert.Equal(68.0, data.GetValueInUnitUser(channel), 6);
-			}
-			finally
-			{
-				units.TemperatureUnit = temperatureUnit;
-				MGeckoSettings.Instance.Serialize();
-				Controller.Instance.ApplySettings();
-				Controller.Instance.BasicDatas.Remove(key);
+					Assert.Equal(68.0, reader.Data.GetValueInUnitUser(channel), 6);
+				}
+				finally
+				{
+					units.TemperatureUnit = temperatureUnit;
+					MGeckoSettings.Instance.Serialize();
+					Controller.Instance.ApplySettings();
+					InstrumentFamiliesTests.Disconnect(reader.ConcreteComm);
+				}
 			}
 		}
 
@@ -154,43 +167,54 @@ namespace EldeTra.Tests
 			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
 			string logPath = common.LogPath;
 			int logInterval = common.WriteToLogInS;
-			UniqueKey key = Register("HG-1001", 20.0);
-			try
+			double readInterval = common.ReadFromInstrumentInS;
+			using (var generator = new Generator())
 			{
-				common.LogPath = NewTempDir();
-				common.WriteToLogInS = 1;
-				Controller.Instance.DataLoggerSetup();
-				string folder = Controller.Instance.GetLogPath();
-				Assert.StartsWith(Path.Combine(common.LogPath, "EldeTra_"), folder);
+				common.ReadFromInstrumentInS = 3600;
+				MBasicInstrumentReader reader = Connect(generator, "HG-1001");
+				try
+				{
+					// Three readings: 20 °C at the connection and once more, then 23 °C.
+					ReadOnce(reader);
+					generator.Temperature = 23;
+					ReadOnce(reader);
+					common.LogPath = NewTempDir();
+					common.WriteToLogInS = 1;
+					Controller.Instance.DataLoggerSetup();
+					string folder = Controller.Instance.GetLogPath();
+					Assert.StartsWith(Path.Combine(common.LogPath, "EldeTra_"), folder);
 
-				string log = Path.Combine(folder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
-				Assert.True(SpinWait.SpinUntil(() => Lines(log).Length >= 2, 5000), "no log line");
-				Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-1001 ", Lines(log)[0]);
+					string log = Path.Combine(folder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+					Assert.True(SpinWait.SpinUntil(() => Lines(log).Length >= 2, 5000), "no log line");
+					Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-1001 ", Lines(log)[0]);
 
-				Assert.True(Controller.Instance.DataLogger.AddToReport("after run 1", true));
-				string[] report = Lines(Path.Combine(folder, LogFileWriter.REPORT_FILE_NAME));
-				Assert.Equal(2, report.Length);
-				string[] header = report[0].Split(';');
-				string[] row = report[1].Split(';');
-				int avg = Array.FindIndex(header, h => h.StartsWith("HG-1001 ") && h.EndsWith(" Avg"));
-				Assert.True(avg > 4, report[0]);
-				Assert.Equal(21.0, double.Parse(row[avg]), 6);
-				Assert.Equal("after run 1", row[Array.IndexOf(header, "Comment")]);
-				Assert.EndsWith(";after run 1;", Lines(Path.Combine(folder, LogFileWriter.COMMENT_FILE_NAME)).Last());
+					Assert.True(Controller.Instance.DataLogger.AddToReport("after run 1", true));
+					string[] report = Lines(Path.Combine(folder, LogFileWriter.REPORT_FILE_NAME));
+					Assert.Equal(2, report.Length);
+					string[] header = report[0].Split(';');
+					string[] row = report[1].Split(';');
+					string temperature = reader.Data.Channels.Single(c => c.Key == FensorHG201Key.ActualTemperature.ToString()).Description;
+					int avg = Array.IndexOf(header, "HG-1001 " + temperature + " Avg");
+					Assert.True(avg > 4, report[0]);
+					Assert.Equal(21.0, double.Parse(row[avg]), 6);
+					Assert.Equal("after run 1", row[Array.IndexOf(header, "Comment")]);
+					Assert.EndsWith(";after run 1;", Lines(Path.Combine(folder, LogFileWriter.COMMENT_FILE_NAME)).Last());
 
-				// The folder is named by the second of its start: the new one starts in a later second.
-				SpinWait.SpinUntil(() => !folder.EndsWith(DateTime.Now.ToString("yyyyMMdd-HHmmss")), 2000);
-				Controller.Instance.CreateNewLogFolder();
-				string newFolder = Controller.Instance.GetLogPath();
-				Assert.NotEqual(folder, newFolder);
-				Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(newFolder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)), 5000), "no log in the new folder");
-			}
-			finally
-			{
-				Controller.Instance.DataLogger.SetLogInterval(0);
-				Controller.Instance.BasicDatas.Remove(key);
-				common.LogPath = logPath;
-				common.WriteToLogInS = logInterval;
+					// The folder is named by the second of its start: the new one starts in a later second.
+					SpinWait.SpinUntil(() => !folder.EndsWith(DateTime.Now.ToString("yyyyMMdd-HHmmss")), 2000);
+					Controller.Instance.CreateNewLogFolder();
+					string newFolder = Controller.Instance.GetLogPath();
+					Assert.NotEqual(folder, newFolder);
+					Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(newFolder, "HG-1001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)), 5000), "no log in the new folder");
+				}
+				finally
+				{
+					Controller.Instance.DataLogger.SetLogInterval(0);
+					InstrumentFamiliesTests.Disconnect(reader.ConcreteComm);
+					common.LogPath = logPath;
+					common.WriteToLogInS = logInterval;
+					common.ReadFromInstrumentInS = readInterval;
+				}
 			}
 		}
 
@@ -198,23 +222,26 @@ namespace EldeTra.Tests
 		public void DataLogScheduler_FiresItsJobEveryInterval_IntoTheInstrumentsAndTheCombinedFile()
 		{
 			string dir = NewTempDir();
-			UniqueKey key = Register("HG-2001", 10.0);
-			try
+			using (var generator = new Generator())
 			{
-				Controller.Instance.DataLogger.Setup(1, dir);
+				MBasicInstrumentReader reader = Connect(generator, "HG-2001");
+				try
+				{
+					Controller.Instance.DataLogger.Setup(1, dir);
 
-				string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
-				Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 3, 5000), "the job did not fire twice");
-				string[] lines = Lines(combined);
-				Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-2001 ", lines[0]);
-				Assert.EndsWith(";Comment;", lines[0]);
-				Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
-				Assert.True(File.Exists(Path.Combine(dir, "HG-2001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
-			}
-			finally
-			{
-				Controller.Instance.DataLogger.SetLogInterval(0);
-				Controller.Instance.BasicDatas.Remove(key);
+					string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+					Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 3, 5000), "the job did not fire twice");
+					string[] lines = Lines(combined);
+					Assert.StartsWith("DateTime;TimeSinceAppStartInMs;HG-2001 ", lines[0]);
+					Assert.EndsWith(";Comment;", lines[0]);
+					Assert.Equal(lines[0].Split(';').Length, lines[1].Split(';').Length);
+					Assert.True(File.Exists(Path.Combine(dir, "HG-2001" + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
+				}
+				finally
+				{
+					Controller.Instance.DataLogger.SetLogInterval(0);
+					InstrumentFamiliesTests.Disconnect(reader.ConcreteComm);
+				}
 			}
 		}
 
@@ -317,36 +344,34 @@ namespace EldeTra.Tests
 			string dir = NewTempDir();
 			FeatureSettings.ExtSettings.ExtSetLogging logging = Controller.Instance.FeatureSet.ExtendedSettings.Logging;
 			string errorValue = logging.DataLogErrorValue;
-			MBasicInstrumentData complete, incomplete;
-			UniqueKey completeKey = Register("HG-3001", out complete);
-			UniqueKey incompleteKey = Register("HG-3002", out incomplete);
-			try
+			using (var generator = new Generator { Failing = true })
+			using (var transmitter = new HumidityFamiliesTests.Hmt330 { Reading = "RH=45.20;T=23.10" })
 			{
-				logging.DataLogErrorValue = "NaN";
-				foreach (MBasicInstrumentChannel channel in complete.Channels)
+				MBasicInstrumentReader complete = Connect(generator, "HG-3001");
+				// A transmitter whose reading lacks the dew point: its reader stores two of its three channels.
+				MBasicInstrumentReader incomplete = InstrumentFamiliesTests.Connect(new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.HMT330), transmitter.ProgramEnd, "HMT330"));
+				try
 				{
-					complete.SetValueInUnitSI(channel.Key, -999);
+					logging.DataLogErrorValue = "NaN";
+					Assert.True(InstrumentFamiliesTests.Until(null, () => incomplete.Data.History.Count > 0), "no data set");
+
+					Controller.Instance.DataLogger.Setup(1, dir);
+
+					string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+					Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 2, 5000), "the job did not fire");
+					string[] lines = Lines(combined);
+					Assert.Contains("HG-3001 ", lines[0]);
+					Assert.DoesNotContain(HumidityFamiliesTests.Hmt330.Serial, lines[0]);
+					Assert.False(File.Exists(Path.Combine(dir, HumidityFamiliesTests.Hmt330.Serial + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
+					Assert.Equal(complete.Data.Channels.Count, lines[1].Split(';').Count(v => v == "NaN"));
 				}
-				complete.DataSetComplete();
-				incomplete.SetValueInUnitSI(incomplete.Channels.First().Key, 1.0);
-				incomplete.DataSetComplete();
-
-				Controller.Instance.DataLogger.Setup(1, dir);
-
-				string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
-				Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 2, 5000), "the job did not fire");
-				string[] lines = Lines(combined);
-				Assert.Contains("HG-3001 ", lines[0]);
-				Assert.DoesNotContain("HG-3002", lines[0]);
-				Assert.False(File.Exists(Path.Combine(dir, "HG-3002" + LogFileWriter.DATA_LOG_FILE_SUFFIX)));
-				Assert.Equal(complete.Channels.Count, lines[1].Split(';').Count(v => v == "NaN"));
-			}
-			finally
-			{
-				Controller.Instance.DataLogger.SetLogInterval(0);
-				Controller.Instance.BasicDatas.Remove(completeKey);
-				Controller.Instance.BasicDatas.Remove(incompleteKey);
-				logging.DataLogErrorValue = errorValue;
+				finally
+				{
+					Controller.Instance.DataLogger.SetLogInterval(0);
+					InstrumentFamiliesTests.Disconnect(complete.ConcreteComm);
+					InstrumentFamiliesTests.Disconnect(incomplete.ConcreteComm);
+					logging.DataLogErrorValue = errorValue;
+				}
 			}
 		}
 
