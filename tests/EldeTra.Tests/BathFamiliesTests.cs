@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using DRASATIX.WPF.Tools.Communication;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -15,9 +13,6 @@ using EldeTra.MVVM.FCR;
 using EldeTra.MVVM.KambicTempBath;
 using EldeTra.MVVM.KambicTempChamber;
 using EldeTra.MVVM.Settings;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using Xunit;
 
 namespace EldeTra.Tests
@@ -307,40 +302,6 @@ namespace EldeTra.Tests
 			return data;
 		}
 
-		/// <summary>
-		/// Connects the Shinko FCR, which reopens the port its base opened with 7 data bits and even
-		/// parity. A pty keeps 8 data bits without parity whatever is asked, and the C library takes
-		/// a framing that did not take for an error unless something else changed with it; so once
-		/// the base has opened the port (its log line), the pty is set to another speed, which the
-		/// reopening sets back.
-		/// </summary>
-		private static MBasicInstrumentReader ConnectFcr(ConcreteCommunication iosp)
-		{
-			bool speedChanged = false;
-			var opened = new MethodCallTarget("BathFamiliesTests", (e, args) =>
-			{
-				if (!speedChanged && e.FormattedMessage.StartsWith(iosp.PortName + " opened"))
-				{
-					speedChanged = true;
-					using (var port = new SerialPort(iosp.PortName, 19200))
-					{
-						port.Open();
-					}
-				}
-			});
-			LoggingConfiguration config = LogManager.Configuration;
-			config.AddRuleForOneLevel(LogLevel.Debug, opened, typeof(LockableSerialPort).FullName);
-			LogManager.Configuration = config;
-			try
-			{
-				return InstrumentFamiliesTests.Connect(iosp);
-			}
-			finally
-			{
-				LogManager.Configuration.RemoveTarget("BathFamiliesTests");
-			}
-		}
-
 		private static bool Reads(MBasicInstrumentReader reader, string key, double expected)
 		{
 			return InstrumentFamiliesTests.Until(reader, () => InstrumentFamiliesTests.Near(DataOf(reader).GetValueInUnitMachine(key), expected));
@@ -450,7 +411,7 @@ namespace EldeTra.Tests
 			using (var device = new FcrDevice())
 			{
 				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-1");
-				MBasicInstrumentReader reader = Assert.IsType<MFCRReader>(ConnectFcr(iosp));
+				MBasicInstrumentReader reader = Assert.IsType<MFCRReader>(InstrumentFamiliesTests.Connect(iosp));
 				try
 				{
 					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), 24));
@@ -473,7 +434,7 @@ namespace EldeTra.Tests
 			using (var device = new FcrDevice())
 			{
 				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-2");
-				MBasicInstrumentReader reader = ConnectFcr(iosp);
+				MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
 				try
 				{
 					Assert.True(InstrumentFamiliesTests.Until(reader, () => device.ProcessValueReads >= 5));

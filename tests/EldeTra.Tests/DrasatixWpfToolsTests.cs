@@ -133,8 +133,13 @@ namespace EldeTra.Tests
 
 		/// <summary>
 		/// Mono's SerialPort sets DTR/RTS through the modem-line ioctls, which a pty refuses, so it
-		/// cannot open one. This seccomp filter answers those ioctls (TIOCMGET..TIOCMSET) with
-		/// success for this test process only; everything else is untouched.
+		/// cannot open one. This seccomp filter hands those ioctls (TIOCMGET..TIOCMSET) to a thread
+		/// of this test process, which answers them with success; everything else is untouched.
+		/// Mono makes them right after setting a port's framing. A pty keeps 8 data bits without
+		/// parity whatever is asked, and the C library takes a framing that did not take for an
+		/// error unless another setting changed with it; so the thread also sets input parity
+		/// checking (of no effect on a pty) on the port, which the next framing Mono sets clears:
+		/// a port reopened with 7 data bits and even parity (Shinko FCR) opens.
 		/// </summary>
 		internal static class PtyShim
 		{
@@ -144,11 +149,26 @@ namespace EldeTra.Tests
 			[StructLayout(LayoutKind.Sequential)]
 			private struct SockFprog { public ushort Len; public IntPtr Filter; }
 
+			[StructLayout(LayoutKind.Sequential, Size = 80)]
+			private struct Notification { public ulong Id; public uint Tid; public uint Flags; public int Nr; public uint Arch; public ulong Ip; public ulong Fd; }
+
+			[StructLayout(LayoutKind.Sequential)]
+			private struct Response { public ulong Id; public long Val; public int Error; public uint Flags; }
+
 			[DllImport("libc", SetLastError = true)]
 			private static extern int prctl(int option, ulong arg2, ulong arg3, ulong arg4, ulong arg5);
 
 			[DllImport("libc", SetLastError = true)]
 			private static extern int syscall(long number, uint operation, uint flags, ref SockFprog prog);
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int ioctl(int fd, ulong request, ref Notification notification);
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int ioctl(int fd, ulong request, ref Response response);
+
+			[DllImport("libc", SetLastError = true)]
+			private static extern int ioctl(int fd, ulong request, byte[] termios);
 
 			private static bool _installed;
 
@@ -170,15 +190,37 @@ namespace EldeTra.Tests
 						new SockFilter { Code = 0x20, K = 24 },                      // load ioctl request
 						new SockFilter { Code = 0x35, Jf = 2, K = 0x5415 },          // >= TIOCMGET
 						new SockFilter { Code = 0x25, Jt = 1, K = 0x5418 },          // > TIOCMSET
-						new SockFilter { Code = 0x06, K = 0x00050000u },             // return 0
+						new SockFilter { Code = 0x06, K = 0x7fc00000u },             // to the listener
 						new SockFilter { Code = 0x06, K = 0x7fff0000u }              // allow
 					};
 					GCHandle handle = GCHandle.Alloc(filter, GCHandleType.Pinned);
 					SockFprog prog = new SockFprog { Len = (ushort)filter.Length, Filter = handle.AddrOfPinnedObject() };
 					Assert.Equal(0, prctl(38 /* PR_SET_NO_NEW_PRIVS */, 1, 0, 0, 0));
-					Assert.Equal(0, syscall(arm64 ? 277 : 317 /* seccomp */, 1 /* SET_MODE_FILTER */, 1 /* TSYNC */, ref prog));
+					int listener = syscall(arm64 ? 277 : 317 /* seccomp */, 1 /* SET_MODE_FILTER */, 1 | 8 | 16 /* TSYNC, NEW_LISTENER, TSYNC_ESRCH */, ref prog);
+					Assert.True(listener >= 0);
 					handle.Free();
+					new Thread(() => Answer(listener)) { IsBackground = true }.Start();
 					_installed = true;
+				}
+			}
+
+			private static void Answer(int listener)
+			{
+				byte[] termios = new byte[36];
+				while (true)
+				{
+					Notification notification = new Notification();
+					if (ioctl(listener, 0xC0502100 /* SECCOMP_IOCTL_NOTIF_RECV */, ref notification) != 0)
+						continue;
+					// Child processes inherit the filter; their descriptors are not this process's.
+					int fd = (int)notification.Fd;
+					if (Directory.Exists("/proc/self/task/" + notification.Tid) && ioctl(fd, 0x5401 /* TCGETS */, termios) == 0)
+					{
+						termios[0] |= 0x10; // INPCK
+						ioctl(fd, 0x5402 /* TCSETS */, termios);
+					}
+					Response response = new Response { Id = notification.Id };
+					ioctl(listener, 0xC0182101 /* SECCOMP_IOCTL_NOTIF_SEND */, ref response);
 				}
 			}
 		}
