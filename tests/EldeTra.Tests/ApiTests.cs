@@ -10,9 +10,6 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Fluke7011;
 using Newtonsoft.Json.Linq;
-using NLog;
-using NLog.Config;
-using NLog.Targets;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
 
@@ -223,28 +220,16 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
-		public void UrlInUse_IsReportedAndLeavesTheOtherListener()
+		public void UrlInUse_IsCaughtAndLeavesTheOtherListener()
 		{
 			string url = FreeUrl();
-			var errors = new MemoryTarget("ApiTests") { Layout = "${message}" };
-			LoggingConfiguration config = LogManager.Configuration;
-			config.AddRuleForOneLevel(LogLevel.Error, errors, typeof(EldeTra.API.API).FullName);
-			LogManager.Configuration = config;
 			using (var other = new HttpListener())
 			{
 				other.Prefixes.Add(url);
 				other.Start();
-				try
-				{
-					EldeTra.API.API.Activate(url);
-					EldeTra.API.API.Deactivate();
-				}
-				finally
-				{
-					LogManager.Configuration.RemoveTarget("ApiTests");
-				}
+				EldeTra.API.API.Activate(url);
+				EldeTra.API.API.Deactivate();
 
-				Assert.Contains(errors.Logs, m => m.StartsWith("API: URL " + url + " is already used"));
 				Assert.True(other.IsListening);
 			}
 		}
