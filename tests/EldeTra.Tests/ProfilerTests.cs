@@ -12,11 +12,16 @@ using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Environment;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.Physics;
+using EldeTra.Core;
+using EldeTra.instruments;
 using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Fluke7011;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Profiler;
+using EldeTra.MVVM.Virtual.Type1;
 using Xunit;
 using Profiler = EldeTra.MVVM.ProfilerNew.Profiler;
 using SetPointRow = EldeTra.lib.PropertyCollection.Record<EldeTra.lib.PropertyWithLanguage<EldeTra.MVVM.Profiler.PropertyKeysE>>;
@@ -25,16 +30,31 @@ using SetPointRows = EldeTra.lib.PropertyCollection.PropertyRecords<EldeTra.lib.
 namespace EldeTra.Tests
 {
 	/// <summary>
-	/// Setpoint programs run by ProfilerNew's Profiler (the model behind VMProfiler's Start/Next/Pause/Stop/Open/Save),
-	/// with a program adapter (ProfilerDataFluke7011) or the reader's own set-point rows, and a reader of the test's own
-	/// at the reader boundary (VMProfiler itself holds WPF types). The profiler's DispatcherTimer belongs to the thread
-	/// that first starts it, so every timed test runs on one thread that pumps its dispatcher. (Mono's DispatcherTimer
-	/// posts its ticks from a thread-pool timer, so a tick posted before Stop may still run; the reader therefore
-	/// notes each step when it is told, not when it is done with it.)
+	/// Setpoint programs run by ProfilerNew's Profiler (the model behind VMProfiler's Start/Next/Pause/Stop/Open/Save;
+	/// VMProfiler itself holds WPF types): programs of the Fluke 7011 bath's adapter (ProfilerDataFluke7011) told to
+	/// its reader, connected through the Controller to the stand-in bath of ApiTests, and set-point rows told to the
+	/// virtual instrument (the main window's button), whose profiler window takes rows. The profiler's DispatcherTimer
+	/// belongs to the thread that first starts it, so every timed test runs on one thread that pumps its dispatcher.
 	/// </summary>
 	[Collection("Controller")]
-	public class ProfilerTests
+	public class ProfilerTests : IClassFixture<ApiTests.ConnectedBath>, IDisposable
 	{
+		private readonly MFluke7011Reader _bath;
+		private readonly MVirtualType1Reader _virtual;
+
+		public ProfilerTests(ApiTests.ConnectedBath connected)
+		{
+			_bath = (MFluke7011Reader)connected.Reader;
+			List<UniqueKey> before = Controller.Instance.BasicReaders.Keys.ToList();
+			Controller.Instance.ActivateVirtualInstrument();
+			_virtual = (MVirtualType1Reader)Controller.Instance.BasicReaders.Single(r => !before.Contains(r.Key)).Value;
+		}
+
+		public void Dispose()
+		{
+			Controller.Instance.DisconnectInstrument(_virtual.ConcreteComm);
+		}
+
 		#region program steps the way VMProfiler drives them
 
 		/// <summary>VMProfiler.OnRunRelayCommandStart, not paused, start now.</summary>
@@ -47,7 +67,7 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>VMProfiler.OnRunRelayCommandStart while paused (program with adapter data).</summary>
-		private static void Resume(ProbeReader reader, SetPointRows rows)
+		private static void Resume(MBasicInstrumentReaderWithProfiler reader, SetPointRows rows)
 		{
 			Profiler.Instance.UpdateStartTime2();
 			Profiler.Instance.GoAhead(reader, rows, null);
@@ -68,16 +88,16 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>Rows as VMProfiler.OnRunRelayCommandAdd makes them: copies of the reader's template row.</summary>
-		private static SetPointRows Rows(ProbeReader reader, string hours, string minutes, string seconds, params double[] temperatures)
+		private static SetPointRows Rows(MVirtualType1Reader reader, string hours, string minutes, string seconds, params double[] setPoints)
 		{
 			var rows = new SetPointRows();
-			foreach (double t in temperatures)
+			foreach (double t in setPoints)
 			{
 				var row = new SetPointRow(reader.TemplateRecord);
 				row.Get(PropertyKeysE.DurationInHours).Value = hours;
 				row.Get(PropertyKeysE.DurationInMin).Value = minutes;
 				row.Get(PropertyKeysE.DurationInSec).Value = seconds;
-				row.Get(PropertyKeysE.Temperature).Value = t.ToString(CultureInfo.InvariantCulture);
+				row.Get(PropertyKeysE.V1SetPoint1).Value = t.ToString(CultureInfo.InvariantCulture);
 				rows.Records.Add(row);
 			}
 			return rows;
@@ -86,26 +106,36 @@ namespace EldeTra.Tests
 		#endregion
 
 		[Fact]
-		public void Program_SetsTheStepsSetpointsInOrder_EachAfterThePreviousDuration_AndCompletes()
+		public void Program_SetsTheStepsSetpointsInOrder_EachAfterThePreviousDuration_AndCompletes_EvenWhenTheBathIsBusy()
 		{
 			OnProfilerThread(() =>
 			{
-				var reader = new ProbeReader();
-				ProfilerDataFluke7011 data = Program(0.3, 20, 30, 40);
-
-				Start(reader, new SetPointRows(), data);
-				Assert.Equal(Profiler.StatusE.Started, Profiler.Instance.Status);
-				PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 5);
-
-				Assert.Equal(Profiler.StatusE.Completed, Profiler.Instance.Status);
-				Assert.Equal(new[] { "20/0", "30/1", "40/2" }, reader.Told());
-				Assert.All(data.Records.Records, r => Assert.Equal(StatusE.Completed, r.GetProperty(PropertyKeysE.Status).Value));
-				DateTime[] starts = data.Records.Records.Select(r => (DateTime)r.GetProperty(PropertyKeysE.Start).Value).ToArray();
-				Assert.Equal(TimeSpan.FromSeconds(0.6), starts[2] - starts[0]);
-				// Each step reaches the reader at its start, not before.
-				for (int i = 0; i < 3; i++)
+				ProfilerDataFluke7011 data = Program(0.3, 25, 30, 40);
+				using (var told = new BathSetPoints(_bath))
 				{
-					Assert.True(reader.Times[i] >= starts[i], "step " + i + " told early");
+					Start(_bath, new SetPointRows(), data);
+					Assert.Equal(Profiler.StatusE.Started, Profiler.Instance.Status);
+					PumpUntil(() => told.Values.Length == 1, 3);
+					// Another user of the bath's port holds it for longer than a step: the reader, told the second
+					// step, waits for it, and the timer must not run ahead to the third step meanwhile.
+					_bath.SerialPort.Lock("ProfilerTests");
+					SleepPast(data, 1);
+					PumpUntil(() => false, 0.7);
+					object[] held = data.Records.Records.Select(r => r.GetProperty(PropertyKeysE.Status).Value).ToArray();
+					_bath.SerialPort.Unlock("ProfilerTests");
+					PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 5);
+
+					Assert.Equal(new object[] { StatusE.Completed, StatusE.Running, StatusE.Initialized }, held);
+					Assert.Equal(Profiler.StatusE.Completed, Profiler.Instance.Status);
+					Assert.Equal(new[] { 25.0, 30, 40 }, told.Values);
+					Assert.All(data.Records.Records, r => Assert.Equal(StatusE.Completed, r.GetProperty(PropertyKeysE.Status).Value));
+					DateTime[] starts = data.Records.Records.Select(r => (DateTime)r.GetProperty(PropertyKeysE.Start).Value).ToArray();
+					Assert.Equal(TimeSpan.FromSeconds(0.6), starts[2] - starts[0]);
+					// Each step reaches the bath at its start, not before.
+					for (int i = 0; i < 3; i++)
+					{
+						Assert.True(told.Times[i] >= starts[i], "step " + i + " told early");
+					}
 				}
 			});
 		}
@@ -116,12 +146,11 @@ namespace EldeTra.Tests
 		public void StepTimes_FollowEachOthersDurations_FromTheStartTime_KeepingTheStepsUpToBeginAfter()
 		{
 			EnsureLanguage();
-			var reader = new ProbeReader();
 			var ten = new DateTime(2026, 1, 5, 10, 0, 0);
 
 			// Set-point rows: hours, minutes and seconds all count.
-			SetPointRows rows = Rows(reader, "1", "2", "30", 20, 30, 40);
-			Profiler.Instance.Setup(reader, rows, null);
+			SetPointRows rows = Rows(_virtual, "1", "2", "30", 20, 30, 40);
+			Profiler.Instance.Setup(_virtual, rows, null);
 			Profiler.Instance.DoStartAtTime(true, ten, null);
 			Assert.Equal(new[] { ten, ten.AddSeconds(3750), ten.AddSeconds(7500) }, rows.Records.Select(r => (DateTime)r.Get(PropertyKeysE.Start).Value));
 			Assert.All(rows.Records, r => Assert.Equal(MSetPointBase.StatusE.Initialized, r.Get(PropertyKeysE.Status).Value));
@@ -143,22 +172,25 @@ namespace EldeTra.Tests
 		#region set-point rows, pause, next and stop
 
 		[Fact]
-		public void SetPointRows_TellTheReaderEachStepsStartAndEnd_BeforeTheNextStep_EvenWhenTheReaderIsSlow()
+		public void SetPointRows_StartAndEndEachStep_BeforeTheNextStep()
 		{
 			OnProfilerThread(() =>
 			{
-				// The reader takes longer than the profiler's timer interval; the timer must not start
-				// a step twice or run ahead of the step before.
-				var reader = new ProbeReader { Delay = 150 };
-				SetPointRows rows = Rows(reader, "0", "0", "0.3", 20, 30, 40);
-
-				Start(reader, rows, null);
+				SetPointRows rows = Rows(_virtual, "0", "0", "0.3", 20, 30, 40);
+				Start(_virtual, rows, null);
+				// Each row's status as the profiler moves it on, just before it tells the reader.
+				var told = new List<string>();
+				for (int i = 0; i < rows.Records.Count; i++)
+				{
+					SetPointRow row = rows.Records[i];
+					string step = i + " ";
+					row.Get(PropertyKeysE.Status).PropertyChanged += (s, e) =>
+						told.Add(step + row.Get(PropertyKeysE.Status).Value + (DateTime.Now < (DateTime)row.Get(PropertyKeysE.Start).Value ? " early" : ""));
+				}
 				PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 5);
 
 				Assert.Equal(Profiler.StatusE.Completed, Profiler.Instance.Status);
-				Assert.Equal(new[] { "20/0 Running", "20/0 Completed", "30/1 Running", "30/1 Completed", "40/2 Running", "40/2 Completed" }, reader.Told(withStatus: true));
-				var secondStart = (DateTime)rows.Records[1].Get(PropertyKeysE.Start).Value;
-				Assert.True(reader.Times[2] >= secondStart);
+				Assert.Equal(new[] { "0 Running", "0 Completed", "1 Running", "1 Completed", "2 Running", "2 Completed" }, told);
 			});
 		}
 
@@ -167,19 +199,27 @@ namespace EldeTra.Tests
 		{
 			OnProfilerThread(() =>
 			{
-				var reader = new ProbeReader { Delay = 300 };
 				var rows = new SetPointRows();
-				Start(reader, rows, Program(0.3, 20, 30));
-				PumpUntil(() => reader.Entered == 1, 3);
+				ProfilerDataFluke7011 data = Program(0.3, 50, 60);
+				using (var told = new BathSetPoints(_bath))
+				{
+					// The bath's port is held, so the reader is still being told the first step when Pause comes.
+					_bath.SerialPort.Lock("ProfilerTests");
+					Start(_bath, rows, data);
+					PumpUntil(() => (StatusE)data.Records.Records[0].GetProperty(PropertyKeysE.Status).Value == StatusE.Running, 3);
+					Profiler.Instance.Pause();
+					_bath.SerialPort.Unlock("ProfilerTests");
+					PumpUntil(() => false, 1);
+					Assert.Equal(Profiler.StatusE.Paused, Profiler.Instance.Status);
+					Assert.Equal(new[] { 50.0 }, told.Values);
 
-				Profiler.Instance.Pause();
-				PumpUntil(() => false, 1);
-				Assert.Equal(Profiler.StatusE.Paused, Profiler.Instance.Status);
-				Assert.Equal(new[] { "20/0" }, reader.Told());
-
-				Resume(reader, rows);
-				PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 4);
-				Assert.Equal(new[] { "20/0", "20/0", "30/1" }, reader.Told());
+					// Set by hand while paused; resuming sets the running step's temperature again.
+					_bath.SendSetPt(Fluke7011Key.SetPtTemperature, Physics.UnitMan.Instance.ToSI(55, Physics.UnitE.TemperatureInCelsius));
+					PumpUntil(() => told.Values.Length == 2, 3);
+					Resume(_bath, rows);
+					PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 4);
+					Assert.Equal(new[] { 50.0, 55, 50, 60 }, told.Values);
+				}
 			});
 		}
 
@@ -188,22 +228,24 @@ namespace EldeTra.Tests
 		{
 			OnProfilerThread(() =>
 			{
-				var reader = new ProbeReader();
-				ProfilerDataFluke7011 data = Program(3600, 20, 30, 40);
-				Start(reader, new SetPointRows(), data);
-				PumpUntil(() => reader.Told().Length == 1, 3);
+				ProfilerDataFluke7011 data = Program(0.5, 70, 80, 90);
+				using (var told = new BathSetPoints(_bath))
+				{
+					Start(_bath, new SetPointRows(), data);
+					PumpUntil(() => told.Values.Length == 1, 3);
 
-				Profiler.Instance.Next();
-				PumpUntil(() => reader.Told().Length == 2, 3);
-				PumpUntil(() => false, 0.1);
-				Assert.Equal(new[] { "20/0", "30/1" }, reader.Told());
-				Assert.Equal(StatusE.Skipped, data.Records.Records[0].GetProperty(PropertyKeysE.Status).Value);
+					Profiler.Instance.Next();
+					PumpUntil(() => told.Values.Length == 2, 3);
+					PumpUntil(() => false, 0.1);
+					Assert.Equal(new[] { 70.0, 80 }, told.Values);
+					Assert.Equal(StatusE.Skipped, data.Records.Records[0].GetProperty(PropertyKeysE.Status).Value);
 
-				Profiler.Instance.Stop();
-				Assert.Equal(Profiler.StatusE.Stopped, Profiler.Instance.Status);
-				Profiler.Instance.TimeTable.Steps[2].Record.GetProperty(PropertyKeysE.Start).Value = DateTime.Now;
-				PumpUntil(() => false, 0.5);
-				Assert.Equal(new[] { "20/0", "30/1" }, reader.Told());
+					Profiler.Instance.Stop();
+					Assert.Equal(Profiler.StatusE.Stopped, Profiler.Instance.Status);
+					SleepPast(data, 2);
+					PumpUntil(() => false, 0.3);
+					Assert.Equal(new[] { 70.0, 80 }, told.Values);
+				}
 			});
 		}
 
@@ -216,7 +258,7 @@ namespace EldeTra.Tests
 			string file = Path.Combine(Path.GetTempPath(), "ProfilerTests-" + Guid.NewGuid().ToString("N") + ".prf");
 			ProfilerDataFluke7011 data = Program(12.5, 20.5, -3);
 			data.Records.Records[1].GetProperty(PropertyKeysE.Status).Value = StatusE.Skipped;
-			SetPointRows rows = Rows(new ProbeReader(), "0", "1", "0", 21.5);
+			SetPointRows rows = Rows(_virtual, "0", "1", "0", 21.5);
 
 			// VMProfiler.OnRunRelayCommandSave, then OnRunRelayCommandOpen into a fresh window.
 			rows.Serialize(file);
@@ -239,57 +281,64 @@ namespace EldeTra.Tests
 			return data.Records.Records.SelectMany(r => r.Record.Select(p => p.GetName() + "=" + p.Value + ":" + p.GetContentType().Name));
 		}
 
-		#region reader and dispatcher
+		#region bath and dispatcher
 
 		/// <summary>
-		/// A reader at the end of the profiler: takes each step's setpoint the way the adapter readers do
-		/// (MFluke7011Reader, MKambicTempBathReader: skip a completed step) or, for set-point rows, like the
-		/// template readers (MG2Reader: the row's value), taking Delay ms as an instrument would.
+		/// The bath's set point in °C as its reader reads it back (it does at once after sending one), each new value
+		/// with the time it was read.
 		/// </summary>
-		private class ProbeReader : MBasicInstrumentReaderWithProfiler
+		private sealed class BathSetPoints : IDisposable
 		{
-			private readonly List<string> _told = new List<string>();
-			public readonly List<DateTime> Times = new List<DateTime>();
-			public int Delay;
-			public volatile int Entered;
+			private readonly MFluke7011Reader _reader;
+			private readonly List<double> _values = new List<double>();
+			private readonly List<DateTime> _times = new List<DateTime>();
+			private double _last;
 
-			/// <summary>"setpoint/index", with the row's status when asked, in the order the profiler told them.</summary>
-			public string[] Told(bool withStatus = false)
+			public BathSetPoints(MFluke7011Reader reader)
 			{
-				lock (_told)
+				_reader = reader;
+				_last = Read();
+				_reader.EvtDataUpdateComplete += OnRead;
+			}
+
+			public double[] Values { get { lock (_values) return _values.ToArray(); } }
+
+			public DateTime[] Times { get { lock (_values) return _times.ToArray(); } }
+
+			private double Read()
+			{
+				return _reader.Data.GetValueInUnitMachine(Fluke7011Key.SetPtTemperature.ToString());
+			}
+
+			private void OnRead()
+			{
+				lock (_values)
 				{
-					return _told.Select(t => withStatus ? t : t.Split(' ')[0]).ToArray();
+					double value = Read();
+					if (value != _last)
+					{
+						_last = value;
+						_values.Add(value);
+						_times.Add(DateTime.Now);
+					}
 				}
 			}
 
-			protected override void Profiler_RegisterProperties()
+			public void Dispose()
 			{
-				TemplateRecord.AddProperty(new PropertyWithLanguage<PropertyKeysE>(PropertyKeysE.Temperature, "Temperature", "0", "e"));
+				_reader.EvtDataUpdateComplete -= OnRead;
 			}
+		}
 
-			public override bool Profiler_NotificationReceived(SetPointRow setPoint, int index = 0, Step step = null)
-			{
-				double value;
-				if (step?.Record != null)
-				{
-					Dictionary<Enum, IObservableProperty> p = step.Record.GetProperties(new List<Enum> { PropertyKeysE.Temperature, PropertyKeysE.Status });
-					if ((StatusE)p[PropertyKeysE.Status].Value == StatusE.Completed) return true;
-					value = (double)p[PropertyKeysE.Temperature].Value;
-				}
-				else
-				{
-					value = Convert.ToDouble(setPoint.GetValue(PropertyKeysE.Temperature), CultureInfo.InvariantCulture);
-				}
-				string status = setPoint == null ? "" : " " + setPoint.Get(PropertyKeysE.Status).Value;
-				lock (_told)
-				{
-					Times.Add(DateTime.Now);
-					_told.Add(value.ToString(CultureInfo.InvariantCulture) + "/" + index + status);
-				}
-				Entered++;
-				Thread.Sleep(Delay);
-				return true;
-			}
+		/// <summary>
+		/// Keeps this thread, and so its dispatcher, busy until just after the step's start: a tick the profiler's
+		/// timer posts for that start runs after it. (Mono's DispatcherTimer may post it up to a millisecond early,
+		/// and a tick that finds the step not yet due sets the timer again instead.)
+		/// </summary>
+		private static void SleepPast(ProfilerDataFluke7011 data, int step)
+		{
+			var start = (DateTime)data.Records.Records[step].GetProperty(PropertyKeysE.Start).Value;
+			Thread.Sleep(Math.Max(0, (int)(start.AddMilliseconds(50) - DateTime.Now).TotalMilliseconds));
 		}
 
 		/// <summary>Runs the dispatcher of this thread until done() or the time is up.</summary>
