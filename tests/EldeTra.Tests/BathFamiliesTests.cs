@@ -230,7 +230,7 @@ namespace EldeTra.Tests
 		/// the same layout, a write sets the set point and is acknowledged; frames with a wrong
 		/// checksum get no answer. The process value lies 1 below the set point.
 		/// </summary>
-		private sealed class FcrDevice : PtyDevice
+		internal sealed class FcrDevice : PtyDevice
 		{
 			public volatile int SetPoint = 25;
 

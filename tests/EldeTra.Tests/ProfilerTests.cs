@@ -14,10 +14,12 @@ using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Core;
+using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.lib;
 using EldeTra.lib.PropertyCollection;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.FCR;
 using EldeTra.MVVM.Fluke7011;
 using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Profiler;
@@ -33,8 +35,9 @@ namespace EldeTra.Tests
 	/// Setpoint programs run by ProfilerNew's Profiler (the model behind VMProfiler's Start/Next/Pause/Stop/Open/Save;
 	/// VMProfiler itself holds WPF types): programs of the Fluke 7011 bath's adapter (ProfilerDataFluke7011) told to
 	/// its reader, connected through the Controller to the stand-in bath of ApiTests, and set-point rows told to the
-	/// virtual instrument (the main window's button), whose profiler window takes rows. The profiler's DispatcherTimer
-	/// belongs to the thread that first starts it, so every timed test runs on one thread that pumps its dispatcher.
+	/// Shinko FCR's reader on the stand-in of BathFamiliesTests (the virtual instrument, the main window's button, gives
+	/// the rows of the tests that run none). The profiler's DispatcherTimer belongs to the thread that first starts it,
+	/// so every timed test runs on one thread that pumps its dispatcher.
 	/// </summary>
 	[Collection("Controller")]
 	public class ProfilerTests : IClassFixture<ApiTests.ConnectedBath>, IDisposable
@@ -88,7 +91,7 @@ namespace EldeTra.Tests
 		}
 
 		/// <summary>Rows as VMProfiler.OnRunRelayCommandAdd makes them: copies of the reader's template row.</summary>
-		private static SetPointRows Rows(MVirtualType1Reader reader, string hours, string minutes, string seconds, params double[] setPoints)
+		private static SetPointRows Rows(MBasicInstrumentReaderWithProfiler reader, PropertyKeysE setPointKey, string hours, string minutes, string seconds, params double[] setPoints)
 		{
 			var rows = new SetPointRows();
 			foreach (double t in setPoints)
@@ -97,7 +100,7 @@ namespace EldeTra.Tests
 				row.Get(PropertyKeysE.DurationInHours).Value = hours;
 				row.Get(PropertyKeysE.DurationInMin).Value = minutes;
 				row.Get(PropertyKeysE.DurationInSec).Value = seconds;
-				row.Get(PropertyKeysE.V1SetPoint1).Value = t.ToString(CultureInfo.InvariantCulture);
+				row.Get(setPointKey).Value = t.ToString(CultureInfo.InvariantCulture);
 				rows.Records.Add(row);
 			}
 			return rows;
@@ -149,7 +152,7 @@ namespace EldeTra.Tests
 			var ten = new DateTime(2026, 1, 5, 10, 0, 0);
 
 			// Set-point rows: hours, minutes and seconds all count.
-			SetPointRows rows = Rows(_virtual, "1", "2", "30", 20, 30, 40);
+			SetPointRows rows = Rows(_virtual, PropertyKeysE.V1SetPoint1, "1", "2", "30", 20, 30, 40);
 			Profiler.Instance.Setup(_virtual, rows, null);
 			Profiler.Instance.DoStartAtTime(true, ten, null);
 			Assert.Equal(new[] { ten, ten.AddSeconds(3750), ten.AddSeconds(7500) }, rows.Records.Select(r => (DateTime)r.Get(PropertyKeysE.Start).Value));
@@ -172,26 +175,41 @@ namespace EldeTra.Tests
 		#region set-point rows, pause, next and stop
 
 		[Fact]
-		public void SetPointRows_StartAndEndEachStep_BeforeTheNextStep()
+		public void SetPointRows_StartAndEndEachStep_BeforeTheNextStep_AndTheirSetPointsReachTheBath()
 		{
-			OnProfilerThread(() =>
+			using (var device = new BathFamiliesTests.FcrDevice())
 			{
-				SetPointRows rows = Rows(_virtual, "0", "0", "0.3", 20, 30, 40);
-				Start(_virtual, rows, null);
-				// Each row's status as the profiler moves it on, just before it tells the reader.
-				var told = new List<string>();
-				for (int i = 0; i < rows.Records.Count; i++)
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.ShinkoFCR), device.ProgramEnd, "ShinkoFCR", "FCR-P", "");
+				var fcr = (MFCRReader)InstrumentFamiliesTests.Connect(iosp);
+				try
 				{
-					SetPointRow row = rows.Records[i];
-					string step = i + " ";
-					row.Get(PropertyKeysE.Status).PropertyChanged += (s, e) =>
-						told.Add(step + row.Get(PropertyKeysE.Status).Value + (DateTime.Now < (DateTime)row.Get(PropertyKeysE.Start).Value ? " early" : ""));
-				}
-				PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 5);
+					OnProfilerThread(() =>
+					{
+						SetPointRows rows = Rows(fcr, PropertyKeysE.Temperature, "0", "0", "0.3", 20, 30, 40);
+						Start(fcr, rows, null);
+						// Each row's status as the profiler moves it on, and the bath's set point at each end.
+						var told = new List<string>();
+						for (int i = 0; i < rows.Records.Count; i++)
+						{
+							SetPointRow row = rows.Records[i];
+							string step = i + " ";
+							row.Get(PropertyKeysE.Status).PropertyChanged += (s, e) =>
+							{
+								string status = row.Get(PropertyKeysE.Status).Value.ToString();
+								told.Add(step + status + (DateTime.Now < (DateTime)row.Get(PropertyKeysE.Start).Value ? " early" : "") + (status == "Completed" ? " " + device.SetPoint : ""));
+							};
+						}
+						PumpUntil(() => Profiler.Instance.Status == Profiler.StatusE.Completed, 5);
 
-				Assert.Equal(Profiler.StatusE.Completed, Profiler.Instance.Status);
-				Assert.Equal(new[] { "0 Running", "0 Completed", "1 Running", "1 Completed", "2 Running", "2 Completed" }, told);
-			});
+						Assert.Equal(Profiler.StatusE.Completed, Profiler.Instance.Status);
+						Assert.Equal(new[] { "0 Running", "0 Completed 20", "1 Running", "1 Completed 30", "2 Running", "2 Completed 40" }, told);
+					});
+				}
+				finally
+				{
+					InstrumentFamiliesTests.Disconnect(iosp);
+				}
+			}
 		}
 
 		[Fact]
@@ -258,7 +276,7 @@ namespace EldeTra.Tests
 			string file = Path.Combine(Path.GetTempPath(), "ProfilerTests-" + Guid.NewGuid().ToString("N") + ".prf");
 			ProfilerDataFluke7011 data = Program(12.5, 20.5, -3);
 			data.Records.Records[1].GetProperty(PropertyKeysE.Status).Value = StatusE.Skipped;
-			SetPointRows rows = Rows(_virtual, "0", "1", "0", 21.5);
+			SetPointRows rows = Rows(_virtual, PropertyKeysE.V1SetPoint1, "0", "1", "0", 21.5);
 
 			// VMProfiler.OnRunRelayCommandSave, then OnRunRelayCommandOpen into a fresh window.
 			rows.Serialize(file);
