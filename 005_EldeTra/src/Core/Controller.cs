@@ -11,7 +11,6 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Settings;
 using NLog;
-using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.Core
 {
@@ -253,11 +252,7 @@ namespace EldeTra.Core
             MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
             DataLogger.UpdateIfParameterHasChanged(common.WriteToLogInS, common.LogPathExtended);
             DataLogger.UpdateIfReportParameterHasChanged(common.WriteToReportInS);
-            MSettingsData.InstrumentsGeneralParameters units = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
-            foreach (UnitE unit in new[] { units.AbsHumidityUnit, units.FlowUnit, units.PressureUnit, units.TemperatureUnit, units.CurrentUnit, units.VoltageUnit })
-            {
-                UnitMan.Instance.SetUserUnit(unit, "Global");
-            }
+            MGeckoSettings.Instance.Load();
             UpdateUserUnits();
             GraphRescale();
         }

@@ -578,11 +578,6 @@ namespace EldeTra.MVVM.G1
         
         public double SetPtSatPressInUnitMachineLocal { get; set; }
 
-        private static void ShowMessage(string text)
-        {
-            MessageBox.Show(text);
-        }
-
         /// <summary>
         /// Rounds to five decimals in the machine unit before sending. A null reply triggers an
         /// error-code query that ignores exceptions, so logging cannot throw.
@@ -598,7 +593,7 @@ namespace EldeTra.MVVM.G1
             var valueText = Convert.ToString(valueInUnitMachine, CultureInfo.CreateSpecificCulture("en-US"));
 
             if (string.IsNullOrEmpty(valueText))
-                ShowMessage(valueText);
+                ShowError(valueText);
 
             lock (_lockObject)
             {

@@ -927,11 +927,6 @@ namespace EldeTra.MVVM.G1P
 
         #region "Saturation pressure control specific"
 
-        private static void ShowMessage(string text)
-        {
-            MessageBox.Show(text);
-        }
-
         public double SetPtSatPressInUnitMachineLocal
         {
             get;
@@ -960,7 +955,7 @@ namespace EldeTra.MVVM.G1P
             string res = Convert.ToString(val, CultureInfo.CreateSpecificCulture("en-US"));
             if (string.IsNullOrEmpty(res))
             {
-                ShowMessage(res);
+                ShowError(res);
             }
 
             lock (_lockObject)

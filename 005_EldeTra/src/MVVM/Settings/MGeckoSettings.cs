@@ -146,7 +146,7 @@ namespace EldeTra.MVVM.Settings
     /// Each stored unit is validated for its category and applied as the global user unit. The file
     /// is written at most once, and only when some stored unit differs from its validated value.
     /// </summary>
-    private void Load()
+    internal void Load()
     {
       bool serialize = false;
       UnitE unit;
