@@ -37,9 +37,9 @@ namespace BrooksGF80Communication
         /// <returns>The 6 byte compressed serial number</returns>
         private byte[] TagNameToCompressedSerial(int eightDigitTagName)
         {
-            // The digits come from the decimal text of the number, with no zero padding, so a tag
-            // below eight digits packs fewer groups and leaves the rest of the six bytes zero.
-            var asciiString = Encoding.Default.GetBytes(eightDigitTagName.ToString());
+            // The digits come from the decimal text of the number, padded with leading zeros to
+            // eight digits, so a tag below eight digits still packs eight groups.
+            var asciiString = Encoding.Default.GetBytes(eightDigitTagName.ToString("D8"));
             byte[] arrayWithEightBytes = new byte[8];
             // Array that has to be 6 bytes long to represent the binary-coded compressed serial number.
             var bits = new BitArray(new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
