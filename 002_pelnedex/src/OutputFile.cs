@@ -6,7 +6,7 @@ namespace pelnedex
     using System.Threading.Tasks;
 
     /// <summary>
-    /// File writer used for the daily log; it logs errors instead of throwing them.
+    /// File writer used for the daily log; it logs errors and then rethrows them.
     /// </summary>
     static class OutputFile
     {
@@ -45,8 +45,8 @@ namespace pelnedex
         /// <returns></returns>
         public static async Task WriteTextAsync(string filename, string data, bool timeStampAddedInFilename, string logPath = "")
         {
-            // Errors are logged rather than thrown, so a failed write looks like success to the
-            // caller and the log buffer is cleared anyway.
+            // Errors are logged and then rethrown, so the caller can tell a failed write from a
+            // successful one.
             try
             {
                 // add new line at the end of data
@@ -67,6 +67,7 @@ namespace pelnedex
             catch (Exception ex)
             {
                 Log.addLogDataPendingList(String.Format("Output WriteTextAsync. Error Message: {0}", ex.Message));
+                throw;
             }
         }
     }
