@@ -299,7 +299,7 @@ namespace pelnedex
                     p.readings = readingList;
 
                     // Save petition
-                    mapDataPetition.Add(this.messageId, p);
+                    mapDataPetition[this.messageId] = p;
                     Log.addLogDataPendingList(String.Format("WebSocketCommunication. mapDataPetition.Add messageId {0}", this.messageId));
 
                     // send
