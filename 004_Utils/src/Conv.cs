@@ -387,7 +387,7 @@ namespace Utils
                 str = str.Substring(0, maxLength - 1);
             }
 
-            return Conv.StringASCIIToByteArr(str, 0);
+            return Conv.StringASCIIToByteArr(str, maxLength);
         }
         /// <summary>
         /// Wandelt einen String in ein Bytearray.
@@ -516,8 +516,10 @@ namespace Utils
                 res = int.MinValue;
             else
             {
-                // The cast truncates toward zero, so -1.5 gives -1, not -2.
+                // The cast truncates toward zero, so negative fractions step down; -1.5 gives -2.
                 res = (int)val;
+                if ((val - res) < 0.0)
+                    res--;
             }
 
             return res;
@@ -541,7 +543,9 @@ namespace Utils
             TypeConverter conv = TypeDescriptor.GetConverter(typeof(Toutput));
             for (int i = 0; i < inArr.Length; ++i)
             {
-                outArr[i] = (Toutput)conv.ConvertTo( inArr[i],  typeof(Toutput) );
+                outArr[i] = conv.CanConvertFrom(typeof(Tinput))
+                    ? (Toutput)conv.ConvertFrom(inArr[i])
+                    : (Toutput)conv.ConvertTo( inArr[i],  typeof(Toutput) );
             }
             return outArr;
         }
