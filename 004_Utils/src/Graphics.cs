@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows;
+using System.Runtime.InteropServices;
 
 namespace Utils
 {
@@ -20,11 +21,25 @@ namespace Utils
     /// <returns> An instance of ImageSource </returns>
     public static System.Windows.Media.ImageSource SystemIconGetSource(System.Drawing.Icon icon)
     {
-      return Imaging.CreateBitmapSourceFromHBitmap(icon.ToBitmap().GetHbitmap(),
+      using (System.Drawing.Bitmap bmp = icon.ToBitmap())
+      {
+        IntPtr hBitmap = bmp.GetHbitmap();
+        try
+        {
+          return Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                                  IntPtr.Zero,
-      Int32Rect.Empty,
-      System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+          Int32Rect.Empty,
+          System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        }
+        finally
+        {
+          DeleteObject(hBitmap);
+        }
+      }
     }
+
+    [DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
 
     public static System.Windows.Media.Imaging.BitmapImage Image2BitmapImage(
       System.Drawing.Image img)
