@@ -66,7 +66,7 @@ namespace EldeTra.Configuration
             /// </summary>
             [XmlEnum(Name = "Undefined")] UNDEFINED_FIRST, Undefined = UNDEFINED_FIRST, [XmlEnum(Name = "Undefined")] UNDEFINED_LAST = Undefined,
             [XmlEnum(Name = "I_0_1mA")] T12_CURRENT_FIRST, I_0_1mA = T12_CURRENT_FIRST, I_1_0mA35, I_2_0mA65, I_3_0mA, [XmlEnum(Name = "I_3_0mA")] T12_CURRENT_LAST = I_3_0mA,
-            [XmlEnum(Name = "T12mk2_CFG1")] T12mk2_CFG_FIRST, T12mk2_CFG1 = T12mk2_CFG_FIRST, T12mk2_CFG2, T12mk2_CFG3, T12mk2_CFG4, T12mk2_CFG5, T12mk2_CFG6, T12mk2_CFG7, T12mk2_CFG8, [XmlEnum(Name = "T12mk2_CFG1")] T12mk2_CFG_LAST = T12mk2_CFG8
+            [XmlEnum(Name = "T12mk2_CFG1")] T12mk2_CFG_FIRST, T12mk2_CFG1 = T12mk2_CFG_FIRST, T12mk2_CFG2, T12mk2_CFG3, T12mk2_CFG4, T12mk2_CFG5, T12mk2_CFG6, T12mk2_CFG7, T12mk2_CFG8, [XmlEnum(Name = "T12mk2_CFG8")] T12mk2_CFG_LAST = T12mk2_CFG8
         }
 
         public SetupE Setup { get; set; }
