@@ -735,18 +735,18 @@ namespace EldeTra.Core
                 throw new InvalidOperationException("buffer is empty.");
             }
             ValueDictionary[] ret;
-            // With the tail at 0, the entries sit unwrapped in 0..head, oldest first.
-            if (_tailIdx == 0)
+            // With the tail at or below the head, the entries sit unwrapped in tail..head, oldest first.
+            if (_tailIdx <= _headIdx)
             {
-                ret = new ValueDictionary[_headIdx + 1];
+                ret = new ValueDictionary[_headIdx - _tailIdx + 1];
                 for (int i = 0; i < ret.Length; i++)
                 {
-                    ret[i] = _mBuffer[i];
+                    ret[i] = _mBuffer[i + _tailIdx];
                 }
             }
             else
             {
-                ret = new ValueDictionary[_mBuffer.Length];
+                ret = new ValueDictionary[Count];
                 int j = 0;
                 for (int i = _tailIdx; i < _mBuffer.Length; i++)
                 {
@@ -776,9 +776,9 @@ namespace EldeTra.Core
             // Walks back from the newest entry and stops at the first entry older than the cutoff.
             // Results come newest first, and the walk relies on timestamps rising in insertion
             // order.
-            if (_tailIdx == 0)
+            if (_tailIdx <= _headIdx)
             {
-                for (int i = _headIdx; i >= 0; i--)
+                for (int i = _headIdx; i >= _tailIdx; i--)
                 {
                     if (_mBuffer[i].TimeStamp < notOlderThan)
                     {
@@ -878,7 +878,7 @@ namespace EldeTra.Core
             }
             // Both bounds are inclusive. Entries newer than newest are skipped, and the walk stops
             // at the first entry older than oldest.
-            for (int i = _headIdx; i >= 0; i--)
+            for (int i = _headIdx; i >= (_tailIdx <= _headIdx ? _tailIdx : 0); i--)
             {
                 if (_mBuffer[i].TimeStamp >= oldest && _mBuffer[i].TimeStamp <= newest)
                 {
@@ -889,9 +889,9 @@ namespace EldeTra.Core
                     break;
                 }
             }
-            // The segment from the array end down to the tail is read only when the tail has moved
-            // past 0.
-            if(_tailIdx > 0)
+            // The segment from the array end down to the tail is read only when the entries wrap
+            // past the array end.
+            if(_tailIdx > _headIdx)
             {
                 for (int i = _mBuffer.Length - 1; i >= _tailIdx; i--)
                 {
