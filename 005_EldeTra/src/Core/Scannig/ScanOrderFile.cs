@@ -60,10 +60,12 @@ namespace EldeTra.Core.Scannig
                 try
                 {
                     string path = string.IsNullOrEmpty(filePath) ? _filePath : filePath;
-                    FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                    XmlSerializer serializer = new XmlSerializer(typeof(ScanOrderData));
-                    data = (ScanOrderData)serializer.Deserialize(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        XmlSerializer serializer = new XmlSerializer(typeof(ScanOrderData));
+                        data = (ScanOrderData)serializer.Deserialize(fs);
+                        fs.Close();
+                    }
                 }
                 catch (Exception)
                 {
