@@ -124,7 +124,10 @@ namespace EldeTra.Core.Scanning.SerialCom
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
-            RunWorkerAsync();
+            if (!IsBusy)
+            {
+                RunWorkerAsync();
+            }
             var timer = sender as DispatcherTimer;
             var ts = timer.Tag as TimerSettings;
             if (ts.Once)
@@ -532,7 +535,7 @@ namespace EldeTra.Core.Scanning.SerialCom
                 Console.Write("----- RX: " + subIdnConfirm + Environment.NewLine);
                 serialPort.Close("SerialComScanWorker (" + subKnownScom.Detection2ndLevelRequest + ")");
 
-                // A regex match replaces the reply with the candidate's IdnConfirm before the
+                // A regex match selects the candidate's IdnConfirm directly, without the
                 // comparison below.
                 if (!String.IsNullOrEmpty(subKnownScom.Detection2ndLevelConfirmRegex))
                 {
@@ -540,7 +543,8 @@ namespace EldeTra.Core.Scanning.SerialCom
                     var m = regexAvailableToReceived.Match(subIdnConfirm);
                     if (m.Success)
                     {
-                        subIdnConfirm = subKnownScom.IdnConfirm;
+                        idnConfirm = subKnownScom.IdnConfirm;
+                        break;
                     }
                 }
 
