@@ -109,11 +109,14 @@ namespace EldeTra.Core.Scanning.ThirdParty.quaneNex
         }
 
         /// <summary>
-        /// If the previous scan is still busy when a tick arrives, RunWorkerAsync throws.
+        /// If the previous scan is still busy when a tick arrives, no new scan is started.
         /// </summary>
         private void timer_Tick(object sender, EventArgs e)
         {
-            RunWorkerAsync();
+            if (!IsBusy)
+            {
+                RunWorkerAsync();
+            }
 
             var dispatcher = sender as DispatcherTimer;
             var settings = dispatcher.Tag as TimerSettings;
@@ -139,9 +142,11 @@ namespace EldeTra.Core.Scanning.ThirdParty.quaneNex
                                                                                                   Controller.Instance.FeatureSet.CommunicationSettings.SerialPortCommon.PortNamesRegexCleaning));
                 List<string> portNamesUsed = Controller.Instance.InstrumentsConnected.Select(i => i.PortName).ToList();
                 // The cleaned port list and the ports of connected instruments are locked for the
-                // scan and unlocked with the same lists afterwards. An exception from FindSensors
-                // would skip the unlock.
+                // scan and unlocked with the same lists afterwards. The unlock also runs when
+                // FindSensors throws.
                 SerialPortManager.Instance.Lock(portNames, portNamesUsed);
+                try
+                {
 
                 // Progress starts at 0 so listeners can reset before the sensor search reports its
                 // own progress.
@@ -167,7 +172,11 @@ namespace EldeTra.Core.Scanning.ThirdParty.quaneNex
                     }
                 }
 
-                SerialPortManager.Instance.Unlock(portNames, portNamesUsed);
+                }
+                finally
+                {
+                    SerialPortManager.Instance.Unlock(portNames, portNamesUsed);
+                }
             }
             e.Result = new ScanResult(ScanResult.ReasonE.Completed, "portName", null);
         }
