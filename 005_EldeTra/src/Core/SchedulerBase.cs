@@ -48,11 +48,11 @@ namespace EldeTra.Core
             {
                 _jobDataMap = new JobDataMap();
                 Setup(ref _jobDataMap, out _jobDetail);
-                // Placeholder trigger starting at DateTime.MaxValue so the job is registered once
+                // Placeholder trigger starting at DateTimeOffset.MaxValue so the job is registered once
                 // without ever firing; IntervalChanged later replaces it by the same TKey.
                 ISimpleTrigger trigger2 = (ISimpleTrigger)TriggerBuilder.Create()
                        .WithIdentity(TKey)
-                       .StartAt(DateTime.MaxValue)
+                       .StartAt(DateTimeOffset.MaxValue)
                   .WithSimpleSchedule(x => x.WithIntervalInSeconds(int.MaxValue))
                       .Build();
                 _logScheduler.ScheduleJob(_jobDetail, trigger2).GetAwaiter().GetResult();
