@@ -110,9 +110,8 @@ namespace EldeTra.DataView
             set { 
                 _presetFilePath = value;
                 RaisePropertyChanged(() => PresetFilePath);
-                // Raises a change for a name that is not a property of this class; PresetFileName,
-                // which depends on the path, is not notified.
-                RaisePropertyChanged("PresetFileRelativePath");
+                // Also notifies PresetFileName, which depends on the path.
+                RaisePropertyChanged(() => PresetFileName);
             }
         }
         public string PresetFileName
