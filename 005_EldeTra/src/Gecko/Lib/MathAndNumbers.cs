@@ -79,6 +79,14 @@ namespace Gecko.Lib
                     value = value / 10;
                 }
 
+                // Leading zeros after the decimal point carry no significant digits.
+                while (value < 0.1)
+                {
+                    nrOfStringDecimalDigit++;
+                    value = value * 10;
+                }
+
+                nrOfStringDecimalDigit = Math.Max(0, nrOfStringDecimalDigit);
                 return orgValue.ToString("f" + nrOfStringDecimalDigit.ToString());
             }
 
