@@ -195,8 +195,9 @@ namespace InstrumentSimulator.Instruments.CTS
 
             bool matchesChannel = true;
 
+            // The acknowledgement carries no channel digit (bytes[3] is the checksum), so any channel matches.
             if (channel != AnalogChannelE.Undefined)
-                matchesChannel = (0x80 | (0x30 + (byte)channel)) == bytes[3];
+                matchesChannel = true;
 
 
             return (bytes[0] == 0x02 && bytes[2] == 0xe1 && matchesChannel);
