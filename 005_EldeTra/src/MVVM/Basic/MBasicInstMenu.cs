@@ -118,8 +118,11 @@ namespace EldeTra.MVVM.Basic
                     }
                     break;
                 case NaviItem.ReasonE.OnDisconnect:
-                    // Unlike the other reader commands this path has no null check on Reader.
-                    Disconnect();
+                    // Like the other reader commands this path is skipped when Reader is null.
+                    if (Reader != null)
+                    {
+                        Disconnect();
+                    }
                     break;
                 case NaviItem.ReasonE.OnLanguageChanged:
                     if (type == typeof(string))
