@@ -249,7 +249,7 @@ namespace EldeTra.MVVM.Basic
             {
                 d = Convert.ToDouble(value, CultureInfo.CreateSpecificCulture("en-US"));
             }
-            catch { }
+            catch { return SetValueInUnitSI(key, errorVal); }
 
             return SetValue(key, d, UnitMode.UnitMachine);
         }
@@ -474,32 +474,38 @@ namespace EldeTra.MVVM.Basic
             return new StatisticResult() { Value = MathAndNumbers.StandardDeviation(vals), NumOfSamples = vals.Length };
         }
         /// <summary>
-        /// Standard deviation is converted like an absolute value with FromSI; for units with an
-        /// offset this differs from converting a spread.
+        /// Converts a spread (difference) from SI unit, so a unit offset does not apply.
+        /// </summary>
+        private double GetSpreadFromSI(string key, UnitMode unitMode, double spread)
+        {
+            return Math.Abs(GetValueFromSI(key, unitMode, spread) - GetValueFromSI(key, unitMode, 0.0));
+        }
+        /// <summary>
+        /// Standard deviation is converted as a spread, so a unit offset does not apply.
         /// </summary>
         public StatisticResult GetValueStdDevInUnitMachine(string key, MSettingsData.CommonParameters.AverageStddevModeE mode, int sampleSize)
         {
             StatisticResult res = GetValueStdDevInUnitSI(key, mode, sampleSize);
-            res.Value = GetValueFromSI(key, UnitMode.UnitMachine, res.Value);
+            res.Value = GetSpreadFromSI(key, UnitMode.UnitMachine, res.Value);
             return res;
         }
         public StatisticResult GetValueStdDevInUnitMachine(string key, DateTime oldest, DateTime newest)
         {
             StatisticResult res = GetValueStdDevInUnitSI(key, oldest, newest);
-            res.Value = GetValueFromSI(key, UnitMode.UnitMachine, res.Value);
+            res.Value = GetSpreadFromSI(key, UnitMode.UnitMachine, res.Value);
             return res;
         }
         public StatisticResult GetValueStdDevInUnitUser(string key, MSettingsData.CommonParameters.AverageStddevModeE mode, int sampleSize)
         {
             StatisticResult res = GetValueStdDevInUnitSI(key, mode, sampleSize);
-            res.Value = GetValueFromSI(key, UnitMode.UnitUser, res.Value);
+            res.Value = GetSpreadFromSI(key, UnitMode.UnitUser, res.Value);
             return res;
         }
 
         public StatisticResult GetValueStdDevInUnitUser(string key, DateTime oldest, DateTime newest)
         {
             StatisticResult res = GetValueStdDevInUnitSI(key, oldest, newest);
-            res.Value = GetValueFromSI(key, UnitMode.UnitUser, res.Value);
+            res.Value = GetSpreadFromSI(key, UnitMode.UnitUser, res.Value);
             return res;
         }
 
