@@ -128,12 +128,12 @@ namespace EldeTra.MVVM.CTSC65100
 		#region MVVM
 
 		/// <summary>
-		/// Temperature is read in SI units but the unit text uses the user unit, so the number and
-		/// the label can be in different units.
+		/// Temperature is read in the user unit, matching the unit text, so the number and
+		/// the label are in the same unit.
 		/// </summary>
 		void tbReader_EvtDataUpdateComplete()
 		{
-			Temperature = _tbReader.Data.GetValueInUnitSI(CTSC65100Key.ActualTemperature.ToString());
+			Temperature = _tbReader.Data.GetValueInUnitUser(CTSC65100Key.ActualTemperature.ToString());
 			// The setpoint comes from the reader field and not from the data keys, so it shows the
 			// last value set through this view model.
 			TemperatureSetPt = _tbReader.TemperatureSetPt;
