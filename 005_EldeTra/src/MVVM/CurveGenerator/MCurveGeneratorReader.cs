@@ -122,7 +122,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random1Offset").Value != value)
                             {
                                 _reader.SetConstant("Random1Offset", value);
-                                _reader.SerialPort.Write("random1Offset=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random1Offset=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random1OffsetSet", value);
                             }
                             break;
@@ -130,7 +130,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random1Deviation").Value != value)
                             {
                                 _reader.SetConstant("Random1Deviation", value);
-                                _reader.SerialPort.Write("random1Deviation=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random1Deviation=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random1DeviationSet", value);
                             }
                             break;
@@ -138,7 +138,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random2Offset").Value != value)
                             {
                                 _reader.SetConstant("Random2Offset", value);
-                                _reader.SerialPort.Write("random2Offset=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random2Offset=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random2OffsetSet", value);
                             }
                             break;
@@ -146,7 +146,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random2Deviation").Value != value)
                             {
                                 _reader.SetConstant("Random2Deviation", value);
-                                _reader.SerialPort.Write("random2Deviation=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random2Deviation=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random2DeviationSet", value);
                             }
                             break;
@@ -154,7 +154,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random3Offset").Value != value)
                             {
                                 _reader.SetConstant("Random3Offset", value);
-                                _reader.SerialPort.Write("random3Offset=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random3Offset=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random3OffsetSet", value);
                             }
                             break;
@@ -162,7 +162,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("Random3Deviation").Value != value)
                             {
                                 _reader.SetConstant("Random3Deviation", value);
-                                _reader.SerialPort.Write("random3Deviation=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("random3Deviation=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("Random3DeviationSet", value);
                             }
                             break;
@@ -170,7 +170,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("SinusAmplitude").Value != value)
                             {
                                 _reader.SetConstant("SinusAmplitude", value);
-                                _reader.SerialPort.Write("sinusAmplitude=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("sinusAmplitude=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("SinusAmplitudeSet", value);
                             }
                             break;
@@ -178,7 +178,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("SinusPeriod").Value != value)
                             {
                                 _reader.SetConstant("SinusPeriod", value);
-                                _reader.SerialPort.Write("sinusPeriodInSec=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("sinusPeriodInSec=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("SinusPeriodSet", value);
                             }
                             break;
@@ -186,7 +186,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("SinusXOffset").Value != value)
                             {
                                 _reader.SetConstant("SinusXOffset", value);
-                                _reader.SerialPort.Write("sinusXOffsetInSec=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("sinusXOffsetInSec=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("SinusXOffsetSet", value);
                             }
                             break;
@@ -194,7 +194,7 @@ namespace EldeTra.MVVM.CurveGenerator
                             if ((double)_reader.GetConstant("SinusYOffset").Value != value)
                             {
                                 _reader.SetConstant("SinusYOffset", value);
-                                _reader.SerialPort.Write("sinusYOffset=" + value.ToString() + _reader.ConcreteComm.Communication.TerminatorSend);
+                                _reader.SerialPort.Write("sinusYOffset=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + _reader.ConcreteComm.Communication.TerminatorSend);
                                 _reader.Data.SetValueInUnitSI("SinusYOffsetSet", value);
                             }
                             break;
@@ -377,7 +377,7 @@ namespace EldeTra.MVVM.CurveGenerator
             set
             {
                 _userSetptSatTemperature = value;
-                WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString());
+                WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -388,7 +388,7 @@ namespace EldeTra.MVVM.CurveGenerator
             set
             {
                 _userSetptFlowrate = value;
-                WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString());
+                WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -411,19 +411,19 @@ namespace EldeTra.MVVM.CurveGenerator
                 switch (this.CurveGeneratorControlMode)
                 {
                     case CurveGeneratorControlModes.ControlModeDP:
-                        WriteToSerialPort("dpset=" + _userSetptControl.ToString());
+                        WriteToSerialPort("dpset=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     case CurveGeneratorControlModes.ControlModeFP:
-                        WriteToSerialPort("fpset=" + _userSetptControl.ToString());
+                        WriteToSerialPort("fpset=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     case CurveGeneratorControlModes.ControlModeRH1:
-                        WriteToSerialPort("rh1set=" + _userSetptControl.ToString());
+                        WriteToSerialPort("rh1set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     case CurveGeneratorControlModes.ControlModeRH2:
-                        WriteToSerialPort("rh2set=" + _userSetptControl.ToString());
+                        WriteToSerialPort("rh2set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     case CurveGeneratorControlModes.ControlModeRH3:
-                        WriteToSerialPort("rh3set=" + _userSetptControl.ToString());
+                        WriteToSerialPort("rh3set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         break;
                     default:
                         break;
@@ -454,28 +454,28 @@ namespace EldeTra.MVVM.CurveGenerator
                 tempSetPt = (double)GetConstant("SinusAmplitude").Value;
                 if (tempSetPt != Data.GetValueInUnitSI("SinusAmplitudeSet"))
                 {
-                    SerialPort.Write("sinusAmplitude=" + tempSetPt.ToString() + ConcreteComm.Communication.TerminatorSend);
+                    SerialPort.Write("sinusAmplitude=" + tempSetPt.ToString(System.Globalization.CultureInfo.InvariantCulture) + ConcreteComm.Communication.TerminatorSend);
                     Data.SetValueInUnitSI("SinusAmplitudeSet", tempSetPt);
                 }
 
                 tempSetPt = (double)GetConstant("SinusPeriod").Value;
                 if (tempSetPt != Data.GetValueInUnitSI("SinusPeriodSet"))
                 {
-                    SerialPort.Write("sinusPeriodInSec=" + tempSetPt.ToString() + ConcreteComm.Communication.TerminatorSend);
+                    SerialPort.Write("sinusPeriodInSec=" + tempSetPt.ToString(System.Globalization.CultureInfo.InvariantCulture) + ConcreteComm.Communication.TerminatorSend);
                     Data.SetValueInUnitSI("SinusPeriodSet", tempSetPt);
                 }
 
                 tempSetPt = (double)GetConstant("SinusXOffset").Value;
                 if (tempSetPt != Data.GetValueInUnitSI("SinusXOffsetSet"))
                 {
-                    SerialPort.Write("sinusXOffsetInSec=" + tempSetPt.ToString() + ConcreteComm.Communication.TerminatorSend);
+                    SerialPort.Write("sinusXOffsetInSec=" + tempSetPt.ToString(System.Globalization.CultureInfo.InvariantCulture) + ConcreteComm.Communication.TerminatorSend);
                     Data.SetValueInUnitSI("SinusXOffsetSet", tempSetPt);
                 }
 
                 tempSetPt = (double)GetConstant("SinusYOffset").Value;
                 if (tempSetPt != Data.GetValueInUnitSI("SinusYOffsetSet"))
                 {
-                    SerialPort.Write("sinusYOffset=" + tempSetPt.ToString() + ConcreteComm.Communication.TerminatorSend);
+                    SerialPort.Write("sinusYOffset=" + tempSetPt.ToString(System.Globalization.CultureInfo.InvariantCulture) + ConcreteComm.Communication.TerminatorSend);
                     Data.SetValueInUnitSI("SinusYOffsetSet", tempSetPt);
                 }
             }
