@@ -53,8 +53,9 @@ namespace EldeTra.MVVM.CurveGenerator
                 // construction; value is dereferenced here without a null check.
                 if (CurveGeneratorreader == null || CurveGeneratorreader.CurveGeneratorControlMode == value.ControlMode)
                     return;
-                // Picking a new mode resets the user setpoint to Double.MinValue; the mode itself
-                // is not written to the reader here.
+                // Picking a new mode writes it to the reader and resets the user setpoint to
+                // Double.MinValue.
+                CurveGeneratorreader.CurveGeneratorControlMode = value.ControlMode;
                 CurveGeneratorreader.ControlSetPtUser = Double.MinValue;
                 ControlSetPt = CurveGeneratorreader.ControlSetPtUser.ToString("f2");
                 // The property setter above already raises this notification, so it is sent twice.
