@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -61,11 +62,12 @@ namespace EldeTra.MVVM.DP30V1
             // in the same cycle are skipped.
             Regex regex2 = new Regex("\\*[+-]\\d*.\\d*\\r", RegexOptions.RightToLeft);
             string value = regex2.Match(readout).Value.Replace("*", "").Replace("\r", "");
-            // When no value is found or parsing fails, TryParse sets result to 0, and 0 is written
-            // to the channel.
+            // When no value is found or parsing fails, nothing is written to the channel.
             double result = -999.999;
-            double.TryParse(value, out result);
-            _data.SetValueInUnitMachine(InstrumentDP30V1Key.DewPoint.ToString(), result);
+            if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+            {
+                _data.SetValueInUnitMachine(InstrumentDP30V1Key.DewPoint.ToString(), result);
+            }
         }
     }
 }
