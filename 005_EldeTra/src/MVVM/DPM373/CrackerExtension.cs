@@ -299,6 +299,7 @@ namespace EldeTra.MVVM.DPM373
         string line = this.Operator + ";" + ContainerNumber + ";" + TypeAndCapacity + ";" + Owner + ";data...";
 
         object misValue = System.Reflection.Missing.Value;
+        _Workbook workbook = null;
 
         try
         {
@@ -307,7 +308,6 @@ namespace EldeTra.MVVM.DPM373
           path = Environment.CurrentDirectory;
         
           _Application excel;
-          _Workbook workbook;
           _Worksheet worksheet;
 
           string xlsxpath = System.IO.Path.Combine(path, filename);
@@ -330,10 +330,10 @@ namespace EldeTra.MVVM.DPM373
         
           List <ChannelData> channelDataList = GetDataRow();
         
-          for (int column = 1; column < channelDataList.Count; column+=2) 
+          for (int column = 0; column < channelDataList.Count; column++) 
           {
-            worksheet.Cells[1, column] = channelDataList[column].Title + " Value";
-            worksheet.Cells[1, column + 1] = channelDataList[column].Title + " Unit";
+            worksheet.Cells[1, 2 * column + 1] = channelDataList[column].Title + " Value";
+            worksheet.Cells[1, 2 * column + 2] = channelDataList[column].Title + " Unit";
           }
           string firstRange = ExcelColumnIndexToName(0) + "1";
           string lastRange = ExcelColumnIndexToName(channelDataList.Count * 2) + "1";
@@ -341,10 +341,10 @@ namespace EldeTra.MVVM.DPM373
           worksheet.Range[firstRange, lastRange].VerticalAlignment = XlVAlign.xlVAlignCenter;
 
           var valuearray = new string[1, channelDataList.Count * 2];
-          for (int channelDataId = 0; channelDataId < channelDataList.Count; channelDataId+=2)
+          for (int channelDataId = 0; channelDataId < channelDataList.Count; channelDataId++)
           {
-            valuearray[0, channelDataId] = Convert.ToString(channelDataList[channelDataId].Average);
-            valuearray[0, channelDataId + 1] = Convert.ToString(channelDataList[channelDataId].Unit);
+            valuearray[0, 2 * channelDataId] = Convert.ToString(channelDataList[channelDataId].Average);
+            valuearray[0, 2 * channelDataId + 1] = Convert.ToString(channelDataList[channelDataId].Unit);
           }
 
           // The last used cell's row plus one gives the first empty row; with only the header
@@ -364,7 +364,16 @@ namespace EldeTra.MVVM.DPM373
         }
         catch
         {
-          
+          try
+          {
+            if (workbook != null)
+            {
+              workbook.Close(false, Type.Missing, Type.Missing);
+            }
+          }
+          catch
+          {}
+          MessageBox.Show("Could not write to file \"" + filename + "\". Please check that the file is not opened by another process.", "373 logging error", MessageBoxButton.OK, MessageBoxImage.Error);
         }
       }
 
