@@ -58,9 +58,9 @@ namespace EldeTra.MVVM.DPM373
         public new U Value
         {
             get { return (U)Convert.ChangeType(_value, typeof(U)); }
-            // This setter raises no property change, unlike the base Value setter, so bound views
-            // are not notified.
-            set { _value = Convert.ChangeType(value, typeof(object)); }
+            // This setter goes through the base Value setter, so bound views
+            // are notified.
+            set { base.Value = value; }
         }
     }
 
