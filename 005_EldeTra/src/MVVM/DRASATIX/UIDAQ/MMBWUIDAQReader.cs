@@ -404,9 +404,9 @@ namespace EldeTra.MVVM.DRASATIX.UIDAQ
         }
         internal void SaveConfig()
         {
-            // Only an existing file is overwritten. A path that does not exist yet is never
-            // created here, so nothing is written.
-            if (String.IsNullOrEmpty(_instrumentConfig.ChannelConfigFilePath) || !File.Exists(_instrumentConfig.ChannelConfigFilePath))
+            // An empty path writes nothing. A path that does not exist yet is created by the
+            // StreamWriter below.
+            if (String.IsNullOrEmpty(_instrumentConfig.ChannelConfigFilePath))
             {
                 return;
             }
