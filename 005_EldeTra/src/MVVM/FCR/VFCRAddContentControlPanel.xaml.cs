@@ -17,14 +17,17 @@ namespace EldeTra.MVVM.FCR
             InitializeComponent();
 
             DataContext = vm;
-            // One profiler view model is created per panel and reused, so every profiler window
-            // opened from this panel shares the same state for this reader.
-            _vmProfiler = new VMProfiler( vm.VmFCRInstrument.FCRReader );
+            // When an instrument is present, one profiler view model is created per panel and reused,
+            // so every profiler window opened from this panel shares the same state for this reader.
+            if ( vm.VmFCRInstrument != null )
+                _vmProfiler = new VMProfiler( vm.VmFCRInstrument.FCRReader );
         }
 
         private void ButtonProfiler_Click( object sender, RoutedEventArgs e )
         {
             // Each click opens a new, non-modal window; repeated clicks give several windows.
+            if ( _vmProfiler == null )
+                return;
             VProfiler vpro = new VProfiler( _vmProfiler );
             vpro.Show();
         }
