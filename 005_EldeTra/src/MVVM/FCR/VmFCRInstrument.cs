@@ -75,9 +75,9 @@ namespace EldeTra.MVVM.FCR
 
         private void tbReader_EvtDataUpdateComplete()
         {
-            // The temperature is taken in SI units, but the unit label comes from the user unit of
+            // The temperature is taken in user units, matching the unit label from the user unit of
             // the same key.
-            Temperature       = _tbReader.Data.GetValueInUnitSI( InstrumentFCRKey.Temperature.ToString() );
+            Temperature       = _tbReader.Data.GetValueInUnitUser( InstrumentFCRKey.Temperature.ToString() );
             TemperatureSetPt  = _tbReader.TemperatureSetPt;
             TemperatureUnit   = _tbReader.Data.GetStringUnitUser( InstrumentFCRKey.Temperature.ToString() );
         }
