@@ -119,9 +119,8 @@ namespace EldeTra.MVVM.FensorHG101
             {
                 var value = FensorHG101reader.Data.GetValueInUnitSI(FensorHG101Key.SetPtManualMode.ToString());
                 var unit = FensorHG101reader.Data.GetUnitUser(FensorHG101Key.SetPtManualMode.ToString());
-                // The manual mode setpoint is always reset to 0 here, not to the value read above
-                // it.
-                ManualModeSetPoint.SetValueInSI(0, unit);
+                // The manual mode setpoint is set to the value read above it.
+                ManualModeSetPoint.SetValueInSI(value, unit);
             }
 
             // Humidity status is checked against the SI value, while manual mode is checked
