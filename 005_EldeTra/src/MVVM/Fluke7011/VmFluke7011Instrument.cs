@@ -172,10 +172,9 @@ namespace EldeTra.MVVM.Fluke7011
         /// </summary>
         private void tbReader_EvtDataUpdateComplete()
         {
-            // The value is taken in SI units while TemperatureUnit holds the user unit string, so
-            // the number and the label can differ when the user unit is not SI. This handler is
-            // raised by the reader and may run off the UI thread.
-            Temperature = _tbReader.Data.GetValueInUnitSI(Fluke7011Key.ActualTemperature.ToString());
+            // The value is taken in the user unit, matching the user unit string held in
+            // TemperatureUnit. This handler is raised by the reader and may run off the UI thread.
+            Temperature = _tbReader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString());
             // The setpoint is read back from the reader after each update, so the displayed
             // setpoint follows the instrument rather than the last dialog entry.
             TemperatureSetPt = _tbReader.TemperatureSetPt;
