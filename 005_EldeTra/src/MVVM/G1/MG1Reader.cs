@@ -102,7 +102,7 @@ namespace EldeTra.MVVM.G1
         {
             get
             {
-                if (_deviceState.CompareTo(double.MinValue) != 0)
+                if (_deviceState.CompareTo(double.MinValue) == 0)
                 {
                     _deviceState = _data.GetValueInUnitSI("State");
                 }
