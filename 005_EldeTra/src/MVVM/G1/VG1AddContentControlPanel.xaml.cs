@@ -19,13 +19,22 @@ namespace EldeTra.MVVM.G1
 
             DataContext = vm;
 
-            // A single profiler view model is created per panel and shared by every window opened
-            // from it, unlike VG1ControlNew, which builds a new one on each click.
-            _vmProfiler = new VMProfiler(vm.VmG1Instrument.G1Reader);
+            // When an instrument is present, a single profiler view model is created per panel and
+            // shared by every window opened from it, unlike VG1ControlNew, which builds a new one on
+            // each click.
+            if (vm.VmG1Instrument != null)
+            {
+                _vmProfiler = new VMProfiler(vm.VmG1Instrument.G1Reader);
+            }
         }
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
+            if (_vmProfiler == null)
+            {
+                return;
+            }
+
             var profilerView = new VProfiler(_vmProfiler);
             profilerView.Show();
         }
