@@ -108,6 +108,7 @@ namespace EldeTra.MVVM.G1P
             Modes.Add(new ControlSetPoint(baseVM, G1PKey.FPSET, G1PKey.CalcFrostPoint, MG1PReader.G1PControlModes.ControlModeFP, -999));
             Modes.Add(new ControlSetPoint(baseVM, G1PKey.PSPIDSETPT, G1PKey.SATPRESSURE, MG1PReader.G1PControlModes.ControlModeSP, -999));
             Modes.Add(new ControlSetPoint(baseVM, G1PKey.MixingRatioSetPt, G1PKey.MixingRatio, MG1PReader.G1PControlModes.ControlModeMixingRatio, -999));
+            Modes.Add(new ControlSetPoint(baseVM, G1PKey.PercentVolumeSetPt, G1PKey.PercentVolume, MG1PReader.G1PControlModes.ControlModePercentVolume, -999));
 
             // Frost point is the initial mode until the first sync reads the mode from the device.
             ControlMode = GetMode(G1PKey.FPSET);
@@ -127,7 +128,7 @@ namespace EldeTra.MVVM.G1P
         private ControlSetPoint GetMode(G1PKey key)
         {
             // Returns null when the mode is not in Modes, for example RH2 or RH3 on subtypes other
-            // than MBWG2, or PercentVolume, which is never added. ControlMode then receives null.
+            // than MBWG2. ControlMode then receives null.
             return Modes.FirstOrDefault(m => (G1PKey)m.SetPtKey == key);
         }
 
@@ -145,8 +146,8 @@ namespace EldeTra.MVVM.G1P
                 
                 // Selecting a mode fills its setpoint with the value the device currently holds,
                 // so the editor opens on the device value and not on a stale local one.
-                // MixingRatioLimit and unknown keys leave VariableSetPoint unchanged.
-                switch ((G1PKey)_controlMode.SetPtKey)
+                // MixingRatioLimit, unknown keys and a null mode leave VariableSetPoint unchanged.
+                switch (_controlMode == null ? (G1PKey?)null : (G1PKey)_controlMode.SetPtKey)
                 {
                     case G1PKey.RH3SET:
                         VariableSetPoint = RH3SetPoint;
@@ -405,7 +406,7 @@ namespace EldeTra.MVVM.G1P
             }
             // Fallback when the device delivered no usable value for the active mode: the panel
             // returns to frost point, the same mode the constructor selects.
-            if (force || VariableSetPoint.SetPt <= -900)
+            if (VariableSetPoint.SetPt <= -900)
             {
                 VariableSetPoint = FrostpointSetPoint;
                 ControlMode = GetMode(G1PKey.FPSET);
@@ -422,12 +423,14 @@ namespace EldeTra.MVVM.G1P
             // start or stop is still pending, the button stays locked and RunStatus stays 1.
             if (_initiateAction == ActionE.Start && Status == StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);                
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
             }
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);                
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
