@@ -83,7 +83,7 @@ namespace EldeTra.MVVM.G1P
                 G1PReader.Data.GetValueInUnitSI(G1PKey.CHAMBERPRESSURE.ToString());
                 double dp = G1PReader.Data.GetValueInUnitSI(G1PKey.DPSET.ToString());
                 double fp = G1PReader.Data.GetValueInUnitSI(G1PKey.FPSET.ToString());
-                switch ((G1PKey)_controlMode.SetPtKey)
+                switch (_controlMode == null ? (G1PKey?)null : (G1PKey)_controlMode.SetPtKey)
                 {
                     case G1PKey.RH3SET:
                         {
@@ -419,9 +419,9 @@ namespace EldeTra.MVVM.G1P
                 UseFlowCorrectionSetPoint.SetValueInSI(get, getUnit);
             }
 
-            // This runs whenever force is set, so a forced sync always ends with the frost point
-            // mode selected, whatever the switch above chose.
-            if (force || VariableSetPoint.SetPt <= -900)
+            // This runs only while the variable setpoint still holds the placeholder, so frost
+            // point is selected only when no real value was read.
+            if (VariableSetPoint.SetPt <= -900)
             {
                 VariableSetPoint = FrostpointSetPoint;
                 ControlMode = GetMode(G1PKey.FPSET);
@@ -452,12 +452,14 @@ namespace EldeTra.MVVM.G1P
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
+                _initiateAction = ActionE.Idle;
             }
             else if ((_initiateAction == ActionE.Stop) && (Status != StatusE.Running))
             {
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
+                _initiateAction = ActionE.Idle;
             }
             else if (_initiateAction != ActionE.Idle)
             {
