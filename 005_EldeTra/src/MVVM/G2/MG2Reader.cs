@@ -8,6 +8,7 @@ using EldeTra.MVVM.TB;
 using DRASATIX.WPF.Tools.Communication;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Controls;
 
 namespace EldeTra.MVVM.G2
@@ -220,7 +221,7 @@ namespace EldeTra.MVVM.G2
 				_userSetptSatTemperature = value;
 				// Every assignment is written to the device straight away, even if the value is
 				// unchanged.
-				WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString());
+				WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -235,7 +236,7 @@ namespace EldeTra.MVVM.G2
 			set
 			{
 				_userSetptFlowrate = value;
-				WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString());
+				WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
@@ -278,19 +279,19 @@ namespace EldeTra.MVVM.G2
 				switch (G2ControlMode)
 				{
 					case G2ControlModes.ControlModeDP:
-						WriteToSerialPort("dpset=" + _userSetptControl.ToString());
+						WriteToSerialPort("dpset=" + _userSetptControl.ToString(CultureInfo.InvariantCulture));
 						break;
 					case G2ControlModes.ControlModeFP:
-						WriteToSerialPort("fpset=" + _userSetptControl.ToString());
+						WriteToSerialPort("fpset=" + _userSetptControl.ToString(CultureInfo.InvariantCulture));
 						break;
 					case G2ControlModes.ControlModeRH1:
-						WriteToSerialPort("rh1set=" + _userSetptControl.ToString());
+						WriteToSerialPort("rh1set=" + _userSetptControl.ToString(CultureInfo.InvariantCulture));
 						break;
 					case G2ControlModes.ControlModeRH2:
-						WriteToSerialPort("rh2set=" + _userSetptControl.ToString());
+						WriteToSerialPort("rh2set=" + _userSetptControl.ToString(CultureInfo.InvariantCulture));
 						break;
 					case G2ControlModes.ControlModeRH3:
-						WriteToSerialPort("rh3set=" + _userSetptControl.ToString());
+						WriteToSerialPort("rh3set=" + _userSetptControl.ToString(CultureInfo.InvariantCulture));
 						break;
 				}
 			}
