@@ -259,6 +259,7 @@ namespace EldeTra.MVVM.G2
                 // Choosing the mode already active returns here, so the setpoint is kept and no
                 // notifications are raised.
                 if (g2reader.G2ControlMode == value.ControlMode) return;
+                g2reader.G2ControlMode = value.ControlMode;
 
                 // A mode change resets the user control setpoint to double.MinValue before the
                 // displayed setpoint text is refreshed from it.
@@ -366,9 +367,9 @@ namespace EldeTra.MVVM.G2
         }
         private void ExecutedSetControlSetpointCommand()
         {
-            // The setter dialog takes the unit from DPSET for every control mode and allows the
-            // full double range.
-            VMValueSetter vm = new VMValueSetter("Control Setpoint", g2reader.ControlSetPtUser, g2reader.Data.GetUnitUser(InstrumentG2Key.DPSET.ToString()), double.MinValue, double.MaxValue, false, "0.00");
+            // The setter dialog takes the unit from DPSET for temperature modes and from the
+            // matching RH key for humidity modes, and allows the full double range.
+            VMValueSetter vm = new VMValueSetter("Control Setpoint", g2reader.ControlSetPtUser, g2reader.Data.GetUnitUser(ControlUnitKey()), double.MinValue, double.MaxValue, false, "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
                 // The reader is updated only when the dialog returns true; on cancel the setpoint
@@ -379,6 +380,20 @@ namespace EldeTra.MVVM.G2
         private bool CanExecuteSetControlSetpointCommand()
         {
             return true;
+        }
+        private string ControlUnitKey()
+        {
+            switch (g2reader.G2ControlMode)
+            {
+                case MG2Reader.G2ControlModes.ControlModeRH1:
+                    return InstrumentG2Key.RH1.ToString();
+                case MG2Reader.G2ControlModes.ControlModeRH2:
+                    return InstrumentG2Key.RH2.ToString();
+                case MG2Reader.G2ControlModes.ControlModeRH3:
+                    return InstrumentG2Key.RH3.ToString();
+                default:
+                    return InstrumentG2Key.DPSET.ToString();
+            }
         }
 
         public RelayCommand SetSaturatorTemperatureCommand { get; set; }
