@@ -211,6 +211,7 @@ namespace EldeTra.MVVM.GDHT20
             sendBytes[6] = (byte)crc[1];
             sendBytes[7] = (byte)crc[0];
 
+            SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(sendBytes, 0, sendBytes.Length);
 
             System.Threading.Thread.Sleep(5);
@@ -231,6 +232,11 @@ namespace EldeTra.MVVM.GDHT20
                     return;
                 }
             }
+
+            var recvCrc = BitConverter.GetBytes(crcCalc.CalculateCrc16Modbus(recvBytes, 111));
+            if (recvBytes[0] != deviceAddress || recvBytes[1] != 0x04 || recvBytes[2] != 108
+                || recvBytes[111] != recvCrc[1] || recvBytes[112] != recvCrc[0])
+                return;
 
             // Each float spans two registers with the low word first, so the word pair is swapped:
             // bytes 5,6 then 3,4 give the big-endian float pressure.
