@@ -2,6 +2,7 @@ using EldeTra.MVVM.Basic;
 using DRASATIX.WPF.Tools.Physics;
 using NLog;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -60,13 +61,13 @@ namespace EldeTra.MVVM.GE_Optisonde
                     try
                     {
                         if (lines[i].Contains("Tdew"))
-                            dewValue = Convert.ToDouble(lines[i].Split('=')[1]);
+                            dewValue = Convert.ToDouble(lines[i].Split('=')[1], CultureInfo.InvariantCulture);
                         if (lines[i].Contains("Tmp"))
-                            tempValue = Convert.ToDouble(lines[i].Split('=')[1]);
+                            tempValue = Convert.ToDouble(lines[i].Split('=')[1], CultureInfo.InvariantCulture);
                         // Tested after "Tdew" and "Tmp" without else, so a line containing more
                         // than one tag overwrites every matching value.
                         if (lines[i].Contains("RH"))
-                            rhValue = Convert.ToDouble(lines[i].Split('=')[1]);
+                            rhValue = Convert.ToDouble(lines[i].Split('=')[1], CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
@@ -88,7 +89,7 @@ namespace EldeTra.MVVM.GE_Optisonde
                 Regex rgx = new Regex(@"\d{1,2}\/\d{1,2}\/\d{4}\s*\d{1,2}:\d{1,2}:\d{1,2}\s*Tdew\s*C=(?<value>[+-]*\d*.\d*)\s*");
                 var match = rgx.Match(capRead);
                 if (match.Success)
-                    dewValue = Convert.ToDouble(match.Groups[1].Value);
+                    dewValue = Convert.ToDouble(match.Groups[1].Value, CultureInfo.InvariantCulture);
             }
 
             if (dewValue != -999)
