@@ -5,6 +5,7 @@ using NLog;
 using NLog.Fluent;
 
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -46,8 +47,8 @@ namespace EldeTra.MVVM.GE_Optisonde
         private int _originBaudRate;
         private int _errorCounter = 0, _changeBaudRateAfterErrors = 5;
         /// <summary>
-        /// Collects text across polls until one parse succeeds; while parsing fails the buffer is
-        /// never cleared and keeps growing.
+        /// Collects text across polls; after each poll only the text after the last line break,
+        /// a line still being received, is kept.
         /// </summary>
         private string _readData = "";
 
@@ -84,15 +85,16 @@ namespace EldeTra.MVVM.GE_Optisonde
                 this.DetectTabValue(_readData, ref dp, ref t, ref rh, ref _mode);
             }
 
-            // The buffer is cleared and values are published only on a successful parse.
-            // DataSetComplete is called on every poll regardless.
+            // Values are published only on a successful parse. DataSetComplete is called on every
+            // poll regardless.
             if (_mode == ModeE.ValueTab)
             {
-                _readData = "";
                 _data.SetValueInUnitMachine(InstrumentGEOptisondeKey.Dewpoint.ToString(), dp);
                 _data.SetValueInUnitMachine(InstrumentGEOptisondeKey.Temperature.ToString(), t);
                 _data.SetValueInUnitMachine(InstrumentGEOptisondeKey.RH.ToString(), rh);
             } 
+
+            _readData = _readData.Substring(_readData.LastIndexOf('\r') + 1);
 
             _data.DataSetComplete();
         }
@@ -109,7 +111,7 @@ namespace EldeTra.MVVM.GE_Optisonde
             string[] lines;
             lines = s.Split('\r');
 
-            for (int i = lines.Length - 1; i >= 0; i--)
+            for (int i = lines.Length - 2; i >= 0; i--)
             {
                 string line = lines[i].Trim();
                 Match m = rex.Match(line);
@@ -120,11 +122,11 @@ namespace EldeTra.MVVM.GE_Optisonde
                 {
                     try
                     {
-                        dp = Convert.ToDouble(m.Groups[0].Value);
+                        dp = Convert.ToDouble(m.Groups[0].Value, CultureInfo.InvariantCulture);
                         m = m.NextMatch();
-                        t = Convert.ToDouble(m.Groups[0].Value);
+                        t = Convert.ToDouble(m.Groups[0].Value, CultureInfo.InvariantCulture);
                         m = m.NextMatch();
-                        rh = Convert.ToDouble(m.Groups[0].Value);
+                        rh = Convert.ToDouble(m.Groups[0].Value, CultureInfo.InvariantCulture);
 
                         mode = ModeE.ValueTab;
                     }
