@@ -28,11 +28,10 @@ namespace EldeTra.MVVM.Graph
         {
             //http://stackoverflow.com/questions/6448749/in-wpf-is-there-a-way-to-sort-a-listview-by-a-column-without-using-virtualize-f/11720761
 
-            if (sender is ListView && e.OriginalSource is GridViewColumnHeader)
+            if (sender is ListView && e.OriginalSource is GridViewColumnHeader && (e.OriginalSource as GridViewColumnHeader).Tag != null)
             {
                 ListView lv = sender as ListView;
-                // Tag holds the sort property name, so every sortable header needs a Tag or this
-                // throws.
+                // Tag holds the sort property name, so headers without a Tag are not sortable.
                 string sProp = (e.OriginalSource as GridViewColumnHeader).Tag.ToString();
                 ListSortDirection sortDir = ListSortDirection.Ascending;
                 // Sentinel meaning "no existing sort on this column"; a property really named
