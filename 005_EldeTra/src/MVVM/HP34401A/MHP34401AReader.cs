@@ -175,9 +175,9 @@ namespace EldeTra.MVVM.HP34401A
                 string s = ((DRASATIX.WPF.Tools.Communication.ICommunication)SerialPort).WriteAndRead(@"READ?", "\n", "\n", 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                 if (!string.IsNullOrEmpty(s))
                 {
-                    // double.Parse uses the current culture, so the reply's decimal point is read
-                    // according to the machine's settings.
-                    measval = double.Parse(s);
+                    // double.Parse uses the invariant culture, so the reply's decimal point is read
+                    // independently of the machine's settings.
+                    measval = double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
