@@ -238,6 +238,8 @@ namespace EldeTra.MVVM.Hyt
                 // The config is written back once the dialog closes. This happens whatever the
                 // dialog result was, because the result is not checked.
                 MHytConfig.Serialize(_config);
+                SetupChannels();
+                DV.UpdateKeyList();
             }
         }
 
