@@ -321,7 +321,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             // Throws if no channel has this key's name. Only the keys added in SetupChannels
             // exist.
             UnitE unitFrom = _data.Channels.FirstOrDefault(c => c.Key == key.ToString()).UnitMachine;
-            Physics.UnitMan.Instance.FromSI(valueInSI, unitFrom);
+            double valueInMachine = Physics.UnitMan.Instance.FromSI(valueInSI, unitFrom);
 
             //lock device commands
             lock (_lockObject)
@@ -330,7 +330,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
                 {
                     case instruments.BrooksGF80Key.SetPtFlow:
                         // Only SetPtFlow is acted on. Other keys are ignored without an error.
-                        FlowSetPt = valueInSI;
+                        FlowSetPt = valueInMachine;
                         ExecuteCommand(BrooksGF80Commands.SetFlow);
                         break;
                     default:
@@ -354,6 +354,8 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
             var brooksGF80Communication = new BrooksGF80Communication.BrooksGF80Communication();
 
             SerialPort.Lock("BrooksGF80");
+            try
+            {
 
             if (ok)
             {
@@ -436,7 +438,11 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80
                 }
             }
 
-            SerialPort.Unlock("BrooksGF80");
+            }
+            finally
+            {
+                SerialPort.Unlock("BrooksGF80");
+            }
         }
 
         /// <summary>
