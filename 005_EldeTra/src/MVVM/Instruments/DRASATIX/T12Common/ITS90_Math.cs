@@ -151,7 +151,11 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.T12Common
                 return dev;
             }
 
-            dev = dev + coeffA0.d * Math.Pow((WT90 - WT90), 2);
+            double wAl = WRT90a0(933.473);
+            if (WT90 > wAl)
+            {
+                dev = dev + coeffA0.d * Math.Pow((WT90 - wAl), 2);
+            }
 
             return dev;
         }
