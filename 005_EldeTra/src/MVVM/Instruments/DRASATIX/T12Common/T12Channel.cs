@@ -68,6 +68,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.T12Common
       {
         connected = value;
         RaisePropertyChanged("Connected");
+        RaisePropertyChanged("ConnectedText");
       }
     }
     public string ConnectedText
