@@ -272,6 +272,7 @@ namespace EldeTra.MVVM.Instruments.Generator
                 // The default -999 sits below the -900 threshold that UpdateStatus reads as "not
                 // yet set".
                 SetPt = setPt;
+                SetPtSI = setPt;
                 _mappings = mapping;
 
                 // When the instrument already reports a row for the setpoint key, that reported
@@ -281,7 +282,7 @@ namespace EldeTra.MVVM.Instruments.Generator
                     ReadValuesSingleLine rv = _vm.GetReadValueSingleLine(SetPtKey);
                     if (rv != null && _setPtDataRow != rv)
                     {
-                        SetPt = SetPtDataRow.Actual;
+                        SetValue(SetPtDataRow.Actual, SetPtDataRow.Unit);
                     }
                 }
             }
@@ -301,6 +302,7 @@ namespace EldeTra.MVVM.Instruments.Generator
                 SetPtKey = setPtKey;
                 ActualValueKey = actualValueKey;
                 SetPt = setPt;
+                SetPtSI = setPt;
                 _mappings = mapping;
 
                 if (_vm != null)
@@ -308,7 +310,7 @@ namespace EldeTra.MVVM.Instruments.Generator
                     ReadValuesSingleLine rv = _vm.GetReadValueSingleLine(SetPtKey);
                     if (rv != null && _setPtDataRow != rv)
                     {
-                        SetPt = SetPtDataRow.Actual;
+                        SetValue(SetPtDataRow.Actual, SetPtDataRow.Unit);
                     }
                 }
             }
