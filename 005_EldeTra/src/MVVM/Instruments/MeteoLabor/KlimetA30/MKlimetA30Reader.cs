@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Windows;
 
@@ -126,16 +127,16 @@ namespace EldeTra.MVVM.Instruments.MeteoLabor.KlimetA30
       if (match.Success)
       {
         // Groups are read by number, not name; unnamed groups would shift the numbering, so adding
-        // any capturing group before these breaks the mapping. double.Parse uses the current
-        // culture, so a decimal point may be misread on systems with a comma separator, and a
+        // any capturing group before these breaks the mapping. double.Parse uses the invariant
+        // culture, so the meter's decimal point is read the same on every system, and a
         // non-numeric field throws instead of skipping the sample.
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Pressure.ToString(),    double.Parse(match.Groups[1].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature1.ToString(),double.Parse(match.Groups[2].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature2.ToString(),double.Parse(match.Groups[3].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature3.ToString(),double.Parse(match.Groups[4].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature4.ToString(),double.Parse(match.Groups[5].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.DewPoint.ToString(),    double.Parse(match.Groups[6].Value));
-        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.RH.ToString(),          double.Parse(match.Groups[7].Value));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Pressure.ToString(),    double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature1.ToString(),double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature2.ToString(),double.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature3.ToString(),double.Parse(match.Groups[4].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.Temperature4.ToString(),double.Parse(match.Groups[5].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.DewPoint.ToString(),    double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture));
+        Data.SetValueInUnitMachine(InstrumentMeteoLaborKlimetA30Key.RH.ToString(),          double.Parse(match.Groups[7].Value, CultureInfo.InvariantCulture));
       }
     }
 
