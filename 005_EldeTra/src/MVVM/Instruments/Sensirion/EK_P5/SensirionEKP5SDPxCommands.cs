@@ -70,8 +70,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandDeviceReset(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.DeviceReset,DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -79,7 +79,7 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         {
             var ret = false;
             Unescape(ref frame);
-            if(frame.Length == 6)
+            if(frame.Length == 7)
             {
                 ret = true;
             }
@@ -93,8 +93,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandSensorReset(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.SensorReset, DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -102,7 +102,7 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         {
             var ret = false;
             Unescape(ref frame);
-            if (frame.Length == 6)
+            if (frame.Length == 7)
             {
                 ret = true;
             }
@@ -117,8 +117,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandGetSensorPartName(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.GetSensorPartName, DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -164,8 +164,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandGetSensorItemNumber(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.GetSensorItemNumber, DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -197,8 +197,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
             frame[5] = (byte)((interval & 0x00FF) >> 0);
             frame[6] = (byte)((i2cCmd & 0xFF00) >> 8);
             frame[7] = (byte)((i2cCmd & 0x00FF) >> 0);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -206,7 +206,7 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         {
             var ret = false;
             Unescape(ref frame);
-            if (frame.Length == 6)
+            if (frame.Length == 7)
             {
                 ret = true;
             }
@@ -220,8 +220,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandStop(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.StopContinous, DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -229,7 +229,7 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         {
             var ret = false;
             Unescape(ref frame);
-            if (frame.Length == 6)
+            if (frame.Length == 7)
             {
                 ret = true;
             }
@@ -243,8 +243,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         public byte[] CreateMOSICommandGetSensorType(byte address)
         {
             var frame = CreateFrame(6, address, (byte)CommandE.GetSetSensorType, DirectionE.MOSI);
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -321,8 +321,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
             // Seven bytes carry a single option byte at index 4.
             var frame = CreateFrame(7, address, (byte)CommandE.ExtendedMeasurementBuffer, DirectionE.MOSI);
             frame[4] = (byte)option;
-            Escape(ref frame);
             SetChecksum(ref frame);
+            Escape(ref frame);
             return frame;
         }
 
@@ -340,8 +340,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
             {
                 values = new List<List<short>>();
                 var count = frame[12];
-                // If count is 0 the step is 0 and the loop never ends.
-                for (int i = 13; i + 2*count < frame.Length; i+= count * 2)
+                // If count is 0 no samples are read.
+                for (int i = 13; count > 0 && i + 2*count < frame.Length; i+= count * 2)
                 {
                     List<short> v = new List<short>();
                     for (int s = 0; s < count*2; s+=2)
@@ -454,8 +454,8 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
                 return false;
             }
 
-            // This must run after Escape, because it works on final positions. If the checksum
-            // itself is a special byte, it is sent unescaped.
+            // This must run before Escape, because it works on raw positions. Escape then handles
+            // a checksum that is itself a special byte.
             var end = frame.Length - 3;
             var checksumPos = frame.Length - 2;
             var checksum = 0;
