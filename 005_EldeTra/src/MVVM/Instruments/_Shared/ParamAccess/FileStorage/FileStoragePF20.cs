@@ -275,6 +275,8 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
             string terminatorSend, string terminatorReceive, string instrumentConfigBackupDirectory,
             bool showInCommandView, bool showInMonitor, int writeReadDelayInMs = 50)
         {
+            string result = "";
+
             comm.Lock("MiniTerm");
 
             try
@@ -309,9 +311,8 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 
                 comm.FileTransferStatus = FileTransferStatusE.Finished;
 
-                // Returning from try skips the unlock and status updates below; they run only
-                // after an exception.
-                return "x";
+                // The result is returned after the unlock and status updates below.
+                result = "x";
             }
             catch (Exception)
             {
@@ -331,7 +332,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 
             fileStorage.Progress = "";
 
-            return "";
+            return result;
         }
 
         private bool IsCancelled()
