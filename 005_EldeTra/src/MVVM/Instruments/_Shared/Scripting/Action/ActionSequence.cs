@@ -145,11 +145,12 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
 
         /// <summary>
         /// Walks the same step graph as Execute but only calls each step's CanExecute. Results go
-        /// into Result, which must already be set. A NextStepId pointing back to an earlier step
-        /// makes this loop forever.
+        /// into Result, which must already be set. A NextStepId pointing back to an already checked
+        /// step ends the walk.
         /// </summary>
         public ActionResult CanExecute()
         {
+            HashSet<int> visitedSteps = new HashSet<int>();
             int errorCounter = 0;
             int warningCounter = 0;
 
@@ -159,10 +160,11 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
             {
                 ActionBase actionBase = ActionList.FirstOrDefault(a => a.Config.StepId == stepId);
                 if (actionBase == null) break;
+                if (!visitedSteps.Add(stepId)) break;
 
-                // GetInstrumentInfo may return null, and info.Key would then throw.
+                // GetInstrumentInfo may return null; the step then gets a null reader.
                 InstrumentInfo info = actionBase.GetInstrumentInfo();
-                MBasicInstrumentReader reader = FindReader(info.Key, info.Serial);
+                MBasicInstrumentReader reader = info != null ? FindReader(info.Key, info.Serial) : null;
 
                 ActionResult result = actionBase.CanExecute(reader);
                 // Because of the ActionResult setter, the worst state seen across all steps is
@@ -190,6 +192,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
         /// </summary>
         public ActionResult CheckExecution()
         {
+            HashSet<int> visitedSteps = new HashSet<int>();
             int errorCounter = 0;
             int warningCounter = 0;
 
@@ -199,9 +202,10 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
             {
                 ActionBase actionBase = ActionList.FirstOrDefault(a => a.Config.StepId == stepId);
                 if (actionBase == null) break;
+                if (!visitedSteps.Add(stepId)) break;
 
                 InstrumentInfo info = actionBase.GetInstrumentInfo();
-                MBasicInstrumentReader reader = FindReader(info.Key, info.Serial);
+                MBasicInstrumentReader reader = info != null ? FindReader(info.Key, info.Serial) : null;
 
                 ActionResult result = actionBase.CheckExecution(reader);
                 Result.State = result.State;
