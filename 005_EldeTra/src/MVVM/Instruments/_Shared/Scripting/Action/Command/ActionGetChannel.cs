@@ -34,11 +34,17 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
                 // RemoveFrames strips the framing from the configured key before it is sent to the
                 // reader.
                 string key = Tools.RemoveFrames(Config.ChannelKey);
-                // The port is locked so no other user writes to it during the read. If
-                // GetChannelValue throws, Unlock is skipped.
+                // The port is locked so no other user writes to it during the read. Unlock
+                // runs even if GetChannelValue throws.
                 reader.SerialPort.Lock("Scripting: ActionGetPt");
-                reader.GetChannelValue(key);
-                reader.SerialPort.Unlock("Scripting: ActionGetChannel");
+                try
+                {
+                    reader.GetChannelValue(key);
+                }
+                finally
+                {
+                    reader.SerialPort.Unlock("Scripting: ActionGetChannel");
+                }
 
                 Result = CheckExecution(reader);
                 // The catch below reuses the CanExecute result, so its earlier messages stay.
