@@ -35,10 +35,16 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             try
             {
                 string key = Tools.RemoveFrames(Config.ChannelKey);
-                // The lock is held only for the call; an exception inside skips Unlock.
+                // The lock is held only for the call and is released even if the call throws.
                 reader.SerialPort.Lock("Scripting: ActionGetPt");
-                reader.GetPt(key, Config.ValueType);
-                reader.SerialPort.Unlock("Scripting: ActionGetPt");
+                try
+                {
+                    reader.GetPt(key, Config.ValueType);
+                }
+                finally
+                {
+                    reader.SerialPort.Unlock("Scripting: ActionGetPt");
+                }
 
                 Result = CheckExecution(reader);
                 Result.NextStepId = Config.NextStepId;
