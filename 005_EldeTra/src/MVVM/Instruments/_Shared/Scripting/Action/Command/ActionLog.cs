@@ -41,7 +41,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
                     // Creates missing folders first, since StreamWriter fails when the directory
                     // does not exist.
                     string path = Path.GetDirectoryName(Config.FilePath);
-                    if(!Directory.Exists(path))
+                    if(!String.IsNullOrEmpty(path) && !Directory.Exists(path))
                         Directory.CreateDirectory(path);
 
                     // true appends, so earlier lines are kept between runs.
