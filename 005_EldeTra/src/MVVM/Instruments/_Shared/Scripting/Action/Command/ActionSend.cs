@@ -30,10 +30,16 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             try
             {
                 // The lock is taken around the single send so other users of the port cannot
-                // interleave; if Send throws, the catch below runs without unlocking.
+                // interleave; it is released even if Send throws.
                 reader.SerialPort.Lock("Scripting: ActionSend");
-                reader.SerialPort.Send(Config.CommandRaw, reader.ConcreteComm.Communication.TerminatorSend);
-                reader.SerialPort.Unlock("Scripting: ActionSend");
+                try
+                {
+                    reader.SerialPort.Send(Config.CommandRaw, reader.ConcreteComm.Communication.TerminatorSend);
+                }
+                finally
+                {
+                    reader.SerialPort.Unlock("Scripting: ActionSend");
+                }
 
                 // Success means only that the send returned; no response is read or checked.
                 Result = CheckExecution(reader);
