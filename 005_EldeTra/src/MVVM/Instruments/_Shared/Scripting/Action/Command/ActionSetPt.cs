@@ -31,11 +31,17 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action.Command
             try
             {
                 string key = Tools.RemoveFrames(Config.ChannelKey);
-                // Locks the port so no other sender can interleave with this write; an exception
-                // skips Unlock.
+                // Locks the port so no other sender can interleave with this write; the port is
+                // unlocked even if the write throws.
                 reader.SerialPort.Lock("Scripting: ActionSetPt");
-                reader.SetPt(key, Config.Value);
-                reader.SerialPort.Unlock("Scripting: ActionSetPt");
+                try
+                {
+                    reader.SetPt(key, Config.Value);
+                }
+                finally
+                {
+                    reader.SerialPort.Unlock("Scripting: ActionSetPt");
+                }
 
                 Result = CheckExecution(reader);
                 // Success means only that no exception was thrown; the written value is not read
