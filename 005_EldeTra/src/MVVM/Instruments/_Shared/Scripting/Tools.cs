@@ -134,8 +134,9 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         /// <summary>
         /// Each key adds two entries: the full "[name][key]" form and the short "[key]" form.
-        /// Dictionary.Add throws on a duplicate, so two instruments sharing a key, or a caller map
-        /// that already holds one, makes the call fail.
+        /// When two instruments share a key, the short form holds the last value read. The full form
+        /// uses Dictionary.Add, which throws on a duplicate, so a caller map that already holds one
+        /// makes the call fail.
         /// </summary>
         private static Dictionary<string, string> SolveChannels(EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration.InstrumentInfo info, string mappedName, List<string> keys, Dictionary<string, string> solvedDictionary)
         {
@@ -153,7 +154,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
                     // value.ToString() uses the current culture, so the decimal separator depends
                     // on the machine settings.
                     solvedPairs.Add(CreateSubstituteString(mappedName, key), value.ToString());
-                    solvedPairs.Add(CreateSubstituteString(key), value.ToString());
+                    solvedPairs[CreateSubstituteString(key)] = value.ToString();
                 }
             }
 
