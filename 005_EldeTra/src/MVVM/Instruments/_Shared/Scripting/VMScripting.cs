@@ -64,8 +64,12 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private void OnCommandNext()
         {
-            // Opens the editor for the first action as a Delete configuration. This assumes the
-            // sequence is loaded and holds at least one action.
+            // Opens the editor for the first action as a Delete configuration. Does nothing unless
+            // the sequence is loaded and holds at least one action.
+            if (Sequence.Content == null || Sequence.Content.ActionList.Count == 0)
+            {
+                return;
+            }
             Action.Command.VMActionFileDelete deleteCommand = new Action.Command.VMActionFileDelete(Sequence.Content.ActionList.First().Config as Configuration.Configuration.Delete);
             Action.Command.VAction view = new Action.Command.VAction(deleteCommand);
             SelectedAction.Content = deleteCommand;
@@ -162,18 +166,16 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private void LoadConfig(string configPath = null)
         {
-            if (!string.IsNullOrEmpty(configPath))
-            {
-                ConfigPath.Content = configPath;
-            }
+            string path = string.IsNullOrEmpty(configPath) ? ConfigPath.Content : configPath;
 
-            // A null result from deserialization leaves the current sequence untouched, even
-            // though ConfigPath may already point to the new file.
-            Scripting.Configuration.Configuration configuration = FileSerializerBase.Deserialize<Scripting.Configuration.Configuration>(ConfigPath.Content);
+            // A null result from deserialization leaves the current sequence and ConfigPath
+            // untouched.
+            Scripting.Configuration.Configuration configuration = FileSerializerBase.Deserialize<Scripting.Configuration.Configuration>(path);
             if (configuration == null)
             {
                 return;
             }
+            ConfigPath.Content = path;
             // The step ids are ordered before the actions are built from the configuration.
             configuration.OrderStepIds();
 
@@ -189,6 +191,10 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private void SaveConfig(string configPath = null)
         {
+            if (Sequence.Content == null)
+            {
+                return;
+            }
             if (!string.IsNullOrEmpty(configPath))
             {
                 ConfigPath.Content = configPath;
@@ -207,6 +213,10 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private void OnCommandStart()
         {
+            if (Sequence.Content == null)
+            {
+                return;
+            }
             if(Sequence.Content.State.Content == Action.ActionBase.StateE.Paused)
             {
                 Sequence.Content.Continue();
@@ -265,7 +275,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private bool CanExecutePause()
         {
-            return (Sequence.Content.State.Content == Action.ActionBase.StateE.Running);
+            return (Sequence.Content != null && Sequence.Content.State.Content == Action.ActionBase.StateE.Running);
         }
 
         private void OnCommandPause()
@@ -275,7 +285,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
 
         private bool CanExecuteStop()
         {
-            return (Sequence.Content.State.Content == Action.ActionBase.StateE.Running || Sequence.Content.State.Content == Action.ActionBase.StateE.Paused);
+            return (Sequence.Content != null && (Sequence.Content.State.Content == Action.ActionBase.StateE.Running || Sequence.Content.State.Content == Action.ActionBase.StateE.Paused));
         }
 
 
