@@ -20,12 +20,15 @@ namespace EldeTra.MVVM.KT4R
         {
             this.InitializeComponent();
             this.DataContext = vm;
-            _vmProfiler = new VMProfiler(vm.VmKT4RInstrument.KT4RReader);
+            if (vm.VmKT4RInstrument != null)
+                _vmProfiler = new VMProfiler(vm.VmKT4RInstrument.KT4RReader);
 
         }
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
+            if (_vmProfiler == null)
+                return;
             VProfiler v = new VProfiler(_vmProfiler);
             v.Show();
         }
