@@ -87,7 +87,7 @@ namespace EldeTra.MVVM.KT4R
         /// </summary>
         private void tbReader_EvtDataUpdateComplete()
         {
-            Temperature = _tbReader.Data.GetValueInUnitSI(InstrumentKT4RKey.Temperature.ToString());
+            Temperature = _tbReader.Data.GetValueInUnitUser(InstrumentKT4RKey.Temperature.ToString());
             TemperatureSetPt = _tbReader.TemperatureSetPt;
             TemperatureUnit = _tbReader.Data.GetStringUnitUser(InstrumentKT4RKey.Temperature.ToString());
         }
