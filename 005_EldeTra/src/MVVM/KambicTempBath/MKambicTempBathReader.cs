@@ -495,7 +495,7 @@ namespace EldeTra.MVVM.KambicTempBath
         IdxTSET = 2;
         IdxPWR = 4;
         IdxSTIR = 8;
-        IdxSlope = 8;
+        IdxSlope = 3;
         IdxState = 9;
         IdxBathPower = 10;
         CommandPattern = "TX_ALL: T=\\s*(?<T>[-+]?[\\d.]+)\\s*Tset=\\s*(?<Tset>[-+]?[\\d.]+)\\s*Tsl=\\s*(?<Tsl>[-+]?[\\d.]+)\\s*PWR=\\s*(?<PWR>[-+]?[\\d.]+)%\\s*Pc=\\s*(?<Pc>[-+]?[\\d.]+)\\s*X1=\\s*(?<X1>[-+]?[\\d.]+)\\s*X2=\\s*(?<X2>[-+]?[\\d.]+)\\s*Stir=\\s*(?<Stir>[-+]?[\\d.]+)\\s*RUN=\\s*(?<RUN>[\\d]+)\\s*PON=\\s*(?<PON>[\\d]+)\\s*C1=\\s*(?<C1>[-+]?[\\d.]+)\\s*C2=\\s*(?<C2>[-+]?[\\d.]+)\\s*Y1=\\s*(?<Y1>[-+]?[\\d.]+).*";
