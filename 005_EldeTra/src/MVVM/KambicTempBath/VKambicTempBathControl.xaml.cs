@@ -299,12 +299,14 @@ namespace EldeTra.MVVM.KambicTempBath
 
             if (_initiateAction == ActionE.Start && Status == StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
             }
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
