@@ -164,14 +164,16 @@ namespace EldeTra.MVVM.KambicTempChamber
             // Update independant from sync otherwise user do not get the status after scipt start from host (no sende command to synchronisation is send)
             Status = (StatusE)(int)_kambicTempChamberreader.Data.GetValueInUnitSI(InstrumentKambicTempChamberKey.ActualStatus.ToString());
             // Update the status of the chamber
-            if (_initiateAction == ActionE.Idle && Status == StatusE.Running)
+            if (_initiateAction != ActionE.Stop && Status == StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
             }
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
