@@ -143,7 +143,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
         /// </summary>
         private void tbReader_EvtDataUpdateComplete()
         {
-            MixValue = _tbReader.Data.GetValueInUnitSI(LNISwissGasSonimixKey.ActualMixValue.ToString());
+            MixValue = _tbReader.Data.GetValueInUnitUser(LNISwissGasSonimixKey.ActualMixValue.ToString());
             MixValueSetPt = _tbReader.MixValueSetPt;
             MixValueUnit = _tbReader.Data.GetStringUnitUser(LNISwissGasSonimixKey.ActualMixValue.ToString());
         }
