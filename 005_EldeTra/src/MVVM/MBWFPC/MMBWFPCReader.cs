@@ -9,6 +9,7 @@ using NLog;
 using PCLTools.Navigation;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -302,7 +303,7 @@ namespace EldeTra.MVVM.MBWFPC
                 {
 					try
 					{
-						valueInSI = double.Parse(result);
+						valueInSI = double.Parse(result, CultureInfo.InvariantCulture);
 						success = true;
 					}
                     catch(Exception)
@@ -401,19 +402,19 @@ namespace EldeTra.MVVM.MBWFPC
 				{
 					case MBWFPCCommands.SetFlow:
 						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(FlowSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.FlowInLitersPerMinute);
-						this.SerialPort.Send($"Flow={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
+						this.SerialPort.Send($"Flow={valueInMyProcessingUnits.ToString(CultureInfo.InvariantCulture)}{ConcreteComm.Communication.TerminatorSend}");
 						// ForceRead is raised after each flow send so the next poll refreshes the
 						// values.
 						this.ForceRead = true;
 						Thread.Sleep(500);
-						this.SerialPort.Send($"Flow={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
+						this.SerialPort.Send($"Flow={valueInMyProcessingUnits.ToString(CultureInfo.InvariantCulture)}{ConcreteComm.Communication.TerminatorSend}");
 						this.ForceRead = true;
 						break;
 					case MBWFPCCommands.SetPressure:
 						valueInMyProcessingUnits = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(PressureSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInBar);
-						this.SerialPort.Send($"Pres={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
+						this.SerialPort.Send($"Pres={valueInMyProcessingUnits.ToString(CultureInfo.InvariantCulture)}{ConcreteComm.Communication.TerminatorSend}");
 						Thread.Sleep(500);
-						this.SerialPort.Send($"Pres={valueInMyProcessingUnits}{ConcreteComm.Communication.TerminatorSend}");
+						this.SerialPort.Send($"Pres={valueInMyProcessingUnits.ToString(CultureInfo.InvariantCulture)}{ConcreteComm.Communication.TerminatorSend}");
 						break;
 					default:
 						break;
