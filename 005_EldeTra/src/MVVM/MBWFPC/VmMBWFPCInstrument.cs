@@ -169,12 +169,12 @@ namespace EldeTra.MVVM.MBWFPC
 
         private void tbReader_EvtDataUpdateComplete()
         {
-            // Readings are taken in SI while the unit strings are the user's units.
-            Flow = _tbReader.Data.GetValueInUnitSI(MBWFPCKey.Flow.ToString());
+            // Readings and unit strings are both taken in the user's units.
+            Flow = _tbReader.Data.GetValueInUnitUser(MBWFPCKey.Flow.ToString());
             FlowSetPt = _tbReader.FlowSetPt;
             FlowUnit = _tbReader.Data.GetStringUnitUser(MBWFPCKey.Flow.ToString());
 
-            Pressure = _tbReader.Data.GetValueInUnitSI(MBWFPCKey.Pressure.ToString());
+            Pressure = _tbReader.Data.GetValueInUnitUser(MBWFPCKey.Pressure.ToString());
             PressureSetPt = _tbReader.PressureSetPt;
             PressureUnit = _tbReader.Data.GetStringUnitUser(MBWFPCKey.Pressure.ToString());
         }
