@@ -387,13 +387,13 @@ namespace EldeTra.MVVM.MBWUIDAQ
         }
         internal void SaveConfig()
         {
-            // Saving only overwrites an existing file. If the path is empty or the file does not
-            // exist, nothing is written.
+            // Saving overwrites an existing file or creates a new one. If the path is empty or its
+            // directory does not exist, nothing is written.
             if (string.IsNullOrEmpty(_instrumentConfig.ChannelConfigFilePath))
             {
                 return;
             }
-            if (!System.IO.File.Exists(_instrumentConfig.ChannelConfigFilePath))
+            if (!System.IO.Directory.Exists(Path.GetDirectoryName(_instrumentConfig.ChannelConfigFilePath)))
             {
                 return;
             }
