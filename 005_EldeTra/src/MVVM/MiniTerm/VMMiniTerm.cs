@@ -263,7 +263,7 @@ namespace EldeTra.MVVM.MiniTerm
                                 try
                                 {
                                     DirectoryInfo info = Directory.CreateDirectory(directorypath);
-                                    ret = !ret && info.Exists;
+                                    ret = info.Exists;
                                 }
                                 catch { ret = false; }
                             }
@@ -1889,24 +1889,38 @@ namespace EldeTra.MVVM.MiniTerm
                                 // The outer handler then shows a dialog and ends the run.
                                 Dictionary<string, ushort> channelsConverted = bc.ConvertChannels(channels);
 
-                                // The handler is added each time a start is requested for the
-                                // alias, so every handler added so far runs when that worker
-                                // starts.
-                                backgroundWorker.DoWork +=
+                                // The handlers are added each time a start is requested for the
+                                // alias and removed again when that run completes, so only the
+                                // current handlers run when that worker starts.
+                                DoWorkEventHandler doWork =
                                 (BackgroundContext, BackgroundArgs) =>
                                 {
                                     Dictionary<string, Gecko.Lib.communication.IPDevice> devices = new Dictionary<string, Gecko.Lib.communication.IPDevice>();
                                     EldeTra.MVVM.Instruments._Shared.MiniTerm.Background.ReadFromInstrument(Controller.Instance.Settings.Instruments.COM, BackgroundArgs, intervalInSecs, file);
                                 };
-                                backgroundWorker.RunWorkerCompleted +=
+                                RunWorkerCompletedEventHandler completed = null;
+                                completed =
                                 (BackgroundContext, BackgroundArgs) =>
                                 {
+                                    backgroundWorker.DoWork -= doWork;
+                                    backgroundWorker.RunWorkerCompleted -= completed;
                                     if (BackgroundArgs.Error != null)  // if an exception occurred during DoWork,
                                     {
                                         progress.Report(new ReportInfoBase(BackgroundArgs.Error.ToString()));
                                     }
                                 };
-                                backgroundWorker.RunWorkerAsync();
+                                backgroundWorker.DoWork += doWork;
+                                backgroundWorker.RunWorkerCompleted += completed;
+                                try
+                                {
+                                    backgroundWorker.RunWorkerAsync();
+                                }
+                                catch
+                                {
+                                    backgroundWorker.DoWork -= doWork;
+                                    backgroundWorker.RunWorkerCompleted -= completed;
+                                    throw;
+                                }
                             }
                         }
 
