@@ -382,6 +382,10 @@ namespace EldeTra.MVVM.Profiler
             if (Profiler.Instance.Status != Profiler.StatusE.Paused)
             {
                 Profiler.Instance.Setup(BasicInstrumentReader, PropertyRecords);
+                if (!DoStartAtTime)
+                {
+                    StartAtTime = DateTime.Now;
+                }
                 Profiler.Instance.DoStartAtTime(DoStartAtTime, StartAtTime, null);
                 // Columns are shown immediately rather than waiting for the Started status event.
                 ShowStartTime = Visibility.Visible;
