@@ -111,7 +111,14 @@ namespace EldeTra.MVVM.Profiler
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            _viewModel.PropertyRecords.Serialize(@"c:\propertyrecords.xml");
+            try
+            {
+                _viewModel.PropertyRecords.Serialize(@"c:\propertyrecords.xml");
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show(ex.Message, "Save", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void dataGrid_PreviewKeyDown(object sender, KeyEventArgs e)
