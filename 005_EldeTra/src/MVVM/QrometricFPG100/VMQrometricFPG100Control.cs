@@ -151,12 +151,14 @@ namespace EldeTra.MVVM.QrometricFPG100
                 LanguageMan.Instance.BindProperty("Stop", this.LngTxtAction, ActionE.Stop);
                 this.IsActionChangeAllowed.Content = true;
                 this.RunStatus = 2;
+                this._initiateAction = ActionE.Idle;
             }
             else if (this._initiateAction == ActionE.Stop && this.Status != StatusE.Running)
             {
                 LanguageMan.Instance.BindProperty("Start", this.LngTxtAction, ActionE.Start);
                 this.IsActionChangeAllowed.Content = true;
                 this.RunStatus = 2;
+                this._initiateAction = ActionE.Idle;
             }
             else if (this._initiateAction != ActionE.Idle)
             {
