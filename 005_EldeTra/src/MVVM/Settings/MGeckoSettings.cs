@@ -225,6 +225,7 @@ namespace EldeTra.MVVM.Settings
         string oldSettingsFileName = DRASATIX.WPF.Tools.Environment.Directories.ApplicationDirectory + "\\GeckoSettings.strm";
         if (System.IO.File.Exists(oldSettingsFileName))
         {
+          System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(newSettingsFileName));
           System.IO.File.Move(oldSettingsFileName, newSettingsFileName);
         }
       }
