@@ -291,8 +291,8 @@ namespace EldeTra.MVVM.Settings
 
                 case "Channel corrections":
                     // A fresh, empty correction is created when coming from any page other than
-                    // "Instruments" or "Channel corrections".
-                    if (selected != "Instruments" && selected != "Channel corrections")
+                    // "Channel corrections".
+                    if (selected != "Channel corrections")
                     {
                         MSettingsInstrumentCorrection model = new MSettingsInstrumentCorrection();
                         vmSettingsInstrumentCorrection = new VMSettingsInstrumentCorrection(this, model, false);
