@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DRASATIX.WPF.Tools.Physics;
 using DRASATIX.WPF.Tools.Communication;
 using EldeTra.MVVM.Basic;
@@ -94,9 +95,9 @@ namespace EldeTra.MVVM.SrsBGA244
                     string valueStr = SerialPort.WriteAndRead("RATO? 1", ConcreteComm.Communication.TerminatorSend,
                             ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                     // An unparsable reply leaves the marker in place rather than zero.
-                    if (double.TryParse(valueStr, out double temp))
+                    if (double.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double temp))
                     {
-                        double.TryParse(valueStr, out valueRATO);
+                        double.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valueRATO);
                     }
                 }
                 else if (valueMSMD == 2)
@@ -105,9 +106,9 @@ namespace EldeTra.MVVM.SrsBGA244
                     string valueStr = SerialPort.WriteAndRead("PUDL?", ConcreteComm.Communication.TerminatorSend,
                            ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
 
-                    if (double.TryParse(valueStr, out double temp))
+                    if (double.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double temp))
                     {
-                        double.TryParse(valueStr, out valuePUDP);
+                        double.TryParse(valueStr, NumberStyles.Float, CultureInfo.InvariantCulture, out valuePUDP);
                     }
                 }
 
@@ -132,9 +133,9 @@ namespace EldeTra.MVVM.SrsBGA244
                        // as "PUSR 1.01325 bar".
                        double  val2 = val/100000;
 
-                        // String.Format follows the current culture, so a comma decimal separator
-                        // would reach the instrument as written.
-                        SerialPort.Write("PUSR " + String.Format("{0} bar", val2) + ConcreteComm.Communication.TerminatorSend);
+                        // The value is formatted with the invariant culture, so the decimal
+                        // separator is always a dot.
+                        SerialPort.Write("PUSR " + String.Format(CultureInfo.InvariantCulture, "{0} bar", val2) + ConcreteComm.Communication.TerminatorSend);
                     }
                 }
             }
