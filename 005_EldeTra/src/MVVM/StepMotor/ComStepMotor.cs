@@ -100,13 +100,13 @@ namespace EldeTra.MVVM.StepMotor
             byte[] antw = new byte[9];
             // The 100 ms pause gives the module time to answer before the fixed 9-byte read.
             Thread.Sleep(100);
-            serialPort.ReadByte(antw, 0, 9);
+            int cnt = serialPort.ReadByte(antw, 0, 9);
             byte CHSum = 0x00;
             for (int i = 0; i < 8; i++)
                 CHSum = (byte)((int)CHSum + (int)antw[i]);
 
             // On a checksum mismatch the ref outputs keep their previous values.
-            if ((byte)CHSum != (byte)antw[8])
+            if (cnt != 9 || (byte)CHSum != (byte)antw[8])
             {
                 // Invalid checksum
                 return TMCL_RESULT_CHECKSUM_ERROR;
@@ -384,11 +384,11 @@ namespace EldeTra.MVVM.StepMotor
                 }
             }
 
-            // After any failure a stop is sent without reading its reply, so an unread 9-byte
-            // answer may remain on the port.
+            // After any failure a stop is sent and its 9-byte reply is read, so no answer is
+            // left on the port.
             if (!ok)
             {
-                SendCmd(serialPort, 0, ComStepMotor.TMCL_MST, 0, 0, 0);
+                SendCmdWithCheck(serialPort, 0, ComStepMotor.TMCL_MST, 0, 0, 0);
             }
             return ok;
         }
