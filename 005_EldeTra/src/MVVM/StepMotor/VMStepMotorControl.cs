@@ -170,6 +170,8 @@ namespace EldeTra.MVVM.StepMotor
                 // Selecting the mode already active keeps the current control setpoint untouched.
                 if (StepMotorreader.StepMotorControlMode == value.ControlMode) return;
 
+                StepMotorreader.StepMotorControlMode = value.ControlMode;
+
                 // Switching mode clears the user setpoint to double.MinValue, so the old setpoint
                 // is never carried over to a mode with a different meaning.
                 StepMotorreader.ControlSetPtUser = double.MinValue;
