@@ -118,7 +118,7 @@ namespace EldeTra.MVVM.T12
             if (coeffA0.c == 0) return x;
             x += coeffA0.c * System.Math.Pow(WT90 - 1, 3);
             if (coeffA0.d == 0) return x;
-            x += coeffA0.d * System.Math.Pow(WT90 - WT90, 2);
+            if (WT90 > WRT90a0(933.473)) x += coeffA0.d * System.Math.Pow(WT90 - WRT90a0(933.473), 2);
             return x;
         }
 
