@@ -64,11 +64,12 @@ namespace EldeTra.MVVM.T12
             {
                 connected = value;
                 RaisePropertyChanged("Connected");
+                RaisePropertyChanged("ConnectedText");
             }
         }
 
         /// <summary>
-        /// This has no notification of its own; the Connected setter raises only "Connected".
+        /// This has no notification of its own; the Connected setter raises "ConnectedText" as well.
         /// </summary>
         public string ConnectedText
         {
