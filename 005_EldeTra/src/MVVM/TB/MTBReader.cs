@@ -138,8 +138,10 @@ namespace EldeTra.MVVM.TB
             {
                 CntA[i] = ReadA(i);
                 CntB[i] = ReadB(i);
-                // Raw is the mean of the A count and the flipped B count. A failed read gives 0,
-                // and that 0 still enters the mean.
+                // Raw is the mean of the A count and the flipped B count. A failed read gives NaN,
+                // and the channel then keeps its previous value.
+                if (double.IsNaN(CntA[i]) || double.IsNaN(CntB[i]))
+                    continue;
                 allChannels[i].Raw = ((CntA[i] + CntB[i]) / 2);
                 allChannels[i].RawText = CntA[i].ToString() + " | " + CntB[i].ToString();
             }
@@ -180,7 +182,7 @@ namespace EldeTra.MVVM.TB
         {
             try
             {
-                // Any exception here becomes 0, so the callers' catch blocks are seldom reached.
+                // Any exception here becomes NaN, so the callers' catch blocks are seldom reached.
                 return Convert.ToDouble(SerialPort.WriteAndRead(s,
                     ConcreteComm.Communication.TerminatorSend,
                     ConcreteComm.Communication.TerminatorReceive,
@@ -189,7 +191,7 @@ namespace EldeTra.MVVM.TB
             catch (Exception e)
             {
                 Console.WriteLine("GetCount Exception: " + s);
-                return 0;
+                return double.NaN;
             }
         }
 
