@@ -78,6 +78,8 @@ namespace EldeTra.MVVM.TB
             {
                 connected = value;
                 RaisePropertyChanged();
+                RaisePropertyChanged("ConnectedText");
+                RaisePropertyChanged("TemperatureText");
             }
         }
 
