@@ -2,6 +2,7 @@ using EldeTra.MVVM.Basic;
 using NLog;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -526,9 +527,9 @@ namespace EldeTra.MVVM.TB
         private void OnRunRelayCommandSetSatTemperature()
         {
 
-            // ToString uses the current culture, so the decimal separator follows the system
-            // locale, for example "sp=25.5" or "sp=25,5".
-            string cmd = "sp=" + this.SatTemperatureNominal.ToString();
+            // ToString uses the invariant culture, so the decimal separator is always a point,
+            // for example "sp=25.5".
+            string cmd = "sp=" + this.SatTemperatureNominal.ToString(CultureInfo.InvariantCulture);
 
             tbReader.WriteToSerialPort(cmd);
 
