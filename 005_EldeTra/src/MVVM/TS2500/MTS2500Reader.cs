@@ -993,6 +993,8 @@ namespace EldeTra.MVVM.TS2500
                 // The port lock keeps the read cycle from interleaving its queries with this
                 // step's set points.
                 SerialPort.Lock(nameof(Profiler_NotificationReceived));
+                try
+                {
                 
                 SendSetPt(TS2500Key.SetPtSatTemp, (double)results[PropertyKeysE.SatTemperature].Value);
                 SendSetPt(TS2500Key.SetPtFlow, (double)results[PropertyKeysE.Flow].Value);
@@ -1024,9 +1026,13 @@ namespace EldeTra.MVVM.TS2500
                         break;
                 }
 
-                // Unlock is not in a finally block, so an exception in SendSetPt leaves the port
-                // locked.
-                SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                }
+                finally
+                {
+                    // Unlock is in a finally block, so the port is released even when SendSetPt
+                    // throws.
+                    SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                }
             }
 
             return true;
