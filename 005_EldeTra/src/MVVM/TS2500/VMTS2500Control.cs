@@ -331,10 +331,12 @@ namespace EldeTra.MVVM.TS2500
             Sync();
 
             Status = (StatusE) TS2500reader.Data.GetValueInUnitSI(InstrumentTS2500Key.ActualStatus.ToString());
-            // A running instrument with no pending action means the button offers Stop.
-            if (_initiateAction == ActionE.Idle && Status == StatusE.Running)
+            // A running instrument with no pending action, or with a start that has taken effect,
+            // means the button offers Stop.
+            if ((_initiateAction == ActionE.Idle || _initiateAction == ActionE.Start) && Status == StatusE.Running)
             {
                 //Running
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus       = 2;
@@ -342,6 +344,7 @@ namespace EldeTra.MVVM.TS2500
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running )
             {
                 //Stopping
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
