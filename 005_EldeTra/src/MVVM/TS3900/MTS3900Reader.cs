@@ -292,42 +292,49 @@ namespace EldeTra.MVVM.TS3900
         public double SetPtFrostPointInUnitMachineLocal { get; set; } = 0;
         public void SetFrostPoint(bool force, double? frostPointInUnitMachine = null)
         {
+            if (frostPointInUnitMachine != null) { _frostPointInUnitMachine = frostPointInUnitMachine; SetPtFrostPointInUnitMachineLocal = frostPointInUnitMachine.Value; }
             SetSetPoint(force, SetPtFrostPointInUnitMachineLocal, _frostPointInUnitMachine, frostPointInUnitMachine, "FP",TS3900ControlModes.ControlModeFP);
         }
 
         public double SetPtDewPointInUnitMachineLocal { get; set; } = 0;
         public void SetDewPoint(bool force, double? dewPointInUnitMachine = null)
         {
+            if (dewPointInUnitMachine != null) { _dewPointInUnitMachine = dewPointInUnitMachine; SetPtDewPointInUnitMachineLocal = dewPointInUnitMachine.Value; }
             SetSetPoint(force, SetPtDewPointInUnitMachineLocal, _dewPointInUnitMachine, dewPointInUnitMachine, "DP", TS3900ControlModes.ControlModeDP);
         }
 
         public double SetPtPPMvInUnitMachineLocal { get; set; } = 0;
         public void SetPPMv(bool force, double? ppmvInUnitMachine = null)
         {
+            if (ppmvInUnitMachine != null) { _ppmvInUnitMachine = ppmvInUnitMachine; SetPtPPMvInUnitMachineLocal = ppmvInUnitMachine.Value; }
             SetSetPoint(force, SetPtPPMvInUnitMachineLocal, _ppmvInUnitMachine, ppmvInUnitMachine, "PV", TS3900ControlModes.ControlModePPMv);
         }
 
         public double SetPtPPMwInUnitMachineLocal { get; set; } = 0;
         public void SetPPMw(bool force, double? ppmwInUnitMachine = null)
         {
+            if (ppmwInUnitMachine != null) { _ppmwInUnitMachine = ppmwInUnitMachine; SetPtPPMwInUnitMachineLocal = ppmwInUnitMachine.Value; }
             SetSetPoint(force, SetPtPPMwInUnitMachineLocal, _ppmwInUnitMachine, ppmwInUnitMachine, "PW", TS3900ControlModes.ControlModePPMw);
         }
 
         public double SetPtRHInUnitMachineLocal { get; set; } = 0;
         public void SetRH(bool force, double? rhInUnitMachine = null)
         {
+            if (rhInUnitMachine != null) { _rhInUnitMachine = rhInUnitMachine; SetPtRHInUnitMachineLocal = rhInUnitMachine.Value; }
             SetSetPoint(force, SetPtRHInUnitMachineLocal, _rhInUnitMachine, rhInUnitMachine, "RH", TS3900ControlModes.ControlModeRH);
         }
 
         public double SetPtSatPressInUnitMachineLocal { get; set; } = 0;
         public void SetSatPress(bool force, double? satPressInUnitMachine = null)
         {
+            if (satPressInUnitMachine != null) { _satPressInUnitMachine = satPressInUnitMachine; SetPtSatPressInUnitMachineLocal = satPressInUnitMachine.Value; }
             SetSetPoint(force, SetPtSatPressInUnitMachineLocal, _satPressInUnitMachine, satPressInUnitMachine, "PS", TS3900ControlModes.ControlModeSP);
         }
 
         public double SetPtSatTempInUnitMachineLocal { get; set; } = 0;
         public void SetSatTemp(bool force, double? satTempInUnitMachine = null)
         {
+            if (satTempInUnitMachine != null) { _satTempInUnitMachine = satTempInUnitMachine; SetPtSatTempInUnitMachineLocal = satTempInUnitMachine.Value; }
             SetSetPoint(force, SetPtSatTempInUnitMachineLocal, _satTempInUnitMachine, satTempInUnitMachine, "TS", TS3900ControlModes.Unknown);
         }
 
@@ -336,6 +343,7 @@ namespace EldeTra.MVVM.TS3900
         public double SetPtFlowInUnitMachineLocal { get; set; } = 0;
         public void SetFlow(bool force, double? flowInUnitMachine = null)
         {
+            if (flowInUnitMachine != null) { _flowInUnitMachine = flowInUnitMachine; SetPtFlowInUnitMachineLocal = flowInUnitMachine.Value; }
             SetSetPoint(force, SetPtFlowInUnitMachineLocal, _flowInUnitMachine, flowInUnitMachine, "FL", TS3900ControlModes.Unknown);
         }
 
@@ -459,7 +467,7 @@ namespace EldeTra.MVVM.TS3900
                 // Only the humidity setters pass a control mode. Saturation temperature and flow
                 // pass Unknown, so they never overwrite the mode that the poll loop later resends.
                 if (controlMode != TS3900ControlModes.Unknown) _controlMode = controlMode;
-                setPtInUnitMachineLocal = (double)valueInUnitMachine;
+                setPtInUnitMachineLocal = (double)_valueInUnitMachine;
                 // The value is rounded to 5 decimals and formatted with en-US, so the decimal
                 // separator is always a dot, whatever the PC's culture. Example: 12.3456789 is
                 // sent as "DP=12.34568".
@@ -496,6 +504,8 @@ namespace EldeTra.MVVM.TS3900
             if ((StatusE)setPointData[PropertyKeysE.Status].Value != StatusE.Completed)
             {
                 SerialPort.Lock(nameof(Profiler_NotificationReceived));
+                try
+                {
 
                 SendSetPt(TS3900Key.SetPtSatTemp, (double)setPointData[PropertyKeysE.SatTemperature].Value);
 
@@ -517,7 +527,11 @@ namespace EldeTra.MVVM.TS3900
                     default: break;
                 }
 
-                SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                }
+                finally
+                {
+                    SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                }
             }
 
             return true;
