@@ -334,12 +334,14 @@ namespace EldeTra.MVVM.TS3900
             // With no pending action (Idle), nothing changes.
             if (_initiateAction == ActionE.Start && Status == StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
             }
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
