@@ -272,9 +272,9 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
 
         System.Console.WriteLine(Em.ToString() + " .. " + PPM_V.ToString());
 
-        // Tdfstd is the dew point recalculated from Em*DMTPressure, the vapour pressure scaled by
+        // Tdfstd is the dew point recalculated from Em/DMTPressure, the vapour pressure divided by
         // the line pressure in bar. The division by 1 leaves the value unchanged.
-        _data.SetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString(), HumidityCalc.GetFPDP(Em * DMTPressure / 1));
+        _data.SetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString(), HumidityCalc.GetFPDP(Em / DMTPressure / 1));
       }
       catch (Exception e)
       {
