@@ -117,9 +117,9 @@ namespace EldeTra.MVVM.Vaisala
 
             try
             {
-                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString(), Convert.ToDouble(dataBlock[0].Split('=')[1]));
-                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString(), Convert.ToDouble(dataBlock[1].Split('=')[1]));
-                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString(), Convert.ToDouble(dataBlock[2].Split('=')[1]));
+                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString(), Convert.ToDouble(dataBlock[0].Split('=')[1], System.Globalization.CultureInfo.InvariantCulture));
+                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString(), Convert.ToDouble(dataBlock[1].Split('=')[1], System.Globalization.CultureInfo.InvariantCulture));
+                _data.SetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString(), Convert.ToDouble(dataBlock[2].Split('=')[1], System.Globalization.CultureInfo.InvariantCulture));
             }
 
             catch (Exception) { }
