@@ -47,8 +47,8 @@ namespace EldeTra.MVVM.Virtual.Type1
             }
 
             VVirtualType1SettingsMain dlg = new VVirtualType1SettingsMain(vm);
-            dlg.ShowDialog();
-            if (vm.Selected.IsComplete)
+            bool? accepted = dlg.ShowDialog();
+            if (accepted == true && vm.Selected.IsComplete)
             {
                 _owner.ApplySettings(vm.Selected);
             }

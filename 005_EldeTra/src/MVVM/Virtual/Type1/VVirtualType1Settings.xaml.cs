@@ -41,8 +41,13 @@ public partial class VVirtualType1Settings : UserControl
 
     private void ButtonOkay_Click(object sender, RoutedEventArgs e)
     {
-        // Okay and Cancel both only close the host window.
-        this.CloseWindow();
+        // Okay closes the host dialog with a true result, so its caller applies the selection;
+        // Cancel only closes it.
+        var window = Window.GetWindow(this);
+        if (window != null)
+        {
+            window.DialogResult = true;
+        }
     }
 
     private void ButtonCancel_Click(object sender, RoutedEventArgs e)
