@@ -284,9 +284,8 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 if (groupDelaySetPt.Channel != null)
                 {
-                    // Writes 1.23 to the selected channel's owner before reading that channel
-                    // back, so the value copied is whatever the owner reports after this write.
-                    groupDelaySetPt.Channel.Owner.Reader.SetPt(groupDelaySetPt.Channel.Key, 1.23);
+                    // Reads the selected channel's value from its owner, so the value copied is
+                    // whatever the owner reports.
                     double g1pPreSatTemperatureInSI = (groupDelaySetPt.Channel != null) ? groupDelaySetPt.Channel.Owner.Reader.Data.GetValueInUnitSI(groupDelaySetPt.Channel.Key) : invalidValue;
                     Data.SetValueInUnitSI("G1PPreSatTemperature", g1pPreSatTemperatureInSI);
                 }
@@ -302,7 +301,6 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 if (heatCtrl1SetPt.Channel != null)
                 {
-                    heatCtrl1SetPt.Channel.Owner.Reader.SetPt(heatCtrl1SetPt.Channel.Key, 1.23);
                     double heatCtrl1InSI = (heatCtrl1SetPt.Channel != null) ? heatCtrl1SetPt.Channel.Owner.Reader.Data.GetValueInUnitSI(heatCtrl1SetPt.Channel.Key) : invalidValue;
                     Data.SetValueInUnitSI("HeatController1", heatCtrl1InSI);
                 }
@@ -317,7 +315,6 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 if (heatCtrl2SetPt.Channel != null)
                 {
-                    heatCtrl2SetPt.Channel.Owner.Reader.SetPt(heatCtrl2SetPt.Channel.Key, 1.23);
                     double heatCtrl2InSI = (heatCtrl2SetPt.Channel != null) ? heatCtrl2SetPt.Channel.Owner.Reader.Data.GetValueInUnitSI(heatCtrl2SetPt.Channel.Key) : invalidValue;
                     Data.SetValueInUnitSI("HeatController2", heatCtrl2InSI);
                 }
@@ -332,7 +329,6 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 if (heatCtrl3SetPt.Channel != null)
                 {
-                    heatCtrl3SetPt.Channel.Owner.Reader.SetPt(heatCtrl3SetPt.Channel.Key, 1.23);
                     double heatCtrl3InSI = (heatCtrl3SetPt.Channel != null) ? heatCtrl3SetPt.Channel.Owner.Reader.Data.GetValueInUnitSI(heatCtrl3SetPt.Channel.Key) : invalidValue;
                     Data.SetValueInUnitSI("HeatController3", heatCtrl3InSI);
                 }
@@ -712,9 +708,8 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
             double spVal = HumidityCalc.CalculateSatPressure(dewValue, satTempInSI, chamberPressureInSI);
 
-            // The 95 % check uses the measured saturator pressure (satPresInSI), not the computed
-            // spVal.
-            if (satPresInSI > chamberPressureInSI * 0.95)
+            // The 95 % check uses the computed spVal, as in the dew point path.
+            if (spVal > chamberPressureInSI * 0.95)
             {
                 SetSaturationPressure(spVal);
             }
