@@ -86,9 +86,9 @@ namespace EldeTra.MVVM.Virtual.VirtualPython
 
                 // The slice starts at the BEGIN marker and stops before the END marker. The marker
                 // line itself falls into the first piece but has no '|' and is ignored. Splitting
-                // on '\r' leaves a leading '\n' on later pieces, which is why the checks below use
-                // Contains rather than equality.
-                foreach(string l in content.Substring(begin, end - begin).Split('\r'))
+                // on both '\r' and '\n' accepts either line ending, and the checks below use
+                // Contains rather than equality. Without both markers in order, no channels are read.
+                foreach(string l in ((begin >= 0 && end > begin) ? content.Substring(begin, end - begin) : string.Empty).Split('\r', '\n'))
                 {
                     // Fields are split on '|' as written. A channel name keeps any surrounding
                     // spaces, and that exact text becomes the channel key.
