@@ -363,12 +363,14 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
                 // stop once it reports anything else; until then the button stays locked.
                 if (_initiateAction == ActionE.Start && Status == StatusE.Running)
                 {
+                    _initiateAction = ActionE.Idle;
                     LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                     IsActionChangeAllowed.Content = true;
                     RunStatus = 2;
                 }
                 else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
                 {
+                    _initiateAction = ActionE.Idle;
                     LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                     IsActionChangeAllowed.Content = true;
                     RunStatus = 2;
