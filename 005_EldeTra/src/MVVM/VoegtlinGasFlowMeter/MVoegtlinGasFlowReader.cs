@@ -177,6 +177,7 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
             sendBytes[6] = (byte)crc[1];
             sendBytes[7] = (byte)crc[0];
 
+            SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(sendBytes, 0, sendBytes.Length);
 
             System.Threading.Thread.Sleep(5);
