@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Communication;
 using static DRASATIX.WPF.Tools.Physics.Physics;
@@ -71,15 +72,15 @@ namespace EldeTra.MVVM._473LEDTest
             // exception.
             string readString = SerialPort.WriteAndRead("all?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty);
             string[] strings = readString.Split(',');
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.ILED.ToString(), Convert.ToDouble(strings[0]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.VPD.ToString(), Convert.ToDouble(strings[1]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.TLED.ToString(), Convert.ToDouble(strings[2]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.LEDHTRPIDON.ToString(), Convert.ToDouble(strings[3]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.LEDHTRPIDSETPT.ToString(), Convert.ToDouble(strings[4]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.TPD.ToString(), Convert.ToDouble(strings[5]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.PDHTRPIDON.ToString(), Convert.ToDouble(strings[6]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.PDHTRPIDSETPT.ToString(), Convert.ToDouble(strings[7]));
-            _data.SetValueInUnitMachine(Instrument473LEDTestKey.Adjustlight.ToString(), Convert.ToDouble(strings[8]));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.ILED.ToString(), Convert.ToDouble(strings[0], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.VPD.ToString(), Convert.ToDouble(strings[1], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.TLED.ToString(), Convert.ToDouble(strings[2], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.LEDHTRPIDON.ToString(), Convert.ToDouble(strings[3], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.LEDHTRPIDSETPT.ToString(), Convert.ToDouble(strings[4], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.TPD.ToString(), Convert.ToDouble(strings[5], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.PDHTRPIDON.ToString(), Convert.ToDouble(strings[6], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.PDHTRPIDSETPT.ToString(), Convert.ToDouble(strings[7], CultureInfo.InvariantCulture));
+            _data.SetValueInUnitMachine(Instrument473LEDTestKey.Adjustlight.ToString(), Convert.ToDouble(strings[8], CultureInfo.InvariantCulture));
         }
 
         public double LEDcurrentSetPtUser
@@ -115,9 +116,9 @@ namespace EldeTra.MVVM._473LEDTest
             set
             {
                 _userSetptLEDHeater = value;
-                // double.ToString follows the current culture, so a comma can be sent as the
+                // The invariant culture is used, so a dot is always sent as the
                 // decimal separator.
-                WriteToSerialPort("LEDHTRpid.setpt=" + this._userSetptLEDHeater.ToString());
+                WriteToSerialPort("LEDHTRpid.setpt=" + this._userSetptLEDHeater.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -132,7 +133,7 @@ namespace EldeTra.MVVM._473LEDTest
             set
             {
                 _userSetptPDHeater = value;
-                WriteToSerialPort("PDHTRpid.setpt=" + this._userSetptPDHeater.ToString());
+                WriteToSerialPort("PDHTRpid.setpt=" + this._userSetptPDHeater.ToString(CultureInfo.InvariantCulture));
             }
         }
 
