@@ -219,8 +219,8 @@ namespace EldeTra.MVVM._473LEDTest
             RaisePropertyChanged("LEDHeaterUnit");
             LEDHeaterSetPt = reader.LEDHeaterSetPtUser.ToString("f2");
 
-            // AdjustLightSwitch is not raised here, so its displayed state changes only when its
-            // own setter runs.
+            // AdjustLightSwitch is raised here so its displayed state follows the instrument.
+            RaisePropertyChanged("AdjustLightSwitch");
             RaisePropertyChanged("LEDHeaterSwitch");
 
             RaisePropertyChanged("PDHeater");
