@@ -30,8 +30,8 @@ namespace EldeTra.MVVM._Lib
 		
 		public IntToImageConverter()
 		{
-			// Only Yellow, Red and Green get images, so a defined value such as 3 (Ok) passes the
-			// check but has no entry in the dictionary.
+			// Only Yellow, Red and Green get images; other values such as 3 (Ok) fall back to the
+			// red icon.
 			_rowImageToSource = new Dictionary<ReportRowImage, ImageSource>();
 
 			string s1 = "pack://application:,,,/EldeTra;component/Images/Button_Blank_Yellow_Icon_16.png";
@@ -71,7 +71,7 @@ namespace EldeTra.MVVM._Lib
 				return _rowImageToSource[ReportRowImage.Red];
 			// The value must unbox as int; a value of another type throws here instead of falling
 			// back to red.
-			if (!Enum.IsDefined(typeof(ReportRowImage), (int)value))
+			if (!_rowImageToSource.ContainsKey((ReportRowImage)(int)value))
 				return _rowImageToSource[ReportRowImage.Red];
 
 			return (_rowImageToSource[(ReportRowImage)value]);
