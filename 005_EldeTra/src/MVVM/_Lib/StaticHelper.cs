@@ -322,7 +322,7 @@ namespace EldeTra.MVVM._Lib
             }
 
             // After saving, any .T12Probe file whose name is not exactly "Label GUID.T12Probe" for
-            // some probe in the list is deleted. An empty list therefore removes every probe file,
+            // some probe in the list is moved to the Delete folder. An empty list therefore removes every probe file,
             // and so does a file left under a renamed label.
             DirectoryInfo di = new DirectoryInfo(T12ProbesPath);
             FileInfo[] files = di.GetFiles("*.T12Probe");
@@ -342,6 +342,11 @@ namespace EldeTra.MVVM._Lib
 
                 if (found == false)
                 {
+                    var deletePath = T12ProbesDeletePath;
+                    if (deletePath != null)
+                    {
+                        file.CopyTo(Path.Combine(deletePath, file.Name), true);
+                    }
                     file.Delete();
                 }
             }
