@@ -26,9 +26,9 @@ namespace EldeTra.MVVM._Lib
             // call.
             if (Lookup.Count == 0) { Fill(); }
 
-            // PID keys are rewritten before lookup, so the rewritten text is normally returned
-            // as-is, with a debug prefix when debugging is on.
-            if (key.Contains("PID")) { key = ReplaceTextPID(key); }
+            // PID keys without an entry of their own are rewritten before lookup, so the rewritten
+            // text is normally returned as-is, with a debug prefix when debugging is on.
+            if (key.Contains("PID") && !Lookup.ContainsKey(key)) { key = ReplaceTextPID(key); }
 
             string info = string.Empty;
             // In language-debug mode, translated text is marked "[LNG] " and untranslated keys are
