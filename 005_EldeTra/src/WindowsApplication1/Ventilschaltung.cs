@@ -159,7 +159,7 @@ namespace WindowsApplication1
                 }
                 catch (System.Exception)
                 {
-                    return false;
+                    throw;
                 }
                 // "Q" is written only after the board answered the "'" handshake.
                 dlp1Port.Write("Q");
@@ -209,7 +209,7 @@ namespace WindowsApplication1
                 }
                 catch (System.Exception)
                 {
-                    return false;
+                    throw;
                 }
                 dlp2Port.Write("Q");
                 System.Threading.Thread.Sleep(500);
@@ -465,11 +465,12 @@ namespace WindowsApplication1
 						dlp2Value = "123R";
 						break;
 
-					// Codes 0x40 and 0x80 send the close-all pattern to both boards.
+					// Code 0x40 has no relay and returns false. Code 0x80 sends the close-all
+					// pattern to both boards.
 					case 0x40:	// c6
 						dlp1Value = "1234";
 						dlp2Value = "1234";
-						break;
+						return false;
 
 					case 0x80:	// c7
 						dlp1Value = "1234";
