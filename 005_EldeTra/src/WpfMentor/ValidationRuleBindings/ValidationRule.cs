@@ -37,6 +37,10 @@ namespace WpfMentor.ValidationRuleBindings
             {
                 return new ValidationResult(false, fEx.Message);
             }
+            catch (OverflowException oEx)
+            {
+                return new ValidationResult(false, oEx.Message);
+            }
         }
     }
 
