@@ -54,8 +54,12 @@ namespace EldeTra.instruments
 
         public override string ToString()
         {
-            // Throws until Serial, Port, Company and IdnConfirm are all assigned.
-            return $"{Company} | {IdnConfirm} | {CommunicationType} | {Serial} | {IpAddress} | {Port}";
+            // Serial and Port are shown empty until they are assigned.
+            string serial;
+            string port;
+            _additionalFields.TryGetValue("serial", out serial);
+            _additionalFields.TryGetValue("port", out port);
+            return $"{Company} | {IdnConfirm} | {CommunicationType} | {serial} | {IpAddress} | {port}";
         }
 
         #endregion
