@@ -461,19 +461,19 @@ namespace EldeTra.instruments
             // Picks the first virtual entry in the list. For an entry of another interface type,
             // the result is null.
             var x = GetIC(key, createNewInstance);  // clone because unknown if serial,... only available if found until file is touched
-            return x.FirstOrDefault(c => c is VirtualCommunication);
+            return x?.FirstOrDefault(c => c is VirtualCommunication);
         }
         public static InstrumentCommunication GetSerialIC(KeyE key, bool createNewInstance = true)
         {
             // Picks the first serial entry; it is null when the instrument defines none.
             var x = GetIC(key, createNewInstance);  // clone because unknown if serial,... only available if found until file is touched
-            return x.FirstOrDefault(c => c is SerialCommunication);
+            return x?.FirstOrDefault(c => c is SerialCommunication);
         }
         public static InstrumentCommunication GetEthernetIC(KeyE key, bool createNewInstance = true)
         {
             // Picks the first Ethernet entry; it is null when the instrument defines none.
             var x = GetIC(key, createNewInstance);  // clone because unknown if serial,... only available if found until file is touched
-            return x.FirstOrDefault(c => c is EthernetCommunication);
+            return x?.FirstOrDefault(c => c is EthernetCommunication);
         }
 
 
