@@ -43,9 +43,9 @@ namespace EldeTra.lib
         /// </summary>
         public const double MolWeightForDryAir = 28.9644;
         /// <summary>
-        /// Molar mass of Nitrogen (as given in MSX Material 2019)
+        /// Molar mass of Nitrogen [28.0134 g mol−1]
         /// </summary>
-        public const double MolWeightForN2 = 24;
+        public const double MolWeightForN2 = 28.0134;
 
 
         #endregion
@@ -330,9 +330,9 @@ namespace EldeTra.lib
         public static double getRefAtTestP(double RefDP, double RefP, double TestP)
         {
             // Scales the saturation pressure by TestP/RefP, assuming a constant mole fraction, and
-            // inverts it back to a dew point in Kelvin. Even though the parameter doc says
-            // Celsius, RefDP is passed straight to the Kelvin formula.
-            return DP(SaturationVaporPressureOverWater(RefDP)/RefP*TestP);
+            // inverts it back to a dew point in Kelvin. RefDP is in Celsius and is converted to
+            // Kelvin for the saturation formula.
+            return DP(SaturationVaporPressureOverWater(CtoK(RefDP))/RefP*TestP);
         }
 
         /// <summary>
@@ -343,9 +343,9 @@ namespace EldeTra.lib
         /// <param name="TestP">Pressure to test [Pa]</param>
         public static double getRefAtTestPwithEnhancementFactors(double RefDP, double RefP, double TestP)
         {
-            // RefDP is used here as Kelvin, as the subtraction of 273.15 on the next line shows.
-            double rvp = SaturationVaporPressureOverWater(RefDP);
-            double p1 = EnhancementFactorForWater(rvp, RefP, RefDP - 273.15);
+            // RefDP is in Celsius and is converted to Kelvin for the saturation formula.
+            double rvp = SaturationVaporPressureOverWater(CtoK(RefDP));
+            double p1 = EnhancementFactorForWater(rvp, RefP, RefDP);
             // The water-vapour mole fraction is held constant, so the effective vapour pressure
             // scales with TestP/RefP.
             double fvp = TestP * rvp * p1 / RefP;
@@ -692,11 +692,10 @@ namespace EldeTra.lib
         /// <returns>PPMv</returns>
         public static double ppmv(double satTemp, double satPress)
         {
-            // Returns a plain mole ratio with no 1e6 scaling, whereas ppmvWithEnh returns parts
-            // per million. The two results differ by a factor of 10⁶. If satPress equals svp the
-            // divisor is zero.
+            // Returns parts per million, like ppmvWithEnh but without enhancement. If satPress
+            // equals svp the divisor is zero.
             var svp = SaturationVaporPressureOverWater(satTemp + 273.15);
-            return svp / (satPress - svp);
+            return svp / (satPress - svp) * 1e6;
         }
 
         public static double ppmvWithEnh(double satTemp, double satPress)
