@@ -54,12 +54,12 @@ namespace DRASATIX.WPF.Tools.Command
             return IntProperty.ToString() + "_;" + DoubleProperty.ToString() + "_;" + DateTimeProperty.ToString();
         }
         /// <summary>
-        /// Needs at least three '_'-separated fields; a parse failure leaves earlier properties
+        /// Needs at least three "_;"-separated fields; a parse failure leaves earlier properties
         /// already set.
         /// </summary>
         public void FromSerializeableString(string data)
         {
-            string[] dataFields = data.Split('_');
+            string[] dataFields = data.Split(new[] { "_;" }, StringSplitOptions.None);
             IntProperty = int.Parse(dataFields[0]);
             DoubleProperty = double.Parse(dataFields[1]);
             DateTimeProperty = DateTime.Parse(dataFields[2]);
