@@ -95,7 +95,7 @@ namespace DRASATIX.WPF.Tools.Command
             {
                 if(type== typeof(int))       cValue = int.Parse(value.ToString());
                 else if(type == typeof(double))     cValue = double.Parse(value.ToString());
-                else if(type == typeof(Enum))       cValue = Enum.Parse(type, value.ToString());
+                else if(type.IsEnum)       cValue = Enum.Parse(type, value.ToString());
                 else if(type == typeof(string))     cValue = value;
                 else { throw new Exception("NotifyProperty: Generic type '" + type.ToString() + "' not supported"); }
             }
