@@ -86,13 +86,13 @@ namespace DRASATIX.WPF.Tools.Command
         {
             object cValue = value;
 
-            // Needs a non-null Content, since its runtime type decides how the text is parsed.
-            Type type = GetContentType();
+            // The runtime type of Content decides how the text is parsed; T is used while Content is null.
+            Type type = Content != null ? GetContentType() : typeof(T);
             if (value is string && type != typeof(string))
             {
                 if (type == typeof(int))            cValue = int.Parse(value.ToString());
                 else if (type == typeof(double))    cValue = double.Parse(value.ToString());
-                else if (type == typeof(Enum))      cValue = Enum.Parse(type, value.ToString());
+                else if (type.IsEnum)               cValue = Enum.Parse(type, value.ToString());
                 else if (type == typeof(string))    cValue = value;
                 else { throw new Exception("ObservableProperty: Generic type '" + type.ToString() + "' not supported"); }
             }
