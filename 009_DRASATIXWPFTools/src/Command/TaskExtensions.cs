@@ -10,7 +10,7 @@ namespace DRASATIX.WPF.Tools.Command
    {
       /// <summary>
       /// The task is awaited inside an async void method, so the caller does not wait for it;
-      /// errors are caught and dropped, and errorHandler is never used.
+      /// errors are caught and passed to errorHandler.
       /// </summary>
       public static async void FireAndForgetSafeAsync( this System.Threading.Tasks.Task task, IErrorHandler errorHandler )
       {
@@ -20,6 +20,7 @@ namespace DRASATIX.WPF.Tools.Command
          }
          catch(Exception ex)
          {
+            errorHandler?.HandleError( ex );
          }
       }
    }
