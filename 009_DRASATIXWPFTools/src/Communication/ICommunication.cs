@@ -75,7 +75,7 @@ namespace DRASATIX.WPF.Tools.Communication
         {
             bool l = false;
 
-            this.RequiredLocks++;
+            lock (_lockReqMonitorObj) { _requiredLocks++; }
             // Monitor.IsEntered only reports on the calling thread. A lock held by another thread
             // still blocks in Enter below.
             if (System.Threading.Monitor.IsEntered(_lockMonitorObj))
@@ -96,7 +96,7 @@ namespace DRASATIX.WPF.Tools.Communication
 
             // The pending count is lowered whether or not the lock was gained, so IsLockRequired
             // only counts callers that are still waiting.
-            RequiredLocks--;
+            lock (_lockReqMonitorObj) { _requiredLocks--; }
 
             return l;
         }
@@ -110,7 +110,7 @@ namespace DRASATIX.WPF.Tools.Communication
         {
             bool l = false;
 
-            this.RequiredLocks++;
+            lock (_lockReqMonitorObj) { _requiredLocks++; }
 
             if (System.Threading.Monitor.IsEntered(_lockMonitorObj))
             {
@@ -130,7 +130,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 this.LockOwner = lockOwner;
             }
 
-            this.RequiredLocks--;
+            lock (_lockReqMonitorObj) { _requiredLocks--; }
 
             return l;
         }
@@ -572,7 +572,7 @@ namespace DRASATIX.WPF.Tools.Communication
 
                             // A block is written to disk only if the MD5 sent by the instrument
                             // matches the received bytes. A block that fails the check is skipped,
-                            // not retried, and the result stays true.
+                            // not retried, and the result turns false.
                             if (DRASATIX.WPF.Tools.Security.Tools.VerifyMd5Hash(md5, content, d2.MD5))
                             {
                                 // The last argument is true when the instrument answers with block
@@ -582,6 +582,7 @@ namespace DRASATIX.WPF.Tools.Communication
                             else
                             {
                                 ConsoleExt.Error("Calculated md5 hash empty");
+                                result = false;
                             }
                         }
                     }
