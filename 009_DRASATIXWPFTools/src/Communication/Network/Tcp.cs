@@ -485,7 +485,12 @@ namespace DRASATIX.WPF.Tools.Communication.Network
             {
                try
                {
-                  ret = ReadTo( termination );
+                  string received = "";
+                  if(ReadTo( ref received, termination ) == false)
+                  {
+                     throw new TimeoutException( "Termination not received" );
+                  }
+                  ret = received;
                   WriteToLog( null, ret );
                   if(cutTermination == false)
                   {
@@ -879,7 +884,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                {
                   ReadExisting();
                   WriteToLog(tx: text, rx: null);
-                  checkCmd = text;
+                  checkCmd = writeCommand;
                   checkTerm = writeTxTermination;
                }
                // Read expected response
