@@ -132,8 +132,8 @@ namespace DRASATIX.WPF.Tools.Communication.Network
             for(int i = 0; i < nPrm; i++)
             {
                object val = list[ i ];
-               // A null parameter throws here, and the catch below drops the whole send without
-               // any message.
+               // A null parameter throws here, and the catch below passes the error on to the
+               // caller.
                string str = val.ToString();
                // Only double gets the culture-specific format; float and decimal use the thread's
                // culture.
@@ -141,11 +141,11 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                parameters[ i ] = str;
             }
             string request = string.Format( requestFormat, parameters );
-            _client.SendSync( request + termination, 500 );
+            if(_client.SendSync( request + termination, 500 ) == false) throw new Exception( "Send failed" );
          }
          catch(Exception ex)
          {
-
+            throw new Exception( $"TCP Send exception: {ex.Message}", ex );
          }
       }
 
