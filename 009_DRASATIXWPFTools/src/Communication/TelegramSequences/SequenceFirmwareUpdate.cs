@@ -206,19 +206,22 @@ namespace DRASATIX.WPF.Tools.Communication.TelegramSequences
                     {
                         // The script branch is also reached when neither file exists. The script
                         // runner is then set to report the missing script as a warning only.
-                        scriptNRun.ScriptFilePath = scriptFilePath;
-                        // The pre-upload script clears earlier script output automatically, while
-                        // the post-upload script below does not.
-                        scriptNRun.IsAutoClearEnabled = true;
-                        scriptNRun.Settings.InfoIfScriptFileDoesNotExists = Interfaces.CustomSettings.ErrorLevelE.Warn;
-                        scriptNRun.ExecuteRunScriptFileCommand();
-
-                        // This blocks the calling thread until the script finishes, polling every
-                        // 250 ms. There is no timeout, so a script that never ends stalls the
-                        // sequence.
-                        while (scriptNRun.IsRunning)
+                        if (scriptNRun != null)
                         {
-                            Thread.Sleep(250);
+                            scriptNRun.ScriptFilePath = scriptFilePath;
+                            // The pre-upload script clears earlier script output automatically, while
+                            // the post-upload script below does not.
+                            scriptNRun.IsAutoClearEnabled = true;
+                            scriptNRun.Settings.InfoIfScriptFileDoesNotExists = Interfaces.CustomSettings.ErrorLevelE.Warn;
+                            scriptNRun.ExecuteRunScriptFileCommand();
+
+                            // This blocks the calling thread until the script finishes, polling every
+                            // 250 ms. There is no timeout, so a script that never ends stalls the
+                            // sequence.
+                            while (scriptNRun.IsRunning)
+                            {
+                                Thread.Sleep(250);
+                            }
                         }
 
                         // The connection is opened again after the script, so that the file steps
@@ -461,14 +464,17 @@ namespace DRASATIX.WPF.Tools.Communication.TelegramSequences
                     }
                     else
                     {
-                        scriptNRun.ScriptFilePath = scriptFilePath;
-                        scriptNRun.IsAutoClearEnabled = false;
-                        scriptNRun.Settings.InfoIfScriptFileDoesNotExists = Interfaces.CustomSettings.ErrorLevelE.Warn;
-                        scriptNRun.ExecuteRunScriptFileCommand();
-
-                        while (scriptNRun.IsRunning)
+                        if (scriptNRun != null)
                         {
-                            Thread.Sleep(250);
+                            scriptNRun.ScriptFilePath = scriptFilePath;
+                            scriptNRun.IsAutoClearEnabled = false;
+                            scriptNRun.Settings.InfoIfScriptFileDoesNotExists = Interfaces.CustomSettings.ErrorLevelE.Warn;
+                            scriptNRun.ExecuteRunScriptFileCommand();
+
+                            while (scriptNRun.IsRunning)
+                            {
+                                Thread.Sleep(250);
+                            }
                         }
 
                         // The connection is opened again after the post-upload script, so that the
@@ -535,6 +541,7 @@ namespace DRASATIX.WPF.Tools.Communication.TelegramSequences
             catch (Exception)
             {
                 //Disconnect on error          
+                ret = false;
                 if (communication.Disconnect(true))
                 {
                     MessageBox.Show("Exception: Disconnect connection and cancelling sequence!", "FirmwareUpdater: Exception", MessageBoxButton.OK, MessageBoxImage.Error);
