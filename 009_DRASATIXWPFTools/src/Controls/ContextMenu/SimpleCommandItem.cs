@@ -9,7 +9,7 @@ namespace DRASATIX.WPF.Tools.Controls.ContextMenu
 
         #region private para
         /// <summary>
-        /// Shows "-" until the first language change event assigns localized text.
+        /// Shows "-" until localized text is assigned.
         /// </summary>
         private string _text = "-";
         private string _toolTip = "-";
@@ -20,9 +20,10 @@ namespace DRASATIX.WPF.Tools.Controls.ContextMenu
         public SimpleCommandItem(string key)
         {
             this.Key = key;
-            // Texts are only filled when the language changes, not here; the static event also
-            // keeps this item alive.
+            // Texts are filled here for the current language and again whenever it changes; the
+            // static event also keeps this item alive.
             LanguageMan.Instance.LanguageChangedEvent += Instance_LanguageChangedEvent;
+            Instance_LanguageChangedEvent(this, null);
 
 
         }
