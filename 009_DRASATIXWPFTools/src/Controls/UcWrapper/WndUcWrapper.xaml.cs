@@ -169,7 +169,7 @@ namespace DRASATIX.WPF.Tools.Controls.UcWrapper
             // Reads the final geometry once more so the last reported values match the window as
             // it closes.
             _windowLocation = new Point((int)Left, (int)Top);
-            _windowSize = new Size((int)Width, (int)Height);
+            _windowSize = new Size((int)ActualWidth, (int)ActualHeight);
             if (CallbackSave != null)
             {
                 CallbackSave(_windowLocation, _windowSize);
