@@ -25,6 +25,11 @@ namespace DRASATIX.WPF.Tools.Environment
                 Captured = new System.IO.StringWriter();
             }
 
+            public override void Write(char value)
+            {
+                Captured.Write(value);
+                stdOutWriter.Write(value);
+            }
             public override void Write(string output)
             {
                 Captured.Write(output);
