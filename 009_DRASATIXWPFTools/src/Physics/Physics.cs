@@ -201,6 +201,10 @@ namespace DRASATIX.WPF.Tools.Physics
                 // category.
                 foreach (KeyValuePair<CategoryE, AbstractUnit> pair in _categories)
                 {
+                    if (units.Length > 0)
+                    {
+                        units += categorySeparator;
+                    }
                     List<UnitE> list = pair.Value.Units;
                     units += pair.Key.ToString() + categorySeparator;
                     foreach (UnitE unit in list)
