@@ -16,9 +16,13 @@ namespace DRASATIX.WPF.Tools.String
 
         public static byte[] HexStringToBytes(string hexString)
         {
-            // Returns the ASCII code of each character rather than parsing hex pairs, so "0a"
-            // becomes two bytes, not one.
-            return Encoding.ASCII.GetBytes(hexString);
+            // Parses each pair of hex digits into one byte, so "0a" becomes a single byte.
+            byte[] bytes = new byte[hexString.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hexString.Substring(i * 2, 2), 16);
+            }
+            return bytes;
         }
 
         public static string EscapeString(string content)
