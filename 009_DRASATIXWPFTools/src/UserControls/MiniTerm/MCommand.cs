@@ -88,8 +88,8 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
         {
         }
         /// <summary>
-        /// Copies everything except Groups, so the copy starts with a new empty Groups. string.Copy
-        /// throws on null, so a source whose Name is still null yields null instead of a clone.
+        /// Copies everything except Groups, so the copy starts with a new empty Groups. Strings are
+        /// immutable and shared, so a source whose Name is still null is cloned with a null Name.
         /// </summary>
         public MCommand CloneWithoutGroups()
         {
@@ -99,9 +99,9 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
                 {
                     IsExpanded = this.IsExpanded,
                     Enabled = this.Enabled,
-                    Name = string.Copy(this.Name),
-                    Command = string.Copy(this.Command),
-                    Description = string.Copy(this.Description)
+                    Name = this.Name,
+                    Command = this.Command,
+                    Description = this.Description
                 };
             }
             catch (Exception)
@@ -112,8 +112,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
 
         /// <summary>
         /// Copies field by field in this order and swallows any failure. A null cmd changes
-        /// nothing, but a null cmd.Name leaves IsExpanded and Enabled updated and the strings
-        /// unchanged. Groups is never touched.
+        /// nothing, and null strings in cmd are copied as they are. Groups is never touched.
         /// </summary>
         public void ModifyWithoutGroups(MCommand cmd)
         {
@@ -121,9 +120,9 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
             {
                 this.IsExpanded = cmd.IsExpanded;
                 this.Enabled = cmd.Enabled;
-                this.Name = string.Copy(cmd.Name);
-                this.Command = string.Copy(cmd.Command);
-                this.Description = string.Copy(cmd.Description);
+                this.Name = cmd.Name;
+                this.Command = cmd.Command;
+                this.Description = cmd.Description;
             }
             catch (Exception)
             {
