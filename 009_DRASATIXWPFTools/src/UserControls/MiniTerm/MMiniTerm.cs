@@ -131,13 +131,15 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
                     Serialize(newCmds, filePath);
                 }
 
-                FileStream s = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-                XmlSerializer deserializer = new XmlSerializer(typeof(MMiniTerm));
-                cmds = (MMiniTerm)deserializer.Deserialize(s);
-                // FilePath is excluded from the XML, so it is restored here from the path actually
-                // read.
-                cmds.FilePath = filePath;
-                s.Close();
+                using (FileStream s = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    XmlSerializer deserializer = new XmlSerializer(typeof(MMiniTerm));
+                    cmds = (MMiniTerm)deserializer.Deserialize(s);
+                    // FilePath is excluded from the XML, so it is restored here from the path actually
+                    // read.
+                    cmds.FilePath = filePath;
+                    s.Close();
+                }
             }
             catch (Exception)
             {
