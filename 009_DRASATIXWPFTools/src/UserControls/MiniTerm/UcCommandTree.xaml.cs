@@ -13,7 +13,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
         private VmCommandTree _familyTree;
 
         public static readonly DependencyProperty ItemsSourceProperty =
-            DependencyProperty.Register("ItemsSource", typeof(ObservableCollection<MCommand>), typeof(UcCommandTree),
+            DependencyProperty.Register("ItemsSource", typeof(object), typeof(UcCommandTree),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, ItemsSourcePropertyChanged));
 
         private static void ItemsSourcePropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
@@ -22,7 +22,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
 
         public string ItemsSource
         {
-            get { return (string)GetValue(ItemsSourceProperty); }
+            get { return GetValue(ItemsSourceProperty) as string; }
             set { SetValue(ItemsSourceProperty, value); }
         }
 
