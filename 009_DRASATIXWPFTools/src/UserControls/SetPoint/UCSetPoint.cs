@@ -286,11 +286,11 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
         {
             get
             {
-                var e = _mappings.Count > 0 ? _mappings[0] : null;
+                var e = _mappings.FirstOrDefault(m => Convert.ToDouble(m.Value) == ReadActualValueInUnitUser);
                 if (e != null)
                     return e.Label;
 
-                return LocalSetPtInUnitUser.ToString();
+                return ReadActualValueInUnitUser.ToString();
             }
         }
 
