@@ -203,7 +203,9 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
         /// Head progress for the whole operation; SubProgressInfo below is fed by the per-telegram
         /// callbacks.
         /// </summary>
+        [XmlIgnore]
         public Progress _progressInfo = new Progress(Progress.StatusE.Ready, "", "", 0, 0, 0);
+        [XmlIgnore]
         public Progress ProgressInfo
         {
             get
@@ -221,7 +223,9 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
             }
         }
 
+        [XmlIgnore]
         public Progress _subProgressInfo = new Progress(Progress.StatusE.Ready, "", "", 0, 0, 0);
+        [XmlIgnore]
         public Progress SubProgressInfo
         {
             get
@@ -436,8 +440,9 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
                 // Ports are matched case-insensitively, so "UI1" and "ui1" refer to the same
                 // device.
                 TelegramLib.TelegramCommunication.SmartDevice smartDevice = SmartDevices.FirstOrDefault(d => (string.Compare(d.Port, port, true) == 0));
-                // With reInitSmartDevices set, the old entry is removed and a fresh one is
-                // appended at the end of the list. If the read then fails, the removed entry is
+                // With reInitSmartDevices set, the old entry is removed and appended again with
+                // refreshed parameters at the end of the list, or a fresh one is appended if none
+                // existed. If the read then fails, the removed entry is
                 // not restored. Without it, a device with this port must already be in
                 // SmartDevices, and its Parameters are refilled in place so the bound object stays
                 // the same.
@@ -456,13 +461,15 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
                         foreach (SmartDeviceInfo info in res.DeviceInfos)
                             nSmartDevice.Parameters.Add(new SmartDeviceInfo(info));
 
-                        if (reInitSmartDevices)
+                        if (reInitSmartDevices && smartDevice == null)
                             SmartDevices.Add(nSmartDevice);
                         else
                         {
                             smartDevice.Parameters.Clear();
                             foreach (SmartDeviceInfo info in nSmartDevice.Parameters)
                                 smartDevice.Parameters.Add(info);
+                            if (reInitSmartDevices)
+                                SmartDevices.Add(smartDevice);
                         }
                     }
                 }
