@@ -365,8 +365,8 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 
         protected bool CanExecuteClear(string obj)
         {
-            // Clear and Export are enabled by row count alone, without checking Model.
-            return (IsReady) && (Parameters.Count > 0);
+            // Clear and Export are enabled by row count and require Model.
+            return (IsReady) && (Model != null) && (Parameters.Count > 0);
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
 
         protected bool CanExecuteExport(string obj)
         {
-            return (IsReady) && (Parameters.Count > 0);
+            return (IsReady) && (Model != null) && (Parameters.Count > 0);
         }
 
         protected void ExecuteExport(string obj)
