@@ -22,6 +22,7 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowComboboxInput
 
         private ObservableCollection<Mapping> _items;
         private bool _closeTrigger;
+        private string _lastValidationError;
 
         #endregion Fields
 
@@ -195,13 +196,16 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowComboboxInput
         {
             string error = "";
             // The cast throws if the command parameter is not a string. A failed check shows a
-            // message box from inside CanExecute, which can repeat whenever WPF re-queries the
-            // command.
+            // message box from inside CanExecute once per distinct error, until the input is
+            // valid again.
             bool isValid = TextBoxValidation.IsValid((string)editedText, ref error);
-            if (!isValid)
+            if (!isValid && error != _lastValidationError)
             {
+                _lastValidationError = error;
                 MessageBox.Show(error, "Validation error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+            if (isValid)
+                _lastValidationError = null;
             return isValid;
         }
 
