@@ -18,8 +18,8 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowValueInput.Validation
         {
             try
             {
-                // Only FormatException is caught, so a value beyond int range throws
-                // OverflowException out of Validate. A null value converts to 0, which then passes
+                // FormatException and OverflowException are caught and reported as invalid results.
+                // A null value converts to 0, which then passes
                 // or fails by the limits alone.
                 int d = Convert.ToInt32(value);
                 // IsValid keeps the outcome of the last call, so it reflects the most recent value
@@ -30,6 +30,10 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowValueInput.Validation
                     new ValidationResult(true, null);
             }
             catch (System.FormatException e)
+            {
+                return new ValidationResult(false, e.Message);
+            }
+            catch (System.OverflowException e)
             {
                 return new ValidationResult(false, e.Message);
             }
