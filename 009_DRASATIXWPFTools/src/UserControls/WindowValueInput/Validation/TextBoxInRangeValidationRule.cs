@@ -22,9 +22,9 @@ namespace DRASATIX.WPF.Tools.UserControls.WindowValueInput.Validation
 
             double result = 0;
             bool isInRange = false;
-            // Parsing uses the current thread culture and ignores cultureInfo; text that does not
+            // Parsing uses the supplied cultureInfo; text that does not
             // parse always counts as out of range.
-            if(double.TryParse(strValue, out result))
+            if(double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, cultureInfo, out result))
             {
                 // Both limits are inclusive: with LimitMin 0 and LimitMax 10, both 0 and 10 pass.
                 isInRange = LimitMin <= result && result <= LimitMax;
