@@ -13,8 +13,8 @@ namespace BriraBex.Command
         /// <summary>
         /// Every public property with a non-null value is appended, so unset nullable fields never
         /// filter. With only ID=4 set the result is "?&amp;filter[ID]=4"; the '&amp;' right after
-        /// '?' gives an empty first pair. Values are inserted with string.Format and are not
-        /// URL-encoded.
+        /// '?' gives an empty first pair. Values are URL-encoded and then inserted with
+        /// string.Format.
         /// </summary>
         private string ToFilter(bool exact = false)
         {
@@ -22,7 +22,7 @@ namespace BriraBex.Command
             string urlFilter = "?";
             foreach (var prop in GetType().GetProperties())
                 if (prop.GetValue(this, null) != null)
-                    urlFilter += string.Format("&{0}[{1}]={2}", filtertype, prop.Name, prop.GetValue(this, null));
+                    urlFilter += string.Format("&{0}[{1}]={2}", filtertype, prop.Name, System.Uri.EscapeDataString(prop.GetValue(this, null).ToString()));
             return urlFilter;
         }
 
