@@ -15,7 +15,7 @@ namespace BriraBex.Command
         /// Constructor
         /// </summary>
         /// <param name="apiServer">URL of regarded server</param>
-        public POSTEquipmentFamilies(string apiServer) : base(apiServer, "api/equipment") { }
+        public POSTEquipmentFamilies(string apiServer) : base(apiServer, "api/equipmentfamilies") { }
 
         /// <summary>
         /// Send POST request to API V3.0 of controller EquipmentFamilies.
