@@ -15,7 +15,7 @@ namespace BriraBex.Command
         /// Constructor
         /// </summary>
         /// <param name="apiServer">URL of regarded server</param>
-        public PUTDataPoints(string apiServer) : base(apiServer, "api/equipment") { }
+        public PUTDataPoints(string apiServer) : base(apiServer, "api/datapoints") { }
 
         /// <summary>
         /// Send PUT request to API V3.0 of controller DataPoints.
