@@ -64,12 +64,12 @@ namespace BriraBex.Custom
                 var req = new PUTEquipmentChannelCoeffs.DataRequest(equipment);
 
                 var proxy = new PUTEquipmentChannelCoeffs(apiServer);
-                // The PUT is sent with EquipmentChannelID, not EquipmentChannelCoefID, and that
+                // The PUT is sent with EquipmentChannelCoefID, and that
                 // same value is returned.
-                var resp = proxy.Send(existingEquipment[0].EquipmentChannelID, req, ref errors);
+                var resp = proxy.Send(existingEquipment[0].EquipmentChannelCoefID, req, ref errors);
 
                 // Any non-null Errors array, even an empty one, counts as failure.
-                id = (resp == null || resp.Errors != null) ? default(int?) : existingEquipment[0].EquipmentChannelID;
+                id = (resp == null || resp.Errors != null) ? default(int?) : existingEquipment[0].EquipmentChannelCoefID;
             }
             else
             {
