@@ -40,7 +40,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
 
 		/// <summary>
 		/// Seeds one instrument with five sample commands and writes them to a fixed file, so
-		/// constructing an instance writes to disk and any IO exception escapes.
+		/// constructing an instance tries to write to disk and ignores a failure to do so.
 		/// </summary>
 		public MMiniTermCommands()
 		{
@@ -52,7 +52,12 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
 			instrument.Commands.Add(new Command(Command.CommandTypeE.DRASATIXReadWriteParameter, "ver", "Version"));
 			instrument.Commands.Add(new Command(Command.CommandTypeE.DRASATIXReadParameter, "readonly", "A readonly parameter"));
 			instrument.Commands.Add(new Command(Command.CommandTypeE.DRASATIXCommand, "command", "A command"));
-			Serialize(this, @"c:\temp\test.xml");
+			try
+			{
+				Serialize(this, @"c:\temp\test.xml");
+			}
+			catch (IOException) { }
+			catch (UnauthorizedAccessException) { }
 		}
 
 		public static void Serialize(MMiniTermCommands miniTermCommands, string filePath)
