@@ -34,7 +34,7 @@ namespace EldeTra.MVVM.Instruments._Shared.MiniTerm
 				return;
 			}
 
-			document.Document = e.NewValue as FlowDocument;
+			document.Document = (e.NewValue as FlowDocument) ?? new FlowDocument();
 		}
 	}
 }
