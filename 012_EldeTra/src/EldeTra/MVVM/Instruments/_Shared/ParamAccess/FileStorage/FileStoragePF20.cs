@@ -238,6 +238,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 
         public override async Task<string> ReadConfigAsync(IFileStorage fileStorage, ICommunication comm, string terminatorSend, string terminatorReceive, string instrumentConfigBackupDirectory, bool showInCommandView, bool showInMonitor, int writeReadDelayInMs = 50)
         {
+            string result = "";
             comm.Lock("MiniTerm");
             try
             {
@@ -256,7 +257,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 List<TelegramLib.ParamDescription> response = null;
 
                 comm.FileTransferStatus = ICommunication.FileTransferStatusE.Success;
-                return "x";
+                result = "x";
             }
             catch (Exception)
             {
@@ -272,7 +273,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 fileStorage.Status = "Cancelled";
             }
             fileStorage.Progress = "";
-            return "";
+            return result;
         }
 
         /// <summary>
