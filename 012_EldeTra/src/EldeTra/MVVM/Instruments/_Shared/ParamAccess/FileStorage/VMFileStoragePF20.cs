@@ -21,7 +21,17 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 	/// </summary>
 	public class VMFileStoragePF20 : System.ComponentModel.INotifyPropertyChanged, IVMFileStoragePF20, IVMFileStorageBase
 	{
-		public ScriptNRunLib.Gecko4ScriptNRun GeckoMiniTerm { get; set; }
+		private ScriptNRunLib.Gecko4ScriptNRun _geckoMiniTerm;
+		public ScriptNRunLib.Gecko4ScriptNRun GeckoMiniTerm
+		{
+			get { return _geckoMiniTerm; }
+			set
+			{
+				_geckoMiniTerm = value;
+				if (!string.IsNullOrEmpty(_geckoMiniTerm?.GeckoSettings?.CommonInstrumentConfigBackupDirectory))
+					InstrumentConfigBackupDirectory = _geckoMiniTerm.GeckoSettings.CommonInstrumentConfigBackupDirectory;
+			}
+		}
 
 		#region Notigy Property Changed
 
