@@ -317,14 +317,14 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Builds the command as "!" plus the lower-cased name, e.g. "Run" becomes "!run".
+        /// Builds the command as "!" plus the name as listed, e.g. "Run" becomes "!Run".
         /// </summary>
         private static bool GetCommand(String line, List<String> names, out String command)
         {
             command = "Undefined";
             if (GetName(line, names, out command))
             {
-                command = "!" + command.ToLower();
+                command = "!" + command;
                 return true;
             }
             return false;
@@ -496,6 +496,8 @@ namespace EldeTra.MVVM.MiniTerm
         /// </summary>
         protected virtual void ParseLine(IScriptFx fx)
         {
+            if (_params == null)
+                return;
             foreach (var p in _params)
             {
                 if (cb.ContainsKey(p.Key))
