@@ -53,9 +53,10 @@ namespace EldeTra.MVVM.MiniTerm {
 
     /// <summary>
     /// The copy shares the same Argument objects as origin, so solving one also affects the other;
-    /// _optionsMap stays null here.
+    /// _optionsMap is shared with origin as well.
     /// </summary>
     public InstructionCalculate(InstructionCalculate origin) : base(origin.InstructionName, origin.Line, origin.LineNr) {
+      _optionsMap = origin._optionsMap;
       Expression = origin.Expression;
       Variable = origin.Variable;
       DefaultResult = origin.DefaultResult;
