@@ -160,7 +160,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// The copy takes over the option values; _optionsMap and the detected command are not
+        /// The copy takes over the option values and the detected command; _optionsMap is not
         /// carried over.
         /// </summary>
         public InstructionDirectoryExists(InstructionDirectoryExists origin)
@@ -175,6 +175,7 @@ namespace EldeTra.MVVM.MiniTerm
             Variable = origin.Variable;
             ActionTrue = origin.ActionTrue;
             ActionFalse = origin.ActionFalse;
+            _COMMANDDYN = origin._COMMANDDYN;
         }
 
         private Dictionary<DirectoryExistsE, string> _optionsMap;
