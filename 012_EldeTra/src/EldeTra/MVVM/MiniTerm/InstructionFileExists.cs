@@ -63,6 +63,7 @@ namespace EldeTra.MVVM.MiniTerm
             this.Variable = origin.Variable;
             this.ActionTrue = origin.ActionTrue;
             this.ActionFalse = origin.ActionFalse;
+            this._COMMANDDYN = origin._COMMANDDYN;
         }
 
         public static bool IsCommand(IScriptFx fx, string line, int lineNr, out InstructionFileExists instructionFileExists, string optionStartMark = "{", string optionSeparator = ":", string optionEndMark = "}")
@@ -109,7 +110,7 @@ namespace EldeTra.MVVM.MiniTerm
             if (this.ContainsCommand(this.Line, _cmdFileMove)) { CopyToPath = MoveToPath; DeleteIfExistent = "True"; _COMMANDDYN = _cmdFileMove; }
             // Checks are independent ifs, so if a line contains several keywords, the last
             // matching check decides _COMMANDDYN.
-            if (this.ContainsCommand(this.Line, _cmdFileDelete)) { DeleteIfExistent = "True"; _COMMANDDYN = _cmdFileMove; }
+            if (this.ContainsCommand(this.Line, _cmdFileDelete)) { DeleteIfExistent = "True"; _COMMANDDYN = _cmdFileDelete; }
             if (this.ContainsCommand(this.Line, _cmdFileExists)) { _COMMANDDYN = _cmdFileExists; }
             if (this.ContainsCommand(this.Line, _cmdFileCopy)) { _COMMANDDYN = _cmdFileCopy; }
         }
