@@ -175,16 +175,15 @@ namespace EldeTra.MVVM.MiniTerm
         }
 
         /// <summary>
-        /// Every value goes through variable replacement. Image is also passed through
-        /// AdaptFilePath with the script directory, so it is treated as a path relative to the
-        /// script.
+        /// Every value goes through variable replacement. Image is an icon name, not a path, so
+        /// it gets no path adaptation.
         /// </summary>
         protected override void ResolveVariables(IScriptFx fx)
         {
             Title = fx.ReplaceVariableKeyByVariableValue(Title, false);
             Content = fx.ReplaceVariableKeyByVariableValue(Content, false);
             Button = fx.ReplaceVariableKeyByVariableValue(Button, false);
-            Image = fx.AdaptFilePath(fx.ReplaceVariableKeyByVariableValue(Image, false), fx.ScriptDirectory);
+            Image = fx.ReplaceVariableKeyByVariableValue(Image, false);
             DefaultResult = fx.ReplaceVariableKeyByVariableValue(DefaultResult, false);
             Options = fx.ReplaceVariableKeyByVariableValue(Options, false);
             Variable = fx.ReplaceVariableKeyByVariableValue(Variable, false);
