@@ -67,13 +67,11 @@ namespace EldeTra.MVVM.MiniTerm
             var match = regex.Match(line);
             if (match.Success)
             {
-                // The regex has two named groups plus group 0, so the count is always 3; only an
-                // empty name reaches the erroneous branch.
-                if (match.Groups.Count == 3 && !string.IsNullOrEmpty(match.Groups[1].Value))
+                // The regex has two named groups plus group 0, so the count is always 3; an
+                // empty name or a name not in ParameterE reaches the erroneous branch.
+                if (match.Groups.Count == 3 && !string.IsNullOrEmpty(match.Groups[1].Value)
+                    && Enum.TryParse(match.Groups[1].Value, out parameter))
                 {
-                    // Enum.Parse throws on a name not in ParameterE, so an unknown parameter
-                    // raises instead of returning DetectedButErronous.
-                    parameter = (ParameterE)Enum.Parse(typeof(ParameterE), match.Groups[1].Value);
                     value = match.Groups[2].Value;
                     result = ParseResultE.Detected;
                 }
