@@ -415,7 +415,7 @@ namespace EldeTra.MVVM.MiniTerm
 
     void BackgroundReadersShutdownAll()
     {
-      foreach (KeyValuePair<string, BackgroundWorker> entry in _backgroundReaders)
+      foreach (KeyValuePair<string, BackgroundWorker> entry in _backgroundReaders.ToList())
       {
         BackgroundReadersShutdown(entry.Value);
       }
@@ -1414,6 +1414,7 @@ namespace EldeTra.MVVM.MiniTerm
       _stopWatches = new Dictionary<string, DateTime>();
       InitializeApplicationVariables();
 
+      Instructions = null;
       ParseFile(ScriptFilePath, false);
 
       if (Instructions == null)
@@ -1602,7 +1603,7 @@ namespace EldeTra.MVVM.MiniTerm
                 try
                 {
                   DirectoryInfo info = Directory.CreateDirectory(directoryPath);
-                  execResult = execResult || !info.Exists ? false : true;
+                  execResult = execResult || (!info.Exists ? false : true);
                 }
                 catch (Exception)
                 {
@@ -2938,8 +2939,10 @@ namespace EldeTra.MVVM.MiniTerm
               {
                 worker.Value.CancelAsync();
               }
-              else
+              else if (worker.Value.IsBusy == false)
               {
+                worker = new KeyValuePair<string, BackgroundWorker>(instr.Alias, new BackgroundWorker() { WorkerSupportsCancellation = true });
+                _backgroundReaders[instr.Alias] = worker.Value;
                 Dictionary<string, List<InstructionBackgroundRead.Channel>> channelsConverted = instr.ConvertChannels(instr.Channels);
                 List<InstructionBackgroundRead.CalculatedChannel> calculatedChannelsConverted = instr.ConvertCalculatedChannels(instr.CalculatedChannels);
 
@@ -3081,7 +3084,7 @@ namespace EldeTra.MVVM.MiniTerm
                   }
                 };
                 worker.Value.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs args) {
-                  if (args.Error == null)
+                  if (args.Error == null && _backgroundReaders.TryGetValue(instr.Alias, out BackgroundWorker current) && current == s)
                   {
                     _backgroundReaders.Remove(instr.Alias);
                   }
@@ -3764,6 +3767,7 @@ namespace EldeTra.MVVM.MiniTerm
         }
       }
 
+      BackgroundReadersShutdownAll();
       RS232CloseAll(GeckoMiniTerm);
       return result;
     }
