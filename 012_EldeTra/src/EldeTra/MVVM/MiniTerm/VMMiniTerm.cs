@@ -1217,17 +1217,22 @@ namespace EldeTra.MVVM.MiniTerm
 
                 InstrumentConfigBackupDirectory = _fileStorage.GetBackupDirectory(GeckoMT.GeckoSettings.CommonInstrumentConfigBackupDirectory, true, true);
 
-                result = await _fileStorage.ReadConfigAsync(this, GeckoMT.Reader.Comm, GeckoMT.Reader.ConcreteCommTerminatorSend, GeckoMT.Reader.ConcreteCommTerminatorReceive, InstrumentConfigBackupDirectory, showInCommandView, showInMonitor, writeReadDelayInMs);
-
-                // If the awaited read throws, this restore step is skipped, and the button text or
-                // the window state stays in its busy form.
-                if ((_fileStorage is FileStorageX73) || (_fileStorage is FileStorageHumiGen))
+                try
                 {
-                    SaveCancelConfig = "Save (to)";
+                    result = await _fileStorage.ReadConfigAsync(this, GeckoMT.Reader.Comm, GeckoMT.Reader.ConcreteCommTerminatorSend, GeckoMT.Reader.ConcreteCommTerminatorReceive, InstrumentConfigBackupDirectory, showInCommandView, showInMonitor, writeReadDelayInMs);
                 }
-                else
+                finally
                 {
-                    IsWholeWindowEnabled = true;
+                    // The button text or the window state is restored even if the awaited read
+                    // throws.
+                    if ((_fileStorage is FileStorageX73) || (_fileStorage is FileStorageHumiGen))
+                    {
+                        SaveCancelConfig = "Save (to)";
+                    }
+                    else
+                    {
+                        IsWholeWindowEnabled = true;
+                    }
                 }
             }
             else
@@ -1464,8 +1469,8 @@ namespace EldeTra.MVVM.MiniTerm
 
         /// <summary>
         /// Runs on a worker thread through Task.Run, which is why every monitor change is
-        /// marshalled through Dispatcher.Invoke. IsRunning is reset on both branches. An exception
-        /// thrown by the script leaves it set to true.
+        /// marshalled through Dispatcher.Invoke. IsRunning is reset on both branches. If the script
+        /// throws, the calling command resets it.
         /// </summary>
         public void DoProcessing(IProgress<ReportInfoBase> progress)
         {
@@ -1605,7 +1610,19 @@ namespace EldeTra.MVVM.MiniTerm
 
                 });
 
-                await Task.Run(() => DoProcessing(progress));
+                try
+                {
+                    await Task.Run(() => DoProcessing(progress));
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex, "Script run failed");
+                    WriteResponse("Script aborted because of error(s)" + Environment.NewLine);
+                }
+                finally
+                {
+                    IsRunning = false;
+                }
             }
         }
 
