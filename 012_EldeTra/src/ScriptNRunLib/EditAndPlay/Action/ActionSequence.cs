@@ -171,7 +171,7 @@ public class ActionSequence : ObservableClass
         // Cancelled or Paused is kept; only a sequence still Running is marked Completed.
         State.Content = State.Content == ActionBase.StateE.Running ? ActionBase.StateE.Completed : State.Content;
 
-        return true;
+        return errors == 0;
     }
 
     /// <summary>
