@@ -34,8 +34,14 @@ public class ActionGetChannel(GetChannel config) : ActionBase
             reader.SerialPort.Lock("Scripting: ActionGetPt");
             // The channel key goes through Tools.RemoveFrames first. The value read is not stored
             // in Result.
-            reader.GetChannelValue(Tools.RemoveFrames(Config.ChannelKey));
-            reader.SerialPort.Unlock("Scripting: ActionGetChannel");
+            try
+            {
+                reader.GetChannelValue(Tools.RemoveFrames(Config.ChannelKey));
+            }
+            finally
+            {
+                reader.SerialPort.Unlock("Scripting: ActionGetChannel");
+            }
 
             Result = CheckExecution(reader);
             Result.NextStepId = Config.NextStepId;
