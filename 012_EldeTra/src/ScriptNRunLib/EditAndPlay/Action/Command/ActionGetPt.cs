@@ -32,10 +32,16 @@ public class ActionGetPt(GetPt config) : ActionBase
         {
             // The lock keeps other users off the port for the whole call to GetPt.
             reader.SerialPort.Lock("Scripting: ActionGetPt");
-            // The channel key goes through Tools.RemoveFrames first. The value returned is not
-            // kept in Result.
-            reader.GetPt(Tools.RemoveFrames(Config.ChannelKey), Config.ValueType);
-            reader.SerialPort.Unlock("Scripting: ActionGetPt");
+            try
+            {
+                // The channel key goes through Tools.RemoveFrames first. The value returned is not
+                // kept in Result.
+                reader.GetPt(Tools.RemoveFrames(Config.ChannelKey), Config.ValueType);
+            }
+            finally
+            {
+                reader.SerialPort.Unlock("Scripting: ActionGetPt");
+            }
 
             Result = CheckExecution(reader);
             Result.NextStepId = Config.NextStepId;
