@@ -33,9 +33,16 @@ public class ActionRequest(Request config) : ActionBase
             // The lock covers the write and the read, so no other user can interleave on the port
             // between command and reply.
             reader.SerialPort.Lock("Scripting: ActionRequest");
-            // The reader's own send and receive terminators frame the command and end the reply.
-            string r = reader.SerialPort.WriteAndRead(Config.CommandRaw, reader.ConcreteCommTerminatorSend, reader.ConcreteCommTerminatorReceive);
-            reader.SerialPort.Unlock("Scripting: ActionRequest");
+            string r;
+            try
+            {
+                // The reader's own send and receive terminators frame the command and end the reply.
+                r = reader.SerialPort.WriteAndRead(Config.CommandRaw, reader.ConcreteCommTerminatorSend, reader.ConcreteCommTerminatorReceive);
+            }
+            finally
+            {
+                reader.SerialPort.Unlock("Scripting: ActionRequest");
+            }
 
             // Config.ResponsePattern is a .NET regular expression. A pattern that does not parse
             // throws and takes the failed path.
