@@ -33,8 +33,14 @@ public class ActionSend(Send config) : ActionBase
             reader.SerialPort.Lock("Scripting: ActionSend");
             // The command is ended with the reader's send terminator. No reply is read, so nothing
             // is checked.
-            reader.SerialPort.Send(Config.CommandRaw, reader.ConcreteCommTerminatorSend);
-            reader.SerialPort.Unlock("Scripting: ActionSend");
+            try
+            {
+                reader.SerialPort.Send(Config.CommandRaw, reader.ConcreteCommTerminatorSend);
+            }
+            finally
+            {
+                reader.SerialPort.Unlock("Scripting: ActionSend");
+            }
 
             Result = CheckExecution(reader);
             Result.NextStepId = Config.NextStepId;
