@@ -33,8 +33,14 @@ public class ActionSetPt(SetPt config) : ActionBase
             reader.SerialPort.Lock("Scripting: ActionSetPt");
             // The channel key goes through Tools.RemoveFrames first. The value is not read back,
             // so success only means no exception.
-            reader.SetPt(Tools.RemoveFrames(Config.ChannelKey), Config.Value);
-            reader.SerialPort.Unlock("Scripting: ActionSetPt");
+            try
+            {
+                reader.SetPt(Tools.RemoveFrames(Config.ChannelKey), Config.Value);
+            }
+            finally
+            {
+                reader.SerialPort.Unlock("Scripting: ActionSetPt");
+            }
 
             Result = CheckExecution(reader);
             Result.NextStepId = Config.NextStepId;
