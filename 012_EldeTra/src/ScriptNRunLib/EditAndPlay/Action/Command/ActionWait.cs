@@ -50,8 +50,11 @@ namespace ScriptNRunLib.EditAndPlay.Action.Command
         }
 
         // Sleeps off the sub-second remainder, or the whole wait when it is under 1 s. After a
-        // cancel this can still be up to 1 s or more.
-        System.Threading.Thread.Sleep(t);
+        // cancel the remainder is not slept.
+        if (State.Content != ActionBase.StateE.Cancelled)
+        {
+          System.Threading.Thread.Sleep(t);
+        }
 
 
         // CheckExecution replaces Result, so NextStepId must be set after it or it would be lost.
