@@ -103,7 +103,7 @@ namespace ScriptNRunLib.EditAndPlay.Configuration
         {
             // Start above the action count so that any step number used in the script raises the
             // offset and no original number is left below it.
-            int counter = Actions.Count;
+            int counter = Actions.Count + 1;
 
             // determine the highest custom id
             foreach (var action in Actions)
