@@ -91,8 +91,8 @@ namespace ScriptNRunLib.EditAndPlay
 
 		/// <summary>
 		/// Each key is stored twice: once under "[mapped][key]" and once under "[key]" alone.
-		/// Dictionary.Add throws on a duplicate, so two instruments sharing a key name, or a
-		/// repeated key, fail here.
+		/// The bare entry keeps the last value written when instruments share a key name;
+		/// Dictionary.Add still throws on a repeated "[mapped][key]" entry.
 		/// </summary>
 		private static Dictionary<string, string> SolveChannels(Configuration.Configuration.InstrumentInfo info, string mappedName, List<string> keys, Dictionary<string, string> solvedDictionary)
 		{
@@ -105,7 +105,7 @@ namespace ScriptNRunLib.EditAndPlay
 				{
 					string value = reader.GetPt(key);
 					r.Add(CreateSubstituteString(mappedName, key), value.ToString());
-					r.Add(CreateSubstituteString(key), value.ToString());
+					r[CreateSubstituteString(key)] = value.ToString();
 				}
 			}
 
