@@ -192,7 +192,7 @@ namespace ScriptNRunLib.EditAndPlay
 		private bool CanExecuteStart()
 		{
 			// Paused also passes, so Start doubles as Continue.
-			return _worker == null || Sequence.Content.State.Content != ActionBase.StateE.Running;
+			return Sequence.Content != null && (_worker == null || Sequence.Content.State.Content != ActionBase.StateE.Running);
 		}
 
 		private void OnCommandStart()
