@@ -56,7 +56,7 @@ namespace TelegramLib
             var val = "";
             foreach (var item in Errors)
             {
-                val += item.Device + " | " + item.Part + " | " + item.Level + " | " + item.Err + " | " + item.Value;
+                val += (val.Length > 0 ? delimiter : "") + item.Device + " | " + item.Part + " | " + item.Level + " | " + item.Err + " | " + item.Value;
             }
 
             return val;
