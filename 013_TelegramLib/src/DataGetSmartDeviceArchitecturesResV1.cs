@@ -60,7 +60,7 @@ namespace TelegramLib
             foreach (var item in Architectures)
             {
                 // Each entry uses the same field order as SmartDeviceArchitecture.ToString.
-                val += $"{item.Model} | {item.ModelNumber} | {item.Version} | {item.Description}";
+                val += (val.Length > 0 ? delimiter : "") + $"{item.Model} | {item.ModelNumber} | {item.Version} | {item.Description}";
             }
             return val;
         }
