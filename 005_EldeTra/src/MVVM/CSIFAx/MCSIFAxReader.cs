@@ -166,6 +166,7 @@ namespace EldeTra.MVVM.CSIFAx
             arrayToSend[6] = CRCModbus[1];
             arrayToSend[7] = CRCModbus[0];
 
+            SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(arrayToSend, 0, arrayToSend.Length);
             Thread.Sleep(5);
 
