@@ -53,15 +53,15 @@ namespace TelegramLib
             return $@"ToSimpleProtocol: Not supported";
         }
         /// <summary>
-        /// Throws if DeviceInfos is null. Fields are joined with " | " with no separator between
-        /// entries.
+        /// Throws if DeviceInfos is null. Fields are joined with " | " and entries with the
+        /// delimiter.
         /// </summary>
         public string ErrorsToString(string delimiter = "\r\n")
         {
             var val = "";
             foreach (var item in DeviceInfos)
             {
-                val += item.Name + " | " + item.Value + " | " + item.DataType + " | " + item.Description + " | " + item.Attribute;
+                val += (val.Length > 0 ? delimiter : "") + item.Name + " | " + item.Value + " | " + item.DataType + " | " + item.Description + " | " + item.Attribute;
             }
 
             return val;
