@@ -56,7 +56,7 @@ namespace TelegramLib
             var val = "";
             foreach (var item in Devices)
             {
-                val += item.Model + " | " + item.Serial + " | " + item.Description + " | " + item.Port;
+                val += (val.Length > 0 ? delimiter : "") + item.Model + " | " + item.Serial + " | " + item.Description + " | " + item.Port;
             }
 
             return val;
