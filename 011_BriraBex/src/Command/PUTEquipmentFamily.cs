@@ -6,13 +6,12 @@ using System.Reflection;
 namespace BriraBex.Command
 {
     /// <summary>
-    /// Update call for equipment families. It uses the "api/equipment" route, the same as
-    /// PUTEquipment.
+    /// Update call for equipment families, sent to "api/equipmentfamilies".
     /// </summary>
     public class PUTEquipmentFamily : PUT
     {
         public PUTEquipmentFamily(string apiServer)
-        : base(apiServer, "api/equipment")
+        : base(apiServer, "api/equipmentfamilies")
         { }
 
 
