@@ -25,7 +25,8 @@ namespace EldeTra.Tests
 			private const double FullScale = 100;
 			private static readonly Dictionary<byte, double> PerLiterPerMinute = new Dictionary<byte, double> { { 17, 1 }, { 138, 60 }, { 171, 1000 } };
 
-			private readonly byte[] _address = { 0x0A, 0x64, SerialNumber >> 16 & 0xFF, SerialNumber >> 8 & 0xFF, SerialNumber & 0xFF };
+			private readonly string _tag;
+			private readonly byte[] _address;
 			private double _setPoint;
 			private byte _unit = 17;
 			private bool _configChanged;
@@ -37,8 +38,12 @@ namespace EldeTra.Tests
 
 			public IEnumerable<byte> LongAddress => new[] { (byte)(_address[0] | 0x80) }.Concat(_address.Skip(1));
 
-			public FlowController() : base("gf80", 9600)
+			/// <param name="tag">The eight digits printed on the controller.</param>
+			public FlowController(string tag = "12345678") : base("gf80", 9600)
 			{
+				_tag = tag;
+				int serial = int.Parse(tag);
+				_address = new byte[] { 0x0A, 0x64, (byte)(serial >> 16), (byte)(serial >> 8), (byte)serial };
 			}
 
 			protected override void Serve()
@@ -74,7 +79,7 @@ namespace EldeTra.Tests
 				List<byte> answer = new List<byte>();
 				if (command == 11)
 				{
-					ulong tag = SerialNumber.ToString().Aggregate(0UL, (acc, c) => (acc << 6) | (uint)(c & 0x3F));
+					ulong tag = _tag.Aggregate(0UL, (acc, c) => (acc << 6) | (uint)(c & 0x3F));
 					if (!data.SequenceEqual(Enumerable.Range(0, 6).Select(i => (byte)(tag >> (40 - 8 * i)))))
 						return null;
 					answer.AddRange(new byte[] { 254, _address[0], _address[1], 5, 5, 1, 1, 1, 0 });
@@ -138,9 +143,9 @@ namespace EldeTra.Tests
 			}
 		}
 
-		private static void WithController(Action<FlowController, LockableSerialPort> test)
+		private static void WithController(Action<FlowController, LockableSerialPort> test, string tag = "12345678")
 		{
-			using (FlowController device = new FlowController())
+			using (FlowController device = new FlowController(tag))
 			{
 				LockableSerialPort port = new LockableSerialPort(device.ProgramEnd, 9600, 300, 300);
 				Assert.True(port.Open("test"));
@@ -202,6 +207,16 @@ namespace EldeTra.Tests
 
 				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandGetFlowRateAndTemperature(address), 2000));
 			});
+		}
+
+		[Fact]
+		public void GetUniqueId_FindsAControllerWhosePrintedTagBeginsWithZero()
+		{
+			WithController((device, port) =>
+			{
+				Assert.True(new Brooks().GetUniqueId(port, 1234567, out List<byte> longAddress, 2000));
+				Assert.Equal(device.LongAddress, longAddress);
+			}, "01234567");
 		}
 	}
 }

@@ -52,6 +52,35 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public async Task Agent_KeepsSendingAfterANewSessionRenumbersOntoAnUnacknowledgedPetition()
+		{
+			using (var server = new FakeAgentServer())
+			{
+				Communication agent = OpenAgent(server);
+				agent.SetChannelConfiguration(new List<ChannelConfiguration> { new ChannelConfiguration { Column = 0, Name = "T" } });
+				server.RefuseData = true;
+				await agent.SendData(20240301123000, new List<ValueChannel> { new ValueChannel { Name = "T", Value = 21.0 } });
+				server.RefuseData = false;
+
+				// Petition 101 is still unacknowledged when a new session starts again at 100.
+				server.Session.Push(new JObject { ["_type"] = "captureSessionNotification", ["messageId"] = 3, ["sessionId"] = 43, ["capturePeriod"] = 20, ["sessionMessageNum"] = 100 });
+				Assert.True(SpinWait.SpinUntil(() =>
+				{
+					Thread.Sleep(50);
+					agent.processPendingActions();
+					return agent.intervalInSeconds == 20;
+				}, 10000));
+				await agent.SendData(20240301123020, new List<ValueChannel> { new ValueChannel { Name = "T", Value = 22.0 } });
+				agent.Close();
+
+				JObject data = server.ReceivedCopy().Where(m => (string)m["_type"] == "captureSessionDataPetition").Last();
+				Assert.Equal(43, (long)data["sessionId"]);
+				Assert.Equal(101, (long)data["sessionMessageNum"]);
+				Assert.Equal(new[] { 22.0 }, data["readings"].Select(r => (double)r));
+			}
+		}
+
+		[Fact]
 		public void Agent_EchoesTheServersKeepAlive()
 		{
 			using (var server = new FakeAgentServer())
@@ -109,7 +138,8 @@ namespace EldeTra.Tests
 		/// <summary>
 		/// Loopback stand-in for the pelnedex server: answers an authentication with okResponse (or
 		/// errorResponse for wrong credentials), then a capture session (id 42, 10 s, message number
-		/// 100) and the INIT action; every other message gets an okResponse with its messageId.
+		/// 100) and the INIT action; every other message gets an okResponse with its messageId
+		/// (data petitions an errorResponse while RefuseData is set).
 		/// </summary>
 		private sealed class FakeAgentServer : IDisposable
 		{
@@ -125,6 +155,8 @@ namespace EldeTra.Tests
 			public ManualResetEventSlim Notified { get; } = new ManualResetEventSlim();
 
 			public AgentSession Session { get; private set; }
+
+			public volatile bool RefuseData;
 
 			public FakeAgentServer()
 			{
@@ -181,7 +213,8 @@ namespace EldeTra.Tests
 					long messageId = (long)message["messageId"];
 					if ((string)message["_type"] != "agentAuthenticatePetition")
 					{
-						Push(Reply("okResponse", messageId, "OK"));
+						bool refused = _owner.RefuseData && (string)message["_type"] == "captureSessionDataPetition";
+						Push(refused ? Reply("errorResponse", messageId, "Not stored") : Reply("okResponse", messageId, "OK"));
 						return;
 					}
 					if ((long)message["agentId"] != AgentId || (long)message["organizationId"] != OrganizationId || (string)message["password"] != Password)
