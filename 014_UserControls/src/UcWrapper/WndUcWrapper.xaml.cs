@@ -145,7 +145,7 @@ namespace UserControls.UcWrapper
             // Both values are read again here, so the callback gets the final geometry even if no
             // move or resize event has fired.
             _windowLocation = new System.Drawing.Point((int)Left, (int)Top);
-            _windowSize = new System.Drawing.Size((int)Width, (int)Height);
+            _windowSize = new System.Drawing.Size((int)ActualWidth, (int)ActualHeight);
             if (CallbackSave != null)
                 CallbackSave(_windowLocation, _windowSize);
         }
