@@ -65,9 +65,9 @@ namespace DRASATIX.WPF.Tools.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null or undefined values fall back to Red. Defined values without an entry (Ok,
-            // Delete, Exclamation, New) throw KeyNotFoundException.
-            if (value == null || !Enum.IsDefined(typeof(ReportRowImage), (int)value))
+            // Null values and values without an entry (Ok, Delete, Exclamation, New or undefined)
+            // fall back to Red.
+            if (value == null || !_rowImageToSource.ContainsKey((ReportRowImage)(int)value))
                 return _rowImageToSource[ReportRowImage.Red];
 
             return _rowImageToSource[(ReportRowImage)value];
