@@ -88,9 +88,8 @@ namespace DRASATIX.WPF.Tools.Command
         {
             object cValue = value;
 
-            // Takes the runtime type of Content, so Content must be non-null here; otherwise the
-            // Value setter swallows the exception.
-            Type type = GetContentType();
+            // Takes the runtime type of Content; T is used while Content is null.
+            Type type = Content != null ? GetContentType() : typeof(T);
             if (value is string && type != typeof(string))
             {
                 if(type== typeof(int))       cValue = int.Parse(value.ToString());
