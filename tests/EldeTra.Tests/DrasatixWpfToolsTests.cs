@@ -14,6 +14,7 @@ using DRASATIX.WPF.Tools.Communication;
 using DRASATIX.WPF.Tools.Communication.Network;
 using DRASATIX.WPF.Tools.File;
 using DRASATIX.WPF.Tools.Language;
+using DRASATIX.WPF.Tools.UserControls.MiniTerm;
 using Newtonsoft.Json;
 using TelegramLib;
 using Xunit;
@@ -74,6 +75,49 @@ namespace EldeTra.Tests
 
 			Assert.Equal("Hauptfenster", shownTitle.Content);
 			Assert.Equal("[*]Close", shownClose.Content);
+		}
+
+		#endregion
+
+		#region Properties and command tree
+
+		[Fact]
+		public void ObservableProperty_TextValue_IsParsedIntoAnEnumContent_AndTakenByANewTextProperty()
+		{
+			ObservableProperty<CategoryE> category = new ObservableProperty<CategoryE>("Category", CategoryE.Temperature);
+			LngTxtProperty label = new LngTxtProperty();
+
+			category.Value = "Pressure";
+			label.Value = "Gain";
+
+			Assert.Equal(CategoryE.Pressure, category.Content);
+			Assert.Equal("Gain", label.Content);
+		}
+
+		[Fact]
+		public void CommandTree_CopyOfANewNode_IsEditedAndTakenOver_WithoutADescription()
+		{
+			VmCommand node = new VmCommand(new MCommand());
+
+			VmCommand copy = node.Copy();
+			copy.Model.Name = "Reset";
+			copy.Model.Description = null;
+			node.Modify(copy);
+
+			Assert.Equal("Reset", node.Model.Name);
+			Assert.Null(node.Model.Description);
+		}
+
+		[Fact]
+		public void MiniTerm_UnreadableCommandFile_GivesAnEmptyTree_ThatIsSavedToTheSamePath()
+		{
+			string file = Path.Combine(NewTempDir(), "MiniTerm.xml");
+			File.WriteAllText(file, "<MMiniTerm><Groups>");
+
+			MMiniTerm commands = MMiniTerm.Deserialize(file);
+			MMiniTerm.Serialize(commands, file);
+
+			Assert.Equal(file, MMiniTerm.Deserialize(file).FilePath);
 		}
 
 		#endregion
@@ -314,8 +358,9 @@ namespace EldeTra.Tests
 
 		/// <summary>
 		/// Stand-in instrument on loopback: reads one telegram per line, answers GetParams and
-		/// SetParams from its own parameter table (an unknown code gives an error telegram) and,
-		/// while Mute is set, answers nothing. Empty lines are skipped (Tcp ends a telegram with its
+		/// SetParams from its own parameter table (an unknown code gives an error telegram), a file
+		/// size request and block reads (hex content with its MD5) from StoredFile and, while Mute
+		/// is set, answers nothing. Empty lines are skipped (Tcp ends a telegram with its
 		/// own "\r\n" and the configured request termination).
 		/// </summary>
 		private sealed class TelegramDevice : IDisposable
@@ -324,6 +369,8 @@ namespace EldeTra.Tests
 			private readonly Dictionary<string, string> _params = new Dictionary<string, string> { { "sn", "4711" }, { "ch1.label", "Inlet" } };
 
 			public volatile bool Mute;
+
+			public byte[] StoredFile = new byte[0];
 
 			public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
@@ -359,6 +406,14 @@ namespace EldeTra.Tests
 
 			private DataBase Answer(DataBase data)
 			{
+				if (data is DataFileManipulationReqV1)
+					return new DataFileManipulationSizeResV1 { Size = StoredFile.Length };
+				if (data is DataFileReadReqV1 read)
+				{
+					byte[] block = StoredFile.Skip(read.BlockAddress).Take(read.BlockSize).ToArray();
+					using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+						return new DataFileReadResV1(read.BlockNr, block.Length, read.BlocksTotal, read.BlockAddress) { MD5 = string.Concat(md5.ComputeHash(block).Select(b => b.ToString("x2"))), Content = BitConverter.ToString(block).Replace("-", "") };
+				}
 				IEnumerable<string> codes = data is DataSetParamsReqV1 set ? set.Params.Select(p => p.Code) : ((DataGetParamsReqV1)data).ParamIds;
 				List<string> unknown = codes.Where(c => !_params.ContainsKey(c)).ToList();
 				if (unknown.Count > 0)
@@ -430,6 +485,28 @@ namespace EldeTra.Tests
 
 					Assert.Null(values);
 					Assert.True(messages.HasErrors);
+				}
+				finally
+				{
+					tcp.Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void Tcp_FileRead_CopiesTheInstrumentsFileBlockByBlock()
+		{
+			byte[] stored = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7)).ToArray();
+			using (TelegramDevice device = new TelegramDevice() { StoredFile = stored })
+			{
+				Tcp tcp = new Tcp(Loopback(device));
+				Assert.True(tcp.Connect());
+				try
+				{
+					string local = Path.Combine(NewTempDir(), "log.csv");
+
+					Assert.True(tcp.FileRead("pc", "G1_1", "log.csv", local, 500, 0));
+					Assert.Equal(stored, File.ReadAllBytes(local));
 				}
 				finally
 				{
