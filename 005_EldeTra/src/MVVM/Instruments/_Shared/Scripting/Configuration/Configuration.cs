@@ -992,7 +992,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Configuration
         public void OrderStepIds()
         {
             //Search Higher StepIds
-            var h = Actions.Count; // highest Index
+            var h = Actions.Count + 1; // above the highest position, so a failure link set to h names no step
             foreach (var a in Actions)
             {
                 h = a.StepId > h ? a.StepId : h;
