@@ -183,19 +183,21 @@ public class ActionSequence : ObservableClass
         int errors = 0;
         int warnings = 0;
 
+        var visited = new HashSet<int>();
         bool last = false;
         int stepId = 1;
 
         while (!last)
         {
             var action = ActionList.FirstOrDefault(a => a.Config.StepId == stepId);
-            if (action == null)
+            // A step reached again ends the walk, so a loop back to an earlier step does not hang.
+            if (action == null || !visited.Add(stepId))
             {
                 break;
             }
 
             var info = action.GetInstrumentInfo();
-            var reader = FindReader(info.Key, info.Serial);
+            var reader = info != null ? FindReader(info.Key, info.Serial) : null;
             var r = action.CanExecute(reader);
 
             // Result.State ends up holding the last visited step's state, not the worst one.
@@ -230,19 +232,21 @@ public class ActionSequence : ObservableClass
         int errors = 0;
         int warnings = 0;
 
+        var visited = new HashSet<int>();
         bool last = false;
         int stepId = 1;
 
         while (!last)
         {
             var action = ActionList.FirstOrDefault(a => a.Config.StepId == stepId);
-            if (action == null)
+            // A step reached again ends the walk, so a loop back to an earlier step does not hang.
+            if (action == null || !visited.Add(stepId))
             {
                 break;
             }
 
             var info = action.GetInstrumentInfo();
-            var reader = FindReader(info.Key, info.Serial);
+            var reader = info != null ? FindReader(info.Key, info.Serial) : null;
             var r = action.CheckExecution(reader);
 
             // As in CanExecute, only the last step's state is kept.
