@@ -77,6 +77,43 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void Script_RunTwice_RunsEachLineOncePerRun()
+		{
+			string log = Path.Combine(Path.GetTempPath(), "eldetra-miniterm-" + Guid.NewGuid().ToString("N") + ".txt");
+			string file = WriteScript("!filewrite{FilePath:" + log + "}{Content:run}{Append:true}");
+			try
+			{
+				Script script = new Script(file, null);
+				Assert.True(script.RunScriptFile(null, new VMMiniTerm((Gecko4ScriptNRun)null)));
+				Assert.True(script.RunScriptFile(null, new VMMiniTerm((Gecko4ScriptNRun)null)));
+
+				Assert.Equal(new[] { "run", "run" }, File.ReadAllLines(log));
+			}
+			finally
+			{
+				File.Delete(file);
+				File.Delete(log);
+			}
+		}
+
+		[Fact]
+		public void Script_DirectoryExistsWithCreate_OnAnExistingDirectory_IsTrue()
+		{
+			string directory = Path.Combine(Path.GetTempPath(), "eldetra-miniterm-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(directory);
+			try
+			{
+				Script script = Run(WriteScript("!directoryexists{DirectoryPath:" + directory + "}{Create:true}{Variable:D}"));
+
+				Assert.Equal("true", Variable(script, "D"));
+			}
+			finally
+			{
+				Directory.Delete(directory);
+			}
+		}
+
+		[Fact]
 		public void Script_DBCreateEquipmentChannelsAndChannelCoeffsLines_PostTheirRecords()
 		{
 			using (var server = new BriraBexTests.FakeBriraBexServer())

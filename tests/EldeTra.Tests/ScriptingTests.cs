@@ -180,6 +180,36 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// A script whose steps carry no numbers (VMScripting numbers them by position on loading):
+		/// a step that fails and has no "if failed" link ends the run; the last step does not run.
+		/// </summary>
+		[Fact]
+		public void ActionScript_OfUnnumberedSteps_EndsWhereAStepWithoutAFailedLinkFails()
+		{
+			PrepareApplicationDirectory();
+			string file = Path.Combine(Path.GetTempPath(), "eldetra-log-" + Guid.NewGuid().ToString("N") + ".txt");
+			try
+			{
+				var config = new ScriptConfiguration();
+				config.MappedNames.Add(new ScriptConfiguration.InstrumentMapping { MappedName = "Absent", Info = new ScriptConfiguration.InstrumentInfo { Key = InstrumentCommunications.KeyE.Fluke7011, Serial = "F7011-X" } });
+				config.Actions.Add(new ScriptConfiguration.SetPt { Channel = "[Absent][SetPtTemperature]", Value = 30 });
+				config.Actions.Add(new ScriptConfiguration.Log { FilePath = file, Format = "after the set point" });
+				config.OrderStepIds();
+				config.UpdateActions();
+				var sequence = new ActionSequence(config);
+				sequence.Execute();
+
+				Assert.Equal(ActionBase.StateE.Erroneous, sequence.ActionList[0].State.Content);
+				Assert.False(File.Exists(file), "the last step ran after the failed one");
+				Assert.Equal(ActionBase.StateE.Completed, sequence.State.Content);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
 		#endregion
 
 		#region FileStorage
