@@ -57,6 +57,10 @@ namespace ScriptNRunLib.EditAndPlay
 
         private void OnCommandNext()
         {
+			if (Sequence.Content == null || Sequence.Content.ActionList.Count == 0)
+			{
+				return;
+			}
 			VMActionFileDelete action = new VMActionFileDelete(Sequence.Content.ActionList.First().Config as Configuration.Configuration.Delete);
 			VAction vAction = new VAction(action);
 			SelectedAction.Content = action;
@@ -154,19 +158,17 @@ namespace ScriptNRunLib.EditAndPlay
 
 		/// <summary>
 		/// A null or empty path reloads from the current ConfigPath. If deserialisation returns
-		/// null, the current sequence is left unchanged.
+		/// null, the current sequence and ConfigPath are left unchanged.
 		/// </summary>
 		private void LoadConfig(string configPath = null)
 		{
-			if (!string.IsNullOrEmpty(configPath))
-			{
-				ConfigPath.Content = configPath;
-			}
-			Configuration.Configuration config = FileSerializerBase.Deserialize<Configuration.Configuration>(ConfigPath.Content, null, false);
+			string path = string.IsNullOrEmpty(configPath) ? ConfigPath.Content : configPath;
+			Configuration.Configuration config = FileSerializerBase.Deserialize<Configuration.Configuration>(path, null, false);
 			if (config == null)
 			{
 				return;
 			}
+			ConfigPath.Content = path;
 			// Step ids are ordered before actions are rebuilt, and both happen before the
 			// ActionSequence is built from the config.
 			config.OrderStepIds();
@@ -182,6 +184,10 @@ namespace ScriptNRunLib.EditAndPlay
 
 		private void SaveConfig(string configPath = null)
 		{
+			if (Sequence.Content == null)
+			{
+				return;
+			}
 			if (!string.IsNullOrEmpty(configPath))
 			{
 				ConfigPath.Content = configPath;
