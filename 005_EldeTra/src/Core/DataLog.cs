@@ -826,11 +826,11 @@ namespace EldeTra.Core
             // Returns at most numberOfValues entries, newest first, and stops early at the first
             // entry older than notOlderThan. Zero or negative numberOfValues returns an empty
             // array.
-            if (_tailIdx == 0)
+            if (_tailIdx <= _headIdx)
             {
-                if (numberOfValues > (_headIdx + 1))
+                if (numberOfValues > Count)
                 {
-                    numberOfValues = (_headIdx + 1);
+                    numberOfValues = Count;
                 }
                 for (int i = _headIdx; i > (_headIdx - numberOfValues); i--)
                 {
