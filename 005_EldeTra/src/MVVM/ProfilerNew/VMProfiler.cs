@@ -500,6 +500,10 @@ namespace EldeTra.MVVM.ProfilerNew
             // pause only moves the start time on and carries on.
             if (Profiler.Instance.Status != Profiler.StatusE.Paused)
             {
+                if (!DoStartAtTime)
+                {
+                    StartAtTime = DateTime.Now;
+                }
                 PData?.DoStartAtTime(DoStartAtTime, StartAtTime, -1);
 
                 Profiler.Instance.Setup(BasicInstrumentReader, PropertyRecords, PData);
