@@ -372,12 +372,14 @@ namespace EldeTra.MVVM.VirtualSTSSystem
             // action. Until then it stays disabled and RunStatus stays 1.
             if (_initiateAction == ActionE.Start && Status == StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Stop", LngTxtAction, ActionE.Stop);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
             }
             else if (_initiateAction == ActionE.Stop && Status != StatusE.Running)
             {
+                _initiateAction = ActionE.Idle;
                 LanguageMan.Instance.BindProperty("Start", LngTxtAction, ActionE.Start);
                 IsActionChangeAllowed.Content = true;
                 RunStatus = 2;
