@@ -12,6 +12,7 @@ using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.Lib;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments._Shared.Scripting;
 using EldeTra.MVVM.Settings;
 using EldeTra.settings;
 using Xunit;
@@ -371,6 +372,75 @@ namespace EldeTra.Tests
 					InstrumentFamiliesTests.Disconnect(complete.ConcreteComm);
 					InstrumentFamiliesTests.Disconnect(incomplete.ConcreteComm);
 					logging.DataLogErrorValue = errorValue;
+				}
+			}
+		}
+
+		[Fact]
+		public void StdDeviation_OfATemperatureShownInFahrenheit_IsItsSpreadInFahrenheit()
+		{
+			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+			MSettingsData.InstrumentsGeneralParameters units = MGeckoSettings.Instance.MSettingsData.InstrumentsGeneral;
+			Physics.UnitE temperatureUnit = units.TemperatureUnit;
+			double readInterval = common.ReadFromInstrumentInS;
+			using (var generator = new Generator())
+			{
+				common.ReadFromInstrumentInS = 3600;
+				MBasicInstrumentReader reader = Connect(generator, "HG-5001");
+				try
+				{
+					// 20 °C at the connection and once more, then 23 °C: a spread of √2 °C.
+					ReadOnce(reader);
+					generator.Temperature = 23;
+					ReadOnce(reader);
+					units.TemperatureUnit = Physics.UnitE.TemperatureInFahrenheit;
+					MGeckoSettings.Instance.Serialize();
+					Controller.Instance.ApplySettings();
+
+					Assert.Equal(Math.Sqrt(2) * 1.8, reader.GetChannelValue(FensorHG201Key.ActualTemperature.ToString(), ValueTypeE.StdDeviation), 6);
+				}
+				finally
+				{
+					units.TemperatureUnit = temperatureUnit;
+					MGeckoSettings.Instance.Serialize();
+					Controller.Instance.ApplySettings();
+					InstrumentFamiliesTests.Disconnect(reader.ConcreteComm);
+					common.ReadFromInstrumentInS = readInterval;
+				}
+			}
+		}
+
+		[Fact]
+		public void DataLogScheduler_WithSignificantDigits_WritesAFourDigitValueAsANumber()
+		{
+			string dir = NewTempDir();
+			FeatureSettings.ExtSettings.ExtSetLogging logging = Controller.Instance.FeatureSet.ExtendedSettings.Logging;
+			bool useDigits = logging.DataLogUseSignificantDigits;
+			int digits = logging.DataLogNumOfSignificantDigits;
+			using (var generator = new Generator { Temperature = 1234.4 })
+			{
+				MBasicInstrumentReader reader = Connect(generator, "HG-6001");
+				try
+				{
+					logging.DataLogUseSignificantDigits = true;
+					logging.DataLogNumOfSignificantDigits = 3;
+					Controller.Instance.DataLogger.Setup(1, dir);
+
+					string combined = Path.Combine(dir, "AllInstruments" + LogFileWriter.DATA_LOG_FILE_SUFFIX);
+					Assert.True(SpinWait.SpinUntil(() => Lines(combined).Length >= 2, 5000), "the job did not fire");
+					string[] lines = Lines(combined);
+					string temperature = reader.Data.Channels.Single(c => c.Key == FensorHG201Key.ActualTemperature.ToString()).Description;
+					int column = Array.IndexOf(lines[0].Split(';'), "HG-6001 " + temperature);
+					Assert.True(column > 1, lines[0]);
+					// Three significant digits cannot show all four integer digits: none after the point.
+					Assert.Equal("1234", lines[1].Split(';')[column]);
+				}
+				finally
+				{
+					Controller.Instance.DataLogger.SetLogInterval(0);
+					InstrumentFamiliesTests.Disconnect(reader.ConcreteComm);
+					logging.DataLogUseSignificantDigits = useDigits;
+					logging.DataLogNumOfSignificantDigits = digits;
 				}
 			}
 		}

@@ -254,6 +254,29 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void Python_AScriptSavedWithLineFeedsOnly_StillDefinesItsChannels()
+		{
+			const string helpFolder = @".\help\instruments\DRASATIX_VDPython";
+			Directory.CreateDirectory(helpFolder);
+			string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "instruments", "DRASATIX_VDPython", "VDPython_Example.py");
+			// The example as an editor that saves Unix line endings leaves it.
+			File.WriteAllText(Path.Combine(helpFolder, "VDPython_Example.py"), File.ReadAllText(shipped).Replace("\r\n", "\n"));
+
+			var python = ConnectVirtual<MVirtualPythonReader>(InstrumentCommunications.KeyE.VirtualDevicePython);
+			try
+			{
+				Assert.Contains(python.Model.SelectedChannels, c => c.Title == "Channel 1");
+				Assert.Contains(python.Model.Constants, c => c.Title == "Constant 1");
+				Assert.Contains(python.Data.Channels, c => c.Key == "Result");
+			}
+			finally
+			{
+				File.Delete(Path.Combine(python.SettingsFolder, "VDPython_" + python.ConcreteComm.Serial + ".py"));
+				File.Copy(shipped, Path.Combine(helpFolder, "VDPython_Example.py"), true);
+			}
+		}
+
+		[Fact]
 		public void ActivatedVirtualInstrument_MirrorsTheChosenChannels_AndAddsThemUp()
 		{
 			Controller controller = Controller.Instance;
