@@ -797,7 +797,7 @@ namespace EldeTra.MVVM.StepMotor
             set
             {
                 _userSetptSatTemperature = value;
-                WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString());
+                WriteToSerialPort("tsset=" + _userSetptSatTemperature.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -810,7 +810,7 @@ namespace EldeTra.MVVM.StepMotor
             set
             {
                 _userSetptFlowrate = value;
-                WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString());
+                WriteToSerialPort("flowset=" + _userSetptFlowrate.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -829,19 +829,19 @@ namespace EldeTra.MVVM.StepMotor
                     switch (StepMotorControlMode)
                     {
                         case StepMotorControlModes.ControlModeDP:
-                            WriteToSerialPort("dpset=" + _userSetptControl.ToString());
+                            WriteToSerialPort("dpset=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case StepMotorControlModes.ControlModeFP:
-                            WriteToSerialPort("fpset=" + _userSetptControl.ToString());
+                            WriteToSerialPort("fpset=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case StepMotorControlModes.ControlModeRH1:
-                            WriteToSerialPort("rh1set=" + _userSetptControl.ToString());
+                            WriteToSerialPort("rh1set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case StepMotorControlModes.ControlModeRH2:
-                            WriteToSerialPort("rh2set=" + _userSetptControl.ToString());
+                            WriteToSerialPort("rh2set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                         case StepMotorControlModes.ControlModeRH3:
-                            WriteToSerialPort("rh3set=" + _userSetptControl.ToString());
+                            WriteToSerialPort("rh3set=" + _userSetptControl.ToString(System.Globalization.CultureInfo.InvariantCulture));
                             break;
                     }
                 }
