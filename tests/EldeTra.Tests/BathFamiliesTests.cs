@@ -96,17 +96,19 @@ namespace EldeTra.Tests
 		/// short layout, the chamber's with the "Tk" label of the second version (only where txdOnly
 		/// is set, which leaves "TX_ALL" unanswered); "SETTEMP=x" and "SETRH=x" set the set points
 		/// and are answered with "OK". The actual temperature lies 0.13 below its set point, the
-		/// humidity 0.2 above its one.
+		/// humidity 0.2 above its one. The OB50-2 ULT layout echoes "TX_ALL: " and carries its slope
+		/// as "Tsl"; "PB?", "TI?", "TD?", "AVRG?" give its PID and average values. "START" sets Run.
 		/// </summary>
 		private sealed class KambicDevice : PtyDevice
 		{
-			public enum LayoutE { OB72V315, Chamber }
+			public enum LayoutE { OB72V315, OB50ULT, Chamber }
 
 			private readonly LayoutE _layout;
 			private readonly bool _txdOnly;
 
 			public double TSet = 25.0;
 			public double RhSet = 45.0;
+			public volatile int Run = 1;
 
 			public KambicDevice(LayoutE layout, bool txdOnly = false) : base("kambic")
 			{
@@ -140,10 +142,25 @@ namespace EldeTra.Tests
 				}
 				else if (command == "ID?")
 					answer = "ID=KB-0815 FW V1.02";
+				else if (command == "START")
+				{
+					Run = 1;
+					answer = "OK";
+				}
+				else if (_layout == LayoutE.OB50ULT && command == "PB?")
+					answer = "Pb=1.00";
+				else if (_layout == LayoutE.OB50ULT && command == "TI?")
+					answer = "Ti=2.00 YI=0.50";
+				else if (_layout == LayoutE.OB50ULT && command == "TD?")
+					answer = "Td=3.00";
+				else if (_layout == LayoutE.OB50ULT && command == "AVRG?")
+					answer = "AVRG=0.01";
+				else if (command == "TX_ALL" && _layout == LayoutE.OB50ULT)
+					answer = $"TX_ALL: T={F(TSet - 0.13)} Tset={F(TSet)} Tsl=0.05 PWR=12.5% Pc=1.00 X1=0.10 X2=0.20 Stir=50 RUN=1 PON=1 C1=1.00 C2=2.00 Y1=0.30";
 				else if (command == "TX_ALL" && !_txdOnly && _layout == LayoutE.OB72V315)
 					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} T2={F(TSet - 0.5)} Pc=1.00 PWR=12.5% X1=0.10 X2=0.20 Stir=50 Slop=0.10 RUN=1 PON=1 K1=1.00 K2=2.00";
 				else if (command == "TX_ALL" && !_txdOnly && _layout == LayoutE.Chamber)
-					answer = $"T={F(TSet - 0.13)} Rhc={F(RhSet + 0.2)} Tset={F(TSet)} RhSet={F(RhSet)} RUN=1";
+					answer = $"T={F(TSet - 0.13)} Rhc={F(RhSet + 0.2)} Tset={F(TSet)} RhSet={F(RhSet)} RUN={Run}";
 				else if (command == "TXD" && _txdOnly && _layout == LayoutE.OB72V315)
 					answer = $"T={F(TSet - 0.13)} Tset={F(TSet)} PWR=32 Stir=50 Slop=10 Delt=0.005 RUN=1";
 				else if (command == "TXD" && _txdOnly && _layout == LayoutE.Chamber)
@@ -487,6 +504,56 @@ namespace EldeTra.Tests
 					Assert.True(Reads(reader, CTSC65100Key.ActualTemperature.ToString(), 23.0));
 					Assert.True(Reads(reader, CTSC65100Key.SetPtRH.ToString(), -999));
 					Assert.Equal(-999, DataOf(reader).GetValueInUnitMachine(CTSC65100Key.ActualRH.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void KambicBathOB50ULT_ReadsItsSlopeFromTheTslField_AndTheStirringSpeedFromStir()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.OB50ULT))
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicOB50_2ULT, device, "OB50-1");
+				MKambicTempBathReader reader = Assert.IsType<MKambicTempBathReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, InstrumentKambicKey.Temperature.ToString(), 24.87));
+					MBasicInstrumentData data = DataOf(reader);
+					Assert.Equal(12.5, data.GetValueInUnitMachine(InstrumentKambicKey.HeatingPower.ToString()), 9);
+					Assert.Equal(50, data.GetValueInUnitMachine(InstrumentKambicKey.StirringSpeedSet.ToString()), 9);
+					Assert.Equal(0.05, data.GetValueInUnitMachine(InstrumentKambicKey.Slope.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void KambicChamber_StartPressedOnTheControlPanel_SettlesOnceTheChamberReportsRunning()
+		{
+			using (var device = new KambicDevice(KambicDevice.LayoutE.Chamber) { Run = 0 })
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.KambicChamberGeneric, device, "TK-2");
+				MKambicTempChamberReader reader = Assert.IsType<MKambicTempChamberReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					Assert.True(Reads(reader, KambicTempChamberKey.RH.ToString(), 45.2));
+					// The control panel the reader adds to its view where the program has a main window.
+					var panel = new VMKambicTempChamberControl(reader);
+					panel.SyncCommand.Execute(null);
+					Assert.Equal(VMKambicTempChamberControl.ActionE.Start, panel.LngTxtAction.UserData);
+
+					panel.SetRunStateCommand.Execute(null);
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => device.Received("START\r") && panel.Status == VMKambicTempChamberControl.StatusE.Running
+						&& panel.RunStatus == 2));
+					Assert.True(panel.IsActionChangeAllowed.Content);
+					Assert.Equal(VMKambicTempChamberControl.ActionE.Stop, panel.LngTxtAction.UserData);
 				}
 				finally
 				{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -227,6 +228,38 @@ namespace EldeTra.Tests
 				{
 					Disconnect(iosp, "Undefined");
 				}
+			}
+		}
+
+		[Fact]
+		public void HP34401A_OnAMachineWithADecimalComma_PublishesTheReadingAsTheMeterSentIt()
+		{
+			CultureInfo threadCulture = Thread.CurrentThread.CurrentCulture, defaultCulture = CultureInfo.DefaultThreadCurrentCulture;
+			// The reading cycle runs under the machine's culture, here German (decimal comma, dot
+			// for thousands).
+			CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				using (var meter = new Hp34401A())
+				{
+					var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.HP34401A), meter.ProgramEnd, "HP34401A");
+					MBasicInstrumentReader reader = Connect(iosp);
+					try
+					{
+						MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HP34401A, "Undefined")];
+						Assert.True(Until(reader, () => data.GetValueInUnitMachine("Voltage") > 0), string.Join(" | ", meter.Requests));
+						Assert.Equal(1.2345, data.GetValueInUnitMachine("Voltage"), 9);
+					}
+					finally
+					{
+						Disconnect(iosp, "Undefined");
+					}
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = threadCulture;
+				CultureInfo.DefaultThreadCurrentCulture = defaultCulture;
 			}
 		}
 
