@@ -342,7 +342,7 @@ namespace EldeTra.MVVM.TB
             sum += coeffA0.c * Math.Pow(WT90 - 1, 3);
 
             if (coeffA0.d == 0) return sum;
-            sum += coeffA0.d * Math.Pow(WT90 - WT90, 2);
+            if (WT90 > WRT90a0(933.473)) sum += coeffA0.d * Math.Pow(WT90 - WRT90a0(933.473), 2);
 
             return sum;
         }
