@@ -184,10 +184,10 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
                 Data.SetValueInUnitMachine(InstrumentVaisalaDPT14xKey.PPMV.ToString(), ppmv);
                 Console.WriteLine(e.ToString() + " .. " + ppmv.ToString());
 
-                // Standard-pressure dew point: scales the vapour pressure by the sensor pressure
-                // in bar (e · 2.5 at the default) and converts back to a dew or frost point. The
-                // factor 1 leaves the product unchanged.
-                Data.SetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Tdfstd.ToString(), HumidityCalc.GetFPDP(e * DMTPressure*1));
+                // Standard-pressure dew point: divides the vapour pressure by the sensor pressure
+                // in bar (e / 2.5 at the default) and converts back to a dew or frost point. The
+                // factor 1 leaves the quotient unchanged.
+                Data.SetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Tdfstd.ToString(), HumidityCalc.GetFPDP(e / DMTPressure*1));
             }
             catch (Exception e2)
             {
