@@ -330,18 +330,16 @@ namespace EldeTra.MVVM.G1
                     Status = "Running";
                     break;
             }
-            // Readings are taken in SI units while set points and unit labels are taken in user
-            // units. When the user unit is not SI, a reading and its shown unit label can differ
-            // in scale.
-            SatTemperature = tbReader.Data.GetValueInUnitSI("SatTemperature");
+            // Readings, set points and unit labels are all taken in user units.
+            SatTemperature = tbReader.Data.GetValueInUnitUser("SatTemperature");
             SatTemperatureSetPt = tbReader.SatTemperatureSetPtUser;
             SatTemperatureUnit = tbReader.Data.GetStringUnitUser("SatTemperature");
             
-            Flow = tbReader.Data.GetValueInUnitSI("Flow");
+            Flow = tbReader.Data.GetValueInUnitUser("Flow");
             FlowSetPt = tbReader.FlowSetPtUser;
             FlowUnit = tbReader.Data.GetStringUnitUser("Flow");
 
-            DewPoint = tbReader.Data.GetValueInUnitSI("DewPoint");
+            DewPoint = tbReader.Data.GetValueInUnitUser("DewPoint");
             DewPointSetPt = tbReader.DewPointSetPtUser;
             DewPointUnit = tbReader.Data.GetStringUnitUser("DewPoint");
         }
