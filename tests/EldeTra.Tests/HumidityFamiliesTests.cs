@@ -480,5 +480,78 @@ namespace EldeTra.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void VaisalaDMT1xx_StandardPressureDewPoint_LiesBelowTheDewPointMeasuredAtLinePressure()
+		{
+			using (var device = new Dmt143())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.VaisalaDMT1xx), device.ProgramEnd, "DMT1xx");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VaisalaDMT1xx, Dmt143.Serial)];
+					// -40 °C frost point at 2.5 bar: expanded to 1 bar the vapour pressure is 2.5 times
+					// smaller, so the frost point is about -48.5 °C (about -31 °C if it were 2.5 times larger).
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.FP_DP.ToString()), -40.0)), string.Join(" | ", device.Requests));
+					Assert.InRange(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString()), -50.0, -47.0);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VaisalaDPT14x_StandardPressureDewPoint_LiesBelowTheDewPointMeasuredAtLinePressure()
+		{
+			using (var device = new Dmt143())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DPT14x), device.ProgramEnd, "DPT14x");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.DPT14x, Dmt143.Serial)];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.FP_DP.ToString()), -40.0)), string.Join(" | ", device.Requests));
+					Assert.InRange(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Tdfstd.ToString()), -50.0, -47.0);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VaisalaHMT330_ReadsItsPointDecimalValues_UnderACommaDecimalCulture()
+		{
+			CultureInfo before = CultureInfo.DefaultThreadCurrentCulture;
+			// The program offers German; its reading thread then parses with a decimal comma.
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				using (var device = new Hmt330())
+				{
+					var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.HMT330), device.ProgramEnd, "HMT330");
+					MBasicInstrumentReader reader = Connect(iosp);
+					try
+					{
+						MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HMT330, Hmt330.Serial)];
+						Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()), 45.2)
+							&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.TEMP.ToString()), 23.1)
+							&& Near(data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.FP_DP.ToString()), 10.5)), data.GetValueInUnitMachine(InstrumentVaisalaHMT330Key.RH.ToString()).ToString(CultureInfo.InvariantCulture));
+					}
+					finally
+					{
+						Controller.Instance.DisconnectInstrument(iosp);
+					}
+				}
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = before;
+			}
+		}
 	}
 }
