@@ -83,6 +83,12 @@ namespace DRASATIX.WPF.Tools.Mathematics
                     digitsAfterDecimalPoint--;
                     value /= 10;
                 }
+                // Leading zeros after the decimal point carry no significant digits.
+                while (value < 0.1)
+                {
+                    digitsAfterDecimalPoint++;
+                    value *= 10;
+                }
                 // Values with more integer digits than significant digits are clamped to 0
                 // decimals, e.g. 5678 with 2 digits gives "5678".
                 if (digitsAfterDecimalPoint < 0)
