@@ -35,6 +35,7 @@ namespace TelegramLib
 
 		public DataGetSmartDeviceInfoReqV1(DataGetSmartDeviceInfoReqV1 origin)
 		{
+			Port = origin.Port;
 		}
         
 		#endregion
