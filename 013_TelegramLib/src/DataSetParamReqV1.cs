@@ -27,7 +27,7 @@ namespace TelegramLib
             // looked up from the shared list.
             set
             {
-                _parameter.Key = value;
+                _parameter = new Parameter(Parameter.DeviceE.Unknown, value, "", Parameter.ModeE.Read, Parameter.AccessE.NormalUser);
                 UpdateParameter();
             }
         }
