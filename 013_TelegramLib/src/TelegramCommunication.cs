@@ -126,9 +126,14 @@ namespace TelegramLib
         }
       }
 
+      private readonly object _messagesLock = new object();
+
       public void AddMessage(ProgressMessage message)
       {
-        Messages.Add(message);
+        lock (_messagesLock)
+        {
+          Messages.Add(message);
+        }
       }
 
       public void AddMessage(ProgressMessage.LevelE level, string action, string destination, string boardLabel, string message)
@@ -1195,7 +1200,7 @@ namespace TelegramLib
               lock (lockMe)
               {
                 Parameters dps = new Parameters();
-                deviceParam.DeviceInfos.ForEach(i => dps.Add(new SmartDeviceInfo(i)));
+                deviceParam.DeviceInfos?.ForEach(i => dps.Add(new SmartDeviceInfo(i)));
                 sharedDictionary.Add(smartDevice, dps);
               }
             }
