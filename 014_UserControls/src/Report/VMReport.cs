@@ -16,7 +16,7 @@ namespace UserControls.Report
         public RelayCommand RelayCommandClose { get; private set; }
 
         /// <summary>
-        /// Null when built with the parameterless constructor, so Commit would throw in that case.
+        /// Null when built with the parameterless constructor, so Commit does nothing in that case.
         /// </summary>
         private readonly Action<MReport> _commitAction;
 
@@ -84,7 +84,8 @@ namespace UserControls.Report
         /// </summary>
         void OnRelayCommandCommit()
         {
-            _commitAction(_report);
+            if (_commitAction != null)
+                _commitAction(_report);
         }
 
         bool CanExecuteRelayCommandClose()
