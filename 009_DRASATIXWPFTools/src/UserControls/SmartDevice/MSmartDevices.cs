@@ -458,7 +458,7 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
                     lock (readLock)
                     {
                         TelegramLib.TelegramCommunication.SmartDevice nSmartDevice = new TelegramLib.TelegramCommunication.SmartDevice() { Destination = destination, Port = port, Parameters = new ObservableCollection<SmartDeviceInfo>() };
-                        foreach (SmartDeviceInfo info in res.DeviceInfos)
+                        foreach (SmartDeviceInfo info in res.DeviceInfos ?? new List<SmartDeviceInfo>())
                             nSmartDevice.Parameters.Add(new SmartDeviceInfo(info));
 
                         if (reInitSmartDevices && smartDevice == null)
