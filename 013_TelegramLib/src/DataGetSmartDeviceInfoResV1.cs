@@ -35,7 +35,8 @@ namespace TelegramLib
 
 		public DataGetSmartDeviceInfoResV1(DataGetSmartDeviceInfoResV1 origin)
 		{
-		    // Only the list reference is taken; Port is not carried over.
+		    // The list is shared with the origin, not copied.
+		    Port = origin.Port;
 		    DeviceInfos = origin.DeviceInfos;
 		}
 
