@@ -71,6 +71,11 @@ namespace EldeTra.Tests
 			/// </summary>
 			public readonly ConcurrentDictionary<string, Dictionary<string, string>> SmartProbes = new ConcurrentDictionary<string, Dictionary<string, string>>();
 
+			/// <summary>
+			/// Port whose info answer carries no parameter list.
+			/// </summary>
+			public string PortWithoutParameterList;
+
 			public T12Device() : base("t12", 115200)
 			{
 			}
@@ -157,7 +162,7 @@ namespace EldeTra.Tests
 				if (request is DataGetSmartDevicesReqV1)
 					return new DataGetSmartDevicesResV1(probes.Select(p => new SmartDevice() { Model = p.Value["model"], Serial = p.Value["serialnumber"], Port = p.Key, State = "ok" }).ToList());
 				if (request is DataGetSmartDeviceInfoReqV1 info)
-					return new DataGetSmartDeviceInfoResV1(probes.Where(p => p.Key == info.Port).SelectMany(p => p.Value).Select(v => new TelegramLib.SmartDeviceInfo(v.Key, v.Value, "string", v.Key, "rw")).ToList()) { Port = info.Port };
+					return new DataGetSmartDeviceInfoResV1(info.Port == PortWithoutParameterList ? null : probes.Where(p => p.Key == info.Port).SelectMany(p => p.Value).Select(v => new TelegramLib.SmartDeviceInfo(v.Key, v.Value, "string", v.Key, "rw")).ToList()) { Port = info.Port };
 				return new DataGetSmartDeviceArchitecturesResV1(probes.Select(p => p.Value["model"]).Distinct().Select(m => new SmartDeviceArchitecture() { Model = m, ModelNumber = 1, Version = 1 }).ToList());
 			}
 
@@ -460,6 +465,8 @@ namespace EldeTra.Tests
 				device.Boards["T12_7"] = "Scanner";
 				device.SmartProbes["ui1"] = new Dictionary<string, string> { { "model", "Pt100s" }, { "serialnumber", "SP-11" }, { "customfield1", "L-7" } };
 				device.SmartProbes["ui2"] = new Dictionary<string, string> { { "model", "Pt100s" }, { "serialnumber", "SP-12" } };
+				device.SmartProbes["ui3"] = new Dictionary<string, string> { { "model", "Pt100s" }, { "serialnumber", "SP-13" } };
+				device.PortWithoutParameterList = "ui3";
 				MMBWT12mk2Reader reader = Connect(device, "T12-0004");
 				try
 				{
@@ -473,9 +480,12 @@ namespace EldeTra.Tests
 					Assert.True(smartDevices.ReadAll(messages, false));
 					TelegramCommunication.Instrument board = smartDevices.Instruments.Single();
 					Assert.Equal(("T12_7", "Scanner"), (board.Destination, board.BoardLabel));
-					Assert.Equal(new[] { "ui1 SP-11", "ui2 SP-12" }, board.SmartDevices.Select(d => d.Port + " " + d.Serial));
+					Assert.Equal(new[] { "ui1 SP-11", "ui2 SP-12", "ui3 SP-13" }, board.SmartDevices.Select(d => d.Port + " " + d.Serial));
 					Assert.Equal("L-7", board.SmartDevices[0].Parameters.Single(p => p.Name == "customfield1").Value);
 					Assert.Equal(2, board.SmartDevices[1].Parameters.Count);
+					// A probe whose info comes without a parameter list has none, read together or alone.
+					Assert.Empty(board.SmartDevices[2].Parameters);
+					Assert.True(smartDevices.Read("T12_7", "Scanner", "ui3", messages, true, false));
 					Assert.Equal("Pt100s", smartDevices.GetArchitectures("T12_7").Single().Model);
 				}
 				finally

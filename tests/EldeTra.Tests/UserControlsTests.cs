@@ -26,6 +26,9 @@ namespace EldeTra.Tests
 			MReport.CommentData first = report.Comments[0];
 			Assert.InRange(first.Timestamp, before, DateTime.Now);
 			Assert.Equal(first.Timestamp.ToString("yyyy-MM-dd HH:mm:ss") + ": Probe changed", first.ToString());
+
+			// The report panel's own view model has no commit action; committing there does nothing.
+			new VMReport().RelayCommandCommit.Execute(null);
 		}
 	}
 }
