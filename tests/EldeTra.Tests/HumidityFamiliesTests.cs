@@ -131,7 +131,7 @@ namespace EldeTra.Tests
 			private readonly StringBuilder _request = new StringBuilder();
 			private readonly char _end;
 
-			public List<string> Requests { get; } = new List<string>();
+			public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
 
 			protected PtyInstrument(int baudRate, char end = '\r') : base("hum", baudRate)
 			{
@@ -174,7 +174,7 @@ namespace EldeTra.Tests
 				string answer;
 				lock (Requests)
 				{
-					Requests.Add(text);
+					Requests.Enqueue(text);
 					answer = Answer(text);
 				}
 				if (answer != null)
@@ -493,7 +493,9 @@ namespace EldeTra.Tests
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VaisalaDMT1xx, Dmt143.Serial)];
 					// -40 °C frost point at 2.5 bar: expanded to 1 bar the vapour pressure is 2.5 times
 					// smaller, so the frost point is about -48.5 °C (about -31 °C if it were 2.5 times larger).
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.FP_DP.ToString()), -40.0)), string.Join(" | ", device.Requests));
+					// The cycle stores the dew point first and the standard-pressure one (-999 until then) after it.
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.FP_DP.ToString()), -40.0)
+						&& data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString()) != -999), string.Join(" | ", device.Requests));
 					Assert.InRange(data.GetValueInUnitMachine(InstrumentVaisalaDMT1xxKey.Tdfstd.ToString()), -50.0, -47.0);
 				}
 				finally
@@ -513,7 +515,9 @@ namespace EldeTra.Tests
 				try
 				{
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.DPT14x, Dmt143.Serial)];
-					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.FP_DP.ToString()), -40.0)), string.Join(" | ", device.Requests));
+					// The cycle stores the dew point first and the standard-pressure one (-999 until then) after it.
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.FP_DP.ToString()), -40.0)
+						&& data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Tdfstd.ToString()) != -999), string.Join(" | ", device.Requests));
 					Assert.InRange(data.GetValueInUnitMachine(InstrumentVaisalaDPT14xKey.Tdfstd.ToString()), -50.0, -47.0);
 				}
 				finally

@@ -115,7 +115,7 @@ namespace EldeTra.Tests
 					{
 						lock (Requests)
 						{
-							Requests.Add(BitConverter.ToString(request.ToArray()));
+							Requests.Enqueue(BitConverter.ToString(request.ToArray()));
 						}
 						byte[] reply = Reply(request);
 						request.Clear();
