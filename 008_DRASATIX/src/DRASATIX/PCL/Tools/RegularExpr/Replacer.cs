@@ -105,14 +105,14 @@ Mirror Ctrl Task     20    256     73    183     10       70    0.0     0.100
             // and not just once per input.
             var options = RegexOptions.Multiline;
             // "   Init      0" becomes "Init      0".
-            var xx = Regex.Replace(input, pattern1, "", options);
+            var withoutLeadingSpaces = Regex.Replace(input, pattern1, "", options);
             // Only runs of two or more spaces become ";", so "Read Pressure" keeps its single
             // space: "Read Pressure;12;512".
-            var xxx = Regex.Replace(xx, pattern2, ";", options);
+            var separated = Regex.Replace(withoutLeadingSpaces, pattern2, ";", options);
             // \Z matches only at the end of the whole input, so the last value gets ";" added.
-            var xxxx = Regex.Replace(xxx, pattern3, new MatchEvaluator(AddSeparator), options);
+            var lastValueEnded = Regex.Replace(separated, pattern3, new MatchEvaluator(AddSeparator), options);
             // "." does not match a newline, so the ";" goes after the last character of each line.
-            var xxxxx = Regex.Replace(xxxx, pattern4, ";", options);
+            var csv = Regex.Replace(lastValueEnded, pattern4, ";", options);
         }
 
 
