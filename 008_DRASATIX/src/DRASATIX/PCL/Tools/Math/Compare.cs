@@ -12,7 +12,7 @@ namespace DRASATIX.PCL.Tools.Math
         /// <param name="value2">Second value to compare with</param>
         /// <param name="units">Minimal number of double steps to be equal</param>
         /// <returns>True if the values are close enough</returns>
-        public static bool HasMinimalDifferencexxx(double value1, double value2, int units)
+        public static bool HasMinimalDifferenceBySteps(double value1, double value2, int units)
         {
             // Finite doubles of the same sign have bit patterns in the same order as their values,
             // so the difference of those integers counts the representable steps between them.
