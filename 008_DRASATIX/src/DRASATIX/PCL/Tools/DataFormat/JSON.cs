@@ -12,7 +12,7 @@ namespace DRASATIX.PCL.Tools.DataFormat
 
         public static object Deserialize(string jsonString)
         {
-            object obj = (object)JsonConvert.DeserializeObject(jsonString);
+            object obj = JsonConvert.DeserializeObject(jsonString);
             return obj;
         }
 
