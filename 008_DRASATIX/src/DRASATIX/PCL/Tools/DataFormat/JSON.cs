@@ -12,8 +12,7 @@ namespace DRASATIX.PCL.Tools.DataFormat
 
         public static object Deserialize(string jsonString)
         {
-            object obj = JsonConvert.DeserializeObject(jsonString);
-            return obj;
+            return JsonConvert.DeserializeObject(jsonString);
         }
 
         public static T DeserializeObject<T>(string jsonString) where T : new()
