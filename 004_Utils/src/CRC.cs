@@ -6,14 +6,12 @@ namespace Utils
       {
         public static void crc_one_byte(ref UInt16 oldchecksum, byte b)
           {
-            UInt16 tst;
             byte i;
             // Folds the byte into the low bits with shifted copies of the old checksum.
             i = (byte)(b ^ ((oldchecksum >> 8) & 0xff) ^ ((oldchecksum >> 4) & 0xff) ^ ((oldchecksum >> 1) & 0xff) ^ ((oldchecksum << 1) & 0xff));
             // The old low byte moves up and the new mixed byte enters below, giving the 16-bit
             // chain.
-            tst = (ushort)(((oldchecksum << 8) & 0xff00) | ((i ^ (i >> 7)) & 0xff));
-            oldchecksum = tst;
+            oldchecksum = (ushort)(((oldchecksum << 8) & 0xff00) | ((i ^ (i >> 7)) & 0xff));
           }
         public static UInt16 CalcCrcRange(byte[] data, UInt16 oldCrc)
           {

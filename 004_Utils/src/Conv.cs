@@ -670,8 +670,7 @@ namespace Utils
         public static Enum EnumSet<T>(int val)
         {
             // T must be an enum with int underlying type or the unboxing throws.
-            Enum en = (Enum)(object)(T)(object)val;
-            return en;
+            return (Enum)(object)(T)(object)val;
         }
         public static bool EnumSetIfDefined<T>(ref T enu, int val)
         {

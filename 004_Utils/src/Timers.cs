@@ -127,8 +127,7 @@ namespace Utils
 			{ // Liefert die seit dem Startpunkt verstrichene Zeit in ms
 				long now = GetPerformanceCount();
 				// Rounds to the nearest ms; the result can be negative if the counter went back.
-				long ret = (long)Math.Round((now - fStartTick) / (double)FrequencyInMs);
-				return ret;
+				return (long)Math.Round((now - fStartTick) / (double)FrequencyInMs);
 			}
 		}
 	}
