@@ -126,8 +126,7 @@ namespace zaldaVia
         {
             // Passing an empty code list means the reply is never parsed and only the command
             // result counts.
-            ErrorsProf rc = SetINovaxConverter(opcode, index, val, new int[0]);
-            return rc;
+            return SetINovaxConverter(opcode, index, val, new int[0]);
         }
         /// <summary>
         /// Helper for sending commands with numeric property values.
@@ -462,8 +461,7 @@ namespace zaldaVia
         {
             // The negative length is passed on unchanged to SendRequest together with the address
             // taken from mastr.
-            ErrorsProf rc = new ErrorsProf(base.SendRequest(769, 240, mastr.ToByteBuff(), out data, -127));
-            return rc;
+            return new ErrorsProf(base.SendRequest(769, 240, mastr.ToByteBuff(), out data, -127));
         }
 
         /// <summary>
