@@ -76,10 +76,10 @@ namespace BriraBex.Command
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
 
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
             // The JSON path "data|#0|LaborNr" uses '|' as separator and "#" as the index marker,
             // reading LaborNr of the first item.
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|LaborNr", '|', "#", ref errors);
+            var laborNr = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|LaborNr", '|', "#", ref errors);
             // deserialize data to Dto
             GETEquipment filterCommand = new GETEquipment(apiServer);
             // Data[0] throws if the response is null or the list is empty; this self-test does not

@@ -76,10 +76,10 @@ namespace BriraBex.Command
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
 
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
             // "#2" selects the third element, so this test needs at least three coefficient rows
             // on the server.
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#2|Coef1", '|', "#", ref errors);
+            var coef1 = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#2|Coef1", '|', "#", ref errors);
             // deserialize data to Dto
             GETEquipmentChannelCoeffs filterCommand = new GETEquipmentChannelCoeffs(apiServer);
             // Data[2] throws if fewer than three rows come back or the response is null.

@@ -76,8 +76,8 @@ namespace BriraBex.Command
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
 
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|EquipmentChannelTypeName", '|', "#", ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
+            var equipmentChannelTypeName = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|EquipmentChannelTypeName", '|', "#", ref errors);
             // deserialize data to Dto
             GETEquipmentChannelTypes filterCommand = new GETEquipmentChannelTypes(apiServer);
             // Data[0] throws if the response is null or the list is empty; this self-test does not

@@ -78,10 +78,10 @@ namespace BriraBex.Command
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
 
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
             // The path "data|#0|LaborNr" uses '|' as separator and "#" as the array index marker,
             // so "#0" selects the first element.
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|LaborNr", '|', "#", ref errors);
+            var laborNr = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|LaborNr", '|', "#", ref errors);
             // deserialize data to Dto
             GETEquipmentChannels filterCommand = new GETEquipmentChannels(apiServer);
             // Data[0] throws if the response is null or the list is empty; this self-test does not

@@ -76,8 +76,8 @@ namespace BriraBex.Command
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
 
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|EquipmentFamilyName", '|', "#", ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
+            var equipmentFamilyName = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|EquipmentFamilyName", '|', "#", ref errors);
             // deserialize data to Dto
             GETEquipmentFamilies filterCommand = new GETEquipmentFamilies(apiServer);
             // Data[0] throws if the response is null or the list is empty; this self-test does not

@@ -75,8 +75,8 @@ namespace BriraBex.Command
             GET command = new GET(apiServer, resource);
             var r = command.SendRequest(apiServer, resource, filter, ref errors);
             var data = RESTBase.IRestResponseToString(r, ref errors);
-            var strr = RESTBase.IRestResponseToJObject(r, ref errors);
-            var qqq = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|ManufacturerName", '|', "#", ref errors);
+            var jObject = RESTBase.IRestResponseToJObject(r, ref errors);
+            var manufacturerName = RESTBase.IRestResponseToJsonAccess(r, ref errors).GetValue("data|#0|ManufacturerName", '|', "#", ref errors);
             // deserialize data to Dto
             GETManufacturers filterCommand = new GETManufacturers(apiServer);
             // Data[0] throws if the response is null or the list is empty; this self-test does not
