@@ -958,8 +958,8 @@ namespace TelegramLib
       List<SmartDeviceArchitecture> smartDeviceArchitectures = GetArchitectures(source, instrument.Destination, instrument.BoardLabel, communication, messages, out payloadData);
       if ((smartDeviceArchitectures != null) && (smartDeviceArchitectures.Count > 0))
       {
-        var lo = instrument.Architectures;
-        smartDeviceArchitectures.ForEach(a => lo.Add(a));
+        var architectures = instrument.Architectures;
+        smartDeviceArchitectures.ForEach(a => architectures.Add(a));
       }
       return !messages.HasErrors;
     }
