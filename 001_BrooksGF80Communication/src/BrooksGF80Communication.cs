@@ -306,7 +306,7 @@ namespace BrooksGF80Communication
                     // The reply is accepted only when the checksum is valid and its command byte
                     // is 215. Data[0] and Data[1] come before the value, so the source sits at
                     // Data[2].
-                    if (longResponse.IsCheckSumValid() && longResponse.Command == 215)
+                    if (longResponse.IsCheckSumValid() && longResponse.Command == (byte)BrooksGF80Protocol.CommandE.GetSetPointSource)
                     {
                         Source = (BrooksGF80Protocol.SetPointSourceE)longResponse.Data[2];
                         result = true;
@@ -482,7 +482,7 @@ namespace BrooksGF80Communication
                     var longResponse = new LongResponse(ref response);
                     // The reply is accepted only when its command byte is 216; the echoed source
                     // sits at Data[2].
-                    if (longResponse.IsCheckSumValid() && longResponse.Command == 216)
+                    if (longResponse.IsCheckSumValid() && longResponse.Command == (byte)BrooksGF80Protocol.CommandE.SetSetPointSource)
                     {
                         SetPointSource = (BrooksGF80Protocol.SetPointSourceE)longResponse.Data[2];
                         result = true;
@@ -542,7 +542,7 @@ namespace BrooksGF80Communication
                     var longResponse = new LongResponse(ref response);
                     // The reply is accepted only when its command byte is 196. Reference and unit
                     // follow the two leading data bytes, at Data[2] and Data[3].
-                    if (longResponse.IsCheckSumValid() && longResponse.Command == 196)
+                    if (longResponse.IsCheckSumValid() && longResponse.Command == (byte)BrooksGF80Protocol.CommandE.SelectFlowUnit)
                     {
                         FlowReference = (BrooksGF80Protocol.FlowReferenceE)longResponse.Data[2];
                         FlowRateUnit = (BrooksGF80Protocol.FlowRateUnitE)longResponse.Data[3];
@@ -698,7 +698,7 @@ namespace BrooksGF80Communication
                     var longResponse = new LongResponse(ref response);
                     // The reply is accepted only when its command byte is 38. Success then depends
                     // on bit 0x40 of Data[1] being clear, not just on a valid frame.
-                    if (longResponse.IsCheckSumValid() && longResponse.Command == 38)
+                    if (longResponse.IsCheckSumValid() && longResponse.Command == (byte)BrooksGF80Protocol.CommandE.ResetConfigurationChangedFlag)
                     {
                         // A valid frame with the bit still set returns false.
                         result = (longResponse.Data[1] & 0x40) == 0;
