@@ -159,12 +159,12 @@ namespace pelnedex
             ws.Send(message);
 
             // 5 seconds wait
-            DateTime t1 = DateTime.Now;
-            int t2 = 5;
+            DateTime sentAt = DateTime.Now;
+            int timeoutInSeconds = 5;
 
             // Busy-waits on this thread while the receive event fills result on another; Seconds
             // is the component of the interval, which stays correct for this 5-second bound.
-            while (DateTime.Now.Subtract(t1).Seconds < t2)
+            while (DateTime.Now.Subtract(sentAt).Seconds < timeoutInSeconds)
             {
                 // Wait until recieve a message or 5 seconds timeout.
                 // round-trip time check --> 5 seconds
