@@ -73,23 +73,23 @@ namespace DRASATIX.WPF.Tools.Communication
         /// </summary>
         public virtual bool Lock(string lockOwner)
         {
-            bool l = false;
+            bool lockTaken = false;
 
             lock (_lockReqMonitorObj) { _requiredLocks++; }
             // Monitor.IsEntered only reports on the calling thread. A lock held by another thread
             // still blocks in Enter below.
             if (System.Threading.Monitor.IsEntered(_lockMonitorObj))
             {
-                l = true;
+                lockTaken = true;
             }
             else
             {
                 // Monitor.Enter blocks with no timeout. The ref flag is only set once the lock is
                 // really taken.
-                System.Threading.Monitor.Enter(_lockMonitorObj, ref l);
+                System.Threading.Monitor.Enter(_lockMonitorObj, ref lockTaken);
             }
 
-            if (l)
+            if (lockTaken)
             {
                 this.LockOwner = lockOwner;
             }
@@ -98,7 +98,7 @@ namespace DRASATIX.WPF.Tools.Communication
             // only counts callers that are still waiting.
             lock (_lockReqMonitorObj) { _requiredLocks--; }
 
-            return l;
+            return lockTaken;
         }
 
         /// <summary>
@@ -108,31 +108,31 @@ namespace DRASATIX.WPF.Tools.Communication
         /// </summary>
         public bool TryLock(string lockOwner, int millisecondsTimeout = -1)
         {
-            bool l = false;
+            bool lockTaken = false;
 
             lock (_lockReqMonitorObj) { _requiredLocks++; }
 
             if (System.Threading.Monitor.IsEntered(_lockMonitorObj))
             {
-                l = true;
+                lockTaken = true;
             }
             else if (millisecondsTimeout < 0)
             {
-                l = System.Threading.Monitor.TryEnter(_lockMonitorObj);
+                lockTaken = System.Threading.Monitor.TryEnter(_lockMonitorObj);
             }
             else
             {
-                l = System.Threading.Monitor.TryEnter(_lockMonitorObj, millisecondsTimeout);
+                lockTaken = System.Threading.Monitor.TryEnter(_lockMonitorObj, millisecondsTimeout);
             }
 
-            if (l)
+            if (lockTaken)
             {
                 this.LockOwner = lockOwner;
             }
 
             lock (_lockReqMonitorObj) { _requiredLocks--; }
 
-            return l;
+            return lockTaken;
         }
 
         /// <summary>
@@ -142,10 +142,10 @@ namespace DRASATIX.WPF.Tools.Communication
         /// </summary>
         public virtual bool Unlock(string lockOwner)
         {
-            bool l = false;
+            bool unlocked = false;
             if (!System.Threading.Monitor.IsEntered(_lockMonitorObj))
             {
-                l = true;
+                unlocked = true;
             }
             else
             {
@@ -154,19 +154,19 @@ namespace DRASATIX.WPF.Tools.Communication
                     // Only one Exit is made. Because Lock never enters twice on the same thread, a
                     // single Exit fully releases it.
                     System.Threading.Monitor.Exit(_lockMonitorObj);
-                    l = true;
+                    unlocked = true;
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            if(l)
+            if(unlocked)
             {
                 LockOwner=string.Empty;
             }
 
-            return l;
+            return unlocked;
         }
 
         /// <summary>
