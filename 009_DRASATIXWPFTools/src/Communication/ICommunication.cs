@@ -423,17 +423,15 @@ namespace DRASATIX.WPF.Tools.Communication
                 contentStr = DRASATIX.WPF.Tools.String.Tools.EscapeString(DRASATIX.WPF.Tools.String.Tools.BytesToHexString(content));
 
                 TelegramLib.Telegram tg = new TelegramLib.Telegram();
-                ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-                tg.Control = c;
+                tg.Control = new ControlV0_1() { Source = src, Destination = dst };
                 DataFileWriteReqV1 d = new DataFileWriteReqV1(
                     fileDirDst, fileNameDst, mode, blockAddress, numberOfBlocks, blockBaseAddressInBytes,
                     md5Hash, contentStr);
 
-                MessageV1 m_1 = new MessageV1(
+                tg.Payload = new MessageV1(
                     MessageV1.MsgTypeE.Request,
                     MessageV1.KeyE.FileWritePackageReq,
                     d);
-                tg.Payload = m_1;
 
                 // 25 s receive timeout per attempt, since writing a block on the instrument can
                 // take much longer than a normal request.
@@ -489,8 +487,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 System.Threading.Thread.Sleep(packetdelayinms);
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return result;
         }
@@ -537,8 +534,7 @@ namespace DRASATIX.WPF.Tools.Communication
                     }
 
                     TelegramLib.Telegram tg = new TelegramLib.Telegram();
-                    ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-                    tg.Control = c;
+                    tg.Control = new ControlV0_1() { Source = src, Destination = dst };
                     DataFileReadReqV1 d = new DataFileReadReqV1(
                         fileDirSrc, 
                         fileNameSrc, 
@@ -546,11 +542,10 @@ namespace DRASATIX.WPF.Tools.Communication
                         subpktsizeInBytes, 
                         numberOfBlocks, 
                         blockBaseAddressInBytes);
-                    MessageV1 m_1 = new MessageV1(
+                    tg.Payload = new MessageV1(
                         MessageV1.MsgTypeE.Request,
                         MessageV1.KeyE.FileReadPackageReq,
                         d);
-                    tg.Payload = m_1;
 
                     // Failures do not stop the loop. result turns false but the remaining blocks
                     // are still requested, so the caller only learns of the failure at the end.
@@ -609,8 +604,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 }
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return result;
         }
@@ -668,8 +662,7 @@ namespace DRASATIX.WPF.Tools.Communication
             string fileNameDst = string.IsNullOrEmpty(filePathDst) ? "" : Path.GetFileName(filePathDst);
 
             TelegramLib.Telegram tg = new TelegramLib.Telegram();
-            ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-            tg.Control = c;
+            tg.Control = new ControlV0_1() { Source = src, Destination = dst };
             DataFileManipulationReqV1 d = new DataFileManipulationReqV1(
                 manipulation, 
                 fileDir,
@@ -677,11 +670,10 @@ namespace DRASATIX.WPF.Tools.Communication
                 fileDirDst, 
                 fileNameDst);
 
-            MessageV1 m_1 = new MessageV1(
+            tg.Payload = new MessageV1(
               MessageV1.MsgTypeE.Request,
               MessageV1.KeyE.FileManipulationReq,
               d);
-            tg.Payload = m_1;
 
             Telegram tgResponse = SendRequestWithRepetition(tg);
             if (tgResponse == null || tgResponse.Payload == null)
@@ -711,8 +703,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 }
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return result;
         }
@@ -749,18 +740,15 @@ namespace DRASATIX.WPF.Tools.Communication
                 }
                 string fileNameSrc = Path.GetFileName(filePathDst);
                 TelegramLib.Telegram tg = new TelegramLib.Telegram();
-                ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-                tg.Control = c;
+                tg.Control = new ControlV0_1() { Source = src, Destination = dst };
                 DataFileValidationReqV1 d = new DataFileValidationReqV1(
                     fileDirSrc, 
                     fileNameSrc,
                 md5Hash);
-                MessageV1 m_1 = new MessageV1(
+                tg.Payload = new MessageV1(
                     MessageV1.MsgTypeE.Request,
                     MessageV1.KeyE.FileValidationReq,
                     d);
-
-                tg.Payload = m_1;
 
                 // 10 s per attempt, since the instrument hashes the whole file before it answers.
                 Telegram tgResponse = SendRequestWithRepetition(tg, 3, 1000, 10000);
@@ -785,8 +773,7 @@ namespace DRASATIX.WPF.Tools.Communication
                     }
                 }
 
-                double d5 = (DateTime.Now - start).TotalSeconds;
-                ConsoleExt.Trace($"time: {d5}");
+                ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
             }
 
             return result;
@@ -803,16 +790,14 @@ namespace DRASATIX.WPF.Tools.Communication
             DateTime start = DateTime.Now;
 
             TelegramLib.Telegram tg = new TelegramLib.Telegram();
-            ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-            tg.Control = c;
+            tg.Control = new ControlV0_1() { Source = src, Destination = dst };
 
             DataBootReqV1 d = new DataBootReqV1(action);
 
-            MessageV1 m_1 = new MessageV1(
+            tg.Payload = new MessageV1(
                 MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.BootReq,
                 d);
-            tg.Payload = m_1;
 
             Telegram tgResponse = SendRequestWithRepetition(tg);
             if (tgResponse == null || tgResponse.Payload == null)
@@ -833,8 +818,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 ConsoleExt.Error("Unknown response");
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return result;
         }
@@ -850,16 +834,14 @@ namespace DRASATIX.WPF.Tools.Communication
             DateTime start = DateTime.Now;
 
             TelegramLib.Telegram tg = new TelegramLib.Telegram();
-            ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-            tg.Control = c;
+            tg.Control = new ControlV0_1() { Source = src, Destination = dst };
 
             DataSetDateTimeReqV1 d = new DataSetDateTimeReqV1(dateTime);
 
-            MessageV1 m_1 = new MessageV1(
+            tg.Payload = new MessageV1(
                 MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.SetDatetimeReq,
                 d);
-            tg.Payload = m_1;
 
             Telegram tgResponse = SendRequestWithRepetition(tg);
             if (tgResponse == null || tgResponse.Payload == null)
@@ -880,8 +862,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 ConsoleExt.Error("Unknown response");
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return result;
         }
@@ -910,8 +891,7 @@ namespace DRASATIX.WPF.Tools.Communication
         public bool SetParameters(string src, string dst, List<DataSetParamsReqV1.CodeValue> parameters, out TelegramLib.DataBase payloadData)
         {
             TelegramLib.Telegram tg = new TelegramLib.Telegram();
-            ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-            tg.Control = c;
+            tg.Control = new ControlV0_1() { Source = src, Destination = dst };
 
             payloadData = null;
 
@@ -919,11 +899,10 @@ namespace DRASATIX.WPF.Tools.Communication
 
             DataSetParamsReqV1 d = new DataSetParamsReqV1(parameters);
 
-            MessageV1 m_1 = new MessageV1(
+            tg.Payload = new MessageV1(
                 MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.SetParams,
                 d);
-            tg.Payload = m_1;
 
             Telegram tgResponse = SendRequestWithRepetition(tg);
             if (tgResponse == null || tgResponse.Payload == null)
@@ -983,16 +962,14 @@ namespace DRASATIX.WPF.Tools.Communication
             DateTime start = DateTime.Now;
 
             TelegramLib.Telegram tg = new TelegramLib.Telegram();
-            ControlV0_1 c = new ControlV0_1() { Source = src, Destination = dst };
-            tg.Control = c;
+            tg.Control = new ControlV0_1() { Source = src, Destination = dst };
 
             DataGetErrorsReqV1 d = new DataGetErrorsReqV1();
 
-            MessageV1 m_1 = new MessageV1(
+            tg.Payload = new MessageV1(
                 MessageV1.MsgTypeE.Request,
                 MessageV1.KeyE.GetErrors,
                 d);
-            tg.Payload = m_1;
 
             Telegram tgResponse = SendRequestWithRepetition(tg);
             if (tgResponse == null || tgResponse.Payload == null)
@@ -1024,8 +1001,7 @@ namespace DRASATIX.WPF.Tools.Communication
                 }
             }
 
-            double d5 = (DateTime.Now - start).TotalSeconds;
-            ConsoleExt.Trace($"time: {d5}");
+            ConsoleExt.Trace($"time: {(DateTime.Now - start).TotalSeconds}");
 
             return true;
         }
