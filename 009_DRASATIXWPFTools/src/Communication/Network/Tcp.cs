@@ -797,14 +797,14 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                   // The buffer is 256 bytes, so the data after the termination that arrived in the
                   // same receive is taken as well and stays in the response.
                   byte[] bytesReceived = new byte[256];
-                  int bytesSent = 0;
+                  int bytesRead = 0;
                   _socket.ReceiveTimeout = receiveTimeout;
                   do
                   {
                      try
                      {
-                        bytesSent = _socket.Receive( bytesReceived, bytesReceived.Length, 0 );
-                        response = response + System.Text.Encoding.ASCII.GetString( bytesReceived, 0, bytesSent );
+                        bytesRead = _socket.Receive( bytesReceived, bytesReceived.Length, 0 );
+                        response = response + System.Text.Encoding.ASCII.GetString( bytesReceived, 0, bytesRead );
 
                         // The termination is only checked at the end of the text gathered so far.
                         if(response.EndsWith( termination ))
@@ -812,21 +812,21 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                            success = true;
                            // Setting the count to 0 ends the do-while once the termination is
                            // seen.
-                           bytesSent = 0;
+                           bytesRead = 0;
                         }
                      }
                      catch(Exception ex)
                      {
                         if(logOutput)
                         {
-                           ConsoleExt.Error( $"Receive timeout after reading {bytesSent} bytes" );
+                           ConsoleExt.Error( $"Receive timeout after reading {bytesRead} bytes" );
                         }
                         // A receive timeout or error ends the loop and leaves success false.
-                        bytesSent = 0;
+                        bytesRead = 0;
                      }
 
                   }
-                  while(bytesSent > 0);
+                  while(bytesRead > 0);
 
                   if(logOutput)
                   {
