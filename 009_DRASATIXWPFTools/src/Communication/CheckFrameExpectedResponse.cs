@@ -126,14 +126,14 @@ namespace DRASATIX.WPF.Tools.Communication
         public bool IsValid(string response)
         {
             bool isValid = false;
-            double intTestResult;
+            double doubleTestResult;
 
             if (response != null)
             {
                 // Parsing always uses en-US, so a comma-decimal reply such as "1,5" is read with
                 // the comma as a thousands separator. NumberStyles.Any also accepts currency
                 // symbols, surrounding spaces and parentheses.
-                if (Double.TryParse(response, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"), out intTestResult) == true)
+                if (Double.TryParse(response, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CreateSpecificCulture("en-US"), out doubleTestResult) == true)
                 {
                     if (this.PrecisionMode == PrecisionModeE.PrecisionOfExpected)
                     {
@@ -146,13 +146,13 @@ namespace DRASATIX.WPF.Tools.Communication
                     {
                         // Here the tolerance scales with the parsed reply instead, so a reply of
                         // 500 gets 0.005 whatever the expected value is.
-                        this.Precision = Math.Abs(intTestResult * 0.00001);
+                        this.Precision = Math.Abs(doubleTestResult * 0.00001);
                     }
 
                     // With a fixed or computed tolerance of 0, or an expected value of 0 in the
                     // relative modes, only an exact match passes. A NaN on either side always
                     // fails the comparison.
-                    isValid = Math.Abs(intTestResult - this.ExpectedResponse) <= this.Precision;
+                    isValid = Math.Abs(doubleTestResult - this.ExpectedResponse) <= this.Precision;
                 }
             }
 
