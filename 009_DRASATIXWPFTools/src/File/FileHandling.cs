@@ -457,7 +457,7 @@ namespace DRASATIX.WPF.Tools.File
                     // The destination keeps the source file name inside moveFolder. The Move
                     // result is not used, so this method's return value does not change with move
                     // failures.
-                    Move(file.Path, Path.Combine(moveFolder, file.FileName).ToString(), overwrite, progress);
+                    Move(file.Path, Path.Combine(moveFolder, file.FileName), overwrite, progress);
                 }
             }
 

@@ -182,7 +182,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
             // The request is sent at most twice in total, with one second between the tries,
             // before the progress loop starts.
             ret = SendRequestWithRepetition( request, repetitions: 1, sleepBetweenRepetitionsInMs: 1000 );
-            msg = ret?.Payload as MessageV1;
+            msg = ret?.Payload;
             // Only progress messages are kept in msg; any other payload leaves msg null so the
             // loop condition rests on timeoutInMs.
             if(msg?.MsgType != MessageV1.MsgTypeE.Progress) msg = null;
@@ -287,7 +287,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                   try
                   {
                      ret = JsonConvert.DeserializeObject<Telegram>( response );
-                     MessageV1 retMsg = ret.Payload as MessageV1;
+                     MessageV1 retMsg = ret.Payload;
                      // A non-progress reply clears msg, so the loop ends unless the caller's
                      // timeout is still positive.
                      msg = retMsg?.MsgType == MessageV1.MsgTypeE.Progress ? retMsg : null;
@@ -320,7 +320,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
          || (request.Payload.Data is DataReqResLoopingBase) == false) return false;
 
          bool ready = false;
-         int reference = (request.Payload as MessageV1).Reference;
+         int reference = request.Payload.Reference;
          var data = request.Payload.Data as DataReqResLoopingBase;
          // -1 in all three fields means nothing is known yet, so the first reply is taken whatever
          // its package values are.
@@ -339,7 +339,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                {
                   // Each package is requested once with no retry, and this loop repeats it.
                   response = SendRequestWithRepetition( request, repetitions: 0, sleepBetweenRepetitionsInMs: 0 );
-                  var rspMsg = response?.Payload as MessageV1;
+                  var rspMsg = response?.Payload;
                   if(rspMsg?.MsgType != MessageV1.MsgTypeE.Response || rspMsg?.Data == null) rspMsg = null;
                   if(rspMsg == null)
                   {

@@ -17,7 +17,7 @@ namespace DRASATIX.WPF.Tools.UserControls.MiniTerm
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 
