@@ -13,7 +13,7 @@ namespace DRASATIX.WPF.Tools.Security
         public static string GetMd5Hash(MD5 md5Hash, byte[] data)
         {
             // Compute the hash of the input bytes.
-            byte[] test = md5Hash.ComputeHash(data);
+            byte[] hashBytes = md5Hash.ComputeHash(data);
 
             // Create a new Stringbuilder to collect the bytes
             // and create a string.
@@ -21,9 +21,9 @@ namespace DRASATIX.WPF.Tools.Security
 
             // Loop through each byte of the hashed data
             // and format each one as a hexadecimal string.
-            for (int i = 0; i < test.Length; i++)
+            for (int i = 0; i < hashBytes.Length; i++)
             {
-                sBuilder.Append(test[i].ToString("x2"));
+                sBuilder.Append(hashBytes[i].ToString("x2"));
             }
 
             // Return the hexadecimal string.
