@@ -65,11 +65,11 @@ namespace DRASATIX.WPF.Tools.File
                     // Timestamped backup name: plan.xml becomes plan.yyyyMMdd-HHmmss.xml, filled
                     // with the current local time. Two backups within one second get the same
                     // name, and the move then throws.
-                    string fileNameWithoutExtension = Path.ChangeExtension(fileName, System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + Path.GetExtension(fileName));
+                    string timestampedFileName = Path.ChangeExtension(fileName, System.DateTime.Now.ToString("yyyyMMdd-HHmmss") + Path.GetExtension(fileName));
                     // The plain-named backup always holds the latest content. The move then takes
                     // the origin out of its folder.
                     System.IO.File.Copy(originFilePath, Path.Combine(backupFolder, fileName), true);
-                    System.IO.File.Move(originFilePath, Path.Combine(backupFolder, fileNameWithoutExtension));
+                    System.IO.File.Move(originFilePath, Path.Combine(backupFolder, timestampedFileName));
                 }
             }
             return ErrorE.Success;
