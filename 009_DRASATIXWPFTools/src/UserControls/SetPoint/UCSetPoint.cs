@@ -238,11 +238,11 @@ namespace DRASATIX.WPF.Tools.UserControls.SetPoint
                 // example, LimitMin 0 with no maximum gives "Min: 0" and "Max: -".
                 if (LimitMin > double.MinValue || LimitMax < double.MaxValue)
                 {
-                    string _limitMin = LimitMin > double.MinValue ? LimitMin.ToString() : "-";
-                    string _limitMax = LimitMax < double.MaxValue ? LimitMax.ToString() : "-";
+                    string limitMinText = LimitMin > double.MinValue ? LimitMin.ToString() : "-";
+                    string limitMaxText = LimitMax < double.MaxValue ? LimitMax.ToString() : "-";
 
-                    return "Min: " + _limitMin + System.Environment.NewLine +
-                           "Max: " + _limitMax;
+                    return "Min: " + limitMinText + System.Environment.NewLine +
+                           "Max: " + limitMaxText;
                 }
 
                 return null;
