@@ -696,9 +696,9 @@ namespace DRASATIX.WPF.Tools.UserControls.SmartDevice
         public static void Serialize(MSmartDevices smartDevices, string filePath)
         {
             // XmlSerializer writes the public read/write members of MSmartDevices.
-            XmlSerializer cereal = new XmlSerializer(typeof(MSmartDevices));
+            XmlSerializer serializer = new XmlSerializer(typeof(MSmartDevices));
             TextWriter WriteFileStream = new StreamWriter(filePath);
-            cereal.Serialize(WriteFileStream, smartDevices);
+            serializer.Serialize(WriteFileStream, smartDevices);
             WriteFileStream.Close();
         }
         /// <summary>
