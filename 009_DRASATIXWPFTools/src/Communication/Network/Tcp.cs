@@ -182,7 +182,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
             // The request is sent at most twice in total, with one second between the tries,
             // before the progress loop starts.
             ret = SendRequestWithRepetition( request, repetitions: 1, sleepBetweenRepetitionsInMs: 1000 );
-            msg = ret?.Payload as MessageV1;
+            msg = ret?.Payload;
             // Only progress messages are kept in msg; any other payload leaves msg null so the
             // loop condition rests on timeoutInMs.
             if(msg?.MsgType != MessageV1.MsgTypeE.Progress) msg = null;
@@ -287,7 +287,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                   try
                   {
                      ret = JsonConvert.DeserializeObject<Telegram>( response );
-                     MessageV1 retMsg = ret.Payload as MessageV1;
+                     MessageV1 retMsg = ret.Payload;
                      // A non-progress reply clears msg, so the loop ends unless the caller's
                      // timeout is still positive.
                      msg = retMsg?.MsgType == MessageV1.MsgTypeE.Progress ? retMsg : null;
@@ -320,7 +320,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
          || (request.Payload.Data is DataReqResLoopingBase) == false) return false;
 
          bool ready = false;
-         int reference = (request.Payload as MessageV1).Reference;
+         int reference = request.Payload.Reference;
          var data = request.Payload.Data as DataReqResLoopingBase;
          // -1 in all three fields means nothing is known yet, so the first reply is taken whatever
          // its package values are.
@@ -339,7 +339,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                {
                   // Each package is requested once with no retry, and this loop repeats it.
                   response = SendRequestWithRepetition( request, repetitions: 0, sleepBetweenRepetitionsInMs: 0 );
-                  var rspMsg = response?.Payload as MessageV1;
+                  var rspMsg = response?.Payload;
                   if(rspMsg?.MsgType != MessageV1.MsgTypeE.Response || rspMsg?.Data == null) rspMsg = null;
                   if(rspMsg == null)
                   {
@@ -797,14 +797,14 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                   // The buffer is 256 bytes, so the data after the termination that arrived in the
                   // same receive is taken as well and stays in the response.
                   byte[] bytesReceived = new byte[256];
-                  int bytesSent = 0;
+                  int bytesRead = 0;
                   _socket.ReceiveTimeout = receiveTimeout;
                   do
                   {
                      try
                      {
-                        bytesSent = _socket.Receive( bytesReceived, bytesReceived.Length, 0 );
-                        response = response + System.Text.Encoding.ASCII.GetString( bytesReceived, 0, bytesSent );
+                        bytesRead = _socket.Receive( bytesReceived, bytesReceived.Length, 0 );
+                        response = response + System.Text.Encoding.ASCII.GetString( bytesReceived, 0, bytesRead );
 
                         // The termination is only checked at the end of the text gathered so far.
                         if(response.EndsWith( termination ))
@@ -812,21 +812,21 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                            success = true;
                            // Setting the count to 0 ends the do-while once the termination is
                            // seen.
-                           bytesSent = 0;
+                           bytesRead = 0;
                         }
                      }
                      catch(Exception ex)
                      {
                         if(logOutput)
                         {
-                           ConsoleExt.Error( $"Receive timeout after reading {bytesSent} bytes" );
+                           ConsoleExt.Error( $"Receive timeout after reading {bytesRead} bytes" );
                         }
                         // A receive timeout or error ends the loop and leaves success false.
-                        bytesSent = 0;
+                        bytesRead = 0;
                      }
 
                   }
-                  while(bytesSent > 0);
+                  while(bytesRead > 0);
 
                   if(logOutput)
                   {
