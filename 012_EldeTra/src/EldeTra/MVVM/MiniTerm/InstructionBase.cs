@@ -379,13 +379,11 @@ namespace EldeTra.MVVM.MiniTerm
             var ols = new List<NotepadPlusAutoCompleteKeyWordOverload>();
             if (_params != null)
             {
-                NotepadPlusAutoCompleteKeyWordOverload ol;
-                NotepadPlusAutoCompleteKeyWordOverload ol0 = new NotepadPlusAutoCompleteKeyWordOverload()
+                NotepadPlusAutoCompleteKeyWordOverload ol = new NotepadPlusAutoCompleteKeyWordOverload()
                 {
                     descr = GetName().ToUpper() + Environment.NewLine + GetCommand() + " " + additional + Environment.NewLine + _params.GetDescription(Environment.NewLine),
                     Param = _params.Convert().ToArray()
                 };
-                ol = ol0;
                 ols.Add(ol);
             }
             SetupHelp(ref ols);

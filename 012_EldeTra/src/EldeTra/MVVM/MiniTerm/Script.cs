@@ -1131,8 +1131,7 @@ namespace EldeTra.MVVM.MiniTerm
         InstructionCommand instructionCommand = new InstructionCommand(line, lineNr);
         if (matchCollection.Count > 0)
         {
-          string g1 = matchCollection[0].Groups[1].Value;
-          instructionCommand.Command = g1;
+          instructionCommand.Command = matchCollection[0].Groups[1].Value;
           foreach (Match match in matchCollection)
           {
             string key = match.Groups[2].Value;
@@ -2024,8 +2023,7 @@ namespace EldeTra.MVVM.MiniTerm
               port.DataBits = Int32.Parse(instr.DataBits);
               port.ReadTimeout = Int32.Parse(instr.ReadTimeout);
               port.WriteTimeout = Int32.Parse(instr.WriteTimeout);
-              string owner = _owner;
-              if (port.Open(owner) == true)
+              if (port.Open(_owner) == true)
               {
                 _serialPorts.Add(instr.Alias, port);
                 if (IsTraceEnabled() == true && progress != null)

@@ -107,9 +107,7 @@ namespace ScriptNRunLib.EditAndPlay.Action.Command
 
     public override string GetSummary()
     {
-      string ret = "summary";
-
-      return ret;
+      return "summary";
     }
 
     public override VMActionBase CreateViewModel()

@@ -118,7 +118,6 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
             {
                 return "Wrong VMFileStorage";
             }
-            string res = "Error";
             bool ok = false;
             _data.ViewModel.NotifyGoStarted();
             comm.Lock("MiniTerm");
@@ -224,8 +223,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
             }
             // ok stays false on cancellation, failed parameter query or exception.
             _data.ViewModel.NotifyGoFinished(ok, ok ? "Data stored." : "Please try again!");
-            res = "";
-            return res;
+            return "";
         }
 
         /// <summary>
