@@ -106,8 +106,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting
                 return;
             }
 
-            Action.Command.VMActionBase itemtmp = ((Action.ActionBase)SelectedListItem.Content).CreateViewModel();
-            SelectedAction.Content = itemtmp;
+            SelectedAction.Content = ((Action.ActionBase)SelectedListItem.Content).CreateViewModel();
         }
 
         private bool CanExecuteSelectConfig()
