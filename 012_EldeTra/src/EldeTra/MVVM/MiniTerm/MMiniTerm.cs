@@ -140,12 +140,12 @@ namespace EldeTra.MVVM.MiniTerm
             }
             // A default instance built on the same path is passed in with the true flag; a null
             // result leaves the current history unchanged.
-            MMiniTermStorage xx = Deserialize(FilePath, new MMiniTermStorage(FilePath), true);
-            if (xx != null)
+            MMiniTermStorage storage = Deserialize(FilePath, new MMiniTermStorage(FilePath), true);
+            if (storage != null)
             {
                 // Rebuilds History with this as owner so later inserts save to this instance's
                 // file.
-                History = new HistoryInfo(xx.History, this);
+                History = new HistoryInfo(storage.History, this);
             }
         }
         public void Save()

@@ -1292,14 +1292,14 @@ namespace EldeTra.MVVM.MiniTerm
     /// </summary>
     string ShowUserInput(string title, string group, bool showCollapseExpand, bool showUnSelect)
     {
-      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput vvv = null;
+      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput userInputWindow = null;
 
       InvokeOnUiThread(delegate {
-        vvv = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, showCollapseExpand, showUnSelect);
-        vvv.Show();
+        userInputWindow = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, showCollapseExpand, showUnSelect);
+        userInputWindow.Show();
       });
-      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(vvv);
-      return vvv.DialogResult.ToString();
+      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(userInputWindow);
+      return userInputWindow.DialogResult.ToString();
     }
 
     /// <summary>
