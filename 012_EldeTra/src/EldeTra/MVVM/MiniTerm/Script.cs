@@ -1131,8 +1131,7 @@ namespace EldeTra.MVVM.MiniTerm
         InstructionCommand instructionCommand = new InstructionCommand(line, lineNr);
         if (matchCollection.Count > 0)
         {
-          string g1 = matchCollection[0].Groups[1].Value;
-          instructionCommand.Command = g1;
+          instructionCommand.Command = matchCollection[0].Groups[1].Value;
           foreach (Match match in matchCollection)
           {
             string key = match.Groups[2].Value;
@@ -1293,14 +1292,14 @@ namespace EldeTra.MVVM.MiniTerm
     /// </summary>
     string ShowUserInput(string title, string group, bool showCollapseExpand, bool showUnSelect)
     {
-      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput vvv = null;
+      EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput userInputWindow = null;
 
       InvokeOnUiThread(delegate {
-        vvv = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, showCollapseExpand, showUnSelect);
-        vvv.Show();
+        userInputWindow = new EldeTra.MVVM.Instruments._Shared.MiniTerm.VMiniTermUserInput(_data.GetOwnerVM(), title, group, showCollapseExpand, showUnSelect);
+        userInputWindow.Show();
       });
-      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(vvv);
-      return vvv.DialogResult.ToString();
+      DRASATIX.WPF.Tools.WindowExt.WaitableModelessWindow.WaitUntilClosed(userInputWindow);
+      return userInputWindow.DialogResult.ToString();
     }
 
     /// <summary>
@@ -2024,8 +2023,7 @@ namespace EldeTra.MVVM.MiniTerm
               port.DataBits = Int32.Parse(instr.DataBits);
               port.ReadTimeout = Int32.Parse(instr.ReadTimeout);
               port.WriteTimeout = Int32.Parse(instr.WriteTimeout);
-              string owner = _owner;
-              if (port.Open(owner) == true)
+              if (port.Open(_owner) == true)
               {
                 _serialPorts.Add(instr.Alias, port);
                 if (IsTraceEnabled() == true && progress != null)
