@@ -57,7 +57,7 @@ namespace Gecko.Lib
 
         public static string FormatDouble(this double value, int nrOfSignificantDigits)
         {
-            if (value == (double)0)
+            if (value == 0)
             {
                 return "0";
             }

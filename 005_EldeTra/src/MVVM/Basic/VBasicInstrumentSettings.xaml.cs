@@ -38,7 +38,7 @@ namespace EldeTra.MVVM.Basic
 
         private void CloseWindow()
         {
-            var disp = GetWindow((DependencyObject)this);
+            var disp = GetWindow(this);
 
             if (disp != null)
             {

@@ -285,7 +285,7 @@ namespace EldeTra.Core.Scanning.SerialCom
                 e.Result = new ScanResult(ScanResult.ReasonE.Completed, _portName, null);
                 return;
             }
-            ((ICommunication)serialPort).Lock("SerialComScanWorker");
+            serialPort.Lock("SerialComScanWorker");
             try
             {
                 int count = 0;
@@ -476,7 +476,7 @@ namespace EldeTra.Core.Scanning.SerialCom
             // Closing and releasing the shared port frees it for other components.
             serialPort.Close("SerialComScanWorker");
             serialPort.Dispose("SerialComScanWorker");
-            ((ICommunication)serialPort).Unlock("SerialComScanWorker");
+            serialPort.Unlock("SerialComScanWorker");
 
             e.Result = new ScanResult(ScanResult.ReasonE.Completed, _portName, null);
         }

@@ -133,7 +133,7 @@ namespace EldeTra.Core.Scanning.SerialCom
                 {
                     continue;
                 }
-                lockStateOk &= ((ICommunication)slocp).Lock("ThirdParty");
+                lockStateOk &= slocp.Lock("ThirdParty");
             }
             return lockStateOk;
         }
@@ -156,7 +156,7 @@ namespace EldeTra.Core.Scanning.SerialCom
                 {
                     continue;
                 }
-                lockStateOk &= ((ICommunication)slocp).Unlock("ThirdParty");
+                lockStateOk &= slocp.Unlock("ThirdParty");
             }
             return lockStateOk;
         }

@@ -55,14 +55,14 @@ namespace EldeTra.Core.Scanning.ThirdParty.quaneNex
                 progress++;
                 var adapter = new quaneNexProfile();
 
-                ((Wrp)adapter).BaudRate = COM_Baudrate;
-                ((Wrp)adapter).TwoStopBit = true;
-                ((Wrp)adapter).NovaxB = true;
-                ((Wrp)adapter).NovaxBAddress = COM_StdNovaxAddress;
+                adapter.BaudRate = COM_Baudrate;
+                adapter.TwoStopBit = true;
+                adapter.NovaxB = true;
+                adapter.NovaxBAddress = COM_StdNovaxAddress;
                 int handle = 0;
                 // Each converter is opened by its own USB serial number. Converters that fail to
                 // open are skipped.
-                var openres = ((Wrp)adapter).OpenComD2XXNormal(ref handle, usb.Sernum);
+                var openres = adapter.OpenComD2XXNormal(ref handle, usb.Sernum);
                 if (openres.IsOk)
                 {
                     String sernum;
@@ -70,7 +70,7 @@ namespace EldeTra.Core.Scanning.ThirdParty.quaneNex
                     // under it.
                     adapter.GetSensSnr(out sernum);
                     res.Add(sernum);
-                    ((Wrp)adapter).CloseCom();
+                    adapter.CloseCom();
                     if (!_adapters.ContainsKey(sernum))
                     {
                         _adapters.Add(sernum, adapter);
