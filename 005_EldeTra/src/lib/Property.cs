@@ -42,8 +42,7 @@ namespace EldeTra.lib
             // The same dictionary instance is shared with the source, so changes to one table show
             // through both objects.
             Language = (property as PropertyWithLanguage<T>).Language;
-            var temp = (property as PropertyWithLanguage<T>).AddParameter;
-            _addParameter = temp.Clone() as string;
+            _addParameter = (property as PropertyWithLanguage<T>).AddParameter.Clone() as string;
         }
 
         /// <summary>

@@ -119,8 +119,7 @@ namespace EldeTra.Core.Scannig
 
         private List<string> PrioritizeComNames(List<string> communicationNames)
         {
-            List<string> prioritized = new List<string>();
-            return prioritized;
+            return new List<string>();
         }
 
         private ObservableCollection<InstrumentCommunication> OrderByLastDetection(ObservableCollection<InstrumentCommunication> communications)

@@ -22,8 +22,7 @@ namespace EldeTra.MVVM.Basic
         public static string GetUnique()
         {
             var number = _serialForVirtualInstrument++;
-            var id = "99-" + number.ToString("D4");
-            return id;
+            return "99-" + number.ToString("D4");
         }
 
         /// <summary>

@@ -52,8 +52,7 @@ namespace EldeTra.MVVM.Connections
 
         protected override void OnRunRelayCommandConnect(object data)
         {
-            var x = data as string;
-            var cb = Controller.Instance.AddVirtualDevice(_instrument, x);
+            var cb = Controller.Instance.AddVirtualDevice(_instrument, data as string);
             // A null result from AddVirtualDevice means nothing is connected.
             if (cb!=null)
                 Controller.Instance.ConnectNewInstrument(cb);

@@ -259,8 +259,7 @@ namespace EldeTra.MVVM.Settings
 
             public bool Validate()
             {
-                var result = false;
-                return result;
+                return false;
             }
         }
 

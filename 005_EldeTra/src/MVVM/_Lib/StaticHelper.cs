@@ -376,9 +376,7 @@ namespace EldeTra.MVVM._Lib
             object o = FileSerializerBase.DeserializeObject(FileNameChannels(sn));
             if (o == null) return null;
 
-            MT12ChannelConfiguration settings = (MT12ChannelConfiguration)o;
-
-            return settings;
+            return (MT12ChannelConfiguration)o;
         }
 
         public static PermissionE CheckPermission(string filename, Type type)
