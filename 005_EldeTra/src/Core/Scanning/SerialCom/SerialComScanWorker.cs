@@ -460,9 +460,9 @@ namespace EldeTra.Core.Scanning.SerialCom
                             break;
                         }
                     }
-                    catch (Exception xxx)
+                    catch (Exception ex)
                     {
-                        Console.WriteLine("---- Worker exception (serial port): " + xxx.Message);
+                        Console.WriteLine("---- Worker exception (serial port): " + ex.Message);
                     }
                     Console.WriteLine(("-testing: " + _portName) + " end");
 
