@@ -1280,8 +1280,8 @@ namespace EldeTra.lib
                 // The vapour mole fraction is e(dp)/p. The flow is reduced by that dry-gas share.
                 // For example, a dew point of 20 °C at 101325 Pa gives ≈ 0.0231, so a flow of 1.0
                 // becomes ≈ 0.977.
-                var pressureInPa1 = SaturationVaporPressureOverWater(HumidityCalc.CtoK(dewpointInC)) / pressureInPa;
-                var result = flowInAnything * (1 - (pressureInPa1));
+                var vapourMoleFraction = SaturationVaporPressureOverWater(HumidityCalc.CtoK(dewpointInC)) / pressureInPa;
+                var result = flowInAnything * (1 - (vapourMoleFraction));
                 return result;
             }
         }
