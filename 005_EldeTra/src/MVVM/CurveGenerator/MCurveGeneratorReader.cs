@@ -520,7 +520,7 @@ namespace EldeTra.MVVM.CurveGenerator
 
         public override bool Profiler_NotificationReceived(Record setPoint, int index, Step step)
         {
-            Record curSetPoint = setPoint as Record;
+            Record curSetPoint = setPoint;
 
             // Saturation temperature and flow are written to the device on every step, even when
             // they have not changed, because their setters have no change check.

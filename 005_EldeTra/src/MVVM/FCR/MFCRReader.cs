@@ -316,8 +316,8 @@ namespace EldeTra.MVVM.FCR
                         {
                             hexToAscii.Add((byte)Convert.ToInt32(chh));
                         }
-                        cmd[12] = (byte)hexToAscii[0];
-                        cmd[13] = (byte)hexToAscii[1];
+                        cmd[12] = hexToAscii[0];
+                        cmd[13] = hexToAscii[1];
 
                         try
                         {

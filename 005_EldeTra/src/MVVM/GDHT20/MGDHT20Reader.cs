@@ -133,7 +133,7 @@ namespace EldeTra.MVVM.GDHT20
                     long i2 = parameter % 256;
                     byte nrRegs = Convert.ToByte(04);
 
-                    sendBytes[0] = (byte)i;
+                    sendBytes[0] = i;
                     sendBytes[1] = 0x03;
                     sendBytes[2] = (byte)i1;
                     sendBytes[3] = (byte)i2;
@@ -144,8 +144,8 @@ namespace EldeTra.MVVM.GDHT20
                     // goes in byte 6.
                     var crc = BitConverter.GetBytes(crcCalc.CalculateCrc16Modbus(sendBytes, 6));
 
-                    sendBytes[6] = (byte)crc[1];
-                    sendBytes[7] = (byte)crc[0];
+                    sendBytes[6] = crc[1];
+                    sendBytes[7] = crc[0];
 
                     SerialPort.DiscardBuffer(true, true);
                     SerialPort.Write(sendBytes, 0, sendBytes.Length);
@@ -208,8 +208,8 @@ namespace EldeTra.MVVM.GDHT20
 
             var crc = BitConverter.GetBytes(crcCalc.CalculateCrc16Modbus(sendBytes, 6));
 
-            sendBytes[6] = (byte)crc[1];
-            sendBytes[7] = (byte)crc[0];
+            sendBytes[6] = crc[1];
+            sendBytes[7] = crc[0];
 
             SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(sendBytes, 0, sendBytes.Length);
