@@ -132,8 +132,7 @@ namespace EldeTra.MVVM.CSIFAx
                     Array.Reverse(serial);
                 }
 
-                uint serialno = BitConverter.ToUInt32(serial, 0);
-                return serialno;
+                return BitConverter.ToUInt32(serial, 0);
             }
         }
 

@@ -23,8 +23,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string cmd = "SREM";
             // returnString is empty, so the frame is just ":SREM Kn" inside STX/ETX.
             string msg = $"{_stx}:{cmd} K{channel}{returnString}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
         static public string EGAK(ICommunication comm, string carGasName, string dilGasName, string concInCylinder, int channel = 0, string inputDil = "")
@@ -39,8 +38,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             }
 
             string msg = $"{_stx}:{cmd} K{channel} {carGasName} {dilGasName} {concInCylinder}{inputDil}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
         static public string SLST(ICommunication comm, string point, int channel = 0)
@@ -49,8 +47,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
             string cmd = "SLST";
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
         static public double ALST(ICommunication comm, int point, int channel = 0)
         {
@@ -74,8 +71,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string cmd = "ASTZ";
 
             string msg = $"{_stx}:{cmd} K{channel}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
     }

@@ -324,9 +324,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
             // BitConverter uses machine byte order, so on little-endian Windows the integer's bits
             // map directly to the single.
             var floatNumberBytes = BitConverter.GetBytes(value);
-            var floatNumber = BitConverter.ToSingle(floatNumberBytes, 0);
-
-            return floatNumber;
+            return BitConverter.ToSingle(floatNumberBytes, 0);
         }
 
         private string GetValue(string hexString, int dataStartPos = 13, int numOfNibbles = -1, string defaultValue = "")
