@@ -18,7 +18,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
         const Char _etx = (char)0x03;
         static public string SREM(ICommunication comm, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
             string returnString = "";
             string cmd = "SREM";
             // returnString is empty, so the frame is just ":SREM Kn" inside STX/ETX.
@@ -28,7 +28,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
         static public string EGAK(ICommunication comm, string carGasName, string dilGasName, string concInCylinder, int channel = 0, string inputDil = "")
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
             string cmd = "EGAK";
             // A leading space is added only when inputDil is given, so omitting it leaves no
             // trailing space before ETX.
@@ -43,7 +43,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
         static public string SLST(ICommunication comm, string point, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "SLST";
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
@@ -51,7 +51,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
         }
         static public double ALST(ICommunication comm, int point, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "ALST";
 
@@ -66,7 +66,7 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
         static public string ASTZ(ICommunication comm, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "ASTZ";
 

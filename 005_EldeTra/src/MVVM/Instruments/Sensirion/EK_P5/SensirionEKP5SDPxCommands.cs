@@ -478,7 +478,7 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         {
             // Escaping happens only when more than the two framing bytes are special. Each special
             // byte inside the frame becomes 0x7D followed by the byte XORed with 0x20.
-            if (frame.Count(b => b == 0x7E || b == 0x7D || b == 0x11 || b == 0x13) > 2)
+            if (frame.Count(b => b == _startStop || b == _escape || b == _xon || b == _xoff) > 2)
             {
                 var frameList = new List<byte>();
 
@@ -487,9 +487,9 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
                     var b = frame[i];
                     if (i != 0 && i != frame.Count() - 1)
                     {
-                        if (b == 0x7E || b == 0x7D || b == 0x11 || b == 0x13)
+                        if (b == _startStop || b == _escape || b == _xon || b == _xoff)
                         {
-                            frameList.Add(0x7D);
+                            frameList.Add(_escape);
                             b ^= 0x20;
                         }
                     }
@@ -508,14 +508,14 @@ namespace EldeTra.MVVM.Instruments.Sensirion.EK_P5
         /// </summary>
         private bool Unescape(ref byte[] frame)
         {
-            if (frame.Count(b => b == 0x7D) > 0)
+            if (frame.Count(b => b == _escape) > 0)
             {
                 var frameList = new List<byte>();
 
                 for (int i = 0; i < frame.Count(); i++)
                 {
                     var b = frame[i];
-                    if (b == 0x7D)
+                    if (b == _escape)
                     {
                         i++;
                         b = frame[i];
