@@ -279,87 +279,87 @@ namespace EldeTra.MVVM.FensorHG201
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var hidden = NaviItemBase.ActivationE.Enabled;
+            var enabled = NaviItemBase.ActivationE.Enabled;
             var activeReadOnly = NaviItemBase.ActivationE.Disabled;
-            var inActive = NaviItemBase.ActivationE.Hidden;
+            var hidden = NaviItemBase.ActivationE.Hidden;
             // Beta menu entries become visible but write-protected when the full tree is enabled
             // in the debug settings; otherwise they are shown as not ready.
-            var betaFeatureEnabled = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? activeReadOnly : inActive;
+            var betaFeatureEnabled = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? activeReadOnly : hidden;
 
             // Menu tree
-            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", hidden));
+            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
             {
-                TreeNode<NaviItemBase> session = root.AddChild(new NaviItem("Session", hidden));
+                TreeNode<NaviItemBase> session = root.AddChild(new NaviItem("Session", enabled));
                 {
-                    session.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, hidden));
-                    session.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, hidden));
-                    session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, hidden));
+                    session.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled));
+                    session.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled));
+                    session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
                 }
 
                 // AddChild returns the new child, so data refers to the "Average and stddev" node.
                 // The entries below are added under it, not under "Data".
-                TreeNode<NaviItemBase> data = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? hidden : betaFeatureEnabled))
-                                                           .AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? hidden : betaFeatureEnabled));
+                TreeNode<NaviItemBase> data = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaFeatureEnabled))
+                                                           .AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaFeatureEnabled));
                 {
-                    data.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, hidden));
-                    data.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, hidden));
+                    data.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+                    data.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
                 }
 
-                TreeNode<NaviItemBase> settings = root.AddChild(new NaviItem("Settings", hidden));
+                TreeNode<NaviItemBase> settings = root.AddChild(new NaviItem("Settings", enabled));
                 {
                     settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, betaFeatureEnabled));
 
-                    TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", hidden));
+                    TreeNode<NaviItemBase> units = settings.AddChild(new NaviItem("Units", enabled));
                     {
-                        TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", hidden));
+                        TreeNode<NaviItemBase> pressure = units.AddChild(new NaviItem("Pressure", enabled));
                         {
-                            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPascal));
-                            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInHectoPascal));
-                            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInMilliBar));
-                            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInBar));
-                            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPsia));
+                            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+                            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+                            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+                            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+                            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
                         }
-                        TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", hidden));
+                        TreeNode<NaviItemBase> flow = units.AddChild(new NaviItem("Flow", enabled));
                         {
-                            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerMinute));
-                            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerHour));
+                            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+                            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
                         }
-                        TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", hidden));
+                        TreeNode<NaviItemBase> temperature = units.AddChild(new NaviItem("Temperature", enabled));
                         {
-                            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInCelsius));
-                            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInKelvin));
-                            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInFahrenheit));
+                            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+                            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+                            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
                         }
-                        TreeNode<NaviItemBase> humidity = units.AddChild(new NaviItem("Absolute humidity", hidden));
+                        TreeNode<NaviItemBase> humidity = units.AddChild(new NaviItem("Absolute humidity", enabled));
                         {
-                            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerLiter));
-                            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-                            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+                            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+                            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                         }
                     }
 
-                    TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? hidden : betaFeatureEnabled));
+                    TreeNode<NaviItemBase> language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : betaFeatureEnabled));
                     {
-                        language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, hidden, "Development"));
-                        language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, hidden, "English"));
-                        language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, hidden, "German"));
-                        language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, hidden, "French"));
+                        language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+                        language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+                        language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+                        language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
                     }
                 }
 
-                TreeNode<NaviItemBase> tools = root.AddChild(new NaviItem("Tools", hidden));
+                TreeNode<NaviItemBase> tools = root.AddChild(new NaviItem("Tools", enabled));
                 {
-                    tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, hidden));
+                    tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled));
                 }
 
-                TreeNode<NaviItemBase> about = root.AddChild(new NaviItem("About", hidden));
+                TreeNode<NaviItemBase> about = root.AddChild(new NaviItem("About", enabled));
                 {
-                    about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, hidden));
+                    about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled));
                 }
             }
             return root;

@@ -348,16 +348,16 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var notActivatedPublic = NaviItemBase.ActivationE.Enabled;
-            var notActivatedDEV = NaviItemBase.ActivationE.Disabled;
-            var activated = NaviItemBase.ActivationE.Hidden;
+            var enabled = NaviItemBase.ActivationE.Enabled;
+            var disabled = NaviItemBase.ActivationE.Disabled;
+            var hidden = NaviItemBase.ActivationE.Hidden;
             // With ShowFullMenuTree set, developer entries appear disabled; otherwise they are
             // hidden.
-            var showDEV = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? notActivatedDEV : activated;
+            var showDEV = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : hidden;
 
-            var tree = new TreeNode<NaviItemBase>(new NaviItem("root", notActivatedPublic));
+            var tree = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
 
-            var session = tree.AddChild(new NaviItem("Session", notActivatedPublic));
+            var session = tree.AddChild(new NaviItem("Session", enabled));
             session.AddChild(new NaviItem("Load latest preset", NaviItem.ReasonE.OnLoadLatest, showDEV));
             session.AddChild(new NaviItem("Load backup preset", NaviItem.ReasonE.OnLoadSerialDefault, showDEV));
             session.AddChild(new NaviItem("Load default", NaviItem.ReasonE.OnLoadInstrumentDefault, showDEV));
@@ -367,53 +367,53 @@ namespace EldeTra.MVVM.Ahlborn.AlmemoX
             session.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, showDEV));
             session.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, showDEV));
 
-            session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, notActivatedPublic));
+            session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
 
             // With the beta flag set, this branch uses the same activation as public entries;
             // otherwise it follows showDEV.
-            var data = tree.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? notActivatedPublic : showDEV));
-            var averageStdDev = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? notActivatedPublic : showDEV));
-            averageStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, notActivatedPublic));
-            averageStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, notActivatedPublic));
+            var data = tree.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : showDEV));
+            var averageStdDev = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : showDEV));
+            averageStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+            averageStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
 
-            var settings = tree.AddChild(new NaviItem("Settings", notActivatedPublic));
+            var settings = tree.AddChild(new NaviItem("Settings", enabled));
             settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, showDEV));
 
-            var units = settings.AddChild(new NaviItem("Units", notActivatedPublic));
-            var pressure = units.AddChild(new NaviItem("Pressure", notActivatedPublic));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInPascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInHectoPascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInMilliBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInBar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.PressureInPsia));
-            var flow = units.AddChild(new NaviItem("Flow", notActivatedPublic));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.FlowInLitersPerMinute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.FlowInLitersPerHour));
-            var temperature = units.AddChild(new NaviItem("Temperature", notActivatedPublic));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInCelsius));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInKelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.TemperatureInFahrenheit));
-            var relative = units.AddChild(new NaviItem("Absolute humidity", notActivatedPublic));
-            relative.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            relative.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            relative.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, notActivatedPublic, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            var units = settings.AddChild(new NaviItem("Units", enabled));
+            var pressure = units.AddChild(new NaviItem("Pressure", enabled));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
+            var flow = units.AddChild(new NaviItem("Flow", enabled));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
+            var temperature = units.AddChild(new NaviItem("Temperature", enabled));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
+            var relative = units.AddChild(new NaviItem("Absolute humidity", enabled));
+            relative.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            relative.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            relative.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
-            var language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? notActivatedPublic : showDEV));
-            language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, notActivatedPublic, "Development"));
-            language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, notActivatedPublic, "English"));
-            language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, notActivatedPublic, "German"));
-            language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, notActivatedPublic, "French"));
+            var language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : showDEV));
+            language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
 
-            var tools = tree.AddChild(new NaviItem("Tools", notActivatedPublic));
-            tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, notActivatedPublic));
+            var tools = tree.AddChild(new NaviItem("Tools", enabled));
+            tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled));
 
-            var about = tree.AddChild(new NaviItem("About", notActivatedPublic));
-            about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, notActivatedPublic));
+            var about = tree.AddChild(new NaviItem("About", enabled));
+            about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled));
 
             return tree;
         }

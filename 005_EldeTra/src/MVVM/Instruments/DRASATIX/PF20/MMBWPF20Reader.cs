@@ -364,9 +364,9 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          NaviItem.ActivationE hidden = NaviItem.ActivationE.Hidden;
          NaviItem.ActivationE disabled = NaviItem.ActivationE.Disabled;
 
-         // If the beta flag is set, "visible" items are hidden; otherwise they are shown but
+         // If the beta flag is set, betaActivation items are hidden; otherwise they are shown but
          // disabled.
-         NaviItem.ActivationE visible = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? hidden : disabled;
+         NaviItem.ActivationE betaActivation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? hidden : disabled;
 
          var root = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root", enabled));
 
@@ -375,8 +375,8 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          menuSession.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled));
          menuSession.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
 
-         var menuData = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visible));
-         var menuAVGnSTDT = menuData.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visible));
+         var menuData = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaActivation));
+         var menuAVGnSTDT = menuData.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaActivation));
          menuAVGnSTDT.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
          menuAVGnSTDT.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
          menuAVGnSTDT.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
@@ -392,7 +392,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
          addChan.AddChild(new NaviItem("Debug", NaviItem.ReasonE.OnEnableDebugChannels, enabled));
 
          var menuSetting = root.AddChild(new NaviItem("Settings", enabled));
-         menuSetting.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, visible));
+         menuSetting.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, betaActivation));
          var menuUnits = menuSetting.AddChild(new NaviItem("Units", disabled));
          var menuTemp = menuUnits.AddChild(new NaviItem("Temperature", enabled));
          menuTemp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, global::DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
