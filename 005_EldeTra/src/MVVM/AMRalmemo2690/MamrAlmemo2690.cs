@@ -151,10 +151,10 @@ namespace EldeTra.MVVM.AMRalmemo2690
         {
             var mNodeActivation = NaviItemBase.ActivationE.Enabled;
             var mNodeDeactivation = NaviItemBase.ActivationE.Disabled;
-            var mNodeMode = NaviItemBase.ActivationE.Hidden;
+            var mNodeHidden = NaviItemBase.ActivationE.Hidden;
             // With ShowFullMenuTree set, items meant for develop mode are shown as disabled
             // instead of being left to develop mode.
-            var mNodeDevMode = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? mNodeDeactivation : mNodeMode;
+            var mNodeDevMode = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? mNodeDeactivation : mNodeHidden;
 
             var root = new TreeNode<NaviItemBase>(new NaviItem("root", mNodeActivation));
             // Session

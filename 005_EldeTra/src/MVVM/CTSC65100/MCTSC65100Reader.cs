@@ -499,83 +499,83 @@ namespace EldeTra.MVVM.CTSC65100
         #region Menu
         private PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> CreateTree()
         {
-            var a_0 = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
-            var a_1 = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
-            var a_2 = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
+            var enabled = PCLTools.Navigation.NaviItemBase.ActivationE.Enabled;
+            var disabled = PCLTools.Navigation.NaviItemBase.ActivationE.Disabled;
+            var hidden = PCLTools.Navigation.NaviItemBase.ActivationE.Hidden;
             // With the full menu tree enabled, setting items show disabled; otherwise they are
             // hidden.
-            var actSettingMenuItems = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? a_1 : a_2;
+            var actSettingMenuItems = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : hidden;
 
-            var root = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root", a_0));
+            var root = new PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase>(new NaviItem("root", enabled));
             #region Session menu
 
-            var sess = root.AddChild(new NaviItem("Session", a_0));
-            sess.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, a_0, null));
-            sess.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, a_0, null));
-            sess.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, a_0, null));
+            var sess = root.AddChild(new NaviItem("Session", enabled));
+            sess.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled, null));
+            sess.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled, null));
+            sess.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled, null));
             #endregion Session menu
 
             #region Data menu
             // The averaging menu is always active when clearing of average and stddev is enabled;
             // otherwise it follows the settings activation rule.
-            var data = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? a_0 : actSettingMenuItems));
+            var data = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : actSettingMenuItems));
 
-            var avg_all = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? a_0 : actSettingMenuItems));
-            avg_all.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, a_0, null));
-            avg_all.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, a_0, null));
+            var avg_all = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : actSettingMenuItems));
+            avg_all.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled, null));
+            avg_all.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled, null));
 
             #endregion Data menu
 
             #region Settings menu
-            var settings = root.AddChild(new NaviItem("Settings", a_0));
+            var settings = root.AddChild(new NaviItem("Settings", enabled));
 
             settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, actSettingMenuItems, null));
-            var submenus_Units = settings.AddChild(new NaviItem("Units", a_0));
+            var submenus_Units = settings.AddChild(new NaviItem("Units", enabled));
             #region Units of pressure
-            var submenus_UnitsOfPressure = submenus_Units.AddChild(new NaviItem("Pressure", a_0));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInPascal));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInHectoPascal));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInMilliBar));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInBar));
-            submenus_UnitsOfPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.PressureInPsia));
+            var submenus_UnitsOfPressure = submenus_Units.AddChild(new NaviItem("Pressure", enabled));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            submenus_UnitsOfPressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
             #endregion Units of pressure
             #region Units of volume flow
-            var submenus_UnitsOfFlow = submenus_Units.AddChild(new NaviItem("Flow", a_0));
-            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.FlowInLitersPerMinute));
-            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.FlowInLitersPerHour));
+            var submenus_UnitsOfFlow = submenus_Units.AddChild(new NaviItem("Flow", enabled));
+            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            submenus_UnitsOfFlow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
             #endregion Units of volume flow
             #region Units of temperature
-            var submenus_UnitsOfTemperatureHumidity = submenus_Units.AddChild(new NaviItem("Temperature", a_0));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInCelsius));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInKelvin));
-            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.TemperatureInFahrenheit));
+            var submenus_UnitsOfTemperatureHumidity = submenus_Units.AddChild(new NaviItem("Temperature", enabled));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            submenus_UnitsOfTemperatureHumidity.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
             #endregion Units of temperature
             #region Units of humidity
-            var submenus_UnitsOfAbsoluteHumidity = submenus_Units.AddChild(new NaviItem("Absolute humidity", a_0));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a_0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            var submenus_UnitsOfAbsoluteHumidity = submenus_Units.AddChild(new NaviItem("Absolute humidity", enabled));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            submenus_UnitsOfAbsoluteHumidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
             #endregion Units of humidity
 
             // The language menu is gated by language support in the same way.
-            var submenus_Language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? a_0 : actSettingMenuItems));
+            var submenus_Language = settings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : actSettingMenuItems));
 
-            submenus_Language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, a_0, "Development"));
-            submenus_Language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, a_0, "English"));
-            submenus_Language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, a_0, "German"));
-            submenus_Language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, a_0, "French"));
+            submenus_Language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            submenus_Language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            submenus_Language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            submenus_Language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
 
             #endregion Settings menu
 
             #region Tools menu
 
-            var submenu_Tools = root.AddChild(new NaviItem("Tools", a_0));
-            submenu_Tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, a_0, null));
+            var submenu_Tools = root.AddChild(new NaviItem("Tools", enabled));
+            submenu_Tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled, null));
 
             #endregion Tools menu
 
@@ -583,8 +583,8 @@ namespace EldeTra.MVVM.CTSC65100
 
             // The variable is reused for the About menu; the Tools node is already attached to
             // root.
-            submenu_Tools = root.AddChild(new NaviItem("About", a_0));
-            submenu_Tools.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, a_0, null));
+            submenu_Tools = root.AddChild(new NaviItem("About", enabled));
+            submenu_Tools.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled, null));
 
             #endregion About menu
 

@@ -229,57 +229,57 @@ namespace EldeTra.MVVM.EdgeTechDewMaster
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE allPath = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE allButMain = NaviItemBase.ActivationE.Disabled;
-            NaviItemBase.ActivationE mainMenu = NaviItemBase.ActivationE.Hidden;
+            NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
+            NaviItemBase.ActivationE hidden = NaviItemBase.ActivationE.Hidden;
             // Beta-only nodes show in the full tree only when ShowFullMenuTree is set. Otherwise
             // they fall back to main-menu activation.
-            NaviItemBase.ActivationE pathBeta = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? allButMain : mainMenu;
-            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", allPath));
-            TreeNode<NaviItemBase> tNodeSession = root.AddChild(new NaviItem("Session", allPath));
-            tNodeSession.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, allPath));
-            tNodeSession.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, allPath));
-            tNodeSession.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, allPath));
+            NaviItemBase.ActivationE pathBeta = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : hidden;
+            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
+            TreeNode<NaviItemBase> tNodeSession = root.AddChild(new NaviItem("Session", enabled));
+            tNodeSession.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled));
+            tNodeSession.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled));
+            tNodeSession.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
             // The Data branch and its averaging node follow EnableAverageAndStdDevClearing. When
             // that flag is off, both use the beta activation instead.
-            TreeNode<NaviItemBase> tNodeData = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? allPath : pathBeta));
-            TreeNode<NaviItemBase> tNodeAverageAndStdDev = tNodeData.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? allPath : pathBeta));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, allPath));
-            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, allPath));
-            TreeNode<NaviItemBase> tNodeSettings = root.AddChild(new NaviItem("Settings", allPath));
+            TreeNode<NaviItemBase> tNodeData = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : pathBeta));
+            TreeNode<NaviItemBase> tNodeAverageAndStdDev = tNodeData.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : pathBeta));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+            tNodeAverageAndStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
+            TreeNode<NaviItemBase> tNodeSettings = root.AddChild(new NaviItem("Settings", enabled));
             tNodeSettings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, pathBeta));
-            TreeNode<NaviItemBase> tNodeUnits = tNodeSettings.AddChild(new NaviItem("Units", allPath));
-            TreeNode<NaviItemBase> tNodePressureUnits = tNodeUnits.AddChild(new NaviItem("Pressure", allPath));
-            tNodePressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInPascal));
-            tNodePressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInHectoPascal));
-            tNodePressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInMilliBar));
-            tNodePressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInBar));
-            tNodePressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.PressureInPsia));
-            TreeNode<NaviItemBase> tNodeFlowUnits = tNodeUnits.AddChild(new NaviItem("Flow", allPath));
-            tNodeFlowUnits.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.FlowInLitersPerMinute));
-            tNodeFlowUnits.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.FlowInLitersPerHour));
-            TreeNode<NaviItemBase> tNodeTemperatureUnits = tNodeUnits.AddChild(new NaviItem("Temperature", allPath));
-            tNodeTemperatureUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInCelsius));
-            tNodeTemperatureUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInKelvin));
-            tNodeTemperatureUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.TemperatureInFahrenheit));
-            TreeNode<NaviItemBase> tNodeAbsoluteHumidityUnits = tNodeUnits.AddChild(new NaviItem("Absolute humidity", allPath));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, allPath, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
-            TreeNode<NaviItemBase> tNodeLanguage = tNodeSettings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? allPath : pathBeta));
-            tNodeLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, allPath, "Development"));
-            tNodeLanguage.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, allPath, "English"));
-            tNodeLanguage.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, allPath, "German"));
-            tNodeLanguage.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, allPath, "French"));
-            TreeNode<NaviItemBase> tNodeTools = root.AddChild(new NaviItem("Tools", allPath));
-            tNodeTools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, allPath));
-            TreeNode<NaviItemBase> tNodeAbout = root.AddChild(new NaviItem("About", allPath));
-            tNodeAbout.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, allPath));
+            TreeNode<NaviItemBase> tNodeUnits = tNodeSettings.AddChild(new NaviItem("Units", enabled));
+            TreeNode<NaviItemBase> tNodePressureUnits = tNodeUnits.AddChild(new NaviItem("Pressure", enabled));
+            tNodePressureUnits.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            tNodePressureUnits.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            tNodePressureUnits.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            tNodePressureUnits.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            tNodePressureUnits.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
+            TreeNode<NaviItemBase> tNodeFlowUnits = tNodeUnits.AddChild(new NaviItem("Flow", enabled));
+            tNodeFlowUnits.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            tNodeFlowUnits.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
+            TreeNode<NaviItemBase> tNodeTemperatureUnits = tNodeUnits.AddChild(new NaviItem("Temperature", enabled));
+            tNodeTemperatureUnits.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            tNodeTemperatureUnits.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            tNodeTemperatureUnits.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
+            TreeNode<NaviItemBase> tNodeAbsoluteHumidityUnits = tNodeUnits.AddChild(new NaviItem("Absolute humidity", enabled));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            tNodeAbsoluteHumidityUnits.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            TreeNode<NaviItemBase> tNodeLanguage = tNodeSettings.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : pathBeta));
+            tNodeLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            tNodeLanguage.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            tNodeLanguage.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            tNodeLanguage.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
+            TreeNode<NaviItemBase> tNodeTools = root.AddChild(new NaviItem("Tools", enabled));
+            tNodeTools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled));
+            TreeNode<NaviItemBase> tNodeAbout = root.AddChild(new NaviItem("About", enabled));
+            tNodeAbout.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled));
             return root;
         }
 

@@ -306,70 +306,70 @@ namespace EldeTra.MVVM.FensorHG101
 
         private TreeNode<NaviItemBase> CreateTree()
         {
-            var v = NaviItemBase.ActivationE.Enabled;
-            var h = NaviItemBase.ActivationE.Hidden;
-            var c = NaviItemBase.ActivationE.Hidden;
+            var enabled = NaviItemBase.ActivationE.Enabled;
+            var hiddenWithFullTree = NaviItemBase.ActivationE.Hidden;
+            var hidden = NaviItemBase.ActivationE.Hidden;
             // Hidden or collapsed items are chosen for beta-only entries, depending on whether the
             // full menu tree is enabled.
-            var a = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? h : c;
+            var betaActivation = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? hiddenWithFullTree : hidden;
 
-            var root = new TreeNode<NaviItemBase>(new NaviItem("root", v));
+            var root = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
 
-            var session = root.AddChild(new NaviItem("Session", v));
-            session.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, v, null));
-            session.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, v, null));
-            session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, v, null));
+            var session = root.AddChild(new NaviItem("Session", enabled));
+            session.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled, null));
+            session.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled, null));
+            session.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled, null));
 
             // The Data branch and its statistics entries stay enabled only when the beta clearing
             // feature is on. Otherwise they follow the same beta activation as other beta items.
-            var data = root.AddChild(new NaviItem("Data", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? v : a));
-            var stat = data.AddChild(new NaviItem("Average and stddev", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? v : a));
-            stat.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, v, null));
-            stat.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, v, null));
+            var data = root.AddChild(new NaviItem("Data", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaActivation));
+            var stat = data.AddChild(new NaviItem("Average and stddev", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : betaActivation));
+            stat.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled, null));
+            stat.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled, null));
 
-            var settings = root.AddChild(new NaviItem("Settings", v));
-            settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, a, null));
+            var settings = root.AddChild(new NaviItem("Settings", enabled));
+            settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, betaActivation, null));
 
-            var unit = settings.AddChild(new NaviItem("Units", v));
+            var unit = settings.AddChild(new NaviItem("Units", enabled));
 
-            var pressure = unit.AddChild(new NaviItem("Pressure", v));
-            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInPascal));
-            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInHectoPascal));
-            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInMilliBar));
-            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInBar));
-            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.PressureInPsia));
+            var pressure = unit.AddChild(new NaviItem("Pressure", enabled));
+            pressure.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            pressure.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            pressure.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            pressure.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            pressure.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
-            var flow = unit.AddChild(new NaviItem("Flow", v));
-            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.FlowInLitersPerMinute));
-            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.FlowInLitersPerHour));
+            var flow = unit.AddChild(new NaviItem("Flow", enabled));
+            flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
-            var temperature = unit.AddChild(new NaviItem("Temperature", v));
-            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInCelsius));
-            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInKelvin));
-            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.TemperatureInFahrenheit));
+            var temperature = unit.AddChild(new NaviItem("Temperature", enabled));
+            temperature.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            temperature.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            temperature.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
 
-            var humidity = unit.AddChild(new NaviItem("Absolute humidity", v));
-            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, v, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            var humidity = unit.AddChild(new NaviItem("Absolute humidity", enabled));
+            humidity.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            humidity.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            humidity.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
-            var language = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? v : a));
-            language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, v, "Development"));
-            language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, v, "English"));
-            language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, v, "German"));
-            language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, v, "French"));
+            var language = settings.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : betaActivation));
+            language.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            language.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            language.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            language.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
 
             // Tools is always collapsed, whatever the beta settings are.
-            var tools = root.AddChild(new NaviItem("Tools", c));
-            tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, v, null));
+            var tools = root.AddChild(new NaviItem("Tools", hidden));
+            tools.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled, null));
 
-            var about = root.AddChild(new NaviItem("About", v));
-            about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, v, null));
+            var about = root.AddChild(new NaviItem("About", enabled));
+            about.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled, null));
 
             return root;
         }
