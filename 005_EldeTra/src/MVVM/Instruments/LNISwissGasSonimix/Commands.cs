@@ -18,18 +18,17 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
         const Char _etx = (char)0x03;
         static public string SREM(ICommunication comm, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
             string returnString = "";
             string cmd = "SREM";
             // returnString is empty, so the frame is just ":SREM Kn" inside STX/ETX.
             string msg = $"{_stx}:{cmd} K{channel}{returnString}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
         static public string EGAK(ICommunication comm, string carGasName, string dilGasName, string concInCylinder, int channel = 0, string inputDil = "")
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
             string cmd = "EGAK";
             // A leading space is added only when inputDil is given, so omitting it leaves no
             // trailing space before ETX.
@@ -39,22 +38,20 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             }
 
             string msg = $"{_stx}:{cmd} K{channel} {carGasName} {dilGasName} {concInCylinder}{inputDil}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
         static public string SLST(ICommunication comm, string point, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "SLST";
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
         static public double ALST(ICommunication comm, int point, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "ALST";
 
@@ -69,13 +66,12 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
 
         static public string ASTZ(ICommunication comm, int channel = 0)
         {
-            string termChars = ((Char)3).ToString();
+            string termChars = _etx.ToString();
 
             string cmd = "ASTZ";
 
             string msg = $"{_stx}:{cmd} K{channel}{_etx}";
-            string received = comm.WriteAndRead(msg, "", termChars, 0);
-            return received;
+            return comm.WriteAndRead(msg, "", termChars, 0);
         }
 
     }
