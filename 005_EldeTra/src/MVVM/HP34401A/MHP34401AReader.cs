@@ -172,7 +172,7 @@ namespace EldeTra.MVVM.HP34401A
                 Thread.Sleep(100);
                 // Read errors throw here rather than returning quietly; any exception skips all
                 // channel updates for this cycle.
-                string s = ((DRASATIX.WPF.Tools.Communication.ICommunication)SerialPort).WriteAndRead(@"READ?", "\n", "\n", 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
+                string s = SerialPort.WriteAndRead(@"READ?", "\n", "\n", 1, 1000, DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
                 if (!string.IsNullOrEmpty(s))
                 {
                     // double.Parse uses the invariant culture, so the reply's decimal point is read

@@ -59,7 +59,7 @@ namespace EldeTra.MVVM.HygroLog2
             SerialPort.DiscardBuffer(true, true);
             // The reply is a semicolon-separated record; fields 16 and 17 give the serial and
             // label suffix. A reply with fewer fields throws here, inside the constructor.
-            var r = ((ICommunication)SerialPort).WriteAndRead("{ 99RDD}",
+            var r = SerialPort.WriteAndRead("{ 99RDD}",
                                             ConcreteComm.Communication.TerminatorSend,
                                             ConcreteComm.Communication.TerminatorReceive,
                                             3, 1000,
@@ -74,7 +74,7 @@ namespace EldeTra.MVVM.HygroLog2
         {
             // Each cycle sends the same request as identification and reads fields 1, 5 and 10 for
             // humidity, temperature and dew point.
-            var r = ((ICommunication)SerialPort).WriteAndRead("{ 99RDD}", 
+            var r = SerialPort.WriteAndRead("{ 99RDD}", 
                                             ConcreteComm.Communication.TerminatorSend, 
                                             ConcreteComm.Communication.TerminatorReceive, 
                                             3, 1000,

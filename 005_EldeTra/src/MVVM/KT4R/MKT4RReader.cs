@@ -370,7 +370,7 @@ namespace EldeTra.MVVM.KT4R
             byte[] ret = new byte[numOfChars / 2];
             for (int i = startPos; (i - startPos) < numOfChars; i += 2)
             {
-                ret[(i - startPos) / 2] = (byte)Convert.ToByte(hexString.Substring(i, 2), 16);
+                ret[(i - startPos) / 2] = Convert.ToByte(hexString.Substring(i, 2), 16);
             }
             return ret;
         }

@@ -25,9 +25,7 @@ namespace EldeTra.MVVM.KeysightB2902A
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
-            // The cast assumes the reader derives from MBasicInstrumentReaderWithProfiler; any
-            // other reader type throws InvalidCastException here.
-            VProfiler vPG = new VProfiler(new VMProfiler((MBasicInstrumentReaderWithProfiler)_vm._reader, _vm.PData, SetupColumnsDictionary));
+            VProfiler vPG = new VProfiler(new VMProfiler(_vm._reader, _vm.PData, SetupColumnsDictionary));
             vPG.Show();
         }
 

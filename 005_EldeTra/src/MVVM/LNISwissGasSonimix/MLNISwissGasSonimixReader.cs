@@ -37,7 +37,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             {
                 // -999.999 is returned when the key does not parse or is not SetPtMixValue.
                 double valueInUnitMachine = -999.999;
-                ((ICommunication)_reader.SerialPort).Lock("SetPoint.Get");
+                _reader.SerialPort.Lock("SetPoint.Get");
                 try
                 {
                     LNISwissGasSonimixKey _key;
@@ -58,7 +58,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 catch (Exception reason)
                 {
                 }
-                ((ICommunication)_reader.SerialPort).Unlock("SetPoint.Get");
+                _reader.SerialPort.Unlock("SetPoint.Get");
                 return valueInUnitMachine;
             }
 
@@ -73,7 +73,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 // If the key fails to parse, the result stays true. Only a parsed key other than
                 // SetPtMixValue returns false.
                 bool result = true;
-                ((ICommunication)_reader.SerialPort).Lock("SetPoint.Set");
+                _reader.SerialPort.Lock("SetPoint.Set");
                 try
                 {
                     LNISwissGasSonimixKey _key;
@@ -100,7 +100,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 catch (Exception reason)
                 {
                 }
-                ((ICommunication)_reader.SerialPort).Unlock("SetPoint.Set");
+                _reader.SerialPort.Unlock("SetPoint.Set");
                 return result;
             }
         }
@@ -230,7 +230,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             // The set point cache is reset so that the next read reloads it from the data store
             // for the new channel.
             MixValueSetPt = Double.MinValue;
-            ((ICommunication)SerialPort).Lock("Initialize");
+            SerialPort.Lock("Initialize");
             try
             {
                 Commands.SREM(SerialPort, Channel);
@@ -244,7 +244,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             {
 
             }
-            ((ICommunication)SerialPort).Unlock("Initialize");
+            SerialPort.Unlock("Initialize");
             // The 500 ms wait runs after the port lock is released, so other users of the port can
             // proceed during it.
             System.Threading.Thread.Sleep(500);
@@ -337,7 +337,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 value = chPressure != null && chPressure.Owner != null ? chPressure.Owner.Reader.Data.GetValueInUnitSI(chPressure.Key) : noValue;
                 Data.SetValueInUnitSI(LNISwissGasSonimixKey.AmbientPressure.ToString(), value.Value);
 
-                ((ICommunication)SerialPort).Lock("DoAdditionalWork");
+                SerialPort.Lock("DoAdditionalWork");
                 String reply;
                 reply = Commands.ASTZ(SerialPort, Channel);
                 double mixRatioActual = -999.999;
@@ -401,14 +401,14 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             {
                 Logger.Error("Communication error: " + reason.Message);
             }
-            ((ICommunication)SerialPort).Unlock("DoAdditionalWork");
+            SerialPort.Unlock("DoAdditionalWork");
             // Listeners are notified even when the poll failed and values hold markers.
             this.OnDataUpdateComplete();
         }
 
         public void ExecuteCommand(LNISwissGasSonimixCommands command)
         {
-            ((ICommunication)SerialPort).Lock("DoAdditionalWork");
+            SerialPort.Lock("DoAdditionalWork");
             try
             { 
                 switch (command)
@@ -425,7 +425,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             {
 
             }
-            ((ICommunication)SerialPort).Unlock("DoAdditionalWork");
+            SerialPort.Unlock("DoAdditionalWork");
         }
 
         protected override void Profiler_RegisterProperties()

@@ -92,7 +92,7 @@ namespace EldeTra.MVVM.StepMotor
             AKtiv[8] = 0;
             for (int i = 0; i < 8; i++)
                 AKtiv[8] = ((byte)((int)AKtiv[8] + (int)AKtiv[i]));
-            ((ICommunication)serialPort).Write(AKtiv, 0, AKtiv.Length);
+            serialPort.Write(AKtiv, 0, AKtiv.Length);
         }
 
         public static byte GetResult(LockableSerialPort serialPort, ref byte address, ref byte status, ref int value)
@@ -106,7 +106,7 @@ namespace EldeTra.MVVM.StepMotor
                 CHSum = (byte)((int)CHSum + (int)antw[i]);
 
             // On a checksum mismatch the ref outputs keep their previous values.
-            if (cnt != 9 || (byte)CHSum != (byte)antw[8])
+            if (cnt != 9 || CHSum != antw[8])
             {
                 // Invalid checksum
                 return TMCL_RESULT_CHECKSUM_ERROR;
@@ -117,7 +117,7 @@ namespace EldeTra.MVVM.StepMotor
                 status = antw[2];
                 // The value is rebuilt big-endian, mirroring SendCmd, so negative positions come
                 // back as negative ints.
-                value = (int)((int)antw[4] << 24 | (int)antw[5] << 16 | (int)antw[6] << 8 | (int)antw[7]);
+                value = (int)antw[4] << 24 | (int)antw[5] << 16 | (int)antw[6] << 8 | (int)antw[7];
                 return TMCL_RESULT_OK;
             }
         }

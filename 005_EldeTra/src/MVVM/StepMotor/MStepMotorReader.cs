@@ -648,15 +648,15 @@ namespace EldeTra.MVVM.StepMotor
                     return;
 
                 case NaviItem.ReasonE.OnSaveLatest:
-                    this.SavePreset((PresetInstrumentBase)PresetStepMotor, PresetPersitencyE.Latest);
+                    this.SavePreset(PresetStepMotor, PresetPersitencyE.Latest);
                     return;
 
                 case NaviItem.ReasonE.OnSaveSerialDefault:
-                    this.SavePreset((PresetInstrumentBase)PresetStepMotor, PresetPersitencyE.SerialDefault);
+                    this.SavePreset(PresetStepMotor, PresetPersitencyE.SerialDefault);
                     return;
 
                 case NaviItem.ReasonE.OnSaveInstrumentDefault:
-                    this.SavePreset((PresetInstrumentBase)PresetStepMotor, PresetPersitencyE.InstrumentDefault);
+                    this.SavePreset(PresetStepMotor, PresetPersitencyE.InstrumentDefault);
                     return;
 
                 case NaviItem.ReasonE.OnStepsChanged:

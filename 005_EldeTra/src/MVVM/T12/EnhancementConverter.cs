@@ -22,9 +22,9 @@ namespace EldeTra.MVVM.T12
         {
             // Unchecking any radio button writes default(T12EnhancementMode), so the two bindings
             // on a switch each write a value and order matters.
-            return (T12EnhancementMode)((bool)value
+            return (bool)value
                 ? (T12EnhancementMode)Enum.Parse(typeof(T12EnhancementMode), (string)parameter)
-                : default(T12EnhancementMode));
+                : default(T12EnhancementMode);
         }
     }
 }

@@ -876,7 +876,7 @@ namespace EldeTra.MVVM.TS2500
                 {                     
                     _data.SetValueInUnitSI(TS2500Key.SetPtDewPoint.ToString(), tSetDewPointInSI );
 					var setPointUnit = _data.GetUnitMachine(TS2500Key.SetPtDewPoint.ToString());
-					_dewPointInUnitMachine =(double?) Physics.UnitMan.Instance.FromSI(tSetDewPointInSI, setPointUnit);
+					_dewPointInUnitMachine = Physics.UnitMan.Instance.FromSI(tSetDewPointInSI, setPointUnit);
                 }
 
                 if (!_frostPointInUnitMachine.HasValue)
@@ -889,7 +889,7 @@ namespace EldeTra.MVVM.TS2500
                     _data.SetValueInUnitSI(TS2500Key.SetPtFrostPoint.ToString(), tSetFrostPointInSI);
 					
 					var setPointUnit = _data.GetUnitMachine(TS2500Key.SetPtFrostPoint.ToString());
-                    _frostPointInUnitMachine = (double?) Physics.UnitMan.Instance.FromSI(tSetFrostPointInSI, setPointUnit);
+                    _frostPointInUnitMachine = Physics.UnitMan.Instance.FromSI(tSetFrostPointInSI, setPointUnit);
                 }
                 
                 //fix wrong dew and frost point set point values

@@ -36,9 +36,8 @@ namespace EldeTra.MVVM.TS2500
 
         private void ButtonProfiler_Click(object sender, RoutedEventArgs e)
         {
-            // The reader must be an MBasicInstrumentReaderWithProfiler, or this cast throws. Each
-            // click opens a new profiler window.
-            VProfiler profiler = new VProfiler(new VMProfiler((MBasicInstrumentReaderWithProfiler)_vm.TS2500reader, _vm.PData, 
+            // Each click opens a new profiler window.
+            VProfiler profiler = new VProfiler(new VMProfiler(_vm.TS2500reader, _vm.PData, 
                                                new Action<Dictionary<VMProfiler.DataGridColumnsE, ObservableCollection<DataGridColumn>>>(SetupColumnsDictionary)));
             profiler.Show();
         }

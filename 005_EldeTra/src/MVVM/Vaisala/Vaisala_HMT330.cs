@@ -104,7 +104,7 @@ namespace EldeTra.MVVM.Vaisala
             ConcreteComm.Id = ConcreteComm.Communication.IdnConfirm;
 
             // Get Firmware
-            ConcreteComm.Version = ((ICommunication)SerialPort).WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, default(LockableSerialPort.ExceptionHandlingE), true, false);
+            ConcreteComm.Version = SerialPort.WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, default(LockableSerialPort.ExceptionHandlingE), true, false);
 
         }
 
@@ -112,7 +112,7 @@ namespace EldeTra.MVVM.Vaisala
         {
             // The reply is expected in the form "name=value;name=value;name=value", in the order
             // RH, temperature, DP/FP.
-            string txtOut = ((ICommunication)SerialPort).WriteAndRead("SEND", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, default(LockableSerialPort.ExceptionHandlingE), true, false);
+            string txtOut = SerialPort.WriteAndRead("SEND", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, default(LockableSerialPort.ExceptionHandlingE), true, false);
             string[] dataBlock = txtOut.Split(';');
 
             try

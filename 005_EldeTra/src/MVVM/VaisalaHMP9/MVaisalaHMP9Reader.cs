@@ -193,7 +193,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
 
                 byte requestByte = 0x80;
                 byte[] sendBuf = new byte[7] {
-                    (byte)i,
+                    i,
                     0x2b,
                     0x0e,
                     0x03,
@@ -210,7 +210,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
                 SerialPort.DiscardBuffer(true, true);
                 System.Threading.Thread.Sleep(100);
 
-                ((ICommunication)SerialPort).Write(sendBuf, 0, sendBuf.Length);
+                SerialPort.Write(sendBuf, 0, sendBuf.Length);
                 // The 1 s wait lets the whole reply arrive before the fixed-length reads below.
                 System.Threading.Thread.Sleep(1000);
 
@@ -292,7 +292,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
             sendBuf[12] = crc[0];
 
             SerialPort.DiscardBuffer(true, true);
-            ((ICommunication)SerialPort).Write(sendBuf, 0, sendBuf.Length);
+            SerialPort.Write(sendBuf, 0, sendBuf.Length);
 
             System.Threading.Thread.Sleep(100);
 
@@ -331,7 +331,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
             sendBufScan[6] = crcScan[1];
             sendBufScan[7] = crcScan[0];
 
-            ((ICommunication)SerialPort).Write(sendBufScan, 0, sendBufScan.Length);
+            SerialPort.Write(sendBufScan, 0, sendBufScan.Length);
             //response should have 2 header bytes, addr and cmd (total 21 bytes)
             System.Threading.Thread.Sleep(5);
 

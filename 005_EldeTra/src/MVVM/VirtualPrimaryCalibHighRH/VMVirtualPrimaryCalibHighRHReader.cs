@@ -195,7 +195,7 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
             Modes.Add(new ControlSetPoint(baseVM, VirtualPrimaryCalibHighRHKey.SetPtSatPress, VirtualPrimaryCalibHighRHKey.ActualSatPress, VirtualPrimaryCalibHighRHModes.ControlModeSP));
             // Setting ControlMode here runs its setter, so the data store has to be available at
             // this point.
-            ControlMode = Modes[0] as ControlSetPoint;
+            ControlMode = Modes[0];
 
             // From here on, each new data set runs Sync and refreshes the set point status.
             VirtualPrimaryCalibHighRHReader.Data.NewValues += Data_NewValues;
@@ -285,11 +285,11 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
                 // The device reports saturation-pressure mode for dew and frost point control as
                 // well. If the screen already shows dew point (Modes[2]) or frost point
                 // (Modes[3]), that mode is kept rather than switched to saturation pressure.
-                if (controlMode == VirtualPrimaryCalibHighRHModes.ControlModeSP && ControlMode == Modes[2] as ControlSetPoint)
+                if (controlMode == VirtualPrimaryCalibHighRHModes.ControlModeSP && ControlMode == Modes[2])
                 {
                     controlMode = VirtualPrimaryCalibHighRHModes.ControlModeDP;
                 }
-                else if (controlMode == VirtualPrimaryCalibHighRHModes.ControlModeSP && ControlMode == Modes[3] as ControlSetPoint)
+                else if (controlMode == VirtualPrimaryCalibHighRHModes.ControlModeSP && ControlMode == Modes[3])
                 {
                     controlMode = VirtualPrimaryCalibHighRHModes.ControlModeFP;
                 }
@@ -301,23 +301,23 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
                     // setter, which picks the set point from the key of the chosen mode.
                     case VirtualPrimaryCalibHighRHModes.ControlModeRHPcTs:
                         VariableSetPoint = RHPcTcSetPoint;
-                        ControlMode = Modes[0] as ControlSetPoint;
+                        ControlMode = Modes[0];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeRHPcTc:
                         VariableSetPoint = RHPcTsSetPoint;
-                        ControlMode = Modes[1] as ControlSetPoint;
+                        ControlMode = Modes[1];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeSP:
                         VariableSetPoint = SatPressureSetPoint;
-                        ControlMode = Modes[4] as ControlSetPoint;
+                        ControlMode = Modes[4];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeDP:
                         VariableSetPoint = DewpointSetPoint;
-                        ControlMode = Modes[2] as ControlSetPoint;
+                        ControlMode = Modes[2];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeFP:
                         VariableSetPoint = FrostpointSetPoint;
-                        ControlMode = Modes[3] as ControlSetPoint;
+                        ControlMode = Modes[3];
                         break;
                     default:
                         break;

@@ -101,7 +101,7 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
                     long i2 = parameter % 256;
                     byte nrRegs = Convert.ToByte(02);
 
-                    sendBytes[0] = (byte)i;
+                    sendBytes[0] = i;
                     sendBytes[1] = 0x03;
                     sendBytes[2] = (byte)i1;
                     sendBytes[3] = (byte)i2;
@@ -111,8 +111,8 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
                     var crc = BitConverter.GetBytes(crcCalc.CalculateCrc16Modbus(sendBytes, 6));
 
                     // The CRC is stored high byte first from a little-endian GetBytes.
-                    sendBytes[6] = (byte)crc[1];
-                    sendBytes[7] = (byte)crc[0];
+                    sendBytes[6] = crc[1];
+                    sendBytes[7] = crc[0];
 
                     SerialPort.DiscardBuffer(true, true);
                     SerialPort.Write(sendBytes, 0, sendBytes.Length);
@@ -174,8 +174,8 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
 
             var crc = BitConverter.GetBytes(crcCalc.CalculateCrc16Modbus(sendBytes, 6));
 
-            sendBytes[6] = (byte)crc[1];
-            sendBytes[7] = (byte)crc[0];
+            sendBytes[6] = crc[1];
+            sendBytes[7] = crc[0];
 
             SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(sendBytes, 0, sendBytes.Length);

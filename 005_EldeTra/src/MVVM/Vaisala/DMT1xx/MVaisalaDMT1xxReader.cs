@@ -151,7 +151,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
 
 
           //send "SNUM"
-          string snum = ((ICommunication)SerialPort).WriteAndRead("SNUM", ConcreteComm.Communication.TerminatorSend,
+          string snum = SerialPort.WriteAndRead("SNUM", ConcreteComm.Communication.TerminatorSend,
             ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
           // An SNUM reply is expected as "<label>:<serial>". Without a ':' the index throws, the
           // empty catch swallows it, and the serial stays unset while setup goes on.
@@ -160,7 +160,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
           iosp.Serial = ConcreteComm.Serial;
           //send "VERS"
           Thread.Sleep(50);
-          ((ICommunication)SerialPort).WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend,
+          SerialPort.WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend,
             ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false).Trim();
           Thread.Sleep(50);
         }
@@ -170,7 +170,7 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
         #endregion
         // This sets the output format that DoAdditionalWork parses, a dew point, a '|' separator
         // and a status. Any failure here is swallowed, so the reader is still created.
-        System.Console.WriteLine(((ICommunication)SerialPort).WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend,
+        System.Console.WriteLine(SerialPort.WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend,
           ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false));
       }
       catch

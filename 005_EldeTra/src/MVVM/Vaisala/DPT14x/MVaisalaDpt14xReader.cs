@@ -80,12 +80,12 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
                     // The serial number is taken as the text after the first ':' in the reply. A
                     // reply without ':' throws and is swallowed by the inner catch, leaving the
                     // serial unset while setup goes on.
-                    var rec = ((ICommunication)SerialPort).WriteAndRead("SNUM", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0).Split(':');
+                    var rec = SerialPort.WriteAndRead("SNUM", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0).Split(':');
                     ConcreteComm.Serial = rec[1].Trim();
                     iosp.Serial = ConcreteComm.Serial;
                     Thread.Sleep(50);
 
-                    var ver = ((ICommunication)SerialPort).WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0).Trim();
+                    var ver = SerialPort.WriteAndRead("VERS", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0).Trim();
                     Thread.Sleep(50);
                 }
                 catch
@@ -94,7 +94,7 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
                 }
 
                 // test autodetection here
-                var test = ((ICommunication)SerialPort).WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0);
+                var test = SerialPort.WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0);
                 Console.WriteLine(test); 
             }
             catch

@@ -70,11 +70,11 @@ namespace EldeTra.MVVM.Virtual.Type1
                 {
                     // A channel is sorted by the category of its user unit, so changing the
                     // display unit can move it between the lists.
-                    if (((AbstractUnitFactory)UnitMan.Instance).GetCategory(ch.UnitUser) == CategoryE.Pressure)
+                    if (UnitMan.Instance.GetCategory(ch.UnitUser) == CategoryE.Pressure)
                     {
                         PressureKeyList.Add(new MVirtualType1Settings.Selection(kvp.Value.Owner, ch.Key));
                     }
-                    if (((AbstractUnitFactory)UnitMan.Instance).GetCategory(ch.UnitUser) == CategoryE.Temperature)
+                    if (UnitMan.Instance.GetCategory(ch.UnitUser) == CategoryE.Temperature)
                     {
                         TemperatureKeyList.Add(new MVirtualType1Settings.Selection(kvp.Value.Owner, ch.Key));
                     }
