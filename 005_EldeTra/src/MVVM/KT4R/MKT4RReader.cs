@@ -263,8 +263,7 @@ namespace EldeTra.MVVM.KT4R
             {
                 bSum += bytes[i];
             }
-            byte bLrc = (byte)((~bSum + 1) & 0xff);
-            return bLrc;
+            return (byte)((~bSum + 1) & 0xff);
         }
 
 
@@ -313,8 +312,7 @@ namespace EldeTra.MVVM.KT4R
 
             private static byte swapNibbles(byte x)
             {
-                byte ret = (byte)((byte)((x & 0xf) << 4) | (byte)((x & 0xf0) >> 4));
-                return ret;
+                return (byte)((byte)((x & 0xf) << 4) | (byte)((x & 0xf0) >> 4));
             }
 
             private static ushort swapBytes(ushort x)

@@ -126,8 +126,7 @@ namespace EldeTra.MVVM.T12
         {
             // Only reached with WT90 < 1. The logarithm needs WT90 > 0, otherwise the result is
             // NaN or infinite.
-            double x = this.coeffB0.a * (WT90 - 1) + this.coeffB0.b * (WT90 - 1) * System.Math.Log(WT90, System.Math.E);
-            return x;
+            return this.coeffB0.a * (WT90 - 1) + this.coeffB0.b * (WT90 - 1) * System.Math.Log(WT90, System.Math.E);
         }
 
         private double CalcWRT90a0(double target, double error, double temperature, int cnt)

@@ -149,9 +149,7 @@ namespace EldeTra.MVVM.TS3900
                 }
                 // Translates on each call instead of reading the table, so displayed names follow
                 // the current language even before the table is filled.
-                var text = LanguageMan.Instance.GetText(((MTS3900Reader.TS3900ControlModes)value).ToString());
-
-                return text;
+                return LanguageMan.Instance.GetText(((MTS3900Reader.TS3900ControlModes)value).ToString());
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -57,8 +57,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             {
                 // -999.999 is in the same range as the -999 marker that DoAdditionalWork treats as
                 // "no value".
-                double valueInSI = -999.999;
-                return valueInSI;
+                return -999.999;
             }
 
             public override bool Set(double value)

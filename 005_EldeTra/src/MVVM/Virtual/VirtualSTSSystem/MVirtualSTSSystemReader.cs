@@ -70,8 +70,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 
 			public override double Get()
 			{
-				var value = -999.999;
-				return value;
+				return -999.999;
 			}
 			public override bool Set(double value)
 			{
