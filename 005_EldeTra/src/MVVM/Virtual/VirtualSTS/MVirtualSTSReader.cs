@@ -75,21 +75,21 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 		{
 			// -999 stands for a missing input, and every derived value is set to it whenever any
 			// of its inputs is missing.
-			int fate = -999;
+			int invalidValue = -999;
 			var key = "Saturator Temperature";
 			var chn = GetChannel(key);
-			double actTempC = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : fate;
+			double actTempC = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : invalidValue;
 			this.Data.SetValueInUnitSI("Saturator Temperature", actTempC);
 
 			key = "Ambient Pressure";
 			chn = GetChannel(key);
-			double ambPSI_abs = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : fate;
+			double ambPSI_abs = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : invalidValue;
 			key = "Sat Pressure rel.";
 			chn = GetChannel(key);
-			double satPSI_rel = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : fate;
+			double satPSI_rel = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : invalidValue;
 			key = "Sat Outlet Pressure rel.";
 			chn = GetChannel(key);
-			double outPSI_rel = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : fate;
+			double outPSI_rel = chn != null ? (double)chn.Owner.Reader.Data.GetValueInUnitSI(chn.Key) : invalidValue;
 
 			// Both constants are cast from double?, so a missing constant throws here instead of
 			// falling back to -999.
@@ -98,12 +98,12 @@ namespace EldeTra.MVVM.Virtual.VirtualSTS
 			var ratioSatHead = (double)GetConstant("Head P / Sat Outlet");
 
 			// The comparisons are strict, so any input exactly equal to -999 makes the sum -999.
-			var satPSI_abs = (ambPSI_abs > fate && satPSI_rel > fate && corrPSat > fate) ? ambPSI_abs + satPSI_rel + corrPSat : fate;
+			var satPSI_abs = (ambPSI_abs > invalidValue && satPSI_rel > invalidValue && corrPSat > invalidValue) ? ambPSI_abs + satPSI_rel + corrPSat : invalidValue;
 			this.Data.SetValueInUnitSI("Saturator Pressure", satPSI_abs);
-			var outPSI_abs = (ambPSI_abs > fate && outPSI_rel > fate) ? ambPSI_abs + outPSI_rel : fate;
+			var outPSI_abs = (ambPSI_abs > invalidValue && outPSI_rel > invalidValue) ? ambPSI_abs + outPSI_rel : invalidValue;
 			this.Data.SetValueInUnitSI("Outlet Pressure", outPSI_abs);
 			// The head pressure matches Pout_abs in CVrefDP, e.g. 1013 + 500 * 1.2 = 1613.
-			var headPSI_abs = (ambPSI_abs > fate && outPSI_rel > fate && ratioSatHead > fate) ? ambPSI_abs + outPSI_rel * ratioSatHead : fate;
+			var headPSI_abs = (ambPSI_abs > invalidValue && outPSI_rel > invalidValue && ratioSatHead > invalidValue) ? ambPSI_abs + outPSI_rel * ratioSatHead : invalidValue;
 			this.Data.SetValueInUnitSI("Head Pressure", headPSI_abs);
 		}
 	}
