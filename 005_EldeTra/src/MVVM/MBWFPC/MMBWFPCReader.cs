@@ -194,8 +194,8 @@ namespace EldeTra.MVVM.MBWFPC
 		/// </summary>
 		public void SendSetPt(MBWFPCKey key, double valueInSI)
 		{
-			DRASATIX.WPF.Tools.Physics.Physics.UnitE mealUnit = _data.Channels.FirstOrDefault(c => c.Key == key.ToString()).UnitMachine;
-			DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(valueInSI, mealUnit);
+			DRASATIX.WPF.Tools.Physics.Physics.UnitE unitMachine = _data.Channels.FirstOrDefault(c => c.Key == key.ToString()).UnitMachine;
+			DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(valueInSI, unitMachine);
 			lock (_lockObject)
 			{
 				switch (key)
