@@ -226,16 +226,16 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
         // The reply is collected with a fixed wait of 1 s rather than a read up to a terminator,
         // so each poll takes at least this long.
         Thread.Sleep(1000);
-        string asd = SerialPort.ReadExisting();
+        string reply = SerialPort.ReadExisting();
         SerialPort.DiscardBuffer(true, true);
-        System.Console.WriteLine("send: " + asd);
+        System.Console.WriteLine("send: " + reply);
 
 
 
         string FP_s = "";
         // A reply is expected as "<dew point>|<status>". With no '|' in it, literals[1] throws,
         // the outer catch only writes the message, and no channel gets a new value in that cycle.
-        string[] literals = asd.Trim().Split('|');
+        string[] literals = reply.Trim().Split('|');
         FP_s = literals[0];
         string status_s = literals[1];
 
