@@ -1281,125 +1281,125 @@ namespace EldeTra.MVVM.StepMotor
         private TreeNode<NaviItemBase> CreateTree()
         {
 
-            NaviItemBase.ActivationE a1 = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE a2 = NaviItemBase.ActivationE.Hidden;
+            NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE hidden = NaviItemBase.ActivationE.Hidden;
 
-            NaviItemBase.ActivationE Activation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? a1 : a2;
+            NaviItemBase.ActivationE Activation = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? enabled : hidden;
 
 
-            var itemRoot = new NaviItem("root", a1);
+            var itemRoot = new NaviItem("root", enabled);
             var treeRoot = new TreeNode<NaviItemBase>(itemRoot);
 
-            var itemSession = new NaviItem("Session", a1);
+            var itemSession = new NaviItem("Session", enabled);
             TreeNode<NaviItemBase> ndSession = treeRoot.AddChild(itemSession);
-            var itemLoad = new NaviItem("Load latest preset", NaviItem.ReasonE.OnLoadLatest, a1);
+            var itemLoad = new NaviItem("Load latest preset", NaviItem.ReasonE.OnLoadLatest, enabled);
             ndSession.AddChild(itemLoad);
-            itemLoad = new NaviItem("Load backup preset", NaviItem.ReasonE.OnLoadSerialDefault, a1);
+            itemLoad = new NaviItem("Load backup preset", NaviItem.ReasonE.OnLoadSerialDefault, enabled);
             ndSession.AddChild(itemLoad);
-            itemLoad = new NaviItem("Load default", NaviItem.ReasonE.OnLoadInstrumentDefault, a1);
+            itemLoad = new NaviItem("Load default", NaviItem.ReasonE.OnLoadInstrumentDefault, enabled);
             ndSession.AddChild(itemLoad);
-            var itemSave = new NaviItem("Save as latest preset", NaviItem.ReasonE.OnSaveLatest, a1);
+            var itemSave = new NaviItem("Save as latest preset", NaviItem.ReasonE.OnSaveLatest, enabled);
             ndSession.AddChild(itemSave);
-            itemSave = new NaviItem("Save as backup preset", NaviItem.ReasonE.OnSaveSerialDefault, a1);
+            itemSave = new NaviItem("Save as backup preset", NaviItem.ReasonE.OnSaveSerialDefault, enabled);
             ndSession.AddChild(itemSave);
-            itemSave = new NaviItem("Save as default", NaviItem.ReasonE.OnSaveInstrumentDefault, a1);
-            ndSession.AddChild(itemSave);
-
-            itemLoad = new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, a1);
-            ndSession.AddChild(itemLoad);
-            itemSave = new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, a1);
+            itemSave = new NaviItem("Save as default", NaviItem.ReasonE.OnSaveInstrumentDefault, enabled);
             ndSession.AddChild(itemSave);
 
-            var itemDisc = new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, a1);
+            itemLoad = new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled);
+            ndSession.AddChild(itemLoad);
+            itemSave = new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled);
+            ndSession.AddChild(itemSave);
+
+            var itemDisc = new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled);
             ndSession.AddChild(itemDisc);
 
-            var itemData = new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? a1 : Activation);
+            var itemData = new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : Activation);
             TreeNode<NaviItemBase> ndData = treeRoot.AddChild(itemData);
-            var itemSubData = new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? a1 : Activation);
+            var itemSubData = new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : Activation);
             TreeNode<NaviItemBase> ndDataSub = ndData.AddChild(itemSubData);
 
-            ndDataSub.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, a1));
-            ndDataSub.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, a1));
+            ndDataSub.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+            ndDataSub.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
 
             // Settings / ...
-            var itemSettings = new NaviItem("Settings", a1);
+            var itemSettings = new NaviItem("Settings", enabled);
             TreeNode<NaviItemBase> ndSettings = treeRoot.AddChild(itemSettings);
 
-            ndSettings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, a1));
+            ndSettings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, enabled));
 
-            var itemStepMotorSettings = new NaviItem("Microstep resolution", NaviItem.ReasonE.Unknown, a1);
+            var itemStepMotorSettings = new NaviItem("Microstep resolution", NaviItem.ReasonE.Unknown, enabled);
             var ndStepMotorSettings = ndSettings.AddChild(itemStepMotorSettings);
 
             // The last argument is the value passed as data to PostActionHandler for
             // OnStepsChanged and sent as the microstep resolution index.
-            ndStepMotorSettings.AddChild(new NaviItem("[0]: Fullstep", NaviItem.ReasonE.OnStepsChanged, a1, 0));
-            ndStepMotorSettings.AddChild(new NaviItem("[1]: Halfstep", NaviItem.ReasonE.OnStepsChanged, a1, 1));
-            ndStepMotorSettings.AddChild(new NaviItem("[2]: 4 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 2));
-            ndStepMotorSettings.AddChild(new NaviItem("[3]: 8 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 3));
-            ndStepMotorSettings.AddChild(new NaviItem("[4]: 16 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 4));
-            ndStepMotorSettings.AddChild(new NaviItem("[5]: 32 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 5));
-            ndStepMotorSettings.AddChild(new NaviItem("[6]: 64 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 6));
-            ndStepMotorSettings.AddChild(new NaviItem("[7]: 128 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 7));
-            ndStepMotorSettings.AddChild(new NaviItem("[8]: 256 microsteps", NaviItem.ReasonE.OnStepsChanged, a1, 8));
+            ndStepMotorSettings.AddChild(new NaviItem("[0]: Fullstep", NaviItem.ReasonE.OnStepsChanged, enabled, 0));
+            ndStepMotorSettings.AddChild(new NaviItem("[1]: Halfstep", NaviItem.ReasonE.OnStepsChanged, enabled, 1));
+            ndStepMotorSettings.AddChild(new NaviItem("[2]: 4 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 2));
+            ndStepMotorSettings.AddChild(new NaviItem("[3]: 8 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 3));
+            ndStepMotorSettings.AddChild(new NaviItem("[4]: 16 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 4));
+            ndStepMotorSettings.AddChild(new NaviItem("[5]: 32 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 5));
+            ndStepMotorSettings.AddChild(new NaviItem("[6]: 64 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 6));
+            ndStepMotorSettings.AddChild(new NaviItem("[7]: 128 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 7));
+            ndStepMotorSettings.AddChild(new NaviItem("[8]: 256 microsteps", NaviItem.ReasonE.OnStepsChanged, enabled, 8));
 
-            // The Units branch itself is built with a2 (NotVisible), so its unit entries are built
+            // The Units branch itself is built with hidden (NotVisible), so its unit entries are built
             // but do not show.
-            var itemUnit = new NaviItem("Units", a2);
+            var itemUnit = new NaviItem("Units", hidden);
             var ndUnit = ndSettings.AddChild(itemUnit);
 
-            var itemUnitType0 = new NaviItem("Temperature", a1);
+            var itemUnitType0 = new NaviItem("Temperature", enabled);
             var ndUnitType0 = ndUnit.AddChild(itemUnitType0);
 
-            ndUnitType0.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInCelsius));
-            ndUnitType0.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInKelvin));
-            ndUnitType0.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.TemperatureInFahrenheit));
+            ndUnitType0.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            ndUnitType0.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            ndUnitType0.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
 
-            var itemUnitType1 = new NaviItem("Pressure", a1);
+            var itemUnitType1 = new NaviItem("Pressure", enabled);
             var ndUnitType1 = ndUnit.AddChild(itemUnitType1);
 
-            ndUnitType1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInPascal));
-            ndUnitType1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInHectoPascal));
-            ndUnitType1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInMilliBar));
-            ndUnitType1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInBar));
-            ndUnitType1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.PressureInPsia));
+            ndUnitType1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            ndUnitType1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            ndUnitType1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            ndUnitType1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            ndUnitType1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
-            var itemUnitType2 = new NaviItem("Flow", a1);
+            var itemUnitType2 = new NaviItem("Flow", enabled);
             var ndUnitType2 = ndUnit.AddChild(itemUnitType2);
 
-            ndUnitType2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.FlowInLitersPerMinute));
-            ndUnitType2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.FlowInLitersPerHour));
+            ndUnitType2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            ndUnitType2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
-            var itemUnitType3 = new NaviItem("Absolute humidity", a1);
+            var itemUnitType3 = new NaviItem("Absolute humidity", enabled);
             var ndUnitType3 = ndUnit.AddChild(itemUnitType3);
 
-            ndUnitType3.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            ndUnitType3.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            ndUnitType3.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            ndUnitType3.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            ndUnitType3.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            ndUnitType3.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
-            var itemUnitType4 = new NaviItem("Current", a1);
+            var itemUnitType4 = new NaviItem("Current", enabled);
             var ndUnitType4 = ndUnit.AddChild(itemUnitType4);
 
-            ndUnitType4.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInMicroAmperes));
-            ndUnitType4.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInMilliAmperes));
-            ndUnitType4.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.CurrentInAmperes));
+            ndUnitType4.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMicroAmperes));
+            ndUnitType4.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMilliAmperes));
+            ndUnitType4.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInAmperes));
 
-            var itemUnitType5 = new NaviItem("Voltage", a1);
+            var itemUnitType5 = new NaviItem("Voltage", enabled);
             var ndUnitType5 = ndUnit.AddChild(itemUnitType5);
 
-            ndUnitType5.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.VoltageInMilliVolts));
-            ndUnitType5.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, a1, Physics.UnitE.VoltageInVolts));
+            ndUnitType5.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInMilliVolts));
+            ndUnitType5.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInVolts));
 
-            var itemLanguage = new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? a1 : Activation);
+            var itemLanguage = new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : Activation);
             var ndLanguage = ndSettings.AddChild(itemLanguage);
-            ndLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, a1, "Development"));
-            ndLanguage.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, a1, "English"));
-            ndLanguage.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, a1, "German"));
-            ndLanguage.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, a1, "French"));
+            ndLanguage.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            ndLanguage.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            ndLanguage.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            ndLanguage.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
 
             var itemTools = new NaviItem("Tools", Activation);
             TreeNode<NaviItemBase> ndTools = treeRoot.AddChild(itemTools);
