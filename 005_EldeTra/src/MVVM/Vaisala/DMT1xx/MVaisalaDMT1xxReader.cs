@@ -289,74 +289,74 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
     /// <returns></returns>
     private TreeNode<NaviItemBase> CreateTree()
     {
-      NaviItemBase.ActivationE tc = NaviItemBase.ActivationE.Enabled;
-      NaviItemBase.ActivationE tc2 = NaviItemBase.ActivationE.Disabled;
-      NaviItemBase.ActivationE tc3 = NaviItemBase.ActivationE.Hidden;
+      NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
+      NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
+      NaviItemBase.ActivationE hidden = NaviItemBase.ActivationE.Hidden;
       // Items that are not enabled by a feature flag are shown greyed out when the full menu tree
       // is turned on, and are hidden otherwise.
-      NaviItemBase.ActivationE notdebug = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? tc2 : tc3;
-      var root = new TreeNode<NaviItemBase>(new NaviItem("root", tc));
-      var sessionNode = root.AddChild(new NaviItem("Session", tc));
-      sessionNode.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, tc));
-      sessionNode.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, tc));
-      sessionNode.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, tc));
+      NaviItemBase.ActivationE notdebug = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : hidden;
+      var root = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
+      var sessionNode = root.AddChild(new NaviItem("Session", enabled));
+      sessionNode.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled));
+      sessionNode.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled));
+      sessionNode.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
       var dataNode =
         root.AddChild(new NaviItem("Data",
           Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing
-            ? tc
+            ? enabled
             : notdebug));
       var averageStdNode =
         dataNode.AddChild(new NaviItem("Average and stddev",
           Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing
-            ? tc
+            ? enabled
             : notdebug));
-      averageStdNode.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, tc));
-      averageStdNode.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, tc));
-      var settingsNode = root.AddChild(new NaviItem("Settings", tc));
+      averageStdNode.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+      averageStdNode.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
+      var settingsNode = root.AddChild(new NaviItem("Settings", enabled));
       settingsNode.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, notdebug));
-      var unitsNode = settingsNode.AddChild(new NaviItem("Units", tc));
-      var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", tc));
-      pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInPascal));
-      pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInHectoPascal));
-      pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInMilliBar));
-      pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInBar));
-      pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.PressureInPsia));
+      var unitsNode = settingsNode.AddChild(new NaviItem("Units", enabled));
+      var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", enabled));
+      pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+      pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+      pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+      pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+      pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
-      var flowNode = unitsNode.AddChild(new NaviItem("Flow", tc));
-      flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.FlowInLitersPerMinute));
-      flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.FlowInLitersPerHour));
-
-
+      var flowNode = unitsNode.AddChild(new NaviItem("Flow", enabled));
+      flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+      flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
 
-      var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", tc));
-      temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInCelsius));
-      temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInKelvin));
-      temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.TemperatureInFahrenheit));
 
-      var wetnessNode = unitsNode.AddChild(new NaviItem("Absolute humidity", tc));
-      wetnessNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInGrammPerLiter));
-      wetnessNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-      wetnessNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, tc, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+
+      var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", enabled));
+      temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+      temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+      temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
+
+      var wetnessNode = unitsNode.AddChild(new NaviItem("Absolute humidity", enabled));
+      wetnessNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+      wetnessNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+      wetnessNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
       var languageNode =
         settingsNode.AddChild(new NaviItem("Language",
           Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport
             ? NaviItem.ActivationE.Enabled
             : notdebug));
-      languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, tc, "Development"));
-      languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, tc, "English"));
-      languageNode.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, tc, "German"));
-      languageNode.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, tc, "French"));
-      var toolsNode = root.AddChild(new NaviItem("Tools", tc));
-      toolsNode.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, tc));
-      var aboutNode = root.AddChild(new NaviItem("About", tc));
-      aboutNode.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, tc));
+      languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+      languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+      languageNode.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+      languageNode.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
+      var toolsNode = root.AddChild(new NaviItem("Tools", enabled));
+      toolsNode.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled));
+      var aboutNode = root.AddChild(new NaviItem("About", enabled));
+      aboutNode.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled));
 
       return root;
     }
