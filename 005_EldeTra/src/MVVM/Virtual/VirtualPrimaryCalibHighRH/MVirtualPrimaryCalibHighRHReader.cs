@@ -785,82 +785,82 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
         /// </summary>
         private TreeNode<NaviItemBase> CreateTree()
         {
-            NaviItemBase.ActivationE st = NaviItemBase.ActivationE.Disabled;
-            NaviItemBase.ActivationE sh = NaviItemBase.ActivationE.Enabled;
-            NaviItemBase.ActivationE su = NaviItemBase.ActivationE.Hidden;
+            NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
+            NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
+            NaviItemBase.ActivationE hidden = NaviItemBase.ActivationE.Hidden;
 
-            NaviItemBase.ActivationE allMenus = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? st : su;
+            NaviItemBase.ActivationE allMenus = Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : hidden;
 
-            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", sh));
+            TreeNode<NaviItemBase> root = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
 
-            TreeNode<NaviItemBase> node1 = root.AddChild(new NaviItem("Session", sh));
-            node1.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, sh));
-            node1.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, sh));
-            node1.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, sh));
+            TreeNode<NaviItemBase> node1 = root.AddChild(new NaviItem("Session", enabled));
+            node1.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled));
+            node1.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled));
+            node1.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled));
 
-            TreeNode<NaviItemBase> node2 = root.AddChild(new NaviItem("Data", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? sh : allMenus));
+            TreeNode<NaviItemBase> node2 = root.AddChild(new NaviItem("Data", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : allMenus));
             {
-                TreeNode<NaviItemBase> nodeStdDev = node2.AddChild(new NaviItem("Average and stddev", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? sh : allMenus));
-                nodeStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, sh));
+                TreeNode<NaviItemBase> nodeStdDev = node2.AddChild(new NaviItem("Average and stddev", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : allMenus));
+                nodeStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled));
                 {
-                    nodeStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, sh));
-                    nodeStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, sh));
-                    nodeStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, sh));
-                    nodeStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, sh));
-                    nodeStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, sh));
-                    nodeStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, sh));
+                    nodeStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled));
+                    nodeStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled));
+                    nodeStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled));
+                    nodeStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled));
+                    nodeStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled));
+                    nodeStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled));
                 }
 
-                node2.AddChild(new NaviItem("Select references", NaviItem.ReasonE.OnSetReferences, sh));
+                node2.AddChild(new NaviItem("Select references", NaviItem.ReasonE.OnSetReferences, enabled));
             }
 
-            TreeNode<NaviItemBase> node3 = root.AddChild(new NaviItem("Settings", sh));
+            TreeNode<NaviItemBase> node3 = root.AddChild(new NaviItem("Settings", enabled));
             {
                 node3.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, allMenus));
 
-                TreeNode<NaviItemBase> node3_1 = node3.AddChild(new NaviItem("Units", sh));
+                TreeNode<NaviItemBase> node3_1 = node3.AddChild(new NaviItem("Units", enabled));
                 {
-                    TreeNode<NaviItemBase> node3_1_1 = node3_1.AddChild(new NaviItem("Pressure", sh));
-                    node3_1_1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInPascal));
-                    node3_1_1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInHectoPascal));
-                    node3_1_1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInMilliBar));
-                    node3_1_1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInBar));
-                    node3_1_1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.PressureInPsia));
+                    TreeNode<NaviItemBase> node3_1_1 = node3_1.AddChild(new NaviItem("Pressure", enabled));
+                    node3_1_1.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+                    node3_1_1.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+                    node3_1_1.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+                    node3_1_1.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+                    node3_1_1.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
 
-                    TreeNode<NaviItemBase> node3_1_2 = node3_1.AddChild(new NaviItem("Flow", sh));
-                    node3_1_2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.FlowInLitersPerMinute));
-                    node3_1_2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.FlowInLitersPerHour));
+                    TreeNode<NaviItemBase> node3_1_2 = node3_1.AddChild(new NaviItem("Flow", enabled));
+                    node3_1_2.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+                    node3_1_2.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
 
-                    TreeNode<NaviItemBase> node3_1_3 = node3_1.AddChild(new NaviItem("Temperature", sh));
-                    node3_1_3.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInCelsius));
-                    node3_1_3.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInKelvin));
-                    node3_1_3.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.TemperatureInFahrenheit));
+                    TreeNode<NaviItemBase> node3_1_3 = node3_1.AddChild(new NaviItem("Temperature", enabled));
+                    node3_1_3.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+                    node3_1_3.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+                    node3_1_3.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
 
-                    TreeNode<NaviItemBase> node3_1_4 = node3_1.AddChild(new NaviItem("Absolute humidity", sh));
+                    TreeNode<NaviItemBase> node3_1_4 = node3_1.AddChild(new NaviItem("Absolute humidity", enabled));
                     // The labels and units do not line up one to one: "g/L" maps to g_m3 and
                     // "g/m3" to g_m3des.
-                    node3_1_4.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-                    node3_1_4.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-                    node3_1_4.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, sh, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+                    node3_1_4.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                    node3_1_4.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+                    node3_1_4.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
                 }
 
-                TreeNode<NaviItemBase> node3_2 = node3.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? sh : allMenus));
+                TreeNode<NaviItemBase> node3_2 = node3.AddChild(new NaviItem("Language", Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? enabled : allMenus));
                 {
-                    node3_2.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, sh, "Development"));
-                    node3_2.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, sh, "English"));
-                    node3_2.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, sh, "German"));
-                    node3_2.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, sh, "French"));
+                    node3_2.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+                    node3_2.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+                    node3_2.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+                    node3_2.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
                 }
             }
 
-            TreeNode<NaviItemBase> node4 = root.AddChild(new NaviItem("Tools", sh));
+            TreeNode<NaviItemBase> node4 = root.AddChild(new NaviItem("Tools", enabled));
             {
-                node4.AddChild(new NaviItem("Profiler", NaviItem.ReasonE.OnOpenProfiler, sh));
-                node4.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, sh));
+                node4.AddChild(new NaviItem("Profiler", NaviItem.ReasonE.OnOpenProfiler, enabled));
+                node4.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled));
             }
 
-            TreeNode<NaviItemBase> node5 = root.AddChild(new NaviItem("About", sh));
-            node5.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, sh));
+            TreeNode<NaviItemBase> node5 = root.AddChild(new NaviItem("About", enabled));
+            node5.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled));
 
             return root;
         }
