@@ -298,7 +298,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
         protected override void DoAdditionalWork()
         {
             double noValue = -999;
-            double valueXXX = noValue;
+            double mixValueInUnitMachine = noValue;
             try
             {
                 double? value;
@@ -366,9 +366,9 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 // The actual value is stored in machine units (ppm, as registered in the
                 // constructor). It is stored even when it is the -999.999 marker.
                 _data.SetValueInUnitMachine(LNISwissGasSonimixKey.ActualMixValue.ToString(), mixRatioActual);
-                valueXXX = mixRatioActual;
+                mixValueInUnitMachine = mixRatioActual;
 
-                double mixValueInstrumentInSI = Physics.UnitMan.Instance.ToSI(valueXXX, _data.GetUnitMachine(LNISwissGasSonimixKey.SetPtMixValue.ToString()));
+                double mixValueInstrumentInSI = Physics.UnitMan.Instance.ToSI(mixValueInUnitMachine, _data.GetUnitMachine(LNISwissGasSonimixKey.SetPtMixValue.ToString()));
                 // This check goes through the getter, so the Double.MinValue marker reloads from
                 // data first. A set point at or below -900 never triggers a resend. That covers
                 // both the -999.999 "no reply" value and the -999 fallback used for unresolved
@@ -392,10 +392,10 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                         {
                             Double.TryParse(match.Groups[1].Value, out mixRatioActual);
                         }
-                        valueXXX = mixRatioActual;
+                        mixValueInUnitMachine = mixRatioActual;
                     }
                 }
-                _data.SetValueInUnitMachine(LNISwissGasSonimixKey.SetPtMixValue.ToString(), valueXXX);
+                _data.SetValueInUnitMachine(LNISwissGasSonimixKey.SetPtMixValue.ToString(), mixValueInUnitMachine);
             }
             catch (Exception reason)
             {
