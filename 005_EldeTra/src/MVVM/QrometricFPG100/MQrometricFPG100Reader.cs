@@ -84,14 +84,14 @@ namespace EldeTra.MVVM.QrometricFPG100
 
 
             //Store the HELP Text to the Channel
-            var bProto = iosp.Communication.Key.ToString();
+            var key = iosp.Communication.Key.ToString();
             GenericChannels genericChannel = new()
             {
-                Help = GenericChannels.GetHelp(bProto),
+                Help = GenericChannels.GetHelp(key),
                 ChannelList = new(),
             };
 
-            AddGeneriChannels(ref data, bProto, genericChannel);
+            AddGeneriChannels(ref data, key, genericChannel);
 
             UC.AddContent(InstrumentView.ContentSection.Section3, new AddContentMenu(UC, this, CreateTree(), null, PostActionHandler));
 
