@@ -288,11 +288,11 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 			// The bath saturation temperature is read from whichever instrument owns the
 			// referenced channel; with no reference or owner it falls back to -999.999, which
 			// every later "> -900" check treats as "no value".
-			var satTemperatureInUnitMachineActual = bathSatTSetPt != null && bathSatTSetPt.Owner != null ? bathSatTSetPt.Owner.Reader.Data.GetValueInUnitSI(bathSatTSetPt.Key) : dewSetPt;
-			Data.SetValueInUnitSI(VirtualSTSSystemKey.BathActualSatTemp.ToString(), satTemperatureInUnitMachineActual);
+			var satTemperatureInSIActual = bathSatTSetPt != null && bathSatTSetPt.Owner != null ? bathSatTSetPt.Owner.Reader.Data.GetValueInUnitSI(bathSatTSetPt.Key) : dewSetPt;
+			Data.SetValueInUnitSI(VirtualSTSSystemKey.BathActualSatTemp.ToString(), satTemperatureInSIActual);
 			// Only a real bath reading drives the heaters; the -999.999 fallback is below -900 and
 			// skips all follower setpoints for this cycle.
-			if (satTemperatureInUnitMachineActual > -900)
+			if (satTemperatureInSIActual > -900)
 			{
 				var ignore = "";
 				// The heaters are driven from the machine-unit value of the owner, not the SI
@@ -586,7 +586,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
             var setPtChannel = GetSetPtChannel(key);
             if (setPtChannel != null && setPtChannel.Owner != null)
             {
-                double bathSatTSetPtInUnitMachineCurrent;
+                double bathSatTSetPtInSICurrent;
                 // A bath setpoint at or below -900 is the missing-value marker; then nothing is
                 // sent and false is returned, but the current value is still mirrored.
                 if (bathSatTSetPt > -900)
@@ -600,8 +600,8 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 
                 // Reads back what the owner now holds, so the mirror shows the owner's value even
                 // if the set was rejected there.
-                bathSatTSetPtInUnitMachineCurrent = setPtChannel.Owner.Reader.Data.GetValueInUnitSI(setPtChannel.Key);
-                Data.SetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtPreSatTemp.ToString(), bathSatTSetPtInUnitMachineCurrent);
+                bathSatTSetPtInSICurrent = setPtChannel.Owner.Reader.Data.GetValueInUnitSI(setPtChannel.Key);
+                Data.SetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtPreSatTemp.ToString(), bathSatTSetPtInSICurrent);
             }
             else
             {
