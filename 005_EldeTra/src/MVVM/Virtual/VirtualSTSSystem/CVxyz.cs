@@ -48,18 +48,18 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
         {
             // The first sensor is read outside the try, so a failure here propagates instead of
             // producing -999.
-            double callB = UUTTemp1.Owner.Reader.Data.GetValueInUnitSI(UUTTemp1.Key);
+            double UUTTemp = UUTTemp1.Owner.Reader.Data.GetValueInUnitSI(UUTTemp1.Key);
             // Only 2 selects the second sensor; any other value keeps the first.
             if(_prt == 2)
             {
-                callB = UUTTemp2.Owner.Reader.Data.GetValueInUnitSI(UUTTemp2.Key);
+                UUTTemp = UUTTemp2.Owner.Reader.Data.GetValueInUnitSI(UUTTemp2.Key);
             }
             // -998 is overwritten on every path, since the try either assigns or falls into the
             // catch.
             double result = -998;
             try
             {
-                result = callB - _reader.Data.GetValueInUnitSI(CommonChannelKey.ReferenceFrostpoint.ToString());
+                result = UUTTemp - _reader.Data.GetValueInUnitSI(CommonChannelKey.ReferenceFrostpoint.ToString());
 
             }
             catch (Exception)
