@@ -199,13 +199,13 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
 
             strKey = "UUT Deviation";
             Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            // CVxyz is attached to the channel key just added, with argument 1. The next call uses
+            // CVdevDP is attached to the channel key just added, with argument 1. The next call uses
             // argument 2.
-            Data.AddCalculatedValue(new CVxyz(this, strKey, 1));
+            Data.AddCalculatedValue(new CVdevDP(this, strKey, 1));
 
             strKey = "UUT Deviation 2";
             Data.Channels.Add(new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue));
-            Data.AddCalculatedValue(new CVxyz(this, strKey, 2));
+            Data.AddCalculatedValue(new CVdevDP(this, strKey, 2));
 
             strKey = "ReferenceTemperature";
             MBasicInstrumentChannel channel = new MBasicInstrumentChannel(strKey, new OwnerInfo(this), Physics.CategoryE.Temperature, Physics.UnitE.TemperatureInCelsius, Physics.UnitE.TemperatureInCelsius, false, string.Empty, 1.0, MBasicInstrumentChannel.TypeE.MeasuredValue);

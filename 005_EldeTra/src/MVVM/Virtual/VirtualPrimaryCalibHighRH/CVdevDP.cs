@@ -8,7 +8,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
     /// <summary>
     /// Calculated value: the UUT temperature minus the reference frostpoint, both taken in SI.
     /// </summary>
-    class CVxyz : MBasicInstrumentCalculatedValue
+    class CVdevDP : MBasicInstrumentCalculatedValue
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -25,7 +25,7 @@ namespace EldeTra.MVVM.Virtual.VirtualPrimaryCalibHighRH
             get { return _reader.GetChannel(CommonChannelKey.UUT2ndPRT.ToString()); }
         }
 
-        public CVxyz(MBasicInstrumentReaderWithProfiler reader, string key, int prt)
+        public CVdevDP(MBasicInstrumentReaderWithProfiler reader, string key, int prt)
             : base(key, reader.Data, string.Empty)
         {
             _reader = reader;

@@ -13,9 +13,9 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
     /// <summary>
     /// Difference between a UUT temperature sensor and the reference frost point, both in SI units.
     /// </summary>
-    class CVxyz : MBasicInstrumentCalculatedValue
+    class CVdevDP : MBasicInstrumentCalculatedValue
     {
-        public CVxyz(MBasicInstrumentReaderWithProfiler reader, string key, int prt) :
+        public CVdevDP(MBasicInstrumentReaderWithProfiler reader, string key, int prt) :
             base(key, reader.Data, string.Empty)
         {
             _reader = reader;
