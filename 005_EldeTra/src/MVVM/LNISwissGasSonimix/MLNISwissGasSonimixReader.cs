@@ -460,88 +460,88 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
         //-----------------
         private TreeNode<NaviItemBase> CreateTree()
         {
-            const NaviItemBase.ActivationE _S = NaviItemBase.ActivationE.Hidden;
-            const NaviItemBase.ActivationE _D = NaviItemBase.ActivationE.Disabled;
-            const NaviItemBase.ActivationE _A = NaviItemBase.ActivationE.Enabled;
+            const NaviItemBase.ActivationE hidden = NaviItemBase.ActivationE.Hidden;
+            const NaviItemBase.ActivationE disabled = NaviItemBase.ActivationE.Disabled;
+            const NaviItemBase.ActivationE enabled = NaviItemBase.ActivationE.Enabled;
             // Menu entries marked isActive are enabled only when the full menu tree beta feature
             // is on, and are disabled otherwise.
-            NaviItemBase.ActivationE isActive = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? _A : _D;
+            NaviItemBase.ActivationE isActive = Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? enabled : disabled;
 
-            TreeNode<NaviItemBase> tree = new TreeNode<NaviItemBase>(new NaviItem("root", _S));
+            TreeNode<NaviItemBase> tree = new TreeNode<NaviItemBase>(new NaviItem("root", hidden));
 
             //  Session
             //-------------
-            var sessionNode = tree.AddChild(new NaviItem("Session", _S));
-            sessionNode.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, _S));
-            sessionNode.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, _S));
-            sessionNode.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, _S));
+            var sessionNode = tree.AddChild(new NaviItem("Session", hidden));
+            sessionNode.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, hidden));
+            sessionNode.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, hidden));
+            sessionNode.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, hidden));
 
             //  Data
             //-------------
-            var dataNode = tree.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? _S : isActive));
+            var dataNode = tree.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? hidden : isActive));
 
             // Average and stddev
-            var averageAndStdDevNode = dataNode.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? _S : isActive));
-            averageAndStdDevNode.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, _S));
-            averageAndStdDevNode.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, _S));
+            var averageAndStdDevNode = dataNode.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? hidden : isActive));
+            averageAndStdDevNode.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, hidden));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, hidden));
 
             //  Settings
             //-------------
-            var settingsNode = tree.AddChild(new NaviItem("Settings", _S));
+            var settingsNode = tree.AddChild(new NaviItem("Settings", hidden));
             settingsNode.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, isActive));
 
             // Units
             //----------------
-            var unitsNode = settingsNode.AddChild(new NaviItem("Units", _S));
+            var unitsNode = settingsNode.AddChild(new NaviItem("Units", hidden));
 
             // Pressure
-            var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", _S));
-            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInPascal));
-            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInHectoPascal));
-            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInMilliBar));
-            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInBar));
-            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.PressureInPsia));
+            var pressureNode = unitsNode.AddChild(new NaviItem("Pressure", hidden));
+            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPascal));
+            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInHectoPascal));
+            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInMilliBar));
+            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInBar));
+            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.PressureInPsia));
 
             // Flow                                 
-            var flowNode = unitsNode.AddChild(new NaviItem("Flow", _S));
-            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.FlowInLitersPerMinute));
-            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.FlowInLitersPerHour));
+            var flowNode = unitsNode.AddChild(new NaviItem("Flow", hidden));
+            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerMinute));
+            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.FlowInLitersPerHour));
 
             // Temperature
-            var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", _S));
-            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInCelsius));
-            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInKelvin));
-            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.TemperatureInFahrenheit));
+            var temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", hidden));
+            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInCelsius));
+            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInKelvin));
+            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.TemperatureInFahrenheit));
 
-            var absHumidityNode = unitsNode.AddChild(new NaviItem("Absolute humidity", _S));
-            absHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            absHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            absHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, _S, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            var absHumidityNode = unitsNode.AddChild(new NaviItem("Absolute humidity", hidden));
+            absHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, hidden, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
 
             // Language
             //-----------
-            var languageNode = settingsNode.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? _S : isActive));
-            languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, _S, "Development"));
-            languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, _S, "English"));
-            languageNode.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, _S, "German"));
-            languageNode.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, _S, "French"));
+            var languageNode = settingsNode.AddChild(new NaviItem("Language", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableLanguageSupport ? hidden : isActive));
+            languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, hidden, "Development"));
+            languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, hidden, "English"));
+            languageNode.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, hidden, "German"));
+            languageNode.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, hidden, "French"));
 
-            settingsNode.AddChild(new NaviItem("Select references", NaviItem.ReasonE.OnSetReferences, _S));
+            settingsNode.AddChild(new NaviItem("Select references", NaviItem.ReasonE.OnSetReferences, hidden));
 
             //  Tools
             //--------
-            var toolsNode = tree.AddChild(new NaviItem("Tools", _S));
-            toolsNode.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, _S));
+            var toolsNode = tree.AddChild(new NaviItem("Tools", hidden));
+            toolsNode.AddChild(new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, hidden));
 
             //  About
             //--------
-            var aboutNode = tree.AddChild(new NaviItem("About", _S));
-            aboutNode.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, _S));
+            var aboutNode = tree.AddChild(new NaviItem("About", hidden));
+            aboutNode.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, hidden));
 
             return tree;
         }
