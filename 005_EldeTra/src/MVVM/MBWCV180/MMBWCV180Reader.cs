@@ -22,7 +22,7 @@ using DRASATIX.WPF.Tools.Environment;
 namespace EldeTra.MVVM.MBWCV180
 {
     /// <summary>
-    /// 6.5842 c# -> CV180 -> Add possibility to add content from instrument
+    /// Add possibility to add content from instrument
     /// </summary>
     class MMBWCV180Reader : MMBWPF20Reader
     {
@@ -159,7 +159,7 @@ namespace EldeTra.MVVM.MBWCV180
         }
 
         /// <summary>
-        /// 6.6231 c# -> CV180 -> add menu to load/save channel settings, etc.
+        /// Add menu to load/save channel settings, etc.
         /// </summary>
         private void AddViews()
         {
@@ -195,7 +195,7 @@ namespace EldeTra.MVVM.MBWCV180
         }
 
         /// <summary>
-        /// 6.5843 c# -> CV180 -> setup content menu
+        /// Setup content menu
         /// </summary>
         private TreeNode<NaviItemBase> CreateTree()
         {
@@ -271,9 +271,9 @@ namespace EldeTra.MVVM.MBWCV180
         }
 
         /// <summary>
-        /// 6.5261 c# -> CV180 -> Set userlevel, debug conditions
-        /// 6.5416 c# -> CV180 -> Open smart device dialog
-        /// 6.5417 c# -> CV180 -> Save config
+        /// Set userlevel, debug conditions
+        /// Open smart device dialog
+        /// Save config
         /// </summary>
         private void PostActionHandler(NaviItem.ReasonE reason, object data, Type type)
         {
