@@ -558,38 +558,38 @@ namespace EldeTra.MVVM.TS3900
             // When average and stddev clearing is enabled, the Data menu is always shown.
             // Otherwise it follows the full-menu-tree setting.
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> data = root.AddChild(new NaviItem("Data", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? c0 : c));
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> view6 = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? c0 : c));
-            view6.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, c0));
-            view6.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> averageAndStdDev = data.AddChild(new NaviItem("Average and stddev", Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? c0 : c));
+            averageAndStdDev.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, c0));
+            averageAndStdDev.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, c0));
             data.AddChild(new NaviItem("Select temperature reference", NaviItem.ReasonE.OnSetReferences, c0));
 
             PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> settings = root.AddChild(new NaviItem("Settings", c0));
             settings.AddChild(new NaviItem("Common", NaviItem.ReasonE.OnSettingsCommon, c));
 
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> view = settings.AddChild(new NaviItem("Units", c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> units = settings.AddChild(new NaviItem("Units", c0));
 
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> pres = view.AddChild(new NaviItem("Pressure", c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> pres = units.AddChild(new NaviItem("Pressure", c0));
             pres.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInPascal));
             pres.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInHectoPascal));
             pres.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInMilliBar));
             pres.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInBar));
             pres.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.PressureInPsia));
 
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> flow = view.AddChild(new NaviItem("Flow", c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> flow = units.AddChild(new NaviItem("Flow", c0));
             flow.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.FlowInLitersPerMinute));
             flow.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.FlowInCubicMetersPerHour));
 
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> temp = view.AddChild(new NaviItem("Temperature", c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> temp = units.AddChild(new NaviItem("Temperature", c0));
             temp.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInCelsius));
             temp.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInKelvin));
             temp.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.TemperatureInFahrenheit));
 
-            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> ah = view.AddChild(new NaviItem("Absolute humidity", c0));
+            PCLTools.Navigation.TreeNode<PCLTools.Navigation.NaviItemBase> ah = units.AddChild(new NaviItem("Absolute humidity", c0));
             ah.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             ah.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInGrammPerMeters3));
             ah.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, c0, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
