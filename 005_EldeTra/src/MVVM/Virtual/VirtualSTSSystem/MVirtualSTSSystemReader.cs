@@ -622,7 +622,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
             lock (_lockObject)
             {
                 // RUN - Resumes control action. Starts a stopped system in wet bulb dew point control mode.
-                var value = SerialPort.WriteAndRead("RUN", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("RUN", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 // A null reply means the command failed; ?ER is then queried only to put the
                 // device error code into the log.
                 if (value == null)
@@ -630,7 +630,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Start instrument (\"RUN\")  communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -644,13 +644,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
             lock (_lockObject)
             {
                 // STOP - Stops control action - please set values first
-                var value = SerialPort.WriteAndRead("STOP", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("STOP", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Stop instrument (\"STOP\")  communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -808,13 +808,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 
                 // PS= - Generator saturator pressure
                 // Examples: PS=101325 (Pa)  PS=1013.25 (hPa)  PS=1013.25 (mbar)  PS=1.01325 (bar)  PS=14.6959 (Psi)  PS=NAN (Missing data value)
-                var value = SerialPort.WriteAndRead("PS=" + Convert.ToString(Math.Round((double) _satPressInUnitMachine, 5), CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("PS=" + Convert.ToString(Math.Round((double) _satPressInUnitMachine, 5), CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -836,13 +836,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
                 _controlMode = VirtualSTSSystemModes.ControlModeRHPcTs;
 
                 // R1= -  Set RH PcTs, in %, to the T/H
-                var value = SerialPort.WriteAndRead("R1=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("R1=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Set RHPcTs (\"R1\") communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -860,13 +860,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
                 _controlMode = VirtualSTSSystemModes.ControlModeRHPcTc;
 
                 // R2= -  Set RH PcTc, in %, to the T/H
-                var value = SerialPort.WriteAndRead("R2=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("R2=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Set RHPcTc (\"R2\")  communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -885,13 +885,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
             lock (_lockObject)
             {
                 // TS= - Set the saturator to the desired temperature
-                var value = SerialPort.WriteAndRead("TS=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("TS=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Set saturator temperature (\"TS\") communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
@@ -1216,13 +1216,13 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 
                 // PS= - Generator saturator pressure
                 // Examples: PS=101325 (Pa)  PS=1013.25 (hPa)  PS=1013.25 (mbar)  PS=1.01325 (bar)  PS=14.6959 (Psi)  PS=NAN (Missing data value)
-                var value = SerialPort.WriteAndRead("PS=" + Convert.ToString(valueInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)4, true, false);
+                var value = SerialPort.WriteAndRead("PS=" + Convert.ToString(valueInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnNullString, true, false);
                 if (value == null)
                 {
                     // ?ER - Error - Returns the errors detected during power-up and during operation. Errors that can returned are:
                     // 10 - PC Key is missing. Please insert it into the serial port
                     // 11 -  PC Key is not correct; it is needed for this instrument, please use correct sensor
-                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, (LockableSerialPort.ExceptionHandlingE)1, true, false);
+                    var value2 = SerialPort.WriteAndRead("?ER", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 10, LockableSerialPort.ExceptionHandlingE.ReturnStringEmpty, true, false);
                     Logger.Error("Set saturator pressure (\"PS\") communication problem (TS2500 error code: " + value2 + ")");
                 }
             }
