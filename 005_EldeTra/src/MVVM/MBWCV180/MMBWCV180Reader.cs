@@ -22,7 +22,7 @@ using DRASATIX.WPF.Tools.Environment;
 namespace EldeTra.MVVM.MBWCV180
 {
     /// <summary>
-    /// 6.5842 c# -> CV180 -> Add possibility to add content from instrument
+    /// Add possibility to add content from instrument
     /// </summary>
     class MMBWCV180Reader : MMBWPF20Reader
     {
@@ -159,7 +159,7 @@ namespace EldeTra.MVVM.MBWCV180
         }
 
         /// <summary>
-        /// 6.6231 c# -> CV180 -> add menu to load/save channel settings, etc.
+        /// Add menu to load/save channel settings, etc.
         /// </summary>
         private void AddViews()
         {
@@ -195,7 +195,7 @@ namespace EldeTra.MVVM.MBWCV180
         }
 
         /// <summary>
-        /// 6.5843 c# -> CV180 -> setup content menu
+        /// Setup content menu
         /// </summary>
         private TreeNode<NaviItemBase> CreateTree()
         {
@@ -206,74 +206,74 @@ namespace EldeTra.MVVM.MBWCV180
             // otherwise they are hidden.
             PCLTools.Navigation.NaviItemBase.ActivationE visibleWhenDisabled = EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.ShowFullMenuTree ? disabled : invisibleWhenDisabled;
             TreeNode<NaviItemBase> tree = new TreeNode<NaviItemBase>(new NaviItem("root", enabled));
-            TreeNode<NaviItemBase> tree21 = tree.AddChild(new NaviItem("Session", enabled));
-            tree21.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled, null));
-            tree21.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled, null));
-            tree21.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled, null));
+            TreeNode<NaviItemBase> sessionNode = tree.AddChild(new NaviItem("Session", enabled));
+            sessionNode.AddChild(new NaviItem("Load channel settings", NaviItem.ReasonE.OnLoad, enabled, null));
+            sessionNode.AddChild(new NaviItem("Save channel settings", NaviItem.ReasonE.OnSave, enabled, null));
+            sessionNode.AddChild(new NaviItem("Disconnect", NaviItem.ReasonE.OnDisconnect, enabled, null));
             // The Data menu and its averaging submenu follow the EnableAverageAndStdDevClearing
             // beta flag, while their leaf items are always enabled.
-            TreeNode<NaviItemBase> tree22 = tree.AddChild(new NaviItem("Data", EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visibleWhenDisabled));
-            TreeNode<NaviItemBase> tree23 = tree22.AddChild(new NaviItem("Average and stddev", EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visibleWhenDisabled));
-            tree23.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled, null));
-            tree23.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled, null));
-            tree22.AddChild(new NaviItem("Select additional channels", NaviItem.ReasonE.OnSelectAdditionalChannels, enabled, null));
-            TreeNode<NaviItemBase> tree24 = tree22.AddChild(new NaviItem("Channels 'Standard'", enabled));
-            tree24.AddChild(new NaviItem("Standard", NaviItem.ReasonE.OnEnableStandardChannels, enabled, null));
-            tree24.AddChild(new NaviItem("Advanced", NaviItem.ReasonE.OnEnableAdvancedChannels, enabled, null));
-            tree24.AddChild(new NaviItem("Debug", NaviItem.ReasonE.OnEnableDebugChannels, enabled, null));
-            TreeNode<NaviItemBase> tree25 = tree.AddChild(new NaviItem("Settings", enabled));
+            TreeNode<NaviItemBase> dataNode = tree.AddChild(new NaviItem("Data", EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visibleWhenDisabled));
+            TreeNode<NaviItemBase> averageAndStdDevNode = dataNode.AddChild(new NaviItem("Average and stddev", EldeTra.Core.Controller.Instance.FeatureSet.DebugSettings.BetaFeatures.EnableAverageAndStdDevClearing ? enabled : visibleWhenDisabled));
+            averageAndStdDevNode.AddChild(new NaviItem("Num of samples", NaviItem.ReasonE.OnNumOfSamplesAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 1 minutes", NaviItem.ReasonE.On1MinAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 5 minutes", NaviItem.ReasonE.On5MinAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 10 minutes", NaviItem.ReasonE.On10MinAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 15 minutes", NaviItem.ReasonE.On15MinAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 30 minutes", NaviItem.ReasonE.On30MinAverageAndStdDev, enabled, null));
+            averageAndStdDevNode.AddChild(new NaviItem("Last 60 minutes", NaviItem.ReasonE.On60MinAverageAndStdDev, enabled, null));
+            dataNode.AddChild(new NaviItem("Select additional channels", NaviItem.ReasonE.OnSelectAdditionalChannels, enabled, null));
+            TreeNode<NaviItemBase> channelsNode = dataNode.AddChild(new NaviItem("Channels 'Standard'", enabled));
+            channelsNode.AddChild(new NaviItem("Standard", NaviItem.ReasonE.OnEnableStandardChannels, enabled, null));
+            channelsNode.AddChild(new NaviItem("Advanced", NaviItem.ReasonE.OnEnableAdvancedChannels, enabled, null));
+            channelsNode.AddChild(new NaviItem("Debug", NaviItem.ReasonE.OnEnableDebugChannels, enabled, null));
+            TreeNode<NaviItemBase> settingsNode = tree.AddChild(new NaviItem("Settings", enabled));
             // Kept in a field so that its label can be changed from elsewhere in the reader.
             _userLevel = new NaviItem("Userlevel 'Normal'", NaviItem.ReasonE.OnSettingsUserLevel, enabled, null);
-            tree25.AddChild(_userLevel);
-            TreeNode<NaviItemBase> tree26 = tree25.AddChild(new NaviItem("Units", invisibleWhenDisabled));
-            TreeNode<NaviItemBase> tree27 = tree26.AddChild(new NaviItem("Temperature", enabled));
+            settingsNode.AddChild(_userLevel);
+            TreeNode<NaviItemBase> unitsNode = settingsNode.AddChild(new NaviItem("Units", invisibleWhenDisabled));
+            TreeNode<NaviItemBase> temperatureNode = unitsNode.AddChild(new NaviItem("Temperature", enabled));
             // The unit items carry the Physics unit as their data, and the language items carry
             // the language name, both passed to the handler as the selected value.
-            tree27.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
-            tree27.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
-            tree27.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
-            TreeNode<NaviItemBase> tree28 = tree26.AddChild(new NaviItem("Pressure", enabled));
-            tree28.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
-            tree28.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
-            tree28.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
-            tree28.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
-            tree28.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
-            TreeNode<NaviItemBase> tree29 = tree26.AddChild(new NaviItem("Flow", enabled));
-            tree29.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
-            tree29.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
-            TreeNode<NaviItemBase> tree30 = tree26.AddChild(new NaviItem("Absolute humidity", enabled));
-            tree30.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
-            tree30.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
-            tree30.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
-            TreeNode<NaviItemBase> tree31 = tree26.AddChild(new NaviItem("Current", enabled));
-            tree31.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMicroAmperes));
-            tree31.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMilliAmperes));
-            tree31.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInAmperes));
-            TreeNode<NaviItemBase> tree32 = tree26.AddChild(new NaviItem("Voltage", enabled));
-            tree32.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInMilliVolts));
-            tree32.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInVolts));
-            TreeNode<NaviItemBase> tree33 = tree25.AddChild(new NaviItem("Language", invisibleWhenDisabled));
-            tree33.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
-            tree33.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
-            tree33.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
-            tree33.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
-            tree25.AddChild(new NaviItem("SmartDevice", NaviItem.ReasonE.OnOpenSmartDeviceDialog, enabled, null));
-            tree25.AddChild(new NaviItem("Save config", NaviItem.ReasonE.OnSaveConfig, enabled, null));
+            temperatureNode.AddChild(new NaviItem("°C", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInCelsius));
+            temperatureNode.AddChild(new NaviItem("K", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInKelvin));
+            temperatureNode.AddChild(new NaviItem("F", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.TemperatureInFahrenheit));
+            TreeNode<NaviItemBase> pressureNode = unitsNode.AddChild(new NaviItem("Pressure", enabled));
+            pressureNode.AddChild(new NaviItem("Pa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPascal));
+            pressureNode.AddChild(new NaviItem("hPa", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInHectoPascal));
+            pressureNode.AddChild(new NaviItem("mBar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInMilliBar));
+            pressureNode.AddChild(new NaviItem("Bar", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInBar));
+            pressureNode.AddChild(new NaviItem("PSI", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.PressureInPsia));
+            TreeNode<NaviItemBase> flowNode = unitsNode.AddChild(new NaviItem("Flow", enabled));
+            flowNode.AddChild(new NaviItem("L/Min", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerMinute));
+            flowNode.AddChild(new NaviItem("L/Hour", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.FlowInLitersPerHour));
+            TreeNode<NaviItemBase> absHumidityNode = unitsNode.AddChild(new NaviItem("Absolute humidity", enabled));
+            absHumidityNode.AddChild(new NaviItem("g/L", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerLiter));
+            absHumidityNode.AddChild(new NaviItem("g/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInGrammPerMeters3));
+            absHumidityNode.AddChild(new NaviItem("mg/m3", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.AbsHumidityInMilliGrammPerMeters3));
+            TreeNode<NaviItemBase> currentNode = unitsNode.AddChild(new NaviItem("Current", enabled));
+            currentNode.AddChild(new NaviItem("uA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMicroAmperes));
+            currentNode.AddChild(new NaviItem("mA", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInMilliAmperes));
+            currentNode.AddChild(new NaviItem("A", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.CurrentInAmperes));
+            TreeNode<NaviItemBase> voltageNode = unitsNode.AddChild(new NaviItem("Voltage", enabled));
+            voltageNode.AddChild(new NaviItem("mV", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInMilliVolts));
+            voltageNode.AddChild(new NaviItem("V", NaviItem.ReasonE.OnUnitChanged, enabled, Physics.UnitE.VoltageInVolts));
+            TreeNode<NaviItemBase> languageNode = settingsNode.AddChild(new NaviItem("Language", invisibleWhenDisabled));
+            languageNode.AddChild(new NaviItem("Development", NaviItem.ReasonE.OnLanguageChanged, enabled, "Development"));
+            languageNode.AddChild(new NaviItem("English", NaviItem.ReasonE.OnLanguageChanged, enabled, "English"));
+            languageNode.AddChild(new NaviItem("German", NaviItem.ReasonE.OnLanguageChanged, enabled, "German"));
+            languageNode.AddChild(new NaviItem("French", NaviItem.ReasonE.OnLanguageChanged, enabled, "French"));
+            settingsNode.AddChild(new NaviItem("SmartDevice", NaviItem.ReasonE.OnOpenSmartDeviceDialog, enabled, null));
+            settingsNode.AddChild(new NaviItem("Save config", NaviItem.ReasonE.OnSaveConfig, enabled, null));
             NaviItem.AddChildren(tree, new NaviItem("Tools", enabled), new List<NaviItemBase>() { new NaviItem("MiniTerm", NaviItem.ReasonE.OnMiniTerm, enabled, null) }, true);
-            TreeNode<NaviItemBase> node37 = tree.AddChild(new NaviItem("About", invisibleWhenDisabled));
-            node37.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled, null));
+            TreeNode<NaviItemBase> aboutNode = tree.AddChild(new NaviItem("About", invisibleWhenDisabled));
+            aboutNode.AddChild(new NaviItem("Help", NaviItem.ReasonE.OnHelp, enabled, null));
             return tree;
         }
 
         /// <summary>
-        /// 6.5261 c# -> CV180 -> Set userlevel, debug conditions
-        /// 6.5416 c# -> CV180 -> Open smart device dialog
-        /// 6.5417 c# -> CV180 -> Save config
+        /// Set userlevel, debug conditions
+        /// Open smart device dialog
+        /// Save config
         /// </summary>
         private void PostActionHandler(NaviItem.ReasonE reason, object data, Type type)
         {
