@@ -207,7 +207,7 @@ namespace EldeTra.MVVM.KeysightB2902A
             {
                 // Requests current results for both channels in one call. Index 0 is channel 1 and
                 // index 1 is channel 2, matching the order of the channel list.
-                values = _driver.Measurements.GetResults(AgB29xxMeasurementTypeEnum.AgB29xxMeasurementTypeCurrent, "(@1,2)");
+                values = (double[])(_driver.Measurements.GetResults(AgB29xxMeasurementTypeEnum.AgB29xxMeasurementTypeCurrent, "(@1,2)"));
             }
 
             // Reports the last requested current, or -999.999 while no current has ever been
