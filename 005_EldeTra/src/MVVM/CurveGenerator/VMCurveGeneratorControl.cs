@@ -39,7 +39,7 @@ namespace EldeTra.MVVM.CurveGenerator
         public string ControlUnit { get { return "-"; } }
 
         public ObservableCollection<string> ControlModesX { get; set; }
-        public ControlModeXXX ControlMode
+        public ControlModeItem ControlMode
         {
             get
             {
@@ -84,7 +84,7 @@ namespace EldeTra.MVVM.CurveGenerator
             // The setter is empty so that two-way bindings can assign without changing the list.
             set { }
         }
-        public ObservableCollection<ControlModeXXX> Modes { get; set; } = new ObservableCollection<ControlModeXXX>();
+        public ObservableCollection<ControlModeItem> Modes { get; set; } = new ObservableCollection<ControlModeItem>();
 
         #region private data
         private string _textSetpoint;
@@ -107,7 +107,7 @@ namespace EldeTra.MVVM.CurveGenerator
             // declared mode.
             foreach (var item in Enum.GetValues(typeof(MCurveGeneratorReader.CurveGeneratorControlModes)))
             {
-                var modeItem = new ControlModeXXX()
+                var modeItem = new ControlModeItem()
                 {
                     ControlMode = (MCurveGeneratorReader.CurveGeneratorControlModes)item,
                     Label = MVVM._Lib.StaticLanguage.GetText(item.ToString())
@@ -224,7 +224,7 @@ namespace EldeTra.MVVM.CurveGenerator
             return true;
         }
 
-        public class ControlModeXXX
+        public class ControlModeItem
         {
             public MCurveGeneratorReader.CurveGeneratorControlModes ControlMode { get; set; }
             public string Label { get; set; }

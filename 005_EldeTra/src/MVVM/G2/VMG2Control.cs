@@ -16,9 +16,9 @@ namespace EldeTra.MVVM.G2
         public MG2Reader g2reader;
         private EldeTra.MVVM.Basic.VMBasicInstrument baseVM;
 
-        public ObservableCollection<ControlModeXXX> Modes {get; set;} = new ObservableCollection<ControlModeXXX>();
+        public ObservableCollection<ControlModeItem> Modes {get; set;} = new ObservableCollection<ControlModeItem>();
 
-        public class ControlModeXXX
+        public class ControlModeItem
         {
             public MG2Reader.G2ControlModes ControlMode { get; set; }
             public string Label { get; set; }
@@ -246,7 +246,7 @@ namespace EldeTra.MVVM.G2
 
         public ObservableCollection<string> ControlModesX { get; set; }
 
-        public ControlModeXXX ControlMode
+        public ControlModeItem ControlMode
         {
             get
             {
@@ -283,7 +283,7 @@ namespace EldeTra.MVVM.G2
             // Modes holds one entry per G2ControlModes value, in enum order, with a translated
             // label.
             foreach (MG2Reader.G2ControlModes m in Enum.GetValues(typeof(MG2Reader.G2ControlModes)))
-                Modes.Add(new ControlModeXXX { ControlMode = m, Label = StaticLanguage.GetText(m.ToString()) });
+                Modes.Add(new ControlModeItem { ControlMode = m, Label = StaticLanguage.GetText(m.ToString()) });
 
 
             // g2reader is still null at this point, so the setter returns at its first check and

@@ -159,7 +159,7 @@ namespace EldeTra.MVVM.StepMotor
         /// The getter reads the mode from the reader, so the selection shown always follows the
         /// device rather than a cached value.
         /// </summary>
-        public ControlModeXXX ControlMode
+        public ControlModeItem ControlMode
         {
             get => Modes.FirstOrDefault(i => i.ControlMode == StepMotorreader.StepMotorControlMode);
             set
@@ -209,7 +209,7 @@ namespace EldeTra.MVVM.StepMotor
         }
 
 
-        public ObservableCollection<ControlModeXXX> Modes { get; set; } = new ObservableCollection<ControlModeXXX>();
+        public ObservableCollection<ControlModeItem> Modes { get; set; } = new ObservableCollection<ControlModeItem>();
 
         public VMStepMotorControl(MStepMotorReader r)
         {
@@ -217,7 +217,7 @@ namespace EldeTra.MVVM.StepMotor
             // table keyed by the enum name.
             foreach (MStepMotorReader.StepMotorControlModes v in Enum.GetValues(typeof(MStepMotorReader.StepMotorControlModes)))
             {
-                Modes.Add(new ControlModeXXX
+                Modes.Add(new ControlModeItem
                 {
                     ControlMode = v,
                     Label = _Lib.StaticLanguage.GetText(v.ToString())
@@ -350,7 +350,7 @@ namespace EldeTra.MVVM.StepMotor
             return true;
         }
 
-        public class ControlModeXXX
+        public class ControlModeItem
         {
             public MStepMotorReader.StepMotorControlModes ControlMode { get; set; }
             public string Label { get; set; }
