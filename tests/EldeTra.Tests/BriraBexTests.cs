@@ -93,6 +93,25 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void UpdateEquipmentChannel_PutsTheFieldsToTheChannelRecord()
+		{
+			using (var server = new FakeBriraBexServer())
+			{
+				server.Records["equipment"].Add(new JObject { ["EquipmentID"] = 5, ["ManufacturerSN"] = "SN-5" });
+				server.Records["equipmentchannels"].Add(new JObject { ["EquipmentChannelID"] = 5, ["EquipmentChannelName"] = "Ohms (low)", ["EquipmentID"] = 66 });
+				var errors = new List<string>();
+
+				PUTEquipmentChannels.DataResponse response = EquipmentChannels.Update(server.Url, 5, new PUTEquipmentChannelsDataReq { EquipmentChannelName = "Ohms (high)" }, ref errors);
+				Assert.NotNull(response);
+				Assert.Null(response.Errors);
+				Assert.Equal("PUT api/equipmentchannels/5", server.Requests.Single());
+				Assert.Equal("Ohms (high)", (string)server.Records["equipmentchannels"].Single()["EquipmentChannelName"]);
+				Assert.Equal(new JObject { ["EquipmentID"] = 5, ["ManufacturerSN"] = "SN-5" }.ToString(), server.Records["equipment"].Single().ToString());
+				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
 		public void CreateOrUpdateEquipment_PutsAKnownSerial()
 		{
 			using (var server = new FakeBriraBexServer())

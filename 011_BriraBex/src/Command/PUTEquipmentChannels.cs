@@ -7,13 +7,13 @@ using System.Reflection;
 namespace BriraBex.Command
 {
     /// <summary>
-    /// Update call for one equipment channel. It sends its PUT to the same "api/equipment" route as
-    /// PUTEquipment, with the id passed separately.
+    /// Update call for one equipment channel, sent to "api/equipmentchannels" with the id passed
+    /// separately.
     /// </summary>
     public class PUTEquipmentChannels : PUT
     {
         public PUTEquipmentChannels(string apiServer)
-        : base(apiServer, "api/equipment")
+        : base(apiServer, "api/equipmentchannels")
         { }
 
 
