@@ -340,6 +340,32 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void DataLog_AutoReport_GivesTheDurationOfItsSamplesInMinutes()
+		{
+			MSettingsData.CommonParameters common = MGeckoSettings.Instance.MSettingsData.Common;
+			string logPath = common.LogPath;
+			int size = common.Size;
+			try
+			{
+				common.LogPath = NewTempDir();
+				common.Size = 30;
+				// 30 samples logged every 6 s span 3 minutes.
+				Controller.Instance.DataLogger.Setup(6, NewTempDir());
+				Assert.True(Controller.Instance.DataLogger.AddToAutoReport());
+
+				string[] report = Lines(Path.Combine(common.LogPathExtended, "SteadyState.txt"));
+				Assert.StartsWith("Datetime;TimeSinceAppStartInMs;Sample size;Duration [min];", report[0]);
+				Assert.Equal(3.0, double.Parse(report[1].Split(';')[3]), 6);
+			}
+			finally
+			{
+				Controller.Instance.DataLogger.SetLogInterval(0);
+				common.LogPath = logPath;
+				common.Size = size;
+			}
+		}
+
+		[Fact]
 		public void DataLogScheduler_LeavesOutAnInstrumentWithIncompleteReadings_AndWritesErrorValuesAsConfigured()
 		{
 			string dir = NewTempDir();

@@ -428,10 +428,10 @@ namespace EldeTra.Core
             // Only the ch12temp channel of each instrument is written, using the configured sample
             // mode and Size. There is no enabled check and no error value substitution.
             int size = MGeckoSettings.Instance.MSettingsData.Common.Size;
-            // IntervalInSec times Size divided by 60000; for example, 500 and 120 give 1.00. The
+            // IntervalInSec times Size divided by 60; for example, 5 and 12 give 1.00. The
             // decimal casts keep the division from truncating, and the result is printed with two
             // decimals.
-            decimal _DurationInMin = (decimal)_scheduler.IntervalInSec * (decimal)size / 60000;
+            decimal _DurationInMin = (decimal)_scheduler.IntervalInSec * (decimal)size / 60;
             string header = "Datetime;TimeSinceAppStartInMs;Sample size;Duration [min];";
             string valueStr = TimeStampNow + ";"
                 + ElapsedTimeSinceAppStart + ";"
