@@ -210,6 +210,30 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// What the scripting window's checks ask of a sequence just built from its script (both
+		/// copies of the sequence): the checks of its steps, totalled in the sequence's result.
+		/// </summary>
+		[Fact]
+		public void ActionScript_ANewSequence_ChecksItsStepsIntoItsResult()
+		{
+			var config = new ScriptConfiguration();
+			config.Actions.Add(new ScriptConfiguration.Wait { StepId = 1, NextStepId = 2, WaitInMSec = 1 });
+			config.UpdateActions();
+			ActionResult checkedResult = new ActionSequence(config).CanExecute();
+			Assert.Equal(ActionResult.StateE.Success, checkedResult.State);
+			Assert.Empty(checkedResult.Errors);
+			Assert.Equal(ActionResult.StateE.Success, new ActionSequence(config).CheckExecution().State);
+
+			var config12 = new ScriptNRunLib.EditAndPlay.Configuration.Configuration();
+			config12.Actions.Add(new ScriptNRunLib.EditAndPlay.Configuration.Configuration.Wait { StepId = 1, NextStepId = 2, WaitInMSec = 1 });
+			config12.UpdateActions();
+			ScriptNRunLib.EditAndPlay.Action.ActionResult checked12 = new ScriptNRunLib.EditAndPlay.Action.ActionSequence(config12).CanExecute();
+			Assert.Equal(ScriptNRunLib.EditAndPlay.Action.ActionResult.StateE.Success, checked12.State);
+			Assert.Empty(checked12.Errors);
+			Assert.Equal(ScriptNRunLib.EditAndPlay.Action.ActionResult.StateE.Success, new ScriptNRunLib.EditAndPlay.Action.ActionSequence(config12).CheckExecution().State);
+		}
+
 		#endregion
 
 		#region FileStorage

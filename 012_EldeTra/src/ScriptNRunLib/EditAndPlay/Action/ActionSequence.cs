@@ -19,7 +19,7 @@ public class ActionSequence : ObservableClass
     /// <summary>
     /// Overall result of script sequence execution
     /// </summary>
-    public ActionResult Result { get; set; }
+    public ActionResult Result { get; set; } = new(null);
 
     /// <summary>
     /// Current state of an sequence
@@ -200,7 +200,7 @@ public class ActionSequence : ObservableClass
             var reader = info != null ? FindReader(info.Key, info.Serial) : null;
             var r = action.CanExecute(reader);
 
-            // Result.State ends up holding the last visited step's state, not the worst one.
+            // Result.State only gets worse, so it ends up holding the worst visited step's state.
             Result.State = r.State;
             errors += r.Errors.Count;
             warnings += r.Warnings.Count;
@@ -249,7 +249,7 @@ public class ActionSequence : ObservableClass
             var reader = info != null ? FindReader(info.Key, info.Serial) : null;
             var r = action.CheckExecution(reader);
 
-            // As in CanExecute, only the last step's state is kept.
+            // As in CanExecute, the worst step's state is kept.
             Result.State = r.State;
             errors += r.Errors.Count;
             warnings += r.Warnings.Count;

@@ -23,7 +23,7 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
 
         public Configuration.Configuration Config { get; private set; }
         public List<ActionBase> ActionList { get; set; }
-        public ActionResult Result { get; set; }
+        public ActionResult Result { get; set; } = new ActionResult(null);
         public ObservableProperty<ActionBase.StateE> State { get; private set; } = new ObservableProperty<ActionBase.StateE>() { Content = ActionBase.StateE.Initialized };
 
         public class ProgressEventArgs : EventArgs
@@ -145,8 +145,8 @@ namespace EldeTra.MVVM.Instruments._Shared.Scripting.Action
 
         /// <summary>
         /// Walks the same step graph as Execute but only calls each step's CanExecute. Results go
-        /// into Result, which must already be set. A NextStepId pointing back to an already checked
-        /// step ends the walk.
+        /// into Result, set at construction. A NextStepId pointing back to an already checked step
+        /// ends the walk.
         /// </summary>
         public ActionResult CanExecute()
         {
