@@ -366,10 +366,9 @@ namespace EldeTra.MVVM.MiniTerm
                 {
                     header += ";" + (sn.ContainsKey(sub.Alias) ? sn[sub.Alias] : sub.Alias) + " " + sub.Label;
                 }
-                // A line break follows every group in channelsConverted, so several groups spread
-                // the header over several lines.
-                header += Environment.NewLine;
             }
+            // One line break ends the header, so all groups share one line, as in each data row.
+            header += Environment.NewLine;
             File.AppendAllText(file, header);
 
             // Infinite Loop
