@@ -44,9 +44,9 @@ namespace DRASATIX.WPF.Tools.Converters
                 return (bool)value ? visibleValue : invisibleValue;
 
             // A non-bool value counts as visible when it parses to a nonzero integer. A null value
-            // throws on ToString.
+            // is invisible.
             int iValue = 0;
-            int.TryParse(value.ToString(), out iValue);
+            int.TryParse(value?.ToString(), out iValue);
             return (iValue == 0) ? invisibleValue : visibleValue;
         }
 
@@ -89,7 +89,7 @@ namespace DRASATIX.WPF.Tools.Converters
                 return (bool) value ? iVisibleValue : iInvisibleValue ;
 
             int iValue = 0;
-            int.TryParse(value.ToString(), out iValue);
+            int.TryParse(value?.ToString(), out iValue);
             return (iValue == 0) ? iInvisibleValue : iVisibleValue;
         }
 

@@ -45,8 +45,8 @@ namespace EldeTra.MVVM._Lib
 			else
 			{
 				int intVal = 0;
-				// A non-bool value counts as on only when it parses to a non-zero int.
-				int.TryParse(value.ToString(), out intVal);
+				// A non-bool value counts as on only when it parses to a non-zero int; null is off.
+				int.TryParse(value?.ToString(), out intVal);
 				return intVal != 0 ? onGL : offGL;
 			}
 		}

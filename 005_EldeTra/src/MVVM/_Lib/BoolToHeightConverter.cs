@@ -42,7 +42,7 @@ namespace EldeTra.MVVM._Lib
 			else
 			{
 				int intVal = 0;
-				int.TryParse(value.ToString(), out intVal);
+				int.TryParse(value?.ToString(), out intVal);
 				// Null or unparsable text gives 0, so it returns the off height.
 				return intVal != 0 ? onHeight : offHeight;
 			}
