@@ -54,7 +54,13 @@ namespace EldeTra.MVVM.VirtualSTSSystem
             BathSatTemperatureSetPoint = new SetPoint(baseVM, VirtualSTSSystemKey.BathSetPtSatTemp, VirtualSTSSystemKey.BathActualSatTemp, -999.0);
             PreSatTemperatureSetPoint = new SetPoint(baseVM, VirtualSTSSystemKey.G1PSetPtPreSatTemp, VirtualSTSSystemKey.G1PActualPreSatTemp, -999.0);
             FlowSetPoint = new SetPoint(baseVM, VirtualSTSSystemKey.G1PSetPtFlow, VirtualSTSSystemKey.G1PActualFlow, -999.0);
+            // Sync relies on this order by index: 0 RHPcTs, 1 RHPcTc, 2 dew point, 3 frost point, 4
+            // saturation pressure.
+            Modes.Add(new ControlSetPoint(baseVM, VirtualSTSSystemKey.SetPtRHPcTs, VirtualSTSSystemKey.ActualRHPcTs, MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeRHPcTs, -999.0));
+            Modes.Add(new ControlSetPoint(baseVM, VirtualSTSSystemKey.SetPtRHPcTc, VirtualSTSSystemKey.ActualRHPcTc, MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeRHPcTc, -999.0));
+            Modes.Add(new ControlSetPoint(baseVM, VirtualSTSSystemKey.SetPtDewPoint, VirtualSTSSystemKey.CalcDewPoint, MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeDP, -999.0));
             Modes.Add(new ControlSetPoint(baseVM, VirtualSTSSystemKey.G1PSetPtFrostPoint, VirtualSTSSystemKey.CalcFrostPoint, MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeFP, -999.0));
+            Modes.Add(new ControlSetPoint(baseVM, VirtualSTSSystemKey.G1PSetPtSatPress, VirtualSTSSystemKey.G1PActualSatPress, MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeSP, -999.0));
             // Mode 0 is the starting mode. Sync replaces it once the device mode is known.
             ControlMode = Modes[0];
             // Subscribes only after all setpoints and modes exist, because the handler uses them.
