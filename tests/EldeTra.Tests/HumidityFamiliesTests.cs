@@ -13,6 +13,7 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.DP30V1;
+using EldeTra.MVVM.G1;
 using EldeTra.MVVM.RotronicHygroGen;
 using EldeTra.MVVM.Vaisala;
 using EldeTra.MVVM.Vaisala.DMT1xx;
@@ -292,6 +293,43 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in G1 humidity generator: requests end with CR, answers with CR LF. "x?" answers
+		/// the value held ("0" for one it does not hold): saturator temperature "ts" and its set
+		/// point "tsset" 20 °C, saturator pressure "ps" and its set point "pspid.setpt" 2000 hPa.
+		/// </summary>
+		private sealed class G1Device : BathFamiliesTests.PtyDevice
+		{
+			public const string Serial = "G1-0815";
+			private readonly Dictionary<string, string> _values = new Dictionary<string, string>
+			{
+				["sn"] = Serial,
+				["ts"] = "20.0",
+				["tsset"] = "20.0",
+				["ps"] = "2000.0",
+				["pspid.setpt"] = "2000.0",
+			};
+
+			public G1Device() : base("g1")
+			{
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request[request.Count - 1] == '\r';
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				string text = Text(request).Trim();
+				if (!text.EndsWith("?"))
+				{
+					return null;
+				}
+				return Text((_values.TryGetValue(text.TrimEnd('?'), out string value) ? value : "0") + "\r\n");
+			}
+		}
+
 		#endregion
 
 		public HumidityFamiliesTests()
@@ -555,6 +593,33 @@ namespace EldeTra.Tests
 			finally
 			{
 				CultureInfo.DefaultThreadCurrentCulture = before;
+			}
+		}
+
+		[Fact]
+		public void G1_PercentByVolume_IsTheMixingRatioInPercent()
+		{
+			using (var device = new G1Device())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.MBWG1), device.ProgramEnd, "G1", G1Device.Serial, "");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					Assert.IsType<MG1ReaderNew>(reader);
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.MBWG1, G1Device.Serial)];
+					// 20 °C at 2000 hPa: about 11900 ppmv of water vapour, which is about 1.19 % by volume.
+					Assert.True(Until(reader, () => data.GetValueInUnitUser(G1Key.MixingRatio.ToString()) > 0
+						&& data.GetValueInUnitUser(G1Key.MixingRatioSetPt.ToString()) > 0
+						&& data.GetValueInUnitUser(G1Key.PercentVolumeSetPt.ToString()) > 0), string.Join(" | ", device.Requests));
+					double ppmv = data.GetValueInUnitUser(G1Key.MixingRatio.ToString());
+					Assert.InRange(ppmv, 11000.0, 13000.0);
+					Assert.Equal(ppmv / 10000, data.GetValueInUnitUser(G1Key.PercentVolume.ToString()), 9);
+					Assert.Equal(data.GetValueInUnitUser(G1Key.MixingRatioSetPt.ToString()) / 10000, data.GetValueInUnitUser(G1Key.PercentVolumeSetPt.ToString()), 9);
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
 			}
 		}
 	}

@@ -305,10 +305,10 @@ namespace EldeTra.MVVM.G1
 
                 Data.SetValueInUnitSI(G1Key.MixingRatioLimit.ToString(), mixingRatioLimitPpmv);
 
-                // This repeats the ppmv calculation used for the mixing ratio; only the unit
-                // passed to ToSI differs, so both channels come from the same physical quantity.
+                // This repeats the ppmv calculation used for the mixing ratio, so both channels
+                // hold the same physical quantity; the percent channel shows it in percent.
                 var percVol = HumidityCalc.ppmvWithEnh(SatTemp, SatPress);
-                var actPercVol = Physics.UnitMan.Instance.ToSI(percVol, Physics.UnitE.DimensionlessInPercent);
+                var actPercVol = Physics.UnitMan.Instance.ToSI(percVol, Physics.UnitE.DimensionlessInPPM);
                 
                 if (double.IsNaN(actPercVol))
                 {
@@ -318,7 +318,7 @@ namespace EldeTra.MVVM.G1
                 Data.SetValueInUnitSI(G1Key.PercentVolume.ToString(), actPercVol);
 
                 var percVolSetPoint = HumidityCalc.ppmvWithEnh(SatTempSetPoint, SatPressSetPoint);
-                var setPercVolPerVol = Physics.UnitMan.Instance.ToSI(percVolSetPoint, Physics.UnitE.DimensionlessInPercent);
+                var setPercVolPerVol = Physics.UnitMan.Instance.ToSI(percVolSetPoint, Physics.UnitE.DimensionlessInPPM);
                 
                 Data.SetValueInUnitSI(G1Key.PercentVolumeSetPt.ToString(), setPercVolPerVol);
                 
