@@ -175,7 +175,7 @@ namespace EldeTra.MVVM.VirtualSTSSystem
                 double actualPressureChamber = VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.ActualChamberPress.ToString());
                 
                 double frostPoint = VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtFrostPoint.ToString());
-                double dewPoint = VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.G1PSetPtFrostPoint.ToString());
+                double dewPoint = VirtualSTSSystemReader.Data.GetValueInUnitSI(VirtualSTSSystemKey.SetPtDewPoint.ToString());
 
                 switch ((VirtualSTSSystemKey)_controlMode.SetPtKey)
                 {
