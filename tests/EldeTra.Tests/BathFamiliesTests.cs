@@ -14,6 +14,7 @@ using EldeTra.MVVM.KambicTempBath;
 using EldeTra.MVVM.KambicTempChamber;
 using EldeTra.MVVM.Settings;
 using Xunit;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.Tests
 {
@@ -507,6 +508,30 @@ namespace EldeTra.Tests
 				}
 				finally
 				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void CtsC65100_InstrumentViewModel_ShowsTheSetPointInTheUserUnit_ThatItsSetterDialogOpensIn()
+		{
+			UnitE before = UnitMan.Instance.GetAssignedUserUnit(CategoryE.Temperature, UnitE.TemperatureInCelsius);
+			using (var device = new CtsDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.CTSC65100, device, "CTS-3");
+				MCTSC65100Reader reader = Assert.IsType<MCTSC65100Reader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					var vm = new VmCTSC65100Instrument(reader);
+					UnitMan.Instance.SetUserUnit(UnitE.TemperatureInFahrenheit, "Global");
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => vm.TemperatureUnit == "°F" && InstrumentFamiliesTests.Near(vm.Temperature, 73.4)));
+					// 23.5 °C, the chamber's set point, in the unit of the label and of the setter dialog.
+					Assert.Equal(74.3, vm.TemperatureSetPt, 9);
+				}
+				finally
+				{
+					UnitMan.Instance.SetUserUnit(before, "Global");
 					Controller.Instance.DisconnectInstrument(iosp);
 				}
 			}

@@ -111,8 +111,9 @@ namespace EldeTra.MVVM.CTSC65100
 			if (VMValueSetter.ExecuteValueSetter(vm) == true)
 			{
 				// The reader property must be set before ExecuteCommand, since the set-temperature
-				// command is sent after it.
-				_tbReader.TemperatureSetPt = vm.Value.Content;
+				// command is sent after it. The entry is in the dialog's unit, the reader holds SI
+				// (Celsius, the chamber's own unit).
+				_tbReader.TemperatureSetPt = Physics.UnitMan.Instance.ToSI(vm.Value.Content, vm.ValueUnit.Content);
 				_tbReader.ExecuteCommand(MCTSC65100Reader.CTSC65100Commands.SetTemperature);
 			}
 		}
@@ -128,15 +129,15 @@ namespace EldeTra.MVVM.CTSC65100
 		#region MVVM
 
 		/// <summary>
-		/// Temperature is read in the user unit, matching the unit text, so the number and
-		/// the label are in the same unit.
+		/// Temperature and setpoint are shown in the user unit, matching the unit text, so the
+		/// numbers and the label are in the same unit.
 		/// </summary>
 		void tbReader_EvtDataUpdateComplete()
 		{
 			Temperature = _tbReader.Data.GetValueInUnitUser(CTSC65100Key.ActualTemperature.ToString());
 			// The setpoint comes from the reader field and not from the data keys, so it shows the
 			// last value set through this view model.
-			TemperatureSetPt = _tbReader.TemperatureSetPt;
+			TemperatureSetPt = Physics.UnitMan.Instance.FromSI(_tbReader.TemperatureSetPt, _tbReader.Data.GetUnitUser(CTSC65100Key.SetPtTemperature.ToString()));
 			TemperatureUnit = _tbReader.Data.GetStringUnitUser(CTSC65100Key.ActualTemperature.ToString());
 		}
 
