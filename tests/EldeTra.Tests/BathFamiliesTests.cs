@@ -447,6 +447,29 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void ShinkoFcr_InstrumentViewModel_ShowsTheSetPointInTheUserUnit_ThatItsSetterDialogOpensIn()
+		{
+			UnitE before = UnitMan.Instance.GetAssignedUserUnit(CategoryE.Temperature, UnitE.TemperatureInCelsius);
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-3");
+				MFCRReader reader = Assert.IsType<MFCRReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					var vm = new VmFCRInstrument(reader);
+					UnitMan.Instance.SetUserUnit(UnitE.TemperatureInFahrenheit, "Global");
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => vm.TemperatureUnit == "°F" && InstrumentFamiliesTests.Near(vm.Temperature, 75.2)));
+					Assert.Equal(77, vm.TemperatureSetPt, 9);
+				}
+				finally
+				{
+					UnitMan.Instance.SetUserUnit(before, "Global");
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void ShinkoFcr_CompletingItsOwnDataSet_StoresOneDataSetPerReadingCycle()
 		{
 			using (var device = new FcrDevice())

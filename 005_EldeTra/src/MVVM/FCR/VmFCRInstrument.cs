@@ -64,7 +64,7 @@ namespace EldeTra.MVVM.FCR
             VMValueSetter vvs = new VMValueSetter( "Temperature" , TemperatureSetPt , _tbReader.Data.GetUnitUser( InstrumentFCRKey.TemperatureSetLocal.ToString() ) , double.MinValue , double.MaxValue , false , "0.00" );
             if( VMValueSetter.ExecuteValueSetter( vvs ) )
             {
-                _tbReader.TemperatureSetPt = vvs.Value.Content;
+                _tbReader.TemperatureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI( vvs.Value.Content , vvs.ValueUnit.Content );
                 _tbReader.ExecuteCommand( MFCRReader.FCRCommands.SetTemperature );
             }
         }
@@ -78,7 +78,7 @@ namespace EldeTra.MVVM.FCR
             // The temperature is taken in user units, matching the unit label from the user unit of
             // the same key.
             Temperature       = _tbReader.Data.GetValueInUnitUser( InstrumentFCRKey.Temperature.ToString() );
-            TemperatureSetPt  = _tbReader.TemperatureSetPt;
+            TemperatureSetPt  = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI( _tbReader.TemperatureSetPt , _tbReader.Data.GetUnitUser( InstrumentFCRKey.TemperatureSetLocal.ToString() ) );
             TemperatureUnit   = _tbReader.Data.GetStringUnitUser( InstrumentFCRKey.Temperature.ToString() );
         }
 

@@ -157,7 +157,7 @@ namespace EldeTra.MVVM.Fluke7011
             {
                 // The setpoint must be stored on the reader before SetTemperature runs, because
                 // the command is given no value of its own.
-                _tbReader.TemperatureSetPt = valueSetter.Value.Content;
+                _tbReader.TemperatureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(valueSetter.Value.Content, valueSetter.ValueUnit.Content);
                 _tbReader.ExecuteCommand(MFluke7011Reader.Fluke7011Commands.SetTemperature);
             }
         }
@@ -177,7 +177,7 @@ namespace EldeTra.MVVM.Fluke7011
             Temperature = _tbReader.Data.GetValueInUnitUser(Fluke7011Key.ActualTemperature.ToString());
             // The setpoint is read back from the reader after each update, so the displayed
             // setpoint follows the instrument rather than the last dialog entry.
-            TemperatureSetPt = _tbReader.TemperatureSetPt;
+            TemperatureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(_tbReader.TemperatureSetPt, _tbReader.Data.GetUnitUser(Fluke7011Key.SetPtTemperature.ToString()));
             TemperatureUnit = _tbReader.Data.GetStringUnitUser(Fluke7011Key.ActualTemperature.ToString());
         }
 

@@ -70,7 +70,7 @@ namespace EldeTra.MVVM.KT4R
             VMValueSetter vm = new VMValueSetter("Temperature", TemperatureSetPt, _tbReader.Data.GetUnitUser(InstrumentKT4RKey.TemperatureSetLocal.ToString()), double.MinValue, double.MaxValue, false, "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
-                _tbReader.TemperatureSetPt = vm.Value.Content;
+                _tbReader.TemperatureSetPt = UnitMan.Instance.ToSI(vm.Value.Content, vm.ValueUnit.Content);
                 _tbReader.ExecuteCommand(MKT4RReader.KT4RCommands.SetTemperature);
             }
 
@@ -88,7 +88,7 @@ namespace EldeTra.MVVM.KT4R
         private void tbReader_EvtDataUpdateComplete()
         {
             Temperature = _tbReader.Data.GetValueInUnitUser(InstrumentKT4RKey.Temperature.ToString());
-            TemperatureSetPt = _tbReader.TemperatureSetPt;
+            TemperatureSetPt = UnitMan.Instance.FromSI(_tbReader.TemperatureSetPt, _tbReader.Data.GetUnitUser(InstrumentKT4RKey.TemperatureSetLocal.ToString()));
             TemperatureUnit = _tbReader.Data.GetStringUnitUser(InstrumentKT4RKey.Temperature.ToString());
         }
 
