@@ -708,8 +708,8 @@ namespace EldeTra.instruments
 
                 reading = "PeltierCurrent";
                 communication.SingleReadStrings[reading] = "pelti?";
-                communication.SingleReadTypes[reading] = Physics.CategoryE.Power;
-                communication.SingleReadUnits[reading] = Physics.UnitE.PowerInWatts;
+                communication.SingleReadTypes[reading] = Physics.CategoryE.Current;
+                communication.SingleReadUnits[reading] = Physics.UnitE.CurrentInAmperes;
 
                 // Same stability flag as on the 474, under the same channel name.
                 reading = "Stable";

@@ -411,11 +411,11 @@ namespace EldeTra.instruments
                 tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
                 tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
-                // PeltierCurrent is declared as power in watts despite the channel name.
+                // The Peltier current in amperes, as on the 573.
                 tKey = "PeltierCurrent";
                 tIC.SingleReadStrings[tKey] = "pelti?";
-                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Power;
-                tIC.SingleReadUnits[tKey] = Physics.UnitE.PowerInWatts;
+                tIC.SingleReadTypes[tKey] = Physics.CategoryE.Current;
+                tIC.SingleReadUnits[tKey] = Physics.UnitE.CurrentInAmperes;
 
                 tKey = "Stable";
                 tIC.SingleReadStrings[tKey] = "stable?";
