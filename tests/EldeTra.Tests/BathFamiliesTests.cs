@@ -14,6 +14,7 @@ using EldeTra.MVVM.KambicTempBath;
 using EldeTra.MVVM.KambicTempChamber;
 using EldeTra.MVVM.Settings;
 using Xunit;
+using static DRASATIX.WPF.Tools.Physics.Physics;
 
 namespace EldeTra.Tests
 {
@@ -446,6 +447,29 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void ShinkoFcr_InstrumentViewModel_ShowsTheSetPointInTheUserUnit_ThatItsSetterDialogOpensIn()
+		{
+			UnitE before = UnitMan.Instance.GetAssignedUserUnit(CategoryE.Temperature, UnitE.TemperatureInCelsius);
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-3");
+				MFCRReader reader = Assert.IsType<MFCRReader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					var vm = new VmFCRInstrument(reader);
+					UnitMan.Instance.SetUserUnit(UnitE.TemperatureInFahrenheit, "Global");
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => vm.TemperatureUnit == "°F" && InstrumentFamiliesTests.Near(vm.Temperature, 75.2)));
+					Assert.Equal(77, vm.TemperatureSetPt, 9);
+				}
+				finally
+				{
+					UnitMan.Instance.SetUserUnit(before, "Global");
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void ShinkoFcr_CompletingItsOwnDataSet_StoresOneDataSetPerReadingCycle()
 		{
 			using (var device = new FcrDevice())
@@ -507,6 +531,30 @@ namespace EldeTra.Tests
 				}
 				finally
 				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void CtsC65100_InstrumentViewModel_ShowsTheSetPointInTheUserUnit_ThatItsSetterDialogOpensIn()
+		{
+			UnitE before = UnitMan.Instance.GetAssignedUserUnit(CategoryE.Temperature, UnitE.TemperatureInCelsius);
+			using (var device = new CtsDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.CTSC65100, device, "CTS-3");
+				MCTSC65100Reader reader = Assert.IsType<MCTSC65100Reader>(InstrumentFamiliesTests.Connect(iosp));
+				try
+				{
+					var vm = new VmCTSC65100Instrument(reader);
+					UnitMan.Instance.SetUserUnit(UnitE.TemperatureInFahrenheit, "Global");
+					Assert.True(InstrumentFamiliesTests.Until(reader, () => vm.TemperatureUnit == "°F" && InstrumentFamiliesTests.Near(vm.Temperature, 73.4)));
+					// 23.5 °C, the chamber's set point, in the unit of the label and of the setter dialog.
+					Assert.Equal(74.3, vm.TemperatureSetPt, 9);
+				}
+				finally
+				{
+					UnitMan.Instance.SetUserUnit(before, "Global");
 					Controller.Instance.DisconnectInstrument(iosp);
 				}
 			}
