@@ -358,10 +358,11 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 if (match.Success)
                 {
 
-                    // Double.TryParse uses the current culture and leaves 0 on failure. A reply
-                    // that matches the pattern but whose number can't be parsed therefore stores
-                    // 0, not -999.999. Only a reply with no match keeps -999.999.
-                    Double.TryParse(match.Groups[1].Value, out mixRatioActual);
+                    // Double.TryParse reads the instrument's decimal point with the invariant
+                    // culture and leaves 0 on failure. A reply that matches the pattern but whose
+                    // number can't be parsed therefore stores 0, not -999.999. Only a reply with
+                    // no match keeps -999.999.
+                    Double.TryParse(match.Groups[1].Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out mixRatioActual);
                 }
                 // The actual value is stored in machine units (ppm, as registered in the
                 // constructor). It is stored even when it is the -999.999 marker.
@@ -390,7 +391,7 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                         match = regex.Match(reply);
                         if (match.Success)
                         {
-                            Double.TryParse(match.Groups[1].Value, out mixRatioActual);
+                            Double.TryParse(match.Groups[1].Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out mixRatioActual);
                         }
                         mixValueInUnitMachine = mixRatioActual;
                     }
@@ -414,9 +415,9 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
                 switch (command)
                 {
                     case LNISwissGasSonimixCommands.SetMixValue:
-                        // The set point is formatted with the current culture before it is sent.
-                        // ForceRead asks for a fresh read after the write.
-                        Commands.SLST(this.SerialPort, MixValueSetPt.ToString(), Channel);
+                        // The set point is sent with the invariant decimal point. ForceRead asks for
+                        // a fresh read after the write.
+                        Commands.SLST(this.SerialPort, MixValueSetPt.ToString(System.Globalization.CultureInfo.InvariantCulture), Channel);
                         ForceRead = true;
                         break;
                 }              

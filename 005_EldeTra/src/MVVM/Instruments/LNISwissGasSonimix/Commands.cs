@@ -58,9 +58,10 @@ namespace EldeTra.MVVM.Instruments.LNISwissGasSonimix
             string msg = $"{_stx}:{cmd} K{channel} {point}{_etx}";
             string received = comm.WriteAndRead(msg, "", termChars, 0);
             double actualPos;
-            // Parsing uses the current culture, and -1 is returned for any unparsable reply, so
-            // callers cannot tell a reply of "-1" from a failure.
-            if (double.TryParse(received, out actualPos)) return actualPos;
+            // Parsing uses the invariant culture (the instrument's decimal point), and -1 is
+            // returned for any unparsable reply, so callers cannot tell a reply of "-1" from a
+            // failure.
+            if (double.TryParse(received, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out actualPos)) return actualPos;
             else return -1;
         }
 
