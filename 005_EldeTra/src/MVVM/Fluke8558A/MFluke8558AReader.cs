@@ -76,17 +76,17 @@ namespace EldeTra.MVVM.Fluke8558A
             // reading.
             base.DoAdditionalWork(); // For storing and setting average values
 
-            // -999.999 is written to both channels whenever the read times out or returns nothing.
+            // -999.999 is written to both channels whenever the read times out or returns nothing
+            // or no number.
             double dcCurrent = -999.999;
             double pdEquiv = -999.999;
 
             Write(":MEASure:CURRent:DC? 0.1, 0.000001 ");
             string read = Read();
-            if (!string.IsNullOrEmpty(read))
+            // The meter's decimal point is read with the invariant culture.
+            if (!string.IsNullOrEmpty(read) && double.TryParse(read, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double reading))
             {
-                // double.Parse uses the current culture and throws on text that is not a number;
-                // nothing here catches that.
-                dcCurrent = double.Parse(read);
+                dcCurrent = reading;
                 // Example: 50 µA read as 0.00005 A gives 0.00005 × 120 × 1000 × 2 − 4.5 = 7.5 mW.
                 pdEquiv = dcCurrent * 120.0 * 1000 * 2 - 4.5;  // 120=120mV/mA, x2 because light goes 2 times over the sensor chip, -4.5 mW offset
             }

@@ -93,12 +93,11 @@ namespace EldeTra.MVVM.HP3458A
 
             string result = Read("\r\n", 1000);
 
-            // Both channels stay at -999.999 when Read times out or returns an empty string. A
-            // non-empty reply that is not a number makes double.Parse throw, and nothing in this
-            // method catches that.
-            if (string.IsNullOrEmpty(result) == false)
+            // Both channels stay at -999.999 when Read times out or returns an empty string or a
+            // reply that is not a number.
+            if (string.IsNullOrEmpty(result) == false && double.TryParse(result, NumberStyles.Float, CultureInfo.InvariantCulture, out double reading))
             {
-                dcCurrent = double.Parse(result, CultureInfo.InvariantCulture);
+                dcCurrent = reading;
 
                 // Worked example: a reading of 20e-6 A gives 20e-6 * 120 * 1000 * 2 - 4.5 = 4.8 -
                 // 4.5 = 0.3 V. A reading of zero gives -4.5, so negative values do not signal a
