@@ -4,7 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
+using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Environment;
 using EldeTra.Core;
 using EldeTra.Core.Scannig;
@@ -13,6 +15,8 @@ using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.FensorHG201;
+using EldeTra.MVVM.Instruments._Shared.Profiler;
+using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.Settings;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
@@ -320,6 +324,34 @@ namespace EldeTra.Tests
 					Assert.Equal(555, device.RhSet, 6);
 					Assert.True(Until(reader, () => Near(reader.Data.GetValueInUnitUser(FensorHG201Key.SetPtHumidity.ToString()), 55.5), 10));
 					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 50, 10));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void ProfilerStep_WhoseSetPointCannotBeSent_LeavesThePortToTheReadingCycle()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				ConcreteCommunication iosp = SerialConnection(device);
+				var reader = (MFensorHG201Reader)Connect(iosp);
+				try
+				{
+					// A step of 45.0 %RH and 25.0 °C, handed over on a thread of its own as the profiler
+					// does; the temperature set point has no channel, so its SendSetPt throws.
+					ObservableRecord step = new ProfilerDataFensorHG201().CreateDefault(1);
+					step.GetProperty(PropertyKeysE.Humidity).Value = 45.0;
+					step.GetProperty(PropertyKeysE.Temperature).Value = 25.0;
+					reader.Data.Channels.Remove(reader.Data.Channels.First(c => c.Key == FensorHG201Key.SetPtTemperature.ToString()));
+					Assert.ThrowsAny<Exception>(() => Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult());
+					Assert.Equal(450, device.RhSet, 6);
+
+					// The reading cycle still reaches the instrument, whose humidity moves to the new set point.
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser(FensorHG201Key.ActualHumidity.ToString()) > 40, 10));
 				}
 				finally
 				{

@@ -290,15 +290,21 @@ namespace EldeTra.MVVM.FensorHG101
             if ((StatusE)properties[PropertyKeysE.Status].Value != StatusE.Completed)
             {
                 (SerialPort as ICommunication).Lock("Profiler_NotificationReceived");
-                // real value has to be stored in user unit
-                var unit = Data.GetUnitUser(instruments.FensorHG101Key.SetPtHumidity.ToString());
-                // Profile humidity values are taken as milli-relative-humidity and converted to
-                // SI. They are then stored in the user unit for display and sent to the device
-                // through the machine unit.
-                double valueInSI = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille);
-                HumiditySetPoint.SetValueInSI(valueInSI, unit);
-                SendSetPt(instruments.FensorHG101Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille));
-                (SerialPort as ICommunication).Unlock("Profiler_NotificationReceived");
+                try
+                {
+                    // real value has to be stored in user unit
+                    var unit = Data.GetUnitUser(instruments.FensorHG101Key.SetPtHumidity.ToString());
+                    // Profile humidity values are taken as milli-relative-humidity and converted to
+                    // SI. They are then stored in the user unit for display and sent to the device
+                    // through the machine unit.
+                    double valueInSI = Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille);
+                    HumiditySetPoint.SetValueInSI(valueInSI, unit);
+                    SendSetPt(instruments.FensorHG101Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)properties[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPerMille));
+                }
+                finally
+                {
+                    (SerialPort as ICommunication).Unlock("Profiler_NotificationReceived");
+                }
             }
 
             return true;

@@ -261,14 +261,20 @@ namespace EldeTra.MVVM.FensorHG201
             {
                 // The port stays locked across both setpoints, so the humidity and temperature of
                 // one step reach the device together. No other user of the port can send between
-                // them. Unlock is not in a finally, so an exception between these calls leaves the
-                // port locked.
+                // them. Unlock is in a finally, so an exception between these calls does not leave
+                // the port locked.
                 SerialPort.Lock("Profiler_NotificationReceived");
-                // Profiler values are stored in %RH and °C. They are converted to SI here, then
-                // SendSetPt converts them back to each channel's machine unit.
-                SendSetPt(FensorHG201Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPercent));
-                SendSetPt(FensorHG201Key.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius));
-                SerialPort.Unlock("Profiler_NotificationReceived");
+                try
+                {
+                    // Profiler values are stored in %RH and °C. They are converted to SI here, then
+                    // SendSetPt converts them back to each channel's machine unit.
+                    SendSetPt(FensorHG201Key.SetPtHumidity, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Humidity].Value, Physics.UnitE.DimensionlessInPercent));
+                    SendSetPt(FensorHG201Key.SetPtTemperature, Physics.UnitMan.Instance.ToSI((double)dict[PropertyKeysE.Temperature].Value, Physics.UnitE.TemperatureInCelsius));
+                }
+                finally
+                {
+                    SerialPort.Unlock("Profiler_NotificationReceived");
+                }
             }
             return true;
         }
