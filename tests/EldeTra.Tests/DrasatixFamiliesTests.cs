@@ -43,7 +43,8 @@ namespace EldeTra.Tests
 		/// Stand-in T12 (mk2) on the far end of a socat pty pair, lines ending with CR LF. Text
 		/// requests: "fwver?", "Boards?" (no boards), "rrl?"/"rrh?" (reference resistors),
 		/// "CHn.LEGACY.CVD.X=v" (stores the probe coefficient and echoes it), "CHn.LEGACY.CVD.X?",
-		/// "|Q|GetParams(a,b)" (answers "|R|GetParams(a,b|va,vb)": "chn.ohms" is the resistance of
+		/// "|Q|GetParams(a,b)", also to a board as "@src;id@|Q|GetParams(a,b)" (answers
+		/// "|R|GetParams(a,b|va,vb)" and keeps the request in GetParams: "chn.ohms" is the resistance of
 		/// the channel, "chn.temp" its temperature by Callendar-Van Dusen with the coefficients
 		/// written to that channel), "Boards?" and "@src;id@BoardLabel?" from Boards. JSON
 		/// telegrams: GetParams of the channel states (channel 1 enabled, legacy); to a board, the
@@ -75,6 +76,11 @@ namespace EldeTra.Tests
 			/// Port whose info answer carries no parameter list.
 			/// </summary>
 			public string PortWithoutParameterList;
+
+			/// <summary>
+			/// The GetParams requests in the order they came.
+			/// </summary>
+			public readonly ConcurrentQueue<string> GetParams = new ConcurrentQueue<string>();
 
 			public T12Device() : base("t12", 115200)
 			{
@@ -114,10 +120,11 @@ namespace EldeTra.Tests
 				m = Regex.Match(request, @"^@([^;]*);([^@]*)@BoardLabel\?$");
 				if (m.Success && Boards.TryGetValue(m.Groups[2].Value, out string label))
 					return "@" + m.Groups[2].Value + ";" + m.Groups[1].Value + "@" + label;
-				m = Regex.Match(request, @"^\|Q\|GetParams\((.*)\)$");
+				m = Regex.Match(request, @"^(@[^;]*;[^@]*@)?\|Q\|GetParams\((.*)\)$");
 				if (m.Success)
 				{
-					string[] keys = m.Groups[1].Value.Split(',');
+					GetParams.Enqueue(request);
+					string[] keys = m.Groups[2].Value.Split(',');
 					return "|R|GetParams(" + string.Join(",", keys) + "|" + string.Join(",", keys.Select(Value)) + ")";
 				}
 				if (request.StartsWith("rrl="))
@@ -325,6 +332,38 @@ namespace EldeTra.Tests
 				{
 					reader.Stop();
 				}
+			}
+		}
+
+		[Fact]
+		public void BoardWithSeveralChannels_IsAskedOncePerCycle()
+		{
+			// Beside the instrument's own channel, two channels of the board T12_7.
+			FileSerializerBase.Serialize(new GenericChannels()
+			{
+				ChannelList =
+				{
+					new GenericChannel("Resistance CH 01", true, "ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("Board CH 01", true, "@EldeTra;T12_7@ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("Board CH 02", true, "@EldeTra;T12_7@ch2.ohms?", Physics.UnitE.DimensionlessInOhms),
+				}
+			}, GenericChannels.GetFilePath(InstrumentCommunications.KeyE.MBWT12mk2.ToString()));
+			using (T12Device device = new T12Device())
+			{
+				device.Boards["T12_7"] = "Scanner";
+				device.Ohms[2] = 110.5;
+				MMBWT12mk2Reader reader = Connect(device, "T12-0005");
+				try
+				{
+					Assert.True(Until(reader, () => reader.Data.GetValueInUnitUser("Board CH 02") == 110.5 && device.GetParams.Count(r => !r.StartsWith("@")) >= 3, 15), string.Join(" | ", device.GetParams));
+				}
+				finally
+				{
+					reader.Stop();
+				}
+				// Each cycle asks the instrument, then the board.
+				int own = device.GetParams.Count(r => !r.StartsWith("@"));
+				Assert.InRange(device.GetParams.Count(r => r.StartsWith("@EldeTra;T12_7@|Q|GetParams(ch1.ohms,ch2.ohms)")), own - 1, own);
 			}
 		}
 

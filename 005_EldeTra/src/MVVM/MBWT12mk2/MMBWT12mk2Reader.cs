@@ -65,7 +65,7 @@ namespace EldeTra.MVVM.MBWT12mk2
                     Regex rgx = new Regex(@"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$", RegexOptions.IgnoreCase);
                     Match m = rgx.Match(c.Code);
 
-                    if (m.Success && !destinations.Contains(c.Code))
+                    if (m.Success && !destinations.Contains(m.Groups[2].Value))
                     {
                         // Groups[2] is the dst group, so each distinct destination gets one bundle
                         // and one query per cycle.

@@ -148,10 +148,9 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
                // becomes a destination, so each board is queried once per cycle.
                Regex CommandRegEx = new Regex(@"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$", RegexOptions.IgnoreCase);
                Match CommandMatch = CommandRegEx.Match(data.Code);
-               // The check compares the whole code against a list of destinations, so it does not
-               // prevent duplicates. The same board can be added once per channel and then queried
-               // again.
-               if (CommandMatch.Success && !destinations.Contains(data.Code))
+               // A destination already in the list is not added again, so a board with several
+               // channels is queried once.
+               if (CommandMatch.Success && !destinations.Contains(CommandMatch.Groups[2].Value))
                {
                   destinations.Add(CommandMatch.Groups[2].Value);
                }
