@@ -40,9 +40,12 @@ namespace EldeTra.Tests
 		{
 			public const string Serial = "M21212345A";
 			public volatile int SetPoint = 8000;
+			private readonly string _tag;
 
-			public ElFlow() : base(38400)
+			/// <param name="tag">The device tag; a controller's begins with F-131M.</param>
+			public ElFlow(string tag = "F-131M-AGD-22-V") : base(38400)
 			{
+				_tag = tag;
 			}
 
 			protected override string Answer(string request)
@@ -69,7 +72,7 @@ namespace EldeTra.Tests
 					case "2140": data = Float(SetPoint / 32000.0 * 10); break;
 					case "2147": data = Float(21.5); break;
 					case "7163": data = Text(Serial); break;
-					case "7162": data = Text("F-131M-AGD-22-V"); break;
+					case "7162": data = Text(_tag); break;
 					default: return null;
 				}
 				string body = "8002" + process + parameter + data;
@@ -200,6 +203,27 @@ namespace EldeTra.Tests
 						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString()), 12.5)
 						&& Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString()), 1.25)));
 					Assert.Equal(4000, device.SetPoint);
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void BronkhorstElFlow_ADeviceWhoseTagIsNotF131M_KeepsItsSetPoint()
+		{
+			using (var device = new ElFlow("F-111B-10K-AGD-22-V"))
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.ElFlow), device.ProgramEnd, "ELFlow");
+				var reader = (MElFlowReader)Connect(iosp);
+				try
+				{
+					// Read-only: the set point is read back in every cycle, but never written.
+					Assert.True(Until(reader, () => device.Requests.Count(r => r == ":06800401210121") >= 3), string.Join(" | ", device.Requests));
+					Assert.Equal(8000, device.SetPoint);
+					Assert.DoesNotContain(device.Requests, r => r.StartsWith(":0680010121"));
 				}
 				finally
 				{

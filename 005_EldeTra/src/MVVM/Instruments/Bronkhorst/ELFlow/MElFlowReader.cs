@@ -122,7 +122,7 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
         }
 
         private static object _lockObject = new object();
-        private double _flowSetPt;
+        private double _flowSetPt = double.MinValue;
 
         public double FlowSetPt
         {
