@@ -354,8 +354,8 @@ namespace BrooksGF80Communication
                         && longResponse.Command == (byte)Command)
                     {
                         // The flow rate is a 4-byte big-endian float after the two leading data
-                        // bytes. Example: 42 C8 00 00 reversed gives 100.0.
-                        var bytes = longResponse.Data.GetRange(2, 4).ToArray();
+                        // bytes and the unit byte. Example: 42 C8 00 00 reversed gives 100.0.
+                        var bytes = longResponse.Data.GetRange(3, 4).ToArray();
                         // convert big endian to little endian
                         Array.Reverse(bytes);
                         FlowRate = BitConverter.ToSingle(bytes, 0);

@@ -16,7 +16,7 @@ namespace EldeTra.Tests
 	{
 		/// <summary>
 		/// Stand-in Brooks GF80 flow controller: reads HART long frames, drops frames with a wrong
-		/// checksum or for another address, and answers commands 11, 3, 38, 196, 235 and 236 from
+		/// checksum or for another address, and answers commands 11, 1, 3, 38, 196, 235 and 236 from
 		/// its own state (setpoint held in l/min, full scale 100 l/min; the flow is at setpoint).
 		/// </summary>
 		internal sealed class FlowController : PtyDevice
@@ -88,6 +88,11 @@ namespace EldeTra.Tests
 				else if ((address[0] & 0x3F) != _address[0] || !address.Skip(1).SequenceEqual(_address.Skip(1)))
 				{
 					return null;
+				}
+				else if (command == 1)
+				{
+					answer.Add(_unit);
+					answer.AddRange(Float(_setPoint * PerLiterPerMinute[_unit]));
 				}
 				else if (command == 3)
 				{
@@ -188,6 +193,21 @@ namespace EldeTra.Tests
 				Brooks.CommandGetFlowRateAndTemperature readings = new Brooks.CommandGetFlowRateAndTemperature(address);
 				Assert.True(brooks.GenericTxRx(port, address, readings, 2000));
 				Assert.Equal(42500, ((Brooks.CommandGetFlowRateAndTemperature.Rx)readings.RxEnv).FlowRate);
+			});
+		}
+
+		[Fact]
+		public void GetFlowRate_ReadsThePrimaryVariableAfterItsUnitByte()
+		{
+			WithController((device, port) =>
+			{
+				Brooks brooks = new Brooks();
+				Assert.True(brooks.GetUniqueId(port, FlowController.SerialNumber, out List<byte> address, 2000));
+				Assert.True(brooks.GenericTxRx(port, address, new Brooks.CommandSetFlowRateSetPoint(address, 42.5, Protocol.FlowRateUnitE.LitersPerMinute), 2000));
+
+				Brooks.CommandGetFlowRate reading = new Brooks.CommandGetFlowRate(address);
+				Assert.True(brooks.GenericTxRx(port, address, reading, 2000));
+				Assert.Equal(42.5, ((Brooks.CommandGetFlowRate.Rx)reading.RxEnv).FlowRate);
 			});
 		}
 
