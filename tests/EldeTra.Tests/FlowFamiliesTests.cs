@@ -93,7 +93,8 @@ namespace EldeTra.Tests
 		/// <summary>
 		/// Stand-in vögtlin gas flow meter on Modbus RTU address 7 (the far end of a socat pty pair):
 		/// function 03 (read holding registers) at 30, 2 registers, gives its 32-bit serial number; at 0,
-		/// 4 registers, the flow and the temperature as big-endian floats. Other addresses get no answer.
+		/// 4 registers, the flow in l/h and the temperature in °C as big-endian floats. Other addresses
+		/// get no answer.
 		/// </summary>
 		private sealed class VoegtlinMeter : PtyDevice
 		{
@@ -136,7 +137,7 @@ namespace EldeTra.Tests
 				if (register == 30 && count == 2)
 					reply.AddRange(BitConverter.GetBytes(Serial).AsEnumerable().Reverse());
 				else if (register == 0 && count == 4)
-					reply.AddRange(BitConverter.GetBytes(12.5f).AsEnumerable().Reverse().Concat(BitConverter.GetBytes(22.25f).AsEnumerable().Reverse()));
+					reply.AddRange(BitConverter.GetBytes(750f).AsEnumerable().Reverse().Concat(BitConverter.GetBytes(22.25f).AsEnumerable().Reverse()));
 				else
 					return null;
 				// The CRC is not checked by the reader.
@@ -245,6 +246,7 @@ namespace EldeTra.Tests
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VoegtlinGasFlowMeter, "line1")];
 					// One flow and one temperature channel for the meter found, named by its serial.
 					Assert.Equal(new[] { "SN_123456_Temperature", "SN_123456_Flow" }, data.Channels.Select(c => c.Key));
+					// Flow in SI is l/min: the meter's 750 l/h is 12.5 l/min.
 					Assert.True(Until(reader, () => Near(data.GetValueInUnitSI("SN_123456_Flow"), 12.5) && Near(data.GetValueInUnitSI("SN_123456_Temperature"), 22.25)));
 				}
 				finally

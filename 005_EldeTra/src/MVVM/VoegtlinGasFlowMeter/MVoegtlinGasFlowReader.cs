@@ -210,7 +210,7 @@ namespace EldeTra.MVVM.VoegtlinGasFlowMeter
 
             float flow = BitConverter.ToSingle(fflow, 0);
             float temperature = BitConverter.ToSingle(ftemperature, 0);
-            _data.SetValueInUnitSI(GetFullKey(serial, "Flow"), flow);
+            _data.SetValueInUnitMachine(GetFullKey(serial, "Flow"), flow);
             _data.SetValueInUnitSI(GetFullKey(serial, "Temperature"), temperature);
 
             // The latest flow and a counter of 10 are published to a shared static helper for use
