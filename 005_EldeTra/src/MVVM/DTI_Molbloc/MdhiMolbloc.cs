@@ -10,6 +10,7 @@ using NLog;
 
 namespace EldeTra.MVVM.DTI_Molbloc
 {
+    using System.Globalization;
     using System.IO.Ports;
     using System.Text.RegularExpressions;
 
@@ -206,7 +207,7 @@ namespace EldeTra.MVVM.DTI_Molbloc
             string str = SerialPort.WriteAndRead("ALLR", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
             SerialPort.Unlock("DHIMolbloc-DoAdditionalWork");
             double result;
-            if (double.TryParse(str_Re, out result))
+            if (double.TryParse(str_Re, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
                 _data.SetValueInUnitMachine(DHI.Reynolds.ToString(), result);
             }
@@ -221,29 +222,29 @@ namespace EldeTra.MVVM.DTI_Molbloc
             // flow in [slm] Standard Liters per Minute, pressures in kPa
             if (m.Success && m.Groups.Count == 6)
             {
-                if (double.TryParse(m.Groups[1].Value, out result))
+                if (double.TryParse(m.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     _data.SetValueInUnitMachine(DHI.Flow.ToString(), result);
                 }
 
-                if (double.TryParse(m.Groups[2].Value, out result))
+                if (double.TryParse(m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     // Pressures arrive in kPa and the channels use Pa; 101.3 kPa becomes 101300
                     // Pa.
                     _data.SetValueInUnitMachine(DHI.PressureAvg.ToString(), result * 1000);
                 }
 
-                if (double.TryParse(m.Groups[3].Value, out result))
+                if (double.TryParse(m.Groups[3].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     _data.SetValueInUnitMachine(DHI.PressureUP.ToString(), result * 1000);
                 }
 
-                if (double.TryParse(m.Groups[4].Value, out result))
+                if (double.TryParse(m.Groups[4].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     _data.SetValueInUnitMachine(DHI.PressureDOWN.ToString(), result * 1000);
                 }
 
-                if (double.TryParse(m.Groups[5].Value, out result))
+                if (double.TryParse(m.Groups[5].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
                 {
                     _data.SetValueInUnitMachine(DHI.Temperature.ToString(), result);
                 }
