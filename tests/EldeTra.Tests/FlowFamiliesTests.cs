@@ -40,9 +40,12 @@ namespace EldeTra.Tests
 		{
 			public const string Serial = "M21212345A";
 			public volatile int SetPoint = 8000;
+			private readonly string _tag;
 
-			public ElFlow() : base(38400)
+			/// <param name="tag">The device tag; a controller's begins with F-131M.</param>
+			public ElFlow(string tag = "F-131M-AGD-22-V") : base(38400)
 			{
+				_tag = tag;
 			}
 
 			protected override string Answer(string request)
@@ -69,7 +72,7 @@ namespace EldeTra.Tests
 					case "2140": data = Float(SetPoint / 32000.0 * 10); break;
 					case "2147": data = Float(21.5); break;
 					case "7163": data = Text(Serial); break;
-					case "7162": data = Text("F-131M-AGD-22-V"); break;
+					case "7162": data = Text(_tag); break;
 					default: return null;
 				}
 				string body = "8002" + process + parameter + data;
@@ -90,7 +93,8 @@ namespace EldeTra.Tests
 		/// <summary>
 		/// Stand-in vögtlin gas flow meter on Modbus RTU address 7 (the far end of a socat pty pair):
 		/// function 03 (read holding registers) at 30, 2 registers, gives its 32-bit serial number; at 0,
-		/// 4 registers, the flow and the temperature as big-endian floats. Other addresses get no answer.
+		/// 4 registers, the flow in l/h and the temperature in °C as big-endian floats. Other addresses
+		/// get no answer.
 		/// </summary>
 		private sealed class VoegtlinMeter : PtyDevice
 		{
@@ -133,7 +137,7 @@ namespace EldeTra.Tests
 				if (register == 30 && count == 2)
 					reply.AddRange(BitConverter.GetBytes(Serial).AsEnumerable().Reverse());
 				else if (register == 0 && count == 4)
-					reply.AddRange(BitConverter.GetBytes(12.5f).AsEnumerable().Reverse().Concat(BitConverter.GetBytes(22.25f).AsEnumerable().Reverse()));
+					reply.AddRange(BitConverter.GetBytes(750f).AsEnumerable().Reverse().Concat(BitConverter.GetBytes(22.25f).AsEnumerable().Reverse()));
 				else
 					return null;
 				// The CRC is not checked by the reader.
@@ -209,6 +213,27 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void BronkhorstElFlow_ADeviceWhoseTagIsNotF131M_KeepsItsSetPoint()
+		{
+			using (var device = new ElFlow("F-111B-10K-AGD-22-V"))
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.ElFlow), device.ProgramEnd, "ELFlow");
+				var reader = (MElFlowReader)Connect(iosp);
+				try
+				{
+					// Read-only: the set point is read back in every cycle, but never written.
+					Assert.True(Until(reader, () => device.Requests.Count(r => r == ":06800401210121") >= 3), string.Join(" | ", device.Requests));
+					Assert.Equal(8000, device.SetPoint);
+					Assert.DoesNotContain(device.Requests, r => r.StartsWith(":0680010121"));
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void VoegtlinGasFlowMeter_FindsTheMeterOnTheModbusLine_AndReadsItsFlowAndTemperature()
 		{
 			using (var device = new VoegtlinMeter())
@@ -221,6 +246,7 @@ namespace EldeTra.Tests
 					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VoegtlinGasFlowMeter, "line1")];
 					// One flow and one temperature channel for the meter found, named by its serial.
 					Assert.Equal(new[] { "SN_123456_Temperature", "SN_123456_Flow" }, data.Channels.Select(c => c.Key));
+					// Flow in SI is l/min: the meter's 750 l/h is 12.5 l/min.
 					Assert.True(Until(reader, () => Near(data.GetValueInUnitSI("SN_123456_Flow"), 12.5) && Near(data.GetValueInUnitSI("SN_123456_Temperature"), 22.25)));
 				}
 				finally
