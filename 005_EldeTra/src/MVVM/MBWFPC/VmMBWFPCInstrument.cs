@@ -142,7 +142,7 @@ namespace EldeTra.MVVM.MBWFPC
             {
                 // The reader holds the pending setpoint; ExecuteCommand then sends it, so the two
                 // must run in this order.
-                _tbReader.FlowSetPt = vm.Value.Content;
+                _tbReader.FlowSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(vm.Value.Content, vm.ValueUnit.Content);
                 _tbReader.ExecuteCommand(MMBWFPCReader.MBWFPCCommands.SetFlow);
             }
         }
@@ -157,7 +157,7 @@ namespace EldeTra.MVVM.MBWFPC
             VMValueSetter vm = new VMValueSetter("Pressure", PressureSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtPressure.ToString()), double.MinValue, double.MaxValue, isInteger: false, formatStr: "0.00");
             if (VMValueSetter.ExecuteValueSetter(vm))
             {
-                _tbReader.PressureSetPt = vm.Value.Content;
+                _tbReader.PressureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(vm.Value.Content, vm.ValueUnit.Content);
                 _tbReader.ExecuteCommand(MMBWFPCReader.MBWFPCCommands.SetPressure);
             }
         }
@@ -169,13 +169,13 @@ namespace EldeTra.MVVM.MBWFPC
 
         private void tbReader_EvtDataUpdateComplete()
         {
-            // Readings and unit strings are both taken in the user's units.
+            // Readings, set points and unit strings are all taken in the user's units.
             Flow = _tbReader.Data.GetValueInUnitUser(MBWFPCKey.Flow.ToString());
-            FlowSetPt = _tbReader.FlowSetPt;
+            FlowSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(_tbReader.FlowSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtFlow.ToString()));
             FlowUnit = _tbReader.Data.GetStringUnitUser(MBWFPCKey.Flow.ToString());
 
             Pressure = _tbReader.Data.GetValueInUnitUser(MBWFPCKey.Pressure.ToString());
-            PressureSetPt = _tbReader.PressureSetPt;
+            PressureSetPt = DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.FromSI(_tbReader.PressureSetPt, _tbReader.Data.GetUnitUser(MBWFPCKey.SetPtPressure.ToString()));
             PressureUnit = _tbReader.Data.GetStringUnitUser(MBWFPCKey.Pressure.ToString());
         }
 
