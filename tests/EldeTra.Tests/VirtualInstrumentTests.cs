@@ -179,6 +179,13 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void Mirror473_ItsPeltierCurrentChannel_IsACurrentInAmperes()
+		{
+			MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.DRASATIX473, Mirror473.Serial)];
+			Assert.Equal(DRASATIX.WPF.Tools.Physics.Physics.UnitE.CurrentInAmperes, data.GetUnitMachine("PeltierCurrent"));
+		}
+
+		[Fact]
 		public void Ppt_ComputesSumAndAverageOfTwoPressuresAndATemperatureOfAnotherInstrument()
 		{
 			var ppt = ConnectVirtual<MVirtualPPTReader>(InstrumentCommunications.KeyE.VirtualDevicePpt);
