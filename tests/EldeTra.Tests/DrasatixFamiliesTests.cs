@@ -190,6 +190,25 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in x73 dew point mirror (lines ending with CR LF) that answers every query with a
+		/// text that is no number.
+		/// </summary>
+		private sealed class X73Device : PtyDevice
+		{
+			public X73Device() : base("x73", 9600)
+			{
+			}
+
+			protected override void Serve()
+			{
+				if (Port.ReadTo("\r\n").EndsWith("?"))
+				{
+					Port.Write("Error\r\n");
+				}
+			}
+		}
+
 		#endregion
 
 		#region published equations
@@ -558,6 +577,37 @@ namespace EldeTra.Tests
 			finally
 			{
 				Directory.Delete(root, true);
+			}
+		}
+
+		[Fact]
+		public void X73_CoefficientRead_ANonNumericReplyLeavesThePortFree()
+		{
+			using (X73Device device = new X73Device())
+			{
+				var reader = MVVM.Instruments.DRASATIX.x73.MX73Reader.CreateObject(new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DRASATIX473), device.ProgramEnd, "473", "473-0001", ""), new MVVM.Basic.MBasicInstrumentData(), false);
+				try
+				{
+					// The coefficient dialog's Read (the dialog itself is WPF), on a thread of its own
+					// as the window's.
+					MethodInfo read = typeof(MVVM.Instruments.DRASATIX.x73.MX73Reader).GetMethod("ReadFromInstrumentMirrorPt100", BindingFlags.NonPublic | BindingFlags.Instance);
+					Exception thrown = null;
+					System.Threading.Thread window = new System.Threading.Thread(() =>
+					{
+						try { read.Invoke(reader, null); }
+						catch (TargetInvocationException ex) { thrown = ex.InnerException; }
+					});
+					window.Start();
+					window.Join();
+
+					Assert.IsType<FormatException>(thrown);
+					Assert.True(reader.SerialPort.TryLock("test", 1000));
+					reader.SerialPort.Unlock("test");
+				}
+				finally
+				{
+					reader.Stop();
+				}
 			}
 		}
 	}

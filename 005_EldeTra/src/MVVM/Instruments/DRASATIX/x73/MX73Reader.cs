@@ -250,14 +250,20 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
                         // reply is mixed into this response.
                         SerialPort.Lock(nameof(PostActionHandler));
 
-                        // Reads only R0 from the instrument to seed the dialog; A, B and C and all
-                        // external values start as fixed numbers until Read is pressed. The
-                        // response is parsed with en-US culture, so a decimal point is expected
-                        // whatever the PC locale is.
-                        var rmit = Double.Parse(SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException), CultureInfo.CreateSpecificCulture("en-US"));
-                        // If the read throws on timeout or the parse fails, this unlock is skipped
-                        // and the port stays locked.
-                        SerialPort.Unlock(nameof(PostActionHandler));
+                        double rmit;
+                        try
+                        {
+                            // Reads only R0 from the instrument to seed the dialog; A, B and C and all
+                            // external values start as fixed numbers until Read is pressed. The
+                            // response is parsed with en-US culture, so a decimal point is expected
+                            // whatever the PC locale is.
+                            rmit = Double.Parse(SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException), CultureInfo.CreateSpecificCulture("en-US"));
+                        }
+                        finally
+                        {
+                            // Also when the read throws on timeout or the parse fails.
+                            SerialPort.Unlock(nameof(PostActionHandler));
+                        }
 
                         mirrorCoeff = new MCoefficients
                         {
@@ -298,44 +304,54 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.x73
         {
             SerialPort.Lock(nameof(PostActionHandler));
 
-            string ret;
+            try
+            {
+                string ret;
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            // Each query must succeed in turn; with ThrowOnAll any failure stops the sequence
-            // before the unlock, and coefficients read earlier keep their new values.
-            mirrorCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("mirrortempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                // Each query must succeed in turn; with ThrowOnAll any failure stops the sequence
+                // (the port is still unlocked), and coefficients read earlier keep their new values.
+                mirrorCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            mirrorCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("mirrortempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                mirrorCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            mirrorCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("mirrortempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                mirrorCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("mirrortempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            mirrorCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
-
-            SerialPort.Unlock(nameof(PostActionHandler));
+                ret = SerialPort.WriteAndRead("mirrortempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                mirrorCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+            }
+            finally
+            {
+                SerialPort.Unlock(nameof(PostActionHandler));
+            }
         }
 
         private void ReadFromInstrumentExtPt100()
         {
             SerialPort.Lock(nameof(PostActionHandler));
 
-            string ret;
+            try
+            {
+                string ret;
 
-            ret = SerialPort.WriteAndRead("exttempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            extCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("exttempcal.r0?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                extCoeff.R0 = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            extCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("exttempcal.a?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                extCoeff.A = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            extCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+                ret = SerialPort.WriteAndRead("exttempcal.b?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                extCoeff.B = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
 
-            ret = SerialPort.WriteAndRead("exttempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
-            extCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
-
-            SerialPort.Unlock(nameof(PostActionHandler));
+                ret = SerialPort.WriteAndRead("exttempcal.c?", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 0, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException);
+                extCoeff.C = Double.Parse(ret, CultureInfo.CreateSpecificCulture("en-US"));
+            }
+            finally
+            {
+                SerialPort.Unlock(nameof(PostActionHandler));
+            }
         }
 
         private void SaveVolatileMirrorPt100()
