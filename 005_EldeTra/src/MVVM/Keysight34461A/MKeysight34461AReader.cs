@@ -44,10 +44,11 @@ namespace EldeTra.MVVM.Keysight34461A
         {
             try
             {
-                // On failed initialization no menu is added and the constructor returns early.
+                // On failed initialization no menu is added, the reader is marked invalid (so
+                // CreateObject gives null) and the constructor returns early.
                 if (!InitializeB29xx())
                 {
-                    MessageBox.Show("Serial number invalid", "Keysight 34461A", MessageBoxButton.OK, MessageBoxImage.Error); return;
+                    MessageBox.Show("Serial number invalid", "Keysight 34461A", MessageBoxButton.OK, MessageBoxImage.Error); State = StateE.Invalid; return;
                 }
 
                 UC.AddContent(InstrumentView.ContentSection.Section3,
@@ -92,9 +93,9 @@ namespace EldeTra.MVVM.Keysight34461A
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
-            // Driver exceptions are only shown, so this returns true even when configuration
-            // failed.
+            // Driver exceptions are shown and give false.
             return true;
         }
 
