@@ -86,9 +86,9 @@ namespace EldeTra.MVVM.Fluke8558A
             // The meter's decimal point is read with the invariant culture.
             if (!string.IsNullOrEmpty(read) && double.TryParse(read, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double reading))
             {
-                dcCurrent = reading;
+                dcCurrent = Physics.UnitMan.Instance.FromSI(reading, Data.GetUnitMachine("DC_Current"));
                 // Example: 50 µA read as 0.00005 A gives 0.00005 × 120 × 1000 × 2 − 4.5 = 7.5 mW.
-                pdEquiv = dcCurrent * 120.0 * 1000 * 2 - 4.5;  // 120=120mV/mA, x2 because light goes 2 times over the sensor chip, -4.5 mW offset
+                pdEquiv = reading * 120.0 * 1000 * 2 - 4.5;  // 120=120mV/mA, x2 because light goes 2 times over the sensor chip, -4.5 mW offset
             }
 
             Data.SetValueInUnitMachine("DC_Current", dcCurrent);
