@@ -215,8 +215,9 @@ namespace EldeTra.MVVM.KeysightB2902A
             Data.SetValueInUnitMachine(KeysightB2902AKey.LocalSetPtCurrent.ToString(), _currentInUnitMachine ?? -999.999);
             // The remote set point has no read-back here, so it is always published as -999.999.
             Data.SetValueInUnitMachine(KeysightB2902AKey.SetPtCurrent.ToString(), -999.999);
-            Data.SetValueInUnitMachine(KeysightB2902AKey.Channel1Current.ToString(), values[0]);
-            Data.SetValueInUnitMachine(KeysightB2902AKey.Channel2Current.ToString(), values[1]);
+            // The driver's results are in amperes; the placeholders are in the channels' machine unit.
+            Data.SetValueInUnitMachine(KeysightB2902AKey.Channel1Current.ToString(), _driver != null ? Physics.UnitMan.Instance.FromSI(values[0], _data.GetUnitMachine(KeysightB2902AKey.Channel1Current.ToString())) : values[0]);
+            Data.SetValueInUnitMachine(KeysightB2902AKey.Channel2Current.ToString(), _driver != null ? Physics.UnitMan.Instance.FromSI(values[1], _data.GetUnitMachine(KeysightB2902AKey.Channel2Current.ToString())) : values[1]);
 
             // Channel 1 current in amperes becomes kPa as I*120*1000*2 - 4.5. Example: 20 µA (2e-5
             // A) gives 2e-5*240000 - 4.5 = 0.3 kPa. A missing driver leaves the -999.999
@@ -276,7 +277,8 @@ namespace EldeTra.MVVM.KeysightB2902A
                 {
                     _currentInUnitMachine = 0.02;
                 }
-                _driver.Outputs[_nameOutput2].Current.Level = (double)_currentInUnitMachine;
+                // The driver takes the level in amperes.
+                _driver.Outputs[_nameOutput2].Current.Level = Physics.UnitMan.Instance.ToSI((double)_currentInUnitMachine, _data.GetUnitMachine(KeysightB2902AKey.SetPtCurrent.ToString()));
             }
             SerialPort.Unlock("SetCurrent");
         }
