@@ -280,12 +280,19 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
         /// <summary>
         /// async void lets the command return immediately, and the work runs on a pool thread so
         /// the window stays responsive. OP_IsReady is false while it runs so bound controls can be
-        /// disabled. If the model call throws, the line after the await is never reached.
+        /// disabled. An exception of the model call is dropped like a failed result, so OP_IsReady
+        /// is set again and nothing is rethrown on the UI thread.
         /// </summary>
         private async void ExecuteForceInitialize() 
         {
             OP_IsReady = false;
-            await Task.Run(() => Model.ForceInitialize());
+            try
+            {
+                await Task.Run(() => Model.ForceInitialize());
+            }
+            catch (Exception)
+            {
+            }
             OP_IsReady = true;
         }
 
@@ -296,7 +303,13 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
         private async void ExecuteZeroPosition()
         {
             OP_IsReady = false;
-            await Task.Run(() => Model.ZeroPosition());
+            try
+            {
+                await Task.Run(() => Model.ZeroPosition());
+            }
+            catch (Exception)
+            {
+            }
             OP_IsReady = true;
         }
 
@@ -307,7 +320,13 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
         private async void ExecuteApply()
         {
             OP_IsReady = false;
-            await Task.Run(() => Model.ForceInitialize());
+            try
+            {
+                await Task.Run(() => Model.ForceInitialize());
+            }
+            catch (Exception)
+            {
+            }
             OP_IsReady = true;
         }
     }
