@@ -763,8 +763,8 @@ namespace EldeTra.MVVM.StepMotor
         }
 
         /// <summary>
-        /// Writes to "Default.ipf" for InstrumentDefault, without the model suffix that
-        /// LoadPreset(persistency) reads. An unknown persistency leaves the path empty.
+        /// Writes to the model's default file, e.g. "Default_TMCL1160.ipf", for InstrumentDefault,
+        /// the file that LoadPreset(persistency) reads. An unknown persistency leaves the path empty.
         /// </summary>
         public bool SavePreset(PresetInstrumentBase preset, PresetPersitencyE persistency)
         {
@@ -772,7 +772,7 @@ namespace EldeTra.MVVM.StepMotor
 
             string filePath = "";
             if (persistency == PresetPersitencyE.InstrumentDefault)
-                filePath = Path.Combine(rootPath, "Default.ipf");
+                filePath = Path.Combine(rootPath, "Default_" + PresetStepMotor.OP_Model + ".ipf");
             else if (persistency == PresetPersitencyE.Latest)
                 filePath = Path.Combine(rootPath, ConcreteComm.Communication.Company + "_" + ConcreteComm.Communication.Key + "_" + ConcreteComm.Serial + "_Latest.ipf");
             else if (persistency == PresetPersitencyE.SerialDefault)
