@@ -141,6 +141,35 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void G1P_FrostPointSetAfterADewPoint_StopsTheDewPointBeingSentAgain()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWG1P, device);
+				var reader = (MG1PReaderNew)Connect(iosp);
+				try
+				{
+					reader.SendSetPt(G1PKey.DPSET, Physics.UnitMan.Instance.ToSI(-10.5, Physics.UnitE.TemperatureInCelsius));
+					Assert.Equal(-10.5, Value(device, "dpset"), 9);
+					reader.SendSetPt(G1PKey.FPSET, Physics.UnitMan.Instance.ToSI(-20.0, Physics.UnitE.TemperatureInCelsius));
+
+					// Two more reading cycles, each followed by the reader's own work.
+					int sent;
+					lock (device.Requests) { sent = device.Requests.Count; }
+					Assert.True(Until(reader, () => { lock (device.Requests) { return device.Requests.Skip(sent).Count(r => r.StartsWith("ps?")) >= 3; } }), string.Join(" | ", device.Requests));
+					lock (device.Requests)
+					{
+						Assert.DoesNotContain(device.Requests.Skip(sent), r => r.StartsWith("dpset="));
+					}
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void HB1_ProfilerStep_SendsItsPressureMode_PreSaturation_Heaters_AndFlow()
 		{
 			using (var device = new G1PDevice())

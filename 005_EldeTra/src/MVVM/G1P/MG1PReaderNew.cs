@@ -861,14 +861,15 @@ namespace EldeTra.MVVM.G1P
         }
 
         /// <summary>
-        ///     Set frost point.
+        ///     Set frost point and switch to frost point control mode.
         /// </summary>
         /// <param name="frostPointInUnitMachine">If null, the last value is used again.</param>
         public void SetFrostPoint(double? frostPointInUnitMachine = null)
         {
+            _controlMode = G1PControlModes.ControlModeFP;
+
             // When there is neither a new nor a stored value, the method returns before touching
-            // FPSET, DPSET or the saturation pressure. Unlike SetDewPoint, this method does not
-            // switch _controlMode.
+            // FPSET, DPSET or the saturation pressure.
             if (frostPointInUnitMachine == null && _frostPointInUnitMachine == null)
             {
                 return;
