@@ -1060,6 +1060,8 @@ namespace EldeTra.MVVM.G1P
 
         public void SetFrostPoint(double? frostPointInUnitMachine = null)
         {
+            _controlMode = G1PControlModes.ControlModeFP;
+
             // Returns only when no frost point was ever given. Otherwise the cached value is
             // converted to SI and applied.
             if (frostPointInUnitMachine == null && _frostPointInUnitMachine == null) return;
