@@ -354,15 +354,15 @@ namespace EldeTra.MVVM.G1
             switch (command)
             {
                 case G1Commands.SetSatTemperature:
-                    // ToString() uses the current culture, so the decimal separator in the command
-                    // follows the machine's settings.
-                    s = "tsset=" + SatTemperatureSetPtUser.ToString();
+                    // The invariant culture keeps the decimal point in the command whatever the
+                    // machine's settings are.
+                    s = "tsset=" + SatTemperatureSetPtUser.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case G1Commands.SetFlow:
-                    s = "flowset=" + FlowSetPtUser.ToString();
+                    s = "flowset=" + FlowSetPtUser.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case G1Commands.SetDewPoint:
-                    s = "dpset=" + DewPointSetPtUser.ToString();
+                    s = "dpset=" + DewPointSetPtUser.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case G1Commands.Start:
                     s = "run=" + 1;
