@@ -170,6 +170,29 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void HB1_SetPointOnAMachineWithADecimalComma_ReachesTheGeneratorWithADecimalPoint()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWHB1, device);
+				var reader = (MG1PReader)Connect(iosp);
+				CultureInfo culture = CultureInfo.CurrentCulture;
+				try
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+					reader.SendSetPt(G1PKey.SetPtPreSatTemp, Physics.UnitMan.Instance.ToSI(31.5, Physics.UnitE.TemperatureInCelsius));
+
+					Assert.Equal("31.5", device["tpctl.a0"]);
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void HB1_ProfilerStep_SendsItsPressureMode_PreSaturation_Heaters_AndFlow()
 		{
 			using (var device = new G1PDevice())

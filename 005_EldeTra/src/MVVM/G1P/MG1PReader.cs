@@ -700,7 +700,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetSatPress");
             if (_satPressInUnitMachine != null && !double.IsNaN((double)_satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={_satPressInUnitMachine}", "pspid.setpt?", _satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("pspid.setpt=" + Convert.ToString(_satPressInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "pspid.setpt?", _satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetSatPress");
         }
 
@@ -734,7 +734,7 @@ namespace EldeTra.MVVM.G1P
             var satPressInUnitMachine = UnitMan.Instance.FromSI(satPress, unit);
 
             if (!double.IsNaN((double)satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("pspid.setpt=" + Convert.ToString(satPressInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
 
             SerialPort.Unlock("SetMixingRatio");
         }
@@ -761,7 +761,7 @@ namespace EldeTra.MVVM.G1P
             var satPressInUnitMachine = UnitMan.Instance.FromSI(satPress, unit);
 
             if (!double.IsNaN((double)satPressInUnitMachine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMachine}", "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("pspid.setpt=" + Convert.ToString(satPressInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "pspid.setpt?", satPressInUnitMachine, PrecisionModeE.PrecisionOfExpected);
 
             SerialPort.Unlock("SetMixingRatio");
         }
@@ -781,7 +781,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH1");
             if (_rh1InUnitMachine != null && !double.IsNaN((double)_rh1InUnitMachine))
-                WriteAndValidate($"rh1set={_rh1InUnitMachine}", "rh1set?", _rh1InUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("rh1set=" + Convert.ToString(_rh1InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "rh1set?", _rh1InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH1");
         }
 
@@ -796,7 +796,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH2");
             if (_rh2InUnitMachine != null && !double.IsNaN((double)_rh2InUnitMachine))
-                WriteAndValidate($"rh2set={_rh2InUnitMachine}", "rh2set?", _rh2InUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("rh2set=" + Convert.ToString(_rh2InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "rh2set?", _rh2InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH2");
         }
 
@@ -811,7 +811,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetRH3");
             if (_rh3InUnitMachine != null && !double.IsNaN((double)_rh3InUnitMachine))
-                WriteAndValidate($"rh3set={_rh3InUnitMachine}", "rh3set?", _rh3InUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("rh3set=" + Convert.ToString(_rh3InUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "rh3set?", _rh3InUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetRH3");
         }
 
@@ -855,7 +855,7 @@ namespace EldeTra.MVVM.G1P
             if (_preSatTemperatureInUnitMachine > -900)
             {
                 if (_preSatTemperatureInUnitMachine != null && !double.IsNaN((double)_preSatTemperatureInUnitMachine))
-                    WriteAndValidate($"tpctl.a0={_preSatTemperatureInUnitMachine}", "tpctl.a0?", _preSatTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    WriteAndValidate("tpctl.a0=" + Convert.ToString(_preSatTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "tpctl.a0?", _preSatTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             }
             SerialPort.Unlock("SetPreSaturationTemperature");
         }
@@ -876,32 +876,32 @@ namespace EldeTra.MVVM.G1P
                 var result = "";
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"telctl.a0={_hb1HeatersInUnitMachine}", "telctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("telctl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "telctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"ttuctl.a0={_hb1HeatersInUnitMachine}", "ttuctl.a0? ", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("ttuctl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "ttuctl.a0? ", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"tfictl.a0={_hb1HeatersInUnitMachine}", "tfictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("tfictl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "tfictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"tevctl.a0={_hb1HeatersInUnitMachine}", "tevctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("tevctl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "tevctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"taictl.a0={_hb1HeatersInUnitMachine}", "taictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("taictl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "taictl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
                 if (_hb1HeatersInUnitMachine != null && !double.IsNaN((double)_hb1HeatersInUnitMachine))
                 {
-                    result = WriteAndValidate($"ttctl.a0={_hb1HeatersInUnitMachine}", "ttctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                    result = WriteAndValidate("ttctl.a0=" + Convert.ToString(_hb1HeatersInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "ttctl.a0?", _hb1HeatersInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                     if (result != null) exceptionList.Add(result);
                 }
             }
@@ -943,7 +943,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetPreSaturationTemperature");
             if (_satTemperatureInUnitMachine != null && !double.IsNaN((double)_satTemperatureInUnitMachine))
-                WriteAndValidate($"tsset={_satTemperatureInUnitMachine}", "tsset?", _satTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("tsset=" + Convert.ToString(_satTemperatureInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "tsset?", _satTemperatureInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetPreSaturationTemperature");
 
             if (_controlMode == G1PControlModes.ControlModeMixingRatio)
@@ -1000,7 +1000,7 @@ namespace EldeTra.MVVM.G1P
                     // pressure, not the measured chamber pressure.
                     _flowCorrectedInUnitMachine = HumidityCalc.FlowCorrection.GetCorrectedFlow(referenceTemperature, (double)_flowRateInUnitMachine, 101325.0);
                     if (_flowCorrectedInUnitMachine != null && !double.IsNaN((double)_flowCorrectedInUnitMachine))
-                        WriteAndValidate($"flowset={_flowCorrectedInUnitMachine}", "flowset?", _flowCorrectedInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                        WriteAndValidate("flowset=" + Convert.ToString(_flowCorrectedInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "flowset?", _flowCorrectedInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                 }
                 else
                 {
@@ -1014,7 +1014,7 @@ namespace EldeTra.MVVM.G1P
                 if (_flowRateInUnitMachine > -900)
                 {
                     if (_flowRateInUnitMachine != null && !double.IsNaN((double)_flowRateInUnitMachine))
-                        WriteAndValidate($"flowset={_flowRateInUnitMachine}", "flowset?", _flowRateInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                        WriteAndValidate("flowset=" + Convert.ToString(_flowRateInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "flowset?", _flowRateInUnitMachine, PrecisionModeE.PrecisionOfExpected);
                 }
             }
             SerialPort.Unlock("SetFlowRate");
@@ -1040,7 +1040,7 @@ namespace EldeTra.MVVM.G1P
 
             SerialPort.Lock("SetDewPoint");
             if (_dewPointInUnitMachine != null && !double.IsNaN((double)_dewPointInUnitMachine))
-                WriteAndValidate($"dpset={_dewPointInUnitMachine}", "dpset?", _dewPointInUnitMachine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("dpset=" + Convert.ToString(_dewPointInUnitMachine, CultureInfo.CreateSpecificCulture("en-US")), "dpset?", _dewPointInUnitMachine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetDewPoint");
         }
         
@@ -1117,7 +1117,7 @@ namespace EldeTra.MVVM.G1P
             SerialPort.Lock("SetSaturationPressure");
             SetPtSatPressInUnitMachineLocal = satPressInUnitMAchine;
             if (!double.IsNaN(satPressInUnitMAchine))
-                WriteAndValidate($"pspid.setpt={satPressInUnitMAchine}", "pspid.setpt?", satPressInUnitMAchine, PrecisionModeE.PrecisionOfExpected);
+                WriteAndValidate("pspid.setpt=" + Convert.ToString(satPressInUnitMAchine, CultureInfo.CreateSpecificCulture("en-US")), "pspid.setpt?", satPressInUnitMAchine, PrecisionModeE.PrecisionOfExpected);
             SerialPort.Unlock("SetSaturationPressure");
         }
 
