@@ -361,6 +361,34 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void ProfilerStep_SendsItsSetPointsAsWholeTenths()
+		{
+			using (var device = new FensorHG201Device(false))
+			{
+				ConcreteCommunication iosp = SerialConnection(device);
+				var reader = (MFensorHG201Reader)Connect(iosp);
+				try
+				{
+					// A step of 45.27 %RH and 23.17 °C, which the instrument takes as 453 and 232.
+					ObservableRecord step = new ProfilerDataFensorHG201().CreateDefault(1);
+					step.GetProperty(PropertyKeysE.Humidity).Value = 45.27;
+					step.GetProperty(PropertyKeysE.Temperature).Value = 23.17;
+					Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult();
+
+					lock (device.Requests)
+					{
+						Assert.Contains(":SETRH=453", device.Requests);
+						Assert.Contains(":SETT=232", device.Requests);
+					}
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void StoredChannelCorrection_ChangesTheConnectedChannelsValue()
 		{
 			MSettingsData settings = MGeckoSettings.Instance.MSettingsData;

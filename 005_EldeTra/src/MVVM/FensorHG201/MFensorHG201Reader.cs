@@ -201,8 +201,9 @@ namespace EldeTra.MVVM.FensorHG201
                 double factor = _data.Channels.FirstOrDefault(c => c.Key == FensorHG201Key.SetPtHumidity.ToString()).Factor;
                 // Humidity is multiplied by the channel Factor before sending, because the device
                 // takes tenths of percent as integers: per the help text, 15.7 %RH is sent as 157,
-                // so the Factor for this scaling is 10. The control setpoint gets no factor.
-                double valueInUnitMachine = _humidityInUnitMachine.Value * factor;
+                // so the Factor for this scaling is 10. The result is rounded to a whole number.
+                // The control setpoint gets no factor.
+                double valueInUnitMachine = Math.Round(_humidityInUnitMachine.Value * factor);
 
                 SerialPort.WriteAndRead(":SETRH=" + Convert.ToString(valueInUnitMachine, System.Globalization.CultureInfo.CreateSpecificCulture("en-US")),
                                         ConcreteComm.Communication.TerminatorSend,
@@ -226,9 +227,8 @@ namespace EldeTra.MVVM.FensorHG201
             lock (_lockObject)
             {
                 double factor = _data.Channels.FirstOrDefault(c => c.Key == FensorHG201Key.SetPtTemperature.ToString()).Factor;
-                // Same scaling as humidity: per the help text, 22.4 °C is sent as 224. The result
-                // of the multiplication is sent as produced, with no rounding to a whole number.
-                double valueInUnitMachine = _temperatureInUnitMachine.Value * factor;
+                // Same scaling and rounding as humidity: per the help text, 22.4 °C is sent as 224.
+                double valueInUnitMachine = Math.Round(_temperatureInUnitMachine.Value * factor);
 
                 SerialPort.WriteAndRead(":SETT=" + Convert.ToString(valueInUnitMachine, System.Globalization.CultureInfo.CreateSpecificCulture("en-US")),
                                         ConcreteComm.Communication.TerminatorSend,
