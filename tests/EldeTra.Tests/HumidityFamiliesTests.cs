@@ -330,6 +330,21 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// A serial line with nothing answering at its far end (an instrument switched off).
+		/// </summary>
+		private sealed class Silent : PtyInstrument
+		{
+			public Silent() : base(19200)
+			{
+			}
+
+			protected override string Answer(string request)
+			{
+				return null;
+			}
+		}
+
 		#endregion
 
 		public HumidityFamiliesTests()
@@ -619,6 +634,29 @@ namespace EldeTra.Tests
 				finally
 				{
 					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void VaisalaDPT14xAndDMT1xx_WithNoInstrumentAnsweringOnThePort_AreNotConnected()
+		{
+			using (var device = new Silent())
+			{
+				var dpt = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.DPT14x), device.ProgramEnd, "DPT14x");
+				var dmt = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.VaisalaDMT1xx), device.ProgramEnd, "DMT1xx");
+				int readers = Controller.Instance.BasicReaders.Count;
+				try
+				{
+					Controller.Instance.ConnectNewInstrument(dpt);
+					Controller.Instance.ConnectNewInstrument(dmt);
+
+					Assert.Equal(readers, Controller.Instance.BasicReaders.Count);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(dpt);
+					Controller.Instance.DisconnectInstrument(dmt);
 				}
 			}
 		}

@@ -114,8 +114,8 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
       return d.State == StateE.Ready ? d : null;
     }
     /// <summary>
-    /// Errors while opening the port or talking to the device are swallowed, so the channels and
-    /// the menu are always built even when the device does not answer.
+    /// Errors while reading the serial and version are swallowed. A port that cannot be opened or
+    /// a device that does not take the output form leaves the reader Invalid.
     /// </summary>
     private MVaisalaDMT1xxReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(data, iosp, debugMode, false, false)
     {
@@ -169,12 +169,13 @@ namespace EldeTra.MVVM.Vaisala.DMT1xx
         }
         #endregion
         // This sets the output format that DoAdditionalWork parses, a dew point, a '|' separator
-        // and a status. Any failure here is swallowed, so the reader is still created.
+        // and a status. A failure here leaves the reader Invalid, so it is not created.
         System.Console.WriteLine(SerialPort.WriteAndRead("form 3.2 Tdf \" | \"STAT", ConcreteComm.Communication.TerminatorSend,
           ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false));
       }
       catch
       {
+        State = StateE.Invalid;
       }
       #region channel setup
       #region main measurement channel

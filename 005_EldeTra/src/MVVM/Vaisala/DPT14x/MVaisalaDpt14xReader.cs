@@ -35,8 +35,8 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
         {
             var instance = new MVaisalaDpt14xReader(iosp, data, debugMode);
 
-            // A new instance that is still Undefined is promoted to Ready. Any other state the
-            // base set makes this return null instead of an instance.
+            // A new instance that is still Undefined is promoted to Ready. Any other state, set by
+            // the base or by a failed port setup, makes this return null instead of an instance.
             if (instance.State == MBasicInstrumentReader.StateE.Undefined)
                 instance.State = MBasicInstrumentReader.StateE.Ready;
 
@@ -99,6 +99,7 @@ namespace EldeTra.MVVM.Vaisala.DPT14x
             }
             catch
             {
+                State = StateE.Invalid;
             }
 
             // The channel keys here are the same keys DoAdditionalWork writes to each cycle.
