@@ -660,5 +660,34 @@ namespace EldeTra.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void RotronicHygroGen_ReadsItsPointDecimalValues_UnderACommaDecimalCulture()
+		{
+			CultureInfo before = CultureInfo.DefaultThreadCurrentCulture;
+			// Under French settings the decimal separator is a comma and the group separator a space.
+			CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fr-FR");
+			try
+			{
+				using (var peer = new HygroGenPeer())
+				{
+					ConcreteCommunicationEthernet iosp = HygroGenConnection(peer.Port);
+					MBasicInstrumentReader reader = Connect(iosp);
+					try
+					{
+						MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.HygroGen, "12345-678")];
+						Assert.True(Until(reader, () => Near(data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()), 23.5)), data.GetValueInUnitUser(RotronicHygroGenKey.Temperature.ToString()).ToString(CultureInfo.InvariantCulture));
+					}
+					finally
+					{
+						Controller.Instance.DisconnectInstrument(iosp);
+					}
+				}
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = before;
+			}
+		}
 	}
 }

@@ -419,12 +419,10 @@ namespace EldeTra.MVVM.RotronicHygroGen
         /// </summary>
         public double ToDouble(string data, double defaultValue = -999)
         {
-            if (double.TryParse(data, out double result))
+            if (double.TryParse(data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CreateSpecificCulture("en-US"), out double result))
             {
-                // The string was already checked with the current culture, but the value is read
-                // with en-US rules, so "12.5" parses as 12.5 even on a machine whose culture uses
-                // a comma; a reply that fails the current-culture check yields the default
-                // instead.
+                // The string is checked and read with en-US rules, so "12.5" parses as 12.5 even
+                // on a machine whose culture uses a comma.
                 return double.Parse(data, CultureInfo.CreateSpecificCulture("en-US"));
             }
             else
