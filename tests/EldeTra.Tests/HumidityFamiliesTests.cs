@@ -345,6 +345,63 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in Vaisala HMP9 probe (Modbus, CRCs sent as zeros and not checked): the identification
+		/// request (function 0x2B) gives its serial as the first object, the read of the 8 registers
+		/// from 0 (function 0x03) the humidity 45.25 %, the temperature 23.5 °C and the dew point
+		/// 10.75 °C as floats, low register first. The answer to the first reading comes late in part:
+		/// its last 11 bytes follow after a pause longer than the program's read timeout.
+		/// </summary>
+		private sealed class Hmp9 : BathFamiliesTests.PtyDevice
+		{
+			public const string Serial = "T1230045";
+			private int _readings;
+
+			public Hmp9() : base("hmp9")
+			{
+			}
+
+			protected override bool IsComplete(List<byte> request)
+			{
+				return request.Count > 1 && request.Count == (request[1] == 0x2b ? 7 : 8);
+			}
+
+			private static void Put(byte[] reply, int index, float value)
+			{
+				byte[] b = BitConverter.GetBytes(value);
+				reply[index] = b[1];
+				reply[index + 1] = b[0];
+				reply[index + 2] = b[3];
+				reply[index + 3] = b[2];
+			}
+
+			protected override byte[] Answer(byte[] request)
+			{
+				if (request[1] == 0x2b)
+				{
+					var id = new List<byte> { request[0], 0x2b, 0x0e, 0x03, 0x83, 0x00, 0x00, 1, 0x00, (byte)Serial.Length };
+					id.AddRange(Text(Serial));
+					id.AddRange(new byte[2]);
+					return id.ToArray();
+				}
+				var reply = new byte[21];
+				reply[0] = request[0];
+				reply[1] = 0x03;
+				reply[2] = 16;
+				Put(reply, 3, 45.25f);
+				Put(reply, 7, 23.5f);
+				Put(reply, 15, 10.75f);
+				if (_readings++ > 0)
+				{
+					return reply;
+				}
+				Port.Write(reply, 0, 10);
+				Thread.Sleep(700);
+				Port.Write(reply, 10, 11);
+				return null;
+			}
+		}
+
 		#endregion
 
 		public HumidityFamiliesTests()
@@ -687,6 +744,28 @@ namespace EldeTra.Tests
 			finally
 			{
 				CultureInfo.DefaultThreadCurrentCulture = before;
+			}
+		}
+
+		[Fact]
+		public void VaisalaHMP9_AfterAReadingThatCameLateInPart_ReadsItsValuesAlignedAgain()
+		{
+			using (var device = new Hmp9())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.VaisalaHMP9), device.ProgramEnd, "HMP9", "HMP9-1", "");
+				MBasicInstrumentReader reader = Connect(iosp);
+				try
+				{
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.VaisalaHMP9, "HMP9-1")];
+					string key = "SN_" + Hmp9.Serial + "_";
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(key + "RH"), 45.25)
+						&& Near(data.GetValueInUnitMachine(key + "Temperature"), 23.5)
+						&& Near(data.GetValueInUnitMachine(key + "DPFP"), 10.75)), data.GetValueInUnitMachine(key + "RH").ToString(CultureInfo.InvariantCulture));
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
 			}
 		}
 	}

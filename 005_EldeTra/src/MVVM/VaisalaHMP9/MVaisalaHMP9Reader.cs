@@ -331,6 +331,7 @@ namespace EldeTra.MVVM.VaisalaHMP9
             sendBufScan[6] = crcScan[1];
             sendBufScan[7] = crcScan[0];
 
+            SerialPort.DiscardBuffer(true, true);
             SerialPort.Write(sendBufScan, 0, sendBufScan.Length);
             //response should have 2 header bytes, addr and cmd (total 21 bytes)
             System.Threading.Thread.Sleep(5);
