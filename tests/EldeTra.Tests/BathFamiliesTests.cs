@@ -246,7 +246,8 @@ namespace EldeTra.Tests
 		/// digits: two's complement of the byte sum from the address on) and ETX; values are four
 		/// hex digits in 16-bit two's complement. A read is answered with the item and its value in
 		/// the same layout, a write sets the set point and is acknowledged; frames with a wrong
-		/// checksum get no answer. The process value lies 1 below the set point.
+		/// checksum get no answer. The process value lies 1 below the set point. While
+		/// MuteProcessValue is set, reads of the process value get no answer.
 		/// </summary>
 		internal sealed class FcrDevice : PtyDevice
 		{
@@ -254,6 +255,8 @@ namespace EldeTra.Tests
 
 			/// <summary>Reads of the process value, one in each reading cycle.</summary>
 			public volatile int ProcessValueReads;
+
+			public volatile bool MuteProcessValue;
 
 			public FcrDevice() : base("fcr")
 			{
@@ -292,6 +295,8 @@ namespace EldeTra.Tests
 					return null;
 				if (item == "0080")
 					ProcessValueReads++;
+				if (item == "0080" && MuteProcessValue)
+					return null;
 				int value = item == "0001" ? SetPoint : SetPoint - 1;
 				return Frame(body + ((ushort)value).ToString("X4"));
 			}
@@ -438,6 +443,27 @@ namespace EldeTra.Tests
 					Assert.Equal(-5, device.SetPoint);
 					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), -6));
 					Assert.Equal(-5, DataOf(reader).GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetRead.ToString()), 9);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void ShinkoFcr_AProcessValueReadThatGetsNoAnswer_ReadsAsMinus999_NotAsTheSetPoint()
+		{
+			using (var device = new FcrDevice())
+			{
+				ConcreteCommunication iosp = SerialConnection(InstrumentCommunications.KeyE.ShinkoFCR, device, "FCR-4");
+				MBasicInstrumentReader reader = InstrumentFamiliesTests.Connect(iosp);
+				try
+				{
+					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), 24));
+					device.MuteProcessValue = true;
+					Assert.True(Reads(reader, InstrumentFCRKey.Temperature.ToString(), -999));
+					Assert.Equal(25, DataOf(reader).GetValueInUnitMachine(InstrumentFCRKey.TemperatureSetRead.ToString()), 9);
 				}
 				finally
 				{

@@ -234,6 +234,7 @@ namespace EldeTra.MVVM.FCR
             _data.SetValueInUnitMachine(instruments.InstrumentFCRKey.TemperatureSetLocal.ToString(), (double)TemperatureSetPt);
 
             val = -999;
+            ret = null;
 
             try
             {
