@@ -280,6 +280,34 @@ namespace EldeTra.Tests
 			}
 		}
 
+		[Fact]
+		public void FileStorage_HumiGenBackup_ShowsAnErrorWhenTheGeneratorDoesNotAnswer()
+		{
+			// The stand-in answers id?, idn? and sn? but not printallvalues?, so the first transfer times out.
+			using (SerialDevice device = new SerialDevice() { Id = "G2" })
+			{
+				LockableSerialPort port = OpenProgramEnd(device);
+				string baseDirectory = Path.Combine(Path.GetTempPath(), "eldetra-backup-" + Guid.NewGuid().ToString("N"));
+				try
+				{
+					List<string> history = new List<string>();
+					FileStorageBase storage = FileStorageBase.CreateFileStorage(port, "\r\n", "\r\n", ref history, "id?", "idn?", "sn?", 50);
+					string directory = storage.GetBackupDirectory(baseDirectory, true, true);
+					VMMiniTerm host = new VMMiniTerm((ScriptNRunLib.Gecko4ScriptNRun)null);
+					storage.ReadConfigAsync(host, port, "\r\n", "\r\n", directory, false, false).Wait();
+
+					Assert.Empty(Directory.GetFiles(directory));
+					Assert.Equal("Error", host.Status);
+				}
+				finally
+				{
+					port.Dispose("test");
+					if (Directory.Exists(baseDirectory))
+						Directory.Delete(baseDirectory, true);
+				}
+			}
+		}
+
 		[Theory]
 		[InlineData("T12mk2", typeof(FileStoragePF20))]
 		[InlineData("G2", typeof(FileStorageHumiGen))]

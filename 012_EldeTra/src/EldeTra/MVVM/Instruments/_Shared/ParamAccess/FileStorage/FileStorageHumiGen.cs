@@ -78,16 +78,20 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
                 await DoTransfer(fileStorage, comm, terminatorSend, terminatorReceive, instrumentConfigBackupDirectory, "printallvalues?", Sn + " val " + timestamp + ".txt", writeReadDelayInMs);
                 await DoTransfer(fileStorage, comm, terminatorSend, terminatorReceive, instrumentConfigBackupDirectory, "printallconfig?", Sn + " cfg " + timestamp + ".txt", writeReadDelayInMs);
             }
-            catch (Exception) // This is expected when there is no file configured
+            catch (Exception) // A communication error or timeout fails the backup
             {
+                comm.FileTransferStatus = ICommunication.FileTransferStatusE.Error;
             }
             // Placed after the catch so the port is released on both the normal and the exception
             // path.
             comm.Unlock("FileStorageHumiGen_ReadConfigAsync");
 
-            // "Finished" is also shown when a transfer threw or wrote nothing; only cancellation
-            // is reported separately.
-            if (comm.FileTransferStatus != ICommunication.FileTransferStatusE.Cancelled)
+            // A transfer that threw is reported as "Error" and a cancelled one as "Cancelled".
+            if (comm.FileTransferStatus == ICommunication.FileTransferStatusE.Error)
+            {
+                fileStorage.Status = "Error";
+            }
+            else if (comm.FileTransferStatus != ICommunication.FileTransferStatusE.Cancelled)
             {
                 fileStorage.Status = "Finished";
             }
