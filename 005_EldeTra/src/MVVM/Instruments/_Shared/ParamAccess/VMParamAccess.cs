@@ -50,7 +50,7 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess
                     double setpoint = setter.Value.Content;
                     // With SetPointCommand "fp=" and a value of 12.5, this writes "fp=12.5"
                     // followed by the instrument's send terminator.
-                    Model.Reader.SerialPort.Send(p.SetPointCommand + setpoint.ToString(), Model.Reader.ConcreteComm.Communication.TerminatorSend);
+                    Model.Reader.SerialPort.Send(p.SetPointCommand + setpoint.ToString(System.Globalization.CultureInfo.InvariantCulture), Model.Reader.ConcreteComm.Communication.TerminatorSend);
                     // Must use the same Id_Serial key that was passed to Lock above.
                     Model.Reader.SerialPort.Unlock(Model.Reader.ConcreteComm.Id + "_" + Model.Reader.ConcreteComm.Serial); // Unlock 
                 }
