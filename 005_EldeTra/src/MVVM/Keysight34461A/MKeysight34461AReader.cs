@@ -92,10 +92,10 @@ namespace EldeTra.MVVM.Keysight34461A
             }
             catch (Exception ex)
             {
+                // Driver exceptions are shown and give false.
                 MessageBox.Show(ex.Message);
                 return false;
             }
-            // Driver exceptions are shown and give false.
             return true;
         }
 
