@@ -95,7 +95,7 @@ namespace EldeTra.MVVM.MiniTerm
 
         protected override string ToScriptLineInternal(bool multiline = false, bool tab = false, bool ignoreEmpties = false)
         {
-            return ToScriptCommand(COMMANDNEW, multiline);
+            return ToScriptCommand(COMMANDNEW + " " + Parameter + " " + Value, multiline);
         }
 
         #endregion public and private methods
