@@ -30,5 +30,11 @@ namespace EldeTra.Tests
 			// The report panel's own view model has no commit action; committing there does nothing.
 			new VMReport().RelayCommandCommit.Execute(null);
 		}
+
+		[Fact]
+		public void VMReport_WithoutAReport_AddIsDisabled()
+		{
+			Assert.False(new VMReport().RelayCommandAdd.CanExecute(null));
+		}
 	}
 }

@@ -59,7 +59,7 @@ namespace UserControls.Report
 
         bool CanExecuteRelayCommandAdd()
         {
-            return true;
+            return Report != null;
         }
 
         /// <summary>
