@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -16,6 +17,7 @@ using EldeTra.MVVM.MiniTerm;
 using ScriptConfiguration = EldeTra.MVVM.Instruments._Shared.Scripting.Configuration.Configuration;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
+using static TelegramLib.DataGetParamDescriptionReqV1;
 
 namespace EldeTra.Tests
 {
@@ -306,6 +308,16 @@ namespace EldeTra.Tests
 						Directory.Delete(baseDirectory, true);
 				}
 			}
+		}
+
+		[Fact]
+		public void FileStorage_Mapping_ANewSelectedEntryOfASingleSelectList_TakesTheSelection()
+		{
+			ObservableCollection<Mapping<ModeE>> modes = new ObservableCollection<Mapping<ModeE>>();
+			modes.Add(new Mapping<ModeE>(modes, false, ModeE.All, "All", true));
+			modes.Add(new Mapping<ModeE>(modes, false, ModeE.Read, "Read", true));
+
+			Assert.Equal(new[] { false, true }, modes.Select(m => m.IsSelected));
 		}
 
 		[Theory]

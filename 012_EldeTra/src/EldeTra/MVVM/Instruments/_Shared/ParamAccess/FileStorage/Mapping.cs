@@ -58,9 +58,9 @@ namespace EldeTra.MVVM.Instruments._Shared.ParamAccess.FileStorage
 		{
 			Key = key;
 			Value = value;
-			IsSelected = isSelected;
 			Collection = collection;
 			IsMultiSelectAllowed = isMultiSelectAllowed;
+			IsSelected = isSelected;
 		}
 
 		#endregion Data
