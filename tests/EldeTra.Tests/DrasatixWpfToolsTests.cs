@@ -120,6 +120,18 @@ namespace EldeTra.Tests
 			Assert.Equal(file, MMiniTerm.Deserialize(file).FilePath);
 		}
 
+		[Fact]
+		public void FileSerializer_DamagedFile_GivesTheDefault_AndCanBeWrittenOver()
+		{
+			string file = Path.Combine(NewTempDir(), "Values.xml");
+			File.WriteAllText(file, "<ArrayOfString><string>");
+
+			Assert.Empty(FileSerializerBase.Deserialize<List<string>>(file));
+			FileSerializerBase.Serialize(new List<string> { "a" }, file);
+
+			Assert.Equal(new[] { "a" }, FileSerializerBase.Deserialize<List<string>>(file));
+		}
+
 		#endregion
 
 		#region File sync

@@ -102,16 +102,15 @@ namespace DRASATIX.WPF.Tools.File
         public static T Deserialize<T>(string filePath, T defaultObject, bool createFileIfNotExistent = true) where T : new()
         {
             T config;
+            System.IO.FileStream file = null;
             try
             {
-                System.IO.FileStream file = new System.IO.FileStream(filePath, System.IO.FileMode.Open,
+                file = new System.IO.FileStream(filePath, System.IO.FileMode.Open,
                     System.IO.FileAccess.Read, System.IO.FileShare.Read);
 
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 
                 config = (T)xmlSerializer.Deserialize(file);
-
-                file.Close();
             }
             catch (Exception)
             {
@@ -122,6 +121,8 @@ namespace DRASATIX.WPF.Tools.File
                     Serialize<T>(config, filePath);
                 }
             }
+
+            if (file != null) file.Close();
 
             return config;
         }
