@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using EldeTra.Core;
@@ -74,6 +75,39 @@ namespace EldeTra.Tests
 
 			Assert.Equal(new[] { 1, 3 }, script.Instructions.Select(i => i.LineNr));
 			Assert.Equal("2", Variable(script, "A"));
+		}
+
+		[Fact]
+		public void Script_FormatScript_WritesAParameterLineWithItsNameAndValue()
+		{
+			string file = WriteScript("!parameter? Size 5");
+			string formatted = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "_formatted.mts");
+			try
+			{
+				Assert.True(new Script(file, null).FormatScript(false, false, false, false));
+
+				Assert.Equal(new[] { "!parameter? Size 5" }, File.ReadAllLines(formatted));
+			}
+			finally
+			{
+				File.Delete(file);
+				File.Delete(formatted);
+			}
+		}
+
+		[Fact]
+		public void Script_RS232WithTwoStopBits_OpensThePortWithTwoStopBits()
+		{
+			using (var bath = new ApiTests.FlukeBath())
+			{
+				Script script = Run(WriteScript("!rs232{Alias:P}{ComPort:" + bath.ProgramEnd + "}{BaudRate:2400}{DataBits:8}{StopBits:Two}{Variable:R}"));
+
+				Assert.Equal("SUCCESS", Variable(script, "R"));
+				Process stty = Process.Start(new ProcessStartInfo("stty", "-F " + bath.ProgramEnd + " -a") { UseShellExecute = false, RedirectStandardOutput = true });
+				string settings = stty.StandardOutput.ReadToEnd();
+				stty.WaitForExit();
+				Assert.Contains("cstopb", settings.Split());
+			}
 		}
 
 		[Fact]

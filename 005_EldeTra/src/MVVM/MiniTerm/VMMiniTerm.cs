@@ -726,12 +726,14 @@ namespace EldeTra.MVVM.MiniTerm
 
                         try
                         {
-                            // The baud rate, data bits and timeouts are applied before Open. A
-                            // parse or open failure is only reported, and the alias stays
-                            // unregistered, so later sends to it end the run.
+                            // The baud rate, data bits, stop bits (when given) and timeouts are
+                            // applied before Open. A parse or open failure is only reported, and
+                            // the alias stays unregistered, so later sends to it end the run.
                             LockableSerialPort port = new LockableSerialPort(comport);
                             port.BaudRate = int.Parse(baudrate);
                             port.DataBits = int.Parse(databits);
+                            if (!string.IsNullOrEmpty(stopbits))
+                                port.StopBits = (StopBits)Enum.Parse(typeof(StopBits), stopbits, true);
 							port.ReadTimeout = int.Parse(readtimeout);
 							port.WriteTimeout = int.Parse(writetimeout);
 

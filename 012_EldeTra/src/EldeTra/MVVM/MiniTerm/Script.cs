@@ -2021,6 +2021,10 @@ namespace EldeTra.MVVM.MiniTerm
               LockableSerialPort port = new LockableSerialPort(instr.ComPort, 0, 1500, 1500);
               port.BaudRate = Int32.Parse(instr.BaudRate);
               port.DataBits = Int32.Parse(instr.DataBits);
+              if (string.IsNullOrEmpty(instr.StopBits) == false)
+              {
+                port.StopBits = (System.IO.Ports.StopBits)Enum.Parse(typeof(System.IO.Ports.StopBits), instr.StopBits, true);
+              }
               port.ReadTimeout = Int32.Parse(instr.ReadTimeout);
               port.WriteTimeout = Int32.Parse(instr.WriteTimeout);
               if (port.Open(_owner) == true)
