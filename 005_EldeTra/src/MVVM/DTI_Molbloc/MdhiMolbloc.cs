@@ -203,9 +203,17 @@ namespace EldeTra.MVVM.DTI_Molbloc
             // RE and ALLR are sent under one lock so no other user of the port can interleave a
             // command between them.
             SerialPort.Lock("DHIMolbloc-DoAdditionalWork");
-            string str_Re = SerialPort.WriteAndRead("RE", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
-            string str = SerialPort.WriteAndRead("ALLR", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
-            SerialPort.Unlock("DHIMolbloc-DoAdditionalWork");
+            string str_Re, str;
+            try
+            {
+                str_Re = SerialPort.WriteAndRead("RE", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
+                str = SerialPort.WriteAndRead("ALLR", ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 3, 1000, LockableSerialPort.ExceptionHandlingE.ThrowException, true, false);
+            }
+            finally
+            {
+                // Also when either command times out or the port fails.
+                SerialPort.Unlock("DHIMolbloc-DoAdditionalWork");
+            }
             double result;
             if (double.TryParse(str_Re, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
             {
