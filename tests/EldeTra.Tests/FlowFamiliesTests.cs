@@ -7,12 +7,16 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.Command;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
 using EldeTra.MVVM.Basic;
+using EldeTra.MVVM.Instruments._Shared.Profiler;
 using EldeTra.MVVM.Instruments.Bronkhorst.BrooksGF80;
 using EldeTra.MVVM.Instruments.Bronkhorst.ELFlow;
+using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.VoegtlinGasFlowMeter;
 using Xunit;
 using static EldeTra.Tests.InstrumentFamiliesTests;
@@ -40,6 +44,8 @@ namespace EldeTra.Tests
 		{
 			public const string Serial = "M21212345A";
 			public volatile int SetPoint = 8000;
+			/// <summary>While set, the measure replies carry "GGGG", no hex number.</summary>
+			public volatile bool GarbleMeasure;
 			private readonly string _tag;
 
 			/// <param name="tag">The device tag; a controller's begins with F-131M.</param>
@@ -67,7 +73,7 @@ namespace EldeTra.Tests
 				string data;
 				switch (process + parameter)
 				{
-					case "0120": data = SetPoint.ToString("X4"); break;
+					case "0120": data = GarbleMeasure ? "GGGG" : SetPoint.ToString("X4"); break;
 					case "0121": data = SetPoint.ToString("X4"); break;
 					case "2140": data = Float(SetPoint / 32000.0 * 10); break;
 					case "2147": data = Float(21.5); break;
@@ -225,6 +231,37 @@ namespace EldeTra.Tests
 					Assert.True(Until(reader, () => device.Requests.Count(r => r == ":06800401210121") >= 3), string.Join(" | ", device.Requests));
 					Assert.Equal(8000, device.SetPoint);
 					Assert.DoesNotContain(device.Requests, r => r.StartsWith(":0680010121"));
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void BronkhorstElFlow_AProfilerStepMetByAReplyThatIsNoHexNumber_LeavesThePortToTheReadingCycle()
+		{
+			using (var device = new ElFlow())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.ElFlow), device.ProgramEnd, "ELFlow");
+				var reader = (MElFlowReader)Connect(iosp);
+				try
+				{
+					MBasicInstrumentData data = Controller.Instance.BasicDatas[UniqueKey.Get(InstrumentCommunications.KeyE.ElFlow, ElFlow.Serial)];
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString()), 25)));
+
+					// A step of 1.25 l/min, handed over on a thread of its own as the profiler does; its
+					// reading after the set point gets a measure that is no hex number.
+					ObservableRecord step = new ProfilerDataBronkhorstElFlow().CreateDefault(1);
+					step.GetProperty(PropertyKeysE.Temperature).Value = 1.25;
+					device.GarbleMeasure = true;
+					Assert.Throws<FormatException>(() => Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult());
+					Assert.Equal(4000, device.SetPoint);
+
+					// The reading cycle still reaches the instrument, whose measure follows the set point.
+					device.GarbleMeasure = false;
+					Assert.True(Until(reader, () => Near(data.GetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString()), 12.5)));
 				}
 				finally
 				{

@@ -431,78 +431,84 @@ namespace EldeTra.MVVM.Instruments.Bronkhorst.ELFlow
         protected override void DoAdditionalWork()
         {
             SerialPort.Lock("ElFlow");
-            var request = ":06800421402147";
-            var request2 = ":06800421402140";
+            try
+            {
+                var request = ":06800421402147";
+                var request2 = ":06800421402140";
 
-            var measuredValue = 0.0;
-            var deviceMeasurementModeRequest = ":06800401200120";
-            var response = SerialPort.WriteAndRead(deviceMeasurementModeRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
-            if (!string.IsNullOrEmpty(response))
-            {
-                measuredValue = GetNumber(response, 11);
-                // The raw measure uses the same 0..32000 scale as percent: 16000 becomes 50 %.
-                measuredValue = (((measuredValue / 32000.0) * 100));
-                Data.SetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString(), measuredValue);
-            }
-            
-            response = SerialPort.WriteAndRead(request2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
-            if (!string.IsNullOrEmpty(response))
-            {
-                // The response payload holds a 32-bit pattern that is reinterpreted as an IEEE
-                // float rather than scaled.
-                measuredValue = GetFloat(response, 11);
-                Data.SetValueInUnitMachine(BronkhorstELFlowKey.FMeasure.ToString(), measuredValue);
-            }
-
-            response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
-            if (!string.IsNullOrEmpty(response))
-            {
-                measuredValue = GetFloat(response, 11);
-                Data.SetValueInUnitMachine(BronkhorstELFlowKey.Temperature.ToString(), measuredValue);
-            }
-
-            var deviceValue = -999.0;
-            var deviceSPRequest = ":06800401210121";
-            var valueInSI = deviceValue;
-            response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
-            if (!string.IsNullOrEmpty(response))
-            {
-                measuredValue = GetNumber(response, 11);
-                // The setpoint readback is scaled to 0..10 L/min, the inverse of WriteSetPoint:
-                // 8000 becomes 2.5. If there is no response, valueInSI stays at -999.
-                valueInSI = (((measuredValue / 32000.0) * 10));
-            }
-
-            var flowSetptInSI = Global.Physics.Physics.UnitMan.Instance.ToSI(valueInSI, _data.GetUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString()));
-            // Values at or below -900 mean there is no valid local setpoint, either the -999
-            // sentinels or double.MinValue before any load, so no resend happens.
-            if (FlowSetPt > -900)
-            {
-                // This is an exact double comparison against the readback. Any rounding from the
-                // 0..32000 quantisation makes them differ, so the setpoint is rewritten on almost
-                // every cycle unless the local value is itself a multiple of 10/32000.
-                if (FlowSetPt.CompareTo(flowSetptInSI) != 0)
+                var measuredValue = 0.0;
+                var deviceMeasurementModeRequest = ":06800401200120";
+                var response = SerialPort.WriteAndRead(deviceMeasurementModeRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                if (!string.IsNullOrEmpty(response))
                 {
-                    // If the re-read after rewriting fails, the stored setpoint becomes -999
-                    // instead of keeping the stale readback.
-                    measuredValue = deviceValue;
-
-                    ExecuteCommand(BronkhorstElFlowCommands.SetFlow);
-
-                    response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
-                    if (!string.IsNullOrEmpty(response))
-                    {
-                        measuredValue = GetNumber(response, 11);
-                        measuredValue = (((measuredValue / 32000.0) * 10));
-                    }
-
-                    valueInSI = measuredValue;
+                    measuredValue = GetNumber(response, 11);
+                    // The raw measure uses the same 0..32000 scale as percent: 16000 becomes 50 %.
+                    measuredValue = (((measuredValue / 32000.0) * 100));
+                    Data.SetValueInUnitMachine(BronkhorstELFlowKey.Measure.ToString(), measuredValue);
                 }
+            
+                response = SerialPort.WriteAndRead(request2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                if (!string.IsNullOrEmpty(response))
+                {
+                    // The response payload holds a 32-bit pattern that is reinterpreted as an IEEE
+                    // float rather than scaled.
+                    measuredValue = GetFloat(response, 11);
+                    Data.SetValueInUnitMachine(BronkhorstELFlowKey.FMeasure.ToString(), measuredValue);
+                }
+
+                response = SerialPort.WriteAndRead(request, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                if (!string.IsNullOrEmpty(response))
+                {
+                    measuredValue = GetFloat(response, 11);
+                    Data.SetValueInUnitMachine(BronkhorstELFlowKey.Temperature.ToString(), measuredValue);
+                }
+
+                var deviceValue = -999.0;
+                var deviceSPRequest = ":06800401210121";
+                var valueInSI = deviceValue;
+                response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                if (!string.IsNullOrEmpty(response))
+                {
+                    measuredValue = GetNumber(response, 11);
+                    // The setpoint readback is scaled to 0..10 L/min, the inverse of WriteSetPoint:
+                    // 8000 becomes 2.5. If there is no response, valueInSI stays at -999.
+                    valueInSI = (((measuredValue / 32000.0) * 10));
+                }
+
+                var flowSetptInSI = Global.Physics.Physics.UnitMan.Instance.ToSI(valueInSI, _data.GetUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString()));
+                // Values at or below -900 mean there is no valid local setpoint, either the -999
+                // sentinels or double.MinValue before any load, so no resend happens.
+                if (FlowSetPt > -900)
+                {
+                    // This is an exact double comparison against the readback. Any rounding from the
+                    // 0..32000 quantisation makes them differ, so the setpoint is rewritten on almost
+                    // every cycle unless the local value is itself a multiple of 10/32000.
+                    if (FlowSetPt.CompareTo(flowSetptInSI) != 0)
+                    {
+                        // If the re-read after rewriting fails, the stored setpoint becomes -999
+                        // instead of keeping the stale readback.
+                        measuredValue = deviceValue;
+
+                        ExecuteCommand(BronkhorstElFlowCommands.SetFlow);
+
+                        response = SerialPort.WriteAndRead(deviceSPRequest, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 1, 1000, LockableSerialPort.ExceptionHandlingE.ReturnNullString);
+                        if (!string.IsNullOrEmpty(response))
+                        {
+                            measuredValue = GetNumber(response, 11);
+                            measuredValue = (((measuredValue / 32000.0) * 10));
+                        }
+
+                        valueInSI = measuredValue;
+                    }
+                }
+
+                _data.SetValueInUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString(), valueInSI);
             }
-
-            _data.SetValueInUnitMachine(BronkhorstELFlowKey.SetPtFlow.ToString(), valueInSI);
-
-            SerialPort.Unlock("ElFlow");
+            finally
+            {
+                // Also when a reply that is no hex number makes the conversion throw.
+                SerialPort.Unlock("ElFlow");
+            }
         }
         public void ExecuteCommand(BronkhorstElFlowCommands command)
         {
