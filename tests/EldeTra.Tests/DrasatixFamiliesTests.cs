@@ -46,7 +46,7 @@ namespace EldeTra.Tests
 		/// "|Q|GetParams(a,b)", also to a board as "@src;id@|Q|GetParams(a,b)" (answers
 		/// "|R|GetParams(a,b|va,vb)" and keeps the request in GetParams: "chn.ohms" is the resistance of
 		/// the channel, "chn.temp" its temperature by Callendar-Van Dusen with the coefficients
-		/// written to that channel), "Boards?" and "@src;id@BoardLabel?" from Boards. JSON
+		/// written to that channel), "Boards?" and "@src;id@BoardLabel?" from Boards (no answer for a board whose label is null). JSON
 		/// telegrams: GetParams of the channel states (channel 1 enabled, legacy); to a board, the
 		/// smart probes on its ports. Anything else gets no answer.
 		/// </summary>
@@ -63,7 +63,7 @@ namespace EldeTra.Tests
 			public readonly ConcurrentDictionary<string, string> Coefficients = new ConcurrentDictionary<string, string>();
 
 			/// <summary>
-			/// Boards by id, with their labels.
+			/// Boards by id, with their labels; a null label is not answered.
 			/// </summary>
 			public readonly ConcurrentDictionary<string, string> Boards = new ConcurrentDictionary<string, string>();
 
@@ -118,7 +118,7 @@ namespace EldeTra.Tests
 				if (m.Success)
 					return Coefficients.TryGetValue(m.Groups[1].Value, out string v) ? v : "0";
 				m = Regex.Match(request, @"^@([^;]*);([^@]*)@BoardLabel\?$");
-				if (m.Success && Boards.TryGetValue(m.Groups[2].Value, out string label))
+				if (m.Success && Boards.TryGetValue(m.Groups[2].Value, out string label) && label != null)
 					return "@" + m.Groups[2].Value + ";" + m.Groups[1].Value + "@" + label;
 				m = Regex.Match(request, @"^(@[^;]*;[^@]*@)?\|Q\|GetParams\((.*)\)$");
 				if (m.Success)
@@ -383,6 +383,26 @@ namespace EldeTra.Tests
 				// Each cycle asks the instrument, then the board.
 				int own = device.GetParams.Count(r => !r.StartsWith("@"));
 				Assert.InRange(device.GetParams.Count(r => r.StartsWith("@EldeTra;T12_7@|Q|GetParams(ch1.ohms,ch2.ohms)")), own - 1, own);
+			}
+		}
+
+		[Fact]
+		public void BoardNotAnsweringItsLabel_IsListedByItsId_AndTheOtherBoardsStill()
+		{
+			using (T12Device device = new T12Device())
+			{
+				device.Boards["T12_3"] = null;
+				device.Boards["T12_4"] = "Outlet";
+				MMBWT12mk2Reader reader = Connect(device, "T12-0006", 300);
+				try
+				{
+					var boards = (TelegramCommunication.Instruments)typeof(MVVM.Instruments.DRASATIX.PF20.MMBWPF20Reader).GetField("_connectedInstruments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
+					Assert.Equal(new[] { "T12_3 T12_3", "T12_4 Outlet" }, boards.Select(b => b.Destination + " " + b.BoardLabel).OrderBy(b => b));
+				}
+				finally
+				{
+					reader.Stop();
+				}
 			}
 		}
 

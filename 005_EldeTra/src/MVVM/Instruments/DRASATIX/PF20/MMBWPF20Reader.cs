@@ -117,7 +117,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
             {
                string label = id;
                string tel_2 = $"@{Helper.GetUniqueGeckoName()};{id}@BoardLabel?";
-               string response_2 = Comm.WriteAndRead(tel_2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ThrowException, true);
+               string response_2 = Comm.WriteAndRead(tel_2, ConcreteComm.Communication.TerminatorSend, ConcreteComm.Communication.TerminatorReceive, 2, 1000, global::DRASATIX.WPF.Tools.Communication.LockableSerialPort.ExceptionHandlingE.ReturnNullString, true);
                if (!string.IsNullOrEmpty(response_2) && response_2.Contains("@"))
                {
                   // The label is the text after the last "@" in the reply. Example: "@x;y@Inlet"
