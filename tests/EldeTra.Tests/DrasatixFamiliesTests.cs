@@ -407,6 +407,34 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void BoardWhoseIdIsInAnotherBoardsId_IsAskedForItsOwnChannelsOnly_BesideAChannelWithoutCode()
+		{
+			FileSerializerBase.Serialize(new GenericChannels()
+			{
+				ChannelList =
+				{
+					new GenericChannel("Resistance CH 01", true, "ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("Board 1 CH 01", true, "@EldeTra;T12_1@ch1.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("Board 11 CH 02", true, "@EldeTra;T12_11@ch2.ohms?", Physics.UnitE.DimensionlessInOhms),
+					new GenericChannel("No code", true, null, Physics.UnitE.DimensionlessInOhms),
+				}
+			}, GenericChannels.GetFilePath(InstrumentCommunications.KeyE.MBWT12mk2.ToString()));
+			using (T12Device device = new T12Device())
+			{
+				MMBWT12mk2Reader reader = Connect(device, "T12-0007");
+				try
+				{
+					Assert.True(Until(reader, () => device.GetParams.Contains("@EldeTra;T12_1@|Q|GetParams(ch1.ohms)") && device.GetParams.Contains("@EldeTra;T12_11@|Q|GetParams(ch2.ohms)"), 15), string.Join(" | ", device.GetParams));
+					Assert.DoesNotContain(device.GetParams, r => r.Contains("ch1.ohms,ch2.ohms"));
+				}
+				finally
+				{
+					reader.Stop();
+				}
+			}
+		}
+
+		[Fact]
 		public void CvdProbe_ConvertsResistanceToTemperature_ByCallendarVanDusen()
 		{
 			T12Channel channel = new T12Channel() { Probe = new T12Probe() { R0 = 100.02, A = 3.9085e-3, B = -5.78e-7, C = -4.2e-12 } };

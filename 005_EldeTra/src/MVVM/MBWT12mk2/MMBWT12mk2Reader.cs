@@ -63,7 +63,7 @@ namespace EldeTra.MVVM.MBWT12mk2
                 foreach (var c in data.Channels)
                 {
                     Regex rgx = new Regex(@"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$", RegexOptions.IgnoreCase);
-                    Match m = rgx.Match(c.Code);
+                    Match m = rgx.Match(c.Code ?? "");
 
                     if (m.Success && !destinations.Contains(m.Groups[2].Value))
                     {
@@ -75,13 +75,13 @@ namespace EldeTra.MVVM.MBWT12mk2
 
                 foreach (var d in destinations)
                 {
-                    IEnumerable<MBasicInstrumentChannel> bundle = data.Channels.Where(c => !c.Code.StartsWith("@"));
+                    IEnumerable<MBasicInstrumentChannel> bundle = data.Channels.Where(c => c.Code != null && !c.Code.StartsWith("@"));
 
                     if (!String.IsNullOrEmpty(d))
                     {
-                        // A non-empty destination selects every channel whose code contains it, by
-                        // substring and not by exact match.
-                        bundle = data.Channels.Where(c => c.Code.Contains(d));
+                        // A non-empty destination selects the channels whose code names it as "dst"
+                        // in "@src;dst@param"; channels without a code are skipped.
+                        bundle = data.Channels.Where(c => Regex.Match(c.Code ?? "", @"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$").Groups["dst"].Value == d);
                     }
 
                     string navigationCode = "";

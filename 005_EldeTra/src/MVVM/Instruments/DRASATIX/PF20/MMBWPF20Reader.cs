@@ -147,7 +147,7 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
                // Channel codes for attached boards look like "@src;dst@param". The "dst" part
                // becomes a destination, so each board is queried once per cycle.
                Regex CommandRegEx = new Regex(@"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$", RegexOptions.IgnoreCase);
-               Match CommandMatch = CommandRegEx.Match(data.Code);
+               Match CommandMatch = CommandRegEx.Match(data.Code ?? "");
                // A destination already in the list is not added again, so a board with several
                // channels is queried once.
                if (CommandMatch.Success && !destinations.Contains(CommandMatch.Groups[2].Value))
@@ -166,10 +166,9 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.PF20
                IEnumerable<MBasicInstrumentChannel> channels = _data.Channels.Where(c => !string.IsNullOrEmpty(c.Code) && !c.Code.StartsWith("@"));
                if (!string.IsNullOrEmpty(destination))
                {
-                  // This is a substring match on the whole code. A destination name that appears
-                  // inside another board's code, or inside a parameter name, will also pull in
-                  // that board's channels.
-                  channels = (from c in _data.Channels where c.Code.Contains(destination) select c);
+                  // A board's channels are those whose code names it as "dst" in "@src;dst@param";
+                  // channels without a code are skipped.
+                  channels = (from c in _data.Channels where !string.IsNullOrEmpty(c.Code) && Regex.Match(c.Code, @"^\s*(?<src>@.*);(?<dst>.*)@(?<value>.*)$").Groups["dst"].Value == destination select c);
                }
                string seg = "";
                string cmd = "";
