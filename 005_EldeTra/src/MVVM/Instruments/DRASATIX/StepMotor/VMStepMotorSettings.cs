@@ -112,10 +112,12 @@ namespace EldeTra.MVVM.Instruments.DRASATIX.StepMotor
                 if (OP_SetPointUnit != Physics.UnitE.DimensionlessWithNoFactor)
                 {
                     Model.PresetStepMotor.PID.OP_SPUnit = unit;
+                    OP_SetPointUnit = unit;
                 }
                 // The value getter now reads the other set-point field, so the bound value must be
                 // refreshed even though it was not assigned here.
                 RaisePropertyChanged("OP_SetPointValue");
+                RaisePropertyChanged("SelectedReferenceType");
             }
         }
 
