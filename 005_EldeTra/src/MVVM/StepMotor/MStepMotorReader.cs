@@ -366,8 +366,8 @@ namespace EldeTra.MVVM.StepMotor
         /// <param name="data"></param>
         private MStepMotorReader(ConcreteCommunication iosp, MBasicInstrumentData data, bool debugMode) : base(iosp, data, debugMode, false, false, false)
         {
-            // Any exception in this block only shows a message box. The view is still built below,
-            // so the object can exist with a partially set up channel list and the default preset.
+            // Any exception in this block shows a message box and marks the reader invalid, so
+            // CreateObject returns null. The view is still built below.
             try
             {
                 // double.MinValue marks "never set". ControlSetPtUser skips the serial write for
@@ -538,6 +538,7 @@ namespace EldeTra.MVVM.StepMotor
             catch (Exception e)
             {
                 MessageBox.Show("Could not connect step motor! Please check if com port is already opened and try again.", "Step motor", MessageBoxButton.OK, MessageBoxImage.Error);
+                State = StateE.Invalid;
             }
 
             // Built outside the try so the instrument view always exists, even after a failed
