@@ -193,6 +193,30 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void G1P_SetPointReadOnAMachineWithADecimalComma_IsTheGeneratorsDecimalPointValue()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWG1P, device);
+				var reader = (MG1PReaderNew)Connect(iosp);
+				CultureInfo culture = CultureInfo.CurrentCulture;
+				try
+				{
+					reader.SendSetPt(G1PKey.SetPtPreSatTemp, Physics.UnitMan.Instance.ToSI(31.5, Physics.UnitE.TemperatureInCelsius));
+					System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+
+					// The set point as a script reads it: the generator answers "31.5".
+					Assert.Equal(31.5, reader.SetPoints[G1PKey.SetPtPreSatTemp.ToString()].Get(), 9);
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void HB1_ProfilerStep_SendsItsPressureMode_PreSaturation_Heaters_AndFlow()
 		{
 			using (var device = new G1PDevice())

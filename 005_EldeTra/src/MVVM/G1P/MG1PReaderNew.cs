@@ -69,10 +69,10 @@ namespace EldeTra.MVVM.G1P
                         switch (setPointKey)
                         {
                             case instruments.G1PKey.SetPtUse2Pressure:
-                                double.TryParse(_reader.SerialPort.WriteAndRead("pspid.run?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive), out val);
+                                double.TryParse(_reader.SerialPort.WriteAndRead("pspid.run?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive), NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out val);
                                 break;
                             case instruments.G1PKey.SetPtPreSatTemp:
-                                double.TryParse(_reader.SerialPort.WriteAndRead("tpctl.a0?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive), out val);
+                                double.TryParse(_reader.SerialPort.WriteAndRead("tpctl.a0?", _reader.ConcreteComm.Communication.TerminatorSend, _reader.ConcreteComm.Communication.TerminatorReceive), NumberStyles.Any, CultureInfo.CreateSpecificCulture("en-US"), out val);
                                 break;
                             case instruments.G1PKey.FLOWSET:
                                 val = _reader.GetFlowRateInUnitMachine().Value;
