@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Core;
@@ -161,6 +162,33 @@ namespace EldeTra.Tests
 					{
 						Assert.DoesNotContain(device.Requests.Skip(sent), r => r.StartsWith("dpset="));
 					}
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void G1P_ProfilerStepWithNoPressureMode_LeavesThePortToTheReadingCycle()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWG1P, device);
+				var reader = (MG1PReaderNew)Connect(iosp);
+				try
+				{
+					// A step that lacks the two-pressure mode, handed over on a thread of its own as the
+					// profiler does.
+					ObservableRecord step = new ProfilerDataG1P().CreateDefault(1);
+					step.Record.Remove(step.GetProperty(PropertyKeysE.Use2Pressure));
+					Assert.ThrowsAny<Exception>(() => Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult());
+
+					// Two more reading cycles reach the generator.
+					int sent;
+					lock (device.Requests) { sent = device.Requests.Count; }
+					Assert.True(Until(reader, () => { lock (device.Requests) { return device.Requests.Skip(sent).Count(r => r.StartsWith("ps?")) >= 3; } }), string.Join(" | ", device.Requests));
 				}
 				finally
 				{

@@ -3,10 +3,13 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using DRASATIX.WPF.Tools.Command;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
@@ -14,6 +17,8 @@ using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Connections;
 using EldeTra.MVVM.DP30V1;
 using EldeTra.MVVM.G1;
+using EldeTra.MVVM.Instruments._Shared.Profiler;
+using EldeTra.MVVM.Profiler;
 using EldeTra.MVVM.RotronicHygroGen;
 using EldeTra.MVVM.Vaisala;
 using EldeTra.MVVM.Vaisala.DMT1xx;
@@ -687,6 +692,33 @@ namespace EldeTra.Tests
 					Assert.InRange(ppmv, 11000.0, 13000.0);
 					Assert.Equal(ppmv / 10000, data.GetValueInUnitUser(G1Key.PercentVolume.ToString()), 9);
 					Assert.Equal(data.GetValueInUnitUser(G1Key.MixingRatioSetPt.ToString()) / 10000, data.GetValueInUnitUser(G1Key.PercentVolumeSetPt.ToString()), 9);
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void G1_ProfilerStepWithNoSaturatorTemperature_LeavesThePortToTheReadingCycle()
+		{
+			using (var device = new G1Device())
+			{
+				var iosp = new ConcreteCommunication(InstrumentCommunications.GetSerialIC(InstrumentCommunications.KeyE.MBWG1), device.ProgramEnd, "G1", G1Device.Serial, "");
+				var reader = (MG1ReaderNew)Connect(iosp);
+				try
+				{
+					// A step that lacks the saturator temperature, handed over on a thread of its own as
+					// the profiler does.
+					ObservableRecord step = new ProfilerDataG1().CreateDefault(1);
+					step.Record.Remove(step.GetProperty(PropertyKeysE.SatTemperature));
+					Assert.ThrowsAny<Exception>(() => Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult());
+
+					// Two more reading cycles reach the generator.
+					int sent;
+					lock (device.Requests) { sent = device.Requests.Count; }
+					Assert.True(Until(reader, () => { lock (device.Requests) { return device.Requests.Skip(sent).Count(r => r.StartsWith("ts?")) >= 3; } }), string.Join(" | ", device.Requests));
 				}
 				finally
 				{

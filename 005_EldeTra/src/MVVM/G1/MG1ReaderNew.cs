@@ -687,48 +687,52 @@ namespace EldeTra.MVVM.G1
                 EldeTra.MVVM.Profiler.PropertyKeysE.Status
             })[EldeTra.MVVM.Profiler.PropertyKeysE.Status].Value != EldeTra.MVVM.Profiler.StatusE.Completed)
             {
-                // Any exception between Lock and Unlock leaves the port locked, because this
-                // method has no try block.
+                // Unlock is in a finally, so a step value that is missing or no number does not
+                // leave the port locked.
                 SerialPort.Lock("Profiler_NotificationReceived");
-
-                // Set saturation temperature
-                SendSetPt(G1Key.TSSET, (double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.SatTemperature }))[EldeTra.MVVM.Profiler.PropertyKeysE.SatTemperature].Value);
-
-                // Set flow
-                SendSetPt(G1Key.FLOWSET, (double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.Flow }))[EldeTra.MVVM.Profiler.PropertyKeysE.Flow].Value);
-
-
-                // The step's control value is given in the unit named in each case and converted
-                // to SI. SendSetPt then converts it back into the channel's machine unit.
-                switch ((G1ControlModes)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode].Value)
+                try
                 {
-                    case G1ControlModes.ControlModeRH1:
-                        SendSetPt(G1Key.RH1SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value, Physics.UnitE.DimensionlessInPercent));
-                        break;
-                    case G1ControlModes.ControlModeRH2:
-                        SendSetPt(G1Key.RH2SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
-                        break;
-                    case G1ControlModes.ControlModeRH3:
-                        SendSetPt(G1Key.RH3SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
-                        break;
-                    case G1ControlModes.ControlModeSP:
-                        SendSetPt(G1Key.PSPIDSETPT, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PressureInPascal));
-                        break;
-                    case G1ControlModes.ControlModeMixingRatio:
-                        SendSetPt(G1Key.MixingRatioSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPPM));
-                        break;
-                    case G1ControlModes.ControlModePercentVolume:
-                        SendSetPt(G1Key.PercentVolumeSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
-                        break;
-                    case G1ControlModes.ControlModeDP:
-                        SendSetPt(G1Key.DPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
-                        break;
-                    case G1ControlModes.ControlModeFP:
-                        SendSetPt(G1Key.FPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
-                        break;
-                }
+                    // Set saturation temperature
+                    SendSetPt(G1Key.TSSET, (double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.SatTemperature }))[EldeTra.MVVM.Profiler.PropertyKeysE.SatTemperature].Value);
 
-                SerialPort.Unlock("Profiler_NotificationReceived");
+                    // Set flow
+                    SendSetPt(G1Key.FLOWSET, (double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.Flow }))[EldeTra.MVVM.Profiler.PropertyKeysE.Flow].Value);
+
+
+                    // The step's control value is given in the unit named in each case and converted
+                    // to SI. SendSetPt then converts it back into the channel's machine unit.
+                    switch ((G1ControlModes)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlMode].Value)
+                    {
+                        case G1ControlModes.ControlModeRH1:
+                            SendSetPt(G1Key.RH1SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value, Physics.UnitE.DimensionlessInPercent));
+                            break;
+                        case G1ControlModes.ControlModeRH2:
+                            SendSetPt(G1Key.RH2SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
+                            break;
+                        case G1ControlModes.ControlModeRH3:
+                            SendSetPt(G1Key.RH3SET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
+                            break;
+                        case G1ControlModes.ControlModeSP:
+                            SendSetPt(G1Key.PSPIDSETPT, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.PressureInPascal));
+                            break;
+                        case G1ControlModes.ControlModeMixingRatio:
+                            SendSetPt(G1Key.MixingRatioSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPPM));
+                            break;
+                        case G1ControlModes.ControlModePercentVolume:
+                            SendSetPt(G1Key.PercentVolumeSetPt, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.DimensionlessInPercent));
+                            break;
+                        case G1ControlModes.ControlModeDP:
+                            SendSetPt(G1Key.DPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
+                            break;
+                        case G1ControlModes.ControlModeFP:
+                            SendSetPt(G1Key.FPSET, Physics.UnitMan.Instance.ToSI((double)(step.Record.GetProperties(new List<Enum> { EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue }))[EldeTra.MVVM.Profiler.PropertyKeysE.ControlValue].Value,Physics.UnitE.TemperatureInCelsius));
+                            break;
+                    }
+                }
+                finally
+                {
+                    SerialPort.Unlock("Profiler_NotificationReceived");
+                }
             }
             return true;
         }

@@ -1175,52 +1175,57 @@ namespace EldeTra.MVVM.G1P
             if ((StatusE)values[PropertyKeysE.Status].Value != StatusE.Completed)
             {
                 SerialPort.Lock("Profiler_NotificationReceived");
-                // The control-mode setpoint is only applied when two-pressure mode is on in the
-                // step.
-                var use2Pressure = (int)(double)values[PropertyKeysE.Use2Pressure].Value != 0;
-
-                SendSetPt(G1PKey.SetPtUse2Pressure, (double)values[PropertyKeysE.Use2Pressure].Value);
-                SendSetPt(G1PKey.SetPtPreSatTemp, (double)values[PropertyKeysE.PreSatTemperature].Value);
-                SendSetPt(G1PKey.SetPtHB1Heaters, (double)values[PropertyKeysE.Heaters].Value);
-                SendSetPt(G1PKey.FLOWSET, (double)values[PropertyKeysE.Flow].Value);
-
-                if (use2Pressure)
+                try
                 {
-                    var controlMode = (G1PControlModes)values[PropertyKeysE.ControlMode].Value;
-                    var controlValue = (double)values[PropertyKeysE.ControlValue].Value;
+                    // The control-mode setpoint is only applied when two-pressure mode is on in the
+                    // step.
+                    var use2Pressure = (int)(double)values[PropertyKeysE.Use2Pressure].Value != 0;
 
-                    switch (controlMode)
+                    SendSetPt(G1PKey.SetPtUse2Pressure, (double)values[PropertyKeysE.Use2Pressure].Value);
+                    SendSetPt(G1PKey.SetPtPreSatTemp, (double)values[PropertyKeysE.PreSatTemperature].Value);
+                    SendSetPt(G1PKey.SetPtHB1Heaters, (double)values[PropertyKeysE.Heaters].Value);
+                    SendSetPt(G1PKey.FLOWSET, (double)values[PropertyKeysE.Flow].Value);
+
+                    if (use2Pressure)
                     {
-                        case G1PControlModes.ControlModeRH1:
-                            // Profiler values are converted from their display unit to SI here.
-                            // SendSetPt then converts them to each channel's machine unit.
-                            SendSetPt(G1PKey.RH1SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeRH2:
-                            SendSetPt(G1PKey.RH2SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeRH3:
-                            SendSetPt(G1PKey.RH3SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeSP:
-                            SendSetPt(G1PKey.PSPIDSETPT, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PressureInPascal));
-                            break;
-                        case G1PControlModes.ControlModeMixingRatio:
-                            SendSetPt(G1PKey.MixingRatioSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPPM));
-                            break;
-                        case G1PControlModes.ControlModePercentVolume:
-                            SendSetPt(G1PKey.PercentVolumeSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeDP:
-                            SendSetPt(G1PKey.DPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
-                            break;
-                        case G1PControlModes.ControlModeFP:
-                            SendSetPt(G1PKey.FPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
-                            break;
+                        var controlMode = (G1PControlModes)values[PropertyKeysE.ControlMode].Value;
+                        var controlValue = (double)values[PropertyKeysE.ControlValue].Value;
+
+                        switch (controlMode)
+                        {
+                            case G1PControlModes.ControlModeRH1:
+                                // Profiler values are converted from their display unit to SI here.
+                                // SendSetPt then converts them to each channel's machine unit.
+                                SendSetPt(G1PKey.RH1SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeRH2:
+                                SendSetPt(G1PKey.RH2SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeRH3:
+                                SendSetPt(G1PKey.RH3SET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeSP:
+                                SendSetPt(G1PKey.PSPIDSETPT, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.PressureInPascal));
+                                break;
+                            case G1PControlModes.ControlModeMixingRatio:
+                                SendSetPt(G1PKey.MixingRatioSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPPM));
+                                break;
+                            case G1PControlModes.ControlModePercentVolume:
+                                SendSetPt(G1PKey.PercentVolumeSetPt, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeDP:
+                                SendSetPt(G1PKey.DPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
+                                break;
+                            case G1PControlModes.ControlModeFP:
+                                SendSetPt(G1PKey.FPSET, UnitMan.Instance.ToSI(controlValue, Physics.UnitE.TemperatureInCelsius));
+                                break;
+                        }
                     }
                 }
-
-                SerialPort.Unlock("Profiler_NotificationReceived");
+                finally
+                {
+                    SerialPort.Unlock("Profiler_NotificationReceived");
+                }
             }
             // Always reports success, even when a write fails.
             return true;

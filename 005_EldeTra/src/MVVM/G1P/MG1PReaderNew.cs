@@ -1037,49 +1037,55 @@ namespace EldeTra.MVVM.G1P
             if ((StatusE)propsDict[PropertyKeysE.Status].Value != StatusE.Completed)
             {
                 SerialPort.Lock(nameof(Profiler_NotificationReceived));
-                // The use-2-pressure value is truncated the same way as in SetUse2Pressure. Only
-                // when it is on is the humidity control-mode setpoint sent; otherwise only
-                // use-2-pressure, pre-saturation temperature and flow are applied.
-                bool bUse2Pressure = ((int)(double)propsDict[PropertyKeysE.Use2Pressure].Value != 0);
-                SendSetPt(instruments.G1PKey.SetPtUse2Pressure, (double)propsDict[PropertyKeysE.Use2Pressure].Value);
-                SendSetPt(instruments.G1PKey.SetPtPreSatTemp, (double)propsDict[PropertyKeysE.PreSatTemperature].Value);
-                SendSetPt(instruments.G1PKey.FLOWSET, (double)propsDict[PropertyKeysE.Flow].Value);
-                if (bUse2Pressure)
+                try
                 {
-                    MG1PReaderNew.G1PControlModes controlMode = (MG1PReaderNew.G1PControlModes)propsDict[PropertyKeysE.ControlMode].Value;
-                    double controlVal = (double)propsDict[PropertyKeysE.ControlValue].Value;
-                    switch (controlMode)
+                    // The use-2-pressure value is truncated the same way as in SetUse2Pressure. Only
+                    // when it is on is the humidity control-mode setpoint sent; otherwise only
+                    // use-2-pressure, pre-saturation temperature and flow are applied.
+                    bool bUse2Pressure = ((int)(double)propsDict[PropertyKeysE.Use2Pressure].Value != 0);
+                    SendSetPt(instruments.G1PKey.SetPtUse2Pressure, (double)propsDict[PropertyKeysE.Use2Pressure].Value);
+                    SendSetPt(instruments.G1PKey.SetPtPreSatTemp, (double)propsDict[PropertyKeysE.PreSatTemperature].Value);
+                    SendSetPt(instruments.G1PKey.FLOWSET, (double)propsDict[PropertyKeysE.Flow].Value);
+                    if (bUse2Pressure)
                     {
-                        case G1PControlModes.ControlModeRH1:
-                            // The profiler stores values in the unit named here. They are
-                            // converted to SI because SendSetPt converts them back into each
-                            // channel's unit machine.
-                            SendSetPt(instruments.G1PKey.RH1SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeRH2:
-                            SendSetPt(instruments.G1PKey.RH2SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeRH3:
-                            SendSetPt(instruments.G1PKey.RH3SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeSP:
-                            SendSetPt(instruments.G1PKey.PSPIDSETPT, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
-                            break;
-                        case G1PControlModes.ControlModeMixingRatio:
-                            SendSetPt(instruments.G1PKey.MixingRatioSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM));
-                            break;
-                        case G1PControlModes.ControlModePercentVolume:
-                            SendSetPt(instruments.G1PKey.PercentVolumeSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
-                            break;
-                        case G1PControlModes.ControlModeDP:
-                            SendSetPt(instruments.G1PKey.DPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
-                            break;
-                        case G1PControlModes.ControlModeFP:
-                            SendSetPt(instruments.G1PKey.FPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
-                            break;
+                        MG1PReaderNew.G1PControlModes controlMode = (MG1PReaderNew.G1PControlModes)propsDict[PropertyKeysE.ControlMode].Value;
+                        double controlVal = (double)propsDict[PropertyKeysE.ControlValue].Value;
+                        switch (controlMode)
+                        {
+                            case G1PControlModes.ControlModeRH1:
+                                // The profiler stores values in the unit named here. They are
+                                // converted to SI because SendSetPt converts them back into each
+                                // channel's unit machine.
+                                SendSetPt(instruments.G1PKey.RH1SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeRH2:
+                                SendSetPt(instruments.G1PKey.RH2SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeRH3:
+                                SendSetPt(instruments.G1PKey.RH3SET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeSP:
+                                SendSetPt(instruments.G1PKey.PSPIDSETPT, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.PressureInPascal));
+                                break;
+                            case G1PControlModes.ControlModeMixingRatio:
+                                SendSetPt(instruments.G1PKey.MixingRatioSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPPM));
+                                break;
+                            case G1PControlModes.ControlModePercentVolume:
+                                SendSetPt(instruments.G1PKey.PercentVolumeSetPt, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.DimensionlessInPercent));
+                                break;
+                            case G1PControlModes.ControlModeDP:
+                                SendSetPt(instruments.G1PKey.DPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+                                break;
+                            case G1PControlModes.ControlModeFP:
+                                SendSetPt(instruments.G1PKey.FPSET, DRASATIX.WPF.Tools.Physics.Physics.UnitMan.Instance.ToSI(controlVal, DRASATIX.WPF.Tools.Physics.Physics.UnitE.TemperatureInCelsius));
+                                break;
+                        }
                     }
                 }
-                SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                finally
+                {
+                    SerialPort.Unlock(nameof(Profiler_NotificationReceived));
+                }
             }
             return true;
         }
