@@ -480,6 +480,27 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void RotronicHygroGen_ControlSetPoint_ReachesTheGenerator()
+		{
+			using (var peer = new HygroGenPeer())
+			{
+				ConcreteCommunicationEthernet iosp = HygroGenConnection(peer.Port);
+				var reader = (MRotronicHygroGenReader)Connect(iosp);
+				try
+				{
+					// "On" of the control panel's Off/On choice; the control set point has no channel.
+					reader.SendSetPt(RotronicHygroGenKey.SetPtControl, 1);
+
+					Assert.Equal("1", peer[":SETCTRL"]);
+				}
+				finally
+				{
+					Controller.Instance.DisconnectInstrument(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void VaisalaDMT1xx_SetsItsOutputForm_ReadsTheSerial_DewPointAndStatus()
 		{
 			using (var device = new Dmt143())

@@ -246,8 +246,9 @@ namespace EldeTra.MVVM.RotronicHygroGen
 
         public void SendSetPt(RotronicHygroGenKey key, double valueInSI)
         {
-            // get machine unit of the channel
-            Physics.UnitE machineUnit = _data.Channels.FirstOrDefault(c => c.Key == key.ToString()).UnitMachine;
+            // get machine unit of the channel; the control set point has none, its value is a
+            // dimensionless 0 (off) or 1 (on)
+            Physics.UnitE machineUnit = _data.Channels.FirstOrDefault(c => c.Key == key.ToString())?.UnitMachine ?? Physics.UnitE.DimensionlessWithNoFactor;
 
             // convert new setpoint into machine unit
             double setPtInSelectedUnit = Physics.UnitMan.Instance.FromSI(valueInSI, machineUnit);

@@ -161,8 +161,9 @@ namespace EldeTra.MVVM.RotronicHygroGen
             await Task.Run(() =>
             {
                 // The mapping's value is turned into a double, so 0 and 1 reach the device through
-                // the same path as numeric setpoints.
-                setPoint.SetValue(Convert.ToDouble(svm.Value.Content.Value), svm.ValueUnit.Content);
+                // the same path as numeric setpoints. The control set point has no channel, so no
+                // user unit: its value is dimensionless.
+                setPoint.SetValue(Convert.ToDouble(svm.Value.Content.Value), Physics.UnitE.DimensionlessWithNoFactor);
                 Reader.SendSetPt((RotronicHygroGenKey)setPoint.SetPtKey, setPoint.SetPtSI);
             });
             setPoint.UpdateStatus(_Lib.IntToImageConverter.ReportRowImage.Red);
