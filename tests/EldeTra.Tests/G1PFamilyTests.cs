@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using DRASATIX.WPF.Tools.Command;
 using DRASATIX.WPF.Tools.Physics;
 using EldeTra.Core;
@@ -170,6 +171,33 @@ namespace EldeTra.Tests
 		}
 
 		[Fact]
+		public void G1P_ProfilerStepWithNoPressureMode_LeavesThePortToTheReadingCycle()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWG1P, device);
+				var reader = (MG1PReaderNew)Connect(iosp);
+				try
+				{
+					// A step that lacks the two-pressure mode, handed over on a thread of its own as the
+					// profiler does.
+					ObservableRecord step = new ProfilerDataG1P().CreateDefault(1);
+					step.Record.Remove(step.GetProperty(PropertyKeysE.Use2Pressure));
+					Assert.ThrowsAny<Exception>(() => Task.Run(() => reader.Profiler_NotificationReceived(null, 0, new Step { Record = step })).GetAwaiter().GetResult());
+
+					// Two more reading cycles reach the generator.
+					int sent;
+					lock (device.Requests) { sent = device.Requests.Count; }
+					Assert.True(Until(reader, () => { lock (device.Requests) { return device.Requests.Skip(sent).Count(r => r.StartsWith("ps?")) >= 3; } }), string.Join(" | ", device.Requests));
+				}
+				finally
+				{
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
 		public void HB1_SetPointOnAMachineWithADecimalComma_ReachesTheGeneratorWithADecimalPoint()
 		{
 			using (var device = new G1PDevice())
@@ -183,6 +211,30 @@ namespace EldeTra.Tests
 					reader.SendSetPt(G1PKey.SetPtPreSatTemp, Physics.UnitMan.Instance.ToSI(31.5, Physics.UnitE.TemperatureInCelsius));
 
 					Assert.Equal("31.5", device["tpctl.a0"]);
+				}
+				finally
+				{
+					System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+					Disconnect(iosp);
+				}
+			}
+		}
+
+		[Fact]
+		public void G1P_SetPointReadOnAMachineWithADecimalComma_IsTheGeneratorsDecimalPointValue()
+		{
+			using (var device = new G1PDevice())
+			{
+				ConcreteCommunication iosp = Connection(InstrumentCommunications.KeyE.MBWG1P, device);
+				var reader = (MG1PReaderNew)Connect(iosp);
+				CultureInfo culture = CultureInfo.CurrentCulture;
+				try
+				{
+					reader.SendSetPt(G1PKey.SetPtPreSatTemp, Physics.UnitMan.Instance.ToSI(31.5, Physics.UnitE.TemperatureInCelsius));
+					System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+
+					// The set point as a script reads it: the generator answers "31.5".
+					Assert.Equal(31.5, reader.SetPoints[G1PKey.SetPtPreSatTemp.ToString()].Get(), 9);
 				}
 				finally
 				{
