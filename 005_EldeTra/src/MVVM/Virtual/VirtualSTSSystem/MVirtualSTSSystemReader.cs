@@ -764,8 +764,11 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A setter that throws has not sent its value.
+                sendToTS2500 = false;
+                error = ex.Message;
             }
 
             return sendToTS2500;
@@ -1137,7 +1140,7 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 				 !IsSelf(frostPointInUnitMachineSetPt.Owner.Reader, frostPointInUnitMachineSetPt.Key, this, VirtualSTSSystemKey.G1PSetPtFrostPoint, ref error))
 			{
 				// Throws if no frost point was ever given, because the cast of a null nullable
-				// fails; the outer SendSetPt catch absorbs it.
+				// fails; the outer SendSetPt catch reports it as not sent.
 				var frostPointInSI = Physics.UnitMan.Instance.ToSI((double)_frostPointInUnitMachine, frostPointInUnitMachineSetPt.UnitMachine);
 				{
 					frostPointInUnitMachineSetPt.Owner.Reader.SetPt(frostPointInUnitMachineSetPt.Key, frostPointInSI);
