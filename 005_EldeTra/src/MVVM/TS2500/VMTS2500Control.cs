@@ -283,11 +283,11 @@ namespace EldeTra.MVVM.TS2500
                 switch (cm)
                 {
                     case MTS2500Reader.TS2500ControlModes.ControlModeRHPcTs:
-                        VariableSetPoint = RHPcTcSetPoint;
+                        VariableSetPoint = RHPcTsSetPoint;
                         ControlMode      = Modes[0];
                         break;
                     case MTS2500Reader.TS2500ControlModes.ControlModeRHPcTc:
-                        VariableSetPoint = RHPcTsSetPoint;
+                        VariableSetPoint = RHPcTcSetPoint;
                         ControlMode      = Modes[1];
                         break;
                     case MTS2500Reader.TS2500ControlModes.ControlModeSP:

@@ -300,11 +300,11 @@ namespace EldeTra.MVVM.VirtualPrimaryCalibHighRH
                     // The set point assigned here is replaced right away by the ControlMode
                     // setter, which picks the set point from the key of the chosen mode.
                     case VirtualPrimaryCalibHighRHModes.ControlModeRHPcTs:
-                        VariableSetPoint = RHPcTcSetPoint;
+                        VariableSetPoint = RHPcTsSetPoint;
                         ControlMode = Modes[0];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeRHPcTc:
-                        VariableSetPoint = RHPcTsSetPoint;
+                        VariableSetPoint = RHPcTcSetPoint;
                         ControlMode = Modes[1];
                         break;
                     case VirtualPrimaryCalibHighRHModes.ControlModeSP:

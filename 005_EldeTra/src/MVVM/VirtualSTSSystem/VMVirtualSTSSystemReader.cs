@@ -294,11 +294,11 @@ namespace EldeTra.MVVM.VirtualSTSSystem
                 switch (mode)
                 {
                     case MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeRHPcTs:
-                        VariableSetPoint = RHPcTcSetPoint;
+                        VariableSetPoint = RHPcTsSetPoint;
                         ControlMode = Modes[0];
                         break;
                     case MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeRHPcTc:
-                        VariableSetPoint = RHPcTsSetPoint;
+                        VariableSetPoint = RHPcTcSetPoint;
                         ControlMode = Modes[1];
                         break;
                     case MVirtualSTSSystemReader.VirtualSTSSystemModes.ControlModeSP:
