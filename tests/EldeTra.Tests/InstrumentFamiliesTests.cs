@@ -113,6 +113,29 @@ namespace EldeTra.Tests
 			}
 		}
 
+		/// <summary>
+		/// Stand-in relay board (DLP) at the far end of a socat pty pair: keeps every character it is sent.
+		/// </summary>
+		private sealed class RelayBoard : PtyDevice
+		{
+			private readonly StringBuilder _received = new StringBuilder();
+
+			public RelayBoard(string name) : base(name, 9600)
+			{
+			}
+
+			public string Received
+			{
+				get { lock (_received) return _received.ToString(); }
+			}
+
+			protected override void Serve()
+			{
+				char c = (char)Port.ReadChar();
+				lock (_received) _received.Append(c);
+			}
+		}
+
 		#endregion
 
 		public InstrumentFamiliesTests()
@@ -229,6 +252,20 @@ namespace EldeTra.Tests
 				{
 					Controller.Instance.DisconnectInstrument(iosp);
 				}
+			}
+		}
+
+		[Fact]
+		public void Ventilschaltung_ClosingAValve_SendsBothBoardsTheCloseAllPattern()
+		{
+			using (var board1 = new RelayBoard("dlp1"))
+			using (var board2 = new RelayBoard("dlp2"))
+			{
+				var valves = new WindowsApplication1.Ventilschaltung { Dlp1Com = board1.ProgramEnd, Dlp2Com = board2.ProgramEnd };
+				Assert.True(valves.SetChannel(WindowsApplication1.ChannelE.SF6_100_PC_14_BAR, WindowsApplication1.StateE.CLOSE_VALVE));
+				Assert.True(Until(null, () => board1.Received.Length >= 4 && board2.Received.Length >= 4, 2));
+				Assert.Equal("1234", board1.Received);
+				Assert.Equal("1234", board2.Received);
 			}
 		}
 	}

@@ -238,8 +238,9 @@ namespace WindowsApplication1
         }
 
 		/// <summary>
-		/// Returns false for a channel without a code or when anything throws. Otherwise returns
-		/// SetValue's result.
+		/// A close state (or an open switch) sends the close-all code 0, an open state the channel's
+		/// code. Returns false for a channel without a code or when anything throws. Otherwise
+		/// returns SetValue's result.
 		/// </summary>
 		public bool SetChannel(ChannelE channel, StateE state)
 		{
@@ -251,7 +252,7 @@ namespace WindowsApplication1
 				{
 					var item = _channelToValveMap.FirstOrDefault(c => c.Key == channel);
 
-					ret = SetValue(item.Value);
+					ret = SetValue(state == StateE.CLOSE_VALVE ? 0 : item.Value);
 				}
 				catch (Exception)
 				{
