@@ -98,10 +98,12 @@ namespace EldeTra.MVVM.KeysightB2902A
             // points lock it.
             this.SerialPort = Core.Scanning.SerialCom.SerialPortManager.Instance.Get(this.ConcreteComm.PortName);
 
-            // Runs before the channels are registered. If initialisation fails, _driver may stay
-            // null or only partly set up, and the null checks in DoAdditionalWork and SetCurrent
-            // cover that case.
-            InitializeB29xx();
+            // Runs before the channels are registered. If initialisation fails, the reader is
+            // marked invalid (so CreateObject gives null) and the constructor returns early.
+            if (!InitializeB29xx())
+            {
+                State = StateE.Invalid; return;
+            }
 
             //Register all channels
             data.Channels.Add(new MBasicInstrumentChannel(KeysightB2902AKey.LocalSetPtCurrent.ToString(), new OwnerInfo(this), Physics.CategoryE.Current, Physics.UnitE.CurrentInMicroAmperes, Physics.UnitE.CurrentInMicroAmperes));
@@ -127,7 +129,7 @@ namespace EldeTra.MVVM.KeysightB2902A
             UC.AddContent(InstrumentView.ContentSection.Section3, new VKeysightB2902AControl(new VMKeysightB2902AControl(this)), false);
         }
         
-        private void InitializeB29xx()
+        private bool InitializeB29xx()
         {
             try
             {
@@ -161,7 +163,8 @@ namespace EldeTra.MVVM.KeysightB2902A
                 // Starts triggering on both channels, which DoAdditionalWork then reads.
                 _driver.Trigger.Initiate(channels);
             }
-            catch { }
+            catch { return false; }
+            return true;
         }
         
         private void MSetPoint_SetPtChangedEvent(object sender, MSetPoint.SetPtChangedEventArgs e)
