@@ -261,29 +261,35 @@ namespace EldeTra.MVVM.KeysightB2902A
                 return;
             }
 
-            // Holds the port lock while the output level is written. Every return after this point
-            // passes the matching Unlock.
+            // Holds the port lock while the output level is written. The Unlock is in finally, so
+            // it also runs when the driver throws.
             SerialPort.Lock("SetCurrent");
-            // Values at or below -900 are treated as placeholders like -999.999 and never reach
-            // the output. The stored value is still kept.
-            if (_currentInUnitMachine > -900.0 && _driver != null && !string.IsNullOrEmpty(_nameOutput2))
+            try
             {
-                // Clamps the request to 0..0.02 in machine units, the same range given to
-                // MSetPointCurrent. The clamped value is written back, so GetCurrentInUnitMachine
-                // returns what was sent, not what was asked for. Example: 0.05 is stored and sent
-                // as 0.02.
-                if (_currentInUnitMachine < 0)
+                // Values at or below -900 are treated as placeholders like -999.999 and never reach
+                // the output. The stored value is still kept.
+                if (_currentInUnitMachine > -900.0 && _driver != null && !string.IsNullOrEmpty(_nameOutput2))
                 {
-                    _currentInUnitMachine = 0;
+                    // Clamps the request to 0..0.02 in machine units, the same range given to
+                    // MSetPointCurrent. The clamped value is written back, so GetCurrentInUnitMachine
+                    // returns what was sent, not what was asked for. Example: 0.05 is stored and sent
+                    // as 0.02.
+                    if (_currentInUnitMachine < 0)
+                    {
+                        _currentInUnitMachine = 0;
+                    }
+                    else if (_currentInUnitMachine > 0.02)
+                    {
+                        _currentInUnitMachine = 0.02;
+                    }
+                    // The driver takes the level in amperes.
+                    _driver.Outputs[_nameOutput2].Current.Level = Physics.UnitMan.Instance.ToSI((double)_currentInUnitMachine, _data.GetUnitMachine(KeysightB2902AKey.SetPtCurrent.ToString()));
                 }
-                else if (_currentInUnitMachine > 0.02)
-                {
-                    _currentInUnitMachine = 0.02;
-                }
-                // The driver takes the level in amperes.
-                _driver.Outputs[_nameOutput2].Current.Level = Physics.UnitMan.Instance.ToSI((double)_currentInUnitMachine, _data.GetUnitMachine(KeysightB2902AKey.SetPtCurrent.ToString()));
             }
-            SerialPort.Unlock("SetCurrent");
+            finally
+            {
+                SerialPort.Unlock("SetCurrent");
+            }
         }
 
         #region Profiler
