@@ -242,7 +242,9 @@ namespace EldeTra.MVVM.LNISwissGasSonimix
             }
             catch (System.Exception reason)
             {
-
+                // An instrument that does not answer is not configured: the reader is marked
+                // invalid, so CreateObject gives null.
+                State = StateE.Invalid;
             }
             SerialPort.Unlock("Initialize");
             // The 500 ms wait runs after the port lock is released, so other users of the port can
