@@ -8,6 +8,7 @@ using DRASATIX.WPF.Tools.Environment;
 using EldeTra.Core;
 using EldeTra.DataView;
 using EldeTra.instruments;
+using EldeTra.lib;
 using EldeTra.MVVM.Basic;
 using EldeTra.MVVM.Virtual.Type1;
 using EldeTra.MVVM.Virtual.VirtualBase;
@@ -220,6 +221,14 @@ namespace EldeTra.Tests
 			double expected = FrostPoint(_mirror.MirrorTempInC, satPress, _mirror.AmbientPressureInMbar * 100);
 			string key = CommonChannelKey.ReferenceFrostpoint.ToString();
 			Assert.True(Until(lrs, () => Math.Abs(lrs.Data.GetValueInUnitSI(key) - expected) < 0.01 && Near(lrs.Data.GetValueInUnitSI("Saturator Pressure Corrected"), satPress), 10), lrs.Data.GetValueInUnitSI(key).ToString(CultureInfo.InvariantCulture) + " vs " + expected.ToString(CultureInfo.InvariantCulture));
+		}
+
+		[Fact]
+		public void MixingRatioToSatPressureWithEnh_AtZeroDegrees_GivesThePressureOfThatMixingRatioOverIce()
+		{
+			double p = HumidityCalc.MixingRatioToSatPressureWithEnh(0.005, 273.15);
+			double e = FIce(p, 0) * EsIce(0);
+			Assert.Equal(0.005, e / (p - e), 7);
 		}
 
 		[Fact]

@@ -63,9 +63,9 @@ namespace EldeTra.lib
         }
 
         /// <summary>
-        /// Temperature is in Kelvin. Values from 273.15 up to 273.16 K, and values below 173.15 K
-        /// or from 373.15 K up, fall into neither range and return double.MinValue, so callers must
-        /// test for that sentinel before using the result.
+        /// Temperature is in Kelvin. Water covers 273.16 K up to 373.15 K and ice covers 173.15 K up
+        /// to 273.16 K. Values below 173.15 K or from 373.15 K up fall into neither range and return
+        /// double.MinValue, so callers must test for that sentinel before using the result.
         /// </summary>
         public static double SaturationVaporPressure(double t)
         {
@@ -74,7 +74,7 @@ namespace EldeTra.lib
                 return SaturationVaporPressureOverWater(t);
             }
 
-            if (t >= 173.15 && t < 273.15)
+            if (t >= 173.15 && t < 273.16)
             {
                 return SaturationVaporPressureOverIce(t);
             }
