@@ -371,9 +371,10 @@ namespace EldeTra.Tests
 		/// <summary>
 		/// Stand-in instrument on loopback: reads one telegram per line, answers GetParams and
 		/// SetParams from its own parameter table (an unknown code gives an error telegram), a file
-		/// size request and block reads (hex content with its MD5) from StoredFile and, while Mute
-		/// is set, answers nothing. Empty lines are skipped (Tcp ends a telegram with its
-		/// own "\r\n" and the configured request termination).
+		/// size request and block reads (hex content with its MD5) from StoredFile, an initialise
+		/// request with a stream-mode progress (0.5 s) and, within that wait, a progress line and the
+		/// result sent together and, while Mute is set, answers nothing. Empty lines are skipped (Tcp
+		/// ends a telegram with its own "\r\n" and the configured request termination).
 		/// </summary>
 		private sealed class TelegramDevice : IDisposable
 		{
@@ -406,8 +407,15 @@ namespace EldeTra.Tests
 							if (Mute || line.Length == 0)
 								continue;
 							Telegram request = JsonConvert.DeserializeObject<Telegram>(line);
-							MessageV1 reply = new MessageV1(MessageV1.MsgTypeE.Response, request.Payload.Key, Answer(request.Payload.Data)) { Reference = request.Payload.Reference };
-							writer.WriteLine(Telegram.ToJson(new Telegram { Control = new ControlV0_1 { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = reply }, Formatting.None));
+							Func<MessageV1.MsgTypeE, DataBase, string> reply = (type, data) => Telegram.ToJson(new Telegram { Control = new ControlV0_1 { Source = request.Control.Destination, Destination = request.Control.Source }, Payload = new MessageV1(type, request.Payload.Key, data) { Reference = request.Payload.Reference } }, Formatting.None);
+							if (request.Payload.Data is DataInitializeSmartDeviceReqV1)
+							{
+								writer.WriteLine(reply(MessageV1.MsgTypeE.Progress, new DataCmnProgressV1 { TimeoutInMs = 500, Stream = true }));
+								Thread.Sleep(600);
+								writer.Write(reply(MessageV1.MsgTypeE.Progress, new DataCmnProgressV1 { Value = 50 }) + "\r\n" + reply(MessageV1.MsgTypeE.Response, new DataInitializeSmartDeviceResV1()) + "\r\n");
+								continue;
+							}
+							writer.WriteLine(reply(MessageV1.MsgTypeE.Response, Answer(request.Payload.Data)));
 						}
 					}
 				}
@@ -497,6 +505,27 @@ namespace EldeTra.Tests
 
 					Assert.Null(values);
 					Assert.True(messages.HasErrors);
+				}
+				finally
+				{
+					tcp.Disconnect();
+				}
+			}
+		}
+
+		[Fact]
+		public void Tcp_SmartDeviceInitialize_SeveralLinesStreamedDuringTheProgressWait_GiveTheLastAsTheResult()
+		{
+			using (TelegramDevice device = new TelegramDevice())
+			{
+				Tcp tcp = new Tcp(Loopback(device));
+				Assert.True(tcp.Connect());
+				try
+				{
+					TelegramCommunication.ProgressMessages messages = new TelegramCommunication.ProgressMessages();
+
+					Assert.True(TelegramCommunication.SmartDeviceInitialize("pc", "G1_1", "Main", "p1", "HMP", 1, tcp, messages, out DataBase data, (min, max, value, timeout, message, telegram) => { }), messages.ErrorsAsString);
+					Assert.IsType<DataInitializeSmartDeviceResV1>(data);
 				}
 				finally
 				{

@@ -216,8 +216,8 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                               if(progress.Stream)
                               {
                                  // In stream mode the socket is drained ten times per second so
-                                 // the data is not lost during the wait; it is parsed as one reply
-                                 // after the wait.
+                                 // the data is not lost during the wait; its last line is parsed
+                                 // as the reply after the wait.
                                  for(int t = 0; t < 1000; t += 100)
                                  {
                                     response += ReadExisting();
@@ -286,7 +286,7 @@ namespace DRASATIX.WPF.Tools.Communication.Network
                {
                   try
                   {
-                     ret = JsonConvert.DeserializeObject<Telegram>( response );
+                     ret = JsonConvert.DeserializeObject<Telegram>( response.Split( new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries ).Last() );
                      MessageV1 retMsg = ret.Payload;
                      // A non-progress reply clears msg, so the loop ends unless the caller's
                      // timeout is still positive.
