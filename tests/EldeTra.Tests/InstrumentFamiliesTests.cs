@@ -268,5 +268,19 @@ namespace EldeTra.Tests
 				Assert.Equal("1234", board2.Received);
 			}
 		}
+
+		[Fact]
+		public void Ventilschaltung_OpeningThe100PpmReservoir_SwitchesAnotherRelayThanThe20PpmOne()
+		{
+			using (var board1 = new RelayBoard("dlp1"))
+			using (var board2 = new RelayBoard("dlp2"))
+			{
+				var valves = new WindowsApplication1.Ventilschaltung { Dlp1Com = board1.ProgramEnd, Dlp2Com = board2.ProgramEnd };
+				Assert.True(valves.SetChannel(WindowsApplication1.ChannelE.SO2_100_PPM_RESERVOIR, WindowsApplication1.StateE.OPEN_VALVE));
+				Assert.True(Until(null, () => board1.Received.Length >= 4 && board2.Received.Length >= 4, 2));
+				Assert.Equal("1234", board1.Received);
+				Assert.Equal("1W34", board2.Received);
+			}
+		}
 	}
 }

@@ -25,8 +25,7 @@ namespace WindowsApplication1
 		public Ventilschaltung()
 		{
 			// The values are codes for SetValue, so SF6 and SO2 channels with the same code switch
-			// the same relay. For example, SO2_20_PPM_RESERVOIR and SO2_100_PPM_RESERVOIR are both
-			// 0x04.
+			// the same relay. For example, SF6_99_PC and SO2_20_PPM_RESERVOIR are both 0x04.
 			_channelToValveMap.Add(ChannelE.SF6_100_PC_5_BAR,         0x01);
 			_channelToValveMap.Add(ChannelE.SF6_100_PC_14_BAR,        0x02);
 			_channelToValveMap.Add(ChannelE.SF6_99_PC,                0x04);
@@ -36,7 +35,7 @@ namespace WindowsApplication1
 			_channelToValveMap.Add(ChannelE.SO2_0_PPM_RESERVOIR,      0x01);
 			_channelToValveMap.Add(ChannelE.SO2_10_PPM_RESERVOIR,     0x02);
 			_channelToValveMap.Add(ChannelE.SO2_20_PPM_RESERVOIR,     0x04);
-		    _channelToValveMap.Add(ChannelE.SO2_100_PPM_RESERVOIR,    0x04);
+			_channelToValveMap.Add(ChannelE.SO2_100_PPM_RESERVOIR,    0x08);
 			_channelToValveMap.Add(ChannelE.SO2_500_PPM_RESERVOIR,    0x10);
 			_channelToValveMap.Add(ChannelE.SO2_RECYCLE,              0x20);
             _channelToValveMap.Add(ChannelE.SELECTOR,                 0x05);
