@@ -119,12 +119,10 @@ namespace EldeTra.MVVM.Generator
 
 		private bool IsSelected(ChannelX channel)
 		{
-			// All four must match, so a channel with the right name on a different reader or
-			// serial is not preselected.
-			if ((channel.Instrument == vmT12.Label) &&
-				(channel.Serial == _t12Options.ConcreteComm.Serial) &&
-				(channel.Name == _t12Options.DewPointReference) &&
-				(channel.BasicReader == vmT12.T12reader))
+			// Matches the pair the reader stores as the reference: the source data and the name
+			// passed with it, so a channel of any instrument can be preselected.
+			if ((channel.BasicReader.Data == vmT12.GetDewpointReference()) &&
+				(channel.Name == _t12Options.DewPointReference))
 				return true;
 			return false;
 		}
