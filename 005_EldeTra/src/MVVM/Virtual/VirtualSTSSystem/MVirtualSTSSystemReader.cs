@@ -1427,8 +1427,8 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(4, PropertyKeysE.DurationInSec.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			}
 			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
-			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.BathSatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(11, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
 			{
 				columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(11, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, isReadOnly: true, width: -1, visibility: Visibility.Visible));
@@ -1452,8 +1452,8 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 			}
 			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(6, "StatusString", null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(8, PropertyKeysE.ControlValue.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(9, PropertyKeysE.SatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
-			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, PropertyKeysE.BathSatTemperature.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
+			columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(11, PropertyKeysE.Flow.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.DebugSettings.Development.EnableExampleCode)
 			{
 				columnsInRunningModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(10, "AddReadOnlyText2", new ReadOnlyTextConverter(), null, isReadOnly: true, width: -1, visibility: Visibility.Visible));
