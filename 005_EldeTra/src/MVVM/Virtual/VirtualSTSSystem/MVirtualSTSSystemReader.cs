@@ -1415,8 +1415,8 @@ namespace EldeTra.MVVM.Virtual.VirtualSTSSystem
 		{
 			// EditProfile
 			var columnsInEditModeProfileSuperColumnDefinition = dictionary[VMProfiler.DataGridColumnsE.ColumnsInEditMode];
-			// The first argument is the column position; editing and running grids share positions
-			// so the same property lines up in both.
+			// The first argument is the position of the step's field the column binds; editing and
+			// running grids use the same positions so the same property lines up in both.
 			columnsInEditModeProfileSuperColumnDefinition.Add(ColumnCreator.CreateTextColumns(2, PropertyKeysE.DurationInHours.ToString(), null, null, isReadOnly: false, width: -1, visibility: Visibility.Visible));
 			if (Core.Controller.Instance.FeatureSet.WorkflowSettings.Profiler.ShowMinutes)
 			{
